@@ -1,0 +1,22 @@
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using UnityEngine;
+using Undying;
+using Undying.Service;
+
+public class SetLevelState : Action
+{
+    [SerializeField] private int targetState;
+
+    public override void OnStart()
+    {
+        var levelId = LevelService.GetCurrentLevelId();
+        Undying.World.GameWorldBase.Instance.levels.TryGetValue(levelId, out var level);
+
+    }
+
+    public override TaskStatus OnUpdate()
+    {
+        return TaskStatus.Success;
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Direction of a value change; None marks no change.
+/// </summary>
+public enum ChangeType
+{
+	Up,
+	Down,
+	None
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using Undying;
+
+/// <summary>
+/// 能量节省
+/// </summary>
+public class Craft_Powersaving : MonoBehaviour, ISkillDescriptionProvider
+{
+    public string descriptionOutput = string.Empty;
+    public float parameter = 0.05f;
+    public bool isPercent = true;
+    public string DescriptionTerm = "Craft_Powersaving_Des";
+
+    /// <summary>
+    /// Example: level 2 gives 0.05 × 2 × 100 = 10, which is shown as "10".
+    /// </summary>
+    public string GetDescription(int level)
+    {
+        float value = parameter * level;
+        if (isPercent) value *= 100;
+        var temp1 = Mathf.RoundToInt(value);
+        var temp2 = temp1.ToString();
+        // Also stores the text in descriptionOutput before returning it.
+        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), temp2);
+        return descriptionOutput;
+    }
+}

@@ -1,0 +1,23 @@
+using Ludiq;
+using SGoap;
+using UnityEngine;
+
+public class CrouchAbortEvaluator : UsableEvaluator
+{
+    [SerializeField] private HelpStruggleFreeAction helpStruggleFreeAction;
+    /// <summary>
+    /// Usable only while the struggle-free help action is usable.
+    /// </summary>
+    public override bool Evaluate(IContext context)
+    {
+        if (helpStruggleFreeAction.IsUsable())
+        {
+            return true;
+        }
+        else
+        {
+            return false;
+        }
+
+    }
+}

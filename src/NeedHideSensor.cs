@@ -1,0 +1,70 @@
+using UnityEngine;
+using Undying;
+using Undying.Actor;
+
+/// <summary>
+/// Flags the need to hide while the virus state is not None and the fight sensor reports a fight,
+/// and picks a hide point as the "KeepSafe" target.
+/// </summary>
+public class NeedHideSensor : AIBasicSensor
+{
+    [SerializeField]
+    private FightSensor fightSensor;
+    private bool needHide;
+
+    public override bool Value
+    {
+        get
+        {
+            return needHide;
+        }
+    }
+
+    private void FixedUpdate()
+    {
+        IPartner partner = Undying.Service.CharacterService.GetPartnerPlayer();
+        if (partner == null)
+        {
+            return;
+        }
+        needHide = CheckNeedHide(partner);
+        // A hide point is searched only when none is set, so an existing target is never replaced.
+        if (needHide && Agent.GetGoalTarget("KeepSafe") == null)
+        {
+            HidePointBehaviour hidePoint = SearchSurroundingHidePoint();
+            if (hidePoint != null)
+            {
+                Agent.SetGoalTarget("KeepSafe", hidePoint.gameObject);
+            }
+        }
+    }
+
+    private HidePointBehaviour SearchSurroundingHidePoint()
+    {
+        float radius = searchRaidus;
+        // Only the first overlapped collider is checked; if it has no hide point, null is returned
+        // even when others in range do.
+        if (Physics.OverlapSphereNonAlloc(transform.position, radius, _tempCollider, Undying.Constants.GameConstants.ACTOR_LAYER_MASK) == 0)
+        {
+            return null;
+        }
+        if (_tempCollider[0].TryGetComponent<HidePointBehaviour>(out HidePointBehaviour hidePoint))
+        {
+            return hidePoint;
+        }
+        return null;
+    }
+
+    private bool CheckNeedHide(IPartner partner)
+    {
+        if (MotherStateService.GetAnlingVirusState() != AnlingVirusState.None && fightSensor.InFightState)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    [SerializeField]
+    private float searchRaidus = 5f;
+    private Collider[] _tempCollider = new Collider[16];
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+
+using Undying;
+using Undying.Service;
+using Undying.CommonDataModel;
+using Undying.GameCharacter;
+using Undying.GameCharacter.Buff;
+using Undying.Cody;
+
+/// <summary>
+/// Adds hourly permanent cap growth while satiated, at any level.
+/// </summary>
+public class SGeneral_Eutrophy : MonoBehaviour, ISymptomEventReceiver
+{
+    public void OnAdd(Effect effect)
+    {
+        AnlingService.AddEffectBuff("IncreaseUpperLimitPermanentlyPerHourWhenSatiated", effect);
+    }
+    public void OnRemove()
+    {
+
+    }
+}

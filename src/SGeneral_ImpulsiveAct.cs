@@ -1,0 +1,24 @@
+using UnityEngine;
+
+
+using Undying;
+using Undying.Service;
+using Undying.CommonDataModel;
+using Undying.GameCharacter;
+using Undying.GameCharacter.Buff;
+using Undying.Cody;
+
+/// <summary>
+/// Adds sneaking speed, keyed by string, at any level.
+/// </summary>
+public class SGeneral_ImpulsiveAct : MonoBehaviour, ISymptomEventReceiver
+{
+    public void OnAdd(Effect effect)
+    {
+        AnlingService.AddEffectBuff("IncreaseMovementSpeedWhenSneaking", effect);
+    }
+    public void OnRemove()
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class AttackCommandState : MonoBehaviour
+    {
+    }
+}

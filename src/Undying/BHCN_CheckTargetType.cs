@@ -1,0 +1,34 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace Undying
+{
+    public class BHCN_CheckTargetType : BHCN_Base
+    {
+        enum TargetType { None, Enemy, Player, Animal, Robot };
+
+        public SharedInt _enemyType;
+        [SerializeField] TargetType _targetType;
+        [SerializeField] SearchDetectorUserType[] _targetTypes;
+
+        /// <summary>
+        /// The shared int is cast straight to SearchDetectorUserType. An empty _targetTypes list
+        /// always gives Failure.
+        /// </summary>
+        public override TaskStatus OnUpdate()
+        {
+            SearchDetectorUserType ua = (SearchDetectorUserType)_enemyType.Value;
+
+            for (int i = 0; i < _targetTypes.Length; i++)
+            {
+                var ub = _targetTypes[i];
+                if (ua == ub)
+                {
+                    return TaskStatus.Success;
+                }
+            }
+            return TaskStatus.Failure;
+        }
+    }
+}

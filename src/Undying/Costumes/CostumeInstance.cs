@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace Undying.Costumes
+{
+    /// <summary>
+    /// Pairs a costume's config entry with the scene object made from it; Destroy removes the
+    /// object and is safe to call twice.
+    /// </summary>
+    public class CostumeInstance
+    {
+        public CostumeInfo costumeInfo;
+        public GameObject costumeObj;
+
+        public CostumeInstance(CostumeInfo info, GameObject obj)
+        {
+            costumeInfo = info;
+            costumeObj = obj;
+        }
+
+        public void Destroy()
+        {
+            if (costumeObj != null)
+            {
+                UnityEngine.Object.Destroy(costumeObj);
+                costumeObj = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+namespace Undying
+{
+    /// <summary>
+    /// A named integer kept with the world state; its key must match a CounterConfig key.
+    /// </summary>
+    [Serializable]
+    public class Counter
+    {
+        public string key;
+        public int value;
+        public Counter(string k, int v)
+        {
+            key = k;
+            value = v;
+        }
+    }
+    /// <summary>
+    /// Start and duration are in game seconds; ended is set once, when the countdown fires.
+    /// </summary>
+    [Serializable]
+    public class Countdown
+    {
+        public string key;
+        public int startTime;
+        public int duration;
+        public bool ended;
+        public Countdown(string k, int st, int d)
+        {
+            key = k;
+            startTime = st;
+            duration = d;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying.GameCharacter.Buff
+{
+    /// <summary>
+    /// The id is fixed and the buff carries no data.
+    /// </summary>
+    [System.Serializable]
+    public class ConsumeDecayFoodBuff : CharacterBuffBase
+    {
+        public override string GetBuffId() => "ConsumeDecayFoodBuff";
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Undying.GameCharacter
+{
+    /// <summary>
+    /// This uses the base symptom behaviour and adds nothing.
+    /// </summary>
+    public class WoundLacerationSymptomHandler : SymptomHandler
+    {
+    }
+
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Undying
+{
+    public class InterruptableGeneralCommand : GeneralCommand, IInterruptableCommand
+    {
+        public InterruptableGeneralCommand(Undying.GameCharacter.Player.IPlayer owner, GameObject targetGameObject) : base(owner, targetGameObject)
+        {
+        }
+        /// <summary>
+        /// Interruptable, but never by hand.
+        /// </summary>
+        public bool CanManualInterrupt { get => false; }
+    }
+}

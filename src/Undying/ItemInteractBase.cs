@@ -1,0 +1,15 @@
+using Undying.Inventory;
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// CheckInteract returns whether to offer the action and its label. OnInteract returns whether
+    /// it was handled and whether the item was used.
+    /// </summary>
+    public abstract class ItemInteractBase : MonoBehaviour
+    {
+        public abstract (bool, string) CheckInteract(ItemReference itemRef);
+        public abstract (bool, bool) OnInteract(ItemReference itemRef);
+    }
+}

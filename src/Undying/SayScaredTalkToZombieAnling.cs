@@ -1,0 +1,33 @@
+using System;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Undying
+{
+    public class SayScaredTalkToZombieAnling : Action
+    {
+        private NPCController _npcController;
+
+        private bool _hasSay;
+
+        public override void OnAwake()
+        {
+            _npcController = GetComponent<NPCController>();
+        }
+
+        public override TaskStatus OnUpdate()
+        {
+            // _hasSay is never reset, so the scared line fires once for the life of this task
+            // instance.
+            if (_hasSay)
+            {
+                return TaskStatus.Success;
+            }
+            _npcController.TriggerEvent(NpcEvents.ScaredByZombieAnling);
+            _hasSay = true;
+            return TaskStatus.Success;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using BehaviorDesigner.Runtime;
+
+namespace Undying.Storyline
+{
+    [Serializable]
+    public class SharedTaskNode : SharedVariable<TaskBaseNode>
+    {
+    }
+}

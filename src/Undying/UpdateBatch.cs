@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    public class UpdateBatch
+    {
+    }
+}

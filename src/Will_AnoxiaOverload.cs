@@ -1,0 +1,22 @@
+using UnityEngine;
+
+
+using Undying;
+using Undying.Service;
+using Undying.GameCharacter;
+using Undying.CommonDataModel;
+
+/// <summary>
+/// Killing a life slows movement.
+/// </summary>
+public class Will_AnoxiaOverload : MonoBehaviour, ISymptomEventReceiver
+{
+    public void OnAdd(Effect effect)
+    {
+        AnlingService.AddEffectBuff("KillLifeReduceMovementSpeed", effect);
+    }
+    public void OnRemove()
+    {
+
+    }
+}
