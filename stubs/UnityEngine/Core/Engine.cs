@@ -1,0 +1,114 @@
+// Stand-in for the Unity engine's player loop: one static frame loop that steps the game's objects.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace StandIn
+{
+    public static class Engine
+    {
+        public static event Action OnFrame;
+        public static event Action OnFixedFrame;
+        public static bool Started { get; private set; }
+        public static int Frame { get; private set; }
+
+        internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
+        internal static readonly List<GameObject> Objects = new List<GameObject>();
+
+        // Runs the game's [RuntimeInitializeOnLoadMethod] methods in the engine's order.
+        public static void Start(params Assembly[] game)
+        {
+            Started = true;
+            var order = new[]
+            {
+                RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+                RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad,
+                RuntimeInitializeLoadType.AfterSceneLoad
+            };
+            var methods = game.SelectMany(a => SafeTypes(a))
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+                .Where(x => x.a != null).ToList();
+            foreach (var when in order)
+            {
+                foreach (var (m, _) in methods.Where(x => x.a.loadType == when))
+                {
+                    try
+                    {
+                        m.Invoke(null, null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException);
+                    }
+                }
+            }
+        }
+
+        static IEnumerable<Type> SafeTypes(Assembly a)
+        {
+            try
+            {
+                return a.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
+        // Runs one frame: Start, FixedUpdate, Update, coroutines, the add-ons' frame work, LateUpdate.
+        public static void Step(float deltaTime = 1f / 60f)
+        {
+            Time.Advance(deltaTime);
+            Frame++;
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning && !b.started)
+                {
+                    b.started = true;
+                    b.CallMessage("Start");
+                }
+            }
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning) b.CallMessage("FixedUpdate");
+            }
+            OnFixedFrame?.Invoke();
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning) b.CallMessage("Update");
+            }
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning) b.StepCoroutines(false);
+            }
+            OnFrame?.Invoke();
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning) b.CallMessage("LateUpdate");
+            }
+            foreach (var b in Behaviours.ToArray())
+            {
+                if (b.IsRunning) b.StepCoroutines(true);
+            }
+        }
+
+        public static void Run(int frames, float deltaTime = 1f / 60f)
+        {
+            for (var i = 0; i < frames; i++) Step(deltaTime);
+        }
+
+        // Tears everything down: for tests that start over.
+        public static void Reset()
+        {
+            foreach (var go in Objects.ToArray()) UnityEngine.Object.DestroyImmediate(go);
+            Behaviours.Clear();
+            Objects.Clear();
+            Time.Reset();
+            Frame = 0;
+        }
+    }
+}
