@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityEngine.SocialPlatforms;
 using Undying;
 using Undying.GameCharacter.Player;
 using UnityEngine.Serialization;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.Timeline;
 using Undying;
 using Undying.GameCharacter.Player;

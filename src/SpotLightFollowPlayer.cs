@@ -3,7 +3,6 @@ using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using UnityEngine;
 using UnityAtoms.BaseAtoms;
-using UnityEngine.Experimental.VFX;
 using UnityEngine.Events;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Undying.GameCharacter;
-using static UnityEngine.GraphicsBuffer;
 
 namespace Undying
 {	

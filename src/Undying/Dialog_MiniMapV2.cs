@@ -21,7 +21,6 @@ using Undying.Inventory;
 using Undying.World;
 using System.Text;
 using System.Text.RegularExpressions;
-using UnityEngine.Rendering.UI;
 
 namespace Undying
 {

@@ -13,7 +13,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Language = Undying.Language;
-using UnityEngine.Localization;
 
 namespace Undying
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SF;
 using DG.Tweening;
-using UnityEngine.Pool;
 using Undying.GameData;
 using Undying;
 

@@ -4,7 +4,6 @@ using Sirenix.OdinInspector;
 using Undying.Log;
 using Undying.Service;
 using Undying.World;
-using UnityEditor;
 using UnityEngine;
 namespace Undying
 {

@@ -13,7 +13,6 @@ using Undying.Item;
 using Undying.Service;
 using Undying.World;
 using Undying.Zombie;
-using UnityEngine.SocialPlatforms.Impl;
 using Random = UnityEngine.Random;
 
 namespace Undying

@@ -1,7 +1,6 @@
 using Sirenix.OdinInspector;
 using Undying.Service;
 using Undying.Weather;
-using UnityEditor;
 using UnityEngine;
 namespace Undying
 {

@@ -1,7 +1,6 @@
 using System;
 using Sirenix.Serialization;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 
 namespace Undying

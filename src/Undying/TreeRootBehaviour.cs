@@ -46,7 +46,6 @@ using Undying.EnumTypes;
 using Undying.GameCharacter.Core.Damage;
 using Undying.Item;
 using UnityEngine.Events;
-using UnityEngine.VFX;
 
 namespace Undying
 {

@@ -2,7 +2,6 @@ using JetBrains.Annotations;
 using System.Collections;
 using Undying.Service;
 using UnityEngine;
-using UnityEngine.Windows;
 
 namespace Undying
 {
