@@ -42,22 +42,19 @@ namespace UnityEngine
                 if (focused == value) return;
                 focused = value;
                 focusChanged?.Invoke(value);
+                foreach (var b in StandIn.Engine.Behaviours.ToArray()) b.CallMessage("OnApplicationFocus", value);
             }
         }
 
         public static event Action<bool> focusChanged;
-        public static event Action quitting;
-
-        // Set once Quit was called: the host stops stepping frames.
-        public static bool quitRequested { get; private set; }
 
         public static void Quit() => Quit(0);
 
         public static void Quit(int exitCode)
         {
-            if (quitRequested) return;
-            quitRequested = true;
-            quitting?.Invoke();
+            if (StandIn.Engine.QuitRequested) return;
+            StandIn.Engine.QuitRequested = true;
+            foreach (var b in StandIn.Engine.Behaviours.ToArray()) b.CallMessage("OnApplicationQuit");
             PlayerPrefs.Save();
         }
 

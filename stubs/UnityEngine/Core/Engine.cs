@@ -14,6 +14,9 @@ namespace StandIn
         public static bool Started { get; private set; }
         public static int Frame { get; private set; }
 
+        // Set once the game called Application.Quit: the host stops stepping frames.
+        public static bool QuitRequested { get; internal set; }
+
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<GameObject> Objects = new List<GameObject>();
 
@@ -77,6 +80,8 @@ namespace StandIn
                 if (b.IsRunning) b.CallMessage("FixedUpdate");
             }
             OnFixedFrame?.Invoke();
+            Physics.Simulate();
+            Physics2D.AutoSimulate();
             foreach (var b in Behaviours.ToArray())
             {
                 if (b.IsRunning) b.CallMessage("Update");
@@ -109,6 +114,7 @@ namespace StandIn
             Objects.Clear();
             Time.Reset();
             Frame = 0;
+            QuitRequested = false;
         }
     }
 }

@@ -387,11 +387,17 @@ namespace UnityEngine
             }
         }
 
+        internal bool destroying;
+
         internal override void OnDestroyObject()
         {
+            if (destroying) return;
+            destroying = true;
             foreach (var child in transform.children.ToArray()) child.gameObject.OnDestroyObject();
-            foreach (var c in components.ToArray().Reverse()) c.OnDestroyObject();
-            transform.SetParent(null);
+            var t = transform;
+            foreach (var c in components.Skip(1).ToArray().Reverse()) c.OnDestroyObject();
+            t.SetParent(null);
+            t.OnDestroyObject();
             base.OnDestroyObject();
             StandIn.Engine.Objects.Remove(this);
         }
@@ -442,7 +448,7 @@ namespace UnityEngine
 
         internal override void OnDestroyObject()
         {
-            if (this is Transform && gameObject_ != null && !gameObject_.destroyed)
+            if (this is Transform && gameObject_ != null && !gameObject_.destroyed && !gameObject_.destroying)
             {
                 gameObject_.OnDestroyObject();
                 return;
