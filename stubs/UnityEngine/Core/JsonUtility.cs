@@ -19,7 +19,7 @@ namespace UnityEngine
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                         if (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         fields.Add(f);
