@@ -42,9 +42,54 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
+        TextGenerator cached;
+
         public virtual string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
+        public float lineSpacing { get; set; } = 1f;
+        public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
+
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
+        {
+            generationExtents = extents,
+            fontSize = fontSize,
+            lineSpacing = lineSpacing,
+            richText = supportRichText,
+            wrap = true,
+            scaleFactor = 1f
+        };
+
+        // The generator holding the current text laid out in the current rectangle.
+        public TextGenerator cachedTextGenerator
+        {
+            get
+            {
+                cached ??= new TextGenerator();
+                cached.Populate(text, GetGenerationSettings(rectTransform.Size));
+                return cached;
+            }
+        }
+
+        public virtual float preferredWidth
+        {
+            get
+            {
+                var g = new TextGenerator();
+                g.Populate(text, GetGenerationSettings(Vector2.zero));
+                return g.Width;
+            }
+        }
+
+        public virtual float preferredHeight
+        {
+            get
+            {
+                var g = new TextGenerator();
+                g.Populate(text, GetGenerationSettings(new Vector2(rectTransform.Size.x, 0f)));
+                return g.Height;
+            }
+        }
     }
 
     public class Image : MaskableGraphic
