@@ -1,0 +1,210 @@
+// Stand-in for UnityEngine.Timeline: timeline assets holding tracks with clips and markers, read and played by PlayableDirector.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Playables;
+
+namespace UnityEngine.Timeline
+{
+    [Flags]
+    public enum ClipCaps
+    {
+        None = 0,
+        Looping = 1,
+        Extrapolation = 2,
+        ClipIn = 4,
+        SpeedMultiplier = 8,
+        Blending = 16,
+        All = 31
+    }
+
+    public interface ITimelineClipAsset
+    {
+        ClipCaps clipCaps { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class TrackClipTypeAttribute : Attribute
+    {
+        public readonly Type inspectedType;
+
+        public TrackClipTypeAttribute(Type clipClass)
+        {
+            inspectedType = clipClass;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TrackBindingTypeAttribute : Attribute
+    {
+        public readonly Type type;
+
+        public TrackBindingTypeAttribute(Type type)
+        {
+            this.type = type;
+        }
+    }
+
+    public interface IMarker
+    {
+        double time { get; set; }
+        TrackAsset parent { get; }
+    }
+
+    public interface INotification
+    {
+    }
+
+    public abstract class Marker : ScriptableObject, IMarker
+    {
+        public double time { get; set; }
+        public TrackAsset parent { get; internal set; }
+    }
+
+    public class SignalAsset : ScriptableObject
+    {
+    }
+
+    public class SignalEmitter : Marker, INotification
+    {
+        public SignalAsset asset { get; set; }
+    }
+
+    public class TimelineClip
+    {
+        public Object asset { get; set; }
+        public double start { get; set; }
+        public double duration { get; set; } = 5d;
+        public double end => start + duration;
+        public string displayName { get; set; }
+        public TrackAsset parentTrack { get; internal set; }
+    }
+
+    public abstract class TrackAsset : PlayableAsset
+    {
+        internal readonly List<TimelineClip> clips = new List<TimelineClip>();
+        internal readonly List<IMarker> markers = new List<IMarker>();
+
+        public bool muted { get; set; }
+        public TimelineAsset timelineAsset { get; internal set; }
+
+        public IEnumerable<TimelineClip> GetClips() => clips.ToArray();
+        public IEnumerable<IMarker> GetMarkers() => markers.ToArray();
+
+        public override double duration => clips.Select(c => c.end).Concat(markers.Select(m => m.time)).DefaultIfEmpty(0d).Max();
+
+        public override IEnumerable<PlayableBinding> outputs
+        {
+            get
+            {
+                var binding = GetType().GetCustomAttributes(typeof(TrackBindingTypeAttribute), true).FirstOrDefault() as TrackBindingTypeAttribute;
+                yield return new PlayableBinding { streamName = name, sourceObject = this, outputTargetType = binding?.type };
+            }
+        }
+
+        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
+
+        // A clip holding a new asset of the given kind, placed after the track's last clip.
+        public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset
+        {
+            var asset = CreateInstance<T>();
+            var clip = new TimelineClip { asset = asset, start = clips.Select(c => c.end).DefaultIfEmpty(0d).Max(), displayName = typeof(T).Name, parentTrack = this };
+            var d = asset.duration;
+            if (d > 0d && d < double.MaxValue) clip.duration = d;
+            clips.Add(clip);
+            return clip;
+        }
+
+        public T CreateMarker<T>(double time) where T : ScriptableObject, IMarker
+        {
+            var m = CreateInstance<T>();
+            m.time = time;
+            if (m is Marker marker) marker.parent = this;
+            markers.Add(m);
+            return m;
+        }
+    }
+
+    public class PlayableTrack : TrackAsset
+    {
+    }
+
+    public class ControlTrack : TrackAsset
+    {
+    }
+
+    public class SignalTrack : TrackAsset
+    {
+    }
+
+    public class MarkerTrack : TrackAsset
+    {
+    }
+
+    // Makes its source object active while the clip plays.
+    public class ControlPlayableAsset : PlayableAsset, ITimelineClipAsset
+    {
+        public ExposedReference<GameObject> sourceGameObject;
+
+        public ClipCaps clipCaps => ClipCaps.ClipIn | ClipCaps.SpeedMultiplier;
+
+        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
+        {
+            var playable = ScriptPlayable<ActivationControlPlayable>.Create(graph);
+            playable.GetBehaviour().gameObject = sourceGameObject.Resolve(owner != null ? owner.GetComponent<PlayableDirector>() : null);
+            return playable;
+        }
+    }
+
+    public class ActivationControlPlayable : PlayableBehaviour
+    {
+        public GameObject gameObject;
+
+        public override void OnBehaviourPlay(Playable playable, FrameData info)
+        {
+            if (gameObject != null) gameObject.SetActive(true);
+        }
+
+        public override void OnBehaviourPause(Playable playable, FrameData info)
+        {
+            if (gameObject != null) gameObject.SetActive(false);
+        }
+    }
+
+    public class TimelineAsset : PlayableAsset
+    {
+        readonly List<TrackAsset> tracks = new List<TrackAsset>();
+        MarkerTrack markerTrack_;
+
+        public MarkerTrack markerTrack => markerTrack_;
+        public int outputTrackCount => tracks.Count;
+
+        public IEnumerable<TrackAsset> GetOutputTracks() => tracks.ToArray();
+        public IEnumerable<TrackAsset> GetRootTracks() => tracks.ToArray();
+        public TrackAsset GetOutputTrack(int index) => tracks[index];
+
+        public override double duration
+            => tracks.Select(t => t.duration).Concat(new[] { markerTrack_?.duration ?? 0d }).DefaultIfEmpty(0d).Max();
+
+        public override IEnumerable<PlayableBinding> outputs => tracks.SelectMany(t => t.outputs).ToArray();
+
+        public T CreateTrack<T>(string name) where T : TrackAsset, new()
+        {
+            var t = CreateInstance<T>();
+            t.name = name ?? typeof(T).Name;
+            t.timelineAsset = this;
+            tracks.Add(t);
+            return t;
+        }
+
+        public void CreateMarkerTrack()
+        {
+            if (markerTrack_ != null) return;
+            markerTrack_ = CreateInstance<MarkerTrack>();
+            markerTrack_.name = "Markers";
+            markerTrack_.timelineAsset = this;
+        }
+
+        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
+    }
+}
