@@ -1,4 +1,3 @@
-using InGameDebugConsole;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using InGameDebugConsole;
 using UnityEngine;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

@@ -10,7 +10,6 @@ using Undying.Battle;
 using Undying.Dialog;
 using Undying.StatTag;
 using UnityEngine.Rendering;
-using Unity.Cinemachine;
 using UnityEngine.UI;
 
 public class ScreenEndForKOL : MonoBehaviour

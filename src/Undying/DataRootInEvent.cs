@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MyFramework.ABResources;
-using MyFramework.ResourceSys.AB;
 using SF;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Cinemachine.Utility;
 using DG.Tweening;
 using UnityAtomsCustom;
 using UnityEngine;
@@ -30,8 +29,6 @@ using Undying.Reactive;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine.Assertions;
-using YarnSpinner;
-using YarnSpinner.Unity;
 using Undying.Cody;
 
 namespace Undying

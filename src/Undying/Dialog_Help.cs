@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DG.Tweening;
-using MUI.Tools;
 using SF;
 using Undying.Item;
 using Undying.Service;

@@ -8,7 +8,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using FMODUnity;
-using Indie.Model;
 using Undying.Actor;
 using Undying.Battle;
 using Undying.CommonDataModel;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using FMODUnity;
-using MapGenerator;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SF;
-using SoulEater.UI;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MyFramework.ABResources;
-using MyFramework.ResourceSys.AB;
 using SF;
 using Undying.GameSystem;
 using Undying.Item;

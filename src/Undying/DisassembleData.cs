@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using MyFramework.DataManagerTool;
-using MyFramework.MsgMgr;
 using SF;
 using Undying.Item;
 using Undying.Service;

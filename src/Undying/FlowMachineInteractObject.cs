@@ -2,7 +2,6 @@ using System;
 using Bolt;
 using Bolt.AddonPreservation;
 using Cysharp.Threading.Tasks;
-using InteractObjectExtension;
 using UnityEngine;
 using UnityEngine.Playables;
 using SimpleBlackboard;

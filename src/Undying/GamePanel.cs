@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using DG.Tweening.Core;
-using InGameDebugConsole;
 using SF;
 using UnityEngine;
 using UnityEngine.Events;

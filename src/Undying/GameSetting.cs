@@ -1,7 +1,5 @@
 using UnityEngine;
 using Undying.GameData;
-using QF.Save;
-using QFramework;
 using SF;
 using Undying.Service;
 

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using QFramework;
 using UnityEngine;
 using Undying.Service;
 using Undying.World;

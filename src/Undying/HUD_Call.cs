@@ -1,5 +1,4 @@
 using FMODUnity;
-using InGameDebugConsole;
 using UnityAtoms;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ConfigData;
 using Cysharp.Threading.Tasks;
 using Undying;
 using UnityEngine.AI;

@@ -9,7 +9,6 @@ using Undying.Interaction;
 using Undying.Level;
 using Undying.Managing;
 using Undying.Service;
-using YarnSpinner.Unity.Runtime;
 using Random = UnityEngine.Random;
 
 namespace Undying

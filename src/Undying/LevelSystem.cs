@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using _Project.SF.Scripts.DataModel;
 using Bolt;
 using Ludiq;
 using Cysharp.Threading.Tasks;

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Animancer;
 using BehaviorDesigner.Runtime;
-using Cody.Script;
-using Cody.SpatialSense;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;

@@ -6,7 +6,6 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Sirenix.OdinInspector;
-using Qarth;
 using UnityAtoms;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Qarth;
-using ResourceManager;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Inventory;

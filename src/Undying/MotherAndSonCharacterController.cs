@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ConfigData;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using FMODUnity;

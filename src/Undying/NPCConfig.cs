@@ -1,4 +1,3 @@
-using Data.Create.SO.Def;
 using System.Collections.Generic;
 using UnityAtomsCustom;
 using UnityEngine;

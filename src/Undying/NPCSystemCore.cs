@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SF;
-using SGUI;
 using SGOAP;
 using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;
-using Items;
 using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;

@@ -1,5 +1,4 @@
 using System;
-using Noname;
 using Undying.Actor;
 using Undying.GameCharacter.Player;
 using Undying.Item;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
-using InGameDebugConsole;
 using SF;
 using UnityEngine.Serialization;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ludiq;
-using SG;
 using SGOAP;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

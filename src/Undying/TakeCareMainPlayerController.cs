@@ -50,7 +50,6 @@ using Undying.UI;
 using Undying.GameInput;
 using FMODUnity;
 using FMOD.Studio;
-using InGameDebugConsole;
 
 #pragma warning disable 1998
 

@@ -1,4 +1,3 @@
-using Firera.Engine;
 using System.Collections.Generic;
 using Undying.Actor;
 using UnityEngine;

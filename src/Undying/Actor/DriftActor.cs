@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using Map2d.BuildFileData.V430;
 using System.Linq;
 using Undying.Service;
 using Newtonsoft.Json;

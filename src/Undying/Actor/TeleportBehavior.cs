@@ -1,4 +1,3 @@
-using DialogueEditor;
 using Undying;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

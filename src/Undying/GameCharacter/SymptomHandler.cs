@@ -1,4 +1,3 @@
-using GameCustomTool;
 using System;
 using System.Linq;
 using UnityAtoms.BaseAtoms;

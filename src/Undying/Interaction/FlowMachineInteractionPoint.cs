@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Bolt;
-using InteractSystem;
 
 namespace Undying.Interaction
 {

@@ -17,7 +17,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityAtomsCustom;
-using InGameDebugConsole;
 using Task = System.Threading.Tasks.Task;
 
 namespace Undying.Interaction

@@ -1,10 +1,8 @@
 using System;
 using Cinemachine;
-using Cinemachine.PostFX;
 using FMOD.Studio;
 using FMODUnity;
 using SF;
-using sc.csv;
 using Undying.Core;
 using Undying.Core.Level;
 using Undying.GameData;

@@ -1,4 +1,3 @@
-using GameCustomTool.BasePool;
 using SF;
 using UnityEngine;
 using Undying.Cody;
