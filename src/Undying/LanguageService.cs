@@ -2,7 +2,6 @@ using System;
 using Undying.GameCharacter;
 using UnityEngine.AddressableAssets;
 using UnityEngine;
-using Yarn.Markup;
 
 namespace Undying
 {

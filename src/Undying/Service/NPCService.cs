@@ -1,6 +1,5 @@
 using Undying;
 using System;
-using YarnSpinner = Yarn.Unity.YarnSpinner;
 using Undying.Base;
 using GameScene = Undying.BaseGame;
 

@@ -1,5 +1,4 @@
 using System;
-using YarnSpinner = Yarn.Unity.YarnSpinner;
 using UnityEngine;
 using Undying;
 using Undying.Constants;
