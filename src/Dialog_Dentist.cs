@@ -88,16 +88,16 @@ public class Dialog_Dentist : MonoBehaviour,IInputDeviceChangeListener
     { 
         switch (curDevice)
         {
-            case InputDeviceModel.Keyboard:
+            case InputDeviceModel.KeyboardAndMouse:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                 break;
-            case InputDeviceModel.Xbox:
+            case InputDeviceModel.XBox:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                 break;
-            case InputDeviceModel.PS:
+            case InputDeviceModel.PlayStation:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                 break;
-            case InputDeviceModel.Nintendo:
+            case InputDeviceModel.Switch:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                 break;
         }

@@ -457,9 +457,9 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
     {
         switch (deviceModel)
         {
-            case InputDeviceModel.keyboard:
-            case InputDeviceModel.xbox:
-            case InputDeviceModel.ps:
+            case InputDeviceModel.KeyboardAndMouse:
+            case InputDeviceModel.XBox:
+            case InputDeviceModel.PlayStation:
                 if(currSelectedSlot != null)
                 {
                     currSelectedSlot.GetComponent<QuickEquipmentSlot>().ShowArrowtip(CheckCurrSelectedSlotHasInteract());

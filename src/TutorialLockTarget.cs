@@ -36,7 +36,7 @@ public class TutorialLockTarget :MonoBehaviour, IInputDeviceChangeListener
 
     void SetImage()
     {
-        if (InputService.CurrentInputDevice == InputDeviceModel.PC)
+        if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
         {
             GroupKeyBoard.SetActive(true);
             GroupController.SetActive(false);

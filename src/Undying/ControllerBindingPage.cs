@@ -67,24 +67,23 @@ namespace Undying
         }
 
         /// <summary>
-        /// Both Xbox models share one panel. Any model not listed leaves the panels as they were.
+        /// Any model not listed leaves the panels as they were.
         /// </summary>
         private void ShowCurrentControllerPanel(InputDeviceModel deviceModel)
         {
             switch (deviceModel)
             {
-                case InputDeviceModel.PS:
+                case InputDeviceModel.PlayStation:
                     psPanel.SetActive(true);
                     xboxPanel.SetActive(false);
                     switchPanel.SetActive(false);
                     break;
-                case InputDeviceModel.XBOX_360:
-                case InputDeviceModel.XBOX_ONE:
+                case InputDeviceModel.XBox:
                     psPanel.SetActive(false);
                     xboxPanel.SetActive(true);
                     switchPanel.SetActive(false);
                     break;
-                case InputDeviceModel.SWITCH:
+                case InputDeviceModel.Switch:
                     psPanel.SetActive(false);
                     xboxPanel.SetActive(false);
                     switchPanel.SetActive(true);

@@ -201,13 +201,13 @@ namespace Undying
                 case InputDeviceModel.KeyboardAndMouse:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                     break;
-                case InputDeviceModel.PS4:
+                case InputDeviceModel.PlayStation:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                     break;
-                case InputDeviceModel.SWITCH:
+                case InputDeviceModel.Switch:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                     break;
-                case InputDeviceModel.VCI:
+                case InputDeviceModel.XBox:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                     break;
                 default: break;

@@ -116,16 +116,16 @@ namespace Undying
         {
             switch (curDevice)
             {
-                case InputDeviceModel.Xbox:
+                case InputDeviceModel.XBox:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                     break;
                 case InputDeviceModel.Switch:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                     break;
-                case InputDeviceModel.PS:
+                case InputDeviceModel.PlayStation:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                     break;
-                case InputDeviceModel.Keyboard:
+                case InputDeviceModel.KeyboardAndMouse:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                     break;
                 default:

@@ -705,8 +705,8 @@ namespace Undying
 					combatTabToggle.isOn = true;
 					break;
 				case BasicAbilityType.Combat:
-					// Paging right from Combat wraps back to Craft, except on a pad.
-					if (InputService.CurrentInputDevice != InputDeviceModel.Pad)
+					// Paging right from Combat wraps back to Craft, only on keyboard and mouse.
+					if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
 					{
 						craftTabToggle.isOn = true;
 					}

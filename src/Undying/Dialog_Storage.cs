@@ -1805,7 +1805,7 @@ namespace Undying
             img_combo.sprite = PlatformInputService.GetButtonSprite(ButtonDefine.PlayerButtonClick);
 
             // On mouse and keyboard only the L1 button is hidden. The R1 button stays.
-            if (InputService.CurrentInputDevice == InputDeviceModel.MouseKeyboard)
+            if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
             {
                 btn_l1.gameObject.SetActive(false);
             }else

@@ -373,7 +373,7 @@ namespace Undying
             }
 
             // Mouse devices get a separate button presentation.
-            optionUI.SetButton(buttonSprite, interactOption.IsHold, InputService.CurrentInputDevice == InputDeviceModel.Mouse);
+            optionUI.SetButton(buttonSprite, interactOption.IsHold, InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse);
             optionUI.Description = interactOption.Description;
             bool isInteractable = interactOption.State == InteractOptionState.Enable;
             optionUI.SetInteractable(isInteractable);

@@ -306,23 +306,23 @@ namespace Undying
                     if (buttonControl.ReadValueFromEvent(eventPtr) > InputSystem.settings.defaultButtonPressPoint)
                     {
                         // 先改变输入设备的（手柄）类型
-                        InputDeviceModel deviceModel = InputDeviceModel.PC;
+                        InputDeviceModel deviceModel = InputDeviceModel.KeyboardAndMouse;
                         if (device is Gamepad gamepad)
                         {
                             if (gamepad is XInputController)
-                                deviceModel = InputDeviceModel.Xbox;
+                                deviceModel = InputDeviceModel.XBox;
                             else if (gamepad is DualShockGamepad)
-                                deviceModel = InputDeviceModel.PS;
+                                deviceModel = InputDeviceModel.PlayStation;
                             else if (gamepad.displayName == "Switch Controller (on Switch)")
                                 deviceModel = InputDeviceModel.Switch;
                             else if (gamepad is SwitchProControllerHID)
                                 deviceModel = InputDeviceModel.Switch;
                             else
-                                deviceModel = InputDeviceModel.Xbox;
+                                deviceModel = InputDeviceModel.XBox;
                         }
                         else
                         {
-                            deviceModel = InputDeviceModel.PC;
+                            deviceModel = InputDeviceModel.KeyboardAndMouse;
                         }
 
                         // The shared device model is written only when it changes, so anything
@@ -436,13 +436,13 @@ namespace Undying
                 string controllScheme = "";
                 switch (deviceModel)
                 {
-                    case InputDeviceModel.PC:
+                    case InputDeviceModel.KeyboardAndMouse:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PC");
                         break;
-                    case InputDeviceModel.Xbox:
+                    case InputDeviceModel.XBox:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "Xbox");
                         break;
-                    case InputDeviceModel.PS:
+                    case InputDeviceModel.PlayStation:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PS4");
                         break;
                     case InputDeviceModel.Switch:
@@ -465,13 +465,13 @@ namespace Undying
             string controllScheme = string.Empty;
             switch (currentDeviceModel)
             {
-                case InputDeviceModel.PC:
+                case InputDeviceModel.KeyboardAndMouse:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PC");
                     break;
-                case InputDeviceModel.Xbox:
+                case InputDeviceModel.XBox:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "Xbox");
                     break;
-                case InputDeviceModel.PS:
+                case InputDeviceModel.PlayStation:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PS4");
                     break;
                 case InputDeviceModel.Switch:

@@ -1031,13 +1031,13 @@ namespace Undying.Interaction
             // throw on isPressed.
             switch (InputService.CurrentInputDevice)
             {
-                case InputDeviceModel.Keyboard:
+                case InputDeviceModel.KeyboardAndMouse:
                     buttonControl = ButtonStringToButtonControl_Keyboard(buttonString);
                     break;
-                case InputDeviceModel.Xbox:
+                case InputDeviceModel.XBox:
                     buttonControl = ButtonStringToButtonControl_Xbox(buttonString);
                     break;
-                case InputDeviceModel.Ps:
+                case InputDeviceModel.PlayStation:
                     buttonControl = ButtonStringToButtonControl_Ps(buttonString);
                     break;
                 case InputDeviceModel.Switch:
