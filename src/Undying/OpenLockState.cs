@@ -148,7 +148,7 @@ namespace Undying
                 case UnlockAnimationType.Crowbar:
                     animationPlayer.SetDirector(crowbarDirector);
                     break;
-                case UnlockAnimationType.Lockpick:
+                case UnlockAnimationType.LockPick:
                     animationPlayer.SetDirector(lockPickDirector);
                     break;
                 case UnlockAnimationType.Bridge:

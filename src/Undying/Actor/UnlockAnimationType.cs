@@ -1,0 +1,15 @@
+namespace Undying.Actor
+{
+    /// <summary>
+    /// Which timeline plays while a lock is being opened.
+    /// </summary>
+    public enum UnlockAnimationType
+    {
+        None,
+        Crowbar,
+        LockPick,
+        Bridge,
+        NormalPlayAnimation,
+        WorkForward
+    }
+}
