@@ -72,7 +72,7 @@ namespace Undying
         {
             string value = args[0].ToString();
             // Enum.Parse throws when the name does not match a SofaGameType member, so the sender
-            // must pass an exact member name such as BOOK.
+            // must pass an exact member name such as Book.
             SofaGameType type = (SofaGameType)System.Enum.Parse(typeof(SofaGameType), value);
             GetRelevantItems(type);
         }
@@ -81,7 +81,7 @@ namespace Undying
             options.Clear();
             switch (gameType)
             {
-                case SofaGameType.BOOK:
+                case SofaGameType.Book:
                     var books = MiniGameCtrlSystem.Instance.GetBooks();
                     for (var i = 0; i < books.Count; i++)
                     {
@@ -109,7 +109,7 @@ namespace Undying
                     }
                     RefreshItems(options);
                      break;
-                case SofaGameType.STORY:
+                case SofaGameType.Story:
                     var plotCollectionTemplates = MiniGameCtrlSystem.Instance.GetPlotCollection;
                     for (var i = 0; i < plotCollectionTemplates.Count; i++)
                     {

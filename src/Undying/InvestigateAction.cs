@@ -282,10 +282,10 @@ namespace Undying
             var result = string.Empty;
             switch (gameType)
             {
-                case SofaGameType.MagazineRead:
+                case SofaGameType.Book:
                     result = "Book";
                     break;
-                case SofaGameType.ChildrenOrgan:
+                case SofaGameType.Instrument:
                     result = "Organ";
                     break;
                 //没有可玩的沙发

@@ -1,0 +1,15 @@
+namespace Undying
+{
+    /// <summary>
+    /// What the two characters can do together on the sofa, and the arcade games they can play.
+    /// </summary>
+    public enum SofaGameType
+    {
+        Book,
+        Instrument,
+        Story,
+        GunRabbit,
+        SuperBombFarmer,
+        RabbitApocalyse
+    }
+}
