@@ -159,7 +159,7 @@ namespace Undying
             DifficultyType diffi = (DifficultyType)(currentSetting.presetIndex);
             // Worlds saved with a custom source show the custom title whatever their presetIndex
             // holds.
-            if (currentSetting.settingType == WorldSettingSourceType.custom)
+            if (currentSetting.settingType == WorldSettingSourceType.Custom)
             {
                 diffi = DifficultyType.Endless; // 兼容原有的自定义模式
             }
@@ -408,7 +408,7 @@ namespace Undying
             if (_optionPresetSwitch.CurrentOptionIndex == kCustomPresetIdx)
             {
                 currentWorldSetting = new WorldSetting();
-                currentWorldSetting.settingType = WorldSettingSourceType.custom;
+                currentWorldSetting.settingType = WorldSettingSourceType.Custom;
                 for (int i = 0; i < _options.Length; ++i)
                 {
                     var theOption = _options[i];

@@ -8,7 +8,6 @@ using Undying.GameSystem;
 using Undying.Item;
 using Undying.Service;
 using Undying.World;
-using Undying.World.Settings;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -152,7 +151,7 @@ namespace Undying
             // preset config is not settled here.
             WorldSetting worldSetting = config.worldSetting;
             //如果是自定义难度就从本地读取 不然就是预设难度
-            worldSetting.settingType = difficultyType == DifficultyType.Custom ? WorldSettingSourceType.Local : WorldSettingSourceType.Preset;
+            worldSetting.settingType = difficultyType == DifficultyType.Custom ? WorldSettingSourceType.Custom : WorldSettingSourceType.Preset;
             if(worldSetting.settingType == WorldSettingSourceType.Preset)
             {
                 // The preset index is the enum value, which GetCurrentDifficulty later casts back

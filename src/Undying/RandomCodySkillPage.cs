@@ -307,7 +307,7 @@ namespace Undying
 			else
 			{
 				// Endless mode reads the count from the world settings.
-				_skillCount = GameBoot.DifficultyWorldSetting.GetSettingValue(SettingType.RandomCodySKillStartOnNewGame);
+				_skillCount = GameBoot.DifficultyWorldSetting.GetSettingValue(SettingType.CodyStartSkillCount);
 			}
 		}
 
