@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BehaviorDesigner.Runtime;
 using Undying.Interaction;
-using Undying.Interaction.InteractSystem;
+using static Undying.Interaction.InteractSystem;
 using Undying.Service;
 using Sirenix.Utilities;
 using Undying;
@@ -95,7 +95,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Enable,
+                State = InteractOptionState.Normal,
                 Description = x.Description,
                 Action = x.OnInteract
             });

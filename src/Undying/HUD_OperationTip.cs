@@ -375,7 +375,7 @@ namespace Undying
             // Mouse devices get a separate button presentation.
             optionUI.SetButton(buttonSprite, interactOption.IsHold, InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse);
             optionUI.Description = interactOption.Description;
-            bool isInteractable = interactOption.State == InteractOptionState.Enable;
+            bool isInteractable = interactOption.State == InteractOptionState.Normal;
             optionUI.SetInteractable(isInteractable);
         }
 

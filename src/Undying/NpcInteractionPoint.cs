@@ -70,7 +70,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Available,
+                State = InteractOptionState.Normal,
                 Description = x.Description,
                 Action = x.OnInteract
             });

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Undying.Interaction;
-using Undying.Interaction.InteractSystem;
+using static Undying.Interaction.InteractSystem;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Bolt;
-using InteractSystem;
+using static Undying.Interaction.InteractSystem;
 
 namespace Undying.Interaction
 {
@@ -28,7 +28,7 @@ namespace Undying.Interaction
                 {
                     ButtonString = x.ButtonString,
                     IsHold = x.IsHold,
-                    State = InteractOptionState.Available,
+                    State = InteractOptionState.Normal,
                     Description = x.Description,
                     Action = x.OnInteract
                 }
