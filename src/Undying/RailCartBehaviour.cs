@@ -267,7 +267,7 @@ namespace Undying
             };
         }
 
-        public (Vector3 pos, Quaternion rot) OffAnchor
+        public (Vector3 position, Quaternion rotation) OffAnchor
             => new(
                 anchor_off.position,
                 anchor_off.rotation);
