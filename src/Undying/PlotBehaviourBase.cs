@@ -59,7 +59,7 @@ namespace Undying
                 {
                     new()
                     {
-                        pageType = PlotInfoType.ArabicWord,
+                        pageType = PlotInfoType.OnlyTxt,
                         text = "**************",
                     }
                 }

@@ -1,0 +1,11 @@
+namespace Undying
+{
+    /// <summary>
+    /// Why the plot dialog opens: a plot item just taken, or a page read again from the notebook.
+    /// </summary>
+    public enum OpenPlotType
+    {
+        TakeIt,
+        Page
+    }
+}
