@@ -83,6 +83,7 @@ namespace UnityEngine
 
     public partial class SpriteRenderer : Renderer
     {
+        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
