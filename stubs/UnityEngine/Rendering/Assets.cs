@@ -84,7 +84,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
         public void SetFloat(int id, float value) => values[id] = value;
-        public float GetFloat(string name) => values.TryGetValue(Shader.PropertyToID(name), out var v) && v is float f ? f : 0f;
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(int id) => values.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
         public void SetColor(int id, Color value) => values[id] = value;
         public void Clear() => values.Clear();

@@ -74,6 +74,7 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
+        public float shadowStrength { get; set; } = 1f;
 
         // The lights of the given type on active objects in the given layer.
         public static Light[] GetLights(LightType type, int layer) => StandIn.Engine.Objects.ToArray()
