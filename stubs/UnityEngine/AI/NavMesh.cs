@@ -21,7 +21,6 @@ namespace UnityEngine.AI
         public float stoppingDistance { get; set; }
         public bool autoBraking { get; set; } = true;
         public bool updateRotation { get; set; } = true;
-        public bool updatePosition { get; set; } = true;
         public bool isStopped { get; set; }
         public int avoidancePriority { get; set; } = 50;
         public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
@@ -156,7 +155,7 @@ namespace UnityEngine.AI
                     budget = 0f;
                 }
             }
-            if (updatePosition) t.position = pos;
+            t.position = pos;
             velocity = dt > 0f ? (pos - start) / dt : Vector3.zero;
             var flat = new Vector3(velocity.x, 0f, velocity.z);
             if (updateRotation && flat.sqrMagnitude > 1e-6f)
@@ -227,7 +226,6 @@ namespace UnityEngine.AI
 
     public partial class NavMeshObstacle : Behaviour
     {
-        public bool carving { get; set; }
     }
 
     public partial class NavMeshLink : Behaviour

@@ -159,8 +159,6 @@ namespace UnityEngine
         public int GetInteger(int id) => Get(id, 0);
         public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
         public void SetTrigger(int id) => parameters[id] = true;
-        public void ResetTrigger(string name) => parameters.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => parameters.Remove(id);
     }
 
     public partial struct AnimatorStateInfo
@@ -270,9 +268,6 @@ namespace UnityEngine
     {
         public float time { get; set; }
         public string functionName { get; set; }
-        public string stringParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
     }
 
     public partial class AvatarMask : Object

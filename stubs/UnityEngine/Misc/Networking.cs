@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public long responseCode { get; private set; }
         public bool isDone => result != Result.InProgress;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
@@ -33,7 +32,6 @@ namespace UnityEngine.Networking
         };
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetRequestHeader(string name) => headers.TryGetValue(name, out var v) ? v : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -62,9 +60,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) => webRequest = request;
-
-        public UnityWebRequest webRequest { get; }
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        {
+        }
     }
 
     public abstract class UploadHandler : IDisposable

@@ -16,8 +16,6 @@ namespace UnityEngine.Tilemaps
             else tiles[position] = tile;
         }
 
-        public TileBase GetTile(Vector3Int position) => tiles.TryGetValue(position, out var t) ? t : null;
-
         public Vector3 GetCellCenterLocal(Vector3Int position)
             => new Vector3((position.x + tileAnchor.x) * cellSize.x, (position.y + tileAnchor.y) * cellSize.y, (position.z + tileAnchor.z) * cellSize.z);
 

@@ -47,10 +47,8 @@ namespace UnityEngine
         public void SetVector(int id, Vector4 value) => values[id] = value;
         public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
         public void SetTexture(int id, Texture value) => values[id] = value;
-        public bool HasProperty(string name) => values.ContainsKey(Shader.PropertyToID(name));
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public partial class Shader : Object
@@ -71,7 +69,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
         public static void SetGlobalFloat(int id, float value) => globals[id] = value;
-        public static float GetGlobalFloat(string name) => globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
         public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
         public static void SetGlobalColor(int id, Color value) => globals[id] = value;
         public static void SetGlobalVector(string name, Vector4 value) => globals[PropertyToID(name)] = value;
@@ -102,14 +99,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
     }
 
     // A texture whose pixels are kept in memory.

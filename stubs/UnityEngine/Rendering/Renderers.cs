@@ -12,7 +12,6 @@ namespace UnityEngine
         MaterialPropertyBlock block;
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
         public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
@@ -67,7 +66,6 @@ namespace UnityEngine
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties;
-        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(block);
     }
 
     public partial class MeshRenderer : Renderer

@@ -49,8 +49,6 @@ namespace UnityEngine
         static int level = 2;
         static readonly Rendering.RenderPipelineAsset[] assets = new Rendering.RenderPipelineAsset[3];
 
-        public static int GetQualityLevel() => level;
-
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
 
         public static Rendering.RenderPipelineAsset GetRenderPipelineAssetAt(int index) => assets[index];

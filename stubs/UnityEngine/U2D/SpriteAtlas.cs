@@ -8,8 +8,6 @@ namespace UnityEngine.U2D
     {
         internal readonly List<Sprite> sprites = new List<Sprite>();
 
-        public int spriteCount => sprites.Count;
-
         // A copy of the packed sprite of that name, as the engine hands out; null when the atlas has none.
         public Sprite GetSprite(string name)
         {
