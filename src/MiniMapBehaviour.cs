@@ -8,7 +8,6 @@ using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Actor;
 using Undying.Service;
-using UnityEngine.UIElements;
 using Undying;
 
 /// <summary>

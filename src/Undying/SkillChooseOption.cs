@@ -6,7 +6,6 @@ using Undying.GameSystem;
 using Undying.GameUI;
 using Undying.Utils;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 
 namespace Undying

@@ -1,0 +1,160 @@
+// Stand-in for UnityEngine.ResourceManagement: the handles of the asset system's operations, completed on the engine's frames.
+using System;
+using System.Threading.Tasks;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.ResourceManagement.AsyncOperations
+{
+    public enum AsyncOperationStatus
+    {
+        None,
+        Succeeded,
+        Failed
+    }
+
+    // One operation: it runs its work on the next engine frame, or at once when waited for.
+    internal sealed class Operation
+    {
+        readonly Func<object> work;
+        readonly TaskCompletionSource<object> source = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+        event Action<Operation> completed;
+        bool hooked;
+
+        public Operation(Func<object> work)
+        {
+            this.work = work;
+            hooked = true;
+            StandIn.Engine.OnFrame += Tick;
+        }
+
+        public object Result { get; private set; }
+        public AsyncOperationStatus Status { get; private set; }
+        public Exception OperationException { get; private set; }
+        public bool IsDone => Status != AsyncOperationStatus.None;
+        public bool Released { get; set; }
+        public Task<object> Task => source.Task;
+
+        public void OnCompleted(Action<Operation> callback)
+        {
+            if (IsDone) callback(this);
+            else completed += callback;
+        }
+
+        public void RemoveCompleted(Action<Operation> callback) => completed -= callback;
+
+        void Tick() => Complete();
+
+        public void Complete()
+        {
+            if (IsDone) return;
+            if (hooked)
+            {
+                hooked = false;
+                StandIn.Engine.OnFrame -= Tick;
+            }
+            try
+            {
+                Result = work();
+                Status = AsyncOperationStatus.Succeeded;
+            }
+            catch (Exception e)
+            {
+                OperationException = e;
+                Status = AsyncOperationStatus.Failed;
+                Debug.LogException(e);
+            }
+            if (Status == AsyncOperationStatus.Succeeded) source.TrySetResult(Result);
+            else source.TrySetResult(null);
+            completed?.Invoke(this);
+            completed = null;
+        }
+    }
+
+    public struct AsyncOperationHandle
+    {
+        internal Operation op;
+
+        internal AsyncOperationHandle(Operation op)
+        {
+            this.op = op;
+        }
+
+        public bool IsValid() => op != null && !op.Released;
+        public bool IsDone => op == null || op.IsDone;
+        public object Result => op?.Result;
+        public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
+        public Exception OperationException => op?.OperationException;
+        public float PercentComplete => IsDone ? 1f : 0f;
+        public Task<object> Task => op?.Task ?? System.Threading.Tasks.Task.FromResult<object>(null);
+
+        public event Action<AsyncOperationHandle> Completed
+        {
+            add
+            {
+                var self = this;
+                op?.OnCompleted(_ => value(self));
+            }
+            remove { }
+        }
+
+        public object WaitForCompletion()
+        {
+            op?.Complete();
+            return Result;
+        }
+
+        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(op);
+    }
+
+    public struct AsyncOperationHandle<TObject>
+    {
+        internal Operation op;
+
+        internal AsyncOperationHandle(Operation op)
+        {
+            this.op = op;
+        }
+
+        public bool IsValid() => op != null && !op.Released;
+        public bool IsDone => op == null || op.IsDone;
+        public TObject Result => op?.Result is TObject t ? t : default;
+        public AsyncOperationStatus Status => op?.Status ?? AsyncOperationStatus.None;
+        public Exception OperationException => op?.OperationException;
+        public float PercentComplete => IsDone ? 1f : 0f;
+
+        public Task<TObject> Task
+        {
+            get
+            {
+                if (op == null) return System.Threading.Tasks.Task.FromResult(default(TObject));
+                return op.Task.ContinueWith(t => t.Result is TObject r ? r : default, TaskContinuationOptions.ExecuteSynchronously);
+            }
+        }
+
+        public event Action<AsyncOperationHandle<TObject>> Completed
+        {
+            add
+            {
+                var self = this;
+                op?.OnCompleted(_ => value(self));
+            }
+            remove { }
+        }
+
+        public TObject WaitForCompletion()
+        {
+            op?.Complete();
+            return Result;
+        }
+
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.op);
+    }
+}
+
+namespace UnityEngine.ResourceManagement.ResourceProviders
+{
+    public struct SceneInstance
+    {
+        public Scene Scene { get; internal set; }
+    }
+}
