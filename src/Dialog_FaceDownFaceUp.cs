@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using TMPro;
 using UnityEngine.UI;
 using Undying;
 using Undying.Service;
