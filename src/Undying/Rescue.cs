@@ -8,7 +8,6 @@ using UnityEngine;
 using Undying.Cinemachine;
 using UnityEngine.InputSystem;
 using Undying.Service;
-using UnityEngine.InputSystem.Composites;
 
 namespace Undying
 {

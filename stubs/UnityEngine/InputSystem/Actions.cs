@@ -254,7 +254,11 @@ namespace UnityEngine.InputSystem
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
 
+        readonly List<InputControlScheme> schemes = new List<InputControlScheme>();
+
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps.ToArray());
+        public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(schemes.ToArray());
+        public InputBinding? bindingMask { get; set; }
         public bool enabled => maps.Any(m => m.enabled);
 
         public InputActionMap AddActionMap(string name)
@@ -327,8 +331,26 @@ namespace UnityEngine.InputSystem
                     map.FindAction(b.action)?.AddBinding(b);
                 }
             }
+            foreach (var js in root["controlSchemes"] ?? new JArray())
+            {
+                asset.schemes.Add(new InputControlScheme((string)js["name"], (string)js["bindingGroup"]));
+            }
             return asset;
         }
+
+        public int FindControlSchemeIndex(string name) => schemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    public struct InputControlScheme
+    {
+        public InputControlScheme(string name, string bindingGroup = null)
+        {
+            this.name = name;
+            this.bindingGroup = bindingGroup ?? name;
+        }
+
+        public string name { get; }
+        public string bindingGroup { get; }
     }
 
     public class InputActionReference : ScriptableObject
@@ -396,6 +418,16 @@ namespace UnityEngine.InputSystem
         }
 
         public string effectivePath => overridePath ?? path;
+
+        public static InputBinding MaskByGroups(params string[] groups) => new InputBinding { groups = string.Join(";", groups) };
+
+        // Whether this binding passes a mask: a mask with groups lets through the bindings in any of them.
+        internal bool PassesMask(InputBinding? mask)
+        {
+            if (mask == null || string.IsNullOrEmpty(mask.Value.groups)) return true;
+            var wanted = mask.Value.groups.Split(';');
+            return (groups ?? "").Split(';').Any(g => wanted.Contains(g));
+        }
 
         // A composite's path names its kind, e.g. "2DVector" or "OneModifier(...)".
         public string GetNameOfComposite() => isComposite ? path?.Split('(')[0] : null;

@@ -31,7 +31,7 @@ namespace StandIn
             for (var i = 0; i < bindings.Count; i++)
             {
                 var b = bindings[i];
-                if (b.isComposite || !InputBinding.Matches(b.effectivePath, control)) continue;
+                if (b.isComposite || !InputBinding.Matches(b.effectivePath, control) || !b.PassesMask(action.actionMap?.asset?.bindingMask)) continue;
                 action.Drive(b.isPartOfComposite ? Composite(bindings, i) : control.Value, control);
                 return;
             }

@@ -102,6 +102,7 @@ namespace UnityEngine.Playables
         void Build()
         {
             graph = PlayableGraph.Create(name);
+            graph.graph.resolver = this;
             var root = playableAsset.CreatePlayable(graph, gameObject);
             if (!root.IsValid()) root = Playable.Create(graph);
             graph.graph.roots.Add(root.node);

@@ -97,6 +97,7 @@ namespace UnityEngine.Playables
     {
         public readonly List<PlayableNode> nodes = new List<PlayableNode>();
         public readonly List<PlayableNode> roots = new List<PlayableNode>();
+        public IExposedPropertyTable resolver;
         public bool destroyed;
     }
 
@@ -188,6 +189,7 @@ namespace UnityEngine.Playables
         public static PlayableGraph Create(string name = null) => new PlayableGraph(new GraphNode());
 
         public bool IsValid() => graph != null && !graph.destroyed;
+        public IExposedPropertyTable GetResolver() => graph?.resolver;
         public int GetRootPlayableCount() => graph?.roots.Count ?? 0;
         public Playable GetRootPlayable(int index) => new Playable(graph.roots[index]);
 

@@ -6,6 +6,8 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public bool overrideSorting { get; set; }
+        public int targetDisplay { get; set; }
+        public float scaleFactor { get; set; } = 1f;
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -50,6 +50,16 @@ namespace UnityEngine.UI
         public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
 
+        // The canvas's scale: how many screen pixels one unit of the text takes.
+        public float pixelsPerUnit
+        {
+            get
+            {
+                var canvas = GetComponentInParent<Canvas>();
+                return canvas == null ? 1f : canvas.scaleFactor;
+            }
+        }
+
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
             generationExtents = extents,

@@ -40,6 +40,12 @@ namespace UnityEngine.UI
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Graphic targetGraphic { get; set; }
 
+        public Image image
+        {
+            get => targetGraphic as Image;
+            set => targetGraphic = value;
+        }
+
         public bool interactable
         {
             get => interactable_;
@@ -195,9 +201,9 @@ namespace UnityEngine.UI
             get => group_;
             set
             {
-                group_?.Unregister(this);
+                group_?.UnregisterToggle(this);
                 group_ = value;
-                group_?.Register(this);
+                group_?.RegisterToggle(this);
                 if (isOn_) group_?.NotifyToggleOn(this);
             }
         }
@@ -238,12 +244,12 @@ namespace UnityEngine.UI
 
         public bool allowSwitchOff { get; set; }
 
-        internal void Register(Toggle t)
+        public void RegisterToggle(Toggle toggle)
         {
-            if (!toggles.Contains(t)) toggles.Add(t);
+            if (!toggles.Contains(toggle)) toggles.Add(toggle);
         }
 
-        internal void Unregister(Toggle t) => toggles.Remove(t);
+        public void UnregisterToggle(Toggle toggle) => toggles.Remove(toggle);
         internal bool AnyOtherOn(Toggle t) => toggles.Any(o => o != t && o.isOn);
 
         internal void NotifyToggleOn(Toggle on, bool notify = true)
@@ -458,6 +464,11 @@ namespace UnityEngine.UI
         }
 
         public virtual void StopMovement() => velocity = Vector2.zero;
+
+        // Sizes come from the RectTransforms as they are; nothing is cached to recompute.
+        public virtual void CalculateLayoutInputVertical()
+        {
+        }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
