@@ -21,10 +21,18 @@ namespace UnityEngine.InputSystem
         public static string GetBindingDisplayString(this InputAction action, int bindingIndex, InputBinding.DisplayStringOptions options = default)
             => action.bindingsList[bindingIndex].ToDisplayString(options);
 
+        public static int GetBindingIndex(this InputAction action, string group = null, string path = null)
+            => action.bindingsList.FindIndex(b => (group == null || (b.groups ?? "").Split(';').Contains(group)) && (path == null || b.path == path));
+
+        public static int GetBindingIndexForControl(this InputAction action, InputControl control)
+            => control == null ? -1 : action.bindingsList.FindIndex(b => !b.isComposite && InputBinding.Matches(b.effectivePath, control));
+
+        public static void RemoveBindingOverride(this InputAction action, int bindingIndex) => action.ApplyBindingOverride(bindingIndex, null);
+
         public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path)
         {
             var b = action.bindingsList[bindingIndex];
-            b.overridePath = string.IsNullOrEmpty(path) ? null : path;
+            b.overridePath = path;
             action.bindingsList[bindingIndex] = b;
         }
 
