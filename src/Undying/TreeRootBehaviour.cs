@@ -1,19 +1,9 @@
 using System.Threading.Tasks;
-using Agsíof.Unity.Library;
-using Arteichita.Component;
-using CodiceApp.EventTracking;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Triggers;
 using DynamicMeshCutter;
-using ECM2.Demo.Scripts;
-using ExileLab.UnityApp;
-using Firera.Engine;
-using Firera.Engine.Helper;
-using Firera.Engine.Modules;
 using IngameDebugConsole;
-using Michsky.MUIP;
 using Sirenix.OdinInspector.Editor.Internal;
-using SupanthaPaul;
 using Undying.Actor;
 using Undying.Actor.Player;
 using Undying.Core.Hook;
@@ -46,7 +36,6 @@ using Undying.EnumTypes;
 using Undying.GameCharacter.Core.Damage;
 using Undying.Item;
 using UnityEngine.Events;
-using UnityEngine.VFX;
 
 namespace Undying
 {
