@@ -67,8 +67,8 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<SceneInstance>(new Operation(() =>
             {
                 var sceneName = StandIn.Catalog.SceneName(k);
-                SceneManager.LoadScene(sceneName, loadMode);
-                return new SceneInstance { Scene = SceneManager.GetSceneByName(sceneName) };
+                if (activateOnLoad) SceneManager.LoadScene(sceneName, loadMode);
+                return new SceneInstance { name = sceneName, mode = loadMode };
             }));
         }
 

@@ -141,6 +141,7 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
         public GameObject pointerPress { get; set; }
+        public Camera pressEventCamera { get; set; }
     }
 
     public class EventSystem : UIBehaviour

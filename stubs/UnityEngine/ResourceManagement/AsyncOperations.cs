@@ -153,8 +153,21 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
 namespace UnityEngine.ResourceManagement.ResourceProviders
 {
+    // A scene loaded through the asset system: loaded at once, or (not activated on load) when ActivateAsync is called.
     public struct SceneInstance
     {
-        public Scene Scene { get; internal set; }
+        internal string name;
+        internal LoadSceneMode mode;
+
+        public Scene Scene => SceneManager.GetSceneByName(name);
+
+        public AsyncOperation ActivateAsync()
+        {
+            var self = this;
+            return AsyncOperation.CompleteAfterFrames(1, () =>
+            {
+                if (!SceneManager.GetSceneByName(self.name).IsValid()) SceneManager.LoadScene(self.name, self.mode);
+            });
+        }
     }
 }

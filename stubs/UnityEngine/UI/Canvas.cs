@@ -25,9 +25,15 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public sealed class Sprite : Object
+    public sealed partial class Sprite : Object
     {
-        public float pixelsPerUnit { get; internal set; } = 100f;
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+            => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
     }
 }
 

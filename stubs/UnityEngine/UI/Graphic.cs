@@ -5,7 +5,17 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
+        static Material defaultMaterial;
+        Material material_;
+
         public virtual Color color { get; set; } = Color.white;
+
+        // The material set on the graphic, or the UI's shared default one.
+        public virtual Material material
+        {
+            get => material_ != null ? material_ : defaultMaterial ??= new Material(Shader.Find("UI/Default"));
+            set => material_ = value;
+        }
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => RectTransform.Ensure(gameObject);
 
@@ -46,6 +56,7 @@ namespace UnityEngine.UI
 
         public virtual string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
         public float lineSpacing { get; set; } = 1f;
         public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
@@ -135,5 +146,6 @@ namespace UnityEngine.UI
 
     public class RawImage : MaskableGraphic
     {
+        public Texture texture { get; set; }
     }
 }

@@ -61,6 +61,16 @@ namespace UnityEngine
             }
         }
 
+        // The rectangle in local space, around the pivot.
+        public Rect rect
+        {
+            get
+            {
+                var s = Size;
+                return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y);
+            }
+        }
+
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             var ps = ParentSize;
