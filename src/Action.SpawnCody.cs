@@ -5,6 +5,8 @@ using Undying.Service;
 using Undying.Systems;
 using System.Threading.Tasks;
 using System.Threading;
+using Task = System.Threading.Tasks.Task;
+using TaskStatus = BehaviorDesigner.Runtime.Tasks.TaskStatus;
 
 /// <summary>
 /// Waits for the spawn system and the main player to exist, then spawns Cody at the main player's

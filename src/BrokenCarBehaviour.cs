@@ -1,5 +1,4 @@
 using System;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityTransform;
 using Ludiq;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -1,8 +1,5 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityGameObject;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityVector3;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityTransform;
 using UnityEngine;
 using SharedVector3 = BehaviorDesigner.Runtime.SharedVector3;
 using SharedGameObject = BehaviorDesigner.Runtime.SharedGameObject;

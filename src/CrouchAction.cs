@@ -1,5 +1,6 @@
 using InGameDebugConsole;
 using UnityAtoms.BaseAtoms;
+using SGoap;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying;

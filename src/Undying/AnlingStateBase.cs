@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityAtoms.BaseAtoms;
-using SGOAP;
 using Bolt;
 using SF;
 using Undying.Service;

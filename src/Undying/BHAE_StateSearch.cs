@@ -5,7 +5,6 @@ using SF;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;
 using Undying.AI;
-using System.Threading.Tasks;
 
 namespace Undying
 {

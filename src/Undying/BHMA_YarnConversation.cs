@@ -3,6 +3,8 @@ using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using Undying;
 using Undying.Service;
+using Task = System.Threading.Tasks.Task;
+using TaskStatus = BehaviorDesigner.Runtime.Tasks.TaskStatus;
 
 namespace Undying
 {

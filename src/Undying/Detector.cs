@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SF;
 using System;
-using SGOAP;
 
 namespace Undying
 {

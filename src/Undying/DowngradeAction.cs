@@ -1,3 +1,4 @@
+using SGoap;
 using UnityEngine;
 using Undying.Animation;
 using Undying.GameCharacter;

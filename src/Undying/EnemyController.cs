@@ -7,7 +7,6 @@ using System.Linq;
 using Undying.Combat;
 using Undying.Service;
 using System;
-using SGOAP;
 using Cinemachine;
 using UnityEngine.Playables;
 using DynamicMeshCutter;

@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks;
 using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using System;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using System;
 using Bolt;
-using Bolt.AddonPreservation;
 using Cysharp.Threading.Tasks;
 using InteractObjectExtension;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityRigidbody;
 using FMODUnity;
 using SF;
 using System.Collections.Generic;

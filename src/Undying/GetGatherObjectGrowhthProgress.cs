@@ -2,7 +2,6 @@ namespace Undying
 {
     using BehaviorDesigner.Runtime.Tasks;
     using BehaviorDesigner.Runtime;
-    using System;
 
     [TaskCategory("Undying/GatherObject")]
     public class GetGatherObjectGrowhthProgress : Action

@@ -9,7 +9,6 @@ using Sirenix.OdinInspector;
 using Undying.Item;
 using Undying.Inventory;
 using DG.Tweening;
-using SGOAP;
 using Undying.Actor;
 using Undying.HFSM;
 using SRandom = System.Random;

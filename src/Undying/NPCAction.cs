@@ -5,6 +5,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
+using Action = BehaviorDesigner.Runtime.Tasks.Action;
 
 namespace Undying
 {

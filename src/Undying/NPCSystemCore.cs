@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using SF;
 using SGUI;
-using SGOAP;
 using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;

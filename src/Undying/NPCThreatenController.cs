@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityAnimator;
 using SF;
 using UnityEngine;
 using Undying.GameCharacter.Player;

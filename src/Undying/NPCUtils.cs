@@ -1,5 +1,4 @@
 using GameCharacter;
-using SGOAP;
 using UnityEngine;
 
 namespace Undying

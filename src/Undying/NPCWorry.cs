@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;

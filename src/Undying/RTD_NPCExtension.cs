@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Undying
 {
     using Char = GameCharacter.Char;
-    using SGOAP;
     using UnityEngine.Serialization;
     using System;
     using Attribute = GameCharacter.Attribute;

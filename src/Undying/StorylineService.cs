@@ -3,7 +3,6 @@ using Undying.Core;
 using Undying.GameData.Data;
 using Undying.GameData.Managers;
 using Undying.Service;
-using Undying.Task;
 using Undying.World;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ludiq;
 using SG;
-using SGOAP;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

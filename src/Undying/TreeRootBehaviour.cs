@@ -37,7 +37,6 @@ using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using UnityEngine.Playables;
 using Sirenix.OdinInspector;
-using Undying.Action;
 using Undying.Actor.Core;
 using UnityEngine.AI;
 using Undying.Entity;

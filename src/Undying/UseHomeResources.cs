@@ -1,4 +1,3 @@
-using Ludiq.Flow;
 using Undying;
 using Undying.GameCharacter;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using SF.UI.TweenEffect;
-using SGOAP;
 using Undying.Service;
 using SUI;
 using UnityEngine;

@@ -35,6 +35,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         public virtual void OnBehaviorComplete() { }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public GameObject GetDefaultGameObject(GameObject go) => go != null ? go : gameObject;
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         public Coroutine StartCoroutine(IEnumerator routine) => Owner.StartCoroutine(routine);

@@ -219,6 +219,8 @@ namespace Bolt
     public class FlowMachine : MonoBehaviour
     {
         public FlowGraph graph { get; set; } = new FlowGraph();
+        // Whether the graph's per-frame events run; custom events are answered either way.
+        public bool enableUpdate = true;
 
         void OnEnable()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Undying;
-using Undying.Behavior;
 using Undying.Item;
 using Undying.Service;
 using UnityEngine;

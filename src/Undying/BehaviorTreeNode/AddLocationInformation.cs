@@ -1,7 +1,4 @@
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityGameObject;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityTransform;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityVector3;
 using UnityEngine;
 using UnityEngine.AI;
 using Undying.Service;

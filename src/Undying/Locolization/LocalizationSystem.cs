@@ -3,7 +3,6 @@ using I2.Loc;
 using UnityEngine;
 using Undying.GameSystem;
 using Undying.GameCharacter.Player;
-using SGOAP;
 
 namespace Undying.Locolization
 {
