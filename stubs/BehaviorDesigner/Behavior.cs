@@ -39,14 +39,7 @@ namespace BehaviorDesigner.Runtime
         internal BehaviorSource Copy()
         {
             var copy = new BehaviorSource { RootTask = RootTask?.Copy() };
-            foreach (var v in Variables)
-            {
-                var clone = (SharedVariable)Activator.CreateInstance(v.GetType(), true);
-                clone.Name = v.Name;
-                clone.IsShared = v.IsShared;
-                clone.SetValue(v.GetValue());
-                copy.Variables.Add(clone);
-            }
+            foreach (var v in Variables) copy.Variables.Add(v.Clone());
             return copy;
         }
     }

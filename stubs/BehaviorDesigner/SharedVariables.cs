@@ -11,6 +11,8 @@ namespace BehaviorDesigner.Runtime
         public bool IsShared { get; set; }
         public abstract object GetValue();
         public abstract void SetValue(object value);
+
+        internal SharedVariable Clone() => (SharedVariable)MemberwiseClone();
     }
 
     public abstract class SharedVariable<T> : SharedVariable

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace BehaviorDesigner.Runtime.Tasks
@@ -80,7 +81,22 @@ namespace BehaviorDesigner.Runtime.Tasks
             if (running) into.Add(this);
         }
 
-        internal virtual Task Copy() => (Task)MemberwiseClone();
+        // A copy for another tree: the same settings, its own shared-variable objects.
+        internal virtual Task Copy()
+        {
+            var copy = (Task)MemberwiseClone();
+            copy.running = false;
+            copy.Owner = null;
+            copy.gameObject = null;
+            for (var type = GetType(); type != null && type != typeof(Task); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetValue(this) is SharedVariable v) field.SetValue(copy, v.Clone());
+                }
+            }
+            return copy;
+        }
     }
 
     public abstract class Action : Task

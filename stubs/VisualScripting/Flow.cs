@@ -30,6 +30,7 @@ namespace Bolt
         public Type type { get; internal set; }
         internal object defaultValue;
         public ValueOutput connection { get; private set; }
+        public bool hasValidConnection => connection != null;
 
         public void ConnectTo(ValueOutput source) => connection = source;
         public void SetDefaultValue(object value) => defaultValue = value;
