@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SF;
-using SoulEater.UI;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -705,8 +704,8 @@ namespace Undying
 					combatTabToggle.isOn = true;
 					break;
 				case BasicAbilityType.Combat:
-					// Paging right from Combat wraps back to Craft, except on a pad.
-					if (InputService.CurrentInputDevice != InputDeviceModel.Pad)
+					// Paging right from Combat wraps back to Craft, only on keyboard and mouse.
+					if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
 					{
 						craftTabToggle.isOn = true;
 					}

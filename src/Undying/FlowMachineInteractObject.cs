@@ -1,7 +1,6 @@
 using System;
 using Bolt;
 using Cysharp.Threading.Tasks;
-using InteractObjectExtension;
 using UnityEngine;
 using UnityEngine.Playables;
 using SimpleBlackboard;

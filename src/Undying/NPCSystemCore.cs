@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SF;
-using SGUI;
 using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;
-using Items;
 using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;

@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine.UI's graphics: Graphic, MaskableGraphic, Text, Image, RawImage; plain, keeping what is set.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform => RectTransform.Ensure(gameObject);
+
+        // Fades the colour's alpha over the given time on the engine's frames.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            var from = color.a;
+            var t = 0f;
+            void Step()
+            {
+                if (this == null)
+                {
+                    StandIn.Engine.OnFrame -= Step;
+                    return;
+                }
+                t += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+                var c = color;
+                c.a = duration <= 0f ? alpha : Mathf.Lerp(from, alpha, t / duration);
+                color = c;
+                if (t >= duration) StandIn.Engine.OnFrame -= Step;
+            }
+            if (duration <= 0f) Step();
+            else StandIn.Engine.OnFrame += Step;
+        }
+
+        public virtual void SetNativeSize()
+        {
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Text : MaskableGraphic
+    {
+        TextGenerator cached;
+
+        public virtual string text { get; set; } = "";
+        public int fontSize { get; set; } = 14;
+        public float lineSpacing { get; set; } = 1f;
+        public bool supportRichText { get; set; } = true;
+        public bool resizeTextForBestFit { get; set; }
+
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
+        {
+            generationExtents = extents,
+            fontSize = fontSize,
+            lineSpacing = lineSpacing,
+            richText = supportRichText,
+            wrap = true,
+            scaleFactor = 1f
+        };
+
+        // The generator holding the current text laid out in the current rectangle.
+        public TextGenerator cachedTextGenerator
+        {
+            get
+            {
+                cached ??= new TextGenerator();
+                cached.Populate(text, GetGenerationSettings(rectTransform.Size));
+                return cached;
+            }
+        }
+
+        public virtual float preferredWidth
+        {
+            get
+            {
+                var g = new TextGenerator();
+                g.Populate(text, GetGenerationSettings(Vector2.zero));
+                return g.Width;
+            }
+        }
+
+        public virtual float preferredHeight
+        {
+            get
+            {
+                var g = new TextGenerator();
+                g.Populate(text, GetGenerationSettings(new Vector2(rectTransform.Size.x, 0f)));
+                return g.Height;
+            }
+        }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+
+        public enum FillMethod
+        {
+            Horizontal,
+            Vertical,
+            Radial90,
+            Radial180,
+            Radial360
+        }
+
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+        float fillAmount_ = 1f;
+
+        public float fillAmount
+        {
+            get => fillAmount_;
+            set => fillAmount_ = Mathf.Clamp01(value);
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+    }
+}
