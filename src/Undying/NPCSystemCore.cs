@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SF;
-using SGOAP;
 using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;
