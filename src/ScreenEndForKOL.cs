@@ -5,7 +5,6 @@ using SF.Binding;
 using Unity.VisualScripting;
 using Undying.UI;
 using Undying;
-using Sirenix.Utilities;
 using Undying.Battle;
 using Undying.Dialog;
 using Undying.StatTag;

@@ -14,7 +14,6 @@ using Undying.Actor;
 using Undying.Interaction;
 using Undying.GameCharacter;
 using Undying.Dialog;
-using Sirenix.Utilities;
 
 /// <summary>
 /// Lets the main player check on the sick partner, showing the partner's status bubble after a talk

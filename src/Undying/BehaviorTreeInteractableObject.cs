@@ -6,7 +6,6 @@ using BehaviorDesigner.Runtime;
 using Undying.Interaction;
 using Undying.Interaction.InteractSystem;
 using Undying.Service;
-using Sirenix.Utilities;
 using Undying;
 
 namespace Undying

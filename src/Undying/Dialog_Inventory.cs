@@ -31,7 +31,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Sirenix.Utilities;
 
 namespace Undying
 {

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using FMODUnity;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using BehaviorDesigner.Runtime.Tasks;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter.Player;

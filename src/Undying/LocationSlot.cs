@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RotaryHeart.Lib.SerializableDictionary;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -11,7 +11,6 @@ using Cody.SpatialSense;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;
-using Sirenix.Utilities;
 using SF;
 using SF.Ext;
 using UnityAtoms;

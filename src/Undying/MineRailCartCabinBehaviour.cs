@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using PathCreation;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using DigitalRuby.WeatherMaker;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;
 using Items;
-using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;

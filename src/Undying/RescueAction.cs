@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using SGoap;
-using Sirenix.Utilities;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using Cinemachine;
-using Sirenix.Utilities;
 using System.Threading;
 using SF;
 using System;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using QFramework;
-using Sirenix.Utilities;
 using UnityAtoms.BaseAtoms;
 using Undying.Service;
 

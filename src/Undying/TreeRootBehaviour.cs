@@ -12,7 +12,6 @@ using Firera.Engine.Helper;
 using Firera.Engine.Modules;
 using IngameDebugConsole;
 using Michsky.MUIP;
-using Sirenix.OdinInspector.Editor.Internal;
 using SupanthaPaul;
 using Undying.Actor;
 using Undying.Actor.Player;

@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DG.Tweening;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
-using RotaryHeart.Lib.SerializableDictionary;
-using Sirenix.Utilities;
 using UnityAtomsCustom;
 using UnityEngine;
 using UnityEngine.Animations;

@@ -1,6 +1,5 @@
 using Undying.Inventory;
 using Undying.Item;
-using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

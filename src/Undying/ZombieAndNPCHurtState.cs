@@ -1,4 +1,3 @@
-using Sirenix.Utilities;
 using SF;
 using Undying.HFSM;
 using UnityEngine;

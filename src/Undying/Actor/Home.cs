@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bolt;
 using Map2d.BuildFileData.V430;
-using Sirenix.Utilities;
 using Undying.ActorGeneration;
 using Undying.Battle;
 using Undying.CharacterAttributes;
@@ -17,7 +16,6 @@ using Undying.Inventory;
 using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
-using UnityAtoms.BaseAtoms.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -6,7 +6,6 @@ using Cysharp.Threading.Tasks;
 using GameFrame;
 using JetBrains.Annotations;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using SF;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using BehaviorDesigner.Runtime;
 using Cysharp.Threading.Tasks;
 using GraphProcessor;
-using MamboJamboStudios.UnityAtomsBase;
 using Sirenix.Serialization;
 using UnityAtomsCustom;
 using UnityEngine;
