@@ -25,7 +25,7 @@ namespace Sirenix.Serialization
     }
 
     // Stores what Odin stores: public fields, fields marked [SerializeField] or [OdinSerialize], properties marked
-    // [OdinSerialize]; never [NonSerialized] ones nor engine objects. Types and shared references are kept.
+    // [OdinSerialize]; never [NonSerialized] ones, delegates nor engine objects. Types and shared references are kept.
     public static class SerializationUtility
     {
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
@@ -85,7 +85,8 @@ namespace Sirenix.Serialization
                 property.PropertyName = member.DeclaringType.Name + "." + member.Name;
                 property.Readable = true;
                 property.Writable = true;
-                if (typeof(UnityEngine.Object).IsAssignableFrom(property.PropertyType)) property.Ignored = true;
+                if (typeof(UnityEngine.Object).IsAssignableFrom(property.PropertyType) || typeof(Delegate).IsAssignableFrom(property.PropertyType))
+                    property.Ignored = true;
                 return property;
             }
 

@@ -32,11 +32,12 @@ namespace Cysharp.Threading.Tasks
 
     public static class UniTaskCancellationExtensions
     {
+        // Cancelled when the GameObject is destroyed (at once if it already is).
         public static CancellationToken GetCancellationTokenOnDestroy(this GameObject gameObject)
-            => AsyncDestroyTrigger.For(gameObject).CancellationToken;
+            => gameObject == null ? new CancellationToken(true) : AsyncDestroyTrigger.For(gameObject).CancellationToken;
 
         public static CancellationToken GetCancellationTokenOnDestroy(this Component component)
-            => AsyncDestroyTrigger.For(component.gameObject).CancellationToken;
+            => component == null ? new CancellationToken(true) : component.gameObject.GetCancellationTokenOnDestroy();
 
         // Cancels the source when the GameObject is destroyed.
         public static void RegisterRaiseCancelOnDestroy(this CancellationTokenSource source, GameObject gameObject)
@@ -84,12 +85,6 @@ namespace Cysharp.Threading.Tasks.Triggers
 
         internal static AsyncDestroyTrigger For(GameObject gameObject)
         {
-            if (gameObject == null)
-            {
-                var trigger = new AsyncDestroyTrigger();
-                trigger.source.Cancel();
-                return trigger;
-            }
             var found = gameObject.GetComponent<AsyncDestroyTrigger>();
             return found != null ? found : gameObject.AddComponent<AsyncDestroyTrigger>();
         }
