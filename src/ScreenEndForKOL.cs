@@ -4,7 +4,6 @@ using Undying.Service;
 using SF.Binding;
 using Undying.UI;
 using Undying;
-using Sirenix.Utilities;
 using Undying.Battle;
 using Undying.Dialog;
 using Undying.StatTag;

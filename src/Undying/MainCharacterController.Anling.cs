@@ -9,7 +9,6 @@ using BehaviorDesigner.Runtime;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;
-using Sirenix.Utilities;
 using SF;
 using SF.Ext;
 using UnityAtoms;

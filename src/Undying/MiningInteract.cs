@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
+using DigitalRuby.WeatherMaker;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter;

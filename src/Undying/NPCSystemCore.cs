@@ -4,7 +4,7 @@ using SF;
 using UnityEngine;
 using UnityEngine.AI;
 using SF.Tutorial;
-using Sirenix.Utilities;
+using Items;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;

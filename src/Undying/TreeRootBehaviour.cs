@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Triggers;
 using DynamicMeshCutter;
 using IngameDebugConsole;
-using Sirenix.OdinInspector.Editor.Internal;
 using Undying.Actor;
 using Undying.Actor.Player;
 using Undying.Core.Hook;
