@@ -123,6 +123,17 @@ namespace GraphProcessor
         [SerializeReference] public List<BaseNode> nodes = new List<BaseNode>();
         public List<SerializableEdge> edges = new List<SerializableEdge>();
 
+        public virtual void OnBeforeSerialize()
+        {
+        }
+
+        /// <summary>Links the loaded nodes back to this graph.</summary>
+        public virtual void OnAfterDeserialize()
+        {
+            foreach (var node in nodes)
+                if (node != null) node.graph = this;
+        }
+
         public T AddNode<T>(T node) where T : BaseNode
         {
             node.graph = this;
