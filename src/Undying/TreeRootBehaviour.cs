@@ -36,7 +36,6 @@ using Undying.EnumTypes;
 using Undying.GameCharacter.Core.Damage;
 using Undying.Item;
 using UnityEngine.Events;
-using UnityEngine.VFX;
 
 namespace Undying
 {
