@@ -1,4 +1,3 @@
-using SUI;
 using SF;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using SF;
 using Undying.Service;
 using Undying.Item;
 using SF.UI.TweenEffect;
-using SUI;
 
 namespace Undying
 {

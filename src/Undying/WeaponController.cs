@@ -1,7 +1,6 @@
 using SF.UI.TweenEffect;
 using SGOAP;
 using Undying.Service;
-using SUI;
 using UnityEngine;
 using UnityEngine.UI;
 using Undying.Item;
