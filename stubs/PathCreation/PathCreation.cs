@@ -117,6 +117,31 @@ namespace PathCreation
         public Quaternion GetRotationAtDistance(float dst, EndOfPathInstruction end = EndOfPathInstruction.Loop)
             => GetRotation(length > 0f ? dst / length : 0f, end);
 
+        public Vector3 GetDirectionAtDistance(float dst, EndOfPathInstruction end = EndOfPathInstruction.Loop)
+        {
+            Locate(length > 0f ? dst / length : 0f, end, out int i, out _);
+            return (GetPoint(i + 1) - GetPoint(i)).normalized;
+        }
+
+        /// <summary>The distance along the path of the path's point nearest to the given world point.</summary>
+        public float GetClosestDistanceAlongPath(Vector3 worldPoint)
+        {
+            float best = float.MaxValue, bestDistance = 0f;
+            for (int i = 0; i < localPoints.Length - 1; i++)
+            {
+                Vector3 a = GetPoint(i), b = GetPoint(i + 1), ab = b - a;
+                float sq = ab.sqrMagnitude;
+                float f = sq > 0f ? Mathf.Clamp01(Vector3.Dot(worldPoint - a, ab) / sq) : 0f;
+                float d = (a + ab * f - worldPoint).sqrMagnitude;
+                if (d < best)
+                {
+                    best = d;
+                    bestDistance = Mathf.Lerp(cumulativeLength[i], cumulativeLength[i + 1], f);
+                }
+            }
+            return bestDistance;
+        }
+
         public Vector3 GetPointAtTime(float t, EndOfPathInstruction end = EndOfPathInstruction.Loop)
         {
             Locate(t, end, out int i, out float f);
