@@ -81,10 +81,17 @@ namespace Yarn.Unity
             }
         }
 
-        private void CreateDialogue()
+        private void Awake() => EnsureVariableStorage();
+
+        private void EnsureVariableStorage()
         {
             if (variableStorage == null) variableStorage = GetComponent<VariableStorageBehaviour>();
             if (variableStorage == null) variableStorage = gameObject.AddComponent<InMemoryVariableStorage>();
+        }
+
+        private void CreateDialogue()
+        {
+            EnsureVariableStorage();
             dialogue = new Dialogue(variableStorage)
             {
                 lineHandler = HandleLine,
