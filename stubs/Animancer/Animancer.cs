@@ -280,8 +280,6 @@ namespace Animancer
 
         internal AnimancerLayerList(AnimancerComponent root) { this.root = root; }
 
-        public int Count => layers.Count;
-
         public AnimancerLayer this[int index]
         {
             get
@@ -304,10 +302,6 @@ namespace Animancer
         private readonly Dictionary<object, AnimancerState> states = new Dictionary<object, AnimancerState>();
 
         internal AnimancerStateDictionary(AnimancerComponent root) { this.root = root; }
-
-        public int Count => states.Count;
-
-        public bool TryGet(object key, out AnimancerState state) => states.TryGetValue(key, out state);
 
         public AnimancerState GetOrCreate(ITransition transition) => GetOrCreate(transition, root.Layers[0]);
 

@@ -16,8 +16,6 @@ namespace FMODUnity
         public string Path;
 
         public bool IsNull => Guid.IsNull;
-        public static EventReference Find(string path) => new EventReference { Path = path, Guid = RuntimeManager.PathToGUID(path) };
-        public override string ToString() => Path;
     }
 
     /// <summary>

@@ -32,12 +32,6 @@ namespace FMOD.Studio
             return path != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
-        public RESULT getID(out GUID value)
-        {
-            value = id;
-            return path != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
         public RESULT createInstance(out EventInstance instance)
         {
             instance = path != null ? new EventInstance(new EventInstance.State(this)) : default;
@@ -71,12 +65,6 @@ namespace FMOD.Studio
         private bool Valid => state != null && !state.released;
 
         public bool isValid() => Valid;
-
-        public RESULT getDescription(out EventDescription description)
-        {
-            description = Valid ? state.description : default;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
 
         public RESULT start()
         {
@@ -150,12 +138,6 @@ namespace FMOD.Studio
             if (!Valid) return RESULT.ERR_INVALID_HANDLE;
             state.attributes = attributes;
             return RESULT.OK;
-        }
-
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            attributes = Valid ? state.attributes : default;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
     }
 
