@@ -16,6 +16,7 @@ using Undying.World;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {

@@ -4,6 +4,7 @@ using Undying.Item;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {

@@ -4,6 +4,7 @@ using Undying.GameCharacter;
 using Undying.Item;
 using Undying.Service;
 using UnityEngine;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {

@@ -2,6 +2,7 @@ using System;
 using Undying.Item;
 using UnityEngine;
 using UnityEngine.Events;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {

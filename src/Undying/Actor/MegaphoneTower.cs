@@ -4,6 +4,7 @@ using Undying.GameCharacter;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {

@@ -4,6 +4,7 @@ using Undying.Item;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Events;
+using Undying.Interaction;
 
 namespace Undying.Actor
 {
