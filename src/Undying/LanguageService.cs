@@ -128,16 +128,16 @@ namespace Undying
             string key = "null";
             switch (direction)
             {
-                case Direction.North:
+                case Direction.Up:
                     key = "LocationDirectionInformation/North";
                     break;
-                case Direction.South:
+                case Direction.Down:
                     key = "LocationDirectionInformation/South";
                     break;
-                case Direction.West:
+                case Direction.Left:
                     key = "LocationDirectionInformation/West";
                     break;
-                case Direction.East:
+                case Direction.Right:
                     key = "LocationDirectionInformation/East";
                     break;
             }
