@@ -25,7 +25,7 @@ namespace Undying.Actors
     /// Sofa where the partner waits and then plays a mini-game with the player inside a Timeline
     /// cutscene, limited per in-game day.
     /// </summary>
-    public class SofaBehaviour : MonoActorBehaviour<Sofa>, IInteractTarget
+    public class SofaBehaviour : MonoActorBehaviour<Sofa>, IInteractTarget, IPointOfInterest
     {
         [SerializeField] private GameObject anchor;
 
