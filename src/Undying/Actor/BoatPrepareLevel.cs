@@ -1,0 +1,8 @@
+namespace Undying.Actor
+{
+    public enum BoatPrepareLevel
+    {
+        Broken,
+        Fix,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Undying.Actor
+{
+    public enum CraftAnimationType
+    {
+        Tool,
+        Medcine,
+        Food,
+        UseMachine,
+        Cook,
+        medicine,
+        cook,
+        Medicine,
+        Machine,
+    }
+}

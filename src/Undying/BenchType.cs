@@ -1,0 +1,15 @@
+namespace Undying
+{
+    public enum BenchType
+    {
+        CraftBench,
+        CookBench,
+        MedBench,
+        DisassembleBench,
+        PlantBench,
+        FishFarmBench,
+        natureCraftTable,
+        fishingNet,
+        CookPlatform,
+    }
+}

@@ -1,0 +1,37 @@
+namespace Undying
+{
+    public enum CraftResult
+    {
+        None,
+        Success,
+        Failed,
+        FailReasonProcessing,
+        FailReasonBuffBan,
+        FailReason3,
+        FailReason4,
+        FailReasonMaterial,
+        OnCraftFinished,
+        CanNotCraft,
+        WillCraft,
+        NoSkill,
+        CraftFailed_SymptomRestricted,
+        WaitForCommand,
+        LackSkill,
+        UpgradeReachMaxLevel,
+        LackBuff,
+        NoPartner,
+        Busy,
+        Fuel,
+        FailRequireCraftCapability,
+        Drop,
+        NotEnoughItem,
+        NotEnoughPower,
+        Banned,
+        NoBusy,
+        NoCraftSkill,
+        BannedByBuff,
+        Starting,
+        RemindPowerNotEnough,
+        NotCrafting,
+    }
+}

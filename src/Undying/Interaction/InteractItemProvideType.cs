@@ -1,0 +1,36 @@
+namespace Undying.Interaction
+{
+    public enum InteractItemProvideType
+    {
+        SpecificCrowbar,
+        SpecificLockpick,
+        None,
+        Tool,
+        RepairingDoor,
+        Repairing,
+        Progress,
+        General,
+        Medical,
+        Required,
+        PlantReclaim,
+        IndependentConsumable,
+        InteractCost,
+        Simple,
+        WATER_ITEM,
+        Watering,
+        Group,
+        Item,
+        InteractItemProvideType6,
+        CallCody,
+        CAT_BOWL,
+        Fuel,
+        UnlockDoor,
+        Window,
+        Gate,
+        Refuel,
+        ReclaimTrap,
+        PlaceTrap,
+        Crowbar,
+        Fishing,
+    }
+}

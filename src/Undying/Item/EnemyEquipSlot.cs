@@ -1,0 +1,9 @@
+namespace Undying.Item
+{
+    public enum EnemyEquipSlot
+    {
+        Head,
+        LeftHand,
+        Spine,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Undying.Item
+{
+    public enum ItemGenerateMethod
+    {
+        ByWorker,
+        KeepTagPool,
+    }
+}

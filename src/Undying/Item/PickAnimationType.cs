@@ -1,0 +1,12 @@
+namespace Undying.Item
+{
+    public enum PickAnimationType
+    {
+        Stand,
+        Crouch,
+        Anim_Fetch,
+        Pickup,
+        Direct,
+        Bend,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Undying.Item
+{
+    public enum PlacementItemCostEndurenceType
+    {
+        Endurance,
+        Count,
+        ByAttack,
+        ByAttackOnce,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Undying
+{
+    public enum PlatformUpgradeType
+    {
+        Disassemble,
+        UpgradeLevel,
+        System,
+        Independent,
+        Partship,
+        Inventory,
+        UpgradeFacility,
+        InGame,
+        UpgradeLvlUpPlatform,
+    }
+}

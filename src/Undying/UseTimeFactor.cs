@@ -1,0 +1,10 @@
+namespace Undying
+{
+    public enum UseTimeFactor
+    {
+        Default,
+        min,
+        day,
+        None,
+    }
+}
