@@ -1,6 +1,5 @@
 using System;
 using Undying.Item;
-using Undying.Service;
 
 namespace Undying.Inventory
 {
@@ -51,20 +50,6 @@ namespace Undying.Inventory
             }
 
             return _container.CheckItemReferenceAvailable(this) && GetItemInfo().count > 0;
-        }
-
-        public int GetMaxEndurance()
-        {
-            return ItemService.GetMaxEndurance(GetItemInfo());
-        }
-
-        /// <summary>
-        /// Endurance as a share of the max endurance, 0 to 1.
-        /// </summary>
-        public float GetEndurancePercent()
-        {
-            var max = GetMaxEndurance();
-            return max <= 0 ? 0f : Endurance / max;
         }
 
         public void ChangeCount(int countDelta) => _container.ChangeItemCount(this, countDelta);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Undying.Service;
 using UnityEngine;
 
 namespace Undying.Item
@@ -40,22 +39,12 @@ namespace Undying.Item
             serializableGuid = System.Guid.NewGuid().ToString();
         }
 
-        public ItemData GetPrototype()
-        {
-            return string.IsNullOrEmpty(itemId) ? null : ItemService.GetItemPrototypeByItemId(itemId);
-        }
-
-        public int GetMaxEndurance()
-        {
-            return ItemService.GetMaxEndurance(this);
-        }
-
         /// <summary>
         /// Endurance is kept between zero and the item's max endurance.
         /// </summary>
         public void SetEndurance(float value)
         {
-            endurance = Mathf.Clamp(value, 0, GetMaxEndurance());
+            endurance = Mathf.Clamp(value, 0, this.GetMaxEndurance());
         }
 
         public Property GetMutablePropertyValue(string key)

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Actor
+{
+    public abstract class CookRecipeBase : ScriptableObject
+    {
+    }
+}

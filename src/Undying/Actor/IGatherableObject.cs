@@ -1,0 +1,6 @@
+namespace Undying.Actor
+{
+    public interface IGatherableObject
+    {
+    }
+}

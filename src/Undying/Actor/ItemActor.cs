@@ -1,0 +1,9 @@
+using System;
+
+namespace Undying.Actor
+{
+    [Serializable]
+    public class ItemActor
+    {
+    }
+}

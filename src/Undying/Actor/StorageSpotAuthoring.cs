@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Actor
+{
+    public class StorageSpotAuthoring : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying
+{
+    public class CraftPlatformDatabase : ScriptableObject
+    {
+    }
+}

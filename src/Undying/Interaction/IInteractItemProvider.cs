@@ -1,0 +1,6 @@
+namespace Undying.Interaction
+{
+    public interface IInteractItemProvider
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Interaction
+{
+    public abstract class InteractOptionProvider : MonoBehaviour
+    {
+    }
+}

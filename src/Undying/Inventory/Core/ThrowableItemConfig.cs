@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Inventory.Core
+{
+    public class ThrowableItemConfig : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Undying.Inventory
+{
+    [Serializable]
+    public class RTD_Bag
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Inventory
+{
+    public class StorageBoxUpgradeData : ScriptableObject
+    {
+    }
+}

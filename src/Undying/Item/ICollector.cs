@@ -1,0 +1,6 @@
+namespace Undying.Item
+{
+    public interface ICollector
+    {
+    }
+}

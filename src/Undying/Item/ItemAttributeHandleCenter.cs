@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Item
+{
+    public class ItemAttributeHandleCenter : ScriptableObject
+    {
+    }
+}

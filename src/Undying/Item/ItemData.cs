@@ -1,0 +1,9 @@
+using System;
+
+namespace Undying.Item
+{
+    [Serializable]
+    public class ItemData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Undying
+{
+    [Serializable]
+    public class ItemMaterial
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Undying.Plants
+{
+    public class CraftRole : MonoBehaviour
+    {
+    }
+}

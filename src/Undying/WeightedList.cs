@@ -1,0 +1,8 @@
+using System;
+
+namespace Undying
+{
+    public class WeightedList<T>
+    {
+    }
+}
