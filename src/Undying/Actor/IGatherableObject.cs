@@ -1,6 +1,28 @@
+using Undying.GameCharacter;
+using Undying.GameCharacter.Player;
+using Undying.Item;
+using UnityEngine;
+
 namespace Undying.Actor
 {
+    /// <summary>
+    /// Something a worker gathers items from: the worker starts, then finishes or fails, and the
+    /// object gives out what was gathered.
+    /// </summary>
     public interface IGatherableObject
     {
+        GameObject GameObject { get; }
+        string InteractId { get; }
+        GatherAnimationType AnimationType { get; }
+        ItemGenerateMethod ItemGenerateMethod { get; }
+        Transform AnlingAnchor { get; }
+        Vector3 DropPosition { get; }
+        (bool, string) CanGather { get; }
+        bool CodyCanGather { get; }
+        IWorker Worker { get; }
+        void WorkerGatherStart(IWorker worker);
+        void WorkerGatherFinish();
+        void WorkerGatherFail();
+        ItemInfo GiveGatherItem(bool costGatherObject);
     }
 }
