@@ -1,0 +1,7 @@
+namespace Undying.Actor
+{
+    public enum InteractEffectType
+    {
+        OnHit
+    }
+}

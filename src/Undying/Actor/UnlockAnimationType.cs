@@ -1,0 +1,12 @@
+namespace Undying.Actor
+{
+    public enum UnlockAnimationType
+    {
+        Crowbar,
+        LockPick,
+        Bridge,
+        Lockpick,
+        WorkForward,
+        NormalPlayAnimation
+    }
+}

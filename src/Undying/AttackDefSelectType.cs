@@ -1,0 +1,9 @@
+namespace Undying
+{
+    public enum AttackDefSelectType
+    {
+        Sequence,
+        Weight,
+        Interval
+    }
+}

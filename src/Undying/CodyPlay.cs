@@ -1,0 +1,10 @@
+namespace Undying
+{
+    public enum CodyPlay
+    {
+        None,
+        PlayMusic,
+        ReadBook,
+        PlayGame
+    }
+}

@@ -1,0 +1,10 @@
+namespace Undying.Costumes
+{
+    public enum CostumeCharacterType
+    {
+        Cody,
+        Zombie,
+        CharAnlingHashstone,
+        Anling
+    }
+}

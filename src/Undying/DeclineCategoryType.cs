@@ -1,0 +1,10 @@
+namespace Undying
+{
+    public enum DeclineCategoryType
+    {
+        BerserkAccumulate,
+        WillAccumulate,
+        Heist,
+        Propulsion
+    }
+}

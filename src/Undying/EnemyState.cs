@@ -1,0 +1,13 @@
+namespace Undying
+{
+    public enum EnemyState
+    {
+        Normal,
+        Stun,
+        Down,
+        ground_idle,
+        Sleep,
+        Confusion,
+        Awaken
+    }
+}

@@ -1,0 +1,31 @@
+namespace Undying.GameCharacter
+{
+    public enum CodyAffectionEventName
+    {
+        BeAttacked,
+        BeAttackedByNpc,
+        EatRottenFood,
+        EatChocolate,
+        CodySaveAnling,
+        Event_CII,
+        MomBird,
+        MomNPC,
+        null_,
+        UnlockByMapTravel,
+        AnlingPickUpSword,
+        Touching,
+        Kissed,
+        Cuddled,
+        HugBehind,
+        ClortoLeaveHome_1,
+        ClortoLeaveHome_2,
+        ClortoLeaveHome_3,
+        ClortoLeaveHome_4,
+        KilledOneBadGuy,
+        KillInnocentNpc,
+        HurtFriendlyNPC,
+        KAC_ZombieAll,
+        InteractionWithCarriedObject,
+        PlayerRob
+    }
+}

@@ -1,0 +1,9 @@
+namespace Undying.GameCharacter
+{
+    public enum CodyChangeAffectionInformType
+    {
+        SofaGame,
+        NarrativeMessage,
+        Cody_PlayFail
+    }
+}

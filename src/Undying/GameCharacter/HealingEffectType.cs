@@ -1,0 +1,11 @@
+namespace Undying.GameCharacter
+{
+    public enum HealingEffectType
+    {
+        None,
+        RemoveSymptomBuffAndAdditionEffectBuff,
+        RemoveSymptomBuffAndSideEffectBuff,
+        ProlongedDuration,
+        PauseDecline
+    }
+}

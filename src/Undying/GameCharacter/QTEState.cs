@@ -1,0 +1,11 @@
+namespace Undying.GameCharacter
+{
+    public enum QTEState
+    {
+        Success,
+        NotStart,
+        InProcess,
+        Win,
+        Lose
+    }
+}

@@ -1,0 +1,8 @@
+namespace Undying.GameCharacter
+{
+    public enum SkillStateType
+    {
+        Locked,
+        Unlocked
+    }
+}

@@ -1,0 +1,10 @@
+namespace Undying
+{
+    public enum GenderType
+    {
+        Female,
+        Male,
+        Default,
+        None
+    }
+}

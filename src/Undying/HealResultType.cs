@@ -1,0 +1,11 @@
+namespace Undying
+{
+    public enum HealResultType
+    {
+        PlayerCancel,
+        NoTarget,
+        GetResult,
+        NoEffect,
+        Healed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying
+{
+    public enum InDangerState
+    {
+        Normal,
+        Alert,
+        Focused,
+        Alert2,
+        MissTarget
+    }
+}

@@ -1,0 +1,9 @@
+namespace Undying
+{
+    public enum LookState
+    {
+        Normal,
+        Look,
+        InLook
+    }
+}

@@ -1,0 +1,31 @@
+namespace Undying
+{
+    public enum MemberType
+    {
+        Anling,
+        Cody,
+        None,
+        Unknow,
+        Player,
+        Profi,
+        Mother,
+        MainPlayerSiye,
+        MainPlayerCody,
+        Invalid,
+        MainRole,
+        Antling,
+        Amy,
+        Zombie,
+        All,
+        MainPlayer,
+        Character1,
+        CodyZombie,
+        MainHero,
+        Undying,
+        Undead,
+        AnLing,
+        CODY,
+        XiaoMei,
+        ANLING
+    }
+}

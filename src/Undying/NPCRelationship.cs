@@ -1,0 +1,12 @@
+namespace Undying
+{
+    public enum NPCRelationship
+    {
+        Self,
+        Cody,
+        Mobster,
+        Stranger,
+        Friend,
+        Family
+    }
+}

@@ -1,0 +1,12 @@
+namespace Undying
+{
+    public enum NPCThreatenType
+    {
+        Field,
+        Hostile,
+        Normal,
+        LockedOn,
+        InArea,
+        Stink
+    }
+}

@@ -1,0 +1,8 @@
+namespace Undying
+{
+    public enum ProjectileType
+    {
+        PukeProjectile,
+        CountDownBomb
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying
+{
+    public enum SymptomCategoryType
+    {
+        Will,
+        Mad,
+        Rage,
+        General,
+        None
+    }
+}

@@ -1,0 +1,24 @@
+namespace Undying
+{
+    public enum SymptomLevelType
+    {
+        Mild,
+        Moderate,
+        DeedReaper,
+        Severe,
+        A,
+        SLIGHT,
+        NORMAL,
+        SEVERE,
+        Middle,
+        Level1,
+        High,
+        S,
+        Normal,
+        Slight,
+        UIGlobal,
+        Level2,
+        Low,
+        Third
+    }
+}

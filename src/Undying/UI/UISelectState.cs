@@ -1,0 +1,10 @@
+namespace Undying.UI
+{
+    public enum UISelectState
+    {
+        Material,
+        Place,
+        WaveLeftPart,
+        WaveRightPart
+    }
+}
