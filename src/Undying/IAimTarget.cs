@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// Something that can be aimed at.
+    /// </summary>
+    public interface IAimTarget
+    {
+        Vector3 GetAimBodyPosition { get; }
+        bool Aimable { get; }
+        Vector3 GetAimHeadPosition { get; }
+        void OnBeAimedCancel();
+        void OnBeAimed();
+    }
+}

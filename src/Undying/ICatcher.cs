@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// Something that catches characters (zombies, vines, insects).
+    /// </summary>
+    public interface ICatcher
+    {
+        CatchContextBase CatchContext { get; }
+        Vector3 Position { get; }
+        void OnCatchStart(CatchContextBase context);
+        void OnCatchEnd();
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// Something with hit points that can die.
+    /// </summary>
+    public interface ILife
+    {
+        bool Dead { get; }
+        GameObject Entity { get; }
+        int HpUpperLimit { get; }
+        int Hp { get; }
+        float DestroyExp { get; }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+using Undying.GameCharacter;
+using Undying.GameCharacter.Buff;
+using Undying.Interaction;
+using Undying.Inventory;
+using Undying.Item;
+
+namespace Undying
+{
+    /// <summary>
+    /// The character the player controls: commands, interaction, tools and crafting.
+    /// </summary>
+    public interface IMainPlayer
+    {
+        MemberType GetMemberType();
+        bool CheckCanPushCommand(ICharacterCommand command);
+        void PushCommand(ICharacterCommand command);
+        Vector3 Position { get; }
+        float GetActionSpeedRate();
+        void CancelCurrentCommand();
+        Transform GetTransform();
+        ICharacterBuff GetBuff(string buffId);
+        bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef);
+        bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
+        ICharacterCommand CurrentCommand { get; }
+        UniTask MoveTo(Vector3 targetPos, float moveSpeed, float stopDistance,
+            CancellationToken cancellationToken);
+        float GetAttributeValue(string attributeId);
+        void AddAttributeValue(string attributeId, float deltaValue,
+            AttributeChangeType _attributeChangeType = AttributeChangeType.GM, string detail = null);
+        bool FindToolWithGroupId(string groupId, float endurance, out ItemReference itemRef);
+        bool IsDying { get; }
+        void RotateTo(Vector3 targetPosition);
+        GameObject Entity { get; }
+        bool InDanger { get; }
+        CraftResult UpgradeCraftPlatform(GameObject craftPlatformObj, bool mainUpgrade = true);
+        bool UpgradeUpgradable(object upgradableObj);
+        bool CanUseItem { get; }
+        void Activate();
+        bool CheckOptionProvider(IInteractOptionProvider provider);
+        UniTask RotateAlignAsync(Vector3 direction, CancellationToken token);
+        bool TryUsePlacementItem(ItemReference itemRef);
+        int GetCanReceiveCount(string itemId);
+        void PrepareBoat(GameObject boatPlatformObj);
+        bool TryProvideItem(string itemId, int count, out ItemInfo result);
+        bool HasInteractAbility();
+        void OnInteractOptionInteract(InteractOptionInstance option,
+            CancellationTokenSource tokenSource);
+    }
+}

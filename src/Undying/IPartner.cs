@@ -1,0 +1,47 @@
+using UnityEngine;
+using Undying.GameCharacter.Buff;
+using Undying.Inventory;
+using Undying.Item;
+
+namespace Undying
+{
+    /// <summary>
+    /// The companion that follows the main character and works on its own.
+    /// </summary>
+    public interface IPartner
+    {
+        Vector3 Position { get; }
+        Transform GetTransform();
+        MemberType GetMemberType();
+        float GetActionSpeedRate();
+        bool IsDying { get; }
+        bool MoveToward(Vector3 destination, float speed, float deltaTime, float stopDistance);
+        GameObject Entity { get; }
+        bool InDanger { get; }
+        void SetWorkInfo(string info);
+        bool Dead { get; }
+        bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
+        bool IsHoldHands { get; }
+        bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef);
+        void ForceRePlan();
+        bool IsSickness { get; }
+        void TakeItemFromStorageSpot(GameObject storageSpotObj, ItemReference itemRef);
+        ICharacterCommand CurrentCommand { get; }
+        void SetPosition(Vector3 targetPos);
+        void RotateTo(Vector3 targetPos);
+        string GetWorkInfo();
+        bool IsStun { get; }
+        void AddAttributeValue(string attributeId, float deltaValue, AttributeChangeType attributeChangeType = AttributeChangeType.None, string detail = null);
+        void ClearNeedHelp();
+        float DyingProgress { get; }
+        bool IsSneaking { get; }
+        int GetCanReceiveCount(string itemId);
+        void AfterSofaPlay(GameObject sofaGo);
+        bool IsSitOnSofa { get; }
+        bool IsFollow { get; }
+        void PreSofaPlay();
+        bool HasBuff(string buffId);
+        void AddBuff(ICharacterBuff buff);
+        bool CanBeCheck { get; }
+    }
+}

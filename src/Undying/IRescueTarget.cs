@@ -1,0 +1,13 @@
+namespace Undying
+{
+    /// <summary>
+    /// A character that can be rescued.
+    /// </summary>
+    public interface IRescueTarget
+    {
+        bool NeedBeRescued { get; }
+        void OnRescueEnd();
+        void UpdateRescueProgress(float progress);
+        void OnRescueStart(IRescueContext context);
+    }
+}
