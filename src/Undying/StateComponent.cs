@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using System;
 using Undying.HFSM;
-using Undying.HFSM.Extensions;
 using UnityEngine;
 using UnityEngine.AI;
 
