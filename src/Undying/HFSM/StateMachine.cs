@@ -19,6 +19,7 @@ namespace Undying.HFSM
         private string _startState;
         private string _pendingState;
         private StateBase<string> _activeState;
+        private bool _activeExited;
 
         public StateMachine(bool needsExitTime = true, bool isGhostState = false) : base(needsExitTime, isGhostState)
         {
@@ -117,7 +118,7 @@ namespace Undying.HFSM
 
         public override void OnLogic()
         {
-            if (_activeState == null)
+            if (_activeState == null || _activeExited)
             {
                 OnEnter();
             }
@@ -135,10 +136,11 @@ namespace Undying.HFSM
 
         public override void OnExit()
         {
-            if (_activeState != null)
+            // The active state stays readable after the machine is left; it is not exited twice.
+            if (_activeState != null && !_activeExited)
             {
                 _activeState.OnExit();
-                _activeState = null;
+                _activeExited = true;
             }
             _pendingState = null;
         }
@@ -190,8 +192,12 @@ namespace Undying.HFSM
                 throw new ArgumentException($"State machine '{this.name}' has no state '{name}'.");
             }
             _pendingState = null;
-            _activeState?.OnExit();
+            if (_activeState != null && !_activeExited)
+            {
+                _activeState.OnExit();
+            }
             _activeState = state;
+            _activeExited = false;
             state.OnEnter();
             if (state.isGhostState)
             {

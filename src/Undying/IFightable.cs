@@ -1,0 +1,10 @@
+namespace Undying
+{
+    /// <summary>
+    /// A character that fights and locks on to targets.
+    /// </summary>
+    public interface IFightable
+    {
+        IAimTarget GetLockOnTarget();
+    }
+}

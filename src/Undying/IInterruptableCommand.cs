@@ -1,0 +1,10 @@
+namespace Undying
+{
+    /// <summary>
+    /// A command the player may interrupt by hand.
+    /// </summary>
+    public interface IInterruptableCommand
+    {
+        bool CanManualInterrupt { get; }
+    }
+}

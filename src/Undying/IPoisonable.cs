@@ -1,0 +1,11 @@
+namespace Undying
+{
+    /// <summary>
+    /// Something the poison fog can poison.
+    /// </summary>
+    public interface IPoisonable
+    {
+        void SetPoisoned(bool value);
+        bool Poisoned { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// A sick partner who is taken care of.
+    /// </summary>
+    public interface ISickPartner
+    {
+        Transform Anchor { get; }
+        void OnEnterTakeCare();
+        void OnExitTakeCare();
+    }
+}

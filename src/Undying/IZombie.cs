@@ -1,0 +1,10 @@
+namespace Undying
+{
+    /// <summary>
+    /// A zombie.
+    /// </summary>
+    public interface IZombie
+    {
+        bool Dead { get; }
+    }
+}
