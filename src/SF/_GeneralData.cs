@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace SF
+{
+    /// <summary>
+    /// Data of one kind looked up by id.
+    /// </summary>
+    public class _GeneralData<T>
+    {
+        public Dictionary<string, T> Dict { get; } = new Dictionary<string, T>();
+
+        public T this[string id] => Dict[id];
+    }
+}
