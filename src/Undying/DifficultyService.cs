@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
-using Undying.Item;
-using Undying.World;
-using Undying.World.Settings;
 using UnityEngine;
+using Undying.World;
 
 namespace Undying
 {

@@ -471,7 +471,7 @@ namespace Undying
         {
             if (command == CallCommand.Struggle)
             {
-                icon.sprite = PlatformInputService.GetButtonSprite(Undying.Constants.Manager.ButtonDefine.X, false);
+                icon.sprite = PlatformInputService.GetButtonSprite(ButtonDefine.X, false);
             }
             else if (command == CallCommand.CallCody || command == CallCommand.CallAnling)
             {

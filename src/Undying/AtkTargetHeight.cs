@@ -1,0 +1,12 @@
+namespace Undying
+{
+    /// <summary>
+    /// The height an attack hits at.
+    /// </summary>
+    public enum AtkTargetHeight
+    {
+        NormalHit,
+        AttackDown,
+        Ground,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying
+{
+    /// <summary>
+    /// Whether a dialogue text is a term to look up or a ready translation.
+    /// </summary>
+    public enum DialogueTranslateType
+    {
+        Term,
+        Translation,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Undying.Service
+{
+    /// <summary>
+    /// How the story's last day ended.
+    /// </summary>
+    public enum EndGameType
+    {
+        Bad,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying.Service
+{
+    /// <summary>
+    /// What a quick-time event is for.
+    /// </summary>
+    public enum QTEType
+    {
+        Zombie,
+        GatherRobust,
+    }
+}

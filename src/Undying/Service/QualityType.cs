@@ -1,0 +1,10 @@
+namespace Undying.Service
+{
+    /// <summary>
+    /// Quality of a built item.
+    /// </summary>
+    public enum QualityType
+    {
+        Regular,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Undying
+{
+    /// <summary>
+    /// Kinds of trade with an NPC.
+    /// </summary>
+    public enum TradeType
+    {
+        Normal,
+        Trade,
+        TradeMurder,
+        TradeDelicacy,
+    }
+}
