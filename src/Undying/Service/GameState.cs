@@ -1,4 +1,4 @@
-namespace Undying
+namespace Undying.Service
 {
     /// <summary>
     /// The game's run state, in the order a game goes through it (boot, menu, loading, level
