@@ -1,0 +1,21 @@
+using System;
+
+namespace Undying.Service
+{
+    /// <summary>
+    /// Downloadable content.
+    /// </summary>
+    public static class DLCService
+    {
+        /// <summary>
+        /// Asks the platform whether the DLC is owned and installed; the platform layer assigns
+        /// CheckDlcInstalledImpl. Without one, no DLC is installed.
+        /// </summary>
+        public static Func<int, bool> CheckDlcInstalledImpl;
+
+        public static bool CheckDlcInstalled(int dlcId)
+        {
+            return CheckDlcInstalledImpl != null && CheckDlcInstalledImpl(dlcId);
+        }
+    }
+}

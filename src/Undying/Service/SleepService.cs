@@ -1,0 +1,31 @@
+using System;
+using Undying.Actor;
+using Undying.GameCharacter.Buff;
+using Undying.GameCharacter.Performance;
+using Undying.GameCharacter;
+using Undying.World;
+
+namespace Undying.Service
+{
+    /// <summary>
+    /// Sleeping; the rest system assigns the *Impl delegates.
+    /// </summary>
+    public static class SleepService
+    {
+        public static Action ClearSleepInfoImpl;
+        public static Func<bool> GetIsFromSleepImpl;
+        public static Func<float, SleepAttributeInfo> PredictAttributeChangeInfoImpl;
+        public static Action<float, string> SetSleepImpl;
+
+
+        public static SleepAttributeInfo PredictAttributeChangeInfo(float sleepMinutes)
+        {
+            return PredictAttributeChangeInfoImpl(sleepMinutes);
+        }
+
+        public static void SetSleep(float minutes, string sleepLevelId)
+        {
+            SetSleepImpl?.Invoke(minutes, sleepLevelId);
+        }
+    }
+}
