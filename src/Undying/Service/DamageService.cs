@@ -9,12 +9,12 @@ namespace Undying.Service
     /// </summary>
     public static class DamageService
     {
-        public static Action<IAttackTarget, ICharacter, float, Vector3, bool, float, float, Buff.ICharacterBuff[]> CauseDamageImpl;
+        public static Action<IAttackTarget, ICharacter, float, Vector3, bool, float, float, GameCharacter.Buff.ICharacterBuff[]> CauseDamageImpl;
         public static Action<IAttackDamage> CommonOnDamageImpl;
         public static Func<GameObject, IAttackTarget> GetAttackTargetImpl;
 
 
-        public static void CauseDamage(IAttackTarget target, ICharacter attacker, float damage, Vector3 hitPos, bool causeWeakPoint, float stealthStunTime, float pushBackForce, Buff.ICharacterBuff[] buffs)
+        public static void CauseDamage(IAttackTarget target, ICharacter attacker, float damage, Vector3 hitPos, bool causeWeakPoint, float stealthStunTime, float pushBackForce, GameCharacter.Buff.ICharacterBuff[] buffs)
         {
             CauseDamageImpl?.Invoke(target, attacker, damage, hitPos, causeWeakPoint, stealthStunTime, pushBackForce, buffs);
         }

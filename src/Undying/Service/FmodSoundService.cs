@@ -1,16 +1,14 @@
 using System;
-using UnityEngine;
 
 namespace Undying.Service
 {
     /// <summary>
-    /// Sound through FMOD; the sound system assigns the *Impl delegates.
+    /// The FMOD sound instances alive in the game; the sound system assigns the *Impl delegates
+    /// and keeps them.
     /// </summary>
     public static class FmodSoundService
     {
-        public static Action<Object> RegistSoundInstanceImpl;
-        public static Action<Object> UnRegistSoundInstanceImpl;
-
-
+        public static Action<object> RegistSoundInstanceImpl;
+        public static Action<object> UnRegistSoundInstanceImpl;
     }
 }
