@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityAtoms.BaseAtoms;
 
 using Undying;
+using Undying.GameSystem;
 using Undying.Service;
 using Undying.GameData;
 using Undying.World;

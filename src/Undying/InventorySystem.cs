@@ -12,6 +12,7 @@ using Undying.Item;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
 using Undying.Actor;
+using Undying.GameSystem;
 using Undying.Service;
 using UnityEngine.SceneManagement;
 using SF;

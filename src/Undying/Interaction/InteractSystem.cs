@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using Undying.GameSystem;
 using Undying.Service;
 using Undying.UI;
 using Undying.GameCharacter;

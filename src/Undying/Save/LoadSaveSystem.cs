@@ -19,6 +19,7 @@ using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Undying.GameSystem;
 using Undying.Service;
 using Random = UnityEngine.Random;
 // ReSharper disable UnassignedField.Global
