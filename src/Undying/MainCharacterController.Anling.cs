@@ -178,7 +178,7 @@ namespace Undying
         [SerializeField] private ClipTransition chainsawReload;
         [SerializeField] private AvatarMask upperBodyMask;
 
-        [SerializeField] private global::ReloadProgressBar reloadProgressBar;
+        [SerializeField] private ReloadProgressBar reloadProgressBar;
 
         [SerializeField] private Sprite handgunReloadIcon;
         [SerializeField] private Sprite shotgunReloadIcon;
