@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using Undying.Interaction;
+using Undying.Service;
 
 namespace Undying
 {
