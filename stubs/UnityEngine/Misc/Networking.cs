@@ -62,7 +62,10 @@ namespace UnityEngine.Networking
     {
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
+            webRequest = request;
         }
+
+        public UnityWebRequest webRequest { get; }
     }
 
     public abstract class UploadHandler : IDisposable
