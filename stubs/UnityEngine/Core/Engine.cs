@@ -17,6 +17,9 @@ namespace StandIn
         // Set once the game called Application.Quit: the host stops stepping frames.
         public static bool QuitRequested { get; internal set; }
 
+        // The player's window gains or loses focus.
+        public static void SetFocus(bool focused) => Application.isFocused = focused;
+
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<GameObject> Objects = new List<GameObject>();
 

@@ -1,5 +1,18 @@
-// Stand-in for the engine's old input manager: keys, mouse buttons, axes and the mouse position, set by the host or a test.
+// Stand-in for the engine's old input manager: keys, mouse buttons, axes and the mouse position, played through StandIn.OldInput.
 using System.Collections.Generic;
+
+namespace StandIn
+{
+    // What a player does to the old input manager, played by the host or a test.
+    public static class OldInput
+    {
+        // A press counts as "down" during the frame it happens in (mouse buttons are KeyCode.Mouse0 and on).
+        public static void Press(UnityEngine.KeyCode key) => UnityEngine.Input.SetKey(key, true);
+        public static void Release(UnityEngine.KeyCode key) => UnityEngine.Input.SetKey(key, false);
+        public static void Axis(string axisName, float value) => UnityEngine.Input.SetAxis(axisName, value);
+        public static void MouseAt(UnityEngine.Vector3 position) => UnityEngine.Input.mousePosition = position;
+    }
+}
 
 namespace UnityEngine
 {
@@ -10,16 +23,15 @@ namespace UnityEngine
         static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; set; }
+        public static Vector3 mousePosition { get; internal set; }
 
-        // The host or a test presses and releases keys (mouse buttons are KeyCode.Mouse0 and on); a press counts as "down" for the frame it happens in.
-        public static void SetKey(KeyCode key, bool pressed)
+        internal static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && held.Add(key)) downFrame[key] = Time.frameCount;
             if (!pressed && held.Remove(key)) upFrame[key] = Time.frameCount;
         }
 
-        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
+        internal static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => downFrame.TryGetValue(key, out var f) && f == Time.frameCount;
