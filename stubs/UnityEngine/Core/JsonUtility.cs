@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.JsonUtility: the engine's serialized fields (public ones and [SerializeField] private ones) as JSON, through Newtonsoft.
+// Stand-in for UnityEngine.JsonUtility: serialized fields (public and [SerializeField] private) as JSON through Newtonsoft, with the serialization callbacks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +39,11 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var c = base.CreateObjectContract(objectType);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    c.OnDeserializedCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
                 if (c.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
                 {
                     c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
