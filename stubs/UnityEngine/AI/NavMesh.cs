@@ -12,6 +12,8 @@ namespace UnityEngine.AI
 
         static NavMeshAgent() => StandIn.Engine.OnFrame += StepAll;
 
+        internal static void ResetState() => moving.Clear();
+
         NavMeshPath current;
         int corner;
 

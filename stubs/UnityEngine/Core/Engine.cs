@@ -118,6 +118,11 @@ namespace StandIn
             Time.Reset();
             Frame = 0;
             QuitRequested = false;
+            Physics.ResetState();
+            Physics2D.ResetState();
+            CullingGroup.ResetState();
+            UnityEngine.AI.NavMeshAgent.ResetState();
+            Input.ResetState();
         }
     }
 }

@@ -25,6 +25,14 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; internal set; }
 
+        internal static void ResetState()
+        {
+            held.Clear();
+            downFrame.Clear();
+            upFrame.Clear();
+            axes.Clear();
+        }
+
         internal static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && held.Add(key)) downFrame[key] = Time.frameCount;

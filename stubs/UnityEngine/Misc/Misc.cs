@@ -86,6 +86,8 @@ namespace UnityEngine
 
         public CullingGroup() => groups.Add(this);
 
+        internal static void ResetState() => groups.Clear();
+
         public Camera targetCamera { get; set; }
         public StateChanged onStateChanged { get; set; }
 
