@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.ResourceManagement: the handles of the asset system's operations, completed on the engine's frames.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
@@ -17,7 +18,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         readonly Func<object> work;
         readonly TaskCompletionSource<object> source = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-        event Action<Operation> completed;
+        readonly List<(Delegate key, Action<Operation> call)> completed = new List<(Delegate, Action<Operation>)>();
         bool hooked;
 
         public Operation(Func<object> work)
@@ -34,13 +35,18 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool Released { get; set; }
         public Task<object> Task => source.Task;
 
-        public void OnCompleted(Action<Operation> callback)
+        // The caller's delegate is the key, so that it can be removed again.
+        public void OnCompleted(Delegate key, Action<Operation> callback)
         {
             if (IsDone) callback(this);
-            else completed += callback;
+            else completed.Add((key, callback));
         }
 
-        public void RemoveCompleted(Action<Operation> callback) => completed -= callback;
+        public void RemoveCompleted(Delegate key)
+        {
+            var i = completed.FindLastIndex(c => Equals(c.key, key));
+            if (i >= 0) completed.RemoveAt(i);
+        }
 
         void Tick() => Complete();
 
@@ -65,8 +71,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
             if (Status == AsyncOperationStatus.Succeeded) source.TrySetResult(Result);
             else source.TrySetResult(null);
-            completed?.Invoke(this);
-            completed = null;
+            var calls = completed.ToArray();
+            completed.Clear();
+            foreach (var c in calls) c.call(this);
         }
     }
 
@@ -92,9 +99,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             add
             {
                 var self = this;
-                op?.OnCompleted(_ => value(self));
+                op?.OnCompleted(value, _ => value(self));
             }
-            remove { }
+            remove => op?.RemoveCompleted(value);
         }
 
         public object WaitForCompletion()
@@ -136,9 +143,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             add
             {
                 var self = this;
-                op?.OnCompleted(_ => value(self));
+                op?.OnCompleted(value, _ => value(self));
             }
-            remove { }
+            remove => op?.RemoveCompleted(value);
         }
 
         public TObject WaitForCompletion()
