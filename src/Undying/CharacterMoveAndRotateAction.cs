@@ -1,7 +1,6 @@
 using System.Linq;
 using SGoap;
 using Undying.Service;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AI;
 

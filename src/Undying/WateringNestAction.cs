@@ -1,7 +1,6 @@
 using SGoap;
 using Undying.Item;
 using Undying.Service;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
 
 namespace Undying
