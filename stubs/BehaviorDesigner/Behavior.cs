@@ -29,11 +29,28 @@ namespace BehaviorDesigner.Runtime
             var variable = GetVariable(name);
             if (variable == null)
             {
-                variable = new LooseVariable { Name = name, IsShared = true };
+                variable = KindFor(value);
+                variable.Name = name;
+                variable.IsShared = true;
                 Variables.Add(variable);
             }
             variable.SetValue(value);
         }
+
+        // A new variable takes the shared kind of its first value.
+        static SharedVariable KindFor(object value) => value switch
+        {
+            bool _ => new SharedBool(),
+            int _ => new SharedInt(),
+            float _ => new SharedFloat(),
+            string _ => new SharedString(),
+            Vector3 _ => new SharedVector3(),
+            GameObject _ => new SharedGameObject(),
+            Transform _ => new SharedTransform(),
+            List<GameObject> _ => new SharedGameObjectList(),
+            List<Transform> _ => new SharedTransformList(),
+            _ => new LooseVariable()
+        };
 
         // A copy for one tree: its own tasks and its own variables.
         internal BehaviorSource Copy()
@@ -284,10 +301,17 @@ namespace BehaviorDesigner.Runtime
                     {
                         field.SetValue(task, shared);
                     }
-                    else if (shared is LooseVariable loose)
+                    else if (source.Variables.Contains(shared))
                     {
-                        value.SetValue(loose.GetValue());
-                        source.SetVariable(value.Name, value);
+                        // Set from outside with another kind: the task's kind takes over the value.
+                        try
+                        {
+                            value.SetValue(shared.GetValue());
+                            source.SetVariable(value.Name, value);
+                        }
+                        catch (InvalidCastException)
+                        {
+                        }
                     }
                 }
             }

@@ -32,6 +32,7 @@ namespace BehaviorDesigner.Runtime
             if (value == null) mValue = default;
             else if (value is T same) mValue = same;
             else if (value is Component c && typeof(T) == typeof(GameObject)) mValue = (T)(object)c.gameObject;
+            else if (value is GameObject g && typeof(Component).IsAssignableFrom(typeof(T))) mValue = (T)(object)g.GetComponent(typeof(T));
             else mValue = (T)System.Convert.ChangeType(value, typeof(T));
         }
 
