@@ -11,21 +11,6 @@ namespace DG.Tweening
 
     public delegate void TweenCallback<in T>(T value);
 
-    public enum LoopType
-    {
-        Restart,
-        Yoyo,
-        Incremental
-    }
-
-    public enum UpdateType
-    {
-        Normal,
-        Late,
-        Fixed,
-        Manual
-    }
-
     public enum RotateMode
     {
         Fast,
@@ -42,22 +27,19 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        public object id;
-        public object target;
-        public float timeScale = 1f;
         public TweenCallback onComplete;
-        public TweenCallback onUpdate;
-        public TweenCallback onStart;
-        public TweenCallback onKill;
+
+        internal object id;
+        internal object target;
+        internal TweenCallback onUpdate;
 
         internal float delay;
         internal float duration;
         internal int loops = 1;
-        internal LoopType loopType;
-        internal Ease ease = DOTween.defaultEaseType;
+        internal Ease ease = Ease.OutQuad;
         internal float overshoot = 1.70158f;
         internal bool independentUpdate;
-        internal bool autoKill = DOTween.defaultAutoKill;
+        internal bool autoKill = true;
         internal bool isSequenced;
 
         internal bool active = true;
@@ -92,8 +74,6 @@ namespace DG.Tweening
             {
                 started = true;
                 Startup();
-                onStart?.Invoke();
-                if (!active) return;
             }
             var t = time - delay;
             var finished = loops >= 0 && t >= duration * loops;
@@ -133,7 +113,7 @@ namespace DG.Tweening
         {
             if (!playing || !active) return;
             if (complete) return;
-            Goto(elapsed + deltaTime * timeScale);
+            Goto(elapsed + deltaTime);
             if (complete && active && !autoKill) playing = false;
         }
 
@@ -143,7 +123,6 @@ namespace DG.Tweening
             active = false;
             playing = false;
             DOTween.Remove(this);
-            onKill?.Invoke();
         }
 
         public void Kill(bool complete = false)
@@ -164,47 +143,21 @@ namespace DG.Tweening
         readonly DOGetter<T> getter;
         readonly DOSetter<T> setter;
         readonly Func<T, T, float, T> lerp;
-        readonly Func<T, T, T> add;
-        readonly Func<T, T, T> subtract;
+        readonly T end;
         T start;
-        internal T end;
-        internal bool relative;
 
-        public ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T end, float duration,
-            Func<T, T, float, T> lerp, Func<T, T, T> add = null, Func<T, T, T> subtract = null)
+        public ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T end, float duration, Func<T, T, float, T> lerp)
         {
             this.getter = getter;
             this.setter = setter;
             this.end = end;
             this.duration = duration;
             this.lerp = lerp;
-            this.add = add;
-            this.subtract = subtract;
         }
 
-        internal override void Startup()
-        {
-            start = getter();
-            if (relative && add != null) end = add(start, end);
-        }
+        internal override void Startup() => start = getter();
 
-        internal override void Apply(float position, int loop)
-        {
-            var t = Eased(position);
-            var from = start;
-            var to = end;
-            if (loopType == LoopType.Yoyo && loop % 2 == 1) t = 1f - t;
-            else if (loopType == LoopType.Incremental && loop > 0 && add != null && subtract != null)
-            {
-                var step = subtract(end, start);
-                for (var i = 0; i < loop; i++)
-                {
-                    from = add(from, step);
-                    to = add(to, step);
-                }
-            }
-            setter(lerp(from, to, t));
-        }
+        internal override void Apply(float position, int loop) => setter(lerp(start, end, Eased(position)));
     }
 
     // A tween whose value at each point is computed by a function of the eased time (shakes, punches).
@@ -319,9 +272,6 @@ namespace DG.Tweening
         static bool hooked;
 
         public static DOTweenComponent instance;
-        public static float timeScale = 1f;
-        public static Ease defaultEaseType = Ease.OutQuad;
-        public static bool defaultAutoKill = true;
 
         internal static T Register<T>(T tween) where T : Tween
         {
@@ -344,7 +294,7 @@ namespace DG.Tweening
                 var dt = t.independentUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
                 try
                 {
-                    t.Update(dt * timeScale);
+                    t.Update(dt);
                 }
                 catch (Exception e)
                 {
@@ -354,19 +304,10 @@ namespace DG.Tweening
         }
 
         public static TweenerCore<float, float, NoOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-            => Register(new ValueTweener<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b, (a, b) => a - b));
-
-        public static TweenerCore<int, int, NoOptions> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-            => Register(new ValueTweener<int>(getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * t), (a, b) => a + b, (a, b) => a - b));
-
-        public static TweenerCore<Vector2, Vector2, NoOptions> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-            => Register(new ValueTweener<Vector2>(getter, setter, endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b, (a, b) => a - b));
+            => Register(new ValueTweener<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t));
 
         public static TweenerCore<Vector3, Vector3, NoOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-            => Register(new ValueTweener<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b, (a, b) => a - b));
-
-        public static TweenerCore<Color, Color, NoOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
-            => Register(new ValueTweener<Color>(getter, setter, endValue, duration, Color.LerpUnclamped, (a, b) => a + b, (a, b) => a - b));
+            => Register(new ValueTweener<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped));
 
         // A tween of a value that lives only in the tween: setter gets it from startValue to endValue.
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
