@@ -33,11 +33,12 @@ namespace Cysharp.Threading.Tasks
         Realtime
     }
 
-    // The per-frame work of pending waits, hung on the engine stand-in's frame events.
+    // The per-frame work of pending waits, hung on the engine stand-in's frame events. As in the engine, work
+    // added during a frame first runs on the next one.
     internal static class PlayerLoop
     {
-        static readonly List<Func<bool>> update = new List<Func<bool>>();
-        static readonly List<Func<bool>> fixedUpdate = new List<Func<bool>>();
+        static readonly List<(Func<bool> step, int frame)> update = new List<(Func<bool>, int)>();
+        static readonly List<(Func<bool> step, int frame)> fixedUpdate = new List<(Func<bool>, int)>();
         static bool hooked;
 
         // step runs once a frame until it returns false.
@@ -50,20 +51,25 @@ namespace Cysharp.Threading.Tasks
                 StandIn.Engine.OnFixedFrame += () => Run(fixedUpdate);
             }
             var fixedTiming = timing == PlayerLoopTiming.FixedUpdate || timing == PlayerLoopTiming.LastFixedUpdate;
-            (fixedTiming ? fixedUpdate : update).Add(step);
+            (fixedTiming ? fixedUpdate : update).Add((step, StandIn.Engine.Frame));
         }
 
-        static void Run(List<Func<bool>> list)
+        static void Run(List<(Func<bool> step, int frame)> list)
         {
             if (list.Count == 0) return;
             var now = list.ToArray();
             list.Clear();
-            var keep = new List<Func<bool>>();
-            foreach (var step in now)
+            var keep = new List<(Func<bool>, int)>();
+            foreach (var entry in now)
             {
+                if (entry.frame >= StandIn.Engine.Frame)
+                {
+                    keep.Add(entry);
+                    continue;
+                }
                 try
                 {
-                    if (step()) keep.Add(step);
+                    if (entry.step()) keep.Add(entry);
                 }
                 catch (Exception e)
                 {
