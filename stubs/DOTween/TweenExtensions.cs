@@ -55,39 +55,8 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            t.playing = false;
-            return t;
-        }
-
-        public static void TogglePause(this Tween t)
-        {
-            if (t.active) t.playing = !t.playing;
-        }
-
-        // Back to the start and playing again (a killed tween stays dead).
-        public static void Restart(this Tween t, bool includeDelay = true)
-        {
-            if (!t.active) return;
-            if (t.started) t.Goto(includeDelay ? 0f : t.delay);
-            t.elapsed = includeDelay ? 0f : t.delay;
-            t.complete = false;
-            t.playing = true;
-        }
-
         public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static bool IsComplete(this Tween t) => t.complete;
-
-        // Seconds played, delay excluded; with includeLoops false, within the current loop only.
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            var played = System.Math.Max(0f, t.elapsed - t.delay);
-            if (t.loops >= 0) played = System.Math.Min(played, t.duration * t.loops);
-            if (includeLoops || t.duration <= 0f) return played;
-            var inLoop = played % t.duration;
-            return inLoop == 0f && played > 0f ? t.duration : inLoop;
-        }
     }
 }

@@ -12,8 +12,6 @@ namespace UnityAtoms.Tags
 
         [SerializeField] List<StringConstant> _tags = new List<StringConstant>();
 
-        public IReadOnlyList<StringConstant> Tags => _tags;
-
         void OnEnable()
         {
             if (!all.Contains(this)) all.Add(this);

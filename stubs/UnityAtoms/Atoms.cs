@@ -98,21 +98,6 @@ namespace UnityAtoms
         public T ConstantValue;
         public V Variable;
 
-        protected AtomReference()
-        {
-        }
-
-        protected AtomReference(T value)
-        {
-            ConstantValue = value;
-        }
-
-        protected AtomReference(V variable)
-        {
-            UseConstant = false;
-            Variable = variable;
-        }
-
         public T Value
         {
             get => UseConstant || Variable == null ? ConstantValue : Variable.Value;
@@ -146,18 +131,6 @@ namespace UnityAtoms
         [SerializeField] List<T> list = new List<T>();
 
         public List<T> List => list;
-        public int Count => list.Count;
-
-        public T this[int index]
-        {
-            get => list[index];
-            set => list[index] = value;
-        }
-
-        public void Add(T item) => list.Add(item);
-        public bool Remove(T item) => list.Remove(item);
-        public bool Contains(T item) => list.Contains(item);
-        public void Clear() => list.Clear();
         public List<T>.Enumerator GetEnumerator() => list.GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => list.GetEnumerator();

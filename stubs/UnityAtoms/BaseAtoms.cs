@@ -10,20 +10,8 @@ namespace UnityAtoms.BaseAtoms
         [SerializeField] string _item1;
         [SerializeField] string _item2;
 
-        public StringPair(string item1, string item2)
-        {
-            _item1 = item1;
-            _item2 = item2;
-        }
-
         public string Item1 { get => _item1; set => _item1 = value; }
         public string Item2 { get => _item2; set => _item2 = value; }
-
-        public void Deconstruct(out string item1, out string item2)
-        {
-            item1 = _item1;
-            item2 = _item2;
-        }
     }
 
     [Serializable]
@@ -40,12 +28,6 @@ namespace UnityAtoms.BaseAtoms
 
         public GameObject Item1 { get => _item1; set => _item1 = value; }
         public GameObject Item2 { get => _item2; set => _item2 = value; }
-
-        public void Deconstruct(out GameObject item1, out GameObject item2)
-        {
-            item1 = _item1;
-            item2 = _item2;
-        }
     }
 
     public class VoidEvent : AtomEvent<Void>
@@ -60,14 +42,10 @@ namespace UnityAtoms.BaseAtoms
 
     public class BoolEvent : AtomEvent<bool> { }
     public class BoolVariable : AtomVariable<bool, BoolEvent> { }
-    public class BoolConstant : AtomConstant<bool> { }
 
     [Serializable]
     public class BoolReference : AtomReference<bool, BoolVariable>
     {
-        public BoolReference() { }
-        public BoolReference(bool value) : base(value) { }
-        public BoolReference(BoolVariable variable) : base(variable) { }
     }
 
     public class IntEvent : AtomEvent<int> { }
@@ -77,9 +55,6 @@ namespace UnityAtoms.BaseAtoms
     [Serializable]
     public class IntReference : AtomReference<int, IntVariable>
     {
-        public IntReference() { }
-        public IntReference(int value) : base(value) { }
-        public IntReference(IntVariable variable) : base(variable) { }
     }
 
     public class FloatEvent : AtomEvent<float> { }
@@ -89,9 +64,6 @@ namespace UnityAtoms.BaseAtoms
     [Serializable]
     public class FloatReference : AtomReference<float, FloatVariable>
     {
-        public FloatReference() { }
-        public FloatReference(float value) : base(value) { }
-        public FloatReference(FloatVariable variable) : base(variable) { }
     }
 
     public class StringEvent : AtomEvent<string> { }
@@ -102,9 +74,6 @@ namespace UnityAtoms.BaseAtoms
     [Serializable]
     public class StringReference : AtomReference<string, StringVariable>
     {
-        public StringReference() { }
-        public StringReference(string value) : base(value) { }
-        public StringReference(StringVariable variable) : base(variable) { }
     }
 
     public class StringPairEvent : AtomEvent<StringPair> { }
