@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -19,7 +19,7 @@ namespace UnityEngine
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || f.IsInitOnly) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                         if (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         fields.Add(f);
@@ -74,11 +74,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             return JsonConvert.DeserializeObject(json, type, settings);
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json)) JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         }
     }
 }

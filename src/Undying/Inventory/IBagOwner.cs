@@ -1,0 +1,9 @@
+namespace Undying.Inventory
+{
+    /// <summary>
+    /// Marks whoever a bag belongs to.
+    /// </summary>
+    public interface IBagOwner
+    {
+    }
+}
