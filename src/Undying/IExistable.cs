@@ -7,13 +7,13 @@ namespace Undying
     /// </summary>
     public interface IExistable
     {
-        bool IsActive { get; }
     }
 
     public static class ExistableExtensions
     {
         /// <summary>
-        /// False for a null reference, a destroyed engine object, or one that is not active.
+        /// False for a null reference, a destroyed engine object, or a component whose object is
+        /// not active.
         /// </summary>
         public static bool IsExist(this IExistable existable)
         {
@@ -25,7 +25,7 @@ namespace Undying
             {
                 return false;
             }
-            return existable.IsActive;
+            return !(existable is Component component) || component.gameObject.activeInHierarchy;
         }
     }
 }

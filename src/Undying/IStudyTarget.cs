@@ -3,16 +3,12 @@ using UnityEngine;
 namespace Undying
 {
     /// <summary>
-    /// Something Cody can be called to study, with the anchors where each character stands.
+    /// Something Cody can be called to study, and where he stands to study it.
     /// </summary>
     public interface IStudyTarget
     {
         GameObject GameObject { get; }
 
         Transform StudyAnchor { get; }
-
-        Transform AnlingAnchor { get; }
-
-        Transform CodyAnchor { get; }
     }
 }
