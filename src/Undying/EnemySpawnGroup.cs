@@ -7,6 +7,7 @@ using UnityEngine.AI;
 using Undying.Battle;
 using Undying.Constants;
 using Undying.GameCharacter.Enemy;
+using Undying.Actor;
 
 namespace Undying
 {

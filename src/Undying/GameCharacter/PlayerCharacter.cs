@@ -9,6 +9,7 @@ using Undying.GameCharacter.Buff;
 using Undying.Inventory;
 using Undying.Service;
 using Undying.World;
+using Undying.Actor;
 
 namespace Undying.GameCharacter
 {
