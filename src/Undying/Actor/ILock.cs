@@ -42,7 +42,7 @@ namespace Undying.Actor
 
         bool WillCostItemEndurance { get; }
 
-        void PlayerJoin(IWorker player, bool isHelp);
+        void PlayerJoin(IWorker player, bool isHelp = false);
 
         void PlayerExit(IWorker player);
 
