@@ -13,6 +13,8 @@ public interface IMiniMapMarker
 
     Vector3 LocalPosition { get; }
 
+    float EulerY { get; }
+
     Transform MarkerOutOfSight { get; }
 
     bool ShouldShow { get; }
