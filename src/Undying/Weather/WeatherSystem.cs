@@ -181,10 +181,10 @@ namespace Undying.Weather
                 switch (weatherState.weatherStateType)
                 {
                     case WeatherStateType.Sunny:
-                        // A Sunny location rolls for rain only when the day's type is Endless and
+                        // A Sunny location rolls for rain only when the day's type is Rain and
                         // more than one game hour (3600 s) has passed since its timestamp.
                         // Otherwise the timestamp stays put and the delta keeps growing.
-                        if (rainConfig.GetWeatherType(currentDay) == WeatherType.Endless && delta > 60 * 60)
+                        if (rainConfig.GetWeatherType(currentDay) == WeatherType.Rain && delta > 60 * 60)
                         {
                             if (weatherState.rainCooldown <= 0)
                             {
@@ -285,9 +285,9 @@ namespace Undying.Weather
                         var currentDay  = TimeService.GetCurrentDay();
                         var type        = rainConfig.GetWeatherType(currentDay);
                         var probability = rainConfig.GetProbability(currentDay);
-                        // Haze can start only on days of type Day, with that day's probability,
+                        // Haze can start only on days of type PoisonFog, with that day's probability,
                         // for example 0.3 means a 30% chance on each wake-up.
-                        if (type == WeatherType.Day && UnityEngine.Random.Range(0f, 1f) < probability)
+                        if (type == WeatherType.PoisonFog && UnityEngine.Random.Range(0f, 1f) < probability)
                         {
                             weatherState.weatherStateType = WeatherStateType.Haze;
                             weatherState.startTimeStamp   = now;
