@@ -1,8 +1,13 @@
+using Undying.GameData;
 using UnityEngine;
 
 namespace Undying
 {
-    public class CraftPlatformDatabase : ScriptableObject
+    /// <summary>
+    /// Crafting platform stages looked up by platform id.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Undying/Database/CraftPlatformDatabase")]
+    public class CraftPlatformDatabase : GameDatabase<CraftPlatformData>
     {
     }
 }

@@ -1,8 +1,13 @@
+using Undying.GameData;
 using UnityEngine;
 
 namespace Undying
 {
-    public class MendableItemDatabase : ScriptableObject
+    /// <summary>
+    /// Mending costs looked up by item id.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Undying/Database/MendableItemDatabase")]
+    public class MendableItemDatabase : GameDatabase<MendableItemData>
     {
     }
 }

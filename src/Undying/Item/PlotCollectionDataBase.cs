@@ -1,8 +1,13 @@
+using Undying.GameData;
 using UnityEngine;
 
 namespace Undying.Item
 {
-    public class PlotCollectionDataBase : ScriptableObject
+    /// <summary>
+    /// Sofa stories looked up by id.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Undying/Database/PlotCollectionDataBase")]
+    public class PlotCollectionDataBase : GameDatabase<PlotCollectionData>
     {
     }
 }

@@ -2,8 +2,13 @@ using System;
 
 namespace Undying.Item
 {
+    /// <summary>
+    /// One weighted item that taking a random-output item apart may give.
+    /// </summary>
     [Serializable]
     public class RandomDisassembleItemConfig
     {
+        public ItemDescription item;
+        public float weight = 1f;
     }
 }

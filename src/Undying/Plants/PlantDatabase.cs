@@ -1,8 +1,14 @@
+using Undying.Actor;
+using Undying.GameData;
 using UnityEngine;
 
 namespace Undying.Plants
 {
-    public class PlantDatabase : ScriptableObject
+    /// <summary>
+    /// Crops looked up by crop id.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Undying/Database/PlantDatabase")]
+    public class PlantDatabase : GameDatabase<PlantData>
     {
     }
 }

@@ -1,9 +1,0 @@
-using System;
-
-namespace Undying
-{
-    [Serializable]
-    public class WeaponData
-    {
-    }
-}
