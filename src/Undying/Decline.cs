@@ -1,0 +1,15 @@
+using System;
+
+namespace Undying
+{
+    /// <summary>
+    /// A lasting decline of Anling (a talent lost to the infection).
+    /// </summary>
+    [Serializable]
+    public class Decline : Effect
+    {
+        public Decline(Guid guid, string id) : base(guid, id)
+        {
+        }
+    }
+}
