@@ -22,7 +22,7 @@ namespace Undying
         public UnityEvent OnHideCallback = new UnityEvent();
         public UnityEvent OnHiddenCallback = new UnityEvent();
 
-        public bool IsShowing { get; private set; }
+        private bool IsShowing;
 
         /// <summary>
         /// A new, hidden popup from the prefab with the name, or null when there is none.
