@@ -26,7 +26,6 @@ namespace SF
 
             _stack.Insert(index, ui);
             ui.Stack = this;
-            ui.transform.SetSiblingIndex(ui.transform.parent == transform ? transform.childCount - 1 : 0);
             ui.SetShow(true);
             return ui;
         }
