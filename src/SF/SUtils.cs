@@ -161,12 +161,11 @@ namespace SF
         }
 
         /// <summary>
-        /// Makes the prefab at the resources path, or gives null when there is none.
+        /// Makes the prefab kept at the path (a path of the game's assets, without extension).
         /// </summary>
         public static GameObject InstantiateResourcePrefab(string path, Transform parent, bool worldPositionStays)
         {
-            var prefab = Resources.Load<GameObject>(path);
-            return prefab != null ? Object.Instantiate(prefab, parent, worldPositionStays) : null;
+            return InstantiatePrefabAsset(path, parent, worldPositionStays);
         }
 
         /// <summary>
