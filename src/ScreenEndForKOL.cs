@@ -1,7 +1,6 @@
 using UnityEngine;
 using SF;
 using Undying.Service;
-using SF.Binding;
 using Unity.VisualScripting;
 using Undying.UI;
 using Undying;

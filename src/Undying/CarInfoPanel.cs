@@ -6,7 +6,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Undying.Service;
 using Undying.World;
-using SF.UI;
 
 namespace Undying
 {

@@ -1,5 +1,3 @@
-using SF.Extend;
-using SF.Utility;
 using System;
 using Undying.World;
 using Undying.GameCharacter;

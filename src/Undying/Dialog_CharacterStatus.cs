@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using SF.Utility;
 using Undying.Service;
 using Undying.UI;
 using Undying.World;

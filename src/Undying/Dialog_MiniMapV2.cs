@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DG.Tweening;
 using FMODUnity;
 using SF;
-using SF.Event;
 using System.Runtime.InteropServices;
 using System;
 using UnityEngine;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Sirenix.OdinInspector;
 using SF;
 
-using DialogUtility = SF.Utility;
 
 using UnityEngine;
 using UnityAtoms.BaseAtoms;

@@ -1,7 +1,6 @@
 using Sirenix.OdinInspector;
 using SF;
 
-using DialogUtility = SF.Utility;
 
 using UnityEngine;
 using UnityAtoms.BaseAtoms;

@@ -1,6 +1,5 @@
 using Bolt;
 using SF;
-using SF.Combat;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using System.Linq;

@@ -4,7 +4,6 @@ using Undying.Item;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.UI;
-using EventService = SF.EventService;
 
 namespace Undying
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Undying.Service;
 using UnityEngine;
-using Logger = SF.Logger;
 
 namespace Undying
 {

@@ -1,5 +1,4 @@
 using System;
-using SF.CodeTools;
 using UnityEngine;
 
 namespace Undying

@@ -1,4 +1,3 @@
-using SF.Module;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

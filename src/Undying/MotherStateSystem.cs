@@ -9,7 +9,6 @@ using Undying.World;
 using Cysharp.Threading.Tasks.Triggers;
 using Undying.Service;
 using SF;
-using SF.Audios;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.Events;

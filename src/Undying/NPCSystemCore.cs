@@ -4,7 +4,6 @@ using SF;
 using SGOAP;
 using UnityEngine;
 using UnityEngine.AI;
-using SF.Tutorial;
 using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using SF;
 using Undying.Service;
 using Undying.Item;
-using SF.UI.TweenEffect;
 using SUI;
 
 namespace Undying

@@ -1,5 +1,4 @@
 using SF;
-using SF.Inspector;
 using UnityEngine;
 
 using Undying.AI;

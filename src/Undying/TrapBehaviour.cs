@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using SF;
-using SF.Audio;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.GameCharacter.Player;

@@ -1,5 +1,4 @@
 using SF;
-using SF.Tables;
 using Undying.Item;
 using Undying.Service;
 using Undying.UI;

@@ -1,4 +1,3 @@
-using SF.UI.TweenEffect;
 using SGOAP;
 using Undying.Service;
 using SUI;

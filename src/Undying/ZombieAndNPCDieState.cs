@@ -1,5 +1,4 @@
 using SF;
-using SF.Data;
 using Undying.AI;
 using Undying.HFSM;
 using UnityEngine;
