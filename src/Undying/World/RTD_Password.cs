@@ -8,6 +8,7 @@ namespace Undying.World
     [Serializable]
     public class RTD_Password
     {
+        public string pwdId;
         public int num1;
         public int num2;
         public int num3;
