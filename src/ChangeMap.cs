@@ -10,7 +10,7 @@ using UnityEngine.ResourceManagement.ResourceProviders;
 /// </summary>
 public class ChangeMap : Action
 {
-    public Undying.AssetReferenceWrapper SceneReferenceWrapper;
+    public AssetReferenceWrapper SceneReferenceWrapper;
     private TaskStatus result;
 
     public override async void OnStart()
