@@ -1,4 +1,3 @@
-using SF.UI.TweenEffect;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.UI;
