@@ -51,6 +51,9 @@ namespace UnityEngine.AI
             set => SetPath(value);
         }
 
+        public NavMeshPathStatus pathStatus => current != null ? current.status : NavMeshPathStatus.PathComplete;
+        public Vector3 pathEndPosition => hasPath ? destination : transform.position;
+
         public Vector3 steeringTarget => hasPath ? current.cornerList[corner] : transform.position;
 
         public float remainingDistance

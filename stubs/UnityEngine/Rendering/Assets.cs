@@ -55,6 +55,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
+        static readonly HashSet<string> keywords = new HashSet<string>();
 
         public static int PropertyToID(string name)
         {
@@ -66,6 +67,9 @@ namespace UnityEngine
         }
 
         public static Shader Find(string name) => new Shader { name = name };
+
+        public static void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public static void DisableKeyword(string keyword) => keywords.Remove(keyword);
 
         public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
         public static void SetGlobalFloat(int id, float value) => globals[id] = value;

@@ -108,5 +108,26 @@ namespace UnityEngine.Rendering.Universal
         public int msaaSampleCount { get; set; } = 1;
         public float renderScale { get; set; } = 1f;
         public bool amdFSR { get; set; }
+        public bool supportsCameraDepthTexture { get; set; }
+        public bool supportsCameraOpaqueTexture { get; set; }
+        public bool supportsHDR { get; set; } = true;
+        public bool supportsDynamicBatching { get; set; }
+        public bool supportsMixedLighting { get; set; } = true;
+        public bool supportsTerrainHoles { get; set; } = true;
+        public bool supportsSoftShadows { get; set; }
+        public bool useSRPBatcher { get; set; } = true;
+        public LightRenderingMode mainLightRenderingMode { get; set; } = LightRenderingMode.PerPixel;
+        public int mainLightShadowmapResolution { get; set; } = 2048;
+        public LightRenderingMode additionalLightsRenderingMode { get; set; } = LightRenderingMode.PerPixel;
+        public int additionalLightsShadowmapResolution { get; set; } = 2048;
+        public float shadowDistance { get; set; } = 50f;
+        public int shadowCascadeCount { get; set; } = 1;
+    }
+
+    public enum LightRenderingMode
+    {
+        Disabled = 0,
+        PerVertex = 2,
+        PerPixel = 1
     }
 }
