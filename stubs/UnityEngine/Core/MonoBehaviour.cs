@@ -264,6 +264,7 @@ namespace UnityEngine
         float waitUntil = -1f;
         bool waitEndOfFrame;
         Coroutine waitFor;
+        AsyncOperation waitOp;
 
         internal Coroutine(IEnumerator routine, MonoBehaviour owner)
         {
@@ -290,6 +291,11 @@ namespace UnityEngine
             {
                 if (!waitFor.done) return;
                 waitFor = null;
+            }
+            if (waitOp != null)
+            {
+                if (!waitOp.isDone) return;
+                waitOp = null;
             }
             while (stack.Count > 0)
             {
@@ -320,6 +326,13 @@ namespace UnityEngine
                     case WaitForEndOfFrame _:
                         waitEndOfFrame = true;
                         return;
+                    case AsyncOperation op:
+                        if (!op.isDone)
+                        {
+                            waitOp = op;
+                            return;
+                        }
+                        continue;
                     case Coroutine c:
                         if (!c.done)
                         {
