@@ -101,7 +101,7 @@ namespace UnityEngine.AddressableAssets
             if (obj is GameObject go && instances.ContainsKey(go)) ReleaseInstance(go);
         }
 
-        public static bool ReleaseInstance(GameObject instance)
+        static bool ReleaseInstance(GameObject instance)
         {
             if (instance == null || !instances.TryGetValue(instance, out var op)) return false;
             instances.Remove(instance);
@@ -170,8 +170,6 @@ namespace UnityEngine.AddressableAssets
             Addressables.Release(handle);
             handle = default;
         }
-
-        public virtual void ReleaseInstance(GameObject obj) => Addressables.ReleaseInstance(obj);
 
         public override string ToString() => "[" + m_AssetGUID + "]";
     }

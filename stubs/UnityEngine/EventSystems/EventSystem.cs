@@ -118,7 +118,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; } = MoveDirection.None;
     }
 

@@ -44,19 +44,16 @@ namespace UnityEngine.InputSystem
             public double duration => time_ - startTime;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value_);
             public bool ReadValueAsButton() => Magnitude(value_) >= InputSystem.settings.defaultButtonPressPoint;
-            public object ReadValueAsObject() => value_;
         }
 
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
         internal readonly List<InputBinding> bindingsList = new List<InputBinding>();
         object value;
         int performedFrame = -1;
-        int pressedFrame = -1;
-        int releasedFrame = -1;
         internal double startTime;
 
         public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null,
-            string processors = null, string expectedControlType = null)
+            string expectedControlType = null)
         {
             this.name = name;
             this.type = type;
@@ -119,22 +116,16 @@ namespace UnityEngine.InputSystem
         }
 
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value);
-        public object ReadValueAsObject() => value;
         public bool IsPressed() => Magnitude(value) >= InputSystem.settings.defaultButtonPressPoint;
-        public bool WasPressedThisFrame() => pressedFrame == StandIn.Engine.Frame;
-        public bool WasReleasedThisFrame() => releasedFrame == StandIn.Engine.Frame;
         public bool WasPerformedThisFrame() => performedFrame == StandIn.Engine.Frame;
 
         // Runs the action's phases for a new value: actuated starts and performs it, back to rest cancels it.
         internal void Drive(object newValue, InputControl control)
         {
             if (!enabled) return;
-            var wasPressed = IsPressed();
             value = newValue;
             activeControl = control;
             var actuated = Magnitude(newValue) > (type == InputActionType.Button ? InputSystem.settings.defaultButtonPressPoint - 1e-6f : 0f);
-            if (IsPressed() && !wasPressed) pressedFrame = StandIn.Engine.Frame;
-            if (!IsPressed() && wasPressed) releasedFrame = StandIn.Engine.Frame;
             if (type == InputActionType.PassThrough)
             {
                 Raise(InputActionPhase.Performed, control);
@@ -322,7 +313,6 @@ namespace UnityEngine.InputSystem
                         path = (string)jb["path"],
                         groups = (string)jb["groups"],
                         interactions = (string)jb["interactions"],
-                        processors = (string)jb["processors"],
                         action = (string)jb["action"],
                         isComposite = (bool?)jb["isComposite"] ?? false,
                         isPartOfComposite = (bool?)jb["isPartOfComposite"] ?? false
@@ -406,7 +396,6 @@ namespace UnityEngine.InputSystem
         public string overridePath { get; set; }
         public string groups { get; set; }
         public string interactions { get; set; }
-        public string processors { get; set; }
         public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }

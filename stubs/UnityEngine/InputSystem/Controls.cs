@@ -21,7 +21,6 @@ namespace UnityEngine.InputSystem
 
         internal abstract object Value { get; set; }
         internal abstract object DefaultValue { get; }
-        public object ReadValueAsObject() => Value;
 
         internal T Add<T>(string controlName, string shown = null) where T : InputControl, new()
         {
@@ -45,17 +44,13 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
         internal TValue value;
-        internal TValue previous;
-        internal int changedFrame = -1;
 
         internal override object Value
         {
             get => value;
             set
             {
-                previous = this.value;
                 this.value = value == null ? default : (TValue)Convert(value);
-                changedFrame = StandIn.Engine.Frame;
             }
         }
 
@@ -125,25 +120,35 @@ namespace UnityEngine.InputSystem
             internal set => current_ = value;
         }
 
+        // The keys a desktop keyboard has, by control name and shown name.
+        static readonly string[] keys =
+        {
+            "space:Space", "enter:Enter", "tab:Tab", "backspace:Backspace", "escape:Escape", "leftShift:Left Shift", "rightShift:Right Shift",
+            "leftCtrl:Left Control", "rightCtrl:Right Control", "leftAlt:Left Alt", "rightAlt:Right Alt", "upArrow:Up Arrow", "downArrow:Down Arrow",
+            "leftArrow:Left Arrow", "rightArrow:Right Arrow", "backquote:`", "minus:-", "equals:=", "comma:,", "period:.", "slash:/", "semicolon:;",
+            "quote:'", "leftBracket:[", "rightBracket:]", "backslash:\\", "delete:Delete", "insert:Insert", "home:Home", "end:End",
+            "pageUp:Page Up", "pageDown:Page Down", "capsLock:Caps Lock"
+        };
+
+        readonly Dictionary<string, ButtonControl> byName = new Dictionary<string, ButtonControl>();
+
         public Keyboard()
         {
             name = displayName = layout = "Keyboard";
-            anyKey = Button("anyKey", "Any Key");
-            spaceKey = Button("space", "Space");
-            escapeKey = Button("escape", "Escape");
-            foreach (var c in "abcdefghijklmnopqrstuvwxyz") letters[c] = Button(c.ToString(), char.ToUpperInvariant(c).ToString());
+            Button("anyKey", "Any Key");
+            var all = keys.Select(k => k.Split(new[] { ':' }, 2))
+                .Concat("abcdefghijklmnopqrstuvwxyz".Select(c => new[] { c.ToString(), char.ToUpperInvariant(c).ToString() }))
+                .Concat(Enumerable.Range(0, 10).Select(i => new[] { "digit" + i, i.ToString() }))
+                .Concat(Enumerable.Range(1, 12).Select(i => new[] { "f" + i, "F" + i }));
+            foreach (var k in all) byName[k[0]] = Button(k[0], k[1]);
         }
 
-        readonly Dictionary<char, ButtonControl> letters = new Dictionary<char, ButtonControl>();
-
-        public ButtonControl anyKey { get; }
-        public ButtonControl spaceKey { get; }
-        public ButtonControl escapeKey { get; }
-        public ButtonControl bKey => letters['b'];
-        public ButtonControl cKey => letters['c'];
-        public ButtonControl eKey => letters['e'];
-        public ButtonControl fKey => letters['f'];
-        public ButtonControl rKey => letters['r'];
+        public ButtonControl spaceKey => byName["space"];
+        public ButtonControl bKey => byName["b"];
+        public ButtonControl cKey => byName["c"];
+        public ButtonControl eKey => byName["e"];
+        public ButtonControl fKey => byName["f"];
+        public ButtonControl rKey => byName["r"];
     }
 
     public class Mouse : InputDevice
@@ -168,7 +173,7 @@ namespace UnityEngine.InputSystem
             scroll = Stick("scroll", "Scroll");
             leftButton = Button("leftButton", "LMB");
             rightButton = Button("rightButton", "RMB");
-            middleButton = Button("middleButton", "MMB");
+            Button("middleButton", "MMB");
         }
 
         public Vector2Control position { get; }
@@ -176,7 +181,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control scroll { get; }
         public ButtonControl leftButton { get; }
         public ButtonControl rightButton { get; }
-        public ButtonControl middleButton { get; }
     }
 
     public class Gamepad : InputDevice
@@ -205,11 +209,13 @@ namespace UnityEngine.InputSystem
             rightShoulder = Button("rightShoulder", "RB");
             leftTrigger = Button("leftTrigger", "LT");
             rightTrigger = Button("rightTrigger", "RT");
-            startButton = Button("start", "Start");
-            selectButton = Button("select", "Select");
-            leftStick = Stick("leftStick", "Left Stick");
+            Button("leftStickPress", "LS");
+            Button("rightStickPress", "RS");
+            Button("start", "Start");
+            Button("select", "Select");
+            Stick("leftStick", "Left Stick");
             rightStick = Stick("rightStick", "Right Stick");
-            dpad = Stick("dpad", "D-Pad");
+            Stick("dpad", "D-Pad");
         }
 
         public ButtonControl buttonSouth { get; }
@@ -220,11 +226,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl rightShoulder { get; }
         public ButtonControl leftTrigger { get; }
         public ButtonControl rightTrigger { get; }
-        public ButtonControl startButton { get; }
-        public ButtonControl selectButton { get; }
-        public Vector2Control leftStick { get; }
         public Vector2Control rightStick { get; }
-        public Vector2Control dpad { get; }
     }
 
     public enum InputDeviceChange
@@ -316,8 +318,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         float PressPoint => InputSystem.settings.defaultButtonPressPoint;
         public bool isPressed => value >= PressPoint;
-        public bool wasPressedThisFrame => changedFrame == StandIn.Engine.Frame && isPressed && previous < PressPoint;
-        public bool wasReleasedThisFrame => changedFrame == StandIn.Engine.Frame && !isPressed && previous >= PressPoint;
     }
 
     public class Vector2Control : InputControl<Vector2>

@@ -102,7 +102,7 @@ namespace UnityEngine.InputSystem.UI
             var v = ctx.ReadValue<Vector2>();
             if (v.sqrMagnitude < 0.01f) return;
             var dir = Mathf.Abs(v.x) > Mathf.Abs(v.y) ? (v.x > 0 ? MoveDirection.Right : MoveDirection.Left) : (v.y > 0 ? MoveDirection.Up : MoveDirection.Down);
-            var data = new AxisEventData(es) { moveVector = v, moveDir = dir };
+            var data = new AxisEventData(es) { moveDir = dir };
             EventSystem.Send<IMoveHandler>(es.currentSelectedGameObject, h => h.OnMove(data));
         }
 

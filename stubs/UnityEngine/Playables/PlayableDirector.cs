@@ -24,11 +24,9 @@ namespace UnityEngine.Playables
 
         public PlayableAsset playableAsset { get; set; }
         public double time { get; set; }
-        public double initialTime { get; set; }
         public PlayState state { get; private set; } = PlayState.Paused;
         public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.None;
         public DirectorUpdateMode timeUpdateMode { get; set; } = DirectorUpdateMode.GameTime;
-        public bool playOnAwake { get; set; } = true;
         public double duration => playableAsset == null ? 0d : playableAsset.duration;
         public PlayableGraph playableGraph => graph;
 
@@ -41,7 +39,7 @@ namespace UnityEngine.Playables
             if (key != null) bindings[key] = value;
         }
 
-        public Object GetGenericBinding(Object key) => key != null && bindings.TryGetValue(key, out var v) ? v : null;
+        internal Object GetGenericBinding(Object key) => key != null && bindings.TryGetValue(key, out var v) ? v : null;
 
         public void SetReferenceValue(string id, Object value) => references[id] = value;
 
@@ -88,7 +86,7 @@ namespace UnityEngine.Playables
             var wasBuilt = graph.IsValid();
             state = PlayState.Paused;
             Teardown();
-            time = initialTime;
+            time = 0d;
             if (wasBuilt) stopped?.Invoke(this);
         }
 

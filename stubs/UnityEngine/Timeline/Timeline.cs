@@ -176,15 +176,26 @@ namespace UnityEngine.Timeline
         readonly List<TrackAsset> tracks = new List<TrackAsset>();
         MarkerTrack markerTrack_;
 
-        public MarkerTrack markerTrack => markerTrack_;
-        public int outputTrackCount => tracks.Count;
+        // The track holding the markers placed on the timeline itself.
+        public MarkerTrack markerTrack
+        {
+            get
+            {
+                if (markerTrack_ == null)
+                {
+                    markerTrack_ = CreateInstance<MarkerTrack>();
+                    markerTrack_.name = "Markers";
+                    markerTrack_.timelineAsset = this;
+                }
+                return markerTrack_;
+            }
+        }
 
         public IEnumerable<TrackAsset> GetOutputTracks() => tracks.ToArray();
-        public IEnumerable<TrackAsset> GetRootTracks() => tracks.ToArray();
         public TrackAsset GetOutputTrack(int index) => tracks[index];
 
         public override double duration
-            => tracks.Select(t => t.duration).Concat(new[] { markerTrack_?.duration ?? 0d }).DefaultIfEmpty(0d).Max();
+            => tracks.Select(t => t.duration).Concat(new[] { markerTrack_?.duration ?? 0d }).Max();
 
         public override IEnumerable<PlayableBinding> outputs => tracks.SelectMany(t => t.outputs).ToArray();
 
@@ -195,14 +206,6 @@ namespace UnityEngine.Timeline
             t.timelineAsset = this;
             tracks.Add(t);
             return t;
-        }
-
-        public void CreateMarkerTrack()
-        {
-            if (markerTrack_ != null) return;
-            markerTrack_ = CreateInstance<MarkerTrack>();
-            markerTrack_.name = "Markers";
-            markerTrack_.timelineAsset = this;
         }
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);

@@ -25,8 +25,6 @@ namespace UnityEngine.UI
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
         public Selectable selectOnRight { get; set; }
-
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
@@ -35,9 +33,7 @@ namespace UnityEngine.UI
         static readonly List<Selectable> all = new List<Selectable>();
         bool interactable_ = true;
 
-        public static Selectable[] allSelectablesArray => all.ToArray();
-
-        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public Graphic targetGraphic { get; set; }
 
         public Image image
@@ -77,7 +73,6 @@ namespace UnityEngine.UI
                 foreach (var g in t.GetComponents<CanvasGroup>())
                 {
                     if (!g.interactable) return false;
-                    if (g.ignoreParentGroups) return true;
                 }
             }
             return true;
@@ -219,7 +214,8 @@ namespace UnityEngine.UI
         void Set(bool value, bool notify)
         {
             if (isOn_ == value) return;
-            if (!value && group_ != null && !group_.allowSwitchOff && !group_.AnyOtherOn(this)) return;
+            // A group keeps one toggle on: the last one on cannot be turned off.
+            if (!value && group_ != null && !group_.AnyOtherOn(this)) return;
             isOn_ = value;
             if (value) group_?.NotifyToggleOn(this, notify);
             if (notify) onValueChanged.Invoke(value);
@@ -242,8 +238,6 @@ namespace UnityEngine.UI
     {
         readonly List<Toggle> toggles = new List<Toggle>();
 
-        public bool allowSwitchOff { get; set; }
-
         public void RegisterToggle(Toggle toggle)
         {
             if (!toggles.Contains(toggle)) toggles.Add(toggle);
@@ -262,20 +256,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
         public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var t in toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -319,14 +300,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(min_, max_) ? 0f : Mathf.InverseLerp(min_, max_, value_);
-            set => this.value = Mathf.Lerp(min_, max_, value);
-        }
-
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
         void Set(float input, bool notify)
         {
             var v = Mathf.Clamp(input, Mathf.Min(min_, max_), Mathf.Max(min_, max_));
@@ -348,7 +321,6 @@ namespace UnityEngine.UI
         float size_ = 0.2f;
 
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-        public int numberOfSteps { get; set; }
 
         public float size
         {
@@ -358,15 +330,11 @@ namespace UnityEngine.UI
 
         public float value
         {
-            get
-            {
-                if (numberOfSteps > 1) return Mathf.Round(value_ * (numberOfSteps - 1)) / (numberOfSteps - 1);
-                return value_;
-            }
+            get => value_;
             set => Set(value, true);
         }
 
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+        internal void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
@@ -383,7 +351,6 @@ namespace UnityEngine.UI
         {
         }
 
-        Scrollbar horizontalScrollbar_;
         Scrollbar verticalScrollbar_;
 
         public RectTransform content { get; set; }
@@ -391,51 +358,28 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public Vector2 velocity { get; set; }
-        public float scrollSensitivity { get; set; } = 1f;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-
-        public Scrollbar horizontalScrollbar
-        {
-            get => horizontalScrollbar_;
-            set => Hook(ref horizontalScrollbar_, value, 0);
-        }
 
         public Scrollbar verticalScrollbar
         {
             get => verticalScrollbar_;
-            set => Hook(ref verticalScrollbar_, value, 1);
-        }
-
-        void Hook(ref Scrollbar field, Scrollbar bar, int axis)
-        {
-            field = bar;
-            bar?.onValueChanged.AddListener(v => SetNormalized(v, axis, false));
+            set
+            {
+                verticalScrollbar_ = value;
+                value?.onValueChanged.AddListener(v => SetNormalized(v, 1, false));
+            }
         }
 
         RectTransform View => viewport != null ? viewport : (RectTransform)transform;
 
-        // 0 is the content's left (or bottom) edge in view, 1 its right (or top) edge.
-        public float horizontalNormalizedPosition
-        {
-            get => GetNormalized(0);
-            set => SetNormalized(value, 0, true);
-        }
-
+        // 0 is the content's bottom edge in view, 1 its top edge.
         public float verticalNormalizedPosition
         {
             get => GetNormalized(1);
             set => SetNormalized(value, 1, true);
         }
 
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(GetNormalized(0), GetNormalized(1));
-            set
-            {
-                SetNormalized(value.x, 0, true);
-                SetNormalized(value.y, 1, true);
-            }
-        }
+        Vector2 NormalizedPosition => new Vector2(GetNormalized(0), GetNormalized(1));
 
         float Hidden(int axis) => content == null ? 0f : content.Size[axis] - View.Size[axis];
 
@@ -455,12 +399,8 @@ namespace UnityEngine.UI
             pos[axis] = axis == 0 ? -value * hidden : (1f - value) * hidden;
             if (pos == content.anchoredPosition) return;
             content.anchoredPosition = pos;
-            if (moveBar)
-            {
-                var bar = axis == 0 ? horizontalScrollbar_ : verticalScrollbar_;
-                bar?.SetValueWithoutNotify(value);
-            }
-            onValueChanged.Invoke(normalizedPosition);
+            if (moveBar && axis == 1) verticalScrollbar_?.SetValueWithoutNotify(value);
+            onValueChanged.Invoke(NormalizedPosition);
         }
 
         public virtual void StopMovement() => velocity = Vector2.zero;
@@ -482,7 +422,7 @@ namespace UnityEngine.UI
             if (horizontal) pos.x += d.x;
             if (vertical) pos.y += d.y;
             content.anchoredPosition = pos;
-            onValueChanged.Invoke(normalizedPosition);
+            onValueChanged.Invoke(NormalizedPosition);
         }
 
         public virtual void OnEndDrag(PointerEventData eventData)
@@ -492,12 +432,12 @@ namespace UnityEngine.UI
         public virtual void OnScroll(PointerEventData data)
         {
             if (content == null) return;
-            var d = data.scrollDelta * scrollSensitivity;
+            var d = data.scrollDelta;
             var pos = content.anchoredPosition;
             if (vertical) pos.y -= d.y;
             if (horizontal) pos.x += d.x;
             content.anchoredPosition = pos;
-            onValueChanged.Invoke(normalizedPosition);
+            onValueChanged.Invoke(NormalizedPosition);
         }
     }
 
@@ -526,7 +466,7 @@ namespace UnityEngine.UI
             Select();
         }
 
-        public void DeactivateInputField()
+        void DeactivateInputField()
         {
             if (!isFocused) return;
             isFocused = false;
@@ -585,18 +525,12 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
         void Set(int input, bool notify)
         {
             var v = options.Count == 0 ? 0 : Mathf.Clamp(input, 0, options.Count - 1);
             if (v == value_) return;
             value_ = v;
             if (notify) onValueChanged.Invoke(v);
-        }
-
-        public void RefreshShownValue()
-        {
         }
 
         public void AddOptions(List<OptionData> add) => options.AddRange(add);

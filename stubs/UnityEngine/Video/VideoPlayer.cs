@@ -13,8 +13,7 @@ namespace UnityEngine.Video
         bool hooked;
 
         public VideoClip clip { get; set; }
-        public bool isLooping { get; set; }
-        public bool isPrepared { get; private set; }
+        bool isPrepared;
         public bool isPlaying { get; private set; }
         public double time { get; set; }
         public double length => clip == null ? 0d : clip.length;
@@ -69,13 +68,9 @@ namespace UnityEngine.Video
             if (!isPlaying || !isActiveAndEnabled) return;
             time += Time.deltaTime;
             if (time < length) return;
-            if (isLooping) time = length > 0d ? time % length : 0d;
-            else
-            {
-                time = length;
-                isPlaying = false;
-                Hook(false);
-            }
+            time = length;
+            isPlaying = false;
+            Hook(false);
             loopPointReached?.Invoke(this);
         }
     }
