@@ -1,4 +1,4 @@
-// Stand-in for the Input System's controls and devices: values kept per control, set by the host or a test through StandIn.Input.
+// Stand-in for the Input System's controls, devices and control paths: values kept per control, set by the host or a test through StandIn.InputDriver.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -395,5 +395,33 @@ namespace UnityEngine.InputSystem.Utilities
         public TValue[] ToArray() => array == null ? new TValue[0] : (TValue[])array.Clone();
         public IEnumerator<TValue> GetEnumerator() => ((IEnumerable<TValue>)(array ?? new TValue[0])).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace UnityEngine.InputSystem
+{
+    public static class InputControlPath
+    {
+        [System.Flags]
+        public enum HumanReadableStringOptions
+        {
+            None = 0,
+            OmitDevice = 2,
+            UseShortNames = 4
+        }
+
+        // "<Keyboard>/space" reads "Space [Keyboard]", or "Space" without the device.
+        public static string ToHumanReadableString(string path, out string deviceLayoutName, out string controlPath,
+            HumanReadableStringOptions options = HumanReadableStringOptions.None, InputControl control = null)
+        {
+            deviceLayoutName = null;
+            controlPath = null;
+            if (string.IsNullOrEmpty(path)) return "";
+            var parts = path.TrimStart('/').Split(new[] { '/' }, 2);
+            deviceLayoutName = parts[0].Trim('<', '>');
+            controlPath = parts.Length > 1 ? parts[1] : "";
+            var shown = new InputBinding { path = path }.ToDisplayString();
+            return (options & HumanReadableStringOptions.OmitDevice) != 0 ? shown : $"{shown} [{deviceLayoutName}]";
+        }
     }
 }
