@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
@@ -52,18 +51,15 @@ namespace UnityEngine.InputSystem
         int performedFrame = -1;
         internal double startTime;
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null,
-            string expectedControlType = null)
+        public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
             this.name = name;
             this.type = type;
-            this.expectedControlType = expectedControlType;
-            if (binding != null) AddBinding(binding);
+            if (binding != null) bindingsList.Add(new InputBinding { path = binding, action = name });
         }
 
         public string name { get; }
         public InputActionType type { get; }
-        public string expectedControlType { get; set; }
         public Guid id { get; internal set; } = Guid.NewGuid();
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
@@ -93,9 +89,6 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
-
-        internal void AddBinding(string path) => bindingsList.Add(new InputBinding { path = path, action = name });
-        internal void AddBinding(InputBinding binding) => bindingsList.Add(binding);
 
         public void Enable()
         {
@@ -245,11 +238,7 @@ namespace UnityEngine.InputSystem
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
 
-        readonly List<InputControlScheme> schemes = new List<InputControlScheme>();
-
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps.ToArray());
-        public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(schemes.ToArray());
-        public InputBinding? bindingMask { get; set; }
         public bool enabled => maps.Any(m => m.enabled);
 
         public InputActionMap AddActionMap(string name)
@@ -287,60 +276,6 @@ namespace UnityEngine.InputSystem
         {
             foreach (var m in maps) m.Disable();
         }
-
-        // Reads the asset's JSON form: maps with their actions and bindings.
-        public static InputActionAsset FromJson(string json)
-        {
-            var asset = CreateInstance<InputActionAsset>();
-            var root = JObject.Parse(json);
-            asset.name = (string)root["name"] ?? "";
-            foreach (var jm in root["maps"] ?? new JArray())
-            {
-                var map = asset.AddActionMap((string)jm["name"]);
-                if (Guid.TryParse((string)jm["id"], out var mapId)) map.id = mapId;
-                foreach (var ja in jm["actions"] ?? new JArray())
-                {
-                    Enum.TryParse<InputActionType>((string)ja["type"] ?? "Value", out var type);
-                    var action = map.AddAction((string)ja["name"], type);
-                    action.expectedControlType = (string)ja["expectedControlType"];
-                    if (Guid.TryParse((string)ja["id"], out var actionId)) action.id = actionId;
-                }
-                foreach (var jb in jm["bindings"] ?? new JArray())
-                {
-                    var b = new InputBinding
-                    {
-                        name = (string)jb["name"] ?? "",
-                        path = (string)jb["path"],
-                        groups = (string)jb["groups"],
-                        interactions = (string)jb["interactions"],
-                        action = (string)jb["action"],
-                        isComposite = (bool?)jb["isComposite"] ?? false,
-                        isPartOfComposite = (bool?)jb["isPartOfComposite"] ?? false
-                    };
-                    if (Guid.TryParse((string)jb["id"], out var bindingId)) b.id = bindingId;
-                    map.FindAction(b.action)?.AddBinding(b);
-                }
-            }
-            foreach (var js in root["controlSchemes"] ?? new JArray())
-            {
-                asset.schemes.Add(new InputControlScheme((string)js["name"], (string)js["bindingGroup"]));
-            }
-            return asset;
-        }
-
-        public int FindControlSchemeIndex(string name) => schemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
-    }
-
-    public struct InputControlScheme
-    {
-        public InputControlScheme(string name, string bindingGroup = null)
-        {
-            this.name = name;
-            this.bindingGroup = bindingGroup ?? name;
-        }
-
-        public string name { get; }
-        public string bindingGroup { get; }
     }
 
     public class InputActionReference : ScriptableObject
@@ -409,14 +344,6 @@ namespace UnityEngine.InputSystem
         public string effectivePath => overridePath ?? path;
 
         public static InputBinding MaskByGroups(params string[] groups) => new InputBinding { groups = string.Join(";", groups) };
-
-        // Whether this binding passes a mask: a mask with groups lets through the bindings in any of them.
-        internal bool PassesMask(InputBinding? mask)
-        {
-            if (mask == null || string.IsNullOrEmpty(mask.Value.groups)) return true;
-            var wanted = mask.Value.groups.Split(';');
-            return (groups ?? "").Split(';').Any(g => wanted.Contains(g));
-        }
 
         // A composite's path names its kind, e.g. "2DVector" or "OneModifier(...)".
         public string GetNameOfComposite() => isComposite ? path?.Split('(')[0] : null;

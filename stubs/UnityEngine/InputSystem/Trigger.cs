@@ -27,31 +27,7 @@ namespace StandIn
 
         static void Drive(InputAction action, InputControl control)
         {
-            var bindings = action.bindingsList;
-            for (var i = 0; i < bindings.Count; i++)
-            {
-                var b = bindings[i];
-                if (b.isComposite || !InputBinding.Matches(b.effectivePath, control) || !b.PassesMask(action.actionMap?.asset?.bindingMask)) continue;
-                action.Drive(b.isPartOfComposite ? Composite(bindings, i) : control.Value, control);
-                return;
-            }
-        }
-
-        // The value of the composite owning part i: a vector from up/down/left/right, or the button while its modifiers are held.
-        static object Composite(List<InputBinding> bindings, int i)
-        {
-            var head = i;
-            while (head > 0 && !bindings[head].isComposite) head--;
-            var parts = new List<InputBinding>();
-            for (var j = head + 1; j < bindings.Count && bindings[j].isPartOfComposite; j++) parts.Add(bindings[j]);
-            float Part(string n) => parts.Where(p => string.Equals(p.name, n, System.StringComparison.OrdinalIgnoreCase))
-                .Select(p => InputSystem.FindControl(p.effectivePath)?.Value).Select(v => InputAction.Magnitude(v)).DefaultIfEmpty(0f).Max();
-            var kind = bindings[head].GetNameOfComposite()?.ToLowerInvariant();
-            if (kind == "2dvector" || kind == "dpad") return new UnityEngine.Vector2(Part("right") - Part("left"), Part("up") - Part("down"));
-            if (kind == "1daxis" || kind == "axis") return Part("positive") - Part("negative");
-            var modifiers = parts.Where(p => p.name != null && p.name.StartsWith("modifier")).Select(p => p.name).Distinct().ToList();
-            if (modifiers.Any(m => Part(m) < InputSystem.settings.defaultButtonPressPoint)) return 0f;
-            return parts.Where(p => !modifiers.Contains(p.name)).Select(p => Part(p.name)).DefaultIfEmpty(0f).Max();
+            if (action.bindingsList.Any(b => !b.isComposite && InputBinding.Matches(b.effectivePath, control))) action.Drive(control.Value, control);
         }
     }
 }
