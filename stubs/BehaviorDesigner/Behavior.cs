@@ -11,6 +11,7 @@ namespace BehaviorDesigner.Runtime
     // What a tree is made of: its root task and its variables.
     public class BehaviorSource
     {
+        internal Behavior owner;
         public Task RootTask { get; set; }
         public List<SharedVariable> Variables { get; set; } = new List<SharedVariable>();
 
@@ -94,6 +95,16 @@ namespace BehaviorDesigner.Runtime
         [SerializeField] ExternalBehavior externalBehavior;
 
         BehaviorSource source = new BehaviorSource();
+
+        // This tree's own tasks and variables (a copy made by Instantiate takes its own on first use).
+        BehaviorSource Source
+        {
+            get
+            {
+                OwnSource();
+                return source;
+            }
+        }
         readonly Dictionary<string, List<Delegate>> events = new Dictionary<string, List<Delegate>>();
         bool hasStarted;
         bool initialized;
@@ -118,19 +129,20 @@ namespace BehaviorDesigner.Runtime
                 var wasActive = active;
                 if (wasActive) DisableBehavior();
                 externalBehavior = value;
-                var old = source;
+                var old = Source;
                 source = value != null ? value.BehaviorSource.Copy() : new BehaviorSource();
+                source.owner = this;
                 foreach (var v in old.Variables)
                 {
-                    var mine = source.GetVariable(v.Name);
-                    if (mine != null) mine.SetValue(v.GetValue());
+                    var mine = Source.GetVariable(v.Name);
+                    if (mine != null && mine.GetType() == v.GetType()) mine.SetValue(v.GetValue());
                 }
                 initialized = false;
                 if (wasActive || (hasStarted && startWhenEnabled && isActiveAndEnabled)) EnableBehavior();
             }
         }
 
-        public BehaviorSource GetBehaviorSource() => source;
+        public BehaviorSource GetBehaviorSource() => Source;
 
         public static BehaviorManager CreateBehaviorManager()
         {
@@ -139,6 +151,27 @@ namespace BehaviorDesigner.Runtime
                 new GameObject("Behavior Manager").AddComponent<BehaviorManager>();
             }
             return BehaviorManager.instance;
+        }
+
+        // A copy made by Instantiate gets its own tasks and variables and starts afresh.
+        void Awake()
+        {
+            OwnSource();
+        }
+
+        void OwnSource()
+        {
+            if (source.owner == this) return;
+            if (source.owner != null)
+            {
+                source = source.Copy();
+                active = false;
+                initialized = false;
+                ExecutionStatus = TaskStatus.Inactive;
+                OnBehaviorStart = null;
+                OnBehaviorEnd = null;
+            }
+            source.owner = this;
         }
 
         void Start()
@@ -169,16 +202,16 @@ namespace BehaviorDesigner.Runtime
             if (BehaviorManager.instance != null) BehaviorManager.instance.DisableBehavior(this, pause);
         }
 
-        public SharedVariable GetVariable(string name) => source.GetVariable(name);
+        public SharedVariable GetVariable(string name) => Source.GetVariable(name);
 
-        public void SetVariable(string name, SharedVariable item) => source.SetVariable(name, item);
+        public void SetVariable(string name, SharedVariable item) => Source.SetVariable(name, item);
 
-        public void SetVariableValue(string name, object value) => source.SetVariableValue(name, value);
+        public void SetVariableValue(string name, object value) => Source.SetVariableValue(name, value);
 
         public List<Task> GetActiveTasks()
         {
             var list = new List<Task>();
-            if (active) source.RootTask?.CollectActive(list);
+            if (active) Source.RootTask?.CollectActive(list);
             return list;
         }
 
@@ -220,13 +253,14 @@ namespace BehaviorDesigner.Runtime
         // Called by the manager when the tree is enabled: tasks are bound to this tree once, then run from the root.
         internal void Activate()
         {
+            OwnSource();
             active = true;
             if (!initialized)
             {
                 initialized = true;
-                if (source.RootTask != null)
+                if (Source.RootTask != null)
                 {
-                    var tasks = source.RootTask.Walk().ToList();
+                    var tasks = Source.RootTask.Walk().ToList();
                     foreach (var task in tasks) Bind(task);
                     foreach (var task in tasks) task.OnAwake();
                 }
@@ -242,7 +276,7 @@ namespace BehaviorDesigner.Runtime
         {
             active = false;
             if (pause) return;
-            source.RootTask?.Abort();
+            Source.RootTask?.Abort();
             if (ExecutionStatus == TaskStatus.Running) ExecutionStatus = TaskStatus.Inactive;
             initialized = false;
         }
@@ -250,11 +284,11 @@ namespace BehaviorDesigner.Runtime
         // One tick of the tree. A finished tree restarts when RestartWhenComplete is set, or else stops.
         internal void Step()
         {
-            if (!active || source.RootTask == null) return;
-            var status = source.RootTask.Tick();
+            if (!active || Source.RootTask == null) return;
+            var status = Source.RootTask.Tick();
             if (status == TaskStatus.Running) return;
             ExecutionStatus = status;
-            foreach (var task in source.RootTask.Walk()) task.OnBehaviorComplete();
+            foreach (var task in Source.RootTask.Walk()) task.OnBehaviorComplete();
             OnBehaviorEnd?.Invoke(this);
             if (restartWhenComplete)
             {
@@ -292,22 +326,22 @@ namespace BehaviorDesigner.Runtime
                         field.SetValue(task, value);
                     }
                     if (!value.IsShared || string.IsNullOrEmpty(value.Name)) continue;
-                    var shared = source.GetVariable(value.Name) ?? GlobalVariables.Instance.GetVariable(value.Name);
+                    var shared = Source.GetVariable(value.Name) ?? GlobalVariables.Instance.GetVariable(value.Name);
                     if (shared == null)
                     {
-                        source.Variables.Add(value);
+                        Source.Variables.Add(value);
                     }
                     else if (field.FieldType.IsInstanceOfType(shared))
                     {
                         field.SetValue(task, shared);
                     }
-                    else if (source.Variables.Contains(shared))
+                    else if (Source.Variables.Contains(shared))
                     {
                         // Set from outside with another kind: the task's kind takes over the value.
                         try
                         {
                             value.SetValue(shared.GetValue());
-                            source.SetVariable(value.Name, value);
+                            Source.SetVariable(value.Name, value);
                         }
                         catch (InvalidCastException)
                         {

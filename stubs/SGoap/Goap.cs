@@ -147,24 +147,29 @@ namespace SGoap
     {
         public List<Goal> Goals = new List<Goal>();
         public States States = new States();
-        public List<Action> Actions = new List<Action>();
+        List<Action> actions = new List<Action>();
 
         public Action CurrentAction { get; private set; }
         public Goal CurrentGoal { get; private set; }
         public Queue<Action> StoredActionQueue { get; } = new Queue<Action>();
 
-        bool bound;
+        Agent boundTo;
 
-        // The actions and sensors under this object belong to it.
+        // The actions and sensors under this object belong to it. A copy made by Instantiate gets its own
+        // goals, states and plan the first time it runs.
         protected void BindChildren()
         {
-            if (bound) return;
-            bound = true;
-            foreach (var a in GetComponentsInChildren<Action>(true))
+            if (boundTo == this) return;
+            if (boundTo != null)
             {
-                if (!Actions.Contains(a)) Actions.Add(a);
+                Goals = Goals.Select(g => new Goal { Key = g.Key, Priority = g.Priority, DesiredStates = new List<State>(g.DesiredStates) }).ToList();
+                States = States.With(null);
+                CurrentAction = null;
+                CurrentGoal = null;
             }
-            foreach (var a in Actions) a.Agent = this;
+            boundTo = this;
+            actions = GetComponentsInChildren<Action>(true).ToList();
+            foreach (var a in actions) a.Agent = this;
             foreach (var s in GetComponentsInChildren<Sensor>(true)) s.Agent = this;
         }
 
@@ -215,7 +220,7 @@ namespace SGoap
         }
 
         // Picks the goals by priority and takes the first one that a chain of usable actions reaches.
-        protected bool Plan()
+        protected virtual bool Plan()
         {
             foreach (var goal in Goals.Where(g => g != null).OrderByDescending(g => g.Priority))
             {
@@ -244,9 +249,9 @@ namespace SGoap
         }
 
         // Breadth-first search over the world states that the usable actions' effects lead to.
-        List<Action> FindPlan(Goal goal)
+        protected List<Action> FindPlan(Goal goal)
         {
-            var usable = Actions.Where(a => a != null && a.isActiveAndEnabled && a.IsUsable()).ToList();
+            var usable = actions.Where(a => a != null && a.isActiveAndEnabled && a.IsUsable()).ToList();
             var open = new Queue<(States state, List<Action> path)>();
             var seen = new HashSet<string> { States.Signature() };
             open.Enqueue((States, new List<Action>()));
