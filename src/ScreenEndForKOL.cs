@@ -1,10 +1,8 @@
 using UnityEngine;
 using SF;
 using Undying.Service;
-using SF.Binding;
 using Undying.UI;
 using Undying;
-using Sirenix.Utilities;
 using Undying.Battle;
 using Undying.Dialog;
 using Undying.StatTag;

@@ -1,4 +1,3 @@
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

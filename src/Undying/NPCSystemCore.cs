@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using SF;
 using UnityEngine;
 using UnityEngine.AI;
-using SF.Tutorial;
-using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;

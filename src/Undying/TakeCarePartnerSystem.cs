@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using Sirenix.Utilities;
+using QFramework;
 using UnityAtoms.BaseAtoms;
 using Undying.Service;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Bolt;
-using Sirenix.Utilities;
+using Map2d.BuildFileData.V430;
 using Undying.ActorGeneration;
 using Undying.Battle;
 using Undying.CharacterAttributes;
@@ -16,7 +16,6 @@ using Undying.Inventory;
 using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
-using UnityAtoms.BaseAtoms.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
