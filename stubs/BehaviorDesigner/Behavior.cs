@@ -110,13 +110,10 @@ namespace BehaviorDesigner.Runtime
         bool initialized;
         internal bool active;
 
-        public event Action<Behavior> OnBehaviorStart;
         public event Action<Behavior> OnBehaviorEnd;
 
         public TaskStatus ExecutionStatus { get; private set; } = TaskStatus.Inactive;
 
-        public bool StartWhenEnabled { get => startWhenEnabled; set => startWhenEnabled = value; }
-        public bool PauseWhenDisabled { get => pauseWhenDisabled; set => pauseWhenDisabled = value; }
         public bool RestartWhenComplete { get => restartWhenComplete; set => restartWhenComplete = value; }
 
         // Giving a tree copies its tasks and variables; a variable this tree already holds keeps its value.
@@ -168,7 +165,6 @@ namespace BehaviorDesigner.Runtime
                 active = false;
                 initialized = false;
                 ExecutionStatus = TaskStatus.Inactive;
-                OnBehaviorStart = null;
                 OnBehaviorEnd = null;
             }
             source.owner = this;
@@ -203,8 +199,6 @@ namespace BehaviorDesigner.Runtime
         }
 
         public SharedVariable GetVariable(string name) => Source.GetVariable(name);
-
-        public void SetVariable(string name, SharedVariable item) => Source.SetVariable(name, item);
 
         public void SetVariableValue(string name, object value) => Source.SetVariableValue(name, value);
 
@@ -265,11 +259,7 @@ namespace BehaviorDesigner.Runtime
                     foreach (var task in tasks) task.OnAwake();
                 }
             }
-            if (ExecutionStatus != TaskStatus.Running)
-            {
-                ExecutionStatus = TaskStatus.Running;
-                OnBehaviorStart?.Invoke(this);
-            }
+            ExecutionStatus = TaskStatus.Running;
         }
 
         internal void Deactivate(bool pause)
@@ -293,7 +283,6 @@ namespace BehaviorDesigner.Runtime
             if (restartWhenComplete)
             {
                 ExecutionStatus = TaskStatus.Running;
-                OnBehaviorStart?.Invoke(this);
             }
             else
             {
@@ -359,7 +348,6 @@ namespace BehaviorDesigner.Runtime
     public enum UpdateIntervalType
     {
         EveryFrame,
-        SpecifySeconds,
         Manual
     }
 
@@ -369,10 +357,8 @@ namespace BehaviorDesigner.Runtime
         public static BehaviorManager instance;
 
         readonly List<Behavior> behaviors = new List<Behavior>();
-        float elapsed;
 
         public UpdateIntervalType UpdateInterval { get; set; } = UpdateIntervalType.EveryFrame;
-        public float UpdateIntervalSeconds { get; set; }
 
         void Awake()
         {
@@ -399,7 +385,7 @@ namespace BehaviorDesigner.Runtime
             behavior.Deactivate(paused);
         }
 
-        public void Tick()
+        void TickAll()
         {
             foreach (var b in behaviors.ToArray())
             {
@@ -415,13 +401,7 @@ namespace BehaviorDesigner.Runtime
         void Update()
         {
             if (UpdateInterval == UpdateIntervalType.Manual) return;
-            if (UpdateInterval == UpdateIntervalType.SpecifySeconds)
-            {
-                elapsed += Time.deltaTime;
-                if (elapsed < UpdateIntervalSeconds) return;
-                elapsed = 0f;
-            }
-            Tick();
+            TickAll();
         }
 
         void FixedUpdate()

@@ -22,7 +22,6 @@ namespace BehaviorDesigner.Runtime.Tasks
         public Behavior Owner { get; internal set; }
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject != null ? gameObject.transform : null;
-        public string FriendlyName { get; set; }
 
         internal bool running;
         internal TaskStatus lastStatus = TaskStatus.Inactive;
@@ -37,10 +36,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public GameObject GetDefaultGameObject(GameObject go) => go != null ? go : gameObject;
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         public Coroutine StartCoroutine(IEnumerator routine) => Owner.StartCoroutine(routine);
-        public void StopCoroutine(Coroutine routine) => Owner.StopCoroutine(routine);
 
         // Enters the task if it is not running yet, runs one update and ends it when it is done.
         internal TaskStatus Tick()

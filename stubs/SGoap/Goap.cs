@@ -47,8 +47,6 @@ namespace SGoap
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
-        public int Count => values.Count;
-
         public bool HasState(string key) => values.ContainsKey(key);
 
         public float GetValue(string key) => values.TryGetValue(key, out var v) ? v : 0f;
@@ -119,7 +117,6 @@ namespace SGoap
     public abstract class Action : MonoBehaviour
     {
         public string Name;
-        public float Cost = 1f;
         public List<State> PreConditions = new List<State>();
         public List<State> AfterEffects = new List<State>();
         public UsableEvaluator AbortEvaluator;

@@ -8,8 +8,8 @@ namespace Bolt
 {
     public abstract class UnitPort
     {
-        public Unit unit { get; internal set; }
-        public string key { get; internal set; }
+        internal Unit unit;
+        internal string key;
     }
 
     public class ControlInput : UnitPort
@@ -27,18 +27,19 @@ namespace Bolt
 
     public class ValueInput : UnitPort
     {
-        public Type type { get; internal set; }
+        internal Type type;
         internal object defaultValue;
         public ValueOutput connection { get; private set; }
         public bool hasValidConnection => connection != null;
 
-        public void ConnectTo(ValueOutput source) => connection = source;
         public void SetDefaultValue(object value) => defaultValue = value;
+
+        public void ConnectTo(ValueOutput source) => connection = source;
     }
 
     public class ValueOutput : UnitPort
     {
-        public Type type { get; internal set; }
+        internal Type type;
         internal Func<Flow, object> getValue;
 
         public ValueOutput Predictable() => this;
@@ -47,16 +48,16 @@ namespace Bolt
     // A node of a flow graph. Definition() makes its ports; entering a control input runs its action.
     public abstract class Unit
     {
-        public FlowGraph graph { get; internal set; }
-        public List<ControlInput> controlInputs { get; } = new List<ControlInput>();
-        public List<ControlOutput> controlOutputs { get; } = new List<ControlOutput>();
-        public List<ValueInput> valueInputs { get; } = new List<ValueInput>();
-        public List<ValueOutput> valueOutputs { get; } = new List<ValueOutput>();
+        internal FlowGraph graph;
+        internal readonly List<ControlInput> controlInputs = new List<ControlInput>();
+        internal readonly List<ControlOutput> controlOutputs = new List<ControlOutput>();
+        internal readonly List<ValueInput> valueInputs = new List<ValueInput>();
+        internal readonly List<ValueOutput> valueOutputs = new List<ValueOutput>();
         bool defined;
 
         protected abstract void Definition();
 
-        public void Define()
+        internal void Define()
         {
             if (defined) return;
             defined = true;
@@ -126,7 +127,7 @@ namespace Bolt
     {
         readonly Dictionary<ValueOutput, object> locals = new Dictionary<ValueOutput, object>();
 
-        public GraphReference stack { get; }
+        internal GraphReference stack { get; }
         public MonoBehaviour coroutineRunner => stack.machine;
 
         Flow(GraphReference reference)
@@ -191,7 +192,7 @@ namespace Bolt
     // The units of one graph.
     public class FlowGraph
     {
-        public List<Unit> units { get; } = new List<Unit>();
+        internal readonly List<Unit> units = new List<Unit>();
         public VariableDeclarations variables { get; } = new VariableDeclarations();
 
         public void Add(Unit unit)
@@ -204,9 +205,8 @@ namespace Bolt
 
     public class GraphReference
     {
-        public FlowMachine machine { get; }
-        public FlowGraph graph => machine.graph;
-        public GameObject gameObject => machine.gameObject;
+        internal FlowMachine machine { get; }
+        internal FlowGraph graph => machine.graph;
 
         GraphReference(FlowMachine machine)
         {
