@@ -243,7 +243,7 @@ namespace Bolt
     }
 
     // Custom events delivered to the machines on an object.
-    public static class EventBus
+    internal static class EventBus
     {
         static readonly Dictionary<GameObject, List<Action<string, object[]>>> listeners = new Dictionary<GameObject, List<Action<string, object[]>>>();
 
