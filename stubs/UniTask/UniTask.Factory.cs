@@ -39,26 +39,30 @@ namespace Cysharp.Threading.Tasks
     {
         static readonly List<(Func<bool> step, int frame)> update = new List<(Func<bool>, int)>();
         static readonly List<(Func<bool> step, int frame)> fixedUpdate = new List<(Func<bool>, int)>();
-        static bool hooked;
+
+        static PlayerLoop()
+        {
+            StandIn.Engine.OnFrame += () => Run(update);
+            StandIn.Engine.OnFixedFrame += () => Run(fixedUpdate);
+        }
 
         // step runs once a frame until it returns false.
         public static void Add(PlayerLoopTiming timing, Func<bool> step)
         {
-            if (!hooked)
-            {
-                hooked = true;
-                StandIn.Engine.OnFrame += () => Run(update);
-                StandIn.Engine.OnFixedFrame += () => Run(fixedUpdate);
-            }
             var fixedTiming = timing == PlayerLoopTiming.FixedUpdate || timing == PlayerLoopTiming.LastFixedUpdate;
-            (fixedTiming ? fixedUpdate : update).Add((step, StandIn.Engine.Frame));
+            var list = fixedTiming ? fixedUpdate : update;
+            lock (list) list.Add((step, StandIn.Engine.Frame));
         }
 
         static void Run(List<(Func<bool> step, int frame)> list)
         {
-            if (list.Count == 0) return;
-            var now = list.ToArray();
-            list.Clear();
+            (Func<bool> step, int frame)[] now;
+            lock (list)
+            {
+                if (list.Count == 0) return;
+                now = list.ToArray();
+                list.Clear();
+            }
             var keep = new List<(Func<bool>, int)>();
             foreach (var entry in now)
             {
@@ -76,7 +80,7 @@ namespace Cysharp.Threading.Tasks
                     Debug.LogException(e);
                 }
             }
-            list.InsertRange(0, keep);
+            lock (list) list.InsertRange(0, keep);
         }
 
         // A task that completes on the first frame where done() holds; a cancelled token cancels it.
