@@ -291,6 +291,12 @@ namespace DG.Tweening
             foreach (var t in tweens.ToArray())
             {
                 if (!t.active) continue;
+                // Safe mode: a tween whose target was destroyed dies quietly, one that fails dies with its error logged.
+                if (t.target is UnityEngine.Object o && o == null)
+                {
+                    t.DoKill();
+                    continue;
+                }
                 var dt = t.independentUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
                 try
                 {
@@ -299,6 +305,7 @@ namespace DG.Tweening
                 catch (Exception e)
                 {
                     Debug.LogException(e);
+                    t.DoKill();
                 }
             }
         }
