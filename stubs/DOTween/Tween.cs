@@ -246,6 +246,7 @@ namespace DG.Tweening
             {
                 if (item.tween != null)
                 {
+                    if (!item.tween.active) continue;
                     if (t >= item.time || item.tween.started) item.tween.Goto(Math.Max(0f, t - item.time));
                 }
                 else if (t >= item.time && !item.called)
