@@ -1737,7 +1737,7 @@ namespace Undying
     }
 
 
-    private void CalculateLocationResourceInfo(MapGrid currentMap)
+    private void CalculateLocationResourceInfo(MapGenerator.MapGrid currentMap)
     {
       locationResourceInfoDic.Clear();
       foreach (var kvp in tilesDic)
