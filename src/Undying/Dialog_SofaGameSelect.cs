@@ -89,7 +89,7 @@ namespace Undying
                         var bookData = SingletonData.BookDatabase.GetBookData(itemId);
                         BookGame bookG;
                         string description = string.Empty;
-                        if (bookData.bookType == SofaGame_BookType.COMIC)
+                        if (bookData.bookType == SofaGame_BookType.Comic)
                         {
                             bookG = new ComicBookGame(bookData, itemId);
                         }
