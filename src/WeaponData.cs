@@ -18,6 +18,9 @@ public class WeaponData : IGameData
     public float BaseAtk;
     public float BaseDistance;
     public float BaseActionSpeed = 1f;
+    public float BaseInterval;
+    public float BaseEnduDown;
+    public float SoundRange;
     public float PushBackForce;
     public float Pause;
     public string BulletId;

@@ -16,6 +16,9 @@ namespace Undying
         public string _Platformid;
         public string _Name;
         public string _Describe;
+        public string _Platformtype;
+        public string _Upgradeplatformid;
+        public bool _Trackable;
         [SerializeField] private ItemMaterial[] upgradeMaterials = Array.Empty<ItemMaterial>();
         [SerializeField] private float downgradeReturnRate = 0.5f;
 

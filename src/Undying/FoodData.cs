@@ -1,12 +1,12 @@
-using System;
+using UnityEngine;
 
 namespace Undying
 {
     /// <summary>
     /// What eating one food does: its attribute changes, the bonuses and the buff it gives.
     /// </summary>
-    [Serializable]
-    public class FoodData
+    [CreateAssetMenu(menuName = "Undying/Item/FoodData")]
+    public class FoodData : ScriptableObject
     {
         public string FoodId;
         public float HP;

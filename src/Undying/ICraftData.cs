@@ -22,6 +22,8 @@ namespace Undying
         bool Cooperate { get; }
         bool ForceNeedPower { get; }
         bool IgnoreCodyAbility { get; }
+        float TimeConsumeMin { get; }
+        float PowerCost { get; }
         bool TargetItemContains(string itemId);
     }
 }

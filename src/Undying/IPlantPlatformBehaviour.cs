@@ -10,16 +10,15 @@ namespace Undying
     /// <summary>
     /// A plot or cage where the team reclaims, plants, waters and harvests.
     /// </summary>
-    public interface IPlantPlatformBehaviour
+    public interface IPlantPlatformBehaviour : ICraftInfoProvider
     {
         GameObject Entity { get; }
         Transform Anchor { get; }
         PlantPlatformType PlatformType { get; }
         string PlantPlatformTitle { get; }
-        BenchType GetBenchType { get; }
+        string NoSeedTerm { get; }
         int Level { get; }
         int MaxLevel { get; }
-        float RemainingPower { get; }
         bool IsFishCage { get; }
         string PlantInteractId { get; }
         string HarvestInteractId { get; }
@@ -41,9 +40,6 @@ namespace Undying
         float PlantProgress { get; set; }
         ItemInfo[] CropItems { get; }
         ICraftOption[] GetPlantOptions();
-        ItemInfo[] GetMaterials(string recipeId, int count);
-        bool CheckMaterialsEnough(string recipeId, int count);
-        float GetCraftDuration(string recipeId, int count, bool costPower = false);
         float GetNeedWaterCount();
         void AddWater(float wateringValue);
         void PlayerStartReclaim(IWorker player);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Undying.Inventory;
 using Undying.Item;
 using UnityEngine;
@@ -9,18 +8,16 @@ namespace Undying
     /// <summary>
     /// A place in the world holding items to be searched; it may have to be opened first.
     /// </summary>
-    public interface IStorageSpot
+    public interface IStorageSpot : IItemContainer
     {
         GameObject Entity { get; }
         Transform GetTransform();
         bool NeedOpen { get; }
         bool Opened { get; }
-        bool IsEmpty { get; }
         event Action OnOpened;
         event Action OnClosed;
         void Open();
         ItemInfo[] GetAllItem();
-        IEnumerable<ItemReference> GetAllItemReference();
         bool TryProvideItem(string itemId, int count, out ItemInfo item);
     }
 }

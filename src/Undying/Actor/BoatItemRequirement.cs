@@ -1,12 +1,12 @@
-using System;
+using UnityEngine;
 
 namespace Undying.Actor
 {
     /// <summary>
     /// One item a boat needs, and how many of it have been handed in so far.
     /// </summary>
-    [Serializable]
-    public class BoatItemRequirement
+    [CreateAssetMenu(menuName = "Undying/Boat/BoatItemRequirement")]
+    public class BoatItemRequirement : ScriptableObject
     {
         public ItemMaterial item;
         public int currCount;

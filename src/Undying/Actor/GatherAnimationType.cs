@@ -17,5 +17,9 @@ namespace Undying.Actor
         CarWreckage,
         Mushroom,
         Peeling,
+        WaterGather,
+        MushroomGather,
+        BrokenCar,
+        RefillFuel,
     }
 }

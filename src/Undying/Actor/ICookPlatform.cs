@@ -24,10 +24,10 @@ namespace Undying.Actor
         void PartnerWorkerJoin(IWorker worker);
         void SetProgress(float value);
         void CostPower(float value);
-        float GetCraftDuration(string recipeId, int craftCount, bool costPower);
+        float GetCraftDuration(string recipeId, int craftCount, bool costPower = false);
         float GetCraftPowerCost(string recipeId, int craftCount);
         ItemMaterial[] GetMaterialsCost(bool includeFuel);
-        ItemInfo[] GetOutput(string craftId, int craftCount);
+        ItemInfo[] GetOutput(string craftId, int craftCount = 1);
         void CookFoodSuccess();
         void CookWaterSuccess();
     }

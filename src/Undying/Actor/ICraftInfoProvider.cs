@@ -18,7 +18,7 @@ namespace Undying.Actor
         ItemInfo[] GetMaterials(string recipeId, int craftCount);
         bool CheckMaterialsEnough(string recipeId, int craftCount);
         int GetHaveMaterialCount(string itemId);
-        float GetCraftDuration(string recipeId, int craftCount, bool costPower);
+        float GetCraftDuration(string recipeId, int craftCount, bool costPower = false);
         float GetCraftPowerCost(string recipeId, int craftCount);
         CraftResult HandlePlayerCraft(MemberType role, ICraftOption craftOption, int craftCount, bool usePwr, out string failReason);
     }

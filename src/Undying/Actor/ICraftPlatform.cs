@@ -16,6 +16,8 @@ namespace Undying.Actor
     public interface ICraftPlatform
     {
         GameObject GameObject { get; }
+        GameObject Entity { get; }
+        bool CanCostPower { get; }
         Transform AnlingAnchor { get; }
         Transform CodyAnchor { get; }
         string CraftPlatformId { get; }

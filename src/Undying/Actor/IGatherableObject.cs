@@ -14,7 +14,10 @@ namespace Undying.Actor
         GameObject GameObject { get; }
         string InteractId { get; }
         GatherAnimationType AnimationType { get; }
-        ItemGenerateMethod ItemGenerateMethod { get; }
+        /// <summary>
+        /// Gathered items are made by the worker unless the object says otherwise.
+        /// </summary>
+        ItemGenerateMethod ItemGenerateMethod => ItemGenerateMethod.ByWorker;
         Transform AnlingAnchor { get; }
         Vector3 DropPosition { get; }
         (bool, string) CanGather { get; }

@@ -8,6 +8,8 @@ namespace Undying.Inventory
     public interface IDisassembleData
     {
         ItemInfo[] GetDisassembleOutput(int state);
+        int GetDisassembleTime();
         int GetPowerCost();
+        ItemInfo GetBonusItem();
     }
 }

@@ -8,7 +8,7 @@ namespace Undying.Item
     [Serializable]
     public class RandomDisassembleItemConfig
     {
-        public ItemDescription item;
+        public ItemMaterial item;
         public float weight = 1f;
     }
 }
