@@ -1,5 +1,6 @@
 using System.Threading;
 using UnityEngine;
+using Undying.Interaction;
 
 namespace Undying
 {

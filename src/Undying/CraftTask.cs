@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;
+using Undying.Item;
+
 namespace Undying
 {
     /// <summary>

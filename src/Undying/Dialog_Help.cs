@@ -16,6 +16,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Undying.Reactive;
 using LayoutUtility = Undying.Tools.UGUI.LayoutUtility;
+using Undying.Inventory;
 
 namespace Undying
 {

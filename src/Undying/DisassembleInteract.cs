@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
+using Undying.Interaction;
+using Undying.Inventory;
+using Undying.Item;
 
 namespace Undying
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Undying.Actor;
-using Undying.GameCharacter;
-using Undying.GameCharacter.Player;
 using Undying.Item;
 using UnityEngine;
 

@@ -12,7 +12,7 @@ using Undying.Sound;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
-using static WeaponOffsetConfigAsset.WeaponOffsetConfig;
+using static Undying.WeaponOffsetConfigAsset.WeaponOffsetConfig;
 
 namespace Undying
 {

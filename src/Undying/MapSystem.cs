@@ -12,6 +12,7 @@ using Undying.Service;
 using Undying.World;
 using Undying.Utils;
 using UnityEngine.AddressableAssets;
+using Undying.Actor;
 
 namespace Undying
 {

@@ -19,6 +19,7 @@ using UnityAtoms.BaseAtoms;
 using UnityAtoms.BaseAtoms.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Undying.Item;
 
 namespace Undying.Actor
 {

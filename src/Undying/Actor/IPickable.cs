@@ -1,5 +1,3 @@
-using Undying.GameCharacter;
-using Undying.GameCharacter.Player;
 using Undying.Item;
 using UnityEngine;
 
