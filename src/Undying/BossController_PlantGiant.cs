@@ -4,7 +4,6 @@ using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Playables;
-using Undying.Weapon;
 using Undying.EnvironmentObject;
 using Cysharp.Threading.Tasks.Linq;
 using System;

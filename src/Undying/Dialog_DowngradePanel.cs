@@ -1,7 +1,6 @@
 using SF;
 using Undying.Battle.Core;
 using Undying.GameCharacter;
-using Undying.Item.Core;
 
 namespace Undying
 {

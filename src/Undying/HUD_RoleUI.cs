@@ -9,7 +9,6 @@ using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.Item.BulletItem;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -27,7 +27,6 @@ using Undying.GameCharacter.Player;
 using Undying.GameSystem;
 using Undying.Inventory.Core;
 using Undying.Item;
-using Undying.Item.Core;
 using Undying.Service;
 using Undying.SF.Scripts.Util;
 using Undying.Survivors.CharacterAttributes.Anling;

@@ -53,7 +53,6 @@ namespace Undying
     using Undying.Actor;
     using Undying.Battle.Calculation;
     using Undying.Inventory;
-    using Undying.Item.Equip;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,
         IPlayerControlledMainCharacter, IMainPlayer, IPlayer, ICharacter, ILife, IDestructible, IAnling,

@@ -7,7 +7,6 @@ using Undying.Actor;
 using Undying.DataModel.CommonData;
 using Undying.Interaction;
 using Undying.Item;
-using Undying.Item.Common;
 using Undying.Service;
 using Undying.Utils;
 using Activator = System.Activator;
