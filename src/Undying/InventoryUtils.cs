@@ -1,6 +1,3 @@
-using GameInventory = Undying.Inventory.GameInventory;
-using ItemProvider = Undying.ItemProvider;
-
 namespace Undying
 {
     public class InventoryUtils

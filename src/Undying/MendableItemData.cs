@@ -6,8 +6,8 @@ namespace Undying
 {
     /// <summary>
     /// What mending one item costs. Material counts are for mending from nothing (100 percent
-    /// lost) and shrink with the share of endurance lost, at least one of each; power is paid per
-    /// point of endurance mended.
+    /// lost) and shrink with the share of endurance lost, at least one of each; Power is what
+    /// mending 100 points of endurance costs, paid in proportion to the points mended.
     /// </summary>
     [Serializable]
     public class MendableItemData : IGameData
@@ -21,7 +21,7 @@ namespace Undying
         public int Mat3Num;
         public string Mat4;
         public int Mat4Num;
-        public float powerCostPerEndurance;
+        public float Power;
 
         public override string GetId() => itemId;
 
@@ -38,6 +38,6 @@ namespace Undying
 
         public int GetMat4Num(float enduranceLostPercent) => Scale(Mat4Num, enduranceLostPercent);
 
-        public float GetPowerCost(float enduranceLost) => powerCostPerEndurance * Mathf.Max(0, enduranceLost);
+        public float GetPowerCost(float enduranceLost) => Power * Mathf.Max(0, enduranceLost) / 100f;
     }
 }
