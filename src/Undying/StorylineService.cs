@@ -1,7 +1,5 @@
 using System;
 using Undying.Core;
-using Undying.GameData.Data;
-using Undying.GameData.Managers;
 using Undying.Service;
 using Undying.Task;
 using Undying.World;
