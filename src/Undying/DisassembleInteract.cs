@@ -6,6 +6,7 @@ using UnityEngine;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
+using Undying.Service;
 
 namespace Undying
 {

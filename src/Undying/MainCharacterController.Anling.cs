@@ -9,7 +9,6 @@ using BehaviorDesigner.Runtime;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;
-using Sirenix.Utilities;
 using SF;
 using SF.Ext;
 using UnityAtoms;
@@ -177,7 +176,7 @@ namespace Undying
         [SerializeField] private ClipTransition chainsawReload;
         [SerializeField] private AvatarMask upperBodyMask;
 
-        [SerializeField] private global::ReloadProgressBar reloadProgressBar;
+        [SerializeField] private ReloadProgressBar reloadProgressBar;
 
         [SerializeField] private Sprite handgunReloadIcon;
         [SerializeField] private Sprite shotgunReloadIcon;

@@ -1,7 +1,6 @@
 using System;
 using Undying.Core;
 using Undying.Service;
-using Undying.Task;
 using Undying.World;
 using UnityEngine;
 

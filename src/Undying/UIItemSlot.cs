@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DG.Tweening;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
-using Sirenix.Utilities;
 using UnityAtomsCustom;
 using UnityEngine;
 using UnityEngine.Animations;

@@ -11,6 +11,8 @@ namespace BehaviorDesigner.Runtime
         public bool IsShared { get; set; }
         public abstract object GetValue();
         public abstract void SetValue(object value);
+
+        internal SharedVariable Clone() => (SharedVariable)MemberwiseClone();
     }
 
     public abstract class SharedVariable<T> : SharedVariable
@@ -30,6 +32,7 @@ namespace BehaviorDesigner.Runtime
             if (value == null) mValue = default;
             else if (value is T same) mValue = same;
             else if (value is Component c && typeof(T) == typeof(GameObject)) mValue = (T)(object)c.gameObject;
+            else if (value is GameObject g && typeof(Component).IsAssignableFrom(typeof(T))) mValue = (T)(object)g.GetComponent(typeof(T));
             else mValue = (T)System.Convert.ChangeType(value, typeof(T));
         }
 

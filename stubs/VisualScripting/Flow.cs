@@ -30,6 +30,7 @@ namespace Bolt
         public Type type { get; internal set; }
         internal object defaultValue;
         public ValueOutput connection { get; private set; }
+        public bool hasValidConnection => connection != null;
 
         public void ConnectTo(ValueOutput source) => connection = source;
         public void SetDefaultValue(object value) => defaultValue = value;
@@ -219,6 +220,8 @@ namespace Bolt
     public class FlowMachine : MonoBehaviour
     {
         public FlowGraph graph { get; set; } = new FlowGraph();
+        // Whether the graph's per-frame events run; custom events are answered either way.
+        public bool enableUpdate = true;
 
         void OnEnable()
         {

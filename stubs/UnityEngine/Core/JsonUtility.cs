@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.JsonUtility: the engine's serialized fields (public ones and [SerializeField] private ones) as JSON, through Newtonsoft.
+// Stand-in for UnityEngine.JsonUtility: serialized fields (public and [SerializeField] private) as JSON through Newtonsoft, with the serialization callbacks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace UnityEngine
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || f.IsInitOnly) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                         if (typeof(Object).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         fields.Add(f);
@@ -39,6 +39,11 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var c = base.CreateObjectContract(objectType);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    c.OnDeserializedCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
                 if (c.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
                 {
                     c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
@@ -74,11 +79,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             return JsonConvert.DeserializeObject(json, type, settings);
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json)) JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         }
     }
 }
