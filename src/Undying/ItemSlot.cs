@@ -1,7 +1,6 @@
 using System;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.Service;
 
 namespace Undying
 {
@@ -56,20 +55,6 @@ namespace Undying
         public void SetTempLock(bool value)
         {
             _isTempLocked = value;
-        }
-
-        /// <summary>
-        /// Room left in the stack for more units of the held item, never below zero.
-        /// </summary>
-        public int GetFreeSpaceToStore()
-        {
-            var prototype = ItemService.GetItemPrototypeByItemId(item.itemId);
-            if (prototype == null)
-            {
-                return 0;
-            }
-
-            return Math.Max(0, prototype.GetStackCount() - item.count);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Undying
             // The total goes up before the prototype lookup, so it is counted even when the item
             // has no matching book tag.
             StatisticsService.AddRecord(StatisticalDataType.TotalCraftNum, craftCount);
-            ItemPrototype itemPrototype = ItemService.GetItemPrototypeByItemId(itemId);
+            Item.ItemData itemPrototype = ItemService.GetItemPrototypeByItemId(itemId);
             // 武器
             switch (itemPrototype.Booktag)
             {

@@ -1,13 +1,19 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Undying
 {
     /// <summary>
     /// Values to draw from at random, each with its weight.
     /// </summary>
-    public class WeightedList<T>
+    [Serializable]
+    public class WeightedList<T> : IEnumerable<WeightedValue<T>>
     {
-        private readonly List<WeightedValue<T>> _values = new List<WeightedValue<T>>();
+        [SerializeField] private List<WeightedValue<T>> _values = new List<WeightedValue<T>>();
+
+        public int Count => _values.Count;
 
         public void Add(WeightedValue<T> value)
         {
@@ -27,5 +33,9 @@ namespace Undying
             var picked = WeightedValue<T>.RandomSelectOne(_values);
             return picked == null ? default : picked.value;
         }
+
+        public IEnumerator<WeightedValue<T>> GetEnumerator() => _values.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -18,5 +18,12 @@ namespace Undying.Inventory
         ItemInfo GetItem();
         void SetItem(ItemInfo itemInfo);
         void SetLock(bool value);
+
+        /// <summary>
+        /// Slots that never hold a temporary lock ignore it.
+        /// </summary>
+        void SetTempLock(bool value)
+        {
+        }
     }
 }

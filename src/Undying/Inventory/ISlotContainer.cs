@@ -198,6 +198,15 @@ namespace Undying.Inventory
             });
         }
 
+        void SetItemId(ItemReference itemRef, string itemId)
+        {
+            EditItem(itemRef, x =>
+            {
+                x.itemId = itemId;
+                return x;
+            });
+        }
+
         void IItemContainer.SetMutablePropertyValue(ItemReference itemReference, string propertyKey, Property value)
         {
             EditItem(itemReference, x =>
