@@ -18,6 +18,7 @@ using Undying.World;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Undying.Item;
 
 namespace Undying.Actor
 {
