@@ -12,5 +12,8 @@ namespace Undying
         Vector3 GetAimHeadPosition { get; }
         void OnBeAimedCancel();
         void OnBeAimed();
+        int AimPriority { get; }
+        Vector3 GetAimTrianglePosition { get; }
+        void OnAimedUpdate();
     }
 }

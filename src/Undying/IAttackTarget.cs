@@ -14,5 +14,6 @@ namespace Undying
         bool CanBeAttack { get; }
         Transform HeadTransform { get; }
         Transform FootTransform { get; }
+        int HitCostEndurance { get; }
     }
 }

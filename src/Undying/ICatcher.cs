@@ -11,5 +11,7 @@ namespace Undying
         Vector3 Position { get; }
         void OnCatchStart(CatchContextBase context);
         void OnCatchEnd();
+        float GetCatchTime();
+        Vector3 GetDesiredCatcherTargetPosition();
     }
 }

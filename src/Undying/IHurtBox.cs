@@ -9,5 +9,6 @@ namespace Undying
     {
         IHurtBoxOwner Owner { get; }
         Vector3 ClosestPoint(Vector3 pos);
+        Vector3 Position { get; }
     }
 }

@@ -3,7 +3,7 @@ namespace Undying
     /// <summary>
     /// A command the player may interrupt by hand.
     /// </summary>
-    public interface IInterruptableCommand
+    public interface IInterruptableCommand : ICharacterCommand
     {
         bool CanManualInterrupt { get; }
     }

@@ -6,5 +6,6 @@ namespace Undying
     public interface ITriggerAttack
     {
         void TriggerAttack(IAttackDamage attackDamage);
+        void SetDamageMultiplier(float damageMultiplier);
     }
 }

@@ -10,5 +10,7 @@ namespace Undying.GameCharacter.Performance
         bool Started { get; }
         void Start();
         void Update();
+        bool CanSkip { get; }
+        void Skip();
     }
 }
