@@ -1,5 +1,5 @@
-using InGameDebugConsole;
 using UnityAtoms.BaseAtoms;
+using SGoap;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying;

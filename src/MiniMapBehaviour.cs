@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using InGameDebugConsole;
 using UnityEngine;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Actor;
 using Undying.Service;
-using UnityEngine.UIElements;
 using Undying;
 
 /// <summary>

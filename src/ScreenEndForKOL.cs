@@ -1,16 +1,12 @@
 using UnityEngine;
 using SF;
 using Undying.Service;
-using SF.Binding;
-using Unity.VisualScripting;
 using Undying.UI;
 using Undying;
-using Sirenix.Utilities;
 using Undying.Battle;
 using Undying.Dialog;
 using Undying.StatTag;
 using UnityEngine.Rendering;
-using Unity.Cinemachine;
 using UnityEngine.UI;
 
 public class ScreenEndForKOL : MonoBehaviour

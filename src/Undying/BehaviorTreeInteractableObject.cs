@@ -4,9 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using BehaviorDesigner.Runtime;
 using Undying.Interaction;
-using Undying.Interaction.InteractSystem;
+using static Undying.Interaction.InteractSystem;
 using Undying.Service;
-using Sirenix.Utilities;
 using Undying;
 
 namespace Undying
@@ -95,7 +94,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Enable,
+                State = InteractOptionState.Normal,
                 Description = x.Description,
                 Action = x.OnInteract
             });

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using SF.Utility;
 using Undying.Service;
 using Undying.UI;
 using Undying.World;
@@ -910,7 +909,7 @@ namespace Undying
                 symptomDuration = Mathf.Max(duration, 0),
                 symptom_description = description,
                 symptom_image = image,
-                effectRemoved = iconType == UISmallSympIcon.SympIconType.Symptom && AnlingService.CheckSymptomEffectRemoved((SF.Common.Serializable.SerializableGuid)_sympInstance.Guid),
+                effectRemoved = iconType == UISmallSympIcon.SympIconType.Symptom && AnlingService.CheckSymptomEffectRemoved((SerializableGuid)_sympInstance.Guid),
                 Effect = _sympInstance,
             };
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DG.Tweening;
 using FMODUnity;
 using SF;
-using SF.Event;
 using System.Runtime.InteropServices;
 using System;
 using UnityEngine;
@@ -21,7 +20,6 @@ using Undying.Inventory;
 using Undying.World;
 using System.Text;
 using System.Text.RegularExpressions;
-using UnityEngine.Rendering.UI;
 
 namespace Undying
 {

@@ -6,12 +6,12 @@ using System.Threading.Tasks;
 using Sirenix.OdinInspector;
 using SF;
 
-using DialogUtility = SF.Utility;
 
 using UnityEngine;
 using UnityAtoms.BaseAtoms;
 
 using Undying;
+using Undying.GameSystem;
 using Undying.Service;
 using Undying.GameData;
 using Undying.World;

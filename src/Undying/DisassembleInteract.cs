@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
+using Undying.Interaction;
+using Undying.Service;
 
 namespace Undying
 {

@@ -1,13 +1,11 @@
 using Bolt;
 using SF;
-using SF.Combat;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using System.Linq;
 using Undying.Combat;
 using Undying.Service;
 using System;
-using SGOAP;
 using Cinemachine;
 using UnityEngine.Playables;
 using DynamicMeshCutter;

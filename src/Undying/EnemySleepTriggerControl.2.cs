@@ -1,5 +1,3 @@
-using BehaviorDesigner.Runtime.Tasks;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

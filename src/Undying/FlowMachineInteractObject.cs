@@ -1,8 +1,6 @@
 using System;
 using Bolt;
-using Bolt.AddonPreservation;
 using Cysharp.Threading.Tasks;
-using InteractObjectExtension;
 using UnityEngine;
 using UnityEngine.Playables;
 using SimpleBlackboard;

@@ -1,6 +1,5 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using MamboJamboStudios.UnityAtomsBaseAtoms.Runtime;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter.Player;
@@ -9,7 +8,6 @@ using Undying.Interaction;
 using Undying.Level;
 using Undying.Managing;
 using Undying.Service;
-using YarnSpinner.Unity.Runtime;
 using Random = UnityEngine.Random;
 
 namespace Undying

@@ -6,12 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Animancer;
 using BehaviorDesigner.Runtime;
-using Cody.Script;
-using Cody.SpatialSense;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;
-using Sirenix.Utilities;
 using SF;
 using SF.Ext;
 using UnityAtoms;
@@ -180,7 +177,7 @@ namespace Undying
         [SerializeField] private ClipTransition chainsawReload;
         [SerializeField] private AvatarMask upperBodyMask;
 
-        [SerializeField] private global::ReloadProgressBar reloadProgressBar;
+        [SerializeField] private ReloadProgressBar reloadProgressBar;
 
         [SerializeField] private Sprite handgunReloadIcon;
         [SerializeField] private Sprite shotgunReloadIcon;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using Undying.GameSystem;
 using Undying.Service;
 using Undying.UI;
 using Undying.GameCharacter;
@@ -17,7 +18,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityAtomsCustom;
-using InGameDebugConsole;
 using Task = System.Threading.Tasks.Task;
 
 namespace Undying.Interaction
@@ -1031,13 +1031,13 @@ namespace Undying.Interaction
             // throw on isPressed.
             switch (InputService.CurrentInputDevice)
             {
-                case InputDeviceModel.Keyboard:
+                case InputDeviceModel.KeyboardAndMouse:
                     buttonControl = ButtonStringToButtonControl_Keyboard(buttonString);
                     break;
-                case InputDeviceModel.Xbox:
+                case InputDeviceModel.XBox:
                     buttonControl = ButtonStringToButtonControl_Xbox(buttonString);
                     break;
-                case InputDeviceModel.Ps:
+                case InputDeviceModel.PlayStation:
                     buttonControl = ButtonStringToButtonControl_Ps(buttonString);
                     break;
                 case InputDeviceModel.Switch:
