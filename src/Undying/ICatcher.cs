@@ -13,5 +13,6 @@ namespace Undying
         void OnCatchEnd();
         float GetCatchTime();
         Vector3 GetDesiredCatcherTargetPosition();
+        void OnCatchStartExit();
     }
 }

@@ -13,5 +13,9 @@ namespace Undying
         Vector3 Forward { get; }
         bool CanBeCaught { get; }
         void OnDamage(IAttackDamage damage);
+        void OnCatchStart(CatchContextBase context);
+        void OnCatchEnd();
+        void OnCatchStartExit();
+        void SetRotation(Quaternion value);
     }
 }
