@@ -9,7 +9,7 @@ namespace SF
     /// </summary>
     public class SAssetsManager
     {
-        public static SAssetsManager Instance { get; } = new SAssetsManager();
+        public static SAssetsManager Instance => PureSingleton<SAssetsManager>.Instance;
 
         public AsyncOperationHandle<T> LoadAsset<T>(string path)
         {
