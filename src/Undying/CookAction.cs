@@ -4,7 +4,6 @@ using Undying;
 using Undying.Actor;
 using Undying.Battle;
 using Undying.Constants;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;

@@ -9,7 +9,6 @@ using Undying.UI;
 using Undying.Utils;
 using System.Threading.Tasks;
 
-using Undying.Enums;
 
 namespace Undying
 {

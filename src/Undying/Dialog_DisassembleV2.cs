@@ -18,7 +18,6 @@ using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;
-using Undying.GameInput;
 using Undying.GameSystem;
 using Undying.Interaction;
 using Undying.Inventory;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Undying.Item;
 using Undying.GameCharacter;
-using Undying.GameInput;
 using Undying.Inventory;
 using Undying.Service;
 using Undying.UI;

@@ -20,7 +20,6 @@ using Random = UnityEngine.Random;
 using Undying.Localization;
 using Undying.UI;
 using Undying.Sound;
-using Undying.GameInput;
 using UnityEngine.InputSystem;
 using Undying.GameEvent;
 using Undying.EnemyNS;

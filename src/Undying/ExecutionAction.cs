@@ -4,7 +4,6 @@ using UnityEngine;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Player;
-using Undying.GameInput;
 using Undying.Service;
 
 namespace Undying

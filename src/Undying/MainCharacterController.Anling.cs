@@ -25,7 +25,6 @@ using Undying.ActorAsset;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
-using Undying.Enums;
 using Undying.EventBus;
 using Undying.FX;
 using Undying.HFSM;

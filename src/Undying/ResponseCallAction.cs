@@ -1,4 +1,3 @@
-using Undying.GameInput;
 using SGoap;
 using Undying.GameCharacter.Player;
 using Undying.Service;

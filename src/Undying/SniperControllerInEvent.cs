@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ludiq;
 using UnityEngine;
-using Undying.Enums;
 using Undying.Service;
 using Undying.Utils;
 

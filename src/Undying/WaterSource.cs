@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
 using Undying.Helper;
-using Undying.Helpers;
 
 namespace Undying
 {

@@ -11,7 +11,6 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
 using Undying.Helper;
-using Undying.Helpers;
 using Undying.UI.GenericWindow;
 using Undying.UI.InteractOperationTip;
 using Undying.UI.PhoneMenu;

@@ -1,4 +1,3 @@
-using Undying.Enums;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using Undying.HFSM;

@@ -12,7 +12,6 @@ using UnityAtomsCustom;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying.GameCharacter;
-using Undying.GameInput;
 using Undying.Actor;
 using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;

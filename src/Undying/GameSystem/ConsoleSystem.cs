@@ -10,7 +10,6 @@ using System.Linq;
 using Yarn.Unity;
 using DG.Tweening;
 using FMODUnity;
-using Undying.GameInput;
 using Undying.Actor;
 using Undying.AI;
 using Undying.Authoring;

@@ -8,7 +8,6 @@ using Undying.Actor;
 using Undying.AI.Agent;
 using Undying.Battle;
 using Undying.Core;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Cysharp.Threading.Tasks;
 using Undying.Core.ResourceManagement;
