@@ -14,7 +14,6 @@ using Undying.Battle.Service;
 using FMODUnity;
 using Undying.Item;
 using Undying.AI.NPCSystem;
-using Undying.UI.BadminGame;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using System.Text.RegularExpressions;

@@ -10,7 +10,6 @@ using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Player;
 using Undying.GameCharacter.Player.PlatformHandle;
 using Undying.GameData.Animator;
-using Undying.GameSystem.Player.Craft;
 using Undying.Interaction;
 using Undying.Inventory.Core;
 using Undying.Item;

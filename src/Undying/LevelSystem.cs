@@ -33,8 +33,6 @@ using Undying.SF.Scripts.Util;
 using Undying.Survivors.CharacterAttributes.Anling;
 using Undying.Survivors.CharacterAttributes.Cody;
 using Undying.Systems;
-using Undying.UI.Performance;
-using Undying.UI.Toast;
 using Undying.World;
 using Random = UnityEngine.Random;
 

@@ -29,7 +29,6 @@ using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Service;
 using Undying.Sound;
-using Undying.Storyline.Event;
 using Undying.World;
 using EnemyData = Undying.Data.NonePlayerCharacter.EnemyData;
 using Object = UnityEngine.Object;

@@ -4,16 +4,14 @@ using UnityEngine;
 using UnityEngine.AI;
 using SF;
 using Undying.Service;
-using Language = Undying.Service.Language;
+using Language = Undying.Language;
 
 namespace Undying
 {
     using Undying.Actor;
     using Undying.Inventory;
     using Undying.Interaction;
-    using Undying.UI.Messages;
     using Undying.UI;
-    using Undying.UI.Widgets.Bubble;
     using Bone = GameCharacter.Bone;
     using Cysharp.Threading.Tasks;
     using Undying.Item;

@@ -15,7 +15,6 @@ using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Symptom;
 using Undying.GameData;
 using Undying.GameSystem;
-using Undying.GameSystem.StateMachine;
 using Undying.Service;
 using Undying.Utils;
 using Undying.World;

@@ -30,8 +30,6 @@ using Undying.GameCharacter.Player.MovementSystem.Psi;
 using Undying.GameCharacter.Player.UI;
 using Undying.GameCharacter.StateMachine;
 using Undying.GameData;
-using Undying.GameSystem.CommandSystem;
-using Undying.GameSystem.Event;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Level;

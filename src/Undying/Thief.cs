@@ -9,7 +9,7 @@ using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
-using Language = Undying.Service.Language;
+using Language = Undying.Language;
 
 namespace Undying
 {

@@ -9,7 +9,6 @@ using Undying.HFSM;
 using Undying.Interaction;
 using Undying.Item;
 using Undying.Service;
-using Undying.UI.Dialogue.Model;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

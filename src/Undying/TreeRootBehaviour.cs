@@ -13,7 +13,6 @@ using Undying.Helper;
 using Undying.Interaction;
 using Undying.Service;
 using Undying.UI;
-using Undying.UI.ElementActorTooltip;
 using Undying.Utility;
 using System;
 using UnityEngine;

@@ -11,9 +11,6 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
 using Undying.Helper;
-using Undying.UI.GenericWindow;
-using Undying.UI.InteractOperationTip;
-using Undying.UI.PhoneMenu;
 
 namespace Undying
 

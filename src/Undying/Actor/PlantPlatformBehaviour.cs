@@ -6,7 +6,6 @@ using Undying.Interaction;
 using Undying.Item;
 using Undying.Plants;
 using Undying.Service;
-using Undying.UI.Window;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Serialization;
