@@ -3,7 +3,7 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Undying.GameCharacter;
 using Undying.GameSystem;
-using Undying.GameUI;
+using static Undying.GameUI;
 using Undying.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -11,7 +11,7 @@ using Undying.Dialog;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;
-using Undying.GameUI;
+using static Undying.GameUI;
 using Undying.Inventory;
 using Undying.Service;
 using Undying.World;

@@ -11,7 +11,7 @@ using UnityEngine;
 using UE = UnityEngine;
 using FMODUnity;
 using Debug = UnityEngine.Debug;
-using Undying.SingletonData;
+using static Undying.SingletonData;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;

@@ -1,4 +1,4 @@
-using Undying.SingletonData;
+using static Undying.SingletonData;
 using Undying.Item;
 using UnityEngine;
 using UnityEngine.UI;
