@@ -1,4 +1,5 @@
 using UnityAtoms.BaseAtoms;
+using SGoap;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying;

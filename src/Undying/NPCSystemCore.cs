@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SF;
-using SGOAP;
 using UnityEngine;
 using UnityEngine.AI;
-using Sirenix.Utilities;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ludiq;
-using SGOAP;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

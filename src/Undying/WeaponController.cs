@@ -1,6 +1,4 @@
-using SGOAP;
 using Undying.Service;
-using SUI;
 using UnityEngine;
 using UnityEngine.UI;
 using Undying.Item;
