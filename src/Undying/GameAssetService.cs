@@ -1,16 +1,15 @@
 using System;
-using Undying.GameSystem;
-using Undying.Service;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Undying
 {
     /// <summary>
-    /// The game's shared assets; the asset system assigns the *Impl delegates.
+    /// The game's loaded assets: handles registered here are released by the asset system,
+    /// which assigns the *Impl delegates.
     /// </summary>
     public static class GameAssetService
     {
         public static Action<AsyncOperationHandle> RegisterAutoReleaseHandleImpl;
-
 
         public static void RegisterAutoReleaseHandle(AsyncOperationHandle handle)
         {
