@@ -45,5 +45,10 @@ namespace Undying.Service
         {
             return GetRecordValueImpl(key);
         }
+
+        public static void AddRecord(StatisticalDataType type, int count)
+        {
+            AddRecord(type.ToString(), count);
+        }
     }
 }
