@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using MiniUI;
 using Undying.World;
 
 namespace Undying
