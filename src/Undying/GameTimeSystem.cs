@@ -2,7 +2,6 @@ using Undying.GameSystem;
 using Undying.Service;
 using Undying.World;
 using UnityEngine;
-using TimeUtility = Undying.Utils.TimeUtility;
 
 
 namespace Undying

@@ -1,4 +1,4 @@
-namespace Undying.Service
+namespace Undying.Item
 {
     /// <summary>
     /// Quality of a built item.
