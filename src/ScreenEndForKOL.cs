@@ -4,8 +4,6 @@ using Undying.Service;
 using Undying.UI;
 using Undying;
 using Undying.Battle;
-using Undying.Dialog;
-using Undying.StatTag;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 

@@ -13,7 +13,6 @@ using Undying.StateTag;
 using Undying.Actor;
 using Undying.Interaction;
 using Undying.GameCharacter;
-using Undying.Dialog;
 
 /// <summary>
 /// Lets the main player check on the sick partner, showing the partner's status bubble after a talk

@@ -4,7 +4,6 @@ using BehaviorDesigner.Runtime;
 using Undying.ActorInteraction;
 using Undying.GameCharacter;
 using SF;
-using Undying.Local;
 using Undying.Service;
 
 namespace Undying

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Undying.Actor;
 using Undying.Core.Systems;
 using Undying.GameSystem;
-using Undying.Gameplay;
 using Undying.Service;
 using Undying.World;
 using Undying.AI;

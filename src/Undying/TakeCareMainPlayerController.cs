@@ -36,7 +36,6 @@ using Undying.Level;
 using Undying.Plants;
 using Undying.Service;
 using Undying.System.UI;
-using Undying.Utility;
 using Undying.World;
 using Undying.Zombie;
 using Yarn.Unity;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
-using Undying.Helper;
 
 namespace Undying
 {

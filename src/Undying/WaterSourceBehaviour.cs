@@ -10,7 +10,6 @@ using Undying.Core.Hook;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
-using Undying.Helper;
 
 namespace Undying
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using Cinemachine;
 using Undying.AI.Core;
-using Undying.Cinematography;
 using Undying.Constants;
 using Undying.Service;
 using UnityEngine;

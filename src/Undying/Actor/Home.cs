@@ -7,7 +7,6 @@ using Map2d.BuildFileData.V430;
 using Undying.ActorGeneration;
 using Undying.Battle;
 using Undying.CharacterAttributes;
-using Undying.Dialog;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;

@@ -11,7 +11,6 @@ using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.SaveData;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Assertions;
