@@ -9,8 +9,6 @@ using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Player;
 using Undying.GameCharacter.Player.PlatformHandle;
-using Undying.GameInput;
-using Undying.GameSystem.Player.Craft;
 using Undying.Interaction;
 using Undying.Inventory.Core;
 using Undying.Item;
