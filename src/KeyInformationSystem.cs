@@ -1,6 +1,5 @@
 using UnityAtoms.BaseAtoms;
 using Undying;
-using Undying.AI.Core;
 using Undying.Actor;
 using Undying.GameData;
 using Undying.Service;

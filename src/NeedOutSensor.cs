@@ -1,4 +1,5 @@
 using UnityEngine;
+using Undying;
 using Undying.GameCharacter;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Undying;
 using Undying.AI;
-using Undying.AI.Core;
 using Undying.Actor;
 using Undying.Battle;
 using Undying.GameCharacter;

@@ -16,7 +16,6 @@ using Ludiq;
 using SF;
 using Undying;
 using Undying.Actor;
-using Undying.AI.Core;
 using Undying.Core;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;

@@ -13,7 +13,6 @@ using UnityEngine.UI;
 using Undying.Battle.Service;
 using FMODUnity;
 using Undying.Item;
-using Undying.AI.NPCSystem;
 using Undying.GameInput;
 using Undying.UI.BadminGame;
 using UnityEngine.AddressableAssets;

@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using UnityEngine;
 using Undying.AI;
-using Undying.AI.Core;
 using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameData;

@@ -55,7 +55,8 @@ namespace SGoap
 
         public void AddState(string key, float value) => values[key] = value;
 
-        public void SetState(string key, float value) => values[key] = value;
+        // A state set without a value is simply true (1).
+        public void SetState(string key, float value = 1f) => values[key] = value;
 
         public void RemoveState(string key) => values.Remove(key);
 
@@ -75,6 +76,8 @@ namespace SGoap
             }
             return copy;
         }
+
+        internal Dictionary<string, float> ToDictionary() => new Dictionary<string, float>(values);
 
         internal string Signature() => string.Join(";", values.OrderBy(kv => kv.Key, StringComparer.Ordinal).Select(kv => kv.Key + "=" + kv.Value));
     }
@@ -129,6 +132,8 @@ namespace SGoap
         public virtual float CooldownTime => 0f;
 
         public virtual bool IsUsable() => !Cooldown.Active;
+        // A check against the planned world state beyond the listed preconditions.
+        public virtual bool IsProceduralPreconditionMet(Dictionary<string, float> currentState) => true;
         public virtual bool PrePerform() => true;
         public abstract EActionStatus Perform();
         public virtual bool PostPerform() => true;
@@ -219,6 +224,7 @@ namespace SGoap
         {
             foreach (var goal in Goals.Where(g => g != null).OrderByDescending(g => g.Priority))
             {
+                if (!IsGoalUsable(goal)) continue;
                 if (States.Satisfies(goal.DesiredStates)) continue;
                 var plan = FindPlan(goal);
                 if (plan == null) continue;
@@ -229,6 +235,9 @@ namespace SGoap
             }
             return false;
         }
+
+        // Lets a derived agent leave goals out of planning for now.
+        protected virtual bool IsGoalUsable(Goal goal) => true;
 
         bool StartNext()
         {
@@ -256,6 +265,7 @@ namespace SGoap
                 foreach (var action in usable)
                 {
                     if (path.Contains(action) || !state.Satisfies(action.PreConditions)) continue;
+                    if (!action.IsProceduralPreconditionMet(state.ToDictionary())) continue;
                     var next = state.With(action.AfterEffects);
                     var nextPath = new List<Action>(path) { action };
                     if (next.Satisfies(goal.DesiredStates)) return nextPath;

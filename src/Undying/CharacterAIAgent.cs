@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using SGoap;
+using UnityEngine;
+
+namespace Undying
+{
+    /// <summary>
+    /// An agent whose goals each get a goal instance (made by the GoalInstanceProviderBase beside
+    /// it) that says when the goal may be planned for and whether it must cut in at once.
+    /// </summary>
+    public class CharacterAIAgent : AIAgent
+    {
+        private readonly List<GoalInstance> _goalInstances = new List<GoalInstance>();
+        private readonly Dictionary<string, GoalInstance> _goalInstanceMap = new Dictionary<string, GoalInstance>();
+        private readonly HashSet<GoalInstance> _cutInFailed = new HashSet<GoalInstance>();
+        private GoalInstance _cutIn;
+        private bool _goalInstanceInitialized;
+
+        public GoalInstance CurrentGoalInstance => CurrentGoal == null ? null : GetGoalInstance(CurrentGoal.Key);
+
+        protected override void Start()
+        {
+            base.Start();
+            InitGoalInstances();
+        }
+
+        protected override void BindContexts()
+        {
+            base.BindContexts();
+            BindAll(this);
+        }
+
+        private void InitGoalInstances()
+        {
+            if (_goalInstanceInitialized)
+            {
+                return;
+            }
+            _goalInstanceInitialized = true;
+            var provider = GetComponent<GoalInstanceProviderBase>();
+            foreach (var goal in Goals)
+            {
+                if (goal == null || _goalInstanceMap.ContainsKey(goal.Key))
+                {
+                    continue;
+                }
+                var instance = provider != null ? provider.CreateGoalInstance(goal) : new NormalGoal(goal);
+                _goalInstances.Add(instance);
+                _goalInstanceMap[goal.Key] = instance;
+            }
+            SortGoals();
+            OnGoalInstanceInitialized();
+        }
+
+        /// <summary>
+        /// Called once every goal has its instance, to wire instances to each other.
+        /// </summary>
+        protected virtual void OnGoalInstanceInitialized()
+        {
+        }
+
+        public GoalInstance GetGoalInstance(string key)
+        {
+            InitGoalInstances();
+            return key != null && _goalInstanceMap.TryGetValue(key, out var instance) ? instance : null;
+        }
+
+        /// <summary>
+        /// Orders the goals by priority again and, when a goal that fits now outranks the running
+        /// one, drops the running plan so the next frame plans for it.
+        /// </summary>
+        public void SortGoals()
+        {
+            var sorted = _goalInstances.OrderByDescending(x => x.Priority).ToList();
+            _goalInstances.Clear();
+            _goalInstances.AddRange(sorted);
+            var best = GetBestFitGoal();
+            if (best != null && CurrentGoal != null && best.Goal != CurrentGoal && best.Priority > CurrentGoal.Priority)
+            {
+                if (CurrentAction == null || CurrentAction.CanAbort())
+                {
+                    AbortPlan();
+                }
+            }
+        }
+
+        private GoalInstance GetBestFitGoal()
+        {
+            foreach (var instance in _goalInstances)
+            {
+                if (instance.GoalConditionFit && !IsAchieved(instance.Goal))
+                {
+                    return instance;
+                }
+            }
+            return null;
+        }
+
+        private bool IsAchieved(Goal goal)
+        {
+            foreach (var state in goal.DesiredStates)
+            {
+                if (state == null)
+                {
+                    continue;
+                }
+                if (!States.HasState(state.Key) || !Mathf.Approximately(States.GetValue(state.Key), state.Value))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        protected override bool IsGoalUsable(Goal goal)
+        {
+            var instance = GetGoalInstance(goal.Key);
+            return instance == null || instance.GoalConditionFit;
+        }
+
+        protected override void Update()
+        {
+            InitGoalInstances();
+            // The running goal is dropped once its condition no longer fits, and a goal that must be
+            // performed immediately cuts in front of a lower one.
+            var current = CurrentGoalInstance;
+            if (current != null && !current.GoalConditionFit && (CurrentAction == null || CurrentAction.CanAbort()))
+            {
+                AbortPlan();
+            }
+            else if (CurrentGoal != null)
+            {
+                foreach (var instance in _goalInstances)
+                {
+                    if (instance == current || instance.Priority <= CurrentGoal.Priority || _cutInFailed.Contains(instance))
+                    {
+                        continue;
+                    }
+                    if (instance.NeedPerformImmediately && instance.GoalConditionFit
+                        && !IsAchieved(instance.Goal)
+                        && (CurrentAction == null || CurrentAction.CanAbort()))
+                    {
+                        AbortPlan();
+                        _cutIn = instance;
+                        break;
+                    }
+                }
+            }
+            // A goal that cut in but got no plan does not cut in again until its condition has
+            // gone and come back.
+            _cutInFailed.RemoveWhere(x => !x.GoalConditionFit);
+            var cutIn = _cutIn;
+            base.Update();
+            if (cutIn != null && _cutIn == cutIn && CurrentGoal != null)
+            {
+                if (CurrentGoal != cutIn.Goal)
+                {
+                    _cutInFailed.Add(cutIn);
+                }
+                _cutIn = null;
+            }
+        }
+    }
+}
