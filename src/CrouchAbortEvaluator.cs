@@ -1,5 +1,6 @@
 using Ludiq;
 using SGoap;
+using Undying;
 using UnityEngine;
 
 public class CrouchAbortEvaluator : UsableEvaluator
