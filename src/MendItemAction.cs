@@ -16,7 +16,7 @@ using UnityEngine;
 /// </summary>
 public class MendItemAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, IProgressSource, IPerformingAction
 {
-    public (Vector3 targetPosition, Vector3 targetForward, float distance) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

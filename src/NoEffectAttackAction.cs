@@ -44,7 +44,7 @@ public class NoEffectAttackAction : AIBasicAction, IDataBind<ObstacleAvoidanceAg
     #endregion
 
     #region Properties
-    public (Vector3 targetPosition, Vector3 targetForward, float distance) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

@@ -17,7 +17,7 @@ using UnityEngine.Serialization;
 /// </summary>
 public class OpenLockAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, IProgressSource, IPerformingAction, IInteractEffectSender
 {
-    public (Vector3 targetPosition, Vector3 targetForward, float distance) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

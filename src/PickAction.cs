@@ -28,7 +28,7 @@ public class PickAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, IPer
     /// Anchor is the target's position facing from the companion toward it; with no target it stays
     /// where it is, facing forward.
     /// </summary>
-    public (Vector3 position, Vector3 direction, float priority) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

@@ -30,7 +30,7 @@ public class PlantAction : AIBasicAction, IProgressSource, IPerformingAction
     [SerializeField]
     PeeAction peeAction;
 
-    public (Vector3 position, Vector3 direction, float priority) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

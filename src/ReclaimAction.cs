@@ -19,7 +19,7 @@ public class ReclaimAction : AIBasicAction, IProgressSource, IPerformingAction
 
     public float Progress { get; private set; }
 
-    public (Vector3 position, Vector3 direction, float priority) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

@@ -17,7 +17,7 @@ public class RemovePartAction : AIBasicAction, IPerformingAction
 
     public IPartObject PartObject;
 
-    public (Vector3 position, Vector3 direction, float priority) ActionAnchor
+    public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
     {
         get
         {

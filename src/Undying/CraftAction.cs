@@ -54,7 +54,7 @@ namespace Undying
         /// </summary>
         public float Progress { get; private set; }
 
-        public (Vector3 position, Vector3 forward, float threshold) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -29,7 +29,7 @@ namespace Undying
         private ItemInfo providedItem;
         private PartnerDisassembleCommand _disassembleCommand;
 
-        public (Vector3 position, Vector3 forward, float threshold) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -18,7 +18,7 @@ namespace Undying
 
         private IProgressReader _reader = null;
 
-        public (Vector3 position, Vector3 forward, float threshold) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

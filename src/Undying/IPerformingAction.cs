@@ -8,7 +8,7 @@ namespace Undying
     /// </summary>
     public interface IPerformingAction
     {
-        (Vector3 position, Vector3 direction, float priority) ActionAnchor { get; }
+        (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor { get; }
 
         float MoveSpeed { get; }
 

@@ -36,7 +36,7 @@ namespace Undying
             public Vector3 position;
         }
         
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -24,7 +24,7 @@ namespace Undying
         
         private IPlantPlatformBehaviour _targetPlantPlatform;
         
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

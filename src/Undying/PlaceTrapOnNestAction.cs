@@ -20,7 +20,7 @@ namespace Undying
     {
         [SerializeField] private TimelineAnimationPlayerV2 animationPlayer;
 
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -34,7 +34,7 @@ namespace Undying
         /// The rotation element is the unnormalised direction toward the target, not an Euler
         /// angle; with no reachable target it falls back to the current position and forward.
         /// </summary>
-        public (Vector3 position, Vector3 rotation, float radius) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

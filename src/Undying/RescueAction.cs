@@ -21,7 +21,7 @@ namespace Undying
         private List<ItemReference> _queryResult;
         private RescueContext _rescueContext;
         
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -32,7 +32,7 @@ namespace Undying
         /// Stands at the current position facing the attack target; with no target it keeps its own
         /// facing.
         /// </summary>
-        public (Vector3 Position, Vector3 Forward, float Start) ActionAnchor {
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor {
             get
             {
                 var goalTarget = (base.Agent.GetGoalTarget("Attack") as GameObject);

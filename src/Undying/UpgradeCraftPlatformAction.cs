@@ -38,7 +38,7 @@ namespace Undying
         /// Prefers the platform's partner anchor, falls back to the target's own transform, and
         /// uses this object when there is no target.
         /// </summary>
-        public (Vector3 Position, Vector3 Forward, float Start) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -18,7 +18,7 @@ namespace Undying
         private IProgressReader _reader;
         private Item.ItemInfo[] providedItems;
 
-        public (Vector3 Position, Vector3 Forward, float Start) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

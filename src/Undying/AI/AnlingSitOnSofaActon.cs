@@ -30,7 +30,7 @@ namespace Undying.AI
         /// <summary>
         /// Falls back to the companion's own pose and logs an error when no sofa is set.
         /// </summary>
-        public (Vector3 position, Vector3 forward, float toleranceRadius) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

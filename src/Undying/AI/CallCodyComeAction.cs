@@ -25,7 +25,7 @@ namespace Undying.AI
         [SerializeField]
         private BoolVariable inBattle;
         
-        public (Vector3 position, Vector3 forward, float toleranceRadius) ActionAnchor 
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor 
         {
             get
             {

@@ -32,7 +32,7 @@ namespace Undying.AI
         /// Follows Cody's current position, and with SetDestinationContinuously set the destination
         /// is updated while moving.
         /// </summary>
-        public (Vector3 position, Vector3 forward, float toleranceRadius) ActionAnchor 
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor 
         {
             get
             {
