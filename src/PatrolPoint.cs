@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
+using Undying;
 
 /// <summary> 巡逻点类 </summary>
 public class PatrolPoint : MonoBehaviour

@@ -1,4 +1,3 @@
-using Undying.Cody.Core;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 
