@@ -8,7 +8,6 @@ using Undying.Service;
 using Undying.GameCharacter.Enemy;
 using Undying.GameCharacter;
 using Undying.Plants;
-using Undying.Plants.Core;
 
 namespace Undying
 {

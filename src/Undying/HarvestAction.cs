@@ -3,7 +3,6 @@ using SGoap;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Plants;
-using Undying.Plants.Core;
 using Undying.Service;
 using UnityEngine;
 
