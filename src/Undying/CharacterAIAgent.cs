@@ -38,7 +38,12 @@ namespace Undying
                 return;
             }
             _goalInstanceInitialized = true;
-            var provider = GetComponent<GoalInstanceProviderBase>();
+            // The provider sits on the character the agent belongs to, or under the agent.
+            var provider = GetComponentInParent<GoalInstanceProviderBase>();
+            if (provider == null)
+            {
+                provider = GetComponentInChildren<GoalInstanceProviderBase>(true);
+            }
             foreach (var goal in Goals)
             {
                 if (goal == null || _goalInstanceMap.ContainsKey(goal.Key))
@@ -49,8 +54,8 @@ namespace Undying
                 _goalInstances.Add(instance);
                 _goalInstanceMap[goal.Key] = instance;
             }
-            SortGoals();
             OnGoalInstanceInitialized();
+            SortByPriority();
         }
 
         /// <summary>
@@ -72,17 +77,27 @@ namespace Undying
         /// </summary>
         public void SortGoals()
         {
-            var sorted = _goalInstances.OrderByDescending(x => x.Priority).ToList();
-            _goalInstances.Clear();
-            _goalInstances.AddRange(sorted);
+            InitGoalInstances();
+            SortByPriority();
+            if (CurrentGoal == null)
+            {
+                return;
+            }
             var best = GetBestFitGoal();
-            if (best != null && CurrentGoal != null && best.Goal != CurrentGoal && best.Priority > CurrentGoal.Priority)
+            if (best != null && best.Goal != CurrentGoal && best.Priority > CurrentGoal.Priority)
             {
                 if (CurrentAction == null || CurrentAction.CanAbort())
                 {
                     AbortPlan();
                 }
             }
+        }
+
+        private void SortByPriority()
+        {
+            var sorted = _goalInstances.OrderByDescending(x => x.Priority).ToList();
+            _goalInstances.Clear();
+            _goalInstances.AddRange(sorted);
         }
 
         private GoalInstance GetBestFitGoal()
