@@ -1,7 +1,6 @@
 using Undying;
 using Undying.AI;
 using Undying.Cody;
-using Undying.Passenger;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Undying.GameCharacter;
 using Undying.Service;
 using UnityEngine;
 using SGoap;
-using Undying.GameGrid.Actor;
 using Object = UnityEngine.Object;
 
 namespace Undying

@@ -4,7 +4,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.Operation;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Profiling;
