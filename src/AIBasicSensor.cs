@@ -1,10 +1,12 @@
 using SGoap;
 
 /// <summary>
-/// A sensor of a character's AI: it watches the world, sets the agent's states, and tells its
-/// current reading through Value.
+/// Base of the characters' GOAP sensors: each one reads a fact of the world into a Value (and
+/// often into the agent's states), and reaches the agent as the game's AIAgent.
 /// </summary>
 public abstract class AIBasicSensor : Sensor
 {
     public abstract bool Value { get; }
+
+    public new AIAgent Agent => base.Agent as AIAgent;
 }

@@ -3,9 +3,8 @@ using SGoap;
 namespace Undying
 {
     /// <summary>
-    /// Attack the current attack target while the attack action can be used. The timer counts how
-    /// long the target has been attacked, for switching targets; the follow goal, when set, comes
-    /// first while it holds.
+    /// Attacking the target the partner was given. Forced following outranks it; an attack already
+    /// under way is let finish even when the target has gone.
     /// </summary>
     public class AttackGoal : GoalInstance
     {
@@ -14,6 +13,10 @@ namespace Undying
 
         public IAttackTarget AttackTarget;
 
+        /// <summary>
+        /// How long the current target has been attacked; the owner switches targets when it runs
+        /// long.
+        /// </summary>
         public float Timer;
 
         public AttackGoal(Goal goal, AnlingAttackAction attackAction) : base(goal)
@@ -34,11 +37,13 @@ namespace Undying
                 {
                     return false;
                 }
-                if (AttackTarget == null)
+
+                if (_attackAction != null && _attackAction.Agent != null && _attackAction.Agent.CurrentAction == _attackAction)
                 {
-                    return false;
+                    return true;
                 }
-                return _attackAction == null || _attackAction.IsUsable();
+
+                return AttackTarget != null && !(AttackTarget is IDestructible { Destructed: true });
             }
         }
     }
