@@ -4,7 +4,8 @@ namespace Undying.Actor
 {
     /// <summary>
     /// Something locked that a worker opens over time, costing the item (or the item's endurance)
-    /// that its config asks for.
+    /// that its config asks for. A lock opened another way (a password box) keeps the defaults:
+    /// no worker, no cost, anchored on itself.
     /// </summary>
     public interface ILock
     {
@@ -12,9 +13,9 @@ namespace Undying.Actor
 
         GameObject LockedContent { get; }
 
-        Transform AnlingAnchor { get; }
+        Transform AnlingAnchor => GameObject.transform;
 
-        Transform CodyAnchor { get; }
+        Transform CodyAnchor => GameObject.transform;
 
         string InteractId { get; }
 
@@ -22,29 +23,33 @@ namespace Undying.Actor
 
         bool IsFix { get; }
 
-        bool IsTwoPersonLock { get; }
+        bool IsTwoPersonLock => false;
 
         bool Unlocked { get; }
 
         bool Unlocking { get; }
 
-        float UnLockTimeInMin { get; }
+        float UnLockTimeInMin => 0f;
 
-        bool NeedItemIsGroup { get; }
+        bool NeedItemIsGroup => false;
 
-        string UnlockNeedItemIdOrGroupId { get; set; }
+        string UnlockNeedItemIdOrGroupId => string.Empty;
 
-        int UnlockCostItemCount { get; }
+        int UnlockCostItemCount => 0;
 
         float UnlockCostItemEndurance { get; }
 
-        bool WillCostItemCount { get; }
+        bool WillCostItemCount => false;
 
-        bool WillCostItemEndurance { get; }
+        bool WillCostItemEndurance => false;
 
-        void PlayerJoin(IWorker player, bool isHelp = false);
+        void PlayerJoin(IWorker player, bool isHelp = false)
+        {
+        }
 
-        void PlayerExit(IWorker player);
+        void PlayerExit(IWorker player)
+        {
+        }
 
         void Unlock();
 

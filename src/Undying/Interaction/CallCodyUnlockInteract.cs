@@ -1,5 +1,6 @@
 using System.Threading;
 using Undying.Actor;
+using Lock = Undying.Actor.Lock;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
