@@ -33,7 +33,14 @@ namespace UnityEngine.AI
         public OffMeshLinkData currentOffMeshLinkData => default;
         public Object navMeshOwner => null;
         public bool hasPath => current != null && corner < current.cornerList.Count;
-        public Vector3 destination { get; private set; }
+        Vector3 destination_;
+
+        // Setting it asks for a path there, as SetDestination does.
+        public Vector3 destination
+        {
+            get => destination_;
+            set => SetDestination(value);
+        }
 
         public NavMeshPath path
         {
@@ -86,7 +93,7 @@ namespace UnityEngine.AI
             current = new NavMeshPath { status = path.status };
             current.cornerList.AddRange(path.cornerList);
             corner = current.cornerList.Count > 1 ? 1 : 0;
-            destination = current.cornerList[current.cornerList.Count - 1];
+            destination_ = current.cornerList[current.cornerList.Count - 1];
             if (!moving.Contains(this)) moving.Add(this);
             return true;
         }
