@@ -67,10 +67,27 @@ namespace UnityEngine.InputSystem.UI
             }
         }
 
+        // Without an asset of its own the module makes the default UI actions, as the engine's module does.
+        protected override void Awake()
+        {
+            base.Awake();
+            if (actionsAsset_ != null) return;
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            asset.name = "DefaultInputActions";
+            var ui = asset.AddActionMap("UI");
+            ui.AddAction("Navigate", InputActionType.Value, "<Gamepad>/leftStick");
+            ui.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
+            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
+            actionsAsset = asset;
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();
             Hook();
+            move?.action?.Enable();
+            submit?.action?.Enable();
+            cancel?.action?.Enable();
         }
 
         protected override void OnDisable()
@@ -79,8 +96,12 @@ namespace UnityEngine.InputSystem.UI
             base.OnDisable();
         }
 
+        bool hooked;
+
         void Hook()
         {
+            if (hooked) return;
+            hooked = true;
             if (move?.action != null) move.action.performed += OnMove;
             if (submit?.action != null) submit.action.performed += OnSubmit;
             if (cancel?.action != null) cancel.action.performed += OnCancel;
@@ -88,6 +109,8 @@ namespace UnityEngine.InputSystem.UI
 
         void Unhook()
         {
+            if (!hooked) return;
+            hooked = false;
             if (move?.action != null) move.action.performed -= OnMove;
             if (submit?.action != null) submit.action.performed -= OnSubmit;
             if (cancel?.action != null) cancel.action.performed -= OnCancel;
