@@ -1,8 +1,6 @@
 using Undying;
 using Undying.AI;
-using Undying.AI.Core;
 using Undying.Cody;
-using Undying.Passenger;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using SGoap;
 using UnityEngine;
-using Undying.Animation;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Service;
@@ -18,7 +17,7 @@ namespace Undying
 
         private IProgressReader _reader = null;
 
-        public (Vector3 position, Vector3 forward, float threshold) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

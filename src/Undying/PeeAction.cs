@@ -4,7 +4,6 @@ using SGoap;
 using Sirenix.OdinInspector;
 using Undying.Animal;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Animation;
 using Undying.GameCharacter.Player;
 using Undying.Item;
 using Undying.Service;
@@ -24,7 +23,7 @@ namespace Undying
         
         private IPlantPlatformBehaviour _targetPlantPlatform;
         
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -7,17 +7,17 @@ using Map2d.BuildFileData.V430;
 using Undying.ActorGeneration;
 using Undying.Battle;
 using Undying.CharacterAttributes;
-using Undying.Dialog;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;
-using Undying.GameUI;
+using static Undying.GameUI;
 using Undying.Inventory;
 using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Undying.Item;
 
 namespace Undying.Actor
 {
