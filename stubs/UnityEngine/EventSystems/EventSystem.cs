@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems: EventSystem with the selection, the event data, the handler interfaces and EventTrigger.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
@@ -150,7 +151,7 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get => systems.Count > 0 ? systems[0] : null;
+            get => systems.FirstOrDefault(s => s != null);
             set
             {
                 if (value == null) return;

@@ -17,7 +17,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     internal sealed class Operation
     {
         readonly Func<object> work;
-        readonly TaskCompletionSource<object> source = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+        readonly TaskCompletionSource<object> source = new TaskCompletionSource<object>();
         readonly List<(Delegate key, Action<Operation> call)> completed = new List<(Delegate, Action<Operation>)>();
         bool hooked;
 
