@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UI's graphics: Graphic, MaskableGraphic, Text, Image, RawImage; plain, keeping what is set.
+using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -19,26 +20,32 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => RectTransform.Ensure(gameObject);
 
-        // Fades the colour's alpha over the given time on the engine's frames.
+        // The alpha the canvas renderer draws the graphic with, apart from its colour.
+        internal float rendererAlpha = 1f;
+        Action fade;
+
+        // Fades the renderer's alpha over the given time on the engine's frames; a new fade replaces the running one.
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            var from = color.a;
+            if (fade != null) StandIn.Engine.OnFrame -= fade;
+            fade = null;
+            if (duration <= 0f)
+            {
+                rendererAlpha = alpha;
+                return;
+            }
+            var from = rendererAlpha;
             var t = 0f;
             void Step()
             {
-                if (this == null)
-                {
-                    StandIn.Engine.OnFrame -= Step;
-                    return;
-                }
                 t += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-                var c = color;
-                c.a = duration <= 0f ? alpha : Mathf.Lerp(from, alpha, t / duration);
-                color = c;
-                if (t >= duration) StandIn.Engine.OnFrame -= Step;
+                rendererAlpha = Mathf.Lerp(from, alpha, t / duration);
+                if (t < duration && this != null) return;
+                StandIn.Engine.OnFrame -= fade;
+                fade = null;
             }
-            if (duration <= 0f) Step();
-            else StandIn.Engine.OnFrame += Step;
+            fade = Step;
+            StandIn.Engine.OnFrame += fade;
         }
 
         public virtual void SetNativeSize()
@@ -134,6 +141,13 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
+
+        // The sprite's size in pixels, at the canvas's 100 pixels per unit.
+        public override void SetNativeSize()
+        {
+            if (sprite == null) return;
+            rectTransform.sizeDelta = sprite.rect.size * (100f / sprite.pixelsPerUnit);
+        }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         float fillAmount_ = 1f;
 
@@ -147,5 +161,10 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
+
+        public override void SetNativeSize()
+        {
+            if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
+        }
     }
 }
