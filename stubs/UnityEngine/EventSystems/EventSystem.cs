@@ -181,7 +181,11 @@ namespace UnityEngine.EventSystems
         // Deselects the old object and selects the new one, calling their handlers.
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (alreadySelecting) throw new Exception("Attempting to select " + selected + "while already selecting an object.");
+            if (alreadySelecting)
+            {
+                Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+                return;
+            }
             alreadySelecting = true;
             try
             {

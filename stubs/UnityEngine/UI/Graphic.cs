@@ -61,6 +61,11 @@ namespace UnityEngine.UI
     {
         TextGenerator cached;
 
+        public Text()
+        {
+            color = new Color(50f / 255f, 50f / 255f, 50f / 255f);
+        }
+
         public virtual string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
