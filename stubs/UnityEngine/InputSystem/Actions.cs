@@ -42,7 +42,6 @@ namespace UnityEngine.InputSystem
             public double startTime => action_?.startTime ?? 0d;
             public double duration => time_ - startTime;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value_);
-            public bool ReadValueAsButton() => Magnitude(value_) >= InputSystem.settings.defaultButtonPressPoint;
         }
 
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();

@@ -72,12 +72,9 @@ namespace UnityEngine.InputSystem
 
     public abstract class InputDevice : InputControl
     {
-        static int nextId;
-
         protected InputDevice()
         {
             device = this;
-            deviceId = ++nextId;
         }
 
         internal override object Value
@@ -88,7 +85,6 @@ namespace UnityEngine.InputSystem
 
         internal override object DefaultValue => null;
 
-        public int deviceId { get; }
         public ReadOnlyArray<InputControl> allControls => new ReadOnlyArray<InputControl>(Descendants().ToArray());
 
         protected ButtonControl Button(string controlName, string shown = null)
@@ -281,15 +277,6 @@ namespace UnityEngine.InputSystem
                 case Gamepad g: Gamepad.current = g; break;
             }
             onDeviceChange?.Invoke(device, InputDeviceChange.Added);
-        }
-
-        public static void RemoveDevice(InputDevice device)
-        {
-            if (!devices.Remove(device)) return;
-            if (Keyboard.current == device) Keyboard.current = devices.OfType<Keyboard>().LastOrDefault();
-            if (Mouse.current == device) Mouse.current = devices.OfType<Mouse>().LastOrDefault();
-            if (Gamepad.current == device) Gamepad.current = devices.OfType<Gamepad>().LastOrDefault();
-            onDeviceChange?.Invoke(device, InputDeviceChange.Removed);
         }
 
         // The control at a path such as "/Keyboard/space" or "<Gamepad>/buttonSouth".

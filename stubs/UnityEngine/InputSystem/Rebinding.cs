@@ -63,7 +63,6 @@ namespace UnityEngine.InputSystem
             Action<RebindingOperation> onCancel;
 
             public InputAction action { get; private set; }
-            public InputControl selectedControl { get; private set; }
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
@@ -150,7 +149,6 @@ namespace UnityEngine.InputSystem
                 if (expectedType != null && !expectedType.IsInstanceOfType(control)) return;
                 if (expectedLayout != null && !string.Equals(expectedLayout, control.layout, StringComparison.OrdinalIgnoreCase)) return;
                 if (paths.Count > 0 && !paths.Any(p => InputBinding.Matches(p, control))) return;
-                selectedControl = control;
                 var index = bindingIndex >= 0 ? bindingIndex : action.bindingsList.FindIndex(x => !x.isComposite);
                 if (index >= 0) action.ApplyBindingOverride(index, "<" + control.device.layout + ">/" + control.path.Substring(control.device.path.Length + 1));
                 completed = true;

@@ -212,7 +212,6 @@ namespace UnityEngine.Playables
     {
         public string streamName { get; set; }
         public Object sourceObject { get; set; }
-        public Type outputTargetType { get; set; }
     }
 
     public interface IPlayableAsset

@@ -77,7 +77,6 @@ namespace UnityEngine.Timeline
         public double duration { get; set; } = 5d;
         public double end => start + duration;
         public string displayName { get; set; }
-        public TrackAsset parentTrack { get; internal set; }
     }
 
     public abstract class TrackAsset : PlayableAsset
@@ -97,8 +96,7 @@ namespace UnityEngine.Timeline
         {
             get
             {
-                var binding = GetType().GetCustomAttributes(typeof(TrackBindingTypeAttribute), true).FirstOrDefault() as TrackBindingTypeAttribute;
-                yield return new PlayableBinding { streamName = name, sourceObject = this, outputTargetType = binding?.type };
+                yield return new PlayableBinding { streamName = name, sourceObject = this };
             }
         }
 
@@ -108,7 +106,7 @@ namespace UnityEngine.Timeline
         public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset
         {
             var asset = CreateInstance<T>();
-            var clip = new TimelineClip { asset = asset, start = clips.Select(c => c.end).DefaultIfEmpty(0d).Max(), displayName = typeof(T).Name, parentTrack = this };
+            var clip = new TimelineClip { asset = asset, start = clips.Select(c => c.end).DefaultIfEmpty(0d).Max(), displayName = typeof(T).Name };
             var d = asset.duration;
             if (d > 0d && d < double.MaxValue) clip.duration = d;
             clips.Add(clip);

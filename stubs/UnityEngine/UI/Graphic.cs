@@ -135,15 +135,6 @@ namespace UnityEngine.UI
             Filled
         }
 
-        public enum FillMethod
-        {
-            Horizontal,
-            Vertical,
-            Radial90,
-            Radial180,
-            Radial360
-        }
-
         public Sprite sprite { get; set; }
         public Type type { get; set; }
 
@@ -153,7 +144,6 @@ namespace UnityEngine.UI
             if (sprite == null) return;
             rectTransform.sizeDelta = sprite.rect.size * (100f / sprite.pixelsPerUnit);
         }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         float fillAmount_ = 1f;
 
         public float fillAmount

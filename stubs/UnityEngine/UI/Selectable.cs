@@ -272,7 +272,6 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public RectTransform fillRect { get; set; }
-        public bool wholeNumbers { get; set; }
 
         public float minValue
         {
@@ -303,7 +302,6 @@ namespace UnityEngine.UI
         void Set(float input, bool notify)
         {
             var v = Mathf.Clamp(input, Mathf.Min(min_, max_), Mathf.Max(min_, max_));
-            if (wholeNumbers) v = Mathf.Round(v);
             if (v == value_) return;
             value_ = v;
             if (notify) onValueChanged.Invoke(v);
@@ -403,8 +401,6 @@ namespace UnityEngine.UI
             onValueChanged.Invoke(NormalizedPosition);
         }
 
-        public virtual void StopMovement() => velocity = Vector2.zero;
-
         // Sizes come from the RectTransforms as they are; nothing is cached to recompute.
         public virtual void CalculateLayoutInputVertical()
         {
@@ -443,16 +439,10 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         string text_ = "";
 
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         public string text
         {
@@ -466,16 +456,9 @@ namespace UnityEngine.UI
             Select();
         }
 
-        void DeactivateInputField()
-        {
-            if (!isFocused) return;
-            isFocused = false;
-            onEndEdit.Invoke(text_);
-        }
-
         public override void OnDeselect(BaseEventData eventData)
         {
-            DeactivateInputField();
+            isFocused = false;
             base.OnDeselect(eventData);
         }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine
     {
         public int startCharIdx;
         public int height;
-        public float topY;
     }
 
     public sealed class TextGenerator
@@ -50,10 +49,9 @@ namespace UnityEngine
 
             bool EndLine(int next)
             {
-                var top = -lines_.Count * lineHeight;
                 if (allVisible && (lines_.Count + 1) * lineHeight <= maxHeight + 0.01f) visible += lineVisible;
                 else allVisible = false;
-                lines_.Add(new UILineInfo { startCharIdx = start, height = Mathf.RoundToInt(lineHeight), topY = top });
+                lines_.Add(new UILineInfo { startCharIdx = start, height = Mathf.RoundToInt(lineHeight) });
                 widest = Mathf.Max(widest, x);
                 x = 0f;
                 lineVisible = 0;
