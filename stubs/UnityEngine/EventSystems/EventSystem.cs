@@ -159,6 +159,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        internal override bool OnRect => false;
         public bool sendNavigationEvents { get; set; } = true;
         public bool alreadySelecting { get; private set; }
         public GameObject currentSelectedGameObject => selected;

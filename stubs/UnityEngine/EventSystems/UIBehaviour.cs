@@ -3,9 +3,12 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
+        // UI components sit on a RectTransform; the event system and its input module on a plain one.
+        internal virtual bool OnRect => true;
+
         protected virtual void Awake()
         {
-            RectTransform.Ensure(gameObject);
+            if (OnRect) RectTransform.Ensure(gameObject);
         }
 
         protected virtual void OnEnable()

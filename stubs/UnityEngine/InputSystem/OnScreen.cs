@@ -48,6 +48,8 @@ namespace UnityEngine.InputSystem.UI
     {
         InputActionAsset actionsAsset_;
 
+        internal override bool OnRect => false;
+
         public InputActionReference move { get; set; }
         public InputActionReference submit { get; set; }
         public InputActionReference cancel { get; set; }
