@@ -249,17 +249,17 @@ namespace BehaviorDesigner.Runtime
         {
             OwnSource();
             active = true;
-            if (!initialized)
-            {
-                initialized = true;
-                if (Source.RootTask != null)
-                {
-                    var tasks = Source.RootTask.Walk().ToList();
-                    foreach (var task in tasks) Bind(task);
-                    foreach (var task in tasks) task.OnAwake();
-                }
-            }
+            Initialize();
             ExecutionStatus = TaskStatus.Running;
+        }
+
+        void Initialize()
+        {
+            if (initialized || Source.RootTask == null) return;
+            initialized = true;
+            var tasks = Source.RootTask.Walk().ToList();
+            foreach (var task in tasks) Bind(task);
+            foreach (var task in tasks) task.OnAwake();
         }
 
         internal void Deactivate(bool pause)
@@ -275,6 +275,7 @@ namespace BehaviorDesigner.Runtime
         internal void Step()
         {
             if (!active || Source.RootTask == null) return;
+            Initialize();
             var status = Source.RootTask.Tick();
             if (status == TaskStatus.Running) return;
             ExecutionStatus = status;
