@@ -27,14 +27,11 @@ using Undying.GameCharacter.Player;
 using Undying.GameSystem;
 using Undying.Inventory.Core;
 using Undying.Item;
-using Undying.Item.Core;
 using Undying.Service;
 using Undying.SF.Scripts.Util;
 using Undying.Survivors.CharacterAttributes.Anling;
 using Undying.Survivors.CharacterAttributes.Cody;
 using Undying.Systems;
-using Undying.UI.Performance;
-using Undying.UI.Toast;
 using Undying.World;
 using Random = UnityEngine.Random;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using Cinemachine;
-using Undying.AI.Core;
-using Undying.Cinematography;
 using Undying.Constants;
 using Undying.Service;
 using UnityEngine;
@@ -31,7 +29,7 @@ namespace Undying.AI
         /// <summary>
         /// Falls back to the companion's own pose and logs an error when no sofa is set.
         /// </summary>
-        public (Vector3 position, Vector3 forward, float toleranceRadius) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Undying.GameCharacter;
-using Undying.GameCharacter.Player;
 using Undying.Item;
 using Undying.Service;
 using UnityEngine;
@@ -16,6 +14,8 @@ namespace Undying.Actor
     public interface ICraftPlatform
     {
         GameObject GameObject { get; }
+        GameObject Entity { get; }
+        bool CanCostPower { get; }
         Transform AnlingAnchor { get; }
         Transform CodyAnchor { get; }
         string CraftPlatformId { get; }
