@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Undying;
-using Undying.Dialogue.Bolt;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Item;
