@@ -14,7 +14,7 @@ namespace Undying.Actor
     /// endurance.
     /// </summary>
     [Serializable]
-    public class StorageSpot : GameActor, IResourcePoint
+    public class StorageSpot : GameActor, IResourcePoint, IItemContainer
     {
         public List<ItemInfo> savedItems = new List<ItemInfo>();
         public bool opened;
