@@ -14,6 +14,14 @@ namespace Undying.Actor
         void ClearDirtyFlag();
 
         /// <summary>
+        /// A box gives out what its slots hold.
+        /// </summary>
+        IEnumerable<ItemReference> IItemProvider.GetAllItemReference()
+        {
+            return ((IItemContainer)this).GetAllItemReference();
+        }
+
+        /// <summary>
         /// Orders the stored stacks by item id, moving them into the available slots from the
         /// first one on.
         /// </summary>

@@ -21,7 +21,10 @@ namespace Undying.Item
         public QualityType qualityType;
         public List<PropertyData> mutableProperties;
 
-        public Guid Guid => string.IsNullOrEmpty(serializableGuid) ? Guid.Empty : Guid.Parse(serializableGuid);
+        /// <summary>
+        /// The stack's guid; Guid.Empty when it has none or it is not a guid.
+        /// </summary>
+        public Guid Guid => Guid.TryParse(serializableGuid, out var guid) ? guid : Guid.Empty;
 
         /// <summary>
         /// An item is available when it names an item and holds at least one unit.
