@@ -100,7 +100,7 @@ namespace Undying.Inventory
             return false;
         }
 
-        int FindSlotIndex(string guid)
+        private int FindSlotIndex(string guid)
         {
             for (var i = 0; i < GetSlotCount(); i++)
             {
@@ -117,7 +117,7 @@ namespace Undying.Inventory
         /// Changes the stack named by itemRef and writes it back; nothing happens when no slot
         /// holds it.
         /// </summary>
-        void EditItem(ItemReference itemRef, Func<ItemInfo, ItemInfo> edit)
+        private void EditItem(ItemReference itemRef, Func<ItemInfo, ItemInfo> edit)
         {
             var index = FindSlotIndex(itemRef.Guid);
             if (index < 0)
