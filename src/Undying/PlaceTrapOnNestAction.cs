@@ -2,10 +2,7 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using SGoap;
 using Undying.Animal;
-using Undying.BuildSystem;
-using Undying.GameCharacter.Animation;
 using Undying.GameCharacter.Player;
-using Undying.GameCharacter.Sit;
 using Undying.Item;
 using Undying.Service;
 using UnityEngine;
@@ -20,7 +17,7 @@ namespace Undying
     {
         [SerializeField] private TimelineAnimationPlayerV2 animationPlayer;
 
-        public (Vector3 anchorPos, Vector3 lookDirection, float aroundDistance) ActionAnchor
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor
         {
             get
             {

@@ -47,15 +47,14 @@ namespace SGoap
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
-        public int Count => values.Count;
-
         public bool HasState(string key) => values.ContainsKey(key);
 
         public float GetValue(string key) => values.TryGetValue(key, out var v) ? v : 0f;
 
         public void AddState(string key, float value) => values[key] = value;
 
-        public void SetState(string key, float value) => values[key] = value;
+        // A state set without a value is simply true (1).
+        public void SetState(string key, float value = 1f) => values[key] = value;
 
         public void RemoveState(string key) => values.Remove(key);
 
@@ -75,6 +74,8 @@ namespace SGoap
             }
             return copy;
         }
+
+        internal Dictionary<string, float> ToDictionary() => new Dictionary<string, float>(values);
 
         internal string Signature() => string.Join(";", values.OrderBy(kv => kv.Key, StringComparer.Ordinal).Select(kv => kv.Key + "=" + kv.Value));
     }
@@ -119,7 +120,6 @@ namespace SGoap
     public abstract class Action : MonoBehaviour
     {
         public string Name;
-        public float Cost = 1f;
         public List<State> PreConditions = new List<State>();
         public List<State> AfterEffects = new List<State>();
         public UsableEvaluator AbortEvaluator;
@@ -129,6 +129,8 @@ namespace SGoap
         public virtual float CooldownTime => 0f;
 
         public virtual bool IsUsable() => !Cooldown.Active;
+        // A check against the planned world state beyond the listed preconditions.
+        public virtual bool IsProceduralPreconditionMet(Dictionary<string, float> currentState) => true;
         public virtual bool PrePerform() => true;
         public abstract EActionStatus Perform();
         public virtual bool PostPerform() => true;
@@ -147,24 +149,29 @@ namespace SGoap
     {
         public List<Goal> Goals = new List<Goal>();
         public States States = new States();
-        public List<Action> Actions = new List<Action>();
+        List<Action> actions = new List<Action>();
 
         public Action CurrentAction { get; private set; }
         public Goal CurrentGoal { get; private set; }
         public Queue<Action> StoredActionQueue { get; } = new Queue<Action>();
 
-        bool bound;
+        Agent boundTo;
 
-        // The actions and sensors under this object belong to it.
+        // The actions and sensors under this object belong to it. A copy made by Instantiate gets its own
+        // goals, states and plan the first time it runs.
         protected void BindChildren()
         {
-            if (bound) return;
-            bound = true;
-            foreach (var a in GetComponentsInChildren<Action>(true))
+            if (boundTo == this) return;
+            if (boundTo != null)
             {
-                if (!Actions.Contains(a)) Actions.Add(a);
+                Goals = Goals.Select(g => new Goal { Key = g.Key, Priority = g.Priority, DesiredStates = new List<State>(g.DesiredStates) }).ToList();
+                States = States.With(null);
+                CurrentAction = null;
+                CurrentGoal = null;
             }
-            foreach (var a in Actions) a.Agent = this;
+            boundTo = this;
+            actions = GetComponentsInChildren<Action>(true).ToList();
+            foreach (var a in actions) a.Agent = this;
             foreach (var s in GetComponentsInChildren<Sensor>(true)) s.Agent = this;
         }
 
@@ -215,10 +222,11 @@ namespace SGoap
         }
 
         // Picks the goals by priority and takes the first one that a chain of usable actions reaches.
-        protected bool Plan()
+        protected virtual bool Plan()
         {
             foreach (var goal in Goals.Where(g => g != null).OrderByDescending(g => g.Priority))
             {
+                if (!IsGoalUsable(goal)) continue;
                 if (States.Satisfies(goal.DesiredStates)) continue;
                 var plan = FindPlan(goal);
                 if (plan == null) continue;
@@ -229,6 +237,9 @@ namespace SGoap
             }
             return false;
         }
+
+        // Lets a derived agent leave goals out of planning for now.
+        protected virtual bool IsGoalUsable(Goal goal) => true;
 
         bool StartNext()
         {
@@ -244,9 +255,9 @@ namespace SGoap
         }
 
         // Breadth-first search over the world states that the usable actions' effects lead to.
-        List<Action> FindPlan(Goal goal)
+        protected List<Action> FindPlan(Goal goal)
         {
-            var usable = Actions.Where(a => a != null && a.isActiveAndEnabled && a.IsUsable()).ToList();
+            var usable = actions.Where(a => a != null && a.isActiveAndEnabled && a.IsUsable()).ToList();
             var open = new Queue<(States state, List<Action> path)>();
             var seen = new HashSet<string> { States.Signature() };
             open.Enqueue((States, new List<Action>()));
@@ -256,6 +267,7 @@ namespace SGoap
                 foreach (var action in usable)
                 {
                     if (path.Contains(action) || !state.Satisfies(action.PreConditions)) continue;
+                    if (!action.IsProceduralPreconditionMet(state.ToDictionary())) continue;
                     var next = state.With(action.AfterEffects);
                     var nextPath = new List<Action>(path) { action };
                     if (next.Satisfies(goal.DesiredStates)) return nextPath;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using Undying.AI.Core;
 using Undying.Constants;
 using Undying.GameCharacter;
 using Undying.Service;
@@ -26,7 +25,7 @@ namespace Undying.AI
         [SerializeField]
         private BoolVariable inBattle;
         
-        public (Vector3 position, Vector3 forward, float toleranceRadius) ActionAnchor 
+        public (Vector3 position, Vector3 forward, float offsetRange) ActionAnchor 
         {
             get
             {
