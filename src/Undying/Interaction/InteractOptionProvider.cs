@@ -9,6 +9,17 @@ namespace Undying.Interaction
     /// </summary>
     public abstract class InteractOptionProvider : MonoBehaviour, IInteractOptionProvider
     {
+        /// <summary>
+        /// The input actions an option's button can be bound to; the name is the button string.
+        /// </summary>
+        protected enum InteractOptionButtonString
+        {
+            FirstAction,
+            SecondAction,
+            ThirdAction,
+            Shoot,
+        }
+
         public abstract string Description { get; }
 
         protected virtual string ButtonString => string.Empty;
