@@ -3,14 +3,13 @@ using Undying;
 using Undying.GameData;
 
 /// <summary>
-/// One weapon's stats. Its id is the weapon item's id without the "Item_Weapon_" prefix; NameId
+/// One weapon's stats. WeaponId is the weapon item's id without the "Item_Weapon_" prefix; NameId
 /// is the item id itself.
 /// </summary>
 [Serializable]
 public class WeaponData : IGameData
 {
-    public string Key;
-    public int WeaponId;
+    public string WeaponId;
     public string NameId;
     public WeaponAnimaType AnimaType;
     public AttackType AttackType;
@@ -27,5 +26,5 @@ public class WeaponData : IGameData
     public bool AnlingCanUse = true;
     public bool AffectedByRain;
 
-    public override string GetId() => Key;
+    public override string GetId() => WeaponId;
 }
