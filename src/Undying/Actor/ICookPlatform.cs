@@ -26,6 +26,12 @@ namespace Undying.Actor
         float GetCraftPowerCost(string recipeId, int craftCount);
         ItemMaterial[] GetMaterialsCost(bool includeFuel);
         ItemInfo[] GetOutput(string craftId, int craftCount = 1);
+
+        /// <summary>
+        /// What the items put in make now; percentage is the share of the recipe's materials they
+        /// cover.
+        /// </summary>
+        ItemInfo GetOutput(out float percentage);
         void CookFoodSuccess();
         void CookWaterSuccess();
     }

@@ -1,5 +1,6 @@
 using System;
 using Undying.Item;
+using UnityEngine;
 
 namespace Undying.Inventory
 {
@@ -37,7 +38,10 @@ namespace Undying.Inventory
         public ItemInfo Item => GetItemInfo();
         public string ItemId => GetItemInfo().itemId;
         public int Count => GetItemInfo().count;
-        public float Endurance => GetItemInfo().endurance;
+        /// <summary>
+        /// Endurance in whole points, rounded up, so only a fully worn item reads 0.
+        /// </summary>
+        public int Endurance => Mathf.CeilToInt(GetItemInfo().endurance);
 
         /// <summary>
         /// True while the container still holds a stack with this guid.

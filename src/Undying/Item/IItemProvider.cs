@@ -38,7 +38,7 @@ namespace Undying.Item
             foreach (var itemRef in GetAllItemReference().Where(x => x.ItemId == itemId).ToArray())
             {
                 var take = System.Math.Min(itemRef.Count, stillNeed);
-                enduranceSum += itemRef.Endurance * take;
+                enduranceSum += itemRef.GetItemInfo().endurance * take;
                 itemRef.ChangeCount(-take);
                 stillNeed -= take;
                 if (stillNeed == 0)
