@@ -1,4 +1,4 @@
-namespace Undying.GameCharacter
+namespace Undying
 {
     public enum AttributeEdgeMarkType
     {
