@@ -1,0 +1,9 @@
+namespace Undying.GameCharacter
+{
+    /// <summary>
+    /// The saved character data of Cody.
+    /// </summary>
+    public interface ICodyCharacter
+    {
+    }
+}

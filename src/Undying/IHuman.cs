@@ -1,0 +1,9 @@
+namespace Undying
+{
+    /// <summary>
+    /// A human (not a zombie) character.
+    /// </summary>
+    public interface IHuman
+    {
+    }
+}
