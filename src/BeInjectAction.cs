@@ -1,7 +1,5 @@
 using Undying;
 using Undying.AI;
-using Undying.AI.Core;
-using Undying.Cody;
 using Undying.Passenger;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;

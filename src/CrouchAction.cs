@@ -3,7 +3,6 @@ using SGoap;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying;
-using Undying.Animation;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Service;

@@ -6,7 +6,6 @@ using Undying.Service;
 using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// The displayed value is a snapshot: a per-symptom percent of 5 with 3 symptoms shows 15.

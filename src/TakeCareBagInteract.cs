@@ -5,8 +5,6 @@ using Undying;
 using I2.Loc;
 using Undying.Weather;
 using Undying.Service;
-using Undying.AI.Core;
-using Undying.Battle;
 using Undying.AI;
 using Undying.StateTag;
 using Undying.Actor;

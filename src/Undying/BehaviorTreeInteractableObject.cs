@@ -13,7 +13,6 @@ namespace Undying
     using UnityEngine;
     using System.Collections;
     using Cysharp.Threading.Tasks;
-    using GameCharacter;
     using GameCharacter.Player;
     using Interaction;
 

@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.CharacterAttributes;
 using Undying.Core;
 using Undying.CraftingMenu;
 using Undying.Data;
@@ -29,7 +28,6 @@ using Undying.Reactive;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine.Assertions;
-using Undying.Cody;
 
 namespace Undying
 {

@@ -1,5 +1,4 @@
 using SF;
-using Undying.Battle.Core;
 using Undying.GameCharacter;
 using Undying.Item.Core;
 

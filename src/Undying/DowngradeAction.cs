@@ -1,6 +1,5 @@
 using SGoap;
 using UnityEngine;
-using Undying.Animation;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Service;

@@ -3,7 +3,6 @@ using SF;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using System.Linq;
-using Undying.Combat;
 using Undying.Service;
 using System;
 using Cinemachine;

@@ -5,7 +5,6 @@ using SF;
 using UnityEngine;
 using UnityEngine.AI;
 using Undying.Actor;
-using Undying.Battle.SkillArgs;
 using Undying.CanBeHurt;
 using Undying.Constants;
 using Undying.GameCharacter.Enemy;

@@ -8,7 +8,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Player;
-using Undying.GameCharacter.Player.PlatformHandle;
 using Undying.GameData.Animator;
 using Undying.GameInput;
 using Undying.GameSystem.Player.Craft;

@@ -6,8 +6,6 @@ using Undying.Actor;
 using Undying.Animim;
 using Undying.Constants;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Module;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;

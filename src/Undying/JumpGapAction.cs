@@ -1,6 +1,5 @@
 using System.Threading;
 using SGoap;
-using Undying.GameCharacter.Events;
 using Undying.GameCharacter.Player;
 using Undying.GameData;
 using Undying.Service;

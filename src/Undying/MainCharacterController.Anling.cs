@@ -50,7 +50,6 @@ namespace Undying
 {
     using Ex;
     using Undying.Actor;
-    using Undying.Battle.Calculation;
     using Undying.Inventory;
     using Undying.Item.Equip;
 

@@ -21,8 +21,6 @@ using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
 using SF;
-using Undying.Battle;
-using Undying.Cody;
 using Undying.Escort;
 using Undying.GameSystem;
 using Undying.Save;

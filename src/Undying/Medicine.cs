@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using Newtonsoft.Json.Linq;
 using Sirenix.Serialization;
-using Undying.CharacterAttributes;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;

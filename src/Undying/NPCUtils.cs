@@ -1,4 +1,3 @@
-using GameCharacter;
 using UnityEngine;
 
 namespace Undying

@@ -4,7 +4,6 @@ using SGoap;
 using Sirenix.OdinInspector;
 using Undying.Animal;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Animation;
 using Undying.GameCharacter.Player;
 using Undying.Item;
 using Undying.Service;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Undying.Service;
 using BehaviorDesigner.Runtime;
-using Undying.Battle;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Performance;
 using Undying.World;

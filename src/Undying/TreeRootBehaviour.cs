@@ -31,7 +31,6 @@ using UnityEngine.AI;
 using Undying.Entity;
 using Undying.Enums;
 using Undying.EnumTypes;
-using Undying.GameCharacter.Core.Damage;
 using Undying.Item;
 using UnityEngine.Events;
 

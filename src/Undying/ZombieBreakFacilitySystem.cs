@@ -5,7 +5,6 @@ using Undying;
 using Undying.Actor;
 using Undying.Item;
 using Undying.World;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameSystem;
 using Undying.Utils;

@@ -1,5 +1,3 @@
-using Undying.AI.Core;
-using Undying.Cody.Core;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 

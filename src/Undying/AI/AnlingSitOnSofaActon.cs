@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using Cinemachine;
-using Undying.AI.Core;
 using Undying.Cinematography;
 using Undying.Constants;
 using Undying.Service;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using Undying.AI.Core;
 using Undying.Constants;
 using Undying.GameCharacter;
 using Undying.Service;

@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using Undying.AI.Core;
-using Undying.Cody;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Item;

@@ -1,5 +1,4 @@
 using System;
-using Undying.Battle;
 using Undying.Item;
 using Undying.Utils;
 using UnityEngine;

@@ -5,8 +5,6 @@ using System.Linq;
 using Bolt;
 using Map2d.BuildFileData.V430;
 using Undying.ActorGeneration;
-using Undying.Battle;
-using Undying.CharacterAttributes;
 using Undying.Dialog;
 using Undying.EventBus;
 using Undying.GameCharacter;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Level;

@@ -14,7 +14,6 @@ using UnityEngine.Playables;
 using Undying.GameCharacter;
 using Undying.GameInput;
 using Undying.Actor;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Debug = UnityEngine.Debug;

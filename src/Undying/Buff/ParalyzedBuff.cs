@@ -1,5 +1,4 @@
 using System;
-using Undying.Battle;
 using Undying.Service;
 using Undying.Core;
 using Undying.GameCharacter;

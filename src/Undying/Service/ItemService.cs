@@ -5,8 +5,6 @@ using Sirenix.Serialization;
 using DG.Tweening;
 using FMODUnity;
 using Undying.Actor;
-using Undying.AI.Agent;
-using Undying.Battle;
 using Undying.Core;
 using Undying.Enums;
 using Undying.GameCharacter;
