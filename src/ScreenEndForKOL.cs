@@ -3,8 +3,6 @@ using SF;
 using Undying.Service;
 using Undying.UI;
 using Undying;
-using Undying.Dialog;
-using Undying.StatTag;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 

@@ -1,117 +1,180 @@
 using System.Collections.Generic;
+using System.Linq;
 using SGoap;
+using UnityEngine;
 
 namespace Undying
 {
     /// <summary>
-    /// The GOAP agent of a character. Each goal gets a goal instance from the provider beside the
-    /// agent; only goals whose instance fits take part in planning, and a fitting goal that must
-    /// be performed at once interrupts another plan. Goals also keep a target each (a game object
-    /// to work on, to attack, to hide at) that their actions read.
+    /// An agent whose goals each get a goal instance (made by the GoalInstanceProviderBase beside
+    /// it) that says when the goal may be planned for and whether it must cut in at once.
     /// </summary>
-    public class CharacterAIAgent : Agent
+    public class CharacterAIAgent : AIAgent
     {
-        private readonly Dictionary<string, GoalInstance> _goalInstances = new Dictionary<string, GoalInstance>();
-        private readonly Dictionary<string, object> _goalTargets = new Dictionary<string, object>();
-        private List<Goal> _allGoals;
+        private readonly List<GoalInstance> _goalInstances = new List<GoalInstance>();
+        private readonly Dictionary<string, GoalInstance> _goalInstanceMap = new Dictionary<string, GoalInstance>();
+        private readonly HashSet<GoalInstance> _cutInFailed = new HashSet<GoalInstance>();
+        private GoalInstance _cutIn;
+        private bool _goalInstanceInitialized;
 
-        public GoalInstance CurrentGoalInstance => CurrentGoal != null ? GetGoalInstance(CurrentGoal.Key) : null;
+        public GoalInstance CurrentGoalInstance => CurrentGoal == null ? null : GetGoalInstance(CurrentGoal.Key);
 
-        protected virtual void Awake()
+        protected override void Start()
         {
+            base.Start();
             InitGoalInstances();
         }
 
-        public GoalInstance GetGoalInstance(string goalKey)
+        protected override void BindContexts()
         {
-            InitGoalInstances();
-            return goalKey != null && _goalInstances.TryGetValue(goalKey, out var instance) ? instance : null;
+            base.BindContexts();
+            BindAll(this);
         }
 
+        private void InitGoalInstances()
+        {
+            if (_goalInstanceInitialized)
+            {
+                return;
+            }
+            _goalInstanceInitialized = true;
+            // The provider sits on the character the agent belongs to, or under the agent.
+            var provider = GetComponentInParent<GoalInstanceProviderBase>();
+            if (provider == null)
+            {
+                provider = GetComponentInChildren<GoalInstanceProviderBase>(true);
+            }
+            foreach (var goal in Goals)
+            {
+                if (goal == null || _goalInstanceMap.ContainsKey(goal.Key))
+                {
+                    continue;
+                }
+                var instance = provider != null ? provider.CreateGoalInstance(goal) : new NormalGoal(goal);
+                _goalInstances.Add(instance);
+                _goalInstanceMap[goal.Key] = instance;
+            }
+            OnGoalInstanceInitialized();
+            SortByPriority();
+        }
+
+        /// <summary>
+        /// Called once every goal has its instance, to wire instances to each other.
+        /// </summary>
         protected virtual void OnGoalInstanceInitialized()
         {
         }
 
-        public object GetGoalTarget(string goalKey)
+        public GoalInstance GetGoalInstance(string key)
         {
-            return _goalTargets.TryGetValue(goalKey, out var target) ? target : null;
+            InitGoalInstances();
+            return key != null && _goalInstanceMap.TryGetValue(key, out var instance) ? instance : null;
         }
 
-        public void SetGoalTarget(string goalKey, object target)
+        /// <summary>
+        /// Orders the goals by priority again and, when a goal that fits now outranks the running
+        /// one, drops the running plan so the next frame plans for it.
+        /// </summary>
+        public void SortGoals()
         {
-            if (target == null)
+            InitGoalInstances();
+            SortByPriority();
+            if (CurrentGoal == null)
             {
-                _goalTargets.Remove(goalKey);
                 return;
             }
-            _goalTargets[goalKey] = target;
-        }
-
-        public object GetCurrentGoalTarget()
-        {
-            return CurrentGoal != null ? GetGoalTarget(CurrentGoal.Key) : null;
-        }
-
-        public void SetCurrentGoalTarget(object target)
-        {
-            if (CurrentGoal != null)
+            var best = GetBestFitGoal();
+            if (best != null && best.Goal != CurrentGoal && best.Priority > CurrentGoal.Priority)
             {
-                SetGoalTarget(CurrentGoal.Key, target);
+                if (CurrentAction == null || CurrentAction.CanAbort())
+                {
+                    AbortPlan();
+                }
             }
         }
 
-        public void ClearAllGoalTarget()
+        private void SortByPriority()
         {
-            _goalTargets.Clear();
+            var sorted = _goalInstances.OrderByDescending(x => x.Priority).ToList();
+            _goalInstances.Clear();
+            _goalInstances.AddRange(sorted);
+        }
+
+        private GoalInstance GetBestFitGoal()
+        {
+            foreach (var instance in _goalInstances)
+            {
+                if (instance.GoalConditionFit && !IsAchieved(instance.Goal))
+                {
+                    return instance;
+                }
+            }
+            return null;
+        }
+
+        private bool IsAchieved(Goal goal)
+        {
+            foreach (var state in goal.DesiredStates)
+            {
+                if (state == null)
+                {
+                    continue;
+                }
+                if (!States.HasState(state.Key) || !Mathf.Approximately(States.GetValue(state.Key), state.Value))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        protected override bool IsGoalUsable(Goal goal)
+        {
+            var instance = GetGoalInstance(goal.Key);
+            return instance == null || instance.GoalConditionFit;
         }
 
         protected override void Update()
         {
             InitGoalInstances();
-            Goals.Clear();
-            GoalInstance urgent = null;
-            foreach (var goal in _allGoals)
-            {
-                var instance = goal != null ? GetGoalInstance(goal.Key) : null;
-                if (goal == null || (instance != null && !instance.GoalConditionFit))
-                {
-                    continue;
-                }
-                Goals.Add(goal);
-                if (instance != null && instance.NeedPerformImmediately && urgent == null)
-                {
-                    urgent = instance;
-                }
-            }
-
-            // A goal that went out of condition, or an urgent goal that is not the current one,
-            // drops the running plan.
-            if (CurrentGoal != null && (!Goals.Contains(CurrentGoal) || (urgent != null && urgent.Goal != CurrentGoal)))
+            // The running goal is dropped once its condition no longer fits, and a goal that must be
+            // performed immediately cuts in front of a lower one.
+            var current = CurrentGoalInstance;
+            if (current != null && !current.GoalConditionFit && (CurrentAction == null || CurrentAction.CanAbort()))
             {
                 AbortPlan();
             }
-            base.Update();
-        }
-
-        private void InitGoalInstances()
-        {
-            if (_allGoals != null)
+            else if (CurrentGoal != null)
             {
-                return;
-            }
-            _allGoals = new List<Goal>(Goals);
-            var provider = GetComponent<GoalInstanceProviderBase>();
-            if (provider != null)
-            {
-                foreach (var goal in _allGoals)
+                foreach (var instance in _goalInstances)
                 {
-                    if (goal != null && goal.Key != null)
+                    if (instance == current || instance.Priority <= CurrentGoal.Priority || _cutInFailed.Contains(instance))
                     {
-                        _goalInstances[goal.Key] = provider.CreateGoalInstance(goal);
+                        continue;
+                    }
+                    if (instance.NeedPerformImmediately && instance.GoalConditionFit
+                        && !IsAchieved(instance.Goal)
+                        && (CurrentAction == null || CurrentAction.CanAbort()))
+                    {
+                        AbortPlan();
+                        _cutIn = instance;
+                        break;
                     }
                 }
             }
-            OnGoalInstanceInitialized();
+            // A goal that cut in but got no plan does not cut in again until its condition has
+            // gone and come back.
+            _cutInFailed.RemoveWhere(x => !x.GoalConditionFit);
+            var cutIn = _cutIn;
+            base.Update();
+            if (cutIn != null && _cutIn == cutIn && CurrentGoal != null)
+            {
+                if (CurrentGoal != cutIn.Goal)
+                {
+                    _cutInFailed.Add(cutIn);
+                }
+                _cutIn = null;
+            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Threading;
 using Undying;
 using Undying.Actor;
 using Undying.Constants;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;

@@ -1,6 +1,5 @@
 using SF;
 using Undying.GameCharacter;
-using Undying.Item.Core;
 
 namespace Undying
 {

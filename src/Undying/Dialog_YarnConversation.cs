@@ -12,8 +12,6 @@ using Undying.Service;
 using UnityEngine.UI;
 using FMODUnity;
 using Undying.Item;
-using Undying.GameInput;
-using Undying.UI.BadminGame;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using System.Text.RegularExpressions;

@@ -3,17 +3,21 @@ using SGoap;
 namespace Undying
 {
     /// <summary>
-    /// The runtime side of one goal of a character's AI: whether the goal may be chosen now, and
-    /// whether it must interrupt the current plan as soon as it may.
+    /// The live side of one of the agent's goals: whether the goal may be planned for now, and
+    /// whether it must cut in front of the goal being performed.
     /// </summary>
     public abstract class GoalInstance
     {
+        public Goal Goal { get; }
+
+        public string Key => Goal.Key;
+
+        public float Priority => Goal.Priority;
+
         protected GoalInstance(Goal goal)
         {
             Goal = goal;
         }
-
-        public Goal Goal { get; }
 
         public virtual bool GoalConditionFit => true;
 

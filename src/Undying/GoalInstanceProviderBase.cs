@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Undying
 {
     /// <summary>
-    /// Sits beside a character's AI agent and makes the goal instance for each of its goals.
+    /// Sits beside a CharacterAIAgent and makes the goal instance for each of its goals.
     /// </summary>
     public abstract class GoalInstanceProviderBase : MonoBehaviour
     {

@@ -1,13 +1,11 @@
 namespace Undying
 {
     /// <summary>
-    /// A sensor that reads the target of a goal of the character's agent; it senses something
-    /// while that target is set.
+    /// A sensor that reports the target its agent's goal is aimed at; its Value says whether there
+    /// is one.
     /// </summary>
     public abstract class GoalTargetSensorBase : AIBasicSensor
     {
-        public new CharacterAIAgent Agent => base.Agent as CharacterAIAgent;
-
         public override bool Value => GetGoalTarget() != null;
 
         protected abstract object GetGoalTarget();

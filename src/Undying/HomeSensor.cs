@@ -1,13 +1,14 @@
+using UnityEngine;
 using Undying.Service;
 
 namespace Undying
 {
     /// <summary>
-    /// Tells the AI whether the character is at home, and keeps the "AtHome" state of the agent.
+    /// Tells whether the character is in the home level, and mirrors it into a named agent state.
     /// </summary>
     public class HomeSensor : AIBasicSensor
     {
-        private const string StateKey = "AtHome";
+        [SerializeField] private string state = "AtHome";
 
         public bool AtHome { get; private set; }
 
@@ -20,13 +21,14 @@ namespace Undying
             {
                 return;
             }
+
             if (AtHome)
             {
-                Agent.States.SetState(StateKey, 1f);
+                Agent.States.SetState(state, 1f);
             }
             else
             {
-                Agent.States.RemoveState(StateKey);
+                Agent.States.RemoveState(state);
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SGoap;
 using Undying.Actor;
-using Undying.Animim;
 using Undying.Constants;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

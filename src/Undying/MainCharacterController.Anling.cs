@@ -24,7 +24,6 @@ using Undying.ActorAsset;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
-using Undying.Enums;
 using Undying.EventBus;
 using Undying.FX;
 using Undying.HFSM;
@@ -51,7 +50,6 @@ namespace Undying
     using Ex;
     using Undying.Actor;
     using Undying.Inventory;
-    using Undying.Item.Equip;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,
         IPlayerControlledMainCharacter, IMainPlayer, IPlayer, ICharacter, ILife, IDestructible, IAnling,

@@ -5,17 +5,17 @@ using System.Linq;
 using Bolt;
 using Map2d.BuildFileData.V430;
 using Undying.ActorGeneration;
-using Undying.Dialog;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;
-using Undying.GameUI;
+using static Undying.GameUI;
 using Undying.Inventory;
 using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Undying.Item;
 
 namespace Undying.Actor
 {

@@ -1,7 +1,7 @@
 namespace Undying.NPC
 {
     /// <summary>
-    /// A point placed in a scene for NPCs (where they spawn or act).
+    /// A point placed in a scene for the NPCs (where one appears, where one acts).
     /// </summary>
     public interface INPCScenePoint
     {

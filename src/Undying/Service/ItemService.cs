@@ -6,7 +6,6 @@ using DG.Tweening;
 using FMODUnity;
 using Undying.Actor;
 using Undying.Core;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Cysharp.Threading.Tasks;
 using Undying.Core.ResourceManagement;
