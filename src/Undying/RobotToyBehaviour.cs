@@ -12,7 +12,6 @@ namespace Undying
     using Undying.Inventory;
     using Undying.Interaction;
     using Undying.UI;
-    using Bone = GameCharacter.Bone;
     using Cysharp.Threading.Tasks;
     using Undying.Item;
     using Undying.Settlement;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Undying
+namespace Undying.GameCharacter
 {
     /// <summary>
     /// A sick partner who is taken care of.

@@ -1,0 +1,10 @@
+using Undying;
+
+/// <summary>
+/// The effect state of an enemy (normal, stunned, asleep, ...).
+/// </summary>
+public interface IEnemyEffectStateController
+{
+    EnemyState GetCurrentState { get; }
+    void TryChangeState(EnemyState _toState, float time = 0);
+}
