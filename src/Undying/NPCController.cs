@@ -72,7 +72,6 @@ using Undying.Utils;
 using Undying.Sound;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine.UI;
-using LookController = global::LookController;
 
 namespace Undying
 {
