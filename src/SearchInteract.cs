@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Undying;
 using Undying.AI;
 using Undying.Actor;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Service;

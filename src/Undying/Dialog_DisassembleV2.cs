@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.CharacterAttributes;
 using Undying.Core;
 using Undying.Data;
 using Undying.Event;
@@ -26,7 +25,6 @@ using Undying.Reactive;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine.Assertions;
-using Undying.Cody;
 
 namespace Undying
 {

@@ -10,7 +10,6 @@ using System.Linq;
 using Undying.UI;
 using Undying.Service;
 using UnityEngine.UI;
-using Undying.Battle.Service;
 using FMODUnity;
 using Undying.Item;
 using UnityEngine.AddressableAssets;

@@ -49,7 +49,6 @@ namespace Undying
 {
     using Ex;
     using Undying.Actor;
-    using Undying.Battle.Calculation;
     using Undying.Inventory;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,

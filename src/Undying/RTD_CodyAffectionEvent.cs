@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Undying
 {
     /// <summary>
-    /// The affection events between Anling and Cody that have happened, as saved.
+    /// The saved record of Cody's affection events that have already happened (as event numbers).
     /// </summary>
     [Serializable]
     public class RTD_CodyAffectionEvent

@@ -26,7 +26,6 @@ using Undying.Actor.Core;
 using UnityEngine.AI;
 using Undying.Entity;
 using Undying.EnumTypes;
-using Undying.GameCharacter.Core.Damage;
 using Undying.Item;
 using UnityEngine.Events;
 

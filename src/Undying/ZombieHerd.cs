@@ -3,17 +3,22 @@ using System;
 namespace Undying
 {
     /// <summary>
-    /// A zombie herd at a location: how many days it lasts and how many days pass before the next,
-    /// when it started and ended (game seconds), and whether it is over.
+    /// A zombie herd of the world's save: where it roams, how many days it lasts and the days until
+    /// the next one, and when it started and ended (game seconds).
     /// </summary>
     [Serializable]
     public class ZombieHerd
     {
         public string locationId;
+
         public uint lastDay;
+
         public uint gapDay;
-        public uint herdStartTime;
-        public uint herdOverTime;
+
         public bool isOver;
+
+        public uint herdStartTime;
+
+        public uint herdOverTime;
     }
 }

@@ -1,34 +1,40 @@
 using System;
-using System.Collections.Generic;
-using Undying.Service;
 using UnityEngine;
 
 namespace Undying.Actor
 {
     /// <summary>
-    /// Plays the effect an interaction has on its object (a hit, for example): the FX configured
-    /// for that kind, at the configured point.
+    /// Plays the effects of an interaction (hit sparks, dust) set for each effect type, at the
+    /// effect's anchor or at this object.
     /// </summary>
     public class InteractEffectCtrl : MonoBehaviour
     {
         [Serializable]
-        public class EffectItem
+        public class InteractEffect
         {
             public InteractEffectType type;
-            public string fxId;
+            public GameObject effectPrefab;
+            public Transform anchor;
         }
 
-        [SerializeField] private List<EffectItem> effects = new List<EffectItem>();
-        [SerializeField] private Transform fxPoint;
+        [SerializeField]
+        private InteractEffect[] effects = Array.Empty<InteractEffect>();
+
+        public void PlayInteractEffect(int type)
+        {
+            PlayInteractEffect((InteractEffectType)type);
+        }
 
         public void PlayInteractEffect(InteractEffectType type)
         {
             foreach (var effect in effects)
             {
-                if (effect.type == type && !string.IsNullOrEmpty(effect.fxId))
+                if (effect == null || effect.type != type || effect.effectPrefab == null)
                 {
-                    FXService.CreateAnyFX(effect.fxId, (fxPoint != null ? fxPoint : transform).position);
+                    continue;
                 }
+                var at = effect.anchor != null ? effect.anchor : transform;
+                Instantiate(effect.effectPrefab, at.position, at.rotation);
             }
         }
     }

@@ -1,9 +1,11 @@
+using Undying.GameCharacter.Buff;
+
 namespace Undying.World
 {
     /// <summary>
-    /// A character the world saves (Anling or Cody), spawned into each level it enters.
+    /// A character kept in the world's save (Anling, Cody): it carries buffs between levels.
     /// </summary>
-    public interface IWorldCharacter
+    public interface IWorldCharacter : ICharacterBuffOwner
     {
     }
 }

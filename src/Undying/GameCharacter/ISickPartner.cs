@@ -1,11 +1,11 @@
 using UnityEngine;
 
-namespace Undying
+namespace Undying.GameCharacter
 {
     /// <summary>
     /// A sick partner who is taken care of.
     /// </summary>
-    public interface ISickPartner
+    public interface ISickPartner : Player.IPlayer
     {
         Transform Anchor { get; }
         void OnEnterTakeCare();
