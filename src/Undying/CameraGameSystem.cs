@@ -5,7 +5,6 @@ using FMODUnity;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityAtoms;
-using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Serialization;

@@ -24,7 +24,6 @@ using Undying.Sound;
 using Undying.UI;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
-using UnityAtomsCustom;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;

@@ -44,6 +44,10 @@ using Undying.Weather;
 using Undying.World;
 using ItemData = Undying.Item.ItemData;
 using Void = UnityAtomsCustom.Void;
+using VoidEvent = UnityAtomsCustom.VoidEvent;
+using StringConstant = UnityAtomsCustom.StringConstant;
+using GameObjectEvent = UnityAtomsCustom.GameObjectEvent;
+using CameraVariable = UnityAtomsCustom.CameraVariable;
 
 namespace Undying
 {

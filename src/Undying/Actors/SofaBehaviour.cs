@@ -8,7 +8,6 @@ using Undying.Item;
 using Undying.Service;
 using UnityAtoms;
 using UnityAtoms.BaseAtoms;
-using UnityAtomsCustom;
 using UnityEngine;
 using UnityEngine.Playables;
 using Undying.GameCharacter;

@@ -4,6 +4,7 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityAtoms.BaseAtoms;
 using UnityAtomsCustom;
+using VoidEvent = UnityAtomsCustom.VoidEvent;
 using Undying.World;
 using Undying.Actor;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using Undying.EventBus;
 using Undying.Service;
-using UnityAtomsCustom;
 using Undying.GameSystem;
 
 namespace Undying.UI
