@@ -4,7 +4,6 @@ using UnityEngine;
 using Undying.Battle;
 using Undying.Core;
 using Undying.GameSystem;
-using Undying.Scenario.Core;
 using Undying.World;
 using Undying.World.Core;
 

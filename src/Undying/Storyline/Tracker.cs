@@ -4,7 +4,6 @@ using GraphProcessor;
 using UnityAtomsCustom;
 using Undying.Actor;
 using Undying.AI.GOAP;
-using Undying.Store;
 using Undying.World;
 using UnityEngine;
 using Object = UnityEngine.Object;
