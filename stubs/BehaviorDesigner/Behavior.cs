@@ -11,6 +11,7 @@ namespace BehaviorDesigner.Runtime
     // What a tree is made of: its root task and its variables.
     public class BehaviorSource
     {
+        internal Behavior owner;
         public Task RootTask { get; set; }
         public List<SharedVariable> Variables { get; set; } = new List<SharedVariable>();
 
@@ -94,18 +95,25 @@ namespace BehaviorDesigner.Runtime
         [SerializeField] ExternalBehavior externalBehavior;
 
         BehaviorSource source = new BehaviorSource();
+
+        // This tree's own tasks and variables (a copy made by Instantiate takes its own on first use).
+        BehaviorSource Source
+        {
+            get
+            {
+                OwnSource();
+                return source;
+            }
+        }
         readonly Dictionary<string, List<Delegate>> events = new Dictionary<string, List<Delegate>>();
         bool hasStarted;
         bool initialized;
         internal bool active;
 
-        public event Action<Behavior> OnBehaviorStart;
         public event Action<Behavior> OnBehaviorEnd;
 
         public TaskStatus ExecutionStatus { get; private set; } = TaskStatus.Inactive;
 
-        public bool StartWhenEnabled { get => startWhenEnabled; set => startWhenEnabled = value; }
-        public bool PauseWhenDisabled { get => pauseWhenDisabled; set => pauseWhenDisabled = value; }
         public bool RestartWhenComplete { get => restartWhenComplete; set => restartWhenComplete = value; }
 
         // Giving a tree copies its tasks and variables; a variable this tree already holds keeps its value.
@@ -118,19 +126,20 @@ namespace BehaviorDesigner.Runtime
                 var wasActive = active;
                 if (wasActive) DisableBehavior();
                 externalBehavior = value;
-                var old = source;
+                var old = Source;
                 source = value != null ? value.BehaviorSource.Copy() : new BehaviorSource();
+                source.owner = this;
                 foreach (var v in old.Variables)
                 {
-                    var mine = source.GetVariable(v.Name);
-                    if (mine != null) mine.SetValue(v.GetValue());
+                    var mine = Source.GetVariable(v.Name);
+                    if (mine != null && mine.GetType() == v.GetType()) mine.SetValue(v.GetValue());
                 }
                 initialized = false;
                 if (wasActive || (hasStarted && startWhenEnabled && isActiveAndEnabled)) EnableBehavior();
             }
         }
 
-        public BehaviorSource GetBehaviorSource() => source;
+        public BehaviorSource GetBehaviorSource() => Source;
 
         public static BehaviorManager CreateBehaviorManager()
         {
@@ -139,6 +148,26 @@ namespace BehaviorDesigner.Runtime
                 new GameObject("Behavior Manager").AddComponent<BehaviorManager>();
             }
             return BehaviorManager.instance;
+        }
+
+        // A copy made by Instantiate gets its own tasks and variables and starts afresh.
+        void Awake()
+        {
+            OwnSource();
+        }
+
+        void OwnSource()
+        {
+            if (source.owner == this) return;
+            if (source.owner != null)
+            {
+                source = source.Copy();
+                active = false;
+                initialized = false;
+                ExecutionStatus = TaskStatus.Inactive;
+                OnBehaviorEnd = null;
+            }
+            source.owner = this;
         }
 
         void Start()
@@ -169,16 +198,14 @@ namespace BehaviorDesigner.Runtime
             if (BehaviorManager.instance != null) BehaviorManager.instance.DisableBehavior(this, pause);
         }
 
-        public SharedVariable GetVariable(string name) => source.GetVariable(name);
+        public SharedVariable GetVariable(string name) => Source.GetVariable(name);
 
-        public void SetVariable(string name, SharedVariable item) => source.SetVariable(name, item);
-
-        public void SetVariableValue(string name, object value) => source.SetVariableValue(name, value);
+        public void SetVariableValue(string name, object value) => Source.SetVariableValue(name, value);
 
         public List<Task> GetActiveTasks()
         {
             var list = new List<Task>();
-            if (active) source.RootTask?.CollectActive(list);
+            if (active) Source.RootTask?.CollectActive(list);
             return list;
         }
 
@@ -220,29 +247,26 @@ namespace BehaviorDesigner.Runtime
         // Called by the manager when the tree is enabled: tasks are bound to this tree once, then run from the root.
         internal void Activate()
         {
+            OwnSource();
             active = true;
             if (!initialized)
             {
                 initialized = true;
-                if (source.RootTask != null)
+                if (Source.RootTask != null)
                 {
-                    var tasks = source.RootTask.Walk().ToList();
+                    var tasks = Source.RootTask.Walk().ToList();
                     foreach (var task in tasks) Bind(task);
                     foreach (var task in tasks) task.OnAwake();
                 }
             }
-            if (ExecutionStatus != TaskStatus.Running)
-            {
-                ExecutionStatus = TaskStatus.Running;
-                OnBehaviorStart?.Invoke(this);
-            }
+            ExecutionStatus = TaskStatus.Running;
         }
 
         internal void Deactivate(bool pause)
         {
             active = false;
             if (pause) return;
-            source.RootTask?.Abort();
+            Source.RootTask?.Abort();
             if (ExecutionStatus == TaskStatus.Running) ExecutionStatus = TaskStatus.Inactive;
             initialized = false;
         }
@@ -250,16 +274,15 @@ namespace BehaviorDesigner.Runtime
         // One tick of the tree. A finished tree restarts when RestartWhenComplete is set, or else stops.
         internal void Step()
         {
-            if (!active || source.RootTask == null) return;
-            var status = source.RootTask.Tick();
+            if (!active || Source.RootTask == null) return;
+            var status = Source.RootTask.Tick();
             if (status == TaskStatus.Running) return;
             ExecutionStatus = status;
-            foreach (var task in source.RootTask.Walk()) task.OnBehaviorComplete();
+            foreach (var task in Source.RootTask.Walk()) task.OnBehaviorComplete();
             OnBehaviorEnd?.Invoke(this);
             if (restartWhenComplete)
             {
                 ExecutionStatus = TaskStatus.Running;
-                OnBehaviorStart?.Invoke(this);
             }
             else
             {
@@ -292,22 +315,22 @@ namespace BehaviorDesigner.Runtime
                         field.SetValue(task, value);
                     }
                     if (!value.IsShared || string.IsNullOrEmpty(value.Name)) continue;
-                    var shared = source.GetVariable(value.Name) ?? GlobalVariables.Instance.GetVariable(value.Name);
+                    var shared = Source.GetVariable(value.Name) ?? GlobalVariables.Instance.GetVariable(value.Name);
                     if (shared == null)
                     {
-                        source.Variables.Add(value);
+                        Source.Variables.Add(value);
                     }
                     else if (field.FieldType.IsInstanceOfType(shared))
                     {
                         field.SetValue(task, shared);
                     }
-                    else if (source.Variables.Contains(shared))
+                    else if (Source.Variables.Contains(shared))
                     {
                         // Set from outside with another kind: the task's kind takes over the value.
                         try
                         {
                             value.SetValue(shared.GetValue());
-                            source.SetVariable(value.Name, value);
+                            Source.SetVariable(value.Name, value);
                         }
                         catch (InvalidCastException)
                         {
@@ -325,7 +348,6 @@ namespace BehaviorDesigner.Runtime
     public enum UpdateIntervalType
     {
         EveryFrame,
-        SpecifySeconds,
         Manual
     }
 
@@ -335,10 +357,8 @@ namespace BehaviorDesigner.Runtime
         public static BehaviorManager instance;
 
         readonly List<Behavior> behaviors = new List<Behavior>();
-        float elapsed;
 
         public UpdateIntervalType UpdateInterval { get; set; } = UpdateIntervalType.EveryFrame;
-        public float UpdateIntervalSeconds { get; set; }
 
         void Awake()
         {
@@ -365,7 +385,7 @@ namespace BehaviorDesigner.Runtime
             behavior.Deactivate(paused);
         }
 
-        public void Tick()
+        void TickAll()
         {
             foreach (var b in behaviors.ToArray())
             {
@@ -381,13 +401,7 @@ namespace BehaviorDesigner.Runtime
         void Update()
         {
             if (UpdateInterval == UpdateIntervalType.Manual) return;
-            if (UpdateInterval == UpdateIntervalType.SpecifySeconds)
-            {
-                elapsed += Time.deltaTime;
-                if (elapsed < UpdateIntervalSeconds) return;
-                elapsed = 0f;
-            }
-            Tick();
+            TickAll();
         }
 
         void FixedUpdate()
