@@ -16,7 +16,6 @@ using Undying.Authoring;
 using Undying.Battle;
 using Undying.Buff;
 using Undying.Cody;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;

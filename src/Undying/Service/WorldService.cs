@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Undying.Battle;
-using Undying.Core;
 using Undying.GameSystem;
 using Undying.World;
 using Undying.World.Core;

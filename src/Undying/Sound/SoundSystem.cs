@@ -3,8 +3,6 @@ using Cinemachine;
 using FMOD.Studio;
 using FMODUnity;
 using SF;
-using Undying.Core;
-using Undying.Core.Level;
 using Undying.GameData;
 using Undying.Level;
 using Undying.Service;
