@@ -88,7 +88,7 @@ namespace Undying
         {
             foreach (var npc in GameWorldBase.Instance.npcTable.npsList)
             {
-                if (npc.delegatedTask != null && npc.delegatedTask.State == TaskState.Running)
+                if (npc.delegatedTask != null && npc.delegatedTask.State == DelegatedTaskState.Running)
                 {
                     npc.delegatedTask.Update(deltaTime);
                 }

@@ -653,7 +653,7 @@ namespace Undying.Save
                         return;
                     }
 
-                    if (taskSaveData.state == TaskState.Complete)
+                    if (taskSaveData.state == (int)QuestState.Complete)
                     {
                         if (gameWorld.levels.TryGetValue("AnLing_House_L1", out var level) &&
                             gameWorld.levels.TryGetValue("Beach_Motel_Room_03", out var level2) &&

@@ -25,13 +25,29 @@ namespace Undying.Service
         public static Action<string, Vector3> SetVector3Impl;
 
 
-        public static bool GetBool(string id)
+        /// <summary>
+        /// The flag, or the default when the blackboard has none under the id.
+        /// </summary>
+        public static bool GetBool(string id, bool defaultValue = false)
         {
+            if (HasBoolImpl != null && !HasBoolImpl(id))
+            {
+                return defaultValue;
+            }
+
             return GetBoolImpl(id);
         }
 
-        public static int GetInt(string id)
+        /// <summary>
+        /// The number, or the default when the blackboard has none under the id.
+        /// </summary>
+        public static int GetInt(string id, int defaultValue = 0)
         {
+            if (HasIntImpl != null && !HasIntImpl(id))
+            {
+                return defaultValue;
+            }
+
             return GetIntImpl(id);
         }
 
