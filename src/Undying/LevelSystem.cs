@@ -28,7 +28,6 @@ using Undying.GameSystem;
 using Undying.Inventory.Core;
 using Undying.Item;
 using Undying.Service;
-using Undying.SF.Scripts.Util;
 using Undying.Survivors.CharacterAttributes.Anling;
 using Undying.Survivors.CharacterAttributes.Cody;
 using Undying.Systems;
