@@ -24,7 +24,6 @@ namespace Undying.Service
         public static Action<string, string> SetStringImpl;
         public static Action<string, Vector3> SetVector3Impl;
 
-
         /// <summary>
         /// The flag, or the default when the blackboard has none under the id.
         /// </summary>

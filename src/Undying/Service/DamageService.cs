@@ -13,7 +13,6 @@ namespace Undying.Service
         public static Action<IAttackDamage> CommonOnDamageImpl;
         public static Func<GameObject, IAttackTarget> GetAttackTargetImpl;
 
-
         public static void CauseDamage(IAttackTarget target, ICharacter attacker, float damage, Vector3 hitPos, bool causeWeakPoint, float stealthStunTime, float pushBackForce, GameCharacter.Buff.ICharacterBuff[] buffs)
         {
             CauseDamageImpl?.Invoke(target, attacker, damage, hitPos, causeWeakPoint, stealthStunTime, pushBackForce, buffs);

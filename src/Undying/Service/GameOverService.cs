@@ -17,7 +17,6 @@ namespace Undying.Service
         public static Action RetryImpl;
         public static Action<EndGameType> TriggerEndGameImpl;
 
-
         public static void BackToMainMenu()
         {
             BackToMainMenuImpl?.Invoke();

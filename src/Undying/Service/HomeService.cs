@@ -12,7 +12,6 @@ namespace Undying.Service
         public static Func<int> GetTotalDefenseCountImpl;
         public static Action RandomBreakOneDefenseImpl;
 
-
         public static int GetCurrentBrokenCount()
         {
             return GetCurrentBrokenCountImpl();

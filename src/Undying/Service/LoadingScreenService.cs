@@ -10,7 +10,6 @@ namespace Undying.Service
         public static Action<string, string, float> EnterLoadingLocationTravelImpl;
         public static Action<string, float> EnterLoadingSwitchLevelImpl;
 
-
         public static void EnterLoadingSwitchLevel(string levelId, float delay)
         {
             EnterLoadingSwitchLevelImpl?.Invoke(levelId, delay);

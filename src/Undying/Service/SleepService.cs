@@ -1,14 +1,10 @@
 using System;
-using Undying.Actor;
-using Undying.GameCharacter.Buff;
-using Undying.GameCharacter.Performance;
-using Undying.GameCharacter;
-using Undying.World;
 
 namespace Undying.Service
 {
     /// <summary>
-    /// Sleeping; the rest system assigns the *Impl delegates.
+    /// Sleeping: what a sleep would do, and starting one; the rest system assigns the *Impl
+    /// delegates.
     /// </summary>
     public static class SleepService
     {
@@ -16,7 +12,6 @@ namespace Undying.Service
         public static Func<bool> GetIsFromSleepImpl;
         public static Func<float, SleepAttributeInfo> PredictAttributeChangeInfoImpl;
         public static Action<float, string> SetSleepImpl;
-
 
         public static SleepAttributeInfo PredictAttributeChangeInfo(float sleepMinutes)
         {

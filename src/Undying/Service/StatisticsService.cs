@@ -15,7 +15,6 @@ namespace Undying.Service
         public static Func<(string key, Dictionary<string, int> value)> GetEndingShowKeyInfoDataStringImpl;
         public static Func<string, int> GetRecordValueImpl;
 
-
         public static void AddEndingKeyInfoRecord(string value, int days)
         {
             AddEndingKeyInfoRecordImpl?.Invoke(value, days);
