@@ -6,7 +6,8 @@ namespace Undying
 {
     /// <summary>
     /// The platform's storage for the game's files, with paths relative to the save folder
-    /// (the application's persistent data folder). It is ready (Inited) once the folder exists.
+    /// (the application's persistent data folder). It is ready (Inited) once the folder exists,
+    /// which it makes on first use.
     /// </summary>
     public static class PlatformFiles
     {
@@ -14,8 +15,7 @@ namespace Undying
 
         private static string Root => Application.persistentDataPath;
 
-        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-        private static void Init()
+        static PlatformFiles()
         {
             Directory.CreateDirectory(Root);
             Inited = true;
