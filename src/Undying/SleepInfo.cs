@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using Undying;
 using Undying.Actor;
-using Undying.GameStateSystem;
 using Undying.Service;
 using UnityEngine;
 
