@@ -4,8 +4,8 @@ namespace Undying.Service
 {
     /// <summary>
     /// Static facade over the game's run state and mode. The systems that own them assign the
-    /// *Impl delegates; before that, the state reads Boot, the mode Story, and the player is
-    /// neither spawned nor in battle.
+    /// *Impl delegates; until the state system does, the state is kept here (from Boot), the
+    /// mode reads Story, and the player is neither spawned nor in battle.
     /// </summary>
     public static class GameStateService
     {
@@ -20,8 +20,10 @@ namespace Undying.Service
         /// </summary>
         public static bool IsNewGame { get; set; }
 
+        private static GameState _unmanagedState = GameState.Boot;
+
         public static GameState CurrentGameState =>
-            GetCurrentGameStateImpl != null ? GetCurrentGameStateImpl() : GameState.Boot;
+            GetCurrentGameStateImpl != null ? GetCurrentGameStateImpl() : _unmanagedState;
 
         public static GameModeType CurrentGameMode =>
             GetCurrentGameModeImpl != null ? GetCurrentGameModeImpl() : GameModeType.Story;
@@ -32,7 +34,14 @@ namespace Undying.Service
 
         public static void ChangeGameState(GameState state)
         {
-            ChangeGameStateImpl?.Invoke(state);
+            if (ChangeGameStateImpl != null)
+            {
+                ChangeGameStateImpl(state);
+            }
+            else
+            {
+                _unmanagedState = state;
+            }
         }
 
         /// <summary>
