@@ -11,8 +11,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
 using Undying.CharacterAttributes;
-using Undying.Core;
-using Undying.Data;
 using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

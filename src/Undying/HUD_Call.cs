@@ -8,7 +8,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Player;
-using Undying.GameCharacter.Player.PlatformHandle;
 using Undying.Interaction;
 using Undying.Inventory.Core;
 using Undying.Item;
