@@ -1,5 +1,4 @@
 using System;
-using Undying.Core;
 using Undying.Service;
 using Undying.World;
 using UnityEngine;
