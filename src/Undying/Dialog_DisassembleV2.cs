@@ -10,8 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.Core;
-using Undying.Data;
 using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

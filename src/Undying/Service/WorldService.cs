@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Undying.Core;
 using Undying.GameSystem;
-using Undying.Scenario.Core;
 using Undying.World;
 using Undying.World.Core;
 
