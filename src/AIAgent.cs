@@ -9,7 +9,24 @@ using UnityEngine;
 /// </summary>
 public class AIAgent : Agent
 {
-    private readonly Dictionary<string, object> _goalTargets = new Dictionary<string, object>();
+    private Dictionary<string, object> _goalTargets;
+    private int _goalTargetsOwner;
+
+    /// <summary>
+    /// The targets belong to this agent alone: a copy of the agent starts with none.
+    /// </summary>
+    private Dictionary<string, object> GoalTargets
+    {
+        get
+        {
+            if (_goalTargets == null || _goalTargetsOwner != GetInstanceID())
+            {
+                _goalTargets = new Dictionary<string, object>();
+                _goalTargetsOwner = GetInstanceID();
+            }
+            return _goalTargets;
+        }
+    }
 
     protected virtual void Start()
     {
@@ -56,7 +73,7 @@ public class AIAgent : Agent
         {
             return null;
         }
-        return _goalTargets.TryGetValue(goal, out var target) ? target : null;
+        return GoalTargets.TryGetValue(goal, out var target) ? target : null;
     }
 
     /// <summary>
@@ -70,11 +87,11 @@ public class AIAgent : Agent
         }
         if (target == null)
         {
-            _goalTargets.Remove(goal);
+            GoalTargets.Remove(goal);
         }
         else
         {
-            _goalTargets[goal] = target;
+            GoalTargets[goal] = target;
         }
     }
 
@@ -93,6 +110,6 @@ public class AIAgent : Agent
 
     public void ClearAllGoalTarget()
     {
-        _goalTargets.Clear();
+        GoalTargets.Clear();
     }
 }

@@ -11,11 +11,14 @@ namespace Undying
     /// </summary>
     public class CharacterAIAgent : AIAgent
     {
-        private readonly List<GoalInstance> _goalInstances = new List<GoalInstance>();
-        private readonly Dictionary<string, GoalInstance> _goalInstanceMap = new Dictionary<string, GoalInstance>();
-        private readonly HashSet<GoalInstance> _cutInFailed = new HashSet<GoalInstance>();
+        private List<GoalInstance> _goalInstances;
+        private Dictionary<string, GoalInstance> _goalInstanceMap;
+        private HashSet<GoalInstance> _cutInFailed;
         private GoalInstance _cutIn;
-        private bool _goalInstanceInitialized;
+        // The instances are made for one agent and one goal list: a copy of the agent, or a goal
+        // list given anew, gets instances of its own.
+        private int _goalInstanceOwner;
+        private List<Goal> _goalInstanceGoals;
 
         public GoalInstance CurrentGoalInstance => CurrentGoal == null ? null : GetGoalInstance(CurrentGoal.Key);
 
@@ -33,11 +36,16 @@ namespace Undying
 
         private void InitGoalInstances()
         {
-            if (_goalInstanceInitialized)
+            if (_goalInstances != null && _goalInstanceOwner == GetInstanceID() && _goalInstanceGoals == Goals)
             {
                 return;
             }
-            _goalInstanceInitialized = true;
+            _goalInstances = new List<GoalInstance>();
+            _goalInstanceMap = new Dictionary<string, GoalInstance>();
+            _cutInFailed = new HashSet<GoalInstance>();
+            _cutIn = null;
+            _goalInstanceOwner = GetInstanceID();
+            _goalInstanceGoals = Goals;
             // The provider sits on the character the agent belongs to, or under the agent.
             var provider = GetComponentInParent<GoalInstanceProviderBase>();
             if (provider == null)
@@ -46,7 +54,7 @@ namespace Undying
             }
             foreach (var goal in Goals)
             {
-                if (goal == null || _goalInstanceMap.ContainsKey(goal.Key))
+                if (goal == null || goal.Key == null || _goalInstanceMap.ContainsKey(goal.Key))
                 {
                     continue;
                 }
@@ -84,7 +92,7 @@ namespace Undying
                 return;
             }
             var best = GetBestFitGoal();
-            if (best != null && best.Goal != CurrentGoal && best.Priority > CurrentGoal.Priority)
+            if (best != null && best.Key != CurrentGoal.Key && best.Priority > CurrentGoal.Priority)
             {
                 if (CurrentAction == null || CurrentAction.CanAbort())
                 {
@@ -136,6 +144,7 @@ namespace Undying
 
         protected override void Update()
         {
+            BindChildren();
             InitGoalInstances();
             // The running goal is dropped once its condition no longer fits, and a goal that must be
             // performed immediately cuts in front of a lower one.
@@ -169,7 +178,7 @@ namespace Undying
             base.Update();
             if (cutIn != null && _cutIn == cutIn && CurrentGoal != null)
             {
-                if (CurrentGoal != cutIn.Goal)
+                if (CurrentGoal.Key != cutIn.Key)
                 {
                     _cutInFailed.Add(cutIn);
                 }
