@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Undying
 {
     /// <summary>
@@ -8,5 +10,7 @@ namespace Undying
         bool Assistable { get; }
         string CommandId { get; }
         bool PartnerJoined { get; }
+        (Vector3 position, Vector3 forward) AssistAnchor { get; }
+        void OnPartnerJoin();
     }
 }
