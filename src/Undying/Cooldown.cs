@@ -28,12 +28,16 @@ namespace Undying
             RemainTime = Interval;
         }
 
-        public void OverTime(float deltaTime)
+        /// <summary>
+        /// Passes time and tells whether the cooldown is over.
+        /// </summary>
+        public bool OverTime(float deltaTime)
         {
             if (RemainTime > 0f)
             {
                 RemainTime -= deltaTime;
             }
+            return RemainTime <= 0f;
         }
     }
 }
