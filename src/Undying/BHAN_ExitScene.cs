@@ -12,7 +12,7 @@ namespace Undying
         /// </summary>
         public override TaskStatus OnUpdate()
         {
-            NPCSceneProxy npcSceneProxy = NPCSystem.instance.GetNPCSystemSceneContext().GetNPCSceneProxy(user.NpcId);
+            NPCSystemCore.NPCSceneProxy npcSceneProxy = NPCSystem.instance.GetNPCSystemSceneContext().GetNPCSceneProxy(user.NpcId);
             npcSceneProxy.ExitScene(true);
             return TaskStatus.Success;
         }
