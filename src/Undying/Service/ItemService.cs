@@ -7,7 +7,6 @@ using FMODUnity;
 using Undying.Actor;
 using Undying.Battle;
 using Undying.Core;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Cysharp.Threading.Tasks;
 using Undying.Core.ResourceManagement;
