@@ -2,7 +2,6 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using Undying;
-using Undying.GameCharacter.Cody;
 using Undying.Service;
 
 /// <summary>
