@@ -1,7 +1,6 @@
 using Undying.Inventory;
 using UnityEngine;
 using DG.Tweening;
-using Undying.GameCharacter.Core;
 
 /// <summary>
 /// Holds a serialized reference to a CommonInventory so it can be assigned in the inspector.

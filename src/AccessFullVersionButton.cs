@@ -6,7 +6,6 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using DG.Tweening;
-using Undying.Utils;
 
 //加载展示背景
 public class AccessFullVersionButton : MonoBehaviour

@@ -6,7 +6,6 @@ using SharedGameObject = BehaviorDesigner.Runtime.SharedGameObject;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using Undying;
-using Undying.Core.Character;
 
 [TaskCategory("Undying/AI")]
 public class CodyCommandDestination : Action

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Undying;
-using Undying.MiniGame.Doggie;
 using Undying.MiniGame.RabbitApocalypse;
 using Undying.Service;
 using Undying.Sound;

@@ -4,7 +4,6 @@ using UnityEngine;
 using Cinemachine;
 using SF;
 using Undying.Service;
-using Undying.CameraSystem;
 using Undying.Sound;
 
 public class Dream_ModelAnlingSetting : MonoBehaviour

@@ -6,7 +6,6 @@ using SF;
 using Undying;
 using UnityEngine.AI;
 using DG.Tweening;
-using Undying.Utils;
 using Undying.GameCharacter.Enemy;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 
 /// <summary>

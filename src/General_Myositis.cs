@@ -4,7 +4,6 @@ using UnityEngine;
 using Undying;
 using Undying.Service;
 using Undying.GameCharacter;
-using Undying.CommonDataModel;
 
 /// <summary>
 /// Attaches an attack penalty that scales with occupied bag slots, the same at every level.

@@ -1,7 +1,5 @@
-using Undying.GameCharacters;
 using UnityEngine;
 using DG.Tweening;
-using Undying.GameCharacter.Core;
 using Undying.GameData;
 using Undying.Item;
 using Undying.Service;

@@ -1,6 +1,5 @@
 using UnityAtoms.BaseAtoms;
 using Undying;
-using Undying.AI.Core;
 using Undying.Actor;
 using Undying.GameData;
 using Undying.Service;
@@ -8,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Cysharp.Threading.Tasks;
 using Undying.AI;
-using Undying.GameCharacter.Core;
 using Undying.World;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;

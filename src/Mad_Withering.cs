@@ -4,7 +4,6 @@ using UnityEngine;
 using Undying;
 using Undying.Service;
 using Undying.GameCharacter;
-using Undying.CommonDataModel;
 
 using Undying.GameCharacter.Buff;
 

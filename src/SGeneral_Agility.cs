@@ -3,10 +3,8 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// The speed buff is not tuned here; the percent is read only to display it.

@@ -3,10 +3,8 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// Adds sneaking speed, keyed by string, at any level.

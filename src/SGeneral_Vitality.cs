@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 
 /// <summary>

@@ -3,10 +3,8 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// The displayed value is a snapshot: a per-symptom percent of 5 with 3 symptoms shows 15.

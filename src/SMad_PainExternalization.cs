@@ -3,10 +3,8 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// The displayed percent is the per-symptom value times the count at the moment it is added.

@@ -3,10 +3,8 @@ using UnityEngine;
 
 using Undying;
 using Undying.Service;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
-using Undying.Cody;
 
 /// <summary>
 /// Per-symptom value times the count, truncated: 1.5 with 3 symptoms shows 4.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using Undying;
 using Undying.Actor;
-using Undying.Zombie;
 using Undying.Service;
 
 /// <summary>

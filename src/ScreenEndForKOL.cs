@@ -3,9 +3,6 @@ using SF;
 using Undying.Service;
 using Undying.UI;
 using Undying;
-using Undying.Battle;
-using Undying.Dialog;
-using Undying.StatTag;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 

@@ -1,13 +1,10 @@
 using Cysharp.Threading.Tasks;
 using Undying;
 using Undying.AI;
-using Undying.AI.Core;
 using Undying.Actor;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Service;
-using Undying.StateTag;
 using UnityEngine;
 
 /// <summary>

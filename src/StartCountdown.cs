@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Undying.Service;
-using Undying.Log;
 using System;
 
 public class StartCountdown : BehaviorDesigner.Runtime.Tasks.Action

@@ -6,14 +6,10 @@ using Undying;
 using I2.Loc;
 using Undying.Weather;
 using Undying.Service;
-using Undying.AI.Core;
-using Undying.Battle;
 using Undying.AI;
-using Undying.StateTag;
 using Undying.Actor;
 using Undying.Interaction;
 using Undying.GameCharacter;
-using Undying.Dialog;
 
 /// <summary>
 /// Lets the main player check on the sick partner, showing the partner's status bubble after a talk

@@ -1,5 +1,4 @@
 using BehaviorDesigner.Runtime.Tasks;
-using Undying.Log;
 using Undying.Service;
 
 public class WaitCountdownComplete : Conditional

@@ -4,7 +4,6 @@ using UnityEngine;
 using Undying;
 using Undying.Service;
 using Undying.GameCharacter;
-using Undying.CommonDataModel;
 
 /// <summary>
 /// Marks minimap sight as dirty so the reduced sight is picked up.

@@ -1,6 +1,5 @@
 using System;
 using Undying.Actor;
-using Undying.Core.Helper;
 using Undying.Entity;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using SF;
 using Undying.GameCharacter.Enemy;
-using Undying.Battle;
 using Undying.Weather;
 using Undying.AI;
 

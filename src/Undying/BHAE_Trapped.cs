@@ -4,7 +4,6 @@ using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
 using SF;
 using Undying;
-using Undying.Utils;
 using Undying.Service;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;

@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Undying.Utils;
 using Undying.Service;
 using Undying.Item;
 

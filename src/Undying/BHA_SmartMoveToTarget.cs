@@ -5,7 +5,6 @@ using UnityEngine;
 using Undying.GameData;
 using Undying.GameCharacter.Enemy;
 using Undying.Service;
-using Undying.Utils;
 
 namespace Undying
 {

@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using DG.Tweening;
 using Undying;
-using Undying.CommonD.Save;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using Undying.Dialogue;
 using Undying.Service;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

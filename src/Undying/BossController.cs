@@ -2,8 +2,6 @@ using BehaviorDesigner.Runtime;
 using SF;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Undying.CharacterAttributes;
-using Undying.Utils.Judge;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

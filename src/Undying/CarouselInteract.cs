@@ -3,7 +3,6 @@ using System.Threading;
 using UnityEngine;
 using Undying.GameCharacter;
 using Undying.Interaction;
-using Undying.Level;
 
 namespace Undying
 {

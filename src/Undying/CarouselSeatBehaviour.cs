@@ -1,7 +1,6 @@
 using UnityEngine;
 using GraphProcessor;
 using Yarn.Unity;
-using Undying.Enums;
 using ICharacter = Undying.GameCharacter.ICharacter;
 
 namespace Undying

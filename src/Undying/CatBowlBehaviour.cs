@@ -2,7 +2,6 @@ using System;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 using Undying.Actor;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Item;

@@ -1,10 +1,8 @@
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
-using Undying.ActorInteraction;
 using Undying.GameCharacter;
 using SF;
-using Undying.Local;
 using Undying.Service;
 
 namespace Undying

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Undying.CommonDataModel;
-using Undying.Core.Logger;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameSystem;

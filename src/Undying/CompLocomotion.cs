@@ -1,5 +1,4 @@
 using SF;
-using SF.LocomotionActions;
 using System;
 using UnityEngine;
 using UnityEngine.AI;

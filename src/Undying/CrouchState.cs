@@ -1,4 +1,3 @@
-using Undying.Enums;
 using Undying.HFSM;
 using UnityEngine;
 using UnityEngine.Playables;

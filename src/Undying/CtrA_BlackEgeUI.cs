@@ -3,7 +3,6 @@ using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using UnityEngine.SceneManagement;
-using Undying.SceneJump;
 using SF;
 
 namespace Undying

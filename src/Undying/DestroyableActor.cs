@@ -1,10 +1,8 @@
 using System;
 using Undying;
-using Undying.EngagementInterface;
 using Undying.Service;
 using Undying.World;
 using Undying.Actor;
-using Undying.CommonDataModel;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -6,10 +6,8 @@ using Undying.Actor;
 using UnityAtoms.BaseAtoms;
 using Undying.Service;
 using Undying.UI;
-using Undying.Utils;
 using System.Threading.Tasks;
 
-using Undying.Enums;
 
 namespace Undying
 {

@@ -11,7 +11,6 @@ using UnityEngine.Tilemaps;
 using UnityEngine.EventSystems;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using Undying.GameInput;
 using System.Threading;
 using DG.Tweening;
 

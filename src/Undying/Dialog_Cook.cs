@@ -9,7 +9,6 @@ using Undying.Reactive;
 using DG.Tweening;
 using Undying.Item;
 using Undying.Service;
-using Undying.Utils;
 using Undying.UI;
 using UnityEngine.EventSystems;
 using System;

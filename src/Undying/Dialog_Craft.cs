@@ -9,8 +9,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Undying.Actor;
-using Undying.Actor.Core;
-using Undying.CommonDataModel;
 using Undying.Item;
 using Undying.UI;
 using UnityEngine.UI;

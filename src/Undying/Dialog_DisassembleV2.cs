@@ -10,26 +10,19 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.CharacterAttributes;
-using Undying.Core;
-using Undying.CraftingMenu;
-using Undying.Data;
 using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;
-using Undying.GameInput;
 using Undying.GameSystem;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Inventory.Core;
 using Undying.Item;
-using Undying.Item.Core;
 using Undying.Reactive;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine.Assertions;
-using Undying.Cody;
 
 namespace Undying
 {

@@ -1,7 +1,5 @@
 using SF;
-using Undying.Battle.Core;
 using Undying.GameCharacter;
-using Undying.Item.Core;
 
 namespace Undying
 {

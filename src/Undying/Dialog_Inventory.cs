@@ -9,8 +9,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using FMODUnity;
 using Undying.Actor;
-using Undying.Battle;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameSystem;

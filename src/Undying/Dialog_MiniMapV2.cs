@@ -12,7 +12,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using Undying.Interaction.Core;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.Item;

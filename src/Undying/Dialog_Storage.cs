@@ -8,7 +8,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using SF;
 using Undying.Actor;
-using Undying.Enums;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
 using Undying.Item;

@@ -3,7 +3,6 @@ using MiniUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.AddressableAssets;
-using Undying.Core;
 using Undying.GameData;
 using UnityEngine.UI;
 using Language = Undying.Language;

@@ -1,6 +1,4 @@
 using System;
-using Undying.Game.Gameplay.Dungeon;
-using Undying.GameAsset;
 using Undying.World;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,5 +1,4 @@
 using System;
-using Undying.Game.Gameplay.Dungeon;
 using Undying.World;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -2,9 +2,7 @@ using SF;
 using UnityEngine;
 using Undying;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Animal;
 using Undying.GameCharacter.Enemy;
-using Undying.GameCharacter.NPC;
 using Undying.Service;
 
 namespace Undying

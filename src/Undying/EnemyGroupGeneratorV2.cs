@@ -5,13 +5,10 @@ using SF;
 using UnityEngine;
 using UnityEngine.AI;
 using Undying.Actor;
-using Undying.Battle.SkillArgs;
-using Undying.CanBeHurt;
 using Undying.Constants;
 using Undying.GameCharacter.Enemy;
 using Undying.GameCharacter.Player;
 using Undying.Service;
-using Undying.Utils;
 using Random = UnityEngine.Random;
 
 namespace Undying

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Undying;
 using Undying.Actor;
 using Undying.AI;
-using Undying.Battle;
 using Undying.Constants;
 using Undying.GameCharacter;
 using Undying.GameData;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Undying;
 using Undying.Actor;
 using Undying.AI;
-using Undying.Battle;
 using Undying.Constants;
 using Undying.Service;
 using UnityEngine;

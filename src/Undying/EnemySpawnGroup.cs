@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AI;
-using Undying.Battle;
 using Undying.Constants;
 using Undying.GameCharacter.Enemy;
 using Undying.Actor;

@@ -1,5 +1,4 @@
 using Undying.Actor;
-using Undying.Enums;
 using Undying.GameCharacter;
 using Undying.HFSM;
 using Undying.Service;

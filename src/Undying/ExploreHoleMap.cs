@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Undying.Actor;
-using Undying.Core.Json;
 using Undying.Item;
 using Undying.Service;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Undying;
 using Undying.EventBus;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Npc;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Undying.Cody.Cmd;
 using Undying.Service;
 using UnityEngine;
 

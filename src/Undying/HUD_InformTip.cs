@@ -1,7 +1,6 @@
 using Cinemachine;
 using System.Collections.Generic;
 using Undying;
-using Undying.GameInput;
 using UnityEngine;
 using UnityEngine.UI;
 using Undying.Service;

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Undying.Service;
 using Undying.UI;
 using Undying.Item;
-using Undying.UI.Dialog;
 using Undying.EventBus;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ namespace Undying
     using System.Collections;
     using System.Collections.Generic;
     using Undying.GameCharacter;
-    using Undying.Level.Core;
     using Undying.Service;
     using UnityEngine;
     using UnityEngine.EventSystems;

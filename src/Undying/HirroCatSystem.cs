@@ -12,8 +12,6 @@ using Undying.GameCharacter.Performance;
 using Undying.Item;
 using Undying.GameData;
 using System;
-using Undying.GameInput;
-using Undying.Enums;
 
 namespace Undying
 {

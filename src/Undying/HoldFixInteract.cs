@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using Undying.Actor;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Command;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Inventory;

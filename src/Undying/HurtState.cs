@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Undying.Enums;
 using Undying.GameCharacter.Player;
 using Undying.HFSM;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Undying.GameSystem;
 using System.Collections.Generic;
-using Undying.Level;
 using Undying.Service;
 using System;
 

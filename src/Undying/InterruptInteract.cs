@@ -3,10 +3,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter.Player;
-using Undying.GameConditionField.Runtime;
 using Undying.Interaction;
-using Undying.Level;
-using Undying.Managing;
 using Undying.Service;
 using Random = UnityEngine.Random;
 

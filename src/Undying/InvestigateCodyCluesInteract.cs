@@ -6,7 +6,6 @@ using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Plants;
 using Undying.Service;
-using Undying.Weather.Core;
 
 namespace Undying
 {

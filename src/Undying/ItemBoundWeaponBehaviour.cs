@@ -1,8 +1,6 @@
 using System;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.Service.DataConfig.WeaponEnhance;
-using Undying.Service.GameData.WeaponEnhance;
 
 namespace Undying
 {

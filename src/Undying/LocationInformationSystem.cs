@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Sirenix.OdinInspector;
-using Undying.Log;
 using Undying.Service;
 using Undying.World;
 using UnityEngine;

@@ -8,7 +8,6 @@ using Undying.Service;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Interaction;
-using Undying.Utils;
 using UnityEngine;
 using Option = Undying.Interaction.InteractOption;
 

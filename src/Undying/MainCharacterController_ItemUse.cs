@@ -4,7 +4,6 @@ using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Service;
-using Undying.Utils;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 

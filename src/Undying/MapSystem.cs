@@ -10,7 +10,6 @@ using Undying.GameSystem;
 using Undying.Item;
 using Undying.Service;
 using Undying.World;
-using Undying.Utils;
 using UnityEngine.AddressableAssets;
 
 namespace Undying

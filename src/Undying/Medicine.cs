@@ -2,12 +2,10 @@ using System;
 using DG.Tweening;
 using Newtonsoft.Json.Linq;
 using Sirenix.Serialization;
-using Undying.CharacterAttributes;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;
 using Undying.Item;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

@@ -9,7 +9,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Inventory;
-using Undying.Level;
 using Undying.Service;
 using Undying.HFSM;
 

@@ -4,7 +4,6 @@ using Undying;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Service;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

@@ -6,7 +6,6 @@ using UnityEngine.AI;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;
-using Undying.Utils;
 
 namespace Undying
 {

@@ -3,8 +3,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using UnityEngine;
 using Undying.AI;
-using Undying.AI.Core;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameData;
 using Undying.GameSystem;
@@ -12,7 +10,6 @@ using Undying.Interaction;
 using Undying.Item;
 using Undying.Service;
 using Undying.World;
-using Undying.Zombie;
 using Random = UnityEngine.Random;
 
 namespace Undying

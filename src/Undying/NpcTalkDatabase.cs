@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Undying.Utils;
 using UnityEngine;
 
 

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Undying.GameCharacter.Core;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -5,8 +5,6 @@ using Undying.Actor;
 using Undying.HFSM;
 using UnityEngine;
 using UnityEngine.Playables;
-using Undying.Common.DataModel;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;

@@ -1,8 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using Undying.Actor;
-using Undying.Actor.Core;
-using Undying.Battle;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Undying.Enums;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using UnityAtoms.BaseAtoms;

@@ -1,6 +1,5 @@
 using System;
 using Undying.Constants;
-using Undying.Core.Battle;
 using Undying.Item;
 using UnityEngine.Scripting;
 

@@ -12,7 +12,6 @@ using Undying.GameSystem;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
-using Undying.UI.Notify;
 using Undying.Weather;
 using Undying.World;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using Undying;
 using Undying.GameCharacter;
-using Undying.Map;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 

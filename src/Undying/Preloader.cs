@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using System.Threading;
 using Undying.Service;
-using Undying.UI.Loading;
 using UnityEngine;
 using UnityEngine.ResourceManagement.AsyncOperations;
 

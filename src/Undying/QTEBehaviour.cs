@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using Undying.Service;
 using Undying.UI;
-using Undying.UI.InteractSystem;
 
 namespace Undying
 {

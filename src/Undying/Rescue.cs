@@ -1,11 +1,9 @@
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine.Playables;
 using UnityAtomsCustom;
-using Undying.Params;
 using Undying.GameSystem;
 using Undying.UI;
 using UnityEngine;
-using Undying.Cinemachine;
 using UnityEngine.InputSystem;
 using Undying.Service;
 

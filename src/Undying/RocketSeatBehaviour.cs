@@ -1,5 +1,4 @@
 using UnityEngine;
-using Undying.Enums;
 
 namespace Undying
 {

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Undying.GameCharacter;
 using UnityEngine;
 using Undying.Interaction;
-using Undying.Level;
 
 namespace Undying
 {

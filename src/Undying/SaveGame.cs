@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using UnityAtomsCustom;
-using Undying.SaveSystem;
 using Undying.Service;
 
 namespace Undying

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using MiniUI;
-using Undying.Story;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.InputSystem;

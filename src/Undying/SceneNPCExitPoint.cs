@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using System.Collections;
 using Undying.Service;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

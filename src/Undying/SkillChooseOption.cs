@@ -4,7 +4,6 @@ using DG.Tweening;
 using Undying.GameCharacter;
 using Undying.GameSystem;
 using Undying.GameUI;
-using Undying.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

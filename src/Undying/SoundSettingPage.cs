@@ -4,7 +4,6 @@ using MiniUI;
 using Undying.Sound;
 using Undying.Locolization;
 using Undying.Service;
-using Undying.Utils;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Undying.GameInput;
 using Undying.GameSystem;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Undying.AI;
 using Undying.Service;
-using Undying.UIController;
 
 namespace Undying
 {

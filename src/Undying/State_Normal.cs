@@ -3,8 +3,6 @@ using UnityEngine;
 using Undying.AI;
 using Undying.Interaction;
 using Undying.Service;
-using Undying.UIController;
-using Undying.Weather.Core;
 
 namespace Undying
 {

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using MiniUI;
-using Undying.Story;
 using UnityEngine;
 
 namespace Undying

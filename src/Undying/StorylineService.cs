@@ -1,7 +1,4 @@
 using System;
-using Undying.Core;
-using Undying.GameData.Data;
-using Undying.GameData.Managers;
 using Undying.Service;
 using Undying.World;
 using UnityEngine;

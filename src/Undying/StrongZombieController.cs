@@ -1,5 +1,4 @@
 using System.Numerics;
-using Undying.Enums;
 using UnityEngine;
 using Matrix4x4 = UnityEngine.Matrix4x4;
 using Vector3 = UnityEngine.Vector3;

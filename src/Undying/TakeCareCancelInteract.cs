@@ -9,8 +9,6 @@ using UnityAtoms.BaseAtoms;
 using Undying.Service;
 using System.Threading.Tasks;
 using Undying.UI;
-using Undying.Core.Interface;
-using Undying.Actor.Data;
 
 namespace Undying
 {

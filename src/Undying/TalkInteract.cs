@@ -1,5 +1,3 @@
-using Undying.Actor.Behaviour.IDictionaryData;
-using Undying.Actor.Data;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using UnityEngine;

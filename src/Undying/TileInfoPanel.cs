@@ -8,7 +8,6 @@ using Undying.Plants;
 using Undying.Service;
 using Undying.Weather;
 using Undying.World;
-using Undying.Zombie.View;
 using UnityEngine.UI;
 
 namespace Undying

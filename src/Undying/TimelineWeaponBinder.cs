@@ -1,5 +1,4 @@
 using Cinemachine;
-using Undying.Battle;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

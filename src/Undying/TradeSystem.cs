@@ -4,8 +4,6 @@ using Undying.GameCharacter;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
-using Undying.UI.InGame;
-using Undying.UI.InGame.Bag;
 using UnityEngine;
 
 namespace Undying

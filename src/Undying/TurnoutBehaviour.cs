@@ -8,7 +8,6 @@ using Undying.Service;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Undying.Cody;
 
 namespace Undying
 {

@@ -12,7 +12,6 @@ using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
 using Undying.UI;
-using Undying.Utils;
 using Image = UnityEngine.UI.Image;
 
 namespace Undying

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Undying.GameCharacter.Player;
-using Undying.Battle;
 using Undying.Service;
 using Undying.GameCharacter;
 using Undying.Item;

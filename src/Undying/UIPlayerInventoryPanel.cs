@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Undying.Service;
-using Undying.Utils;
 using Undying.World;
 
 namespace Undying

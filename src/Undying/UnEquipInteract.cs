@@ -1,4 +1,3 @@
-using Undying.Game.FMOD;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;

@@ -1,4 +1,3 @@
-using Undying.CharacterAttributes;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;

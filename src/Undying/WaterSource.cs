@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
-using Undying.Helper;
-using Undying.Helpers;
 
 namespace Undying
 {

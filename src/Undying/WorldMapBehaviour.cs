@@ -1,5 +1,4 @@
 using Undying;
-using Undying.Core.Hook;
 using Undying.Interaction;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using SF;
-using Undying.AI.Core;
 using Undying.HFSM;
 using UnityEngine;
 

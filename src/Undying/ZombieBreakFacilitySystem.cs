@@ -5,10 +5,8 @@ using Undying;
 using Undying.Actor;
 using Undying.Item;
 using Undying.World;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameSystem;
-using Undying.Utils;
 
 namespace Undying
 {

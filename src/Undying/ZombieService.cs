@@ -1,7 +1,5 @@
-using Undying.GameData.Data;
 using Undying.Service;
 using UnityEngine;
-using Undying.GameData.Managers;
 using Undying.UI;
 using System.Collections.Generic;
 using Undying.Constants;

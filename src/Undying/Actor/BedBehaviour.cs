@@ -7,7 +7,6 @@ using Cysharp.Threading.Tasks.Linq;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using Undying;
-using Undying.Data;
 using Undying.GameCharacter.Performance;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;

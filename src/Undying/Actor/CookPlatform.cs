@@ -1,7 +1,5 @@
 using System;
-using Undying.Battle;
 using Undying.Item;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying.Actor

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Undying;
-using Undying.Chat;
-using Undying.Dialogue.Bolt;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Item;

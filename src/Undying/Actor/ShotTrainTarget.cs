@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Undying.AI.Enums;
 using Undying.Interaction;
 using Undying.Item;
 using Undying.Service;

@@ -8,7 +8,6 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using SF;
-using Undying.Determination;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameSystem;

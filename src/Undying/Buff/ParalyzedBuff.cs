@@ -1,7 +1,5 @@
 using System;
-using Undying.Battle;
 using Undying.Service;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Undying;
-using Undying.Core;
 using Undying.Service;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -7,8 +7,6 @@ using Bolt;
 using Cinemachine;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Undying.Battle;
-using Undying.DataModel.CommonData;
 using Undying.GameCharacter;
 
 namespace Undying.Interaction

@@ -13,7 +13,6 @@ using FMODUnity;
 using Debug = UnityEngine.Debug;
 using Undying.SingletonData;
 using UnityEngine.Assertions;
-using Undying.GameInput;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;

@@ -1,6 +1,5 @@
 using System;
 using Undying.Actor;
-using Undying.Dialog;
 using Undying.Service;
 
 namespace Undying.Interaction

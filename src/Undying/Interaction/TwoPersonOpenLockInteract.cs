@@ -13,7 +13,6 @@ using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
-using Undying.Utils;
 namespace Undying.Interaction
 {
 	/// <summary>

@@ -4,7 +4,6 @@ using Undying.GameCharacter;
 using UnityEngine.Scripting;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
-using Undying.World.Common;
 
 namespace Undying.Service
 {

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Undying.Battle;
-using Undying.Core;
 using Undying.GameSystem;
-using Undying.Scenario.Core;
 using Undying.World;
-using Undying.World.Core;
 
 namespace Undying.Service
 {

@@ -1,7 +1,6 @@
 using System;
 using GraphProcessor;
 using UnityAtomsCustom;
-using Undying.Data.Global;
 using Undying.Service;
 using UnityEngine;
 

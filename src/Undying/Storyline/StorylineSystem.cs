@@ -6,8 +6,6 @@ using GraphProcessor;
 using Sirenix.Serialization;
 using UnityAtomsCustom;
 using UnityEngine;
-using Undying.Core;
-using Undying.Core.EventBus;
 using Undying.GameSystem;
 using Undying.GameData;
 using Undying.GameCharacter;

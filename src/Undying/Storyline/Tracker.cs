@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using GraphProcessor;
 using UnityAtomsCustom;
 using Undying.Actor;
-using Undying.AI.GOAP;
-using Undying.Store;
 using Undying.World;
 using UnityEngine;
 using Object = UnityEngine.Object;

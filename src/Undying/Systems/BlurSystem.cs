@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Undying.GameSystem;
-using Undying.GraphicEffect.Blur;
 
 namespace Undying.Systems
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
-using Undying.Enums;
 using System.Threading.Tasks;
 using SF;
 using Undying.Actor;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying.World

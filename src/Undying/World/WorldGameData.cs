@@ -1,5 +1,4 @@
 using Sirenix.Serialization;
-using Undying.Utils;
 
 namespace Undying.World
 {

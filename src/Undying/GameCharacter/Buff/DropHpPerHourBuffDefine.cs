@@ -3,7 +3,6 @@ namespace Undying.GameCharacter.Buff
     using UnityEngine;
     using Undying;
     using Undying.GameCharacter.Buff;
-    using Undying.GameCharacter.Enums;
 
     [CreateAssetMenu(menuName = "Undying/Character/Buff/DropHpPerHourBuffDefine")]
     public class DropHpPerHourBuffDefine : CharacterBuffDefine<DropHpPerHourBuff>

@@ -4,7 +4,6 @@ namespace Undying.GameCharacter.Buff
 	using UnityEngine;
 	using Undying;
 	using Undying.GameCharacter.Buff;
-	using Undying.GameCharacter.Enums;
 
     [CreateAssetMenu(menuName = "Undying/Character/Buff/PoisoningBuffDefine")]
     public class PoisoningBuffDefine : CharacterBuffDefine<PoisoningBuff>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Undying.Dialogue;
-using Undying.DisplayService.Timeline;
 using Undying.EventBus;
 using Undying.GameCharacter.Performance;
 using Undying.GameSystem;
