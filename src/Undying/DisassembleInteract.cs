@@ -4,6 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using Undying.Interaction;
+using Undying.Inventory;
+using Undying.Item;
 using Undying.Service;
 
 namespace Undying

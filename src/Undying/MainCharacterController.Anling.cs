@@ -24,7 +24,6 @@ using Undying.ActorAsset;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
-using Undying.Enums;
 using Undying.EventBus;
 using Undying.FX;
 using Undying.HFSM;
@@ -52,7 +51,6 @@ namespace Undying
     using Undying.Actor;
     using Undying.Battle.Calculation;
     using Undying.Inventory;
-    using Undying.Item.Equip;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,
         IPlayerControlledMainCharacter, IMainPlayer, IPlayer, ICharacter, ILife, IDestructible, IAnling,

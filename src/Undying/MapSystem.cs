@@ -11,6 +11,7 @@ using Undying.Item;
 using Undying.Service;
 using Undying.World;
 using UnityEngine.AddressableAssets;
+using Undying.Actor;
 
 namespace Undying
 {

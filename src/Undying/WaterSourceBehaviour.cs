@@ -10,11 +10,6 @@ using Undying.Core.Hook;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;
-using Undying.Helper;
-using Undying.Helpers;
-using Undying.UI.GenericWindow;
-using Undying.UI.InteractOperationTip;
-using Undying.UI.PhoneMenu;
 
 namespace Undying
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
@@ -44,29 +43,23 @@ namespace UnityEngine.InputSystem
             public double duration => time_ - startTime;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value_);
             public bool ReadValueAsButton() => Magnitude(value_) >= InputSystem.settings.defaultButtonPressPoint;
-            public object ReadValueAsObject() => value_;
         }
 
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
         internal readonly List<InputBinding> bindingsList = new List<InputBinding>();
         object value;
         int performedFrame = -1;
-        int pressedFrame = -1;
-        int releasedFrame = -1;
         internal double startTime;
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null,
-            string processors = null, string expectedControlType = null)
+        public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
             this.name = name;
             this.type = type;
-            this.expectedControlType = expectedControlType;
-            if (binding != null) AddBinding(binding);
+            if (binding != null) bindingsList.Add(new InputBinding { path = binding, action = name });
         }
 
         public string name { get; }
         public InputActionType type { get; }
-        public string expectedControlType { get; set; }
         public Guid id { get; internal set; } = Guid.NewGuid();
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
@@ -97,9 +90,6 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        internal void AddBinding(string path) => bindingsList.Add(new InputBinding { path = path, action = name });
-        internal void AddBinding(InputBinding binding) => bindingsList.Add(binding);
-
         public void Enable()
         {
             if (enabled) return;
@@ -119,22 +109,16 @@ namespace UnityEngine.InputSystem
         }
 
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value);
-        public object ReadValueAsObject() => value;
         public bool IsPressed() => Magnitude(value) >= InputSystem.settings.defaultButtonPressPoint;
-        public bool WasPressedThisFrame() => pressedFrame == StandIn.Engine.Frame;
-        public bool WasReleasedThisFrame() => releasedFrame == StandIn.Engine.Frame;
         public bool WasPerformedThisFrame() => performedFrame == StandIn.Engine.Frame;
 
         // Runs the action's phases for a new value: actuated starts and performs it, back to rest cancels it.
         internal void Drive(object newValue, InputControl control)
         {
             if (!enabled) return;
-            var wasPressed = IsPressed();
             value = newValue;
             activeControl = control;
             var actuated = Magnitude(newValue) > (type == InputActionType.Button ? InputSystem.settings.defaultButtonPressPoint - 1e-6f : 0f);
-            if (IsPressed() && !wasPressed) pressedFrame = StandIn.Engine.Frame;
-            if (!IsPressed() && wasPressed) releasedFrame = StandIn.Engine.Frame;
             if (type == InputActionType.PassThrough)
             {
                 Raise(InputActionPhase.Performed, control);
@@ -254,11 +238,7 @@ namespace UnityEngine.InputSystem
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
 
-        readonly List<InputControlScheme> schemes = new List<InputControlScheme>();
-
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps.ToArray());
-        public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(schemes.ToArray());
-        public InputBinding? bindingMask { get; set; }
         public bool enabled => maps.Any(m => m.enabled);
 
         public InputActionMap AddActionMap(string name)
@@ -296,61 +276,6 @@ namespace UnityEngine.InputSystem
         {
             foreach (var m in maps) m.Disable();
         }
-
-        // Reads the asset's JSON form: maps with their actions and bindings.
-        public static InputActionAsset FromJson(string json)
-        {
-            var asset = CreateInstance<InputActionAsset>();
-            var root = JObject.Parse(json);
-            asset.name = (string)root["name"] ?? "";
-            foreach (var jm in root["maps"] ?? new JArray())
-            {
-                var map = asset.AddActionMap((string)jm["name"]);
-                if (Guid.TryParse((string)jm["id"], out var mapId)) map.id = mapId;
-                foreach (var ja in jm["actions"] ?? new JArray())
-                {
-                    Enum.TryParse<InputActionType>((string)ja["type"] ?? "Value", out var type);
-                    var action = map.AddAction((string)ja["name"], type);
-                    action.expectedControlType = (string)ja["expectedControlType"];
-                    if (Guid.TryParse((string)ja["id"], out var actionId)) action.id = actionId;
-                }
-                foreach (var jb in jm["bindings"] ?? new JArray())
-                {
-                    var b = new InputBinding
-                    {
-                        name = (string)jb["name"] ?? "",
-                        path = (string)jb["path"],
-                        groups = (string)jb["groups"],
-                        interactions = (string)jb["interactions"],
-                        processors = (string)jb["processors"],
-                        action = (string)jb["action"],
-                        isComposite = (bool?)jb["isComposite"] ?? false,
-                        isPartOfComposite = (bool?)jb["isPartOfComposite"] ?? false
-                    };
-                    if (Guid.TryParse((string)jb["id"], out var bindingId)) b.id = bindingId;
-                    map.FindAction(b.action)?.AddBinding(b);
-                }
-            }
-            foreach (var js in root["controlSchemes"] ?? new JArray())
-            {
-                asset.schemes.Add(new InputControlScheme((string)js["name"], (string)js["bindingGroup"]));
-            }
-            return asset;
-        }
-
-        public int FindControlSchemeIndex(string name) => schemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
-    }
-
-    public struct InputControlScheme
-    {
-        public InputControlScheme(string name, string bindingGroup = null)
-        {
-            this.name = name;
-            this.bindingGroup = bindingGroup ?? name;
-        }
-
-        public string name { get; }
-        public string bindingGroup { get; }
     }
 
     public class InputActionReference : ScriptableObject
@@ -406,7 +331,6 @@ namespace UnityEngine.InputSystem
         public string overridePath { get; set; }
         public string groups { get; set; }
         public string interactions { get; set; }
-        public string processors { get; set; }
         public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
@@ -420,14 +344,6 @@ namespace UnityEngine.InputSystem
         public string effectivePath => overridePath ?? path;
 
         public static InputBinding MaskByGroups(params string[] groups) => new InputBinding { groups = string.Join(";", groups) };
-
-        // Whether this binding passes a mask: a mask with groups lets through the bindings in any of them.
-        internal bool PassesMask(InputBinding? mask)
-        {
-            if (mask == null || string.IsNullOrEmpty(mask.Value.groups)) return true;
-            var wanted = mask.Value.groups.Split(';');
-            return (groups ?? "").Split(';').Any(g => wanted.Contains(g));
-        }
 
         // A composite's path names its kind, e.g. "2DVector" or "OneModifier(...)".
         public string GetNameOfComposite() => isComposite ? path?.Split('(')[0] : null;
