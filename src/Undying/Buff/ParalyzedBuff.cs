@@ -1,6 +1,5 @@
 using System;
 using Undying.Service;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Undying.GameSystem;
 using Undying.World;
-using Undying.World.Core;
 
 namespace Undying.Service
 {
