@@ -1086,7 +1086,7 @@ namespace Undying.Service
             return GetUpgradeConsumeMatsImpl();
         }
 
-        public static (string, string) GetUpgradeInventoryString(int index)
+        public static (string title, string info) GetUpgradeInventoryString(int index)
         {
             return GetUpgradeInventoryStringImpl.Invoke(index);
         }

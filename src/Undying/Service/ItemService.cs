@@ -323,7 +323,7 @@ namespace Undying.Service
             return CheckIsSymptomMedicineImpl(itemId);
         }
 
-        public static (bool IsInGroup, string GroupId) ItemInItemGroup(string itemId)
+        public static (bool inGroup, string groupId) ItemInItemGroup(string itemId)
         {
             return ItemIsInItemGroupImpl(itemId);
         }
