@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Cysharp.Threading.Tasks;
 using Undying.AI;
-using Undying.GameCharacter.Core;
 using Undying.World;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;

@@ -20,7 +20,6 @@ using Undying.Core;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Enemy;
-using Undying.GameCharacter.MainPlayerCody;
 using Undying.HFSM;
 using Undying.Interaction;
 using Undying.Inventory;

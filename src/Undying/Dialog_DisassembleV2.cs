@@ -10,9 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.CharacterAttributes;
-using Undying.Core;
-using Undying.Data;
 using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
@@ -26,7 +23,6 @@ using Undying.Reactive;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine.Assertions;
-using Undying.Cody;
 
 namespace Undying
 {

@@ -44,12 +44,15 @@ using Undying.Weather;
 using Undying.World;
 using ItemData = Undying.Item.ItemData;
 using Void = UnityAtomsCustom.Void;
+using VoidEvent = UnityAtomsCustom.VoidEvent;
+using StringConstant = UnityAtomsCustom.StringConstant;
+using GameObjectEvent = UnityAtomsCustom.GameObjectEvent;
+using CameraVariable = UnityAtomsCustom.CameraVariable;
 
 namespace Undying
 {
     using Ex;
     using Undying.Actor;
-    using Undying.Battle.Calculation;
     using Undying.Inventory;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,

@@ -17,12 +17,10 @@ using Cysharp.Threading.Tasks;
 using Undying.Actor;
 using Undying.Actor.Core;
 using Undying.AI;
-using Undying.Battle;
 using Undying.Data.NonePlayerCharacter;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Enemy;
-using Undying.GameCharacter.NPC;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Undying.Service;
@@ -31,7 +29,6 @@ using Undying.World;
 using EnemyData = Undying.Data.NonePlayerCharacter.EnemyData;
 using Object = UnityEngine.Object;
 using Undying;
-using Undying.Battle.Weapon;
 using Undying.Level;
 using Undying.Service;
 using Undying.UI;
@@ -55,7 +52,6 @@ using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Enemy;
-using Undying.GameCharacter.NPC;
 using Undying.GameCharacter.Player;
 using Undying.HFSM;
 using Undying.Inventory;
@@ -76,7 +72,6 @@ using Undying.Utils;
 using Undying.Sound;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine.UI;
-using LookController = global::LookController;
 
 namespace Undying
 {

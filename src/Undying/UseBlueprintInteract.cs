@@ -1,4 +1,3 @@
-using Undying.CharacterAttributes;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
@@ -6,7 +5,6 @@ using Undying.Item;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine;
-using AttributeType = Undying.CharacterAttributes.AttributeType;
 
 namespace Undying
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GraphProcessor;
 using UnityAtomsCustom;
 using Undying.Actor;
-using Undying.Store;
 using Undying.World;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems: EventSystem with the selection, the event data, the handler interfaces and EventTrigger.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
@@ -134,7 +135,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
@@ -150,7 +150,7 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get => systems.Count > 0 ? systems[0] : null;
+            get => systems.FirstOrDefault(s => s != null);
             set
             {
                 if (value == null) return;
@@ -159,6 +159,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        internal override bool OnRect => false;
         public bool sendNavigationEvents { get; set; } = true;
         public bool alreadySelecting { get; private set; }
         public GameObject currentSelectedGameObject => selected;
@@ -180,7 +181,11 @@ namespace UnityEngine.EventSystems
         // Deselects the old object and selects the new one, calling their handlers.
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (alreadySelecting) throw new Exception("Attempting to select " + selected + "while already selecting an object.");
+            if (alreadySelecting)
+            {
+                Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+                return;
+            }
             alreadySelecting = true;
             try
             {

@@ -48,6 +48,8 @@ namespace UnityEngine.InputSystem.UI
     {
         InputActionAsset actionsAsset_;
 
+        internal override bool OnRect => false;
+
         public InputActionReference move { get; set; }
         public InputActionReference submit { get; set; }
         public InputActionReference cancel { get; set; }
@@ -67,10 +69,27 @@ namespace UnityEngine.InputSystem.UI
             }
         }
 
+        // Without an asset of its own the module makes the default UI actions, as the engine's module does.
+        protected override void Awake()
+        {
+            base.Awake();
+            if (actionsAsset_ != null) return;
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            asset.name = "DefaultInputActions";
+            var ui = asset.AddActionMap("UI");
+            ui.AddAction("Navigate", InputActionType.Value, "<Gamepad>/leftStick");
+            ui.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
+            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
+            actionsAsset = asset;
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();
             Hook();
+            move?.action?.Enable();
+            submit?.action?.Enable();
+            cancel?.action?.Enable();
         }
 
         protected override void OnDisable()
@@ -79,8 +98,12 @@ namespace UnityEngine.InputSystem.UI
             base.OnDisable();
         }
 
+        bool hooked;
+
         void Hook()
         {
+            if (hooked) return;
+            hooked = true;
             if (move?.action != null) move.action.performed += OnMove;
             if (submit?.action != null) submit.action.performed += OnSubmit;
             if (cancel?.action != null) cancel.action.performed += OnCancel;
@@ -88,6 +111,8 @@ namespace UnityEngine.InputSystem.UI
 
         void Unhook()
         {
+            if (!hooked) return;
+            hooked = false;
             if (move?.action != null) move.action.performed -= OnMove;
             if (submit?.action != null) submit.action.performed -= OnSubmit;
             if (cancel?.action != null) cancel.action.performed -= OnCancel;
