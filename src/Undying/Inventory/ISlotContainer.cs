@@ -154,6 +154,22 @@ namespace Undying.Inventory
             return result;
         }
 
+        /// <summary>
+        /// Food in the slots decays with the time passed; other items keep their endurance.
+        /// </summary>
+        void IItemContainer.UpdateEndurance(uint timeStamp, float globalRate)
+        {
+            for (var i = 0; i < GetSlotCount(); i++)
+            {
+                var item = GetSlot(i).GetItem();
+                var prototype = item.count > 0 ? ItemService.GetItemPrototypeByItemId(item.itemId) : null;
+                if (prototype != null && prototype.CheckExtType(ExtType.Eatable))
+                {
+                    SetSlotItem(new ItemSlotReference(this, i), FreshnessService.UpdateFoodDecay(item, timeStamp, globalRate));
+                }
+            }
+        }
+
         bool IItemContainer.CheckItemReferenceAvailable(ItemReference itemRef)
         {
             return FindSlotIndex(itemRef.Guid) >= 0;
