@@ -1,7 +1,8 @@
+using Undying.Actor;
 using Undying.Item;
 using UnityEngine;
 
-namespace Undying.Actor
+namespace Undying
 {
     /// <summary>
     /// Something a worker gathers items from: the worker starts, then finishes or fails, and the
