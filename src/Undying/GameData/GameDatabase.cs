@@ -39,12 +39,6 @@ namespace Undying.GameData
             }
         }
 
-        public void AddData(T data)
-        {
-            datas.Add(data);
-            DataDic[data.GetId()] = data;
-        }
-
         /// <summary>
         /// Logs an error and returns default for an unknown id; use TryGetData where absence is
         /// expected.
