@@ -25,7 +25,6 @@ using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AI;
 using Debug = UnityEngine.Debug;
-using Enemy = Undying.GameCharacter.Enemy.Enemy;
 
 namespace Undying
 {
