@@ -7,4 +7,5 @@ public interface IEnemyEffectStateController
 {
     EnemyState GetCurrentState { get; }
     void TryChangeState(EnemyState _toState, float time = 0);
-}
+}        void SetSlowDown(float time, float factor);
+

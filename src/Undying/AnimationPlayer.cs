@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
@@ -22,6 +23,11 @@ namespace Undying
         protected object _player;
 
         public bool Playing { get; protected set; }
+
+        /// <summary>
+        /// Raised when a play ends, whether it ran to its end or was cancelled.
+        /// </summary>
+        public event Action AnimationEnd;
 
         public void SetAnchor(Transform anchor)
         {
@@ -55,6 +61,7 @@ namespace Undying
             finally
             {
                 Playing = false;
+                AnimationEnd?.Invoke();
             }
         }
 

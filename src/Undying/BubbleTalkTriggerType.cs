@@ -61,6 +61,7 @@ namespace Undying
         Home_Animal,
         Circumstance,
         Pet,
-        HalloweenAchievement
+        HalloweenAchievement,
+        Fixed200
     }
 }

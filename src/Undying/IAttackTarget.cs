@@ -5,7 +5,7 @@ namespace Undying
     /// <summary>
     /// Something that attacks can hit.
     /// </summary>
-    public interface IAttackTarget
+    public interface IAttackTarget : IExistable
     {
         GameObject Entity { get; }
         Vector3 Position { get; }

@@ -48,5 +48,18 @@ namespace Undying
         bool HasInteractAbility();
         void OnInteractOptionInteract(InteractOptionInstance option,
             CancellationTokenSource tokenSource);
+        bool IsSneaking { get; }
+        void SetPosition(Vector3 targetPos);
+        bool HasBuff(string buffId);
+        void Plant(GameObject plantPlatform, string plantId);
+        bool IsWeak { get; }
+        Vector3 Velocity { get; }
+        void AddSlot(int count);
+        float GetInteractTargetFoundDistance();
+        bool TryReleaseCat(ItemReference itemRef);
+        float ChargeProgress { get; }
+        int Hp { get; }
+        void PreChangeLevel();
+        bool CanHelpPartner { get; }
     }
 }

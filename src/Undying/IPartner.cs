@@ -43,5 +43,20 @@ namespace Undying
         bool HasBuff(string buffId);
         void AddBuff(ICharacterBuff buff);
         bool CanBeCheck { get; }
+        bool AllowMove { get; }
+        Vector3 CommandDestination { get; set; }
+        void EnterCommandMode();
+        void ExitCommandMode();
+        void PreChangeLevel();
+        bool FindToolWithGroupId(string groupId, float endurance, out ItemReference itemRef);
+        bool TryCostEndurance(string itemId, float endurance);
+        bool IsAttacking();
+        float CommandMoveSpeed { get; }
+        bool CommandMode { get; }
+        int Hp { get; }
+        bool NeedHelp { get; }
+        bool IsInHidePoint { get; }
+        bool CheckCanArrive(Vector3 pos);
+        bool IsIdle { get; }
     }
 }

@@ -12,6 +12,9 @@ namespace Undying
         [SerializeField]
         private NavMeshAgent nativeAgent;
 
+        [SerializeField]
+        private float defaultSpeed = 3.5f;
+
         public NavMeshAgent NativeAgent
         {
             get
@@ -29,6 +32,28 @@ namespace Undying
         public float TargetSpeed => NativeAgent.speed;
 
         public Vector3 Velocity => NativeAgent.enabled ? NativeAgent.velocity : Vector3.zero;
+
+        public void UseDefaultSpeed()
+        {
+            NativeAgent.speed = defaultSpeed;
+        }
+
+        public bool SetDestination(Vector3 destination)
+        {
+            return NativeAgent.enabled && NativeAgent.SetDestination(destination);
+        }
+
+        /// <summary>
+        /// The distance left along the path, or the straight distance while the path is pending.
+        /// </summary>
+        public float GetRemainDistance()
+        {
+            if (NativeAgent.pathPending)
+            {
+                return Vector3.Distance(transform.position, NativeAgent.destination);
+            }
+            return NativeAgent.remainingDistance;
+        }
 
         public void StopMove()
         {

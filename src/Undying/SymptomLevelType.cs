@@ -19,6 +19,9 @@ namespace Undying
         UIGlobal,
         Level2,
         Low,
-        Third
+        Third,
+        LEVEL_1,
+        LEVEL_2,
+        LEVEL_3
     }
 }

@@ -23,5 +23,6 @@ namespace Undying.GameCharacter
         float RemainReloadTimeNormalized { get; }
         ItemReference GetEquipment(EquipmentSlotType slotType);
         bool InDanger { get; }
+        ItemReference ThrowableItem { get; }
     }
 }

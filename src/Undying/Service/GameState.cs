@@ -78,6 +78,8 @@ namespace Undying.Service
         ChoseLocation,
         Fade,
         InMemory,
-        EGameState_Interact,
+        EGameState_Interact,,
+        ZombieEditor,
+        RTD
     }
 }

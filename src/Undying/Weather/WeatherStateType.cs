@@ -20,6 +20,10 @@ namespace Undying.Weather
         Thundery,
         RainGoingToStart,
         RainFinishing,
-        Haze
+        Haze,
+        超强沙尘,
+        None,
+        Wind,
+        NorthWind
     }
 }

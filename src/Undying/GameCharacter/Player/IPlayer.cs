@@ -72,5 +72,18 @@ namespace Undying.GameCharacter.Player
         bool IsRunning { get; }
         void OnAddBuff(ICharacterBuff buff);
         bool TryProvideItem(string itemId, int count, out ItemInfo result);
+        void EnterCommandMode();
+        void ExitCommandMode();
+        bool CanTeleport { get; }
+        void Teleport(Vector3 position);
+        bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef);
+        bool TryEquip(ItemReference itemRef);
+        bool CalculatePath(Vector3 destination, NavMeshPath path);
+        void RotateTo(Vector3 targetPosition);
+        void Move(Vector3 offset);
+        void RemoveBuff(string buffId);
+        void TryFogCough();
+        void TakeItemFromStorageSpot(GameObject storageSpotObj, ItemReference itemRef);
+        void TakeItemFromMailbox(object dropData, ItemReference itemRef);
     }
 }
