@@ -5,7 +5,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Service;
-using Undying.StateTag;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using I2.Loc;
 using Undying.Weather;
 using Undying.Service;
 using Undying.AI;
-using Undying.StateTag;
 using Undying.Actor;
 using Undying.Interaction;
 using Undying.GameCharacter;

@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
-using Undying.ActorInteraction;
 using Undying.GameCharacter;
 using SF;
 using Undying.Service;

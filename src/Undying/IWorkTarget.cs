@@ -3,11 +3,11 @@ using UnityEngine;
 namespace Undying
 {
     /// <summary>
-    /// Something a character works at (a platform, a lock, a plant); the partner stands at the
-    /// Cody anchor to work there.
+    /// Something a character works at; Cody stands at its Cody anchor to help, or at the object
+    /// itself when it has no anchor of its own.
     /// </summary>
     public interface IWorkTarget
     {
-        Transform CodyAnchor { get; }
+        Transform CodyAnchor => (this as Component)?.transform;
     }
 }

@@ -6,7 +6,6 @@ using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;
 using Undying.Item;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

@@ -7,7 +7,6 @@ using Undying.Item;
 using Undying.World;
 using Undying.GameCharacter;
 using Undying.GameSystem;
-using Undying.Utils;
 
 namespace Undying
 {

@@ -1,6 +1,5 @@
 using System;
 using Undying.Item;
-using Undying.Utils;
 using UnityEngine;
 
 namespace Undying.Actor
