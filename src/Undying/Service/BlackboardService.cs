@@ -55,13 +55,29 @@ namespace Undying.Service
             return GetPublicBoolImpl(name);
         }
 
-        public static string GetString(string id)
+        /// <summary>
+        /// The text, or the default when the blackboard has none under the id.
+        /// </summary>
+        public static string GetString(string id, string defaultValue = null)
         {
+            if (HasStringImpl != null && !HasStringImpl(id))
+            {
+                return defaultValue;
+            }
+
             return GetStringImpl(id);
         }
 
-        public static Vector3 GetVector3(string id)
+        /// <summary>
+        /// The vector, or the default when the blackboard has none under the id.
+        /// </summary>
+        public static Vector3 GetVector3(string id, Vector3 defaultValue = default)
         {
+            if (HasVector3Impl != null && !HasVector3Impl(id))
+            {
+                return defaultValue;
+            }
+
             return GetVector3Impl(id);
         }
 

@@ -13,7 +13,7 @@ namespace Undying.Service
         public static Action<IAttackDamage> CommonOnDamageImpl;
         public static Func<GameObject, IAttackTarget> GetAttackTargetImpl;
 
-        public static void CauseDamage(IAttackTarget target, ICharacter attacker, float damage, Vector3 hitPos, bool causeWeakPoint, float stealthStunTime, float pushBackForce, GameCharacter.Buff.ICharacterBuff[] buffs)
+        public static void CauseDamage(IAttackTarget target, ICharacter attacker, float damage, Vector3 hitPos = default, bool causeWeakPoint = false, float stealthStunTime = 0f, float pushBackForce = 0f, GameCharacter.Buff.ICharacterBuff[] buffs = null)
         {
             CauseDamageImpl?.Invoke(target, attacker, damage, hitPos, causeWeakPoint, stealthStunTime, pushBackForce, buffs);
         }

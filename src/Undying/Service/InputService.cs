@@ -60,6 +60,14 @@ namespace Undying.Service
         }
 
         /// <summary>
+        /// The button's sprite for the device in use.
+        /// </summary>
+        public static Sprite GetButtonSpriteByName(string buttonName)
+        {
+            return GetButtonSpriteByName(buttonName, CurrentInputDevice);
+        }
+
+        /// <summary>
         /// The name of the control that the action is bound to on the device.
         /// </summary>
         public static string GetActionButtonDisplayString(InputAction action, InputDeviceModel device)

@@ -10,7 +10,7 @@ namespace Undying.Service
         public static Action<string, string, float> EnterLoadingLocationTravelImpl;
         public static Action<string, float> EnterLoadingSwitchLevelImpl;
 
-        public static void EnterLoadingSwitchLevel(string levelId, float delay)
+        public static void EnterLoadingSwitchLevel(string levelId, float delay = 0f)
         {
             EnterLoadingSwitchLevelImpl?.Invoke(levelId, delay);
         }

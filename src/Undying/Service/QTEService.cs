@@ -25,7 +25,7 @@ namespace Undying.Service
             return CheckQteStateImpl();
         }
 
-        public static void StartQTEBeat(float time, ICharacter user, float targetValue, QTEType qteType)
+        public static void StartQTEBeat(float time, ICharacter user, float targetValue, QTEType qteType = QTEType.Zombie)
         {
             StartQTEBeatImpl?.Invoke(time, user, targetValue, qteType);
         }
