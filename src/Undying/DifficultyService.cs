@@ -65,6 +65,14 @@ namespace Undying
             return GetStackCountScaleImpl();
         }
 
+        /// <summary>
+        /// The stack count scale of the given difficulty.
+        /// </summary>
+        public static float GetStackCountScale(DifficultyType difficultyType)
+        {
+            return GetStackCountScaleByDifficultyTypeImpl(difficultyType);
+        }
+
         public static float GetSymptomDurationScale()
         {
             return GetSymptomDurationScaleImpl();
