@@ -2,11 +2,9 @@ using Cysharp.Threading.Tasks;
 using Undying;
 using Undying.AI;
 using Undying.Actor;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Service;
-using Undying.StateTag;
 using UnityEngine;
 
 /// <summary>

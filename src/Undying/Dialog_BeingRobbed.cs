@@ -6,7 +6,6 @@ using Undying.Actor;
 using UnityAtoms.BaseAtoms;
 using Undying.Service;
 using Undying.UI;
-using Undying.Utils;
 using System.Threading.Tasks;
 
 

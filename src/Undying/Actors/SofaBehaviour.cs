@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.Playables;
 using Undying.GameCharacter;
 using Undying.Actor;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
 using Debug = UnityEngine.Debug;

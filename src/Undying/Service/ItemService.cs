@@ -5,7 +5,6 @@ using Sirenix.Serialization;
 using DG.Tweening;
 using FMODUnity;
 using Undying.Actor;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Cysharp.Threading.Tasks;
 using UnityEngine;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Undying.Battle;
 using Undying.GameSystem;
 using Undying.World;
-using Undying.World.Core;
 
 namespace Undying.Service
 {

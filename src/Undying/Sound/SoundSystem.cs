@@ -4,7 +4,6 @@ using FMOD.Studio;
 using FMODUnity;
 using SF;
 using Undying.GameData;
-using Undying.Level;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
