@@ -10,7 +10,6 @@ using Undying.World;
 using UnityEngine;
 using Application = Bolt.Variables.Application;
 using Undying.Actor;
-using Undying.CommonDataModel.Player;
 using Undying.GameCharacter;
 using Undying.Service;
 using Undying.World;
