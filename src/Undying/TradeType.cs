@@ -9,5 +9,6 @@ namespace Undying
         Trade,
         TradeMurder,
         TradeDelicacy,
+        NpcSearch,
     }
 }

@@ -14,6 +14,10 @@ namespace Undying.Constants
         /// What blocks moving and seeing: the level's geometry and its actors.
         /// </summary>
         public static readonly int OBSTACKE_LAYER_MASK = LayerMask.GetMask("Default", "Actor");
+        /// <summary>
+        /// The areas a sneaking character hides in.
+        /// </summary>
+        public static readonly int Layer_SneakHideArea = LayerMask.GetMask("SneakHideArea");
 
         /// <summary>
         /// Game minutes an upgrade of a work platform takes.

@@ -74,5 +74,10 @@ namespace Undying.Save
         {
             return GetAllEndlessModeRecordsImpl();
         }
+
+        public static void UnlockEndlessMode()
+        {
+            UnlockEndlessModeImpl?.Invoke();
+        }
     }
 }

@@ -79,5 +79,7 @@ namespace Undying.Service
         Fade,
         InMemory,
         EGameState_Interact,
+        ZombieEditor,
+        RTD,
     }
 }
