@@ -1,6 +1,5 @@
 using Undying;
 using Undying.AI;
-using Undying.Cody;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

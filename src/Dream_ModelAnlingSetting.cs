@@ -4,6 +4,7 @@ using UnityEngine;
 using Cinemachine;
 using SF;
 using Undying.Service;
+using Undying;
 using Undying.Sound;
 
 public class Dream_ModelAnlingSetting : MonoBehaviour

@@ -7,7 +7,6 @@ using UnityEngine.Serialization;
 using UnityEngine.AI;
 using Undying.Actor;
 using Undying.Item;
-using Undying.Level;
 using Undying.Service;
 using SGoap;
 

@@ -5,7 +5,6 @@ using Undying;
 using Undying.GameCharacter.Player;
 using UnityEngine.Serialization;
 using UnityEngine.AI;
-using Undying.Cody;
 using Undying.Service;
 using SGoap;
 

@@ -9,7 +9,6 @@ using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Undying.Actor;
 using Undying.AI;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;

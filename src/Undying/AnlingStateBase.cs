@@ -5,7 +5,6 @@ using SF;
 using Undying.Service;
 using Undying.GameCharacter.Performance;
 using DG.Tweening;
-using Undying.CharacterAttributes;
 using Undying.Save;
 
 namespace Undying

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Undying.AI;
 using Undying.Animal;
-using Undying.Battle;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
@@ -17,17 +15,14 @@ using Undying.GameSystem;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.Level;
 using Undying.Service;
 using Undying.UI;
 using Undying.Utils;
 using Undying.World;
-using Undying.Zombie;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AI;
 using Debug = UnityEngine.Debug;
-using Enemy = Undying.GameCharacter.Enemy.Enemy;
 
 namespace Undying
 {

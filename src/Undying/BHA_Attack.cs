@@ -5,6 +5,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
 using SF;
 using Undying;
+using Undying.Utils;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using Undying.Dialogue;
 using Undying.Service;
+using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

@@ -4,7 +4,7 @@ using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.Playables;
-using Undying.EnvironmentObject;
+using Undying.GameCharacter.Buff;
 using Cysharp.Threading.Tasks.Linq;
 using System;
 using System.Linq;

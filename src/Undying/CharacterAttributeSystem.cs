@@ -439,7 +439,7 @@ namespace Undying
         {
             Player.IPlayer anling = CharacterService.GetAnling();
             bool isMedication = ItemService.CheckIsSymptomMedication(itemId);
-            foreach (Buff.ICharacterBuff buff in (GameWorldBase.Instance.anling.Buffs))
+            foreach (GameCharacter.Buff.ICharacterBuff buff in (GameWorldBase.Instance.anling.Buffs))
             {
                 string sourceId = buff.BuffSource;
                 // Each matching buff rolls separately, with an even chance to restore hunger or
@@ -572,7 +572,7 @@ namespace Undying
             // The reduce-medicine penalty applies only to items that restore Hp, and only to
             // attributes the item raises.
             bool beAdjusted = GetFoodAttributeChangeValue(itemId, "Hp") > 0;
-            foreach (Buff.ICharacterBuff buff in GameWorldBase.Instance.anling.Buffs)
+            foreach (GameCharacter.Buff.ICharacterBuff buff in GameWorldBase.Instance.anling.Buffs)
             {
                 if (buff is Buff.ReduceMedicineEffectBuff reduceMedicineEffectBuff)
                 {
@@ -600,7 +600,7 @@ namespace Undying
         {
             float adjust = 0;
             bool hasRemainValue = GetFoodAttributeChangeValue(itemId, attributeId) > 0;
-            foreach (Buff.ICharacterBuff buff in GameWorldBase.Instance.anling.Buffs)
+            foreach (GameCharacter.Buff.ICharacterBuff buff in GameWorldBase.Instance.anling.Buffs)
             {
                 if (buff.GetBuffId() == "OriginalFunctionEnhanceRecoverEffect")
                 {
@@ -802,7 +802,7 @@ namespace Undying
                     {
                         if (character.GetMemberType() == MemberType.Cody)
                         {
-                            foreach (Buff.ICharacterBuff buff in GameWorldBase.Instance.cody.Buffs)
+                            foreach (GameCharacter.Buff.ICharacterBuff buff in GameWorldBase.Instance.cody.Buffs)
                             {
                                 if (buff is Buff.AttributeChangeBuff hBuff)
                                 {
@@ -1057,7 +1057,7 @@ namespace Undying
                 // This whole adjustment runs only for draining edges; a positive per-hour value
                 // passes through untouched by drop buffs.
                 float reduceAmountSum = 0f;
-                foreach (Buff.ICharacterBuff buff in playerCharacter.Buffs)
+                foreach (GameCharacter.Buff.ICharacterBuff buff in playerCharacter.Buffs)
                 {
                     if (buff is Buff.AdditionalAttributeDropBuff addReduceBuff)
                     {
@@ -1220,7 +1220,7 @@ namespace Undying
         void CauseDamage(IAttackTarget target, ICharacter attacker,
             float damage, Vector3 hitPos, bool causeWeakPoint,
             float stealthStunTime, float pushBackForce,
-            Buff.ICharacterBuff[] buffs)
+            GameCharacter.Buff.ICharacterBuff[] buffs)
         {
             AttackDamage attackDamage = new AttackDamage(attacker as IAttacker, hitPos, damage);
             attackDamage.SetAttackDamage(attacker as IAttacker, hitPos, damage, pushBackForce);

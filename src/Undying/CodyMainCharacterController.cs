@@ -16,7 +16,6 @@ using Ludiq;
 using SF;
 using Undying;
 using Undying.Actor;
-using Undying.Core;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Enemy;
@@ -37,7 +36,7 @@ namespace Undying
     /// 女主角控制器
     /// </summary>
     [RenamedFrom("Undying.CodyMainPlayerController")]
-    public sealed class CodyMainCharacterController : MainCharacterController<Undying.GameCharacter.Cody>, IMainPlayerCody, IPlayerControlledMainCharacter, IMainPlayer, IPlayer, ICharacter, ILife, IDestructible, ICody, IHurtBoxOwner, IWorker, IRescuer, ISearchTargetUserProvider, IPusher, Undying.Interaction.ICarer, ICarrierUser
+    public sealed class CodyMainCharacterController : MainCharacterController<Undying.GameCharacter.Cody>, IMainPlayerCody, IPlayerControlledMainCharacter, IMainPlayer, IPlayer, ICharacter, ILife, IDestructible, ICody, IHurtBoxOwner, IWorker, IRescuer, ISearchTargetUserProvider, IPusher, ICarer, ICarrierUser
     {
         private const int UpperLayerIndex = 1;
         private const int UnderLayerIndex = 3;

@@ -1,4 +1,5 @@
 using SF;
+using SF.LocomotionActions;
 using System;
 using UnityEngine;
 using UnityEngine.AI;

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using System.Threading;
 using Undying;
 using Undying.Actor;
-using Undying.Battle;
 using Undying.Constants;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

@@ -7,7 +7,6 @@ using DG.Tweening;
 using SF;
 using Undying.Item;
 using Undying.Service;
-using Undying.UFlow;
 using Undying.UI;
 using UnityAtomsCustom;
 using UnityEngine;
@@ -15,7 +14,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Undying.Reactive;
-using LayoutUtility = Undying.Tools.UGUI.LayoutUtility;
 using Undying.Inventory;
 
 namespace Undying

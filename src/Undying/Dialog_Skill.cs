@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SF;
+using Undying.World;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Undying.Actor;
-using Undying.Core.Systems;
 using Undying.GameSystem;
 using Undying.Service;
 using Undying.World;

@@ -1,5 +1,4 @@
 using System.Threading;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.Inventory;
 using Undying.Item;

@@ -1,4 +1,3 @@
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;

@@ -1,5 +1,6 @@
 using System;
 using Bolt;
+using Undying.Service;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Playables;

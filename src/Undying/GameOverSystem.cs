@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Undying;
-using Undying.Battle;
 using Undying.GameSystem;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;

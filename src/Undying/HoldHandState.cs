@@ -1,9 +1,7 @@
 using System;
 using Undying;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.HFSM;
-using Undying.Map;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;

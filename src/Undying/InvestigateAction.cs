@@ -5,7 +5,6 @@ using SGoap;
 using Undying.Actor;
 using Undying.Constants;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;

@@ -20,16 +20,12 @@ using UnityEngine.Animations.Rigging;
 using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
 using UnityEngine.Timeline;
-using Undying.ActorAsset;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
 using Undying.EventBus;
-using Undying.FX;
 using Undying.HFSM;
 using Undying.AI;
-using Undying.Common;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
@@ -49,7 +45,6 @@ namespace Undying
 {
     using Ex;
     using Undying.Actor;
-    using Undying.Battle.Calculation;
     using Undying.Inventory;
 
     public sealed class AnlingMainCharacterController : MainCharacterController<Anling>, IMainPlayerAnling,

@@ -6,7 +6,6 @@ using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
-using Undying.GameConditionField.Runtime;
 using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Service;

@@ -6,6 +6,7 @@ using UnityEngine.AI;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;
+using Undying.Utils;
 
 namespace Undying
 {

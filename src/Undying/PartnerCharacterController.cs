@@ -1,18 +1,15 @@
 using System;
 using Cysharp.Threading.Tasks;
 using Undying.Actors;
-using Undying.Battle;
-using Undying.Core;
 using Undying.GameData;
 using Undying.Service;
 
 using UnityEngine.AI;
-using Undying.CharacterAttributes;
 using System.Threading;
 using System.Linq;
 using Undying.Buff;
 using Undying.GameCharacter;
-using Undying.GameCharacter.Battle;
+using Undying.AI;
 using Undying.GameCharacter.Buff;
 using Undying.HFSM;
 using Undying.Inventory;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Undying
 {
-    using Char = GameCharacter.Char;
     using UnityEngine.Serialization;
     using System;
     using Attribute = GameCharacter.Attribute;

@@ -5,7 +5,6 @@ namespace Undying
 {
     using Undying.Service;
     using UniTask = Cysharp.Threading.Tasks.UniTask;
-    using Char = GameCharacter.Char;
     using System;
     using Undying.Item;
 

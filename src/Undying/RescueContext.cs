@@ -1,5 +1,4 @@
 using System;
-using Undying.GameCharacter.Extension;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
 using Undying.Item;

@@ -12,10 +12,8 @@ namespace Undying
     using Undying.Inventory;
     using Undying.Interaction;
     using Undying.UI;
-    using Bone = GameCharacter.Bone;
     using Cysharp.Threading.Tasks;
     using Undying.Item;
-    using Undying.Settlement;
     using Undying.GameCharacter.Player;
 
     public class RobotToyBehaviour : MonoActorBehaviour<RobotToyActorInfo>, IPlacementInstance, IInteractTarget, IPickable, ICollector, IAttackTarget, IExistable, IHurtBoxOwner

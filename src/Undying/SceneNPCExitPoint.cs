@@ -1,6 +1,7 @@
 using JetBrains.Annotations;
 using System.Collections;
 using Undying.Service;
+using Undying.Utils;
 using UnityEngine;
 
 namespace Undying

@@ -5,7 +5,6 @@ using System.Threading;
 using SF;
 using System;
 using UnityEngine.Playables;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Buff;
 using Undying.Inventory;

@@ -1,13 +1,10 @@
 using Undying.Actor;
-using Undying.Core;
 using UnityAtoms.BaseAtoms;
-using Undying.Cody;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Ability;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
 using Undying.GameData;
-using Undying.Cody;
 using Undying.Achievement;
 using UnityEngine;
 

@@ -37,7 +37,7 @@ namespace Undying
             {
                 return false;
             }
-            if (interactTarget is GameCharacter.ISickPartner)
+            if (interactTarget is ISickPartner)
             {
                 return true;
             }
@@ -47,7 +47,7 @@ namespace Undying
         public override void OnInteract(IInteractTarget interactTarget, System.Threading.CancellationTokenSource tokenSource)
         {
 
-            if (interactTarget is GameCharacter.ISickPartner sickPartner)
+            if (interactTarget is ISickPartner sickPartner)
             {
                 // Ignored while any dialog is open so the exit fade cannot run underneath a
                 // conversation.
@@ -72,7 +72,7 @@ namespace Undying
 
         }
 
-        private async UniTask ExitCareAsync(IMainPlayer mainPlayer, GameCharacter.ISickPartner sickPartner)
+        private async UniTask ExitCareAsync(IMainPlayer mainPlayer, ISickPartner sickPartner)
         {
             animationPlayer.Play(default(System.Threading.CancellationToken), mainPlayer);
 

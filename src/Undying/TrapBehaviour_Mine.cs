@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Undying.Actor;
-using Undying.Battle.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.HFSM;

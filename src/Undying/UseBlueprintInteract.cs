@@ -5,7 +5,6 @@ using Undying.Item;
 using Undying.Service;
 using Undying.UI;
 using UnityEngine;
-using AttributeType = Undying.CharacterAttributes.AttributeType;
 
 namespace Undying
 {

@@ -6,7 +6,6 @@ using Undying.Actor;
 using Undying.Interaction;
 using Undying.Item;
 using UnityEngine;
-using Undying.Core.Hook;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Undying.Service;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using Undying;
-using Undying.Battle;
 using Undying.GameCharacter;
 using Undying.GameData;
 using Undying.GameSystem;

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Undying.Cody;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Item;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Undying.Actor;
-using Undying.CharacterAttributes;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;

@@ -1,9 +1,7 @@
 using System;
 using System.Threading;
-using Undying.GameCharacter.Partner;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
-using Undying.Level;
 using Undying.Save;
 using Undying.Service;
 using Sirenix.OdinInspector;

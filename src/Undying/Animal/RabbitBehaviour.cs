@@ -7,8 +7,6 @@ using Undying.Actor;
 using Undying.Constants;
 using Undying.GameCharacter.Player;
 using Undying.Item;
-using Undying.Battle;
-using Undying.CharacterAttributes;
 using Undying.HFSM;
 using Undying.Service;
 

@@ -13,6 +13,7 @@ using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
+using SF;
 namespace Undying.Interaction
 {
 	/// <summary>

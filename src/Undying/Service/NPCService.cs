@@ -1,6 +1,5 @@
 using Undying;
 using System;
-using GameScene = Undying.BaseGame;
 
 namespace Undying.Service
 {

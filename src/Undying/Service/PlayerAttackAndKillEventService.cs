@@ -3,7 +3,6 @@ using Undying;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;
 using Undying.GameCharacter.Player;
-using GameScene = Undying.BaseGame;
 
 namespace Undying.Service
 {

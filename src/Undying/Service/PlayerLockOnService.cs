@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Undying;
-using GameScene = Undying.BaseGame;
 
 namespace Undying.Service
 {

@@ -5,7 +5,6 @@ using Undying.Constants;
 using Undying.Save;
 using Undying.World;
 using UnityEngine.SceneManagement;
-using GameScene = Undying.BaseGame;
 
 namespace Undying.Service
 {

@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using Undying;
 using FMOD.Studio;
-using GameScene = Undying.BaseGame;
 
 namespace Undying.Service
 {

@@ -6,7 +6,6 @@ using Undying.Actor;
 using Undying.GameCharacter;
 using Undying.Inventory;
 using Undying.Item;
-using Undying.MegaPhone;
 using Undying.Service;
 using Undying.Weather;
 using UnityEngine;

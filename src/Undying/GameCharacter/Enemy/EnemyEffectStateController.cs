@@ -1,8 +1,6 @@
 using SF;
 using UnityEngine;
-using Undying.Cody;
 using Undying.GameCharacter.Cody;
-using Undying.GameCharacter.CodyAction;
 using Undying.GameCharacter.Performance;
 using Undying.Service;
 
