@@ -428,7 +428,7 @@ namespace Undying
             // learn-skill tip and resets that type to 0; any overflow beyond 5 is discarded.
             if (_expCumulativeDic[abilityType] >= 5)
             {
-                Player.IPlayer cody = CharacterService.GetByMemberType(MemberType.Cody);
+                GameCharacter.Player.IPlayer cody = CharacterService.GetByMemberType(MemberType.Cody);
                 HUD_CodyTip.Instance.Show(CodyTip.LearnSkill, cody.GetTransform());
                 _expCumulativeDic[abilityType] = 0;
             }
@@ -437,7 +437,7 @@ namespace Undying
 
         bool ApplyAnlingFoodEffect(string itemId)
         {
-            Player.IPlayer anling = CharacterService.GetAnling();
+            GameCharacter.Player.IPlayer anling = CharacterService.GetAnling();
             bool isMedication = ItemService.CheckIsSymptomMedication(itemId);
             foreach (GameCharacter.Buff.ICharacterBuff buff in (GameWorldBase.Instance.anling.Buffs))
             {
@@ -515,7 +515,7 @@ namespace Undying
             foreach (CharacterBuffBase buff in buffList)
             {
                 string sourceId = buff.BuffSource;
-                if (buff is Buff.ReduceDamageTakenWhenRemoveSymptomBuff reduceDamageTakenBuff)
+                if (buff is GameCharacter.Buff.ReduceDamageTakenWhenRemoveSymptomBuff reduceDamageTakenBuff)
                 {
                     float oneReduceAmount =
                         AnlingService.GetSymptomConfigFloat(sourceId, "每次移除症状降低受到的伤害值");
@@ -538,7 +538,7 @@ namespace Undying
                         "每治愈一个症状增加的生命上限");
                     // Each cured symptom adds a permanent upper-limit buff, since remainTime -1 is
                     // used here for buffs that never run out.
-                    AnlingService.AddBuff(new Buff.IncreaseHpUpperLimitBuff
+                    AnlingService.AddBuff(new GameCharacter.Buff.IncreaseHpUpperLimitBuff
                         { remainTime = -1, value = (int)upperLimit });
                     SymptomLevelType level = AnlingService.GetBuffSourceLevel(buff);
                     AnlingService.ShowIncreaseHpUpperLimitInform(sourceId, level, upperLimit);
@@ -574,7 +574,7 @@ namespace Undying
             bool beAdjusted = GetFoodAttributeChangeValue(itemId, "Hp") > 0;
             foreach (GameCharacter.Buff.ICharacterBuff buff in GameWorldBase.Instance.anling.Buffs)
             {
-                if (buff is Buff.ReduceMedicineEffectBuff reduceMedicineEffectBuff)
+                if (buff is GameCharacter.Buff.ReduceMedicineEffectBuff reduceMedicineEffectBuff)
                 {
                     if (beAdjusted)
                     {
@@ -804,11 +804,11 @@ namespace Undying
                         {
                             foreach (GameCharacter.Buff.ICharacterBuff buff in GameWorldBase.Instance.cody.Buffs)
                             {
-                                if (buff is Buff.AttributeChangeBuff hBuff)
+                                if (buff is GameCharacter.Buff.AttributeChangeBuff hBuff)
                                 {
-                                    Buff.AttributeChangeBuffDefine define =
+                                    GameCharacter.Buff.AttributeChangeBuffDefine define =
                                         buffDatabase.GetBuffDefine(hBuff.buffId) as
-                                            Buff.AttributeChangeBuffDefine;
+                                            GameCharacter.Buff.AttributeChangeBuffDefine;
                                     if (define.attributeId == "Health")
                                     {
                                         state.up = true;
@@ -876,7 +876,7 @@ namespace Undying
                 return;
             }
 
-            Player.IPlayer character = CharacterService.GetByMemberType(memberType);
+            GameCharacter.Player.IPlayer character = CharacterService.GetByMemberType(memberType);
             if (character == null)
             {
                 return;
@@ -1059,7 +1059,7 @@ namespace Undying
                 float reduceAmountSum = 0f;
                 foreach (GameCharacter.Buff.ICharacterBuff buff in playerCharacter.Buffs)
                 {
-                    if (buff is Buff.AdditionalAttributeDropBuff addReduceBuff)
+                    if (buff is GameCharacter.Buff.AdditionalAttributeDropBuff addReduceBuff)
                     {
                         switch (edge.TargetAttributeId)
                         {
@@ -1388,50 +1388,50 @@ namespace Undying
                            DeclineCategoryType.WillAccumulate;
                 });
 
-                AnlingService.AddBuff(new Buff.ReduceHpUpperLimitBuff(reduceHpUpperLimitPerSymptom *
+                AnlingService.AddBuff(new GameCharacter.Buff.ReduceHpUpperLimitBuff(reduceHpUpperLimitPerSymptom *
                                                                       totalSymptomCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
                 // The recovery buff has a base of 5 per hour plus the per-effect amount: 3
                 // additional effects at 1 each give 8.
-                AnlingService.AddBuff(new Buff.RecoverHpPerHourBuff(
+                AnlingService.AddBuff(new GameCharacter.Buff.RecoverHpPerHourBuff(
                     5 +
                     recoverHpPerHourPerAdditionalEffect * totalAdditionalEffectCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
-                AnlingService.AddBuff(new Buff.IncreaseAttackPowerValueBuff(increaseAttackPowerValuePerBerserkSymptom *
+                AnlingService.AddBuff(new GameCharacter.Buff.IncreaseAttackPowerValueBuff(increaseAttackPowerValuePerBerserkSymptom *
                                                                             totalBerserkSymptomCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
                 AnlingService.AddBuff(
-                    new Buff.IncreaseAttackPowerPercentBuff(increaseAttackPowerPercentPerBerserkAdditionalEffect *
+                    new GameCharacter.Buff.IncreaseAttackPowerPercentBuff(increaseAttackPowerPercentPerBerserkAdditionalEffect *
                                                             totalBerserkAdditionalEffectCount)
                     {
-                        BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                        BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                     });
-                AnlingService.AddBuff(new Buff.ReduceDamageTakenValueBuff(reduceDamageTakenValuePerWillSymptom *
+                AnlingService.AddBuff(new GameCharacter.Buff.ReduceDamageTakenValueBuff(reduceDamageTakenValuePerWillSymptom *
                                                                           totalWillSymptomCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
-                AnlingService.AddBuff(new Buff.ReduceDamageTakenPercentBuff(
+                AnlingService.AddBuff(new GameCharacter.Buff.ReduceDamageTakenPercentBuff(
                     reduceDamageTakenPercentPerWillAdditionEffect *
                     totalWillAdditionalEffectCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
-                AnlingService.AddBuff(new Buff.ExtendMadTimeBuff(extendMadTimePerBerserkDecline *
+                AnlingService.AddBuff(new GameCharacter.Buff.ExtendMadTimeBuff(extendMadTimePerBerserkDecline *
                                                                  totalBerserkDeclineCount)
                 {
-                    BuffSourceType = Buff.BuffSourceType.OriginEffect,
+                    BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect,
                 });
                 // The will-decline count shortens the mad time, hence the negative value;
                 // GetZombieConversionInfo reads it back through Mathf.Abs.
-                AnlingService.AddBuff(new Buff.ChangeMadTimeBuff(-earlyMadTimePerWillDecline * totalWillDeclineCount)
-                    { BuffSourceType = Buff.BuffSourceType.OriginEffect, });
+                AnlingService.AddBuff(new GameCharacter.Buff.ChangeMadTimeBuff(-earlyMadTimePerWillDecline * totalWillDeclineCount)
+                    { BuffSourceType = GameCharacter.Buff.BuffSourceType.OriginEffect, });
                 // The counts are kept in a record so GetZombieConversionInfo can report them after
                 // the effects themselves are gone.
                 GameWorldBase.Instance.anling.symptomHandleRecord = new ZombieSymptomHandleRecord()
@@ -1520,11 +1520,11 @@ namespace Undying
             foreach (CharacterBuffBase buff in buffList)
             {
                 //解析之前，先存储起来，等解析之后再进行移除
-                if (buff is Buff.ReduceUpperLimitPermanentlyWhenHungerReachZeroBuff reduceBuff)
+                if (buff is GameCharacter.Buff.ReduceUpperLimitPermanentlyWhenHungerReachZeroBuff reduceBuff)
                 {
                     int reduceAmount = reduceBuff.value;
-                    AnlingService.AddBuff(new Buff.ReduceHungerUpperLimitBuff()
-                        { remainTime = -1, value = reduceAmount, BuffSourceType = Buff.BuffSourceType.EnactingEffect, BuffSource = buff.GetBuffId()});
+                    AnlingService.AddBuff(new GameCharacter.Buff.ReduceHungerUpperLimitBuff()
+                        { remainTime = -1, value = reduceAmount, BuffSourceType = GameCharacter.Buff.BuffSourceType.EnactingEffect, BuffSource = buff.GetBuffId()});
                     
                     string sourceId = buff.BuffSource;
                     SymptomLevelType level = AnlingService.GetBuffSourceLevel(buff);
@@ -1540,11 +1540,11 @@ namespace Undying
             foreach (CharacterBuffBase buff in buffList)
             {
                 //解析之前，先存储起来，等解析之后再进行移除
-                if (buff is Buff.ReduceUpperLimitPermanentlyWhenThirstyReachZeroBuff reduceBuff)
+                if (buff is GameCharacter.Buff.ReduceUpperLimitPermanentlyWhenThirstyReachZeroBuff reduceBuff)
                 {
                     int reduceAmount = reduceBuff.value;
-                    AnlingService.AddBuff(new Buff.ReduceThirstyUpperLimitBuff()
-                        { remainTime = -1, value = reduceAmount, BuffSourceType = Buff.BuffSourceType.EnactingEffect, BuffSource = buff.GetBuffId()});
+                    AnlingService.AddBuff(new GameCharacter.Buff.ReduceThirstyUpperLimitBuff()
+                        { remainTime = -1, value = reduceAmount, BuffSourceType = GameCharacter.Buff.BuffSourceType.EnactingEffect, BuffSource = buff.GetBuffId()});
                     string sourceId = buff.BuffSource;
                     SymptomLevelType level = AnlingService.GetBuffSourceLevel(buff);
                     AnlingService.ShowReduceThirstyUpperLimitInform(sourceId, level, reduceAmount);
@@ -1701,36 +1701,36 @@ namespace Undying
             // Only buffs with source OriginEffect count, and only the first of each type, so buffs
             // of the same type from other sources never show here.
             var extendedMadTimeEx = GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.ExtendMadTimeBuff))
-                    as Buff.ExtendMadTimeBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.ExtendMadTimeBuff))
+                    as GameCharacter.Buff.ExtendMadTimeBuff;
             var earlyMadTimeEx = GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.ChangeMadTimeBuff))
-                    as Buff.ChangeMadTimeBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.ChangeMadTimeBuff))
+                    as GameCharacter.Buff.ChangeMadTimeBuff;
             var reduceHpExtension =
                 GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.ReduceHpUpperLimitBuff))
-                    as Buff.ReduceHpUpperLimitBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.ReduceHpUpperLimitBuff))
+                    as GameCharacter.Buff.ReduceHpUpperLimitBuff;
             var recoverHpPerTickExtension =
                 GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.RecoverHpPerHourBuff))
-                    as Buff.RecoverHpPerHourBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.RecoverHpPerHourBuff))
+                    as GameCharacter.Buff.RecoverHpPerHourBuff;
             var reduceDamageExtension =
                 GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.ReduceDamageTakenValueBuff))
-                    as Buff.ReduceDamageTakenValueBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.ReduceDamageTakenValueBuff))
+                    as GameCharacter.Buff.ReduceDamageTakenValueBuff;
             var reduceDamagePercentExtension =
                 GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.ReduceDamageTakenPercentBuff))
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.ReduceDamageTakenPercentBuff))
                     as
-                    Buff.ReduceDamageTakenPercentBuff;
+                    GameCharacter.Buff.ReduceDamageTakenPercentBuff;
             var increaseAttackValueExtension =
                 GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>().FirstOrDefault(x =>
-                        x.BuffSourceType == Buff.BuffSourceType.OriginEffect && (x is Buff.IncreaseAttackPowerValueBuff))
-                    as Buff.IncreaseAttackPowerValueBuff;
+                        x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect && (x is GameCharacter.Buff.IncreaseAttackPowerValueBuff))
+                    as GameCharacter.Buff.IncreaseAttackPowerValueBuff;
             var increaseAttackPercentExtension = GameWorldBase.Instance.anling.Buffs.Cast<CharacterBuffBase>()
                 .FirstOrDefault(x =>
-                    x.BuffSourceType == Buff.BuffSourceType.OriginEffect &&
-                    (x is Buff.IncreaseAttackPowerPercentBuff)) as Buff.IncreaseAttackPowerPercentBuff;
+                    x.BuffSourceType == GameCharacter.Buff.BuffSourceType.OriginEffect &&
+                    (x is GameCharacter.Buff.IncreaseAttackPowerPercentBuff)) as GameCharacter.Buff.IncreaseAttackPowerPercentBuff;
             ZombieConversionInfo info = new() {OriginInfo = GameWorldBase.Instance.anling.symptomHandleRecord};
             if (extendedMadTimeEx != null)
             {

@@ -234,7 +234,7 @@ namespace Undying
         {
             await UniTask.WaitUntil(() => hasTryBind, PlayerLoopTiming.TimeUpdate, default);
             
-            if (WorldService.GetMainPlayerType() != Undying.Enums.PlayerType.Anling)
+            if (WorldService.GetMainPlayerType() != MemberType.Anling)
             {
                 return;
             }

@@ -22,7 +22,7 @@ namespace Undying
                 var sightTarget = Variables.Object(gameObject).Get<GameObject>("SightTarget");
                 if (sightTarget != null)
                 {
-                    sightTarget.SetActive(false == searchPoint.Found && CharacterService.MainPlayerMemberType == Undying.GameCharacter.Player.MemberType.Cody);
+                    sightTarget.SetActive(false == searchPoint.Found && CharacterService.MainPlayerMemberType == Undying.MemberType.Cody);
                 }
             }
         }

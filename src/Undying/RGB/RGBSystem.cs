@@ -98,7 +98,7 @@ namespace Undying.RGB
                 }
                 else
                 {
-                    if (WorldService.GetMainPlayerType() == GameCharacter.GameCharacterType.CharacterAnLing)
+                    if (WorldService.GetMainPlayerType() == MemberType.Anling)
                     {
                         config = GetBaseConfig(RGBEvent.MainAnling);
                     }

@@ -68,8 +68,8 @@ namespace Undying.Storyline
         [SerializeField]
         private StringConstant tradeTaskTrigger;
 
-        private readonly System.Collections.Generic.List<MissionTipConfig> _missionTipConfigs = new System.Collections.Generic.List<Undying.MissionTipConfig>();
-        private readonly System.Collections.Generic.List<ConfigBasedMissionTip> _activeMissionTips = new System.Collections.Generic.List<Undying.ConfigBasedMissionTip>();
+        private readonly System.Collections.Generic.List<MissionTipConfig> _missionTipConfigs = new System.Collections.Generic.List<Undying.Storyline.MissionTipConfig>();
+        private readonly System.Collections.Generic.List<ConfigBasedMissionTip> _activeMissionTips = new System.Collections.Generic.List<Undying.Storyline.ConfigBasedMissionTip>();
 
         private uint _lastUpdateDaySeconds;
 
@@ -98,8 +98,8 @@ namespace Undying.Storyline
         }
         
         // 用于 任务列表 排序
-        private System.Collections.Generic.List<ConfigBasedMissionTip> _sortedActiveMissionTips = new System.Collections.Generic.List<Undying.ConfigBasedMissionTip>();
-        private System.Collections.Generic.List<ConfigBasedMissionTip> _justFinishedMissionTips = new System.Collections.Generic.List<Undying.ConfigBasedMissionTip>();
+        private System.Collections.Generic.List<ConfigBasedMissionTip> _sortedActiveMissionTips = new System.Collections.Generic.List<Undying.Storyline.ConfigBasedMissionTip>();
+        private System.Collections.Generic.List<ConfigBasedMissionTip> _justFinishedMissionTips = new System.Collections.Generic.List<Undying.Storyline.ConfigBasedMissionTip>();
 
         private void ClearAllMission()
         {

@@ -214,7 +214,7 @@ namespace Undying.UI
                 {
                     SetBubbleEnable(partnerOffScreenBubble, true);
                     SetBubblePosition(partnerOffScreenBubble, partnerViewportPos);
-                    partnerOffScreenBubble.SetIcon(partner.GetMemberType() == GameCharacter.PartnerType.Anling
+                    partnerOffScreenBubble.SetIcon(partner.GetMemberType() == MemberType.Anling
                         ? anlingHeadSprite
                         : codyHeadSprite);
                 }

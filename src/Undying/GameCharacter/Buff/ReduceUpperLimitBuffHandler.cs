@@ -19,7 +19,7 @@ namespace Undying.GameCharacter.Buff
         {
             // Buffs whose source type is System are added without any notice; removal has no such
             // check, so a recovery notice is still shown for them.
-            if (buff.BuffSourceType == Undying.BuffSourceType.System) return;
+            if (buff.BuffSourceType == Undying.GameCharacter.Buff.BuffSourceType.System) return;
             if (buffOwner is Anling)
             {
                 string buffSource = buff.BuffSource;
