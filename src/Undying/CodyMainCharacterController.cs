@@ -19,7 +19,6 @@ using Undying.Actor;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
 using Undying.GameCharacter.Enemy;
-using Undying.GameCharacter.MainPlayerCody;
 using Undying.HFSM;
 using Undying.Interaction;
 using Undying.Inventory;
