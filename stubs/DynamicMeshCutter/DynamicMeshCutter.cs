@@ -7,6 +7,8 @@ namespace DynamicMeshCutter
     /// <summary>Marks an object whose mesh can be cut.</summary>
     public class MeshTarget : MonoBehaviour
     {
+        /// <summary>The animator whose pose the cut follows.</summary>
+        public Animator Animator;
     }
 
     /// <summary>A ragdoll that the cut pieces of a character carry.</summary>

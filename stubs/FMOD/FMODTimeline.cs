@@ -10,6 +10,8 @@ namespace FMODUnity
     [TrackClipType(typeof(FMODEventPlayable))]
     public class FMODEventTrack : TrackAsset
     {
+        /// <summary>The track's mixer settings (whether its events are sound effects or music).</summary>
+        public FMODEventMixerBehaviour template = new FMODEventMixerBehaviour();
     }
 
     /// <summary>A timeline clip that plays one event.</summary>
@@ -62,5 +64,7 @@ namespace FMODUnity
     {
         public static float sfxVolume = 1f;
         public static float bgmVolume = 1f;
+
+        public bool isSfx;
     }
 }

@@ -58,13 +58,16 @@ namespace FMOD.Studio
             public State(EventDescription description) { this.description = description; }
         }
 
-        private readonly State state;
+        private State state;
 
         internal EventInstance(State state) { this.state = state; }
 
         private bool Valid => state != null && !state.released;
 
         public bool isValid() => Valid;
+
+        // Drops this copy's hold on the instance: afterwards the handle is invalid.
+        public void clearHandle() => state = null;
 
         public RESULT start()
         {

@@ -1,6 +1,7 @@
-// Stand-in for the SimpleBlackboard add-on (namespace SimpleBlackboard): a serializable key/value store of bools, ints and strings.
+// Stand-in for the SimpleBlackboard add-on (namespace SimpleBlackboard): a serializable key/value store of bools, ints, strings and Vector3s.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace SimpleBlackboard
 {
@@ -11,6 +12,7 @@ namespace SimpleBlackboard
         public Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public Dictionary<string, int> ints = new Dictionary<string, int>();
         public Dictionary<string, string> strings = new Dictionary<string, string>();
+        public Dictionary<string, Vector3> vector3s = new Dictionary<string, Vector3>();
 
         /// <summary>Makes the tables that a deserialised blackboard may lack.</summary>
         public void EnSureInit()
@@ -18,6 +20,7 @@ namespace SimpleBlackboard
             bools ??= new Dictionary<string, bool>();
             ints ??= new Dictionary<string, int>();
             strings ??= new Dictionary<string, string>();
+            vector3s ??= new Dictionary<string, Vector3>();
         }
 
         public bool HasBool(string key) { EnSureInit(); return bools.ContainsKey(key); }
@@ -31,5 +34,9 @@ namespace SimpleBlackboard
         public bool HasString(string key) { EnSureInit(); return strings.ContainsKey(key); }
         public string GetString(string key) { EnSureInit(); return strings.TryGetValue(key, out string v) ? v : null; }
         public void SetString(string key, string value) { EnSureInit(); strings[key] = value; }
+
+        public bool HasVector3(string key) { EnSureInit(); return vector3s.ContainsKey(key); }
+        public Vector3 GetVector3(string key) { EnSureInit(); return vector3s.TryGetValue(key, out Vector3 v) ? v : default; }
+        public void SetVector3(string key, Vector3 value) { EnSureInit(); vector3s[key] = value; }
     }
 }

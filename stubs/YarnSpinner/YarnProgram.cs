@@ -20,6 +20,17 @@ public class YarnProgram : ScriptableObject
 
     public IReadOnlyList<Node> Nodes => nodes;
 
+    /// <summary>The names of the program's nodes, in the order they were written.</summary>
+    public string[] nodeNames
+    {
+        get
+        {
+            var names = new string[nodes.Count];
+            for (int i = 0; i < names.Length; i++) names[i] = nodes[i].name;
+            return names;
+        }
+    }
+
     /// <summary>The line texts for a language, falling back to the base language; null when neither has a table.</summary>
     public IReadOnlyDictionary<string, string> GetStringTable(string language)
     {

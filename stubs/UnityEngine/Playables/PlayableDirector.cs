@@ -114,6 +114,7 @@ namespace UnityEngine.Playables
                     {
                         if (!(clip.asset is IPlayableAsset asset)) continue;
                         var p = asset.CreatePlayable(graph, gameObject);
+                        if (p.IsValid()) p.SetDuration(clip.duration);
                         if (p.IsValid()) instances.Add(new ClipInstance { clip = clip, track = track, playable = p });
                     }
                 }

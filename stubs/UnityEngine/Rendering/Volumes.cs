@@ -107,7 +107,7 @@ namespace UnityEngine.Rendering.Universal
     {
         public int msaaSampleCount { get; set; } = 1;
         public float renderScale { get; set; } = 1f;
-        public bool amdFSR { get; set; }
+        public AMDFSR amdFSR { get; set; } = AMDFSR.Off;
         public bool supportsCameraDepthTexture { get; set; }
         public bool supportsCameraOpaqueTexture { get; set; }
         public bool supportsHDR { get; set; } = true;
@@ -122,6 +122,22 @@ namespace UnityEngine.Rendering.Universal
         public int additionalLightsShadowmapResolution { get; set; } = 2048;
         public float shadowDistance { get; set; } = 50f;
         public int shadowCascadeCount { get; set; } = 1;
+    }
+
+    // The pipeline's AMD FidelityFX upscaling mode; Off leaves the frame at render scale.
+    public enum AMDFSR
+    {
+        Off = -1,
+        UltraQuality = 0,
+        Quality = 1,
+        Balanced = 2,
+        Performance = 3
+    }
+
+    // Per-camera settings of the pipeline.
+    public class UniversalAdditionalCameraData : MonoBehaviour
+    {
+        public bool renderPostProcessing { get; set; }
     }
 
     public enum LightRenderingMode
