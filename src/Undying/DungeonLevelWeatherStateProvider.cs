@@ -44,7 +44,7 @@ namespace Undying
         {
             var worldLocation = WorldLocation;
             if (worldLocation == null)
-                return WeatherStateType.Normal;
+                return WeatherStateType.Sunny;
 
             return worldLocation.weatherState.weatherStateType;
         }

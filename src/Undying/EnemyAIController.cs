@@ -408,7 +408,7 @@ namespace Undying
                 return;
             }
 
-            if (WeatherService.GetCurrentWeatherState() != Weather.WeatherStateType.ACIDRAIN)
+            if (WeatherService.GetCurrentWeatherState() != Weather.WeatherStateType.Haze)
             {
                 return;
             }

@@ -146,11 +146,11 @@ namespace Undying
             var weatherState = WeatherSystem.GetRainStateByLocationId(locationId);
             switch (weatherState)
             {
-                case WeatherStateType.Rain:
-                case WeatherStateType.HeavyRain:
+                case WeatherStateType.Raining:
+                case WeatherStateType.RainFinishing:
                     weatherIcon.sprite = rainIconSprite;
                     break;
-                case WeatherStateType.PoisonFog:
+                case WeatherStateType.Haze:
                     weatherIcon.sprite = poisonFogIconSprite;
                     break;
                 default:

@@ -49,13 +49,13 @@ namespace Undying {
 
             switch (weatherState)
             {
-                case Weather.WeatherStateType.None:
+                case Weather.WeatherStateType.Sunny:
                     _targetCloudyValue = 0;
                     break;
 
-                case Weather.WeatherStateType.Wind:
-                // Wind uses the rain volume too, with strength chosen by the rain level.
-                case Weather.WeatherStateType.Rain:
+                case Weather.WeatherStateType.RainGoingToStart:
+                // Rain about to start uses the rain volume too, with strength chosen by the rain level.
+                case Weather.WeatherStateType.Raining:
                     if (_disableRainEffect)
                     {
                         _targetCloudyValue = 0;
@@ -79,7 +79,7 @@ namespace Undying {
                     }
                     break;
 
-                case Weather.WeatherStateType.NorthWind:
+                case Weather.WeatherStateType.RainFinishing:
                     _targetCloudyValue = 0;
                     break;
             }

@@ -49,7 +49,7 @@ namespace Undying
                 // and not the current one.
                 var weatherState = WeatherService.GetLevelRainState(levelID);
 
-                bool rain = (weatherState == WeatherStateType.Rain) || (weatherState == WeatherStateType.HeavyRain);
+                bool rain = (weatherState == WeatherStateType.Raining) || (weatherState == WeatherStateType.RainFinishing);
 
                 foreach (var source in sources)
                 {

@@ -77,8 +77,8 @@ namespace Undying.Plants
                 Level level = kvp.Key;
 
                 WeatherStateType levelRainState = WeatherService.GetLevelRainState(level.levelId);
-                // Only sprinkling and heavy rain count as rain for refilling water.
-                bool isRaining = levelRainState == WeatherStateType.Sprinkling || levelRainState == WeatherStateType.RainingHeavily;
+                // Only rain falling or finishing counts as rain for refilling water.
+                bool isRaining = levelRainState == WeatherStateType.RainFinishing || levelRainState == WeatherStateType.Raining;
 
                 List<IPlantPlatform> plantPlatforms = kvp.Value;
                 foreach (IPlantPlatform plantPlatform in plantPlatforms)

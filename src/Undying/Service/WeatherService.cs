@@ -101,13 +101,13 @@ namespace Undying.Service
             {
                 case WeatherStateType.Sunny:
                     return imgSunny;
-                case WeatherStateType.Cloudy:
+                case WeatherStateType.RainGoingToStart:
                     return imgCloudy;
-                case WeatherStateType.Rainy:
+                case WeatherStateType.Raining:
                     return imgRainy;
-                // Thundery has no icon of its own and shows the cloudy one. Unknown states show
+                // Rain finishing has no icon of its own and shows the cloudy one. Unknown states show
                 // sunny.
-                case WeatherStateType.Thundery:
+                case WeatherStateType.RainFinishing:
                     return imgCloudy;
                 default:
                     return imgSunny;

@@ -1,24 +1,14 @@
 namespace Undying.Weather
 {
+    /// <summary>
+    /// A location's weather as the weather system moves it: sunny, rain building up, raining, rain
+    /// fading, and the poison haze.
+    /// </summary>
     public enum WeatherStateType
     {
-        Rain,
-        HeavyRain,
-        Toxicfog,
-        Normal,
-        Default,
-        Sun,
-        Cloudy,
-        Storm,
-        Fog,
-        Raining,
-        PoisonFog,
-        Sprinkling,
-        RainingHeavily,
         Sunny,
-        Rainy,
-        Thundery,
         RainGoingToStart,
+        Raining,
         RainFinishing,
         Haze
     }
