@@ -15,7 +15,7 @@ public interface IMiniMapMarker
 
     float EulerY { get; }
 
-    Transform MarkerOutOfSight { get; }
+    Transform MarkerOutOfSight { get; set; }
 
     bool ShouldShow { get; }
 

@@ -4,14 +4,14 @@ using UnityEngine;
 namespace SF
 {
     /// <summary>
-    /// A flat sector: its origin, facing, radius and full opening angle in degrees.
+    /// A flat sector: its origin, facing, radius and half its opening angle in radians.
     /// </summary>
     public class SectorInfo
     {
         public Vector3 _pos;
         public Vector3 _dir = Vector3.forward;
         public float _range;
-        public float _angle = 360f;
+        public float _halfRad = Mathf.PI;
     }
 
     public static class SSectorUtils
@@ -20,7 +20,7 @@ namespace SF
 
         /// <summary>
         /// The colliders in the sector's radius whose direction from its origin, on the ground
-        /// plane, is within half its angle of its facing. The list is shared between calls.
+        /// plane, is within its half angle of its facing. The list is shared between calls.
         /// </summary>
         public static List<Collider> OverlapSector(SectorInfo sector, int layerMask)
         {
@@ -30,7 +30,7 @@ namespace SF
             {
                 var offset = collider.transform.position - sector._pos;
                 offset.y = 0f;
-                if (offset.sqrMagnitude < 1E-6f || Vector3.Angle(facing, offset) <= sector._angle * 0.5f)
+                if (offset.sqrMagnitude < 1E-6f || Vector3.Angle(facing, offset) <= sector._halfRad * Mathf.Rad2Deg)
                 {
                     Results.Add(collider);
                 }

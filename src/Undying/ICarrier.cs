@@ -14,7 +14,7 @@ namespace Undying
 
         (Vector3 position, Quaternion rotation) OffAnchor { get; }
 
-        Transform GetAnchor(MemberType memberType, bool isPartner);
+        Transform GetAnchor(MemberType memberType, bool isPartner = false);
     }
 
     /// <summary>

@@ -26,6 +26,8 @@ namespace Undying
 
         bool CanDowngrade { get; }
 
+        (string, string) GetUpgradeInfoText();
+
         int GetCurrentLevel();
 
         int GetMaxLevel();

@@ -5,7 +5,7 @@ namespace Undying
 {
     /// <summary>
     /// One row of the interaction table: the buttons each player uses, whether it is held, the
-    /// text key, the kind of interaction, and the experience Cody gets by watching or taking part.
+    /// text key, the kind of interaction, and the experience Cody gets by watching, taking part or being called to study, and the skill it needs.
     /// </summary>
     public class InteractData : IGameData
     {
@@ -17,6 +17,8 @@ namespace Undying
         public InteractCategory INTERACTCATEGORY;
         public float Seelearn;
         public float Takepart;
+        public float Calllearn;
+        public string Skilllimit;
 
         public override string GetId()
         {

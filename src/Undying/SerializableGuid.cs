@@ -33,6 +33,14 @@ namespace Undying
 
         public static bool operator !=(SerializableGuid a, SerializableGuid b) => a.Guid != b.Guid;
 
+        public static bool operator ==(SerializableGuid a, Guid b) => a.Guid == b;
+
+        public static bool operator !=(SerializableGuid a, Guid b) => a.Guid != b;
+
+        public static bool operator ==(Guid a, SerializableGuid b) => a == b.Guid;
+
+        public static bool operator !=(Guid a, SerializableGuid b) => a != b.Guid;
+
         public bool Equals(SerializableGuid other) => Guid == other.Guid;
 
         public override bool Equals(object obj) => obj is SerializableGuid other && Equals(other);

@@ -15,13 +15,20 @@ namespace Undying
 
     /// <summary>
     /// A book of the sofa game: its id (its item id without the "Item_" prefix), its kind and its
-    /// level, which together give the effect reading it has.
+    /// level, which together give the effect reading it has; how many of its questions are asked
+    /// and which; and the affection and experience it gives, a base plus a part per right answer.
     /// </summary>
     public class SofaGameData_Book : IGameData
     {
         public string BookId;
         public SofaGame_BookType bookType;
         public int level = 1;
+        public int questionCount;
+        public int[] availableQuestions = new int[0];
+        public float affection_base;
+        public float affection_perQ;
+        public float exp_base;
+        public float exp_perQ;
 
         public override string GetId()
         {

@@ -12,6 +12,8 @@ namespace Undying.Actor
 
         Transform AnlingAnchor { get; }
 
+        Transform CodyAnchor { get; }
+
         string InteractId { get; }
 
         string ToolItemId { get; }
