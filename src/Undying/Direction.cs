@@ -1,7 +1,7 @@
 namespace Undying
 {
     /// <summary>
-    /// A direction on the map or in a menu; on the map Up is north.
+    /// A direction in a menu (up, down, left, right) or between places on the map (the compass).
     /// </summary>
     public enum Direction
     {
@@ -9,6 +9,10 @@ namespace Undying
         Up,
         Down,
         Left,
-        Right
+        Right,
+        North,
+        South,
+        East,
+        West
     }
 }

@@ -128,16 +128,16 @@ namespace Undying
             string key = "null";
             switch (direction)
             {
-                case Direction.Up:
+                case Direction.North:
                     key = "LocationDirectionInformation/North";
                     break;
-                case Direction.Down:
+                case Direction.South:
                     key = "LocationDirectionInformation/South";
                     break;
-                case Direction.Left:
+                case Direction.West:
                     key = "LocationDirectionInformation/West";
                     break;
-                case Direction.Right:
+                case Direction.East:
                     key = "LocationDirectionInformation/East";
                     break;
             }

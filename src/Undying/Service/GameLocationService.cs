@@ -195,7 +195,7 @@ namespace Undying.Service
         }
 
         /// <summary>
-        /// Horizontal difference wins over vertical; e.g. (0,0) to (2,5) is Right.
+        /// Horizontal difference wins over vertical; e.g. (0,0) to (2,5) is East.
         /// </summary>
         public static Direction GetLocationDirectionInformation(string locationA, string locationB)
         {
@@ -203,26 +203,26 @@ namespace Undying.Service
             var postB = GetPositionByLocationId(locationB).Value;
             if (postA.x < postB.x)
             {
-                return Direction.Right;
+                return Direction.East;
             }
 
             if (postA.x > postB.x)
             {
-                return Direction.Left;
+                return Direction.West;
             }
 
             if (postA.y < postB.y)
             {
-                return Direction.Up;
+                return Direction.North;
             }
 
             if (postA.y > postB.y)
             {
-                return Direction.Down;
+                return Direction.South;
             }
 
-            // Same position falls back to Up.
-            return Direction.Up;
+            // Same position falls back to North.
+            return Direction.North;
         }
 
         public static LocationDangerLevel CalculateLocationDangerLevel(string locationId)
