@@ -7,5 +7,6 @@ public interface IEnemyEffectStateController
 {
     EnemyState GetCurrentState { get; }
     void TryChangeState(EnemyState _toState, float time = 0);
-}        void SetSlowDown(float time, float factor);
+    void SetSlowDown(float time, float factor);
+}
 
