@@ -30,8 +30,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
 
         internal Action onDone;
 
@@ -55,7 +53,6 @@ namespace UnityEngine
             StandIn.Engine.OnFrame -= Tick;
             onDone?.Invoke();
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 

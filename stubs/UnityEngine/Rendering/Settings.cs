@@ -10,7 +10,7 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
         public static Resolution[] resolutions => new[] { currentResolution };
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -25,14 +25,12 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+        public override string ToString() => $"{width} x {height}";
     }
 
     public static partial class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public enum CursorLockMode
