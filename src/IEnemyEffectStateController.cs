@@ -6,6 +6,8 @@ using Undying;
 public interface IEnemyEffectStateController
 {
     EnemyState GetCurrentState { get; }
-    void TryChangeState(EnemyState _toState, float time = 0);
-}        void SetSlowDown(float time, float factor);
 
+    void TryChangeState(EnemyState _toState, float time = 0);
+
+    void SetSlowDown(float time, float factor);
+}

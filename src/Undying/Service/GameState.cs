@@ -78,7 +78,7 @@ namespace Undying.Service
         ChoseLocation,
         Fade,
         InMemory,
-        EGameState_Interact,,
+        EGameState_Interact,
         ZombieEditor,
         RTD
     }
