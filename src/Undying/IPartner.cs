@@ -58,5 +58,9 @@ namespace Undying
         bool IsInHidePoint { get; }
         bool CheckCanArrive(Vector3 pos);
         bool IsIdle { get; }
+        void Teleport(Vector3 position);
+        void PreSleep();
+        bool InSneakHideArea();
+        bool LockHP { get; set; }
     }
 }

@@ -85,5 +85,6 @@ namespace Undying.GameCharacter.Player
         void TryFogCough();
         void TakeItemFromStorageSpot(GameObject storageSpotObj, ItemReference itemRef);
         void TakeItemFromMailbox(object dropData, ItemReference itemRef);
+        void CancelCurrentCommand();
     }
 }
