@@ -197,12 +197,12 @@ namespace Undying
 
         [SerializeField] private MotherPerformStateConfig motherPerformStateConfig;
 
-        [SerializeField] private global::CharacterBuffView mainPlayerMaskIcon;
-        [SerializeField] private global::CharacterBuffView mainPlayerRaincoatIcon;
-        [SerializeField] private global::CharacterBuffView mainPlayerIconbackIcon;
-        [SerializeField] private global::CharacterBuffView partnerMaskIcon;
-        [SerializeField] private global::CharacterBuffView partnerRaincoatIcon;
-        [SerializeField] private global::CharacterBuffView partnerIconbackIcon;
+        [SerializeField] private CharacterBuffView mainPlayerMaskIcon;
+        [SerializeField] private CharacterBuffView mainPlayerRaincoatIcon;
+        [SerializeField] private CharacterBuffView mainPlayerIconbackIcon;
+        [SerializeField] private CharacterBuffView partnerMaskIcon;
+        [SerializeField] private CharacterBuffView partnerRaincoatIcon;
+        [SerializeField] private CharacterBuffView partnerIconbackIcon;
 
         /// <summary>
         /// bubbleHolder[1] is the partner anchor and bubbleHolder[0] the main player anchor. The
