@@ -1,7 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using Undying.Actors;
-using Undying.Core;
 using Undying.GameData;
 using Undying.Service;
 
@@ -10,6 +9,7 @@ using System.Threading;
 using System.Linq;
 using Undying.Buff;
 using Undying.GameCharacter;
+using Undying.AI;
 using Undying.GameCharacter.Buff;
 using Undying.HFSM;
 using Undying.Inventory;

@@ -80,6 +80,6 @@ namespace Undying.Service
         InMemory,
         EGameState_Interact,
         ZombieEditor,
-        RTD
+        RTD,
     }
 }
