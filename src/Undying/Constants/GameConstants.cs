@@ -30,7 +30,7 @@ namespace Undying.Constants
         /// <summary>
         /// The flag as an object, without boxing it anew each time.
         /// </summary>
-        public static object Wrap(bool value)
+        public static object Wrap(this bool value)
         {
             return value ? BoxedTrue : BoxedFalse;
         }

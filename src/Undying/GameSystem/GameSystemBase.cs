@@ -9,7 +9,10 @@ namespace Undying.GameSystem
     /// </summary>
     public abstract class GameSystemBase : ScriptableObject
     {
-        private bool _isLoaded;
+        /// <summary>
+        /// True while the system is loaded.
+        /// </summary>
+        protected bool loaded;
         private bool _isRunning;
         private bool _monoStarted;
 
@@ -17,12 +20,12 @@ namespace Undying.GameSystem
 
         public void Load()
         {
-            if (_isLoaded)
+            if (loaded)
             {
                 return;
             }
 
-            _isLoaded = true;
+            loaded = true;
             _monoStarted = false;
             SystemManager.Register(this);
             OnLoad();
@@ -30,20 +33,20 @@ namespace Undying.GameSystem
 
         public void Unload()
         {
-            if (!_isLoaded)
+            if (!loaded)
             {
                 return;
             }
 
             OnUnload();
-            _isLoaded = false;
+            loaded = false;
             _isRunning = false;
             SystemManager.Unregister(this);
         }
 
         public void StartRunning()
         {
-            if (!_isLoaded || _isRunning)
+            if (!loaded || _isRunning)
             {
                 return;
             }

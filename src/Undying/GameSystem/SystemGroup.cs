@@ -10,14 +10,8 @@ namespace Undying.GameSystem
     {
         [SerializeField] private GameSystemBase[] systems;
 
-        /// <summary>
-        /// True while the group's systems are loaded.
-        /// </summary>
-        protected bool loaded;
-
         protected override void OnLoad()
         {
-            loaded = true;
             foreach (var system in Systems)
             {
                 system.Load();
@@ -42,8 +36,6 @@ namespace Undying.GameSystem
             {
                 list[i].Unload();
             }
-
-            loaded = false;
         }
 
         private GameSystemBase[] Systems => systems ?? System.Array.Empty<GameSystemBase>();
