@@ -111,7 +111,7 @@ namespace Undying
             {
                 // The countdown HUD is shown only after the Human choice has been made in story
                 // mode.
-                if (world.hasChosen && world.choiceType == LiuyiChoiceType.Human)
+                if (world.hasChosen && world.choiceType == AnlingChoiceType.Human)
                 {
                     countDownHud.gameObject.SetActive(true);
                     countDownProgressRoot.SetActive(true);
