@@ -9,7 +9,7 @@ namespace Undying
     public class RTD_DiaryNote
     {
         public uint _sec;
-        public int _day;
+        public uint _day;
         public string _sceneName;
         public string _loneName;
         public string _noteId;
@@ -19,7 +19,7 @@ namespace Undying
         public RTD_DiaryNote(uint sec, int day, string sceneName, string loneName, string noteId, bool activeIcon, bool isTop)
         {
             _sec = sec;
-            _day = day;
+            _day = (uint)day;
             _sceneName = sceneName;
             _loneName = loneName;
             _noteId = noteId;
