@@ -166,7 +166,7 @@ namespace Undying.UI
             }
 
             var partner = CharacterService.GetPartnerPlayer();
-            if (partner == null || partner is GameCharacter.ISickPartner)
+            if (partner == null || partner is ISickPartner)
             {
                 SetBubbleEnable(partnerOffScreenBubble, false);
                 return;
@@ -214,7 +214,7 @@ namespace Undying.UI
                 {
                     SetBubbleEnable(partnerOffScreenBubble, true);
                     SetBubblePosition(partnerOffScreenBubble, partnerViewportPos);
-                    partnerOffScreenBubble.SetIcon(partner.GetMemberType() == GameCharacter.PartnerType.Anling
+                    partnerOffScreenBubble.SetIcon(partner.GetMemberType() == MemberType.Anling
                         ? anlingHeadSprite
                         : codyHeadSprite);
                 }
