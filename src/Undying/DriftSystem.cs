@@ -28,12 +28,12 @@ namespace Undying
             {
                 _driftAreas = new List<DriftArea>();
             }
-            EventService.Register(GameEvent.WakeUp, OnWakeUp);
+            EventService.Register(GameEvents.WakeUp, OnWakeUp);
         }
 
         protected override void OnUnload()
         {
-            EventService.UnRegister(GameEvent.WakeUp, OnWakeUp);
+            EventService.UnRegister(GameEvents.WakeUp, OnWakeUp);
         }
 
         protected override void OnStartRunning()

@@ -12,5 +12,6 @@ namespace Undying
         public const string MadEnd = "MadEnd";
         public const string WeakStart = "WeakStart";
         public const string FirstEnterLevelNormal = "FirstEnterLevelNormal";
+        public const string WakeUp = "WakeUp";
     }
 }
