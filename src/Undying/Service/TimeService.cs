@@ -46,14 +46,14 @@ namespace Undying.Service
             return GetDayTotalSeconds() / 60;
         }
 
-        public static int GetCurrentHour()
+        public static uint GetCurrentHour()
         {
-            return (int)(GetDayTotalSeconds() / 3600);
+            return GetDayTotalSeconds() / 3600;
         }
 
-        public static int GetCurrentMinutes()
+        public static uint GetCurrentMinutes()
         {
-            return (int)(GetDayTotalSeconds() % 3600 / 60);
+            return GetDayTotalSeconds() % 3600 / 60;
         }
 
         /// <summary>
