@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Undying.AI;
 using Undying.Animal;
+using Undying.Enums;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;

@@ -23,6 +23,7 @@ using UnityEngine.Timeline;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
+using Undying.Enums;
 using Undying.EventBus;
 using Undying.HFSM;
 using Undying.AI;

@@ -1,4 +1,3 @@
-using UndyingCore.Attribute;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
