@@ -48,7 +48,6 @@ using CameraVariable = UnityAtomsCustom.CameraVariable;
 
 namespace Undying
 {
-    using Ex;
     using Undying.Actor;
     using Undying.Inventory;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Bolt;
-using Map2d.BuildFileData.V430;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;
