@@ -72,7 +72,7 @@ namespace Undying
 
         }
 
-        private async UniTask ExitCareAsync(IMainPlayer mainPlayer, ISickPartner sickPartner)
+        private async UniTask ExitCareAsync(IMainPlayer mainPlayer, GameCharacter.ISickPartner sickPartner)
         {
             animationPlayer.Play(default(System.Threading.CancellationToken), mainPlayer);
 

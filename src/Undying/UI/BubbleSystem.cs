@@ -166,7 +166,7 @@ namespace Undying.UI
             }
 
             var partner = CharacterService.GetPartnerPlayer();
-            if (partner == null || partner is ISickPartner)
+            if (partner == null || partner is GameCharacter.ISickPartner)
             {
                 SetBubbleEnable(partnerOffScreenBubble, false);
                 return;
