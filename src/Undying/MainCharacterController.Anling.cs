@@ -23,6 +23,7 @@ using UnityEngine.Timeline;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
+using Undying.Enums;
 using Undying.EventBus;
 using Undying.HFSM;
 using Undying.AI;
@@ -47,7 +48,6 @@ using CameraVariable = UnityAtomsCustom.CameraVariable;
 
 namespace Undying
 {
-    using Ex;
     using Undying.Actor;
     using Undying.Inventory;
 
