@@ -1070,9 +1070,9 @@ namespace Undying.GameCharacter
     {
         void OnDeclineAdd(Decline declineId);
 
-        void OnSymptomAdd(Symptom symptomId);
+        void OnSymptomAdd(Undying.Symptom symptomId);
 
-        void OnSymptomRemove(Symptom symptom);
+        void OnSymptomRemove(Undying.Symptom symptom);
 
         void OnAdditionalEffectAdd(AdditionalEffect additionalEffect);
 
@@ -1242,14 +1242,6 @@ namespace Undying.NPC
     public struct NPCBehaviorConfig
     {
         public string BehaviourTreePath;
-    }
-
-    public enum NPCEventType
-    {
-        Idle,
-        Hurt,
-        Die,
-        Trapped
     }
 
     public enum NPCState

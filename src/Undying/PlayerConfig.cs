@@ -1,4 +1,3 @@
-using DefaultNamespace;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 

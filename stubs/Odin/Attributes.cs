@@ -35,4 +35,12 @@ namespace Sirenix.OdinInspector
         {
         }
     }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class MinValueAttribute : Attribute
+    {
+        public MinValueAttribute(double minValue)
+        {
+        }
+    }
 }

@@ -1,4 +1,4 @@
-namespace Undying.UI
+namespace Undying
 {
     public enum VisibilityState
     {

@@ -1,6 +1,7 @@
 using System;
+using Undying.GameCharacter.Buff;
 
-namespace Undying.GameCharacter.Buff
+namespace Undying
 {
     /// <summary>
     /// The data of one buff on a character. Handlers (shared assets) read and change it on each
