@@ -413,6 +413,22 @@ namespace Undying
             set => transform.position = value;
         }
 
+        /// <summary>
+        /// Moves one step of speed * deltaTime straight toward the destination; true once within
+        /// stopDistance of it. Characters that walk a navigation path override this.
+        /// </summary>
+        public virtual bool MoveToward(Vector3 destination, float speed, float deltaTime, float stopDistance)
+        {
+            Vector3 position = Position;
+            Vector3 offset = destination - position;
+            if (offset.magnitude <= stopDistance)
+            {
+                return true;
+            }
+            Position = Vector3.MoveTowards(position, destination, speed * deltaTime);
+            return Vector3.Distance(Position, destination) <= stopDistance;
+        }
+
         public float ToughValue { get; set; }
 
         public virtual bool IsTrapped { get; protected set; }

@@ -26,7 +26,6 @@ using Undying.Item;
 using Undying.GameData;
 using UnityEngine.AI;
 using UnityEngine.AddressableAssets;
-using Undying.Map;
 using Undying.Weather;
 using Undying.HFSM;
 using Undying.Interaction;

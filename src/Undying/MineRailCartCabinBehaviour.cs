@@ -11,7 +11,6 @@ using Undying.Service;
 using Undying.World;
 using Debug = UnityEngine.Debug;
 using Undying.Inventory.Core;
-using Actor = Undying.Actor.Core.Actor;
 
 
 
