@@ -7,6 +7,7 @@ using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
+using Undying.GameCharacter.Player;
 
 namespace Undying
 {

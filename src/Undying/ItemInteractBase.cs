@@ -9,7 +9,7 @@ namespace Undying
     /// </summary>
     public abstract class ItemInteractBase : MonoBehaviour
     {
-        public abstract (bool, string) CheckInteract(ItemReference itemRef);
-        public abstract (bool, bool) OnInteract(ItemReference itemRef);
+        public abstract (bool show, string name) CheckInteract(ItemReference itemRef);
+        public abstract (bool show, bool consumed) OnInteract(ItemReference itemRef);
     }
 }

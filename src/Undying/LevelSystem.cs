@@ -17,7 +17,6 @@ using Debug = UnityEngine.Debug;
 
 using Undying.Actor;
 using Undying.Animal;
-using Undying.CommonDataModel;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;
 using Undying.GameCharacter.Performance;
@@ -26,8 +25,6 @@ using Undying.GameSystem;
 using Undying.Inventory.Core;
 using Undying.Item;
 using Undying.Service;
-using Undying.Survivors.CharacterAttributes.Anling;
-using Undying.Survivors.CharacterAttributes.Cody;
 using Undying.Systems;
 using Undying.World;
 using Random = UnityEngine.Random;

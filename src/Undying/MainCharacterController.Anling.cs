@@ -20,16 +20,12 @@ using UnityEngine.Animations.Rigging;
 using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
 using UnityEngine.Timeline;
-using Undying.ActorAsset;
 using Undying.Actor;
 using Undying.Animal;
 using Undying.Costumes;
 using Undying.EventBus;
-using Undying.FX;
 using Undying.HFSM;
 using Undying.AI;
-using Undying.Common;
-using Undying.Core;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Attribute;
 using Undying.GameCharacter.Buff;
@@ -51,7 +47,6 @@ using CameraVariable = UnityAtomsCustom.CameraVariable;
 
 namespace Undying
 {
-    using Ex;
     using Undying.Actor;
     using Undying.Inventory;
 

@@ -21,7 +21,6 @@ using Undying.Interaction;
 using Undying.Inventory;
 using Undying.Item;
 using SF;
-using Undying.Escort;
 using Undying.GameSystem;
 using Undying.Save;
 using Undying.Sound;

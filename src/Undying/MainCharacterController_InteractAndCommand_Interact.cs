@@ -4,7 +4,6 @@ using Undying.Inventory;
 using Undying.Interaction;
 using Undying.Item;
 using UnityEngine;
-using Option = Undying.Interaction.InteractOption;
 
 
 namespace Undying

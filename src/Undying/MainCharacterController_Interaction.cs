@@ -9,7 +9,6 @@ using Undying.Inventory;
 using Undying.Item;
 using Undying.Interaction;
 using UnityEngine;
-using Option = Undying.Interaction.InteractOption;
 
 namespace Undying
 {

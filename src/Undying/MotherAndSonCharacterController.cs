@@ -164,6 +164,11 @@ namespace Undying
         protected CharacterStateMachine normalStateMachine;
         public abstract T Get_NewActor();
 
+        /// <summary>
+        /// The item in the character's equipment slot, as each kind of character keeps it.
+        /// </summary>
+        public abstract ItemReference GetEquipment(EquipmentSlotType slotType);
+
         public override IActor GetNewActor()
         {
             return Get_NewActor();

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
 using Sirenix.OdinInspector;
+using Undying.HFSM;
 
 namespace Undying {
     /// <summary>

@@ -6,6 +6,14 @@ namespace Undying
     public class NPCSystem
     {
         /// <summary>
+        /// The extra data sent with an NPC event to its handler; an event that needs none sends
+        /// an empty one.
+        /// </summary>
+        public class NPCEventParams
+        {
+        }
+
+        /// <summary>
         /// False until an instance is assigned and its core reports ready, so it can be checked
         /// before touching instance.
         /// </summary>

@@ -1,5 +1,4 @@
 using Undying.Actor;
-using Undying.Core;
 using UnityAtoms.BaseAtoms;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Ability;

@@ -1,5 +1,4 @@
 using Sirenix.OdinInspector;
-using UndyingCore.Attribute;
 using UnityEngine;
 
 namespace Undying

@@ -43,4 +43,12 @@ namespace Sirenix.OdinInspector
         {
         }
     }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class SuffixAttribute : Attribute
+    {
+        public SuffixAttribute(string suffix)
+        {
+        }
+    }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Undying.GameCharacter.Player;
 using Undying.Interaction;
-using Undying.Level;
 using Undying.Save;
 using Undying.Service;
 using Sirenix.OdinInspector;
