@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using DigitalRuby.WeatherMaker;
 using UnityEngine;
 using Undying.Actor;
 using Undying.GameCharacter;

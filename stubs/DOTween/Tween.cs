@@ -317,6 +317,9 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, NoOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
             => Register(new ValueTweener<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped));
 
+        public static TweenerCore<Color, Color, NoOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
+            => Register(new ValueTweener<Color>(getter, setter, endValue, duration, Color.LerpUnclamped));
+
         // A tween of a value that lives only in the tween: setter gets it from startValue to endValue.
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
         {

@@ -35,4 +35,20 @@ namespace Sirenix.OdinInspector
         {
         }
     }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class SuffixAttribute : Attribute
+    {
+        public SuffixAttribute(string suffix)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class MinValueAttribute : Attribute
+    {
+        public MinValueAttribute(double minValue)
+        {
+        }
+    }
 }

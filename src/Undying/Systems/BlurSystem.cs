@@ -2,6 +2,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Undying.GameSystem;
+using Undying.GraphicEffect.Blur;
 
 namespace Undying.Systems
 {
