@@ -14,7 +14,6 @@ namespace Undying
     using Undying.UI;
     using Cysharp.Threading.Tasks;
     using Undying.Item;
-    using Undying.Settlement;
     using Undying.GameCharacter.Player;
 
     public class RobotToyBehaviour : MonoActorBehaviour<RobotToyActorInfo>, IPlacementInstance, IInteractTarget, IPickable, ICollector, IAttackTarget, IExistable, IHurtBoxOwner

@@ -1,25 +1,19 @@
 namespace Undying.Weather
 {
+    /// <summary>
+    /// A location's weather as the weather system moves it: sunny, rain building up, raining, rain
+    /// fading, and the poison haze.
+    /// </summary>
     public enum WeatherStateType
     {
-        Rain,
-        HeavyRain,
-        Toxicfog,
-        Normal,
-        Default,
-        Sun,
-        Cloudy,
-        Storm,
-        Fog,
-        Raining,
-        PoisonFog,
-        Sprinkling,
-        RainingHeavily,
         Sunny,
-        Rainy,
-        Thundery,
         RainGoingToStart,
+        Raining,
         RainFinishing,
-        Haze
+        Haze,
+        超强沙尘,
+        None,
+        Wind,
+        NorthWind
     }
 }
