@@ -5,6 +5,7 @@ using System.Linq;
 using Undying;
 using Undying.Actor;
 using UnityEngine;
+using Service = Undying.Service;
 
 
 public partial class DungeonMonitor : MonoBehaviour

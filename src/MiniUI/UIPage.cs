@@ -20,6 +20,7 @@ namespace MiniUI
         private bool _openedAsDialogPage = false;
         private bool _inited = false;
         protected object apu;
+        protected object uiPageOpenParam => apu;
 
         public bool CanCorverUnderneath = true;
         //OPEN

@@ -234,7 +234,7 @@ namespace Undying {
         private void ShowWorldMap() {
             // Opened from this control, the world map is always in view mode.
             Dialog_Map2.isViewMode = true;
-            Service.UIService.OpenWorldMap();
+            Service.UIService.OpenWorldMap(null);
         }
 
         private void ShowDialog() {

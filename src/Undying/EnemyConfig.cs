@@ -1,5 +1,4 @@
 using System;
-using DefaultNamespace;
 using SF;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System;
-using DefaultNamespace;
 using Undying.Item;
 
 namespace Undying

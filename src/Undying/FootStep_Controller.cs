@@ -72,7 +72,7 @@ namespace Undying
             if (string.IsNullOrEmpty(stepSound))
                 return;
             
-            SoundService.PlayOneShot(GetStepSoundType(),transform.position);
+            SoundService.PlaySFX3DOneShot(GetStepSoundType(),transform.position);
             _searchTargetDisableCooldown.EnterCooldown();
             
             _searchTargetController.gameObject.SetActive(true);

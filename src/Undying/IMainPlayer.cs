@@ -61,5 +61,6 @@ namespace Undying
         int Hp { get; }
         void PreChangeLevel();
         bool CanHelpPartner { get; }
+        bool Dead { get; }
     }
 }
