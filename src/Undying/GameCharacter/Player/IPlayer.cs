@@ -42,6 +42,9 @@ namespace Undying.GameCharacter.Player
         bool InSneakHideArea();
         bool TryUsePlacementItem(ItemReference itemRef);
         void PreChangeLevel();
+        void PostChangeLevel(bool isFromWorldMap);
+        // A player that cannot aim (the sick partner) has no enemy target.
+        Transform GetEnemyTarget() => null;
         GameObject LastAttacker { get; }
         bool IsIdle { get; }
         float CommandMoveSpeed { get; set; }
