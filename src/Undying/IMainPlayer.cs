@@ -68,5 +68,6 @@ namespace Undying
         (CraftResult, string) MendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) EnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);
         bool LockHP { get; set; }
+        bool Dead { get; }
     }
 }
