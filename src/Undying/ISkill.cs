@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Undying
@@ -18,5 +19,7 @@ namespace Undying
         bool EnterPoolWhenCodyIsMainPlayer { get; }
 
         string GetDescription(int level);
+
+        IEnumerable<string> GetConditionDescriptions();
     }
 }

@@ -164,6 +164,8 @@ namespace Undying
         protected CharacterStateMachine normalStateMachine;
         public abstract T Get_NewActor();
 
+        public abstract ItemReference GetEquipment(EquipmentSlotType slotType);
+
         public override IActor GetNewActor()
         {
             return Get_NewActor();

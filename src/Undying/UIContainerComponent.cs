@@ -9,7 +9,7 @@ namespace Undying
     /// </summary>
     public class UIContainerComponent<T> : MonoBehaviour where T : UIContainerComponent<T>
     {
-        protected static HashSet<T> database = new HashSet<T>();
+        public static HashSet<T> database = new HashSet<T>();
 
         protected virtual void Awake()
         {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
+using Undying.UI;
 
 namespace Undying
 {
@@ -15,6 +17,89 @@ namespace Undying
     {
 
         public UIViewId Id;
+
+        public UnityEvent OnShowCallback = new UnityEvent();
+        public UnityEvent OnVisibleCallback = new UnityEvent();
+        public UnityEvent OnHideCallback = new UnityEvent();
+        public UnityEvent OnHiddenCallback = new UnityEvent();
+
+        public VisibilityState visibilityState { get; private set; } = VisibilityState.Visible;
+
+        public bool isVisible => visibilityState == VisibilityState.Visible;
+
+        /// <summary>
+        /// Starts showing the view: the show callback, then the view is visible. There is no
+        /// animation here, so an instant and an animated show end the same way.
+        /// </summary>
+        public void Show(bool instantAction = false)
+        {
+            if (visibilityState == VisibilityState.Visible)
+            {
+                return;
+            }
+
+            visibilityState = VisibilityState.Appear;
+            SetCanvasEnabled(true);
+            OnShowCallback.Invoke();
+            visibilityState = VisibilityState.Visible;
+            OnVisibleCallback.Invoke();
+        }
+
+        /// <summary>
+        /// Starts hiding the view: the hide callback, then the view is hidden.
+        /// </summary>
+        public void Hide(bool instantAction = false)
+        {
+            if (visibilityState == VisibilityState.Hidden)
+            {
+                return;
+            }
+
+            visibilityState = VisibilityState.Disappear;
+            OnHideCallback.Invoke();
+            SetCanvasEnabled(false);
+            visibilityState = VisibilityState.Hidden;
+            OnHiddenCallback.Invoke();
+        }
+
+        /// <summary>
+        /// Shows the view at once; the callbacks run only when asked for.
+        /// </summary>
+        public void InstantShow(bool triggerCallbacks = false)
+        {
+            if (triggerCallbacks)
+            {
+                Show(true);
+                return;
+            }
+
+            SetCanvasEnabled(true);
+            visibilityState = VisibilityState.Visible;
+        }
+
+        /// <summary>
+        /// Hides the view at once; the callbacks run only when asked for.
+        /// </summary>
+        public void InstantHide(bool triggerCallbacks = false)
+        {
+            if (triggerCallbacks)
+            {
+                Hide(true);
+                return;
+            }
+
+            SetCanvasEnabled(false);
+            visibilityState = VisibilityState.Hidden;
+        }
+
+        void SetCanvasEnabled(bool value)
+        {
+            var canvas = GetComponent<Canvas>();
+            if (canvas != null)
+            {
+                canvas.enabled = value;
+            }
+        }
 
         /// <summary>
         /// Resets the static view set when the subsystems register, so entries do not survive a

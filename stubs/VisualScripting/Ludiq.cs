@@ -56,3 +56,21 @@ namespace Ludiq
         }
     }
 }
+
+namespace Ludiq
+{
+    // The component of a type on an object, added when it has none.
+    public static class ComponentHolderProtocol
+    {
+        public static T GetOrAddComponent<T>(this UnityEngine.GameObject gameObject) where T : UnityEngine.Component
+        {
+            var component = gameObject.GetComponent<T>();
+            return component != null ? component : gameObject.AddComponent<T>();
+        }
+
+        public static T GetOrAddComponent<T>(this UnityEngine.Component component) where T : UnityEngine.Component
+        {
+            return component.gameObject.GetOrAddComponent<T>();
+        }
+    }
+}

@@ -712,7 +712,7 @@ namespace Undying.GameCharacter
                 // An existing reinforce bonus is raised by the Craft_Reinforce level and clamped
                 // to 0..20. For example, 18 plus level 5 stores 20. On the first mend, the level
                 // is stored as is.
-                if (item.TryGetMutablePropertyValue("AdditionalMaxEnduranceFromReinforce", ref value))
+                if (item.TryGetMutablePropertyValue("AdditionalMaxEnduranceFromReinforce", out value))
                     item.SetMutablePropertyValue("AdditionalMaxEnduranceFromReinforce",
                         (Property)Mathf.Clamp(value.AsInt() + MendWeaponAdditionalMaxEndurance, 0, 20));
                 else
