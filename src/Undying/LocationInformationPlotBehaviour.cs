@@ -65,7 +65,7 @@ namespace Undying
 
             if (!string.IsNullOrEmpty(plotId))
             {
-                GameWorld.Instance.readPlot.Add(plotId);
+                GameWorldBase.Instance.readPlot.Add(plotId);
                 // A note is sent only when the plot config asks for it.
                 if (GetPlotConfig(plotId).sendNote)
                 {

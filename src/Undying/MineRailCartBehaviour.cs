@@ -83,12 +83,12 @@ namespace Undying
             Debug.Log("dsfs : " + LevelService.GetCurrentLevelId());
             // Only one cart state lives in GameWorld; the first cart to bind creates it with its
             // level, and every later bind reuses it.
-            if (GameWorld.Instance.mineRailCart == null)
+            if (GameWorldBase.Instance.mineRailCart == null)
             {
-                GameWorld.Instance.mineRailCart = GetNewActor();
+                GameWorldBase.Instance.mineRailCart = GetNewActor();
             }
 
-            _mineRailCart = GameWorld.Instance.mineRailCart as MineRailCart;
+            _mineRailCart = GameWorldBase.Instance.mineRailCart as MineRailCart;
             
             if (_mineRailCart != null)
             {

@@ -77,7 +77,7 @@ namespace Undying
             
             // A saved taken flag with no matching diary entry is reset so the note can be
             // collected again.
-            if (!GameWorld.Instance.noteBooks._diaryNotes.Exists(x => x._noteId == loneName) && note.taked)
+            if (!GameWorldBase.Instance.noteBooks._diaryNotes.Exists(x => x._noteId == loneName) && note.taked)
             {
                 note.taked = false;
                 Debug.LogError("Note:" + loneName + "重新设为未拾取状态");
@@ -129,7 +129,7 @@ namespace Undying
         {
             base.OnTaken();
             // OnTaken relies on GetPlotInfo having set _plotIdCache beforehand.
-            GameWorld.Instance.readPlot.Add(_plotIdCache);
+            GameWorldBase.Instance.readPlot.Add(_plotIdCache);
             if (GetPlotConfig(_plotIdCache).sendNote)
             {
                 NoteBookSystem.Instance.AddNewNote(loneName, _plotIdCache, false, false);
@@ -218,7 +218,7 @@ namespace Undying
                 var _data = SingletonData.PlotDatabase.GetData(loneNameGroup[i]);
                 if (_data != null)
                 {
-                    if (_data.Tag == PlotTag.ConfirmInRandom || GameWorld.Instance.readPlot.Contains(loneNameGroup[i]))
+                    if (_data.Tag == PlotTag.ConfirmInRandom || GameWorldBase.Instance.readPlot.Contains(loneNameGroup[i]))
                     {
                         _randomGroup.Remove(loneNameGroup[i]);
                     }
