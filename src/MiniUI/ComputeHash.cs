@@ -527,11 +527,6 @@ namespace Undying
         bool CanSpeak { get; }
     }
 
-    public interface ISpriteIcon
-    {
-        void IconUpdate();
-    }
-
     public interface ITrapTarget : IExistable
     {
         bool CanTrap { get; }
