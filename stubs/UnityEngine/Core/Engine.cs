@@ -21,12 +21,16 @@ namespace StandIn
         public static void SetFocus(bool focused) => Application.isFocused = focused;
 
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
+
+        // Awaits on .NET tasks made on the frame loop resume on it, on a later frame.
+        static readonly FrameSynchronizationContext context = new FrameSynchronizationContext();
         internal static readonly List<GameObject> Objects = new List<GameObject>();
 
         // Runs the game's [RuntimeInitializeOnLoadMethod] methods in the engine's order.
         public static void Start(params Assembly[] game)
         {
             Started = true;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
             var order = new[]
             {
                 RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
@@ -68,6 +72,7 @@ namespace StandIn
         // Runs one frame: Start, FixedUpdate, Update, coroutines, the add-ons' frame work, LateUpdate.
         public static void Step(float deltaTime = 1f / 60f)
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
             Time.Advance(deltaTime);
             Frame++;
             foreach (var b in Behaviours.ToArray())
@@ -93,6 +98,7 @@ namespace StandIn
             {
                 if (b.IsRunning) b.StepCoroutines(false);
             }
+            context.Run();
             OnFrame?.Invoke();
             foreach (var b in Behaviours.ToArray())
             {

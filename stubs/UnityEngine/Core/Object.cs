@@ -229,6 +229,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(Transform) && components.Count > 0) return transform;
+            if (type == typeof(RectTransform)) return RectTransform.Ensure(this);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject_ = this;
             components.Add(c);
@@ -355,6 +356,15 @@ namespace UnityEngine
             dst.tag = src.tag;
             dst.layer = src.layer;
             map[src] = dst;
+            if (src.transform is RectTransform srcRect)
+            {
+                // A UI object's copy keeps its anchors, pivot and size.
+                var dstRect = RectTransform.Ensure(dst);
+                foreach (var f in typeof(RectTransform).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsInitOnly) f.SetValue(dstRect, f.GetValue(srcRect));
+                }
+            }
             map[src.transform] = dst.transform;
             dst.transform.CopyLocal(src.transform);
             foreach (var c in src.components.Skip(1))
@@ -375,7 +385,11 @@ namespace UnityEngine
 
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
-            for (var type = src.GetType(); type != null && type != typeof(Component) && type != typeof(Object); type = type.BaseType)
+            // The engine's own bookkeeping (life cycle flags, coroutines) is not copied: a copy starts
+            // its own life cycle; only whether it is enabled carries over.
+            if (src is Behaviour sb && dst is Behaviour db) db.enabled_ = sb.enabled_;
+            for (var type = src.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(Behaviour)
+                 && type != typeof(Component) && type != typeof(Object); type = type.BaseType)
             {
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -460,7 +474,7 @@ namespace UnityEngine
 
     public partial class Behaviour : Component
     {
-        bool enabled_ = true;
+        internal bool enabled_ = true;
 
         public bool enabled
         {
