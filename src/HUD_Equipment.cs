@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Undying;
-using Undying.PlayerInputSystem;
 using Undying.Service;
 using PlayerInput = Undying.PlayerInputSystem.PlayerInput;
 

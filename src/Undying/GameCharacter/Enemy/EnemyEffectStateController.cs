@@ -1,6 +1,5 @@
 using SF;
 using UnityEngine;
-using Undying.GameCharacter.Cody;
 using Undying.GameCharacter.Performance;
 using Undying.Service;
 
