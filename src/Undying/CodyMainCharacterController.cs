@@ -11,7 +11,6 @@ using System.Linq;
 using Bolt;
 using Cysharp.Threading.Tasks;
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using Ludiq;
 using SF;
 using Undying;

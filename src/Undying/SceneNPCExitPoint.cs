@@ -1,4 +1,3 @@
-using JetBrains.Annotations;
 using System.Collections;
 using Undying.Service;
 using Undying.Utils;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using QFramework;
 using UnityAtoms.BaseAtoms;
 using Undying.Service;
 

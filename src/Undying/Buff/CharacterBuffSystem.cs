@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using JetBrains.Annotations;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,4 +1,3 @@
-using JetBrains.Annotations;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
