@@ -8,7 +8,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Undying;
 using Undying.Service;
-using PlayerInput = Undying.PlayerInputSystem.PlayerInput;
 
 /// <summary>
 /// Quick-slot bar with six slots, used by number keys, mouse clicks and the gamepad. It fades down
@@ -86,15 +85,15 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
 
     private void OnEnable()
     {
-        PlayerInput.MainPlayer.Equipment1.performed += EquipItem1;
-        PlayerInput.MainPlayer.Equipment2.performed += EquipItem2;
-        PlayerInput.MainPlayer.Equipment3.performed += EquipItem3;
-        PlayerInput.MainPlayer.Equipment4.performed += EquipItem4;
-        PlayerInput.MainPlayer.Equipment5.performed += EquipItem5;
-        PlayerInput.MainPlayer.Equipment6.performed += EquipItem6;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment1.performed += EquipItem1;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment2.performed += EquipItem2;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment3.performed += EquipItem3;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment4.performed += EquipItem4;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment5.performed += EquipItem5;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment6.performed += EquipItem6;
 
-        PlayerInput.MainPlayer.ControllerEquipmentNavigate.performed += ControllerNavigate;
-        PlayerInput.MainPlayer.ControllerEquipItem.performed += ControllerEquip;
+        PlayerInputSystem.PlayerInput.MainPlayer.ControllerEquipmentNavigate.performed += ControllerNavigate;
+        PlayerInputSystem.PlayerInput.MainPlayer.ControllerEquipItem.performed += ControllerEquip;
 
         // Sets the arrow tips for the current device right away, because registering as a listener
         // only reports later device changes.
@@ -105,15 +104,15 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
 
     private void OnDisable()
     {
-        PlayerInput.MainPlayer.Equipment1.performed -= EquipItem1;
-        PlayerInput.MainPlayer.Equipment2.performed -= EquipItem2;
-        PlayerInput.MainPlayer.Equipment3.performed -= EquipItem3;
-        PlayerInput.MainPlayer.Equipment4.performed -= EquipItem4;
-        PlayerInput.MainPlayer.Equipment5.performed -= EquipItem5;
-        PlayerInput.MainPlayer.Equipment6.performed -= EquipItem6;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment1.performed -= EquipItem1;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment2.performed -= EquipItem2;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment3.performed -= EquipItem3;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment4.performed -= EquipItem4;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment5.performed -= EquipItem5;
+        PlayerInputSystem.PlayerInput.MainPlayer.Equipment6.performed -= EquipItem6;
 
-        PlayerInput.MainPlayer.ControllerEquipmentNavigate.performed -= ControllerNavigate;
-        PlayerInput.MainPlayer.ControllerEquipItem.performed -= ControllerEquip;
+        PlayerInputSystem.PlayerInput.MainPlayer.ControllerEquipmentNavigate.performed -= ControllerNavigate;
+        PlayerInputSystem.PlayerInput.MainPlayer.ControllerEquipItem.performed -= ControllerEquip;
 
         InputService.UnregisterInputDeviceChangeListener(this);
 
@@ -146,7 +145,7 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
             return;
         }
 
-        var navigate = PlayerInput.MainPlayer.ControllerEquipmentNavigate.ReadValue<Vector2>();
+        var navigate = PlayerInputSystem.PlayerInput.MainPlayer.ControllerEquipmentNavigate.ReadValue<Vector2>();
 
         if (navigate.x < 0)
         {
