@@ -5,6 +5,7 @@ using Undying.GameData;
 using Undying.Service;
 
 using UnityEngine.AI;
+using Undying.CharacterAttributes;
 using System.Threading;
 using System.Linq;
 using Undying.Buff;
