@@ -163,7 +163,7 @@ namespace Undying
             EventSystem.current.SetSelectedGameObject(null);
 
             // The prediction is cached so OnSubmit decides from the same numbers the player saw.
-            var info = Undying.Service.SleepService.PredictAttributeChangeInfo(_bed.CalculateSleepTimeInMinutes());
+            var info = global::SleepService.PredictAttributeChangeInfo(_bed.CalculateSleepTimeInMinutes());
             this._currentInfo = info;
             this.text_hunger.text = $"{_currentInfo.hungerDeltaValue}";
             this.text_thirst.text = $"{_currentInfo.thirstyDeltaValue}";

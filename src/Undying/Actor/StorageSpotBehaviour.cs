@@ -25,7 +25,7 @@ namespace Undying.Actor
     /// Scene-side behaviour for a loot container: owns the saved StorageSpot state once Bind has
     /// run, and binds the opening timeline to the model found through connectObject.
     /// </summary>
-    public class StorageSpotBehaviour : MonoActorBehaviour<StorageSpot>, IStorageSpot, IItemContainer, IWorkTarget, IStudyTarget,IMinimapActor, Undying.IOpeningPerformance
+    public class StorageSpotBehaviour : MonoActorBehaviour<StorageSpot>, IStorageSpot, IItemContainer, IWorkTarget, IStudyTarget,IMinimapActor, global::IOpeningPerformance
     {
         private Animator modelAnimator;
 
