@@ -1404,7 +1404,7 @@ namespace Undying
         // Relies on CalculateLocationResourceInfo having filled the dictionary for every location
         // in OnShow before the first SelectCell.
         tileInfoPanel.Refresh(cell1, locationResourceInfoDic[cell1]);
-        if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Hidden)
+        if (tileInfoPanelUIView.visibilityState == Undying.VisibilityState.Hidden)
         {
           tileInfoPanelUIView.Show(true);
         }
@@ -1440,7 +1440,7 @@ namespace Undying
           var dungeonId = dungeon.dungeonId;
           var belongTo = dungeon.belongTo;
           tileInfoPanel.RefreshDungeon(belongTo, dungeonId);
-          if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Hidden)
+          if (tileInfoPanelUIView.visibilityState == Undying.VisibilityState.Hidden)
           {
             tileInfoPanelUIView.Show(true);
           }
@@ -1456,7 +1456,7 @@ namespace Undying
         }
         else
         {
-          if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Visiable)
+          if (tileInfoPanelUIView.visibilityState == Undying.VisibilityState.Visiable)
           {
             tileInfoPanelUIView.Hide();
           }
@@ -1474,7 +1474,7 @@ namespace Undying
       }
       else
       {
-        if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Visiable)
+        if (tileInfoPanelUIView.visibilityState == Undying.VisibilityState.Visiable)
         {
           tileInfoPanelUIView.Hide();
         }
