@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Undying.GameCharacter.Player;
 using Undying.Service;
+using Undying.Actor;
 
 namespace Undying
 {

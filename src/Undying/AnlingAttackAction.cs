@@ -6,6 +6,7 @@ using Undying.GameCharacter.Buff;
 using Undying.Service;
 using Undying.Sound;
 using UnityEngine;
+using Undying.GameCharacter.Player;
 using Debug = UnityEngine.Debug;
 
 namespace Undying

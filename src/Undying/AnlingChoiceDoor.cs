@@ -2,6 +2,7 @@ using Cysharp.Threading.Tasks;
 using Undying.GameCharacter.Player;
 using Undying.Service;
 using UnityEngine;
+using Undying.Sound;
 
 namespace Undying
 {

@@ -2,6 +2,7 @@ using Undying.Inventory;
 using Undying.Service;
 using Undying.GameCharacter.Player;
 using Undying.GameCharacter;
+using Undying.Item;
 
 namespace Undying
 {

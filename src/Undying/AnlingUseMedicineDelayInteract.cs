@@ -3,6 +3,7 @@ using Undying.GameCharacter.Buff;
 using Undying.Inventory;
 using Undying.Service;
 using UnityEngine;
+using Undying.GameCharacter;
 
 namespace Undying
 {

@@ -4,6 +4,7 @@ using Cysharp.Threading.Tasks;
 using Undying.GameCharacter.Player;
 using Undying.Inventory;
 using Undying.Service;
+using Undying.GameCharacter;
 
 namespace Undying
 {

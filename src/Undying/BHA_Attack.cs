@@ -8,6 +8,7 @@ using Undying;
 using Undying.Utils;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Enemy;
+using Undying.Service;
 
 namespace Undying
 {

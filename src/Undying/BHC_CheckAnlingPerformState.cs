@@ -3,6 +3,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using Undying;
 using Undying.Service;
 using UnityEngine;
+using Undying.GameCharacter;
 
 namespace Undying {
     [TaskName("CheckAnlingIsMad")]

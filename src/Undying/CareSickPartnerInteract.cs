@@ -3,6 +3,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using Undying.Interaction;
+using Undying.GameCharacter;
+using Undying.Service;
 
 namespace Undying
 {

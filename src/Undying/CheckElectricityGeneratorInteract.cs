@@ -1,6 +1,7 @@
 using System.Threading;
 using UnityEngine;
 using Undying.Interaction;
+using Undying.Service;
 
 namespace Undying
 {

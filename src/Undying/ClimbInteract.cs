@@ -2,6 +2,9 @@ using Cysharp.Threading.Tasks;
 using System.Threading;
 using UnityEngine;
 using Undying.Interaction;
+using Undying.GameCharacter;
+using Undying.Service;
+using Undying.World;
 
 namespace Undying
 {

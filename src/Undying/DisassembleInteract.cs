@@ -8,6 +8,7 @@ using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
 using Undying.GameCharacter.Player;
+using Undying.GameCharacter;
 
 namespace Undying
 {

@@ -1,5 +1,6 @@
 using MiniUI;
 using UnityEngine;
+using Undying.GameSystem;
 
 namespace Undying
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using FMODUnity;
 using Undying.Service;
 using UnityEngine;
+using Undying.GameCharacter;
 
 namespace Undying
 {

@@ -6,6 +6,7 @@ using Undying.World;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using MiniUI;
 namespace Undying
 {
 	public class RandomCodySkillPage : MiniUI.UIPage

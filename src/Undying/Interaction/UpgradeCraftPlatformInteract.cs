@@ -11,6 +11,7 @@ using Undying.Dialogue;
 using Undying.GameCharacter.Player;
 using Undying.Item;
 using Undying.Service;
+using Undying.GameCharacter;
 
 namespace Undying.Interaction
 {
