@@ -180,7 +180,7 @@ namespace Undying
             if (!freeHand)
             {
                 AimableAttackTarget crowbarPoint = null;
-                if (lockBehaviour is Lock lockCache)
+                if (lockBehaviour is Actor.Lock lockCache)
                 {
                     crowbarPoint = lockCache.transform.GetComponentInChildren<AimableAttackTarget>();
                 }
