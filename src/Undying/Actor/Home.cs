@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bolt;
 using Map2d.BuildFileData.V430;
-using Undying.ActorGeneration;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Performance;
