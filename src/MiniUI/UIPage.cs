@@ -36,7 +36,7 @@ namespace MiniUI
                 OnInit();
             }
             
-            OnOpen();
+            OnOpen(userData);
         }
         public void OpenMaster(Transform parent, object userData)
         {
@@ -102,6 +102,10 @@ namespace MiniUI
         //INTERFACE
         public virtual void OnInit(){}
         public virtual void OnOpen(){IsOpened = true;}
+        /// <summary>
+        /// Opening with the data the page was opened with; pages that read no data open through OnOpen().
+        /// </summary>
+        public virtual void OnOpen(object userData){OnOpen();}
         public virtual void OnClose(){IsOpened = false;}
         public virtual void OnCorvered(){}
         public virtual void OnUnCorvered(){}

@@ -7,7 +7,6 @@ namespace Undying
     using Attribute = GameCharacter.Attribute;
     using Undying.Service;
     using ItemData = Item.ItemData;
-    using Console = InGameDebugConsole.DebugLogConsole;
 
     public static class RTD_NPCExtension
     {
