@@ -115,7 +115,7 @@ public class NPCSystemCore
         }
     }
 
-    public void HandleNPCEvents(NPCEvents ev,string npcId,NPCSystem.NPCEventParams p)
+    public void HandleNPCEvents(NPCEvents ev,string npcId,NPCSystem.NPCEventParams p = null)
     {
         func_handle_event(ev, npcId, p);
     }

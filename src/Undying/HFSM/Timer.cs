@@ -20,5 +20,21 @@ namespace Undying.HFSM
         {
             _startTime = Time.time;
         }
+
+        /// <summary>
+        /// Whether more time than the given seconds has passed since the last reset.
+        /// </summary>
+        public static bool operator >(Timer timer, float duration)
+        {
+            return timer.Elapsed > duration;
+        }
+
+        /// <summary>
+        /// Whether less time than the given seconds has passed since the last reset.
+        /// </summary>
+        public static bool operator <(Timer timer, float duration)
+        {
+            return timer.Elapsed < duration;
+        }
     }
 }
