@@ -113,7 +113,7 @@ namespace Undying
         /// Drives the slot from a live inventory reference. Empty, Locked and Equiped are pushed to
         /// the animator before the texts are updated.
         /// </summary>
-        public void Refresh(ItemSlotReference slotRef, bool equipped, bool isExtra = false) {
+        public void Refresh(ItemSlotReference slotRef, bool equipped = false, bool isExtra = false) {
             SlotReference = slotRef;
             var itemSlot = SlotReference.GetItemSlot();
             var isEmpty = itemSlot.IsEmpty();
@@ -540,7 +540,7 @@ namespace Undying
         /// Drives the slot from a detached ItemInfo, with no inventory reference. ItemInfo.Null
         /// takes the empty branch further down.
         /// </summary>
-        public void RefreshWithItemInfo(ItemInfo info, bool equipped, bool isExtra = false, bool isDark = false, bool showEndurance = false) {
+        public void RefreshWithItemInfo(ItemInfo info, bool equipped = false, bool isExtra = false, bool isDark = false, bool showEndurance = false) {
             this.itemInfo = info;
             if (this.animator != null) {
                 this.animator.SetBool(Empty, info.count == 0);
