@@ -837,7 +837,7 @@ namespace Undying
             var currentLevelId = LevelService.GetCurrentLevelId();
             foreach (var memberType in AnlingAndCody)
             {
-                var mainPlayer = memberType == MemberType.Anling
+                PlayerCharacter mainPlayer = memberType == MemberType.Anling
                     ? GameWorldBase.Instance.anling
                     : GameWorldBase.Instance.cody;
 
@@ -879,7 +879,7 @@ namespace Undying
 
             if (levelCheck)
             {
-                var characterBase = memberType == MemberType.Anling
+                PlayerCharacter characterBase = memberType == MemberType.Anling
                     ? GameWorldBase.Instance.anling
                     : GameWorldBase.Instance.cody;
 
