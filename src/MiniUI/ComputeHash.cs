@@ -527,11 +527,6 @@ namespace Undying
         bool CanSpeak { get; }
     }
 
-    public interface ISpriteIcon
-    {
-        void IconUpdate();
-    }
-
     public interface ITrapTarget : IExistable
     {
         bool CanTrap { get; }
@@ -1070,9 +1065,9 @@ namespace Undying.GameCharacter
     {
         void OnDeclineAdd(Decline declineId);
 
-        void OnSymptomAdd(Symptom symptomId);
+        void OnSymptomAdd(Undying.Symptom symptomId);
 
-        void OnSymptomRemove(Symptom symptom);
+        void OnSymptomRemove(Undying.Symptom symptom);
 
         void OnAdditionalEffectAdd(AdditionalEffect additionalEffect);
 
