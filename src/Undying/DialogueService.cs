@@ -33,7 +33,7 @@ namespace Undying
         public static Func<float> GetDefaultBubbleLifeTimeImpl;
         public static float GetDefaultBubbleLifeTime => GetDefaultBubbleLifeTimeImpl();
         
-        public static void StartYarnDialogBubble(YarnProgram yarnProgram,string startNode, Ludiq.AotDictionary characterTable)
+        public static void StartYarnDialogBubble(YarnProgram yarnProgram,string startNode, Ludiq.AotDictionary characterTable = null)
         {
             BubbleDialogueUIBehaviour.Instance.StartDialogue(yarnProgram,startNode,characterTable);
         }
