@@ -61,6 +61,13 @@ namespace Undying
         int Hp { get; }
         void PreChangeLevel();
         bool CanHelpPartner { get; }
+        void SetSneakHideArea(bool inArea);
+        bool InSneakHideArea();
+        void PreSleep();
+        (CraftResult, string) Disassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
+        (CraftResult, string) MendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
+        (CraftResult, string) EnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);
+        bool LockHP { get; set; }
         bool Dead { get; }
     }
 }
