@@ -1239,14 +1239,6 @@ namespace Undying.NPC
         public string BehaviourTreePath;
     }
 
-    public enum NPCEventType
-    {
-        Idle,
-        Hurt,
-        Die,
-        Trapped
-    }
-
     public enum NPCState
     {
         Alive,

@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class SerializeField : Attribute
     {
     }
