@@ -28,7 +28,7 @@ namespace Undying.GameCharacter.Performance
         /// </summary>
         public CustomPerformance() { }
 
-        public CustomPerformance(Action onStart, Func<bool> checkComplete, Func<bool> checkCanSkip, Action skip)
+        public CustomPerformance(Action onStart, Func<bool> checkComplete, Func<bool> checkCanSkip = null, Action skip = null)
         {
             _onStart = onStart;
             _checkComplete = checkComplete;
