@@ -26,6 +26,10 @@ namespace Undying
         HurtFriendlyNPC,
         KAC_ZombieAll,
         InteractionWithCarriedObject,
-        PlayerRob
+        PlayerRob,
+        为自己饥饿而操心,
+        为角色1饥饿而操心,
+        为自己口渴而操心,
+        为角色1口渴而操心
     }
 }

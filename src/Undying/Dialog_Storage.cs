@@ -1635,7 +1635,7 @@ namespace Undying
                     // Each entry pairs the count the player holds in the current level with the
                     // count required.
                     consumeItems.Add(new ConsumeItemData(itemMaterial.itemId,
-                        InventoryService.GetInventoryItemCount(itemMaterial.itemId, LevelService.GetCurrentLevelId()),
+                        InventoryService.GetInventoryItemCount(itemMaterial.itemId, new[] { LevelService.GetCurrentLevelId() }),
                         itemMaterial.count));
                 }
 

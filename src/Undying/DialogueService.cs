@@ -283,7 +283,7 @@ namespace Undying
         //高压区：A出口haibran有不少敌人 s出口还有很多摔柜累死兄在震动 
         public const string HighPressureOut = "HighPressureOut";
         
-        public static void ShowNeedItemBubble(MemberType talkerMember,string[] inputs)
+        public static void ShowNeedItemBubble(MemberType talkerMember,params string[] inputs)
         {
             MemberType mainPlayer = CharacterService.MainPlayerMemberType;
             if (inputs.Length > 1)

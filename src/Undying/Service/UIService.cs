@@ -174,7 +174,7 @@ namespace Undying.Service
             ShowInform(informType, null);
         }
 
-        public static void ShowInform(string informType, string[] args)
+        public static void ShowInform(string informType, params string[] args)
         {
             ShowInformImpl?.Invoke(informType, args);
         }

@@ -27,6 +27,18 @@ namespace Undying.GameCharacter.Player
         bool IsWeak { get; }
         bool IsDying { get; }
         void UnEquip(EquipmentSlotType slot);
+        // Takes off the slot that holds itemRef; an item that is not equipped is left alone.
+        void UnEquip(ItemReference itemRef)
+        {
+            foreach (EquipmentSlotType slot in System.Enum.GetValues(typeof(EquipmentSlotType)))
+            {
+                if (GetEquipment(slot) == itemRef)
+                {
+                    UnEquip(slot);
+                    return;
+                }
+            }
+        }
         bool Dead { get; }
         Vector3 CommandDestination { get; set; }
         int Hp { get; }
