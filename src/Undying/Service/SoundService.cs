@@ -91,7 +91,7 @@ namespace Undying.Service
             PlaySFX3DOneShotImpl?.Invoke(soundName, pos);
         }
 
-        public static void PlaySFXInstance(string holder, string soundName, Vector3 pos, int progress)
+        public static void PlaySFXInstance(string holder, string soundName, Vector3 pos, int progress = 0)
         {
             PlaySFXInstanceImpl?.Invoke(holder, soundName, pos, progress);
         }
