@@ -132,7 +132,7 @@ namespace Undying
 
     public enum CharacterCommandState
     {
-        None,
+        NotAccepted,
         Running,
         Completed,
         Aborted

@@ -569,7 +569,7 @@ namespace MiniUI
         }
 
         // message 2 lines in the page
-        public void ShowCommonInfoBox(string title, string content, string subContent, Action onConfirm, Action onCancel)
+        public void ShowCommonInfoBox(string title, string content, string subContent, Action onConfirm, Action onCancel = null)
         {
             var page = OpenDialogPage("CommonInfoBox") as CommonInfoBox;
             page.Init(title, content, subContent, onConfirm, onCancel);

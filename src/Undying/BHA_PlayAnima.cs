@@ -168,7 +168,7 @@ namespace Undying
 
             if (user != null && user.GetWeaponData() != null)
             {
-                int weaponId = user.GetWeaponData().WeaponId;
+                var weaponId = user.GetWeaponData().WeaponId;
             }
 
             if (!string.IsNullOrEmpty(_animaName))

@@ -72,10 +72,10 @@ public class LoadSaveMenuPage : UIPage {
         InputService.PlayerInput.UI.ScrollWheel.performed -= OnScrowWheel;
     }
 
-    public override void OnOpen(object ins) {
+    public override void OnOpen() {
         _animator?.Play("open");
         // The open argument must be a boxed Mode value, otherwise the cast throws.
-        _mode = (Mode)ins;
+        _mode = (Mode)uiPageOpenParam;
         InitLoadSaveMenu();
         _buttonGroup.OnSelectButtonDelegate = OnSelectButton;
         _buttonGroup.OnNavigateDelegate = AutoScrollToCurrent;

@@ -14,6 +14,8 @@ namespace SF.Ext
 			GPUAnimator
 		}
 		private Animator _animator;
+		// The same animator, for the callers that read it as a field.
+		public Animator animator;
 
 		public Animator get_animator()
 		{
@@ -31,6 +33,7 @@ namespace SF.Ext
 		{
 			_proxyMode = AnimatorProxyMode.Animator;
 			_animator = animator;
+			this.animator = animator;
 		}
 
 		public void Play(string name, float time)
