@@ -179,7 +179,9 @@ namespace Undying
     {
         Running,
         Canceled,
-        Finished
+        Finished,
+        // The task files name the running state Task.
+        Task = Running
     }
 
     public interface DetectorUser

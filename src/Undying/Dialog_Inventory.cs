@@ -1214,7 +1214,7 @@ namespace Undying
                 return;
             }
 
-            var craftData = craftDatabase.GetCraftDataByItemId(itemId);
+            ICraftData craftData = craftDatabase.GetCraftDataByItemId(itemId);
             if (craftData == null)
                 craftData = additionalCraftDatabase.GetAdditionalCraftData(itemId);
 

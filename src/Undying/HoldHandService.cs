@@ -12,7 +12,7 @@ namespace Undying
 
         public Transform GetPartnerHoldHandAnchor()
         {
-            Character mainPlayer = CharacterService.GetMainPlayer();
+            var mainPlayer = CharacterService.GetMainPlayer();
             IHoldHandsInitiator initiator = mainPlayer as IHoldHandsInitiator;
             
             if (initiator != null)
