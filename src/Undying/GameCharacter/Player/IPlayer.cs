@@ -19,6 +19,11 @@ namespace Undying.GameCharacter.Player
         Transform GetTransform();
         float GetAttributeValue(string attributeId);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
+        // Receives into the team inventory as much of item as fits; restItem is what is left over.
+        void ReceiveItemAsMuchAsPossible(ItemInfo item, out ItemInfo restItem)
+        {
+            Undying.Service.InventoryService.CommonInventory.ReceiveItemAsMuchAsPossible(item, out restItem);
+        }
         GameObject Entity { get; }
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
         float GetActionSpeedRate();
