@@ -10,4 +10,6 @@ public interface IEnemyEffectStateController
     void TryChangeState(EnemyState _toState, float time = 0);
 
     void SetSlowDown(float time, float factor);
+
+    bool IsBlind { get; }
 }

@@ -20,7 +20,7 @@ public static class SLog
         Debug.LogError(message);
     }
 
-    public static void Error(string tag, string message)
+    public static void Error(string tag, object message)
     {
         Debug.LogError($"[{tag}] {message}");
     }

@@ -772,7 +772,13 @@ namespace Undying
         Enemy_Human,
         Unknown,
         Player_Weak,
-        Robot
+        Robot,
+        None,
+        AttractionProvider,
+        Concealment,
+        // Names the enemy files use for the enemy kinds.
+        Zombie = Enemy_Zombie,
+        VolunteeredHuman = Enemy_Human
     }
 
     public enum SearchSourceType

@@ -1313,7 +1313,7 @@ namespace Undying
                              BasicAbilityType.Wild
                          })
                 {
-                    List<ISkill> unlockedTechniqueSkills = codyService.GetUnlearnedBasicSkills(basicAbilityType);
+                    IEnumerable<ISkill> unlockedTechniqueSkills = codyService.GetUnlearnedBasicSkills(basicAbilityType);
                     foreach (ISkill skill in unlockedTechniqueSkills)
                     {
                         if (!CodyService.CheckSkillUnlocked(skill.SkillId) && skill.EnterPoolWhenCodyIsMainPlayer)

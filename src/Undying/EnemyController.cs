@@ -656,7 +656,7 @@ namespace Undying
                 var weaponNameId = SingletonData.WeaponDatabase.GetData(weaponId).NameId;
                 var container = new TempItemContainer();
                 var itemId = Guid.NewGuid();
-                container.AddItem(itemId, ItemService.CreateItemInfo(weaponNameId));
+                container.AddItem(itemId, ItemService.CreateItemInfo(weaponNameId, 1));
                 var itemRef = ItemReference.CreateItemReference(container, itemId);
                 EquipRightHand(itemRef);
                 EquipmentVisible = true;

@@ -16,7 +16,7 @@ using static Undying.WeaponOffsetConfigAsset.WeaponOffsetConfig;
 
 namespace Undying
 {
-    public abstract class LegacyZombieAndNPCCharacter : Character, ICharacterBuffOwner, ISearchTargetUserProvider, IWeakPointOwner, ISlowMotion, IBlindable, ISearchDetectorProvider, ITrapTarget, IPushTarget
+    public abstract class LegacyZombieAndNPCCharacter : Character, ICharacterBuffOwner, ISearchTargetUserProvider, IWeakPointOwner, ISlowMotion, IBlindable, ISearchDetectorProvider, ITrapTarget, IPushTarget, DetectorUser
     {
         #region WeaponDrop & BuffSetting (if need, should use Interface to request parameter)
         public float WeaponDropProbability { get; set; } = 1;
@@ -436,7 +436,7 @@ namespace Undying
             }
 
             _tempHeadInfo = HeadInfo.GetHeadInfoFromPool();
-            var sprite = headInfoType == HeadInfo.HeadInfoType.QuestionMark ? _tempHeadInfo.QuestionMark : _tempHeadInfo.ExclamatoryMark;
+            var sprite = headInfoType == HeadInfo.HeadInfoType.question_mark ? _tempHeadInfo.QuestionMark : _tempHeadInfo.ExclamatoryMark;
             // Shown with value 1 at two units above this character.
             _tempHeadInfo.Show(
                 sprite

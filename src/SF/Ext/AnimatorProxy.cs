@@ -36,7 +36,7 @@ namespace SF.Ext
 			this.animator = animator;
 		}
 
-		public void Play(string name, float time)
+		public void Play(string name, float time = 0f)
 		{
 			_currName = name;
 

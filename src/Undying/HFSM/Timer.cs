@@ -20,5 +20,8 @@ namespace Undying.HFSM
         {
             _startTime = Time.time;
         }
+
+        // A timer reads as its elapsed seconds.
+        public static implicit operator float(Timer timer) => timer.Elapsed;
     }
 }
