@@ -1255,7 +1255,7 @@ namespace Undying
           buffSource = cantTravelLongDistancesBuff.BuffSource;
           // The highest level among all such buffs is kept for the tip title. travelCooldown and
           // source come from the last one found.
-          var temLevel = mapPathView.GetBuffSourceLevel(buff);
+          var temLevel = AnlingService.GetBuffSourceLevel(buff);
           if (temLevel > level)
           {
             level = temLevel;
@@ -1404,7 +1404,7 @@ namespace Undying
         // Relies on CalculateLocationResourceInfo having filled the dictionary for every location
         // in OnShow before the first SelectCell.
         tileInfoPanel.Refresh(cell1, locationResourceInfoDic[cell1]);
-        if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Hidden)
+        if (tileInfoPanelUIView.visibilityState == VisibilityState.Hidden)
         {
           tileInfoPanelUIView.Show(true);
         }
@@ -1440,7 +1440,7 @@ namespace Undying
           var dungeonId = dungeon.dungeonId;
           var belongTo = dungeon.belongTo;
           tileInfoPanel.RefreshDungeon(belongTo, dungeonId);
-          if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Hidden)
+          if (tileInfoPanelUIView.visibilityState == VisibilityState.Hidden)
           {
             tileInfoPanelUIView.Show(true);
           }
@@ -1456,7 +1456,7 @@ namespace Undying
         }
         else
         {
-          if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Visiable)
+          if (tileInfoPanelUIView.visibilityState == VisibilityState.Visiable)
           {
             tileInfoPanelUIView.Hide();
           }
@@ -1474,7 +1474,7 @@ namespace Undying
       }
       else
       {
-        if (tileInfoPanelUIView.visibilityState == Undying.UI.VisibilityState.Visiable)
+        if (tileInfoPanelUIView.visibilityState == VisibilityState.Visiable)
         {
           tileInfoPanelUIView.Hide();
         }

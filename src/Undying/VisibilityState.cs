@@ -8,6 +8,8 @@ namespace Undying
         Visible,
         Hidden,
         PreShow,
-        Show
+        Show,
+        // The map dialog spells the visible state this way.
+        Visiable = Visible
     }
 }

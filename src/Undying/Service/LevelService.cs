@@ -54,7 +54,7 @@ namespace Undying.Service
         public static bool IsLoading => Preloader.Instance != null && Preloader.Instance.Loading;
 
         public static void GoToLevelFromWorldMap(string fromLevelId, string fromSpawnPointId, string toLLevelId,
-            uint timeCostInMinutes)
+            uint timeCostInMinutes = 0)
         {
             // Invoked without a null check, so calling before a handler registers throws
             // NullReferenceException.
