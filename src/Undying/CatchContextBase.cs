@@ -11,9 +11,9 @@ namespace Undying
     {
         public float startTime;
 
-        public ICatcher Catcher { get; protected set; }
+        public ICatcher Catcher { get; set; }
 
-        public ICatcherTarget CatcherTarget { get; protected set; }
+        public ICatcherTarget CatcherTarget { get; set; }
 
         public ICatchExitAnimator CatchExitAnimator { get; private set; }
 

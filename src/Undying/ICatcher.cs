@@ -5,7 +5,7 @@ namespace Undying
     /// <summary>
     /// Something that catches characters (zombies, vines, insects).
     /// </summary>
-    public interface ICatcher
+    public interface ICatcher : IExistable
     {
         CatchContextBase CatchContext { get; }
         Vector3 Position { get; }

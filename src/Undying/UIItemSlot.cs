@@ -540,7 +540,7 @@ namespace Undying
         /// Drives the slot from a detached ItemInfo, with no inventory reference. ItemInfo.Null
         /// takes the empty branch further down.
         /// </summary>
-        public void RefreshWithItemInfo(ItemInfo info, bool equipped, bool isExtra = false, bool isDark = false, bool showEndurance = false) {
+        public void RefreshWithItemInfo(ItemInfo info, bool equipped = false, bool isExtra = false, bool isDark = false, bool showEndurance = false) {
             this.itemInfo = info;
             if (this.animator != null) {
                 this.animator.SetBool(Empty, info.count == 0);

@@ -96,7 +96,7 @@ namespace Undying.Service
             PlaySFXInstanceImpl?.Invoke(holder, soundName, pos, progress);
         }
 
-        public static EventInstance CreateAndPlaySFXInstance(string holder, string soundName, Vector3 pos, int progress)
+        public static EventInstance CreateAndPlaySFXInstance(string holder, string soundName, Vector3 pos, int progress = 0)
         {
             return CreateAndPlaySFXInstanceImpl(holder, soundName, pos, progress);
         }
