@@ -62,16 +62,18 @@ namespace SF
         }
 
         /// <summary>
-        /// True when the point lies behind the target, on the far side of its facing (heights
-        /// are ignored): a hit from there comes from behind.
+        /// A point one unit behind the target, seen from the given position.
         /// </summary>
-        public static bool PointBehindTarget(this Vector3 from, Transform target)
+        public static Vector3 PointBehindTarget(Vector3 from, Transform target)
         {
-            var toPoint = from - target.position;
-            toPoint.y = 0f;
-            var forward = target.forward;
-            forward.y = 0f;
-            return Vector3.Dot(forward, toPoint) < 0f;
+            var direction = target.position - from;
+            direction.y = 0f;
+            if (direction.sqrMagnitude < 0.0001f)
+            {
+                direction = -target.forward;
+            }
+
+            return target.position + direction.normalized;
         }
 
         /// <summary>
