@@ -132,7 +132,7 @@ namespace Undying
 
     public enum CharacterCommandState
     {
-        None,
+        NotAccepted,
         Running,
         Completed,
         Aborted
@@ -179,7 +179,9 @@ namespace Undying
     {
         Running,
         Canceled,
-        Finished
+        Finished,
+        // The task files name the running state Task.
+        Task = Running
     }
 
     public interface DetectorUser
@@ -770,7 +772,13 @@ namespace Undying
         Enemy_Human,
         Unknown,
         Player_Weak,
-        Robot
+        Robot,
+        None,
+        AttractionProvider,
+        Concealment,
+        // Names the enemy files use for the enemy kinds.
+        Zombie = Enemy_Zombie,
+        VolunteeredHuman = Enemy_Human
     }
 
     public enum SearchSourceType
