@@ -5,7 +5,7 @@ namespace Undying
     /// <summary>
     /// Something that can be aimed at.
     /// </summary>
-    public interface IAimTarget
+    public interface IAimTarget : IExistable
     {
         Vector3 GetAimBodyPosition { get; }
         bool Aimable { get; }

@@ -8,7 +8,7 @@ namespace Undying
     /// <summary>
     /// The companion that follows the main character and works on its own.
     /// </summary>
-    public interface IPartner : IRescueTarget
+    public interface IPartner : IRescueTarget, Undying.GameCharacter.Player.IPlayer
     {
         Vector3 Position { get; }
         Transform GetTransform();

@@ -25,6 +25,11 @@ namespace Undying.HFSM
         {
         }
 
+        /// <summary>
+        /// When set, each change of the active state is written to the log.
+        /// </summary>
+        public bool PrintLog;
+
         public IEnumerable<StateBase<string>> States => _stateList;
 
         public StateBase<string> ActiveState
@@ -192,6 +197,10 @@ namespace Undying.HFSM
                 throw new ArgumentException($"State machine '{this.name}' has no state '{name}'.");
             }
             _pendingState = null;
+            if (PrintLog)
+            {
+                UnityEngine.Debug.Log($"[{this.name}] {_activeState?.name} -> {name}");
+            }
             if (_activeState != null && !_activeExited)
             {
                 _activeState.OnExit();
