@@ -12,7 +12,7 @@ namespace Undying
     /// <summary>
     /// The character the player controls: commands, interaction, tools and crafting.
     /// </summary>
-    public interface IMainPlayer
+    public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer
     {
         MemberType GetMemberType();
         bool CheckCanPushCommand(ICharacterCommand command);

@@ -15,7 +15,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using SF;
 using DG.Tweening;
-using Undying.Character;
 using Undying.GameCharacter.Buff;
 using Undying.GameData;
 using Undying.Interaction;

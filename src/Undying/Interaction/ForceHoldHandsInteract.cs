@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using Undying.Inventory;
-using Undying.PlayerInputSystem;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.Service;
