@@ -667,7 +667,11 @@ namespace Undying
     {
         Normal,
         State1,
-        State2
+        State2,
+        Common,
+        StandbyAndFirstTime,
+        StandbyForSecondTime,
+        Gratitude
     }
 
     public enum NPCAIState

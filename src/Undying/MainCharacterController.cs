@@ -712,27 +712,6 @@ namespace Undying
         }
         #endregion
 
-        public abstract (CraftResult, string) Cook(GameObject cookPlatformObj, bool usePower);
-
-        public abstract (CraftResult, string) CleanWater(GameObject cookPlatformObj, bool usePower);
-
-        public abstract bool CanStalkingAssault(bool ignoreLockOn);
-
-        /// <summary>
-        /// Only a character that can carry a cat releases one; the others refuse.
-        /// </summary>
-        public virtual bool TryReleaseCat(ItemReference itemRef)
-        {
-            return false;
-        }
-
-        /// <summary>
-        /// Only a character that coughs in poison fog does anything here.
-        /// </summary>
-        public virtual void TryFogCough()
-        {
-        }
-
         /// <summary>
         /// 寻找某个物品Id的工具,如果有多个目标 需要选最差的工具(低品质)
         /// </summary>

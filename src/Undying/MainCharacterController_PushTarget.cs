@@ -16,7 +16,7 @@ namespace Undying
             Vector3 direction = Position - GetTransform().forward * 1f - transform.position;
             direction = direction.normalized;
             // The move back effect uses a strength of 2.
-            _moveBackEffect = new MoveBackEffect(direction, 2);
+            _moveBackEffect = new MoveBackEffect(direction, 2, 1f);
         }
     }
 }

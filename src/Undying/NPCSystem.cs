@@ -38,7 +38,7 @@ namespace Undying
         
         public void CallNPCEvent(NPCEvents ev, string npcId)
         {
-            _core.HandleNPCEvents(ev, npcId);
+            _core.HandleNPCEvents(ev, npcId, new NPCEventParams());
         }
         
         // Scene Context

@@ -21,6 +21,7 @@ namespace Undying
         Colleague,
         Worker,
         Hate,
+        Leave,
         Dead,
         BaseFriend
     }

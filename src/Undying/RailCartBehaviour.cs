@@ -91,7 +91,7 @@ namespace Undying
             _results = new RaycastHit[10];
             if (searchTargetController != null)
             {
-                searchTargetController.InitSearchTargets(transform);
+                searchTargetController.InitSearchTargets(transform, SearchDetectorUserType.Unknown);
                 searchTargetController.ClearAndCloseHatred();
             }
         }

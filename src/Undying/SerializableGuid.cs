@@ -29,6 +29,8 @@ namespace Undying
 
         public static explicit operator SerializableGuid(string guid) => new SerializableGuid(guid);
 
+        public static implicit operator string(SerializableGuid guid) => guid.value;
+
         public static bool operator ==(SerializableGuid a, SerializableGuid b) => a.Guid == b.Guid;
 
         public static bool operator !=(SerializableGuid a, SerializableGuid b) => a.Guid != b.Guid;

@@ -356,7 +356,7 @@ namespace Undying.Inventory
             {
                 var stackItems = ItemService.SplitItem(item, perStackCount);
 
-                for (var i = 0; i < stackItems.Length; i++)
+                for (var i = 0; i < stackItems.Count; i++)
                 {
                     var stackItem = stackItems[i];
                     if (TryReceiveItemDirectly(stackItem, out var resultItemRef))

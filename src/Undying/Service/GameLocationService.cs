@@ -255,7 +255,7 @@ namespace Undying.Service
             {
                 // NPCs ranked below Leave in friendship still present in the location add danger.
                 if (scenesInLocation.Contains(npcActor._currentLocationLevel)
-                    && npcActor.FriendShipType < NpcFriendshipType.Leave)
+                    && npcActor.FriendShipType < NpcRelationshipV2.Leave)
                 {
                     npcCount++;
                 }

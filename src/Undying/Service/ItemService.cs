@@ -86,7 +86,7 @@ namespace Undying.Service
             return GetItemPrototypeImpl(itemId);
         }
 
-        public static ItemInfo CreateItemInfo(string itemId, int count)
+        public static ItemInfo CreateItemInfo(string itemId, int count = 1)
         {
             ItemData prototypeByItemId = GetItemPrototypeByItemId(itemId);
             if (prototypeByItemId == null)

@@ -20,6 +20,7 @@ namespace Undying.GameCharacter.Player
         float GetAttributeValue(string attributeId);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
         GameObject Entity { get; }
+        Animator Animator { get; }
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
         float GetActionSpeedRate();
         bool IsSneaking { get; }
