@@ -766,7 +766,9 @@ namespace Undying
         Normal,
         Focus,
         Active_Search,
-        Active_Found
+        Active_Found,
+        Passive,
+        Passive_Found
     }
 
     public enum SearchDetectorUserType
@@ -787,7 +789,8 @@ namespace Undying
         Sight,
         Sound,
         Heat,
-        Smell
+        Smell,
+        Tracking
     }
 
     public interface SearchTargetUser

@@ -62,18 +62,13 @@ namespace SF
         }
 
         /// <summary>
-        /// A point one unit behind the target, seen from the given position.
+        /// Whether the position lies behind the target, on the side opposite its facing.
         /// </summary>
-        public static Vector3 PointBehindTarget(Vector3 from, Transform target)
+        public static bool PointBehindTarget(this Vector3 from, Transform target)
         {
-            var direction = target.position - from;
+            var direction = from - target.position;
             direction.y = 0f;
-            if (direction.sqrMagnitude < 0.0001f)
-            {
-                direction = -target.forward;
-            }
-
-            return target.position + direction.normalized;
+            return Vector3.Dot(target.forward, direction) < 0f;
         }
 
         /// <summary>
@@ -99,7 +94,7 @@ namespace SF
             }
         }
 
-        public static Transform FindTransformRecurse(Transform root, string name)
+        public static Transform FindTransformRecurse(this Transform root, string name)
         {
             if (root == null)
             {

@@ -2039,7 +2039,7 @@ namespace Undying
             Vector3 dropPos = transform.position + new Vector3(0, 0, 0);
             foreach (ItemInfo curItemInfo in dropList)
             {
-                ItemService.DropItemAtCircleRandom(curItemInfo, dropPos, dropOffset: 0.5f, animate: true);
+                ItemService.DropItemAtCircleRandom(curItemInfo, dropPos, distance: 0.5f, playAnim: true);
                 //当前掉落物掉落后 等待 0.2f，再播放下一个物品的动画
                 float timer = 0;
                 // Unscaled time keeps the 0.2 s gap between drops, even under slow motion or a
@@ -2383,7 +2383,7 @@ namespace Undying
             ICharacterBuff[] buffs = null;
             if (damage is AttackDamage attackDamage_)
             {
-                buffs = attackDamage_.Buffs;
+                buffs = attackDamage_.Buffs.ToArray();
             }
             //--buff
             Buffs.RemoveAll(x=>x is Buff.ParalyzedBuff);

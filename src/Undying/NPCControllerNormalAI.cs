@@ -331,7 +331,7 @@ namespace Undying
                     var _removeItems = RaidData.GetConsumeList(_raidData).ToArray();
                     // Ludo as main player gets the main conversation title; every other member
                     // type gets the Cody variant.
-                    string _yarnTitle = CharacterService.GetMainPlayer().GetMemberType() == EMemberType.Ludo ? _raidData._yarnTitle : _raidData._yarnTitle_CodyMain;
+                    string _yarnTitle = CharacterService.GetMainPlayer().GetMemberType() == MemberType.Anling ? _raidData._yarnTitle : _raidData._yarnTitle_CodyMain;
                     GameUI.Instance.Dialog.Show("Dialog_YarnConversation").SendData(_raidData._yarnProgram, _yarnTitle);
 
                     // Waits briefly so the dialog shown above is counted before the loop polls for
