@@ -18,6 +18,11 @@ namespace Undying.GameSystem
 
         public string Name => name;
 
+        /// <summary>
+        /// True once the system has started running, until it is unloaded.
+        /// </summary>
+        protected bool started => _isRunning;
+
         public void Load()
         {
             if (loaded)

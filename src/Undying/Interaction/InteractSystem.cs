@@ -335,7 +335,7 @@ namespace Undying.Interaction
 
         private string GetMainPlayerInteractButtonByInteractId(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
@@ -347,7 +347,7 @@ namespace Undying.Interaction
         
         private string GetPartnerInteractButtonByInteractId(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
@@ -363,7 +363,7 @@ namespace Undying.Interaction
         /// </summary>
         private string GetInteractDescriptionTerm(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
@@ -375,7 +375,7 @@ namespace Undying.Interaction
 
         private InteractCategory GetInteractCategory(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
@@ -387,7 +387,7 @@ namespace Undying.Interaction
 
         private float GetTakePartExp(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
@@ -405,7 +405,7 @@ namespace Undying.Interaction
 
         private string GetAbilityLimit(string interactId)
         {
-            var data = InteractDatabase.GetData(interactId);
+            var data = SingletonData.InteractDatabase.GetData(interactId);
 
             if (data == null)
             {
