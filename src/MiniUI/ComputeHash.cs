@@ -664,7 +664,11 @@ namespace Undying
     {
         Normal,
         State1,
-        State2
+        State2,
+        Common,
+        StandbyAndFirstTime,
+        StandbyForSecondTime,
+        Gratitude
     }
 
     public enum NPCAIState
@@ -759,7 +763,9 @@ namespace Undying
         Normal,
         Focus,
         Active_Search,
-        Active_Found
+        Active_Found,
+        Passive,
+        Passive_Found
     }
 
     public enum SearchDetectorUserType
@@ -786,7 +792,8 @@ namespace Undying
         Sight,
         Sound,
         Heat,
-        Smell
+        Smell,
+        Tracking
     }
 
     public interface SearchTargetUser
