@@ -6,6 +6,8 @@ namespace Undying
         Mad,
         Rage,
         General,
-        None
+        None,
+        意志,
+        狂化
     }
 }

@@ -64,5 +64,9 @@ namespace Undying.GameCharacter
         bool BeCallToFishing(GameObject fishingSpotObj);
         object GetGoalTarget(string goal);
         bool BeCallToHelpCraft(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount);
+        bool BeCallToPlant(GameObject plantPlatformObj, string plantId);
+        (CraftResult, string) BeCallToDisassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
+        (CraftResult, string) BeCallToMendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
+        (CraftResult, string) BeCallToEnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);
     }
 }
