@@ -13,7 +13,6 @@ namespace Undying
         MainPlayerCody,
         Invalid,
         MainRole,
-        Antling,
         Amy,
         Zombie,
         All,
@@ -23,9 +22,6 @@ namespace Undying
         MainHero,
         Undying,
         Undead,
-        AnLing,
-        CODY,
-        XiaoMei,
-        ANLING
+        XiaoMei
     }
 }

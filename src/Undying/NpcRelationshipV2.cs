@@ -23,7 +23,6 @@ namespace Undying
         Hate,
         Leave,
         Dead,
-        BaseFriend,
-        Leave
+        BaseFriend
     }
 }

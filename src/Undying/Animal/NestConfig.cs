@@ -10,7 +10,7 @@ namespace Undying.Animal
     public class NestConfig : ScriptableObject
     {
         public uint maxCount = 3;
-        public float generateRate = 1f;
+        public uint generateRate = 1;
         public float radius = 2f;
         public GameObject animalPrefab;
     }

@@ -158,10 +158,10 @@ namespace Undying.Interaction
 
             switch (partner.GetMemberType())
             {
-                case MemberType.ANLING:
+                case MemberType.Anling:
                     UIService.ShowAnlingStatusBubble();
                     break;
-                case MemberType.CODY:
+                case MemberType.Cody:
                     UIService.ShowCodyStatusBubble();
                     break;
             }

@@ -53,9 +53,9 @@ namespace Undying.Interaction
                 await Task.Yield();
             }
             var mainPlayer = CharacterService.GetMainPlayer();
-            _tipGenerator.MemberType = mainPlayer.GetMemberType() == MemberType.AnLing
+            _tipGenerator.MemberType = mainPlayer.GetMemberType() == MemberType.Anling
                 ? MemberType.Cody
-                : MemberType.AnLing;
+                : MemberType.Anling;
             _tipGenerator.Term = InteractService.GetInteractDescriptionTerm("InteractData_Common_HoldHand");
             _tipGenerator.IsHold = IsHold;
         }

@@ -1319,7 +1319,7 @@ namespace Undying.Inventory
             {
                 var slot = slotList[i];
                 var equipState = InventoryService.GetCharacterEquippedWithThisItem(new ItemSlotReference(this, i).GetItemReference());
-                if (equipState == MemberType.ANLING || equipState == MemberType.CODY)
+                if (equipState == MemberType.Anling || equipState == MemberType.Cody)
                 {
                     otherList.Add(slot);
                 }
@@ -1704,14 +1704,14 @@ namespace Undying.Inventory
             if (AnlingService.GetEquipmentItemReference(EquipmentSlotType.FLASHLIGHT) ==
                 GetItemReference(slotIndex) && slot.GetEndurance()<= 5)
             {
-                EventService.TriggerLowEnduranceEvent(MemberType.ANLING);
+                EventService.TriggerLowEnduranceEvent(MemberType.Anling);
             }
 
             
             if (CodyService.GetEquipmentItemReference(EquipmentSlotType.FLASHLIGHT) ==
                 GetItemReference(slotIndex) && slot.GetEndurance() <= 5)
             {
-                EventService.TriggerLowEnduranceEvent(MemberType.CODY);
+                EventService.TriggerLowEnduranceEvent(MemberType.Cody);
             }
             
         }
