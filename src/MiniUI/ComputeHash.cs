@@ -1025,6 +1025,7 @@ namespace Undying.Actor
 
     public enum TheftEventType
     {
+        Null,
         PeaceDay,
         DefendSuccessAndBreakDefense,
         DefendSuccess,
