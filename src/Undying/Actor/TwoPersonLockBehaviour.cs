@@ -10,7 +10,7 @@ namespace Undying.Actor
     /// A lock that takes two people: the main player joins from the front anchor, the partner as
     /// helper from the partner anchor, and it opens when the unlock ends with success.
     /// </summary>
-    public class TwoPersonLockBehaviour : LockBehaviour, IInteractTarget, ILock
+    public class TwoPersonLockBehaviour : LockBehaviour, IInteractTarget, ILock, IProgressReader
     {
         [SerializeField] private string interactId = "InteractData_Repair_BrokenRamp";
         [SerializeField] private string titleTerm = "Locked Door";
@@ -29,6 +29,8 @@ namespace Undying.Actor
         private bool _justUnlocked;
 
         public event Action OnUnLock;
+
+        public float _Progress { get; set; }
 
         public IWorker MainWorker { get; private set; }
 
