@@ -70,8 +70,8 @@ namespace Undying
         private void OnInstallConfirmed(IPartOwner partOwner, MemberType memberType)
         {
             var player = memberType == MemberType.Anling
-                ? CharacterService.GetAnling() as Player
-                : CharacterService.GetCody() as Player;
+                ? CharacterService.GetAnling() as IPlayer
+                : CharacterService.GetCody() as IPlayer;
             // Cody installs only when independent expansion is unlocked.
             if (player is ICody && !CodyService.CanIndependentlyExpansion) return;
 
