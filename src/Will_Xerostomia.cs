@@ -2,6 +2,7 @@ using Undying;
 using Undying.GameCharacter;
 using UnityEngine;
 using UnityEngine.Events;
+using Service = Undying.Service;
 using Random = UnityEngine.Random;
 
 public class Will_Xerostomia : MonoBehaviour, ISymptomEventReceiver
