@@ -667,7 +667,11 @@ namespace Undying
     {
         Normal,
         State1,
-        State2
+        State2,
+        Common,
+        StandbyAndFirstTime,
+        StandbyForSecondTime,
+        Gratitude
     }
 
     public enum NPCAIState
@@ -762,7 +766,9 @@ namespace Undying
         Normal,
         Focus,
         Active_Search,
-        Active_Found
+        Active_Found,
+        Passive,
+        Passive_Found
     }
 
     public enum SearchDetectorUserType
@@ -783,7 +789,8 @@ namespace Undying
         Sight,
         Sound,
         Heat,
-        Smell
+        Smell,
+        Tracking
     }
 
     public interface SearchTargetUser
