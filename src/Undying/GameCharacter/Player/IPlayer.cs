@@ -19,6 +19,11 @@ namespace Undying.GameCharacter.Player
         Transform GetTransform();
         float GetAttributeValue(string attributeId);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
+        // Receives into the team inventory as much of item as fits; restItem is what is left over.
+        void ReceiveItemAsMuchAsPossible(ItemInfo item, out ItemInfo restItem)
+        {
+            Undying.Service.InventoryService.CommonInventory.ReceiveItemAsMuchAsPossible(item, out restItem);
+        }
         GameObject Entity { get; }
         Animator Animator { get; }
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
@@ -28,6 +33,18 @@ namespace Undying.GameCharacter.Player
         bool IsWeak { get; }
         bool IsDying { get; }
         void UnEquip(EquipmentSlotType slot);
+        // Takes off the slot that holds itemRef; an item that is not equipped is left alone.
+        void UnEquip(ItemReference itemRef)
+        {
+            foreach (EquipmentSlotType slot in System.Enum.GetValues(typeof(EquipmentSlotType)))
+            {
+                if (GetEquipment(slot) == itemRef)
+                {
+                    UnEquip(slot);
+                    return;
+                }
+            }
+        }
         bool Dead { get; }
         Vector3 CommandDestination { get; set; }
         int Hp { get; }
