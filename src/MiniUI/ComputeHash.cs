@@ -120,7 +120,8 @@ namespace Undying
         None,
         IronBackGang_Factory,
         IronBackGang_PoliceStation,
-        IronBackGang_Prison
+        IronBackGang_Prison,
+        GangOfPlayer
     }
 
     public enum CellType

@@ -86,7 +86,7 @@ public class NPCSystemCore
         RTD_NPCTable table = GameWorldBase.Instance.npcTable;
         //先存后面新加的NPC
         List<NPCActor> npcActorsToAdd = new List<NPCActor>();
-        List<NPCTemplate> allNpc = SingletonData.NpcTemplateDatabase.GetAllData();
+        List<NPCTemplate> allNpc = new List<NPCTemplate>(SingletonData.NpcTemplateDatabase.GetAllData());
         foreach (var npcTemplate in allNpc)
         {
             bool allreadyhave = false;

@@ -367,7 +367,7 @@ namespace Undying
             // player's gang.
             foreach (var item in NPCSystem.instance.GetNPCSystemProxies())
             {
-                if(item._npcSave.Camp == Faction.GangOfPlayer)
+                if(item._npcSave.Camp == CampType.GangOfPlayer)
                     continue;
                 if(item._npcSave.Camp != proxy._npcSave.Camp)
                     continue;

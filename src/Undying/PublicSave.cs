@@ -26,6 +26,10 @@ namespace Undying
             public List<ItemInfo> items = new List<ItemInfo>();
         }
 
+        /// <summary>
+        /// The save format version this was written with.
+        /// </summary>
+        public int serializedVersion;
         public SimpleBlackboard.Blackboard blackboard;
         public AchievementRecordLibrary achievementRecordLibrary = new AchievementRecordLibrary();
         public List<EndlessModeRecord> endlessModeRecords = new List<EndlessModeRecord>();

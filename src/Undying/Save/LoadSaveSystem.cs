@@ -881,7 +881,7 @@ namespace Undying.Save
 					quest = new QuestSaveData();
 					gameWorld.storyline.quests["QuestID_MainQuest"] = quest;
 				}
-				quest.state = QuestState.Complete;
+				quest.state = (int)QuestState.Complete;
 			}
 		}
 

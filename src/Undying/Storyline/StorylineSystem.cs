@@ -56,6 +56,12 @@ namespace Undying.Storyline
         [SerializeField]
         private bool updateBehaviorTree;
 
+        /// <summary>
+        /// Seconds between two storyline updates.
+        /// </summary>
+        [SerializeField]
+        private float updateInterval = 1f;
+
         [UnityEngine.SerializeField]
         private float movementSpeedIncrease  = 0.5f;
 
@@ -638,7 +644,7 @@ namespace Undying.Storyline
         {
             foreach (var baseNode in storylineGraph.nodes)
             {
-                if (baseNode is StorylineBaseNode node)
+                if (baseNode is TaskGraphNode node)
                 {
                     //因为编辑器的运行时动态改状态，调试方便,清理图状态
                     node.Clear();
@@ -652,7 +658,7 @@ namespace Undying.Storyline
 
                         foreach (var questBaseNode in questNode.questGraph.nodes)
                         {
-                            if (questBaseNode is StorylineBaseNode questStorylineBaseNode)
+                            if (questBaseNode is TaskGraphNode questStorylineBaseNode)
                             {
                                 questStorylineBaseNode.Clear();
                             }
