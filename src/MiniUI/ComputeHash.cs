@@ -1023,6 +1023,7 @@ namespace Undying.Actor
 
     public enum TheftEventType
     {
+        Null,
         PeaceDay,
         DefendSuccessAndBreakDefense,
         DefendSuccess,

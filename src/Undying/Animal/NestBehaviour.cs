@@ -162,7 +162,7 @@ namespace Undying.Animal
             var maxDeltaTime = NestConfig.maxCount * NestConfig.generateRate * 24 * 3600;
             if (_nest.deltaTime > maxDeltaTime)
             {
-                _nest.deltaTime = maxDeltaTime;
+                _nest.deltaTime = (uint)maxDeltaTime;
             }
 
             _nest.checkTimeStamp = currentTime;
