@@ -133,7 +133,7 @@ namespace Undying
 
     public enum CharacterCommandState
     {
-        None,
+        NotAccepted,
         Running,
         Completed,
         Aborted
@@ -180,7 +180,9 @@ namespace Undying
     {
         Running,
         Canceled,
-        Finished
+        Finished,
+        // The task files name the running state Task.
+        Task = Running
     }
 
     public interface DetectorUser
@@ -528,11 +530,6 @@ namespace Undying
         bool CanSpeak { get; }
     }
 
-    public interface ISpriteIcon
-    {
-        void IconUpdate();
-    }
-
     public interface ITrapTarget : IExistable
     {
         bool CanTrap { get; }
@@ -782,7 +779,13 @@ namespace Undying
         Enemy_Human,
         Unknown,
         Player_Weak,
-        Robot
+        Robot,
+        None,
+        AttractionProvider,
+        Concealment,
+        // Names the enemy files use for the enemy kinds.
+        Zombie = Enemy_Zombie,
+        VolunteeredHuman = Enemy_Human
     }
 
     public enum SearchSourceType

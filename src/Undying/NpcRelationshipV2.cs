@@ -23,6 +23,7 @@ namespace Undying
         Hate,
         Leave,
         Dead,
-        BaseFriend
+        BaseFriend,
+        Leave
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Undying
 {
     /// <summary>
-    /// A member's attribute values as set up in data: one cell per attribute id.
+    /// A member's attribute values as set up in data: one cell per attribute id with its value.
     /// </summary>
     [Serializable]
     public class RTD_UserAttributes
@@ -13,6 +13,7 @@ namespace Undying
         public class AttributeCell
         {
             public string _attributeId;
+
             public float _attributeValue;
         }
 
