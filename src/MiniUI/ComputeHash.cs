@@ -120,7 +120,8 @@ namespace Undying
         None,
         IronBackGang_Factory,
         IronBackGang_PoliceStation,
-        IronBackGang_Prison
+        IronBackGang_Prison,
+        GangOfPlayer
     }
 
     public enum CellType
@@ -1025,6 +1026,7 @@ namespace Undying.Actor
 
     public enum TheftEventType
     {
+        Null,
         PeaceDay,
         DefendSuccessAndBreakDefense,
         DefendSuccess,
