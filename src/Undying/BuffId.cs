@@ -1,0 +1,13 @@
+namespace Undying
+{
+    /// <summary>
+    /// Ids of the buffs that the code looks up by name (the ids their buffs report from
+    /// GetBuffId and that the buff services add them under).
+    /// </summary>
+    public static class BuffId
+    {
+        public const string Stun = "Stun";
+
+        public const string ReduceHpUpperLimitWhenMad = "ReduceHpUpperLimitWhenMad";
+    }
+}
