@@ -16,6 +16,7 @@ namespace Undying
         void OnCatchStart(CatchContextBase context);
         void OnCatchEnd();
         void OnCatchStartExit();
+        void SetPosition(Vector3 targetPos);
         void SetRotation(Quaternion value);
     }
 }

@@ -15,6 +15,7 @@ namespace Undying
     public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer
     {
         MemberType GetMemberType();
+        bool CanHoldHands { get; }
         bool CheckCanPushCommand(ICharacterCommand command);
         void PushCommand(ICharacterCommand command);
         Vector3 Position { get; }

@@ -11,6 +11,7 @@ namespace Undying
     public interface IPartner : IRescueTarget, Undying.GameCharacter.Player.IPlayer
     {
         Vector3 Position { get; }
+        bool CanHoldHands { get; }
         Transform GetTransform();
         MemberType GetMemberType();
         float GetActionSpeedRate();
