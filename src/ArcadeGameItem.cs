@@ -1,6 +1,7 @@
 using Undying;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Service = Undying.Service;
 
 public class ArcadeGameItem : MonoBehaviour, ISelectHandler
 {

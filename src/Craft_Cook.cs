@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts assists at the cooking-type platforms toward unlocking this skill. Needs a SkillHandler

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts study actions at the same four cooking platforms that Craft_Cook counts for assists.

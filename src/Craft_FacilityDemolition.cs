@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts assists on window or door demolition and on downgrades toward the demolition skill

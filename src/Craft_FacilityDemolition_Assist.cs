@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// This is the study counterpart of Craft_FacilityDemolition and uses the same id list.

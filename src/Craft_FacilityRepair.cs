@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts assists on repairing or upgrading facilities and platforms toward the repair skill

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// This is the study counterpart of Craft_FacilityRepair and records under a separate counter.

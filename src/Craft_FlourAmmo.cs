@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts each crafted unit of iron slingshot ammo and of flour under separate counters.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts each crafted slingshot and gear unit toward this skill's unlock counters.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// 物品分解功能

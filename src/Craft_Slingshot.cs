@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Counts each unit of bat, iron plate or cloth strip crafted, with each item on its own counter.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// This is the study counterpart of Craft_Tool and covers the same two platforms.

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Undying.UI;
 using Undying.Sound;
+using Service = Undying.Service;
 
 public class Dialog_Arcade : MonoBehaviour
 {

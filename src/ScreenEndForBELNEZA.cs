@@ -5,6 +5,7 @@ using Undying;
 using UnityEngine.Events;
 using Undying.UI;
 using UnityEngine.SceneManagement;
+using Service = Undying.Service;
 
 public class ScreenEndForBELNEZA : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using Undying.Interaction;
 using UnityEngine;
 using UnityAtoms.BaseAtoms;
 using UnityEngine.Events;
+using Service = Undying.Service;
 
 /// <summary>
 /// Re-parents this light under the main player once, as soon as the player exists.

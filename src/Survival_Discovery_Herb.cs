@@ -1,5 +1,6 @@
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// Tracks three separate unlock counters from three different events: gathering, hidden finds and

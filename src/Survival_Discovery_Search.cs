@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Undying;
+using Service = Undying.Service;
 
 /// <summary>
 /// 搜索穿越障碍物

@@ -3,6 +3,7 @@ using Undying.GameCharacter;
 using UnityEngine;
 using UnityEngine.Events;
 using Random = UnityEngine.Random;
+using Service = Undying.Service;
 
 public class Will_Xerostomia : MonoBehaviour, ISymptomEventReceiver
 {
