@@ -15,5 +15,6 @@ namespace Undying
         int AimPriority { get; }
         Vector3 GetAimTrianglePosition { get; }
         void OnAimedUpdate();
+        GameObject Entity { get; }
     }
 }

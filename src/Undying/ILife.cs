@@ -5,7 +5,7 @@ namespace Undying
     /// <summary>
     /// Something with hit points that can die.
     /// </summary>
-    public interface ILife
+    public interface ILife : IDestructible
     {
         bool Dead { get; }
         GameObject Entity { get; }

@@ -4,7 +4,7 @@ namespace Undying
 {
     public class InterruptableGeneralCommand : GeneralCommand, IInterruptableCommand
     {
-        public InterruptableGeneralCommand(Undying.GameCharacter.Player.IPlayer owner, GameObject targetGameObject) : base(owner, targetGameObject)
+        public InterruptableGeneralCommand(Undying.GameCharacter.Player.IPlayer owner = null, GameObject targetGameObject = null) : base(owner, targetGameObject)
         {
         }
         /// <summary>
