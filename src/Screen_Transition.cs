@@ -114,7 +114,7 @@ public class Screen_Transition : MonoBehaviour
         exitDarkCommand.Unregister(OnExitDarkCommand);
     }
 
-    public async void EnterDark(string tip, System.Action enterDarkCallback, float waitTime = 0.5f, float speed = 1)
+    public async void EnterDark(string tip = "", System.Action enterDarkCallback = null, float waitTime = 0.5f, float speed = 1)
     {
         if (_dark)
         {

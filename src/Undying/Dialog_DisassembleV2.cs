@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Undying.Actor;
-using Undying.Event;
 using Undying.GameCharacter;
 using Undying.GameCharacter.Player;
 using Undying.GameData;

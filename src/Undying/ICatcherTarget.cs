@@ -17,5 +17,6 @@ namespace Undying
         void OnCatchEnd();
         void OnCatchStartExit();
         void SetRotation(Quaternion value);
+        void SetPosition(Vector3 targetPos);
     }
 }

@@ -113,7 +113,7 @@ namespace Undying
         /// Drives the slot from a live inventory reference. Empty, Locked and Equiped are pushed to
         /// the animator before the texts are updated.
         /// </summary>
-        public void Refresh(ItemSlotReference slotRef, bool equipped, bool isExtra = false) {
+        public void Refresh(ItemSlotReference slotRef, bool equipped = false, bool isExtra = false) {
             SlotReference = slotRef;
             var itemSlot = SlotReference.GetItemSlot();
             var isEmpty = itemSlot.IsEmpty();
