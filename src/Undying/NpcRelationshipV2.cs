@@ -21,7 +21,9 @@ namespace Undying
         Colleague,
         Worker,
         Hate,
+        Leave,
         Dead,
-        BaseFriend
+        BaseFriend,
+        Leave
     }
 }

@@ -21,7 +21,20 @@ namespace Undying.HFSM
             _startTime = Time.time;
         }
 
-        // A timer reads as its elapsed seconds.
-        public static implicit operator float(Timer timer) => timer.Elapsed;
+        /// <summary>
+        /// Whether more time than the given seconds has passed since the last reset.
+        /// </summary>
+        public static bool operator >(Timer timer, float duration)
+        {
+            return timer.Elapsed > duration;
+        }
+
+        /// <summary>
+        /// Whether less time than the given seconds has passed since the last reset.
+        /// </summary>
+        public static bool operator <(Timer timer, float duration)
+        {
+            return timer.Elapsed < duration;
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace Undying.GameCharacter.Player
             Undying.Service.InventoryService.CommonInventory.ReceiveItemAsMuchAsPossible(item, out restItem);
         }
         GameObject Entity { get; }
+        Animator Animator { get; }
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
         float GetActionSpeedRate();
         bool IsSneaking { get; }
