@@ -1255,7 +1255,7 @@ namespace Undying
           buffSource = cantTravelLongDistancesBuff.BuffSource;
           // The highest level among all such buffs is kept for the tip title. travelCooldown and
           // source come from the last one found.
-          var temLevel = mapPathView.GetBuffSourceLevel(buff);
+          var temLevel = AnlingService.GetBuffSourceLevel(buff);
           if (temLevel > level)
           {
             level = temLevel;
