@@ -224,13 +224,13 @@ public class MendItemAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
             }
             platform.MainWorkerExit();
             platform.WorkSuccess();
-            _ = EventService.TriggerInteract("InteractData_Repair_Plat_Disassemble", cody.GetMemberType().ToString());
+            EventService.TriggerInteract("InteractData_Repair_Plat_Disassemble", cody.GetMemberType().ToString());
             platform.PlayUpgradeSound(true, platform.Entity.transform.position, 0);
         }
         else
         {
             platform.HelpWorkerExit();
-            _ = EventService.TriggerInteract("InteractData_Fix_CodyHelp", "Both");
+            EventService.TriggerInteract("InteractData_Fix_CodyHelp", "Both");
         }
         EventService.Trigger(craftSuccessEvent.Value, "Cody", 1, _mendingItemId);
         EventService.TriggerMendItemEvent(cody.GetMemberType(), _mendingItemId);

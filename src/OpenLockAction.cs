@@ -302,7 +302,7 @@ public class OpenLockAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
                 ItemService.DropItemAtCircleRandom(gearItem, transform.position, 1f);
             }
         }
-        _ = EventService.TriggerInteract(InteractService.GetOpenLockInteractId(_targetLock), cody.GetMemberType().ToString());
+        EventService.TriggerInteract(InteractService.GetOpenLockInteractId(_targetLock), cody.GetMemberType().ToString());
         if (!_targetLock.IsTwoPersonLock)
         {
             EventService.TriggerCodyOpenLockEvent();

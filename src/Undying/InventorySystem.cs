@@ -16,6 +16,7 @@ using Undying.GameSystem;
 using Undying.Service;
 using UnityEngine.SceneManagement;
 using SF;
+using AttributeID = Undying.CharacterAttributes.AttributeId;
 
 namespace Undying
 {

@@ -72,5 +72,10 @@ namespace Ludiq
         {
             return component.gameObject.GetOrAddComponent<T>();
         }
+
+        public static T AddComponent<T>(this UnityEngine.Component component) where T : UnityEngine.Component
+        {
+            return component.gameObject.AddComponent<T>();
+        }
     }
 }

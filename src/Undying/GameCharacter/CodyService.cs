@@ -739,7 +739,7 @@ namespace Undying.GameCharacter
 
         #region 强化
 
-        public static void RandomReduceMendMaterial(ItemMaterial[] costs)
+        public static void RandomReduceMendMaterial(in ItemMaterial[] costs)
         {
             // 强化材料消耗减少
             var index = UnityEngine.Random.Range(0, costs.Length);

@@ -576,7 +576,7 @@ namespace Undying.Service
         
         public static Action<string[]> TurnAllWillSymptomSevereImpl;
 
-        public static void TurnAllWillSymptomSevere(string[] excludeSymptoms)
+        public static void TurnAllWillSymptomSevere(params string[] excludeSymptoms)
         {
             TurnAllWillSymptomSevereImpl(excludeSymptoms);
         }
