@@ -54,7 +54,7 @@ namespace Undying
                     return (false, string.Empty);
                 }
                 
-                if (CheckCantUseAndTip(player,nameof(PlaceTrapCommand)))
+                if (CheckCantUseAndTip(player,"PlaceTrapCommand"))
                 {
                     return (false, string.Empty);
                 }

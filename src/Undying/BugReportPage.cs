@@ -281,8 +281,8 @@ namespace Undying
 
                 Close();
 
-                string msg = Language.GetTheTranslation("UI/BugReport/Warning/Uploading");
-                MiniUI.CommonWaitingPage waitingPage = MiniUI.UIManager.Instance.ShowWaiting(msg);
+                string uploadingMsg = Language.GetTheTranslation("UI/BugReport/Warning/Uploading");
+                MiniUI.CommonWaitingPage waitingPage = MiniUI.UIManager.Instance.ShowWaiting(uploadingMsg);
                 // Set after SendReport has started; this works because the upload coroutine yields
                 // before it reaches OnSendComplete.
                 BugReportManager.Instance.OnSendComplete = () =>

@@ -257,7 +257,7 @@ namespace Undying
 
         #region ICarrier
 
-        public Transform GetAnchor(MemberType memberType, bool isPartner)
+        public Transform GetAnchor(MemberType memberType, bool isPartner = false)
         {
             return memberType switch
             {

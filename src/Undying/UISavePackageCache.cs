@@ -133,5 +133,14 @@ namespace Undying
             else
                 _savePackages = null;
         }
+
+        /// <summary>
+        /// Resets the packages of both modes.
+        /// </summary>
+        public static void Clear()
+        {
+            Clear(false);
+            Clear(true);
+        }
     }
 }

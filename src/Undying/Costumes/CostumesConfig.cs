@@ -20,6 +20,28 @@ namespace Undying.Costumes
         public IReadOnlyList<CostumeInfo> SuitInfos => suitInfos;
 
         /// <summary>
+        /// Every costume of the character: heads, then bodies, then suits.
+        /// </summary>
+        public IEnumerable<CostumeInfo> CostumeInfos
+        {
+            get
+            {
+                foreach (var list in new[] { headInfos, bodyInfos, suitInfos })
+                {
+                    if (list == null)
+                    {
+                        continue;
+                    }
+
+                    foreach (var info in list)
+                    {
+                        yield return info;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// The costume with the id, or null.
         /// </summary>
         public CostumeInfo GetInfo(string costumeId)
