@@ -70,6 +70,11 @@ namespace Undying.GameData
             return datas.ToArray();
         }
 
+        /// <summary>
+        /// The number of rows.
+        /// </summary>
+        public int Count => datas.Count;
+
         public bool CheckContainData(string id)
         {
             return id != null && DataDic.ContainsKey(id);
