@@ -1,3 +1,4 @@
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -22,6 +23,14 @@ namespace SF
         public GameObject Instantiate(string path, Transform parent = null)
         {
             return Addressables.InstantiateAsync(path, parent).WaitForCompletion();
+        }
+
+        /// <summary>
+        /// Instantiates the prefab at path under parent once it has loaded.
+        /// </summary>
+        public UniTask<GameObject> InstantiateAsync(string path, Transform parent = null)
+        {
+            return Addressables.InstantiateAsync(path, parent).ToUniTask();
         }
     }
 }
