@@ -29,7 +29,11 @@ namespace Undying
 
         public bool ObstacleAvoidanceEnable { get; set; } = true;
 
-        public float TargetSpeed => NativeAgent.speed;
+        public float TargetSpeed
+        {
+            get => NativeAgent.speed;
+            set => NativeAgent.speed = value;
+        }
 
         public Vector3 Velocity => NativeAgent.enabled ? NativeAgent.velocity : Vector3.zero;
 
