@@ -26,7 +26,7 @@ namespace Undying
                     // Takes the first distance condition that involves this location and throws if
                     // there is none.
                     var condition = mapGenerator.Conditions.FirstOrDefault(x =>
-                        x is MapGenerator.DistanceCondition && x.IsRelevantToLocation(locationId)) as
+                        x is MapGenerator.DistanceCondition d && d.IsRelevantToLocation(locationId)) as
                         MapGenerator.DistanceCondition;
                     if (condition == null)
                     {
@@ -43,7 +43,7 @@ namespace Undying
                     return $"{locationId}与{another}的距离为{distance}";
 
                 case LocationInformationType.Direction:
-                    var condition2 = mapGenerator.Conditions.FirstOrDefault(x => x is MapGenerator.DirectionCondition && x.IsRelevantToLocation(locationId)) as MapGenerator.DirectionCondition;
+                    var condition2 = mapGenerator.Conditions.FirstOrDefault(x => x is MapGenerator.DirectionCondition d && d.IsRelevantToLocation(locationId)) as MapGenerator.DirectionCondition;
                     
                     if (condition2 == null)
                     {
