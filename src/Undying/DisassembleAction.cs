@@ -119,7 +119,7 @@ namespace Undying
                 // Recipe time is multiplied by 60, then scaled by the level-1 efficiency rate and
                 // divided by the speed rate; 2 × 60 = 120, with a rate of 0.5 and speed 1.5 gives
                 // 40 game seconds.
-                var time = recipe.GetDisassembleTime() * 60;
+                float time = recipe.GetDisassembleTime() * 60;
                 if (disassemblePlatform is DisassemblePlatformBehaviour b)
                 {
                     time *= b.GetEfficencyLevel() == 1 ? b.GetDisassembleEfficencyRate() : 1;
