@@ -18,5 +18,6 @@ namespace Undying
         void OnCatchStartExit();
         void SetPosition(Vector3 targetPos);
         void SetRotation(Quaternion value);
+        void SetPosition(Vector3 targetPos);
     }
 }
