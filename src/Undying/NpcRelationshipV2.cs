@@ -21,7 +21,6 @@ namespace Undying
         Colleague,
         Worker,
         Hate,
-        Leave,
         Dead,
         BaseFriend,
         Leave
