@@ -22,16 +22,6 @@ namespace Undying
             }
         }
 
-        [Serializable]
-        public class AttackAsset
-        {
-            public ValueModifier DamageModifier = new ValueModifier();
-
-            public ValueModifier PushPowerModifier = new ValueModifier();
-
-            public ValueModifier HitPauseTimeModifier = new ValueModifier();
-        }
-
         public AttackAsset attackAsset = new AttackAsset();
     }
 }

@@ -7,6 +7,7 @@ namespace Undying
     /// </summary>
     public interface IAimTarget : IExistable
     {
+        GameObject Entity { get; }
         Vector3 GetAimBodyPosition { get; }
         bool Aimable { get; }
         Vector3 GetAimHeadPosition { get; }

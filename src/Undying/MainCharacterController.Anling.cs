@@ -2278,7 +2278,7 @@ namespace Undying
                     if (evilVineCatchContext != null && evilVineCatchContext.PushBacked &&
                         !_evilVinePushBackAnimPlayed)
                     {
-                        AnimatorProxy.CrossFade("mom_be_push_back");
+                        AnimatorProxy.CrossFade("mom_be_push_back", 0.1f);
                         _evilVinePushBackAnimPlayed = true;
                     }
 

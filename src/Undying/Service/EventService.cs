@@ -88,6 +88,11 @@ namespace Undying.Service
             Trigger("KillEnemy", enemy, weaponId);
         }
 
+        public static void TriggerKillEnemyEvent(ILife enemy, string weaponId)
+        {
+            Trigger("KillEnemy", enemy, weaponId);
+        }
+
         public static void TriggerPlayWithPartner(SofaGameType sofaGameType)
         {
             Trigger("PlayWithPartner", sofaGameType.ToString());

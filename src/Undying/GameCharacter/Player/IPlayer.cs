@@ -26,6 +26,7 @@ namespace Undying.GameCharacter.Player
         }
         GameObject Entity { get; }
         Animator Animator { get; }
+        void OnDamage(IAttackDamage attackDamage);
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
         float GetActionSpeedRate();
         bool IsSneaking { get; }
