@@ -39,7 +39,7 @@ namespace Undying
         }
 
         public static Action<BubbleTalkTriggerType, string, string[]> CheckAndStartYarnBubbleImpl;
-        public static void CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType _bubbleTalkTrigger, string _subName = null, string[] _args = null)
+        public static void CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType _bubbleTalkTrigger, string _subName = null, params string[] _args)
         {
             CheckAndStartYarnBubbleImpl?.Invoke(_bubbleTalkTrigger, _subName, _args);
         }

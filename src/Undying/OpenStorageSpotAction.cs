@@ -160,7 +160,7 @@ namespace Undying
             // dropped.
             if (dropItem)
             {
-                DialogueService.ShowBagFullBubble();
+                DialogueService.ShowBagFullBubble(partner.GetMemberType());
             }
             else
             {

@@ -216,7 +216,7 @@ namespace Undying
             if(!mainPlayer.TryReceiveItem(itemInfo, out _))
                 ItemService.DropItemAtCircleRandom(itemInfo, mainPlayer.Position, 1, true);
 
-            EventService.TriggerInteract(partObject.InteractId);
+            EventService.TriggerInteract(partObject.InteractId, mainPlayer.GetMemberType().ToString());
         }
     }
 }

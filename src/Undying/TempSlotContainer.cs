@@ -45,7 +45,7 @@ namespace Undying
             // ItemReference.Null.
             foreach (var itemSlot in slots)
             {
-                if (itemSlot.GetItem().serializableGuid == guid)
+                if (itemSlot.GetItem().Guid == guid)
                 {
                     return ItemReference.CreateItemReference(this, guid);
                 }

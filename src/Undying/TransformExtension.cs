@@ -15,5 +15,13 @@ namespace Undying
             transform.localRotation = Quaternion.identity;
             transform.localScale = Vector3.one;
         }
+
+        /// <summary>
+        /// Adds a component of the type to the transform's object.
+        /// </summary>
+        public static T AddComponent<T>(this Transform transform) where T : Component
+        {
+            return transform.gameObject.AddComponent<T>();
+        }
     }
 }

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Undying.Interaction;
 
-namespace Undying.Interaction
+namespace Undying
 {
     /// <summary>
     /// One interaction target made of the targets on its children: it is available while any of
