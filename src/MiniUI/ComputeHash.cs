@@ -1174,7 +1174,8 @@ namespace Undying.Interaction
     public enum HideMode
     {
         Auto,
-        Manual
+        Manual,
+        DistanceToIcon
     }
 
     public interface ICareTarget

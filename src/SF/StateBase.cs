@@ -47,6 +47,14 @@ namespace SF
             }
         }
 
+        /// <summary>
+        /// Whether the animator's base layer is in the named state.
+        /// </summary>
+        protected bool CheckStateName(string stateName)
+        {
+            return animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName(stateName);
+        }
+
         public void SetStateEvents(IStateEvents stateEvents)
         {
             _stateEvents = stateEvents;

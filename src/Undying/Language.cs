@@ -12,7 +12,7 @@ namespace Undying
         /// The term's text in the current language; a term without a translation is shown as it
         /// is.
         /// </summary>
-        public static string GetTheTranslation(string term)
+        public static string GetTheTranslation(this string term)
         {
             if (string.IsNullOrEmpty(term))
             {

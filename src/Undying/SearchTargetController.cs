@@ -227,7 +227,7 @@ namespace Undying
         }
 
         //外部开关整个仇恨系统
-        public void EnableHatred(bool enable)
+        public void EnableHatred(bool enable = true)
         {
             enabled = enable;
             for (var i = 0; i < list_searchTargets.Count; i++)

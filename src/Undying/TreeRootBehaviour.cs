@@ -50,7 +50,7 @@ namespace Undying
                 if (searchTargetController == null)
                 {
                     searchTargetController =
-                        GameSpawn.CreateSoundTarget_AppointSearchType(soundRadius, transform.position, transform);
+                        GameSpawn.CreateSoundTarget_AppointSearchType(soundRadius, transform.position, transform, SearchDetectorUserType.Unknown);
                     searchTargetController.EnableHatred(false);
                 }
 

@@ -129,7 +129,7 @@ namespace Undying.UI
         {
             if (!canInput) return;
             if (!partnerBtn.activeSelf) return;
-            if (partner.GetMemberType() == GameCharacter.PlayerCharacterType.PLAYERZOMBIE)
+            if (partner.GetMemberType() == MemberType.Anling)
             {
                 Service.UIService.ShowHudTip("僵尸安玲无法接收物品");
                 return;
