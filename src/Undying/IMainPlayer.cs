@@ -64,6 +64,8 @@ namespace Undying
         void SetSneakHideArea(bool inArea);
         bool InSneakHideArea();
         void PreSleep();
+        (CraftResult, string) Craft(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount, bool ignoreAbility);
+        void CraftTogether(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount);
         (CraftResult, string) Disassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) MendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) EnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);

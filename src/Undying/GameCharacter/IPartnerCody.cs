@@ -9,7 +9,7 @@ namespace Undying.GameCharacter
     /// <summary>
     /// Cody as the partner: follows, works and is given orders.
     /// </summary>
-    public interface IPartnerCody
+    public interface IPartnerCody : Undying.GameCharacter.Player.IPlayer
     {
         IAssistableCommand AssistTargetCommand { get; }
         ICharacterCommand CurrentCommand { get; }
@@ -64,6 +64,7 @@ namespace Undying.GameCharacter
         bool BeCallToFishing(GameObject fishingSpotObj);
         object GetGoalTarget(string goal);
         bool BeCallToHelpCraft(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount);
+        (CraftResult, string) BeCallToCraft(GameObject craftPlatformObj, string recipeId, int craftCount, bool ignoreAbility, bool costPower);
         bool BeCallToPlant(GameObject plantPlatformObj, string plantId);
         (CraftResult, string) BeCallToDisassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) BeCallToMendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
