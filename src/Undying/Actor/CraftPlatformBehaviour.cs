@@ -301,7 +301,7 @@ namespace Undying.Actor
         #region Production
 
 
-        public ItemInfo[] GetMaterials(string recipeId, int craftCount)
+        public ItemInfo[] GetMaterials(string recipeId, int craftCount = 1)
         {
             var material = new List<ItemInfo>();
             // A free-craft bench asks for no materials, so every check and consumption step that
@@ -630,7 +630,7 @@ namespace Undying.Actor
 
             return consumeItemData.ToArray();
         }
-        public float GetCraftPowerCost(string recipeId, int craftCount)
+        public float GetCraftPowerCost(string recipeId, int craftCount = 1)
         {
             var data = craftOptionCache.First(x=>x.craftData.CraftId==recipeId).craftData;
             return data.PowerCost * craftCount;
@@ -754,7 +754,7 @@ namespace Undying.Actor
             }
         }
 
-        public bool CheckMaterialsEnough(string recipeId, int craftCount)
+        public bool CheckMaterialsEnough(string recipeId, int craftCount = 1)
         {
             if ( FreeCraft)
             {
@@ -771,7 +771,7 @@ namespace Undying.Actor
             return true;
         }
 
-        public bool CheckPowerEnough(string recipeId, int craftCount)
+        public bool CheckPowerEnough(string recipeId, int craftCount = 1)
         {
             if (InfinitePower)
             {
