@@ -25,7 +25,7 @@ namespace SF
         /// <summary>
         /// Distance on the ground plane, heights ignored.
         /// </summary>
-        public static float GetDistance_XZ(Transform a, Transform b)
+        public static float GetDistance_XZ(this Transform a, Transform b)
         {
             return GetDistance_XZ(a.position, b.position);
         }

@@ -140,7 +140,7 @@ namespace Undying
                 FoodData food = SingletonData.FoodDatabase.GetFoodData(property.GetItemId());
                 if (food != null && !string.IsNullOrEmpty(food.BufferId))
                 {
-                    CharacterBuffDefine buffDefine = buffDatabase.GetBuffDefine(food.BufferId);
+                    CharacterBuffDefineBase buffDefine = buffDatabase.GetBuffDefine(food.BufferId);
 
                     if (buffDefine is AttributeChangeBuffDefine attrChangeBuff)
                     {
@@ -391,7 +391,7 @@ namespace Undying
                 FoodData food = SingletonData.FoodDatabase.GetFoodData(property.GetItemId());
                 if (food != null && !string.IsNullOrEmpty(food.BufferId))
                 {
-                    CharacterBuffDefine buffDefine = buffDatabase.GetBuffDefine(food.BufferId);
+                    CharacterBuffDefineBase buffDefine = buffDatabase.GetBuffDefine(food.BufferId);
 
                     if (buffDefine is AttributeChangeBuffDefine attrChangeBuff)
                     {

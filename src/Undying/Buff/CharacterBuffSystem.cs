@@ -283,7 +283,7 @@ namespace Undying.Buff
             return null;
         }
 
-        public static CharacterBuffBase[] GetPlayerCharacterBuffs(PlayerCharacter playerCharacter, string buffId)
+        public static CharacterBuffBase[] GetPlayerCharacterBuffs(PlayerCharacter playerCharacter, string buffId = null)
         {
             var buffList = playerCharacter.Buffs;
 

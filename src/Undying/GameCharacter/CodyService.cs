@@ -355,6 +355,25 @@ namespace Undying.GameCharacter
             return GetExpImpl(basicAbilityType);
         }
 
+        /// <summary>
+        /// A skill book trains the ability it is about (INT, DEX or STR); a comic trains none.
+        /// </summary>
+        public static void ChangeCodyExp(SofaGame_BookType bookType, int deltaValue)
+        {
+            switch (bookType)
+            {
+                case SofaGame_BookType.Basic_INT:
+                    ChangeCodyExp(BasicAbilityType.INT, deltaValue);
+                    break;
+                case SofaGame_BookType.Basic_DEX:
+                    ChangeCodyExp(BasicAbilityType.DEX, deltaValue);
+                    break;
+                case SofaGame_BookType.Basic_STR:
+                    ChangeCodyExp(BasicAbilityType.STR, deltaValue);
+                    break;
+            }
+        }
+
         public static void ChangeCodyExp(BasicAbilityType basicAbilityType, int deltaValue)
         {
             // Only gains receive the AdditionalExpBuff bonus; losses are applied unchanged. For
