@@ -17,6 +17,7 @@ namespace Undying
         MemberType GetMemberType();
         bool CheckCanPushCommand(ICharacterCommand command);
         void PushCommand(ICharacterCommand command);
+        bool CanHoldHands { get; }
         Vector3 Position { get; }
         float GetActionSpeedRate();
         void CancelCurrentCommand();

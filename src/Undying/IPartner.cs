@@ -11,6 +11,9 @@ namespace Undying
     public interface IPartner : IRescueTarget, Undying.GameCharacter.Player.IPlayer
     {
         Vector3 Position { get; }
+        bool CanHoldHands { get; }
+        bool CheckCanPushCommand(ICharacterCommand command);
+        void PushCommand(ICharacterCommand command);
         Transform GetTransform();
         MemberType GetMemberType();
         float GetActionSpeedRate();

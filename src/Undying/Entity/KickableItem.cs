@@ -52,7 +52,7 @@ namespace Undying.Entity
         void Awake()
         {
             //初始化可索敌点
-            _soundTargetUser.InitSearchTargets(transform);
+            _soundTargetUser.InitSearchTargets(transform, SearchDetectorUserType.Unknown);
             //关闭
             _soundTargetUser.ClearAndCloseHatred();
 

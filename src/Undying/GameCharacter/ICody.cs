@@ -24,5 +24,14 @@ namespace Undying.GameCharacter
         ItemReference GetEquipment(EquipmentSlotType slotType);
         bool InDanger { get; }
         ItemReference ThrowableItem { get; }
+        (bool, string) WantSofaPlay { get; }
+
+        /// <summary>
+        /// Records entering or leaving a hide point; a Cody that reads it from its surroundings
+        /// keeps nothing here.
+        /// </summary>
+        void SetInHidePoint(bool value)
+        {
+        }
     }
 }

@@ -396,7 +396,7 @@ namespace Undying.Service
             return TryProvideInventoryItem(itemMaterial.itemId, itemMaterial.count, storageSearchLevels, out itemInfo);
         }
 
-        public static ItemInfo[] ProvideInventoryGroupItem(string groupId, int count, string[] storageSearchLevels)
+        public static ItemInfo[] ProvideInventoryGroupItem(string groupId, int count, string[] storageSearchLevels = null)
         {
             return ProvideTeamGroupItemImpl(groupId, count, storageSearchLevels);
         }
