@@ -12,6 +12,8 @@ namespace Undying
     {
         Vector3 Position { get; }
         bool CanHoldHands { get; }
+        bool CheckCanPushCommand(ICharacterCommand command);
+        void PushCommand(ICharacterCommand command);
         Transform GetTransform();
         MemberType GetMemberType();
         float GetActionSpeedRate();
