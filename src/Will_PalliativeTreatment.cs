@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using Service = Undying.Service;
 using Random = UnityEngine.Random;
-using Service = Undying.Service;
 
 public class Will_PalliativeTreatment : MonoBehaviour, ISymptomEventReceiver
 {

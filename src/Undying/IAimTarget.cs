@@ -16,6 +16,5 @@ namespace Undying
         int AimPriority { get; }
         Vector3 GetAimTrianglePosition { get; }
         void OnAimedUpdate();
-        GameObject Entity { get; }
     }
 }

@@ -18,6 +18,5 @@ namespace Undying
         void OnCatchStartExit();
         void SetPosition(Vector3 targetPos);
         void SetRotation(Quaternion value);
-        void SetPosition(Vector3 targetPos);
     }
 }

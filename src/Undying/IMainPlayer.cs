@@ -18,7 +18,6 @@ namespace Undying
         bool CanHoldHands { get; }
         bool CheckCanPushCommand(ICharacterCommand command);
         void PushCommand(ICharacterCommand command);
-        bool CanHoldHands { get; }
         Vector3 Position { get; }
         float GetActionSpeedRate();
         void CancelCurrentCommand();

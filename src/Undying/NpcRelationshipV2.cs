@@ -22,6 +22,7 @@ namespace Undying
         Worker,
         Hate,
         Dead,
-        BaseFriend
+        BaseFriend,
+        Leave
     }
 }
