@@ -830,7 +830,8 @@ namespace Undying
         Undefined = 0,
         Junk = 1,
         PaperBag = 2,
-        All = 3
+        All = 3,
+        OnGround = 4
     }
 
     public enum SurvivalBookItemType

@@ -118,7 +118,7 @@ namespace Undying.Interaction
                     level = AnlingService.GetBuffSourceLevel(buff);
                     string msg = AnlingService.GetSymptomTitle(symptomId, level);
                     var icon = AnlingService.GetSymptomIcon(symptomId);
-                    UIService.ShowInformWithSprite("BuffBanBehavior", msg, icon);
+                    UIService.ShowInformWithSprite("BuffBanBehavior", new[] { msg }, icon);
                     return;
                 }
             }
