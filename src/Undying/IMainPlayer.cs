@@ -26,8 +26,8 @@ namespace Undying
         bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
         ICharacterCommand CurrentCommand { get; }
-        UniTask MoveTo(Vector3 targetPos, float moveSpeed, float stopDistance,
-            CancellationToken cancellationToken);
+        UniTask MoveTo(Vector3 targetPos, float moveSpeed = 3f, float stopDistance = 0.5f,
+            CancellationToken cancellationToken = default);
         float GetAttributeValue(string attributeId);
         void AddAttributeValue(string attributeId, float deltaValue,
             AttributeChangeType _attributeChangeType = AttributeChangeType.GM, string detail = null);

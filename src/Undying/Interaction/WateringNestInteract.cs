@@ -135,7 +135,7 @@ namespace Undying.Interaction
             nest.BeginWatering();
             DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.Home_Animal, "StartWatering");
             InventoryService.TryProvideInventoryItem(waterItemId, 1, out var providedItem);
-            await mainPlayer.MoveTo(nest.Anchor.position, minDistance: 3.0f, maxCost: 0.3f, token);
+            await mainPlayer.MoveTo(nest.Anchor.position, 3.0f, 0.3f, token);
             await mainPlayer.RotateToAsync(nest.transform.position, token);
             animationPlayer.Play(token, mainPlayer);
 
