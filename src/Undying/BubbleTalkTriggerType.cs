@@ -62,6 +62,7 @@ namespace Undying
         Circumstance,
         Pet,
         HalloweenAchievement,
-        Fixed200
+        Fixed200,
+        助手开始入场
     }
 }

@@ -61,6 +61,8 @@ namespace Undying
         int Hp { get; }
         void PreChangeLevel();
         bool CanHelpPartner { get; }
+        void HelpPartner();
+        bool CanStruggleFromCaught { get; }
         void SetSneakHideArea(bool inArea);
         bool InSneakHideArea();
         void PreSleep();

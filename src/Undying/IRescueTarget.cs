@@ -6,6 +6,7 @@ namespace Undying
     public interface IRescueTarget
     {
         bool NeedBeRescued { get; }
+        bool BeRescuing { get; }
         void OnRescueEnd();
         void UpdateRescueProgress(float progress);
         void OnRescueStart(IRescueContext context);
