@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Undying
 {
     /// <summary>
-    /// Marker component: a lock that carries it cannot be opened free-handed, and opening it
-    /// always costs the items.
+    /// Marks a lock that cannot be opened bare-handed: opening it always costs the items.
     /// </summary>
     public class CantFreeHandOpenTag : MonoBehaviour
     {
