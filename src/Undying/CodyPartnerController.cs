@@ -2066,7 +2066,7 @@ namespace Undying
         /// 20, Health above 30, and Hunger and Thirsty above 5. The first need that fails gives the
         /// reason term.
         /// </summary>
-        public (bool want, string why) WantSofaPlay
+        public (bool, string) WantSofaPlay
         {
             get
             {

@@ -139,7 +139,7 @@ namespace Undying
                 return false;
             }
             
-            if (!cody.WantSofaPlay.want)
+            if (!cody.WantSofaPlay.Item1)
             {
                 return false;
             }
