@@ -15,8 +15,10 @@ namespace Undying
     public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer
     {
         MemberType GetMemberType();
+        bool CanHoldHands { get; }
         bool CheckCanPushCommand(ICharacterCommand command);
         void PushCommand(ICharacterCommand command);
+        bool CanHoldHands { get; }
         Vector3 Position { get; }
         float GetActionSpeedRate();
         void CancelCurrentCommand();
@@ -66,6 +68,8 @@ namespace Undying
         void SetSneakHideArea(bool inArea);
         bool InSneakHideArea();
         void PreSleep();
+        (CraftResult, string) Craft(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount, bool ignoreAbility);
+        void CraftTogether(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount);
         (CraftResult, string) Disassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) MendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) EnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);
