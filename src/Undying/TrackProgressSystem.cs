@@ -195,7 +195,7 @@ namespace Undying
         /// The track gets OnComplete or OnCancel before it is cleared. TrackingChanged is raised
         /// even when there was nothing to clear.
         /// </summary>
-        public void UnTrack(bool complete)
+        public void UnTrack(bool complete = false)
         {
             if (CurrentTrack != null)
             {

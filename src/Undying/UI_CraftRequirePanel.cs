@@ -41,7 +41,7 @@ namespace Undying
         /// Shows have versus need for each material scaled by the craft count, e.g. needCount 3
         /// with count 2 requires 6; extra cells beyond mats are hidden.
         /// </summary>
-        public void SetMatRequire(MaterialInfo[] mats, int count)
+        public void SetMatRequire(MaterialInfo[] mats, int count = 1)
         {
             bool isEnoughCount = true;
             for (int i = 0; i < _matCells.Length; i++)
