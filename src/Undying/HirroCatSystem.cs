@@ -242,7 +242,7 @@ namespace Undying
         {
             if (currentCat != null)
             {
-                var result = DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.OnTriggerCustomEvent, "CallCatComeCage");
+                DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.OnTriggerCustomEvent, "CallCatComeCage");
             }
         }
 
