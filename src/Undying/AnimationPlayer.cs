@@ -47,15 +47,15 @@ namespace Undying
         /// <summary>
         /// The player may be any character (IPlayer or IMainPlayer); it is moved to the anchor.
         /// </summary>
-        public async UniTask Play(CancellationToken token = default, object player = null)
+        public async UniTask Play(CancellationToken cancellationToken = default, object targetPlayer = null)
         {
-            _player = player;
+            _player = targetPlayer;
             _progress = 0f;
             Playing = true;
-            PlaceAtAnchor(player);
+            PlaceAtAnchor(targetPlayer);
             try
             {
-                await OnPlay(token);
+                await OnPlay(cancellationToken);
                 _progress = 1f;
             }
             finally

@@ -10,7 +10,7 @@ namespace Undying
         /// <summary>
         /// Waits until game time has moved on and gives the game ticks (seconds) that passed.
         /// </summary>
-        public static async UniTask<float> GameTimeTicks()
+        public static async UniTask<uint> GameTimeTicks()
         {
             ulong start = GameTimeLoopHelper.TotalTicks;
             while (GameTimeLoopHelper.TotalTicks == start)
@@ -18,7 +18,7 @@ namespace Undying
                 await UniTask.Yield();
             }
 
-            return GameTimeLoopHelper.TotalTicks - start;
+            return (uint)(GameTimeLoopHelper.TotalTicks - start);
         }
     }
 }
