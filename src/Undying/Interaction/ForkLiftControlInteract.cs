@@ -38,7 +38,7 @@ namespace Undying.Interaction
             if (interactTarget is ForkliftBehaviour forkLift)
             {
                 // Only an idle forklift can be used, so a move is never started mid-move.
-                if (forkLift.State != ForkliftState.Idle) return false;
+                if (forkLift.State != ForkliftBehaviour.LiftingState.NotMove) return false;
                 _forkLiftCache = forkLift;
                 return true;
             }
