@@ -1349,6 +1349,7 @@ namespace Undying.World
     public enum AnlingChoiceType
     {
         Human,
-        Zombie
+        Zombie,
+        Kill
     }
 }

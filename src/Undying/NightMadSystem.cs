@@ -92,7 +92,7 @@ namespace Undying
             // Only a story world where the kill choice was made disables the cycle.
             if (GameWorldBase.Instance is StoryModeGameWorld storyModeGameWorld && storyModeGameWorld.hasChosen)
             {
-                if (storyModeGameWorld.choiceType == StoryModeChoiceType.Kill)
+                if (storyModeGameWorld.choiceType == AnlingChoiceType.Kill)
                 {
                     return false;
                 }
@@ -150,7 +150,7 @@ namespace Undying
             if (TimeService.GetCurrentHour() == 19)
             {
                 // 第一次疲惫音效
-                if (CharacterService.GetMainPlayer().GetMemberType() == CharacterType.Anling)
+                if (CharacterService.GetMainPlayer().GetMemberType() == MemberType.Anling)
                 {
                     // 如果安灵和茄爷在一起
                     if (CharacterService.GetPartnerPlayer() != null)
@@ -170,7 +170,7 @@ namespace Undying
             else if (TimeService.GetCurrentHour() == 22)
             {
                 // 第二次疲惫音效
-                if (CharacterService.GetMainPlayer().GetMemberType() == CharacterType.Anling)
+                if (CharacterService.GetMainPlayer().GetMemberType() == MemberType.Anling)
                 {
                     // 如果安灵和茄爷在一起
                     if (CharacterService.GetPartnerPlayer() != null)
@@ -190,7 +190,7 @@ namespace Undying
             else if (TimeService.GetCurrentHour() == 23)
             {
                 // 第三次疲惫音效
-                if (CharacterService.GetMainPlayer().GetMemberType() == CharacterType.Anling)
+                if (CharacterService.GetMainPlayer().GetMemberType() == MemberType.Anling)
                 {
                     // 如果安灵和茄爷在一起
                     if (CharacterService.GetPartnerPlayer() != null)

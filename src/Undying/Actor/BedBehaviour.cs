@@ -234,7 +234,7 @@ namespace Undying.Actor
                     // This blocks until the performance prefab has been instantiated under the
                     // anchor.
                     var asset = Addressables.InstantiateAsync(assetRef.asset, parent).WaitForCompletion();
-                    CustomPerformance performance = asset.GetComponent<FlowMachine>().EnqueueBoltPerformance();
+                    CustomPerformance performance = BoltPerformance.EnqueueBoltPerformance(asset.GetComponent<FlowMachine>());
 
                     await UIService.ExitDarkScreen();
 
