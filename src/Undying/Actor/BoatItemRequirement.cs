@@ -8,7 +8,7 @@ namespace Undying.Actor
     [CreateAssetMenu(menuName = "Undying/Boat/BoatItemRequirement")]
     public class BoatItemRequirement : ScriptableObject
     {
-        public ItemMaterial item;
+        public Undying.Item.ItemInfo item;
         public int currCount;
 
         public int NeedCount => item.count;

@@ -716,7 +716,7 @@ namespace Undying.GameSystem
                 CodyService.SetAttributeValue("Health", 0);
             });
             DebugCommandService.AddCommand("codyleavehome", "Cody离家出走", () => {
-                CodyService.LeaveHome();
+                CodyService.LeaveHome(false);
             });
             DebugCommandService.AddCommand("codyreturn", "Cody从离家出走状态回来", () => {
                 CodyService.Return();
