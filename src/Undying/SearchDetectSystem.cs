@@ -87,6 +87,10 @@ namespace Undying
         /// First index is (int)SearchSourceType, second is (int)SearchDetectorUserType; allTypes
         /// lists nine user types, one per column.
         /// </summary>
+        /// <summary>
+        /// Seconds between two detection passes.
+        /// </summary>
+        [SerializeField] private float updateInterval = 0.2f;
         private HashSet<SearchTarget>[,] allTargets = new HashSet<SearchTarget>[4, 9];
         private HashSet<SearchDetect> allDetectors = new HashSet<SearchDetect>();
         private static SearchDetectorUserType[] allTypes = new[]

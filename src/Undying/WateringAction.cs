@@ -142,7 +142,7 @@ namespace Undying
             // lost.
             if (!partner.TryReceiveItem(emptyBottle, out _))
             {
-                ItemService.DropItemAtCircleRandom(emptyBottle, partner.Position, radius: 1f, showStars: true);
+                ItemService.DropItemAtCircleRandom(emptyBottle, partner.Position, distance: 1f, playAnim: true);
             }
 
             base.Agent.SetGoalTarget("Work", null);

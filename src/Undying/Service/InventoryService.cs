@@ -391,6 +391,11 @@ namespace Undying.Service
             }
         }
 
+        public static bool TryProvideInventoryItem(string itemId, int shouldProvideCount, out ItemInfo itemInfo)
+        {
+            return TryProvideInventoryItem(itemId, shouldProvideCount, null, out itemInfo);
+        }
+
         public static bool TryProvideInventoryItem(ItemMaterial itemMaterial, string[] storageSearchLevels, out ItemInfo itemInfo)
         {
             return TryProvideInventoryItem(itemMaterial.itemId, itemMaterial.count, storageSearchLevels, out itemInfo);

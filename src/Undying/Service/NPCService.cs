@@ -81,7 +81,7 @@ namespace Undying.Service
         /// <param name="npcId">npcid</param>
         /// <param name="delta">好感度变化值</param>
         /// <param name="goLink">是否让姐弟关系拉动</param>
-        public static void NpcFriendshipChange(string npcId, int delta, bool goLink)
+        public static void NpcFriendshipChange(string npcId, int delta, bool goLink = false)
         {
             NpcFriendshipChangeImpl?.Invoke(npcId, delta, goLink);
         }

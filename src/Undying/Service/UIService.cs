@@ -179,6 +179,11 @@ namespace Undying.Service
             ShowInformImpl?.Invoke(informType, args);
         }
         
+        public static void ShowInformWithSprite(string informType, string arg, Sprite icon)
+        {
+            ShowInformWithSprite(informType, new[] { arg }, icon);
+        }
+
         public static void ShowInformWithSprite(string informType, string[] args, Sprite icon)
         {
             ShowInformWithSpriteImpl?.Invoke(informType, args, icon);

@@ -53,6 +53,7 @@ namespace Undying.GameCharacter.Player
         void SetPosition(Vector3 targetPos);
         ItemReference GetEquipment(EquipmentSlotType slotType);
         bool CheckItemIsEquipped(ItemReference itemRef);
+        bool CheckCanArrive(Vector3 pos);
         bool CanUseItem { get; }
         bool HasBuff(string buffId);
         bool IsSickness { get; }
