@@ -877,7 +877,8 @@ namespace Undying
     public enum TalkType
     {
         YarnConversation,
-        BubbleTalk
+        BubbleTalk,
+        OverheadTalk
     }
 
     public enum TaskPassedConditionType

@@ -60,7 +60,7 @@ namespace Undying
             base.OnLogic(state);
             // Also leaves as soon as the context stops being in the Rescuing state, e.g. when
             // cancelled elsewhere.
-            if (_costItemFail || _rescueContext.CurrentState != RescueContext.State.Rescuing)
+            if (_costItemFail || _rescueContext.CurrentState != RescueContext.RescueState.Working)
             {
                 _stateMachine.RequestStateChange("Exit", true);
                 return;

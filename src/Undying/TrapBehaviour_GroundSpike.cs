@@ -149,6 +149,8 @@ namespace Undying
         public string GetAttackerId { get; }
         public AttackerType GetAttackerType => AttackerType.Environment;
 
+        public Transform GetTransform() => transform;
+
         #endregion
 
         public ItemInfo PlacementItem => _trap.trapItem;

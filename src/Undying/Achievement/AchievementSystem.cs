@@ -144,7 +144,7 @@ namespace Undying.Achievement
             float partnerHunger = 0f;
             float partnerThirsty = 0f;
 
-            if (WorldService.GetMainPlayerType() == MainPlayerType.Anling)
+            if (WorldService.GetMainPlayerType() == MemberType.Anling)
             {
                 mainHunger = AnlingService.GetAttributeNormalizedValue("Hunger");
                 mainThirsty = AnlingService.GetAttributeNormalizedValue("Thirsty");

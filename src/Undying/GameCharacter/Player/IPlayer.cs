@@ -54,6 +54,7 @@ namespace Undying.GameCharacter.Player
         ItemReference GetEquipment(EquipmentSlotType slotType);
         bool CheckItemIsEquipped(ItemReference itemRef);
         bool CheckCanArrive(Vector3 pos);
+        bool IsAttacking();
         bool CanUseItem { get; }
         bool HasBuff(string buffId);
         bool IsSickness { get; }
