@@ -545,6 +545,92 @@ namespace Undying
             return null;
         }
 
+        #region Player actions a sick partner does not take
+
+        // The sick partner lies in its bed: it takes no commands, walks nowhere, uses no tools
+        // and takes nothing from storage.
+        public void EnterCommandMode()
+        {
+        }
+
+        public void ExitCommandMode()
+        {
+        }
+
+        public void CancelCurrentCommand()
+        {
+        }
+
+        public void TryFogCough()
+        {
+        }
+
+        public bool IsAttacking() => false;
+
+        public bool CheckCanArrive(Vector3 pos) => false;
+
+        public bool CalculatePath(Vector3 destination, NavMeshPath path) => false;
+
+        public bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef)
+        {
+            itemRef = ItemReference.Null;
+            return false;
+        }
+
+        public bool TryEquip(ItemReference itemRef) => false;
+
+        public void TakeItemFromStorageSpot(GameObject storageSpotObj, ItemReference itemRef)
+        {
+        }
+
+        public void TakeItemFromMailbox(object dropData, ItemReference itemRef)
+        {
+        }
+
+        public void Teleport(Vector3 position)
+        {
+            transform.position = position;
+        }
+
+        public void Move(Vector3 offset)
+        {
+            transform.position += offset;
+        }
+
+        /// <summary>
+        /// Turns to face the position on the ground plane.
+        /// </summary>
+        public void RotateTo(Vector3 targetPosition)
+        {
+            var direction = targetPosition - transform.position;
+            direction.y = 0f;
+            if (direction.sqrMagnitude > 0f)
+            {
+                transform.rotation = Quaternion.LookRotation(direction, Vector3.up);
+            }
+        }
+
+        public void RemoveBuff(string buffId)
+        {
+            if (memberType == MemberType.Anling)
+            {
+                AnlingService.RemoveBuffByBuffId(buffId);
+                return;
+            }
+
+            CodyService.RemoveBuffByBuffId(buffId);
+        }
+
+        /// <summary>
+        /// A hit costs its damage in HP.
+        /// </summary>
+        public void OnDamage(IAttackDamage attackDamage)
+        {
+            CostHp(attackDamage.DamageValue);
+        }
+
+        #endregion
+
         #region 角色開關
 
         public void Activate()
