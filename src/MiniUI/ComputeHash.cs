@@ -878,7 +878,8 @@ namespace Undying
     public enum TalkType
     {
         YarnConversation,
-        BubbleTalk
+        BubbleTalk,
+        OverheadTalk
     }
 
     public enum TaskPassedConditionType
@@ -1350,6 +1351,7 @@ namespace Undying.World
     public enum AnlingChoiceType
     {
         Human,
-        Zombie
+        Zombie,
+        Kill
     }
 }
