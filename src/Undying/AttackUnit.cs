@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Animancer;
+using UnityEngine.Playables;
 using UnityEngine.Timeline;
 
 namespace Undying
@@ -79,6 +81,33 @@ namespace Undying
                 // every frame.
                 _state.Speed = UserSpeedScale * AttackSpeedScale;
             }
+        }
+
+        /// <summary>
+        /// Plays the timeline beside the attack reference with the module's common fade, then
+        /// hands this unit to the attack clips that the timeline created.
+        /// </summary>
+        public void Play()
+        {
+            var transition = new AttackPlayableAssetTransition(this)
+            {
+                Asset = _attackReference.GetComponent<PlayableDirector>().playableAsset
+            };
+            if (AttackModule.CommonTransitionAsset != null)
+            {
+                transition.FadeDuration = AttackModule.CommonTransitionAsset.Transition.FadeDuration;
+            }
+            AttackPlayableBehaviour.TempList.Clear();
+            _state = CustomPlay(_animancerComponent, transition);
+            _state.Speed = UserSpeedScale * AttackSpeedScale;
+            _state.Events.OnEnd += OnStateEnd;
+            var behaviours = new List<AttackPlayableBehaviour>(AttackPlayableBehaviour.TempList);
+            foreach (var behaviour in behaviours)
+            {
+                behaviour.AttackUnit = this;
+            }
+            AttackModule.StateAndBehaviourDic[_state] = behaviours;
+            AttackPlayableBehaviour.TempList.Clear();
         }
 
         public void Stop()

@@ -117,7 +117,7 @@ namespace Undying
         /// A duration of -1 is passed for every offered affliction.
         /// </summary>
         private SymptomIconInfo CreateInfo(string decline){
-            var desInfo = (AnlingService.GetSymptomPlainTitle(decline), AnlingService.GetSymptomDescription(decline), AnlingService.GetSymptomIcon(decline));
+            var desInfo = (AnlingService.GetSymptomPlainTitle(decline, SymptomLevelType.UIGlobal), AnlingService.GetSymptomDescription(decline, SymptomLevelType.UIGlobal), AnlingService.GetSymptomIcon(decline));
             return new SymptomIconInfo(){
                 _name = desInfo.Item1,
                 categoryType = AnlingService.GetDeclineCategoryType(decline).ToString(),

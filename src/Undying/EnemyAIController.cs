@@ -239,8 +239,7 @@ namespace Undying
 
         public void PlayRotateAnim(Transform targetPostion)
         {
-            _user.Locomotion.StartRotYTo(transform.position + targetPostion.forward,
-                targetEnableDash: false);
+            _user.Locomotion.StartRotYTo(transform.position + targetPostion.forward);
         }
 
 
@@ -272,8 +271,7 @@ namespace Undying
                     time = currentPatrolPoint.stayTime;
                     if (currentPatrolPoint.lookForward)
                     {
-                        _user.Locomotion.StartRotYTo(transform.position + currentPatrolPoint.transform.forward,
-                            targetEnableDash: false);
+                        _user.Locomotion.StartRotYTo(transform.position + currentPatrolPoint.transform.forward);
                     }
                     var tk = currentPatrolPoint.GetTalkContent();
                     if (!string.IsNullOrEmpty(tk))
@@ -310,8 +308,7 @@ namespace Undying
                             // for 3 seconds.
                             if (Vector3.Distance(data.targetPos.position, _npcUser.Position) < 0.3f)
                             {
-                                _user.Locomotion.StartRotYTo(transform.position + data.targetPos.transform.forward,
-                                    targetEnableDash: false);
+                                _user.Locomotion.StartRotYTo(transform.position + data.targetPos.transform.forward);
                                 _npcUser.PlayTimeline(data.targetTimeline).Forget();
                             }
                             else

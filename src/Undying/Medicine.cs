@@ -42,7 +42,7 @@ namespace Undying
         /// </summary>
         public bool IsLowProperty(IPlayer user)
         {
-            IAttributeData attributeData = user.GetAttributeValue(attributeType);
+            float attributeData = user.GetAttributeValue(attributeType);
 
             return false;
         }

@@ -457,6 +457,8 @@ namespace Undying
             return memberType;
         }
 
+        public CharacterType CharacterType => memberType == MemberType.Anling ? CharacterType.Anling : CharacterType.Cody;
+
         public Transform GetTransform()
         {
             return transform;

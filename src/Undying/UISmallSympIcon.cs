@@ -28,7 +28,7 @@ namespace Undying
 
         [SerializeField] Image img_cured;
 
-        SymptomIconInfo _iconInfo = null;
+        SymptomIconInfo _iconInfo = default;
         Dialog_CharacterStatus _dialog;
         int _index = -1;
         SympIconType _type;

@@ -12,5 +12,6 @@ namespace Undying.GameCharacter
         bool Dead { get; }
         Vector3 Position { get; }
         int Hp { get; }
+        bool IsTrapped { get; }
     }
 }

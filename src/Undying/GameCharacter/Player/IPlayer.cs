@@ -12,11 +12,9 @@ namespace Undying.GameCharacter.Player
     /// A character of the player's family (the main character or the partner): commands, attributes,
     /// buffs, equipment and inventory, movement.
     /// </summary>
-    public interface IPlayer
+    public interface IPlayer : ICharacter
     {
         MemberType GetMemberType();
-        Vector3 Position { get; }
-        Transform GetTransform();
         float GetAttributeValue(string attributeId);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
         // Receives into the team inventory as much of item as fits; restItem is what is left over.
@@ -46,9 +44,7 @@ namespace Undying.GameCharacter.Player
                 }
             }
         }
-        bool Dead { get; }
         Vector3 CommandDestination { get; set; }
-        int Hp { get; }
         bool InDanger { get; }
         void SetPosition(Vector3 targetPos);
         ItemReference GetEquipment(EquipmentSlotType slotType);
