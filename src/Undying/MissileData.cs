@@ -25,6 +25,13 @@ namespace Undying
 
         public float MoveRate = 1f;
 
+        /// <summary>
+        /// The model's resource name under the item path, and its scale on top of the prefab's.
+        /// </summary>
+        public string ModelId;
+
+        public float ModelScale = 1f;
+
         [SerializeField]
         private List<MissileAction> actions = new List<MissileAction>();
 

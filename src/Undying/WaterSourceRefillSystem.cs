@@ -60,7 +60,7 @@ namespace Undying
 
                     // Unconditional sources always refill. Rain-only sources refill only under
                     // Rain or HeavyRain. Any other condition never advances here.
-                    if (source.RefillCondition == WaterRefillCondition.None || (source.RefillCondition == WaterRefillCondition.Rain && rain))
+                    if (source.RefillCondition == WaterRefillCondition.Always || (source.RefillCondition == WaterRefillCondition.Rain && rain))
                     {
                         source.PassTime(ticks);
                     }

@@ -135,7 +135,7 @@ namespace Undying.Entity
                     FXService.CreateAnyFX("VFX_Gameplay_Sound",transform.position,transform);
                     
                     //声音
-                    _ = SoundService.PlaySFX3DOneShot(_soundId,this.transform.position);
+                    SoundService.PlaySFX3DOneShot(_soundId,this.transform.position);
                 }
                 else
                 {
@@ -208,7 +208,7 @@ namespace Undying.Entity
             FXService.CreateAnyFX("VFX_Gameplay_Sound",thiz.position,thiz);
                     
             //声音
-            _ = SoundService.PlaySFX3DOneShot(_soundId,this.transform.position);
+            SoundService.PlaySFX3DOneShot(_soundId,this.transform.position);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Undying.GameCharacter
     /// so a save missing one still loads.
     /// </summary>
     [Serializable]
-    public class PlayerCharacter : GameActor, IWorldCharacter
+    public class PlayerCharacter : GameActor, IWorldCharacter, IPoisonable
     {
         public bool Poisoned
         {

@@ -63,7 +63,7 @@ namespace Undying.Interaction
 				var partnerPlayer = CharacterService.GetPartnerPlayer();
 				// The partner is the other character from the world, whichever member type the
 				// main player is.
-				var partner = mainPlayer.GetMemberType() == MemberType.Anling ? GameWorldBase.Instance.cody : GameWorldBase.Instance.anling;
+				var partner = mainPlayer.GetMemberType() == MemberType.Anling ? (PlayerCharacter)GameWorldBase.Instance.cody : GameWorldBase.Instance.anling;
 				if(partner.isDying)
 				{
 					string message = LanguageService.GetTranslation("UI/Map/Partner/Dying");

@@ -39,7 +39,7 @@ namespace Undying.TimelineExtension.Subtitles
                 if (Application.isPlaying)
                 {
                     Debug.Log("显示字幕:" + term);
-                    usedUICom.Setup(Language.GetTheTranslation(term), 64, false);
+                    usedUICom.Setup(Language.GetTheTranslation(term), 64, false, 0f, 0f);
                     usedUICom.Show();
                 }
                 _clipPlayed = true;
