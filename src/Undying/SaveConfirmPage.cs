@@ -14,7 +14,7 @@ namespace Undying
 		public override void OnOpen()
 		{
 			// UserData must be a SaveItem passed by the opener; the cast throws otherwise.
-			var save = (SaveItem)UserData;
+			var save = (SaveItem)uiPageOpenParam;
 			_saveItem.SetSaveItem(save.id, save, false);
 			_animator?.Play("open");
 		}

@@ -86,7 +86,7 @@ namespace Undying
             // starts.
             GameBoot.DifficultySelectGameModeType = GameModeType.StoryMode;
             var page = UIManager.Instance.OpenDialogPage("DifficulityChoose", ParentPage) as DifficulityChoosePage;
-            page.InitialDifficulty();
+            page.InitialDifficulty(0);
         }
 
         public void OnBack()

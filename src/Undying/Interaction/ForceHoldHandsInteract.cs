@@ -150,7 +150,7 @@ namespace Undying.Interaction
             if (alwaysInput) return true;
             // Input over the HUD does not count as a hold.
             if (InputService.CheckMouseHoverHud()) return false;
-            return PlayerInput.MainPlayer.ForceHoldHands.ReadValue<float>() > 0;
+            return PlayerInputSystem.PlayerInput.MainPlayer.ForceHoldHands.ReadValue<float>() > 0;
         }
 
         private bool CheckAtHome()
