@@ -48,7 +48,7 @@ namespace SF
         }
 
         /// <summary>
-        /// Whether the animator's base layer is in the named state.
+        /// Whether the animator's first layer is in the named state.
         /// </summary>
         protected bool CheckStateName(string stateName)
         {

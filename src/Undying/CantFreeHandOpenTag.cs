@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Undying
 {
     /// <summary>
-    /// Marks a lock that cannot be opened bare-handed: opening it always costs the items.
+    /// Marks a lock that can't be opened bare-handed, even by a player who can't use tools.
     /// </summary>
     public class CantFreeHandOpenTag : MonoBehaviour
     {

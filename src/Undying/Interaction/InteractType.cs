@@ -1,7 +1,7 @@
 namespace Undying.Interaction
 {
     /// <summary>
-    /// Interactions whose interaction-table id is their name.
+    /// Interactions named in code rather than in data; the name is the interaction's id.
     /// </summary>
     public enum InteractType
     {
