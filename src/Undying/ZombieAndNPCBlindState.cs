@@ -136,7 +136,7 @@ namespace Undying
 			Vector3 targetPos = GetPos_BlindMove();
 			float moveVelo = blind_EnemyWeapon._moveVelo;
 
-			_character.Locomotion.SetPathFind(moveVelo);
+			_character.Locomotion.SetPathFind(moveVelo, 720, 120, 0);
 			_character.Locomotion.StartPathFind(targetPos);
 
 			EnemyWeaponData.EnemyAnimInfo animInfo = blind_EnemyWeapon._animInfo_moving;
@@ -168,7 +168,7 @@ namespace Undying
 
 			// Setting the weapon before the animation makes hits from this swing use the blind
 			// weapon's data.
-			_character.CurrWeapon = blind_EnemyWeapon;
+			_character.set_CurrWeapon(blind_EnemyWeapon);
 			blind_isAtking = true;
 
 			// anim

@@ -17,6 +17,14 @@ namespace Undying.Interaction
         [SerializeField]
         private AnimationPlayer actionAnimationPlayer;
         
+        /// <summary>
+        /// The interaction id reported when the fuel has been handed over.
+        /// </summary>
+        [SerializeField]
+        private string anchorId = "InteractData_Refule_Generator";
+
+        public string AnchorId => anchorId;
+
         private IGasolineReceiver target;
 
         private List<string> whichStorageLevel;
