@@ -315,7 +315,7 @@ namespace Undying
             }
             // Marks the menu dirty only after the tip has settled back, so the menu refresh sees
             // the final layout.
-            HUD_MenuV2.Instance.SetDirty(dirty: true);
+            HUD_MenuV2.Instance.SetDirty(isDirty: true);
         }
 
         public void StartFromMapCoroution()

@@ -7,7 +7,7 @@ namespace Undying
     /// A component that keeps every live instance of its type in a shared set: it joins the set on
     /// Awake and leaves it on OnDestroy.
     /// </summary>
-    public class UIContainerComponent<T> : MonoBehaviour where T : UIContainerComponent<T>
+    public class UIContainerComponent<T> : UIContainer where T : UIContainerComponent<T>
     {
         public static HashSet<T> database = new HashSet<T>();
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace Undying
 {
@@ -16,11 +15,6 @@ namespace Undying
     {
 
         public UIViewId Id;
-
-        public UnityEvent OnShowCallback = new UnityEvent();
-        public UnityEvent OnVisibleCallback = new UnityEvent();
-        public UnityEvent OnHideCallback = new UnityEvent();
-        public UnityEvent OnHiddenCallback = new UnityEvent();
 
         public VisibilityState visibilityState { get; private set; } = VisibilityState.Visible;
 
