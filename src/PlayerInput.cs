@@ -77,6 +77,7 @@ public class PlayerInput
         m_UI.AddAction("ComboInput_01", InputActionType.Button);
         m_UI.AddAction("Navigate", InputActionType.Value);
         m_UI.AddAction("NavigateButton", InputActionType.Button);
+        m_UI.AddAction("NavigatePressing", InputActionType.Button);
         m_UI.AddAction("NavigatePressRelease", InputActionType.Button);
         m_UI.AddAction("NavigationButtonDown", InputActionType.Button);
         m_UI.AddAction("NavigationButtonUp", InputActionType.Button);
@@ -214,6 +215,7 @@ public class PlayerInput
         public InputAction ComboInput_01 => m_Wrapper.m_UI.FindAction("ComboInput_01");
         public InputAction Navigate => m_Wrapper.m_UI.FindAction("Navigate");
         public InputAction NavigateButton => m_Wrapper.m_UI.FindAction("NavigateButton");
+        public InputAction NavigatePressing => m_Wrapper.m_UI.FindAction("NavigatePressing");
         public InputAction NavigatePressRelease => m_Wrapper.m_UI.FindAction("NavigatePressRelease");
         public InputAction NavigationButtonDown => m_Wrapper.m_UI.FindAction("NavigationButtonDown");
         public InputAction NavigationButtonUp => m_Wrapper.m_UI.FindAction("NavigationButtonUp");

@@ -182,7 +182,7 @@ namespace Undying
         {
             if (MiniUI.UIManager.Instance.IsAnyPageOpened())
             {
-                MiniUI.UIManager.Instance.OnPageNavigateButton(-1);
+                MiniUI.UIManager.Instance.OnPageNavigateButton(-1, 1);
             }
         }
         
@@ -190,7 +190,7 @@ namespace Undying
         {
             if (MiniUI.UIManager.Instance.IsAnyPageOpened())
             {
-                MiniUI.UIManager.Instance.OnPageNavigateButton(1);
+                MiniUI.UIManager.Instance.OnPageNavigateButton(1, 1);
             }
         }
         
