@@ -844,7 +844,7 @@ namespace Undying
         misc
     }
 
-    public struct SymptomIconInfo
+    public class SymptomIconInfo
     {
         public string _name;
 
