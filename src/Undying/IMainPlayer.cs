@@ -62,6 +62,8 @@ namespace Undying
         int Hp { get; }
         void PreChangeLevel();
         bool CanHelpPartner { get; }
+        void HelpPartner();
+        bool CanStruggleFromCaught { get; }
         void SetSneakHideArea(bool inArea);
         bool InSneakHideArea();
         void PreSleep();
