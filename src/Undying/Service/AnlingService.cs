@@ -300,7 +300,7 @@ namespace Undying.Service
         /// <summary>
         /// 将symptomId与level构成的查询字符串输出到Csv映射到的结果.
         /// </summary>
-        public static string GetSymptomPlainTitle(string symptomId, SymptomLevelType levelType)
+        public static string GetSymptomPlainTitle(string symptomId, SymptomLevelType levelType = SymptomLevelType.UIGlobal)
         {
             return GetPlainSymptomTitleImpl(symptomId, levelType);
         }
@@ -310,7 +310,7 @@ namespace Undying.Service
         /// <summary>
         /// 将symptomId与level构成的查询字符串输出到Csv映射到的结果.
         /// </summary>
-        public static string GetSymptomDescription(string symptomId, SymptomLevelType level)
+        public static string GetSymptomDescription(string symptomId, SymptomLevelType level = SymptomLevelType.UIGlobal)
         {
             return GetSymptomDescriptionImpl(symptomId, level);
         }
