@@ -567,6 +567,8 @@ namespace Undying
 
         public bool IsAttacking() => false;
 
+        public CharacterType CharacterType => memberType == MemberType.Anling ? CharacterType.Anling : CharacterType.Cody;
+
         public bool CheckCanArrive(Vector3 pos) => false;
 
         public bool CalculatePath(Vector3 destination, NavMeshPath path) => false;

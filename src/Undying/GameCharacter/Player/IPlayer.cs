@@ -12,7 +12,7 @@ namespace Undying.GameCharacter.Player
     /// A character of the player's family (the main character or the partner): commands, attributes,
     /// buffs, equipment and inventory, movement.
     /// </summary>
-    public interface IPlayer
+    public interface IPlayer : Undying.GameCharacter.ICharacter
     {
         MemberType GetMemberType();
         Vector3 Position { get; }
