@@ -457,8 +457,6 @@ namespace Undying
             return memberType;
         }
 
-        public CharacterType CharacterType => memberType == MemberType.Anling ? CharacterType.Anling : CharacterType.Cody;
-
         public Transform GetTransform()
         {
             return transform;

@@ -28,7 +28,7 @@ namespace Undying
 
         [SerializeField] Image img_cured;
 
-        SymptomIconInfo _iconInfo = default;
+        SymptomIconInfo _iconInfo = null;
         Dialog_CharacterStatus _dialog;
         int _index = -1;
         SympIconType _type;
