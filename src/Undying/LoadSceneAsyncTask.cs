@@ -63,7 +63,7 @@ namespace Undying
         /// When activeOnLoad is false, the handle is not stored on finish and ActivateAsync stores
         /// it later.
         /// </summary>
-        public LoadSceneAsyncTask(string sceneAddress, string sceneName, bool activeOnLoad)
+        public LoadSceneAsyncTask(string sceneAddress, string sceneName, bool activeOnLoad = false)
         {
             _loadMode = LoadMode.Address;
             _sceneAddress = sceneAddress;
@@ -71,7 +71,7 @@ namespace Undying
             this.activeOnLoad = activeOnLoad;
         }
 
-        public LoadSceneAsyncTask(AssetReference assetReference, string sceneName, bool activeOnLoad)
+        public LoadSceneAsyncTask(AssetReference assetReference, string sceneName, bool activeOnLoad = false)
         {
             _loadMode = LoadMode.AssetReference;
             _sceneReference = assetReference;
