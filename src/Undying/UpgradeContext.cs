@@ -23,6 +23,13 @@ namespace Undying
         /// </summary>
         public bool IsLoop => Upgradable is DisassemblePlatformBehaviour || Upgradable is CommonInventory || Upgradable is StorageBoxBehaviour;
 
+        /// <summary>
+        /// The time a repeatable upgrade takes, as the upgrade dialogs show it (10).
+        /// </summary>
+        public int CostTime => RepeatableUpgradeCostTime;
+
+        private const int RepeatableUpgradeCostTime = 10;
+
         public UpgradeContext(IUpgradable upgradable, Undying.GameCharacter.Player.IPlayer player)
         {
             Upgradable = upgradable;
