@@ -62,9 +62,9 @@ namespace Undying
             bool hasSkipped = false;
             boltPerformance = new CustomPerformance(
                 onStart: () => performanceStarted = true,
-                completeFunc: () => performanceCompleted,
-                canSkipFunc: () => (bool)flow.GetValue(canSkip),
-                onSkip: () =>
+                checkComplete: () => performanceCompleted,
+                checkCanSkip: () => (bool)flow.GetValue(canSkip),
+                skip: () =>
                 {
                     hasSkipped = true;
                     flow.Invoke(skipped);

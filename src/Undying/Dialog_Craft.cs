@@ -967,9 +967,9 @@ namespace Undying
                 PlatformUpgradeType.UpgradeLevel,
                 this._craftPlatform,
                 title,
-                OnCloseCallback,
-                OnCancelCallback,
-                OnUpgradeFinish,
+                (Action)OnCloseCallback,
+                (Action)OnCancelCallback,
+                (Action)OnUpgradeFinish,
                 optionPack,
                 subOptionPack,
             });

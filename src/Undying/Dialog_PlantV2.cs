@@ -73,12 +73,11 @@ namespace Undying
             GetComponent<BaseUI>().AddReciveDataHandler(OnReciveData);
 
             confirmPanel.SetupAction(
-                onCancel: () => { closeDialog(); },
-                onConfirm: () =>
+                () => { closeDialog(); },
+                () =>
                 {
-                    // Confirming gives focus back to the current cell and re-adds the submit,
-                    // cancel and navigation buttons, which the confirm panel's flow leaves
-                    // unregistered here.
+                    // Closing the confirm panel without planting gives focus back to the current
+                    // cell and re-adds the submit, cancel and navigation buttons, as Dialog_Craft does.
                     if (EventSystem.current.currentSelectedGameObject != currCraftItemCell.gameObject)
                     {
                         EventSystem.current.SetSelectedGameObject(currCraftItemCell.gameObject);

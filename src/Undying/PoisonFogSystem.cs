@@ -86,11 +86,11 @@ namespace Undying
                 // conversation starts. State 2 means the conversation is running, and the
                 // performance ends when no dialog is showing.
                 int state = 0;
-                PerformanceService.AddPerformanceToQueue(new CustomPerformance(start: () =>
+                PerformanceService.AddPerformanceToQueue(new CustomPerformance(onStart: () =>
                 {
                     UIService.ShowTutorial("Tutorial_PoisonFog");
                     state = 1;
-                }, performing: () =>
+                }, checkComplete: () =>
                 {
                     switch (state)
                     {

@@ -162,7 +162,7 @@ namespace Undying
             closing = true;
             timelineStopped = false;
             var skipPerformance = new CustomPerformance(
-                startAction: () =>
+                onStart: () =>
                 {
                     SetEndingBGM();
                     // Subscribe before Play so the stopped callback cannot be missed.
@@ -170,9 +170,9 @@ namespace Undying
                     timeline.Play();
                     LevelThemeSystem.Instance.StopEndGameTheme();
                 },
-                isCompletedFunc: () => { return timelineStopped; },
-                isSkipableFunc: () => { return true; },
-                skipAction: () =>
+                checkComplete: () => { return timelineStopped; },
+                checkCanSkip: () => { return true; },
+                skip: () =>
                 {
                     timeline.Stop();
                 }
