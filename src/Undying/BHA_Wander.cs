@@ -158,7 +158,7 @@ namespace Undying
                 {
                     enter_stopping();
                     
-                    if (user.CharacterType == GameEnums.CharacterType.Zombie)
+                    if (user.CharacterType == CharacterType.Zombie)
                     {
                         var player = CharacterService.GetMainPlayer();
                         // Without a game runtime or main player, the whole wander task fails.
@@ -167,7 +167,7 @@ namespace Undying
                         
                         // The idle sound plays only for zombie-type enemies within 10 units of the
                         // player.
-                        if (user.GetEnemyData().EnemyType == GameEnums.EnemyType.Zombie && Vector3.Distance(transform.position, player.GetTransform().position) < 10)
+                        if (user.GetEnemyData().EnemyType == EnemyType.Zombie && Vector3.Distance(transform.position, player.GetTransform().position) < 10)
                         {
                             SoundPlayer.PlayOneShot("event:/SFX/Zombie/Zombie Idle", user.transform.position);
                         }
@@ -276,7 +276,7 @@ namespace Undying
             // anything else.
             if (_wonderStandAnimation != null)
                 return _wonderStandAnimation;
-            if (user.CharacterType == GameEnums.CharacterType.Zombie)
+            if (user.CharacterType == CharacterType.Zombie)
             {
 #pragma warning disable CS0618
                 if (user.GetEnemyData() != null)
@@ -287,7 +287,7 @@ namespace Undying
                         return _idleSearchAnimName;
                 }
             }
-            else if (user.CharacterType == GameEnums.CharacterType.Npc)
+            else if (user.CharacterType == CharacterType.Npc)
             {
                 // Random.Range with ints yields 1 to 3, giving idle_1, idle_2 or idle_3.
                 var randomIdle = Random.Range(1, 4);

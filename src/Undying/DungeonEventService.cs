@@ -143,7 +143,7 @@ namespace Undying
         public static int GetCurDungeonCycleDisToHome()
         {
             PlayerCharacter character;
-            if (GameWorldBase.Instance.MainPlayer == MainPlayer.Anling)
+            if (GameWorldBase.Instance.MainPlayer == MemberType.Anling)
             {
                 character = GameWorldBase.Instance.cody;
             }

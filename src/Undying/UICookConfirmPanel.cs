@@ -82,7 +82,7 @@ namespace Undying
             // The partner confirm button shows only when the main player is Anling and a partner
             // exists that is not an IPartnerAnling.
             var partner = CharacterService.GetPartnerPlayer();
-            if (WorldService.GetMainPlayerType() == PlayerType.Anling)
+            if (WorldService.GetMainPlayerType() == MemberType.Anling)
             {
                 if (partner != null && !(partner is IPartnerAnling))
                 {
