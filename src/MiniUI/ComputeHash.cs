@@ -120,7 +120,8 @@ namespace Undying
         None,
         IronBackGang_Factory,
         IronBackGang_PoliceStation,
-        IronBackGang_Prison
+        IronBackGang_Prison,
+        GangOfPlayer
     }
 
     public enum CellType
@@ -829,7 +830,8 @@ namespace Undying
         Undefined = 0,
         Junk = 1,
         PaperBag = 2,
-        All = 3
+        All = 3,
+        OnGround = 4
     }
 
     public enum SurvivalBookItemType
@@ -876,7 +878,8 @@ namespace Undying
     public enum TalkType
     {
         YarnConversation,
-        BubbleTalk
+        BubbleTalk,
+        OverheadTalk
     }
 
     public enum TaskPassedConditionType
@@ -1025,6 +1028,7 @@ namespace Undying.Actor
 
     public enum TheftEventType
     {
+        Null,
         PeaceDay,
         DefendSuccessAndBreakDefense,
         DefendSuccess,
@@ -1172,7 +1176,8 @@ namespace Undying.Interaction
     public enum HideMode
     {
         Auto,
-        Manual
+        Manual,
+        DistanceToIcon
     }
 
     public interface ICareTarget
@@ -1346,6 +1351,7 @@ namespace Undying.World
     public enum AnlingChoiceType
     {
         Human,
-        Zombie
+        Zombie,
+        Kill
     }
 }

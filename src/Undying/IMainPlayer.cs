@@ -15,6 +15,7 @@ namespace Undying
     public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer
     {
         MemberType GetMemberType();
+        bool CanHoldHands { get; }
         bool CheckCanPushCommand(ICharacterCommand command);
         void PushCommand(ICharacterCommand command);
         Vector3 Position { get; }
@@ -25,8 +26,8 @@ namespace Undying
         bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef);
         bool TryReceiveItem(ItemInfo item, out ItemReference[] itemRef);
         ICharacterCommand CurrentCommand { get; }
-        UniTask MoveTo(Vector3 targetPos, float moveSpeed, float stopDistance,
-            CancellationToken cancellationToken);
+        UniTask MoveTo(Vector3 targetPos, float moveSpeed = 3f, float stopDistance = 0.5f,
+            CancellationToken cancellationToken = default);
         float GetAttributeValue(string attributeId);
         void AddAttributeValue(string attributeId, float deltaValue,
             AttributeChangeType _attributeChangeType = AttributeChangeType.GM, string detail = null);
@@ -61,9 +62,13 @@ namespace Undying
         int Hp { get; }
         void PreChangeLevel();
         bool CanHelpPartner { get; }
+        void HelpPartner();
+        bool CanStruggleFromCaught { get; }
         void SetSneakHideArea(bool inArea);
         bool InSneakHideArea();
         void PreSleep();
+        (CraftResult, string) Craft(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount, bool ignoreAbility);
+        void CraftTogether(GameObject craftPlatformObj, string recipeId, bool costPower, int craftCount);
         (CraftResult, string) Disassemble(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) MendItem(GameObject disassemblePlatformObj, ItemReference itemRef);
         (CraftResult, string) EnhanceItem(GameObject disassemblePlatformObj, ItemReference itemRef, string optionKey);

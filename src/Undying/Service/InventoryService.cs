@@ -391,12 +391,17 @@ namespace Undying.Service
             }
         }
 
+        public static bool TryProvideInventoryItem(string itemId, int shouldProvideCount, out ItemInfo itemInfo)
+        {
+            return TryProvideInventoryItem(itemId, shouldProvideCount, null, out itemInfo);
+        }
+
         public static bool TryProvideInventoryItem(ItemMaterial itemMaterial, string[] storageSearchLevels, out ItemInfo itemInfo)
         {
             return TryProvideInventoryItem(itemMaterial.itemId, itemMaterial.count, storageSearchLevels, out itemInfo);
         }
 
-        public static ItemInfo[] ProvideInventoryGroupItem(string groupId, int count, string[] storageSearchLevels)
+        public static ItemInfo[] ProvideInventoryGroupItem(string groupId, int count, string[] storageSearchLevels = null)
         {
             return ProvideTeamGroupItemImpl(groupId, count, storageSearchLevels);
         }

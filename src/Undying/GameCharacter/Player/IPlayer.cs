@@ -26,6 +26,7 @@ namespace Undying.GameCharacter.Player
         }
         GameObject Entity { get; }
         Animator Animator { get; }
+        void OnDamage(IAttackDamage attackDamage);
         void AddAttributeValue(string attributeId,float deltaValue, AttributeChangeType _attributeChangeType = AttributeChangeType.Default, string detail = null);
         float GetActionSpeedRate();
         bool IsSneaking { get; }
@@ -52,6 +53,8 @@ namespace Undying.GameCharacter.Player
         void SetPosition(Vector3 targetPos);
         ItemReference GetEquipment(EquipmentSlotType slotType);
         bool CheckItemIsEquipped(ItemReference itemRef);
+        bool CheckCanArrive(Vector3 pos);
+        bool IsAttacking();
         bool CanUseItem { get; }
         bool HasBuff(string buffId);
         bool IsSickness { get; }
