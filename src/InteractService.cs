@@ -183,6 +183,11 @@ public static class InteractService
         return plantPlatform.WateringInteractId;
     }
 
+    public static string GetNestWateringInteractId()
+    {
+        return "InteractData_PourWater_RabbitHole";
+    }
+
     public static string GetHarvestInteractId(IPlantPlatformBehaviour plantPlatformBehaviour)
     {
         return plantPlatformBehaviour.HarvestInteractId;

@@ -287,7 +287,7 @@ namespace Undying
                         return _idleSearchAnimName;
                 }
             }
-            else if (user.CharacterType == CharacterType.Npc)
+            else if (user.CharacterType == CharacterType.NPC)
             {
                 // Random.Range with ints yields 1 to 3, giving idle_1, idle_2 or idle_3.
                 var randomIdle = Random.Range(1, 4);

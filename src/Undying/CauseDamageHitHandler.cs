@@ -122,7 +122,7 @@ namespace Undying
                 {
                     BuffSource = "CodyAttack",
                     BuffSourceType = BuffSourceType.CharacterFunction,
-                    remainTime = 20f*60f
+                    remainTime = 20*60
                 });
             }
 

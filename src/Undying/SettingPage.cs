@@ -143,7 +143,7 @@ namespace Undying
 
         public void OnGraphics()
         {
-            var page = UIManager.Instance.OpenDialogPage("Graphics", null) as GraphicsPage;
+            var page = UIManager.Instance.OpenDialogPage("Graphics", null) as GraphicsSettingPage;
         }
 
         public void OnBrightness()

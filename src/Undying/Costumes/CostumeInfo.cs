@@ -19,7 +19,7 @@ namespace Undying.Costumes
         [SerializeField] private AssetReference prefabAsset;
         [SerializeField] private bool hide;
         [SerializeField] private string redemptionCode;
-        [SerializeField] private int dlcId;
+        [SerializeField] private uint dlcId;
 
         public string Id => id;
         public CostumeType Type => type;
@@ -33,7 +33,7 @@ namespace Undying.Costumes
         /// <summary>
         /// The DLC the costume comes with, 0 for none.
         /// </summary>
-        public int GetDLCId()
+        public uint GetDLCId()
         {
             return dlcId;
         }

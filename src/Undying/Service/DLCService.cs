@@ -11,9 +11,9 @@ namespace Undying.Service
         /// Asks the platform whether the DLC is owned and installed; the platform layer assigns
         /// CheckDlcInstalledImpl. Without one, no DLC is installed.
         /// </summary>
-        public static Func<int, bool> CheckDlcInstalledImpl;
+        public static Func<uint, bool> CheckDlcInstalledImpl;
 
-        public static bool CheckDlcInstalled(int dlcId)
+        public static bool CheckDlcInstalled(uint dlcId)
         {
             return CheckDlcInstalledImpl != null && CheckDlcInstalledImpl(dlcId);
         }
