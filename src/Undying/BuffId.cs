@@ -10,4 +10,12 @@ namespace Undying
 
         public const string ReduceHpUpperLimitWhenMad = "ReduceHpUpperLimitWhenMad";
     }
+
+    /// <summary>
+    /// Buff ids (a buff's id is the name of its class).
+    /// </summary>
+    public static class BuffID
+    {
+        public const string IncreaseBagCapacityBuff = "IncreaseBagCapacityBuff";
+    }
 }
