@@ -16,6 +16,9 @@ public static class Program
         var frames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 600;
         var game = Assembly.Load("Undying");
         StandIn.Catalog.RegisterScene(MainMenuScene);
+        // The project's graphics settings: the game renders through the universal pipeline.
+        UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset =
+            ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
         StandIn.Engine.Start(game);
 
         var steamMain = game.GetType("SteamMain");
