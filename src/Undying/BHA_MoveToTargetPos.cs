@@ -84,7 +84,7 @@ namespace Undying
             }
             else
 			{
-				user.Locomotion.MoveTo(_targetV3.Value);
+				user.Locomotion.MoveTo(_targetV3.Value, user.Locomotion.navMeshAgent.speed);
 			}
 
             // A negative restart time is meant to leave the timer already elapsed, so the walk
