@@ -314,6 +314,7 @@ namespace Undying
                     npcSave._friendshipExp = outExp;
                 }
             }
+            else npcSave._friendshipExp = expTrans;
 
             // Linked changes are applied with goLink false, so a chain goes only one step deep.
             if (goLink)

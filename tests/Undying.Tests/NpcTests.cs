@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using Undying.GameData;
+using Undying.Item;
+using Undying.Service;
+using Undying.World;
+using UnityEngine;
+using Xunit;
+
+namespace Undying.Tests
+{
+    public class NpcTests : EngineTest, IDisposable
+    {
+        NPCUpdateSystem npcSystem;
+
+        // The NPC system joined as the program runs it: hooks on load, proxies built from the
+        // world's NPC table once the save reads as loaded.
+        NPCActor[] LoadNpcs(params NPCState[] states)
+        {
+            SaveService.CheckSaveLoadedImpl = () => true;
+            SingletonData.NpcTemplateDatabase = ScriptableObject.CreateInstance<NpcTemplateDatabase>();
+            SingletonData.NpcFriendshipLinkDatabase = ScriptableObject.CreateInstance<NpcFriendshipLinkDatabase>();
+            SetField(SingletonData.NpcFriendshipLinkDatabase, "configs", new NpcFriendshipLinkDatabase.NpcIdAndFriendshipLink[0]);
+            SingletonData.NpcFriendshipLinkDatabase.InitDatabase();
+            GameWorldBase.Instance = new GameWorldBase { npcTable = new RTD_NPCTable() };
+            var actors = new NPCActor[states.Length];
+            for (var i = 0; i < states.Length; i++)
+            {
+                actors[i] = new NPCActor { _npcState = states[i], characteristics = new NpcCharacteristics { npcId = "Npc" + i } };
+                GameWorldBase.Instance.npcTable.npsList.Add(actors[i]);
+            }
+            npcSystem = ScriptableObject.CreateInstance<NPCUpdateSystem>();
+            SetField(npcSystem, "_friendshipSettings", new[]
+            {
+                new NPCUpdateSystem.FriendShipSetting { _friendShipType = NpcRelationshipV2.Hate, _expToNextLv = 100 },
+                new NPCUpdateSystem.FriendShipSetting { _friendShipType = NpcRelationshipV2.BaseFriend, _expToNextLv = 100 },
+                new NPCUpdateSystem.FriendShipSetting { _friendShipType = NpcRelationshipV2.BestFriend, _expToNextLv = 50 },
+            });
+            npcSystem.Load();
+            NPCSystem.instance.InitGlobalNPC();
+            return actors;
+        }
+
+        void IDisposable.Dispose()
+        {
+            npcSystem?.Unload();
+            SaveService.CheckSaveLoadedImpl = null;
+            SingletonData.NpcTemplateDatabase = null;
+            SingletonData.NpcDailyFriendshipDatabase = null;
+            SingletonData.NpcFriendshipLinkDatabase = null;
+            GameWorldBase.Instance = null;
+            Dispose();
+        }
+
+        [Fact]
+        public void FriendshipGainsOrLosesOneLevelPerChangeCarryingTheRestAndStopsAtTheEnds()
+        {
+            var npc = LoadNpcs(NPCState.Trading, NPCState.Dead_Buried);
+            npc[0]._friendshipLv = 1;
+            npc[0]._friendshipExp = 90;
+
+            NPCService.NpcFriendshipChange("Npc0", 30);
+            Assert.Equal((2, 20), (npc[0]._friendshipLv, npc[0]._friendshipExp));
+            Assert.Equal(NpcRelationshipV2.BestFriend, NPCService.GetNpcRelationship("Npc0"));
+
+            NPCService.NpcFriendshipChange("Npc0", -30);
+            Assert.Equal((1, 90), (npc[0]._friendshipLv, npc[0]._friendshipExp));
+
+            NPCService.NpcFriendshipChange("Npc0", 500);
+            NPCService.NpcFriendshipChange("Npc0", 500);
+            Assert.Equal((2, 50), (npc[0]._friendshipLv, npc[0]._friendshipExp));
+
+            NPCService.NpcFriendshipChange("Npc1", 500);
+            Assert.Equal((0, 0), (npc[1]._friendshipLv, npc[1]._friendshipExp));
+        }
+
+        [Fact]
+        public void TheDailyUpdateDriftsFriendshipTowardItsBandAndSkipsNpcsWithoutDailyData()
+        {
+            var npc = LoadNpcs(NPCState.Trading, NPCState.Trading, NPCState.Trading, NPCState.Trading);
+            var band = new NpcDailyFriendshipDatabase.DailyFriendship
+            {
+                _dayDelta_Up_ToMaxLv = 1, _dayDelta_Up = 10, _dayDelta_Down_ToMinLv = 1, _dayDelta_Down = -10
+            };
+            var daily = ScriptableObject.CreateInstance<NpcDailyFriendshipDatabase>();
+            SetField(daily, "configs", new[]
+            {
+                new NpcDailyFriendshipDatabase.NpcIdAndDailyFriendship { npcId = "Npc0", dailyFriendship = band },
+                new NpcDailyFriendshipDatabase.NpcIdAndDailyFriendship { npcId = "Npc1", dailyFriendship = band },
+                new NpcDailyFriendshipDatabase.NpcIdAndDailyFriendship { npcId = "Npc2", dailyFriendship = band },
+            });
+            daily.InitDatabase();
+            SingletonData.NpcDailyFriendshipDatabase = daily;
+            for (var i = 0; i < 4; i++) (npc[i]._friendshipLv, npc[i]._friendshipExp) = (i == 3 ? 2 : i, 40);
+
+            NPCService.NpcFriendshipDayChange();
+
+            Assert.Equal(new[] { 50, 40, 30, 40 }, Array.ConvertAll(npc, n => n._friendshipExp));
+        }
+
+        [Fact]
+        public void TradeWorthScalesByWearAndDemandAndTimesTheCount()
+        {
+            var db = ScriptableObject.CreateInstance<ItemDatabase>();
+            SetField(db, "items", new List<ItemData>
+            {
+                new ItemData { _Itemid = "Bread", _Stackable = 1, _Endurance = 100, Tradevalue = 10, BASETYPE = BaseType.Food, ExtTypes = new[] { ExtType.ExtTypes_Food } },
+                new ItemData { _Itemid = "Nail", _Stackable = 5, Tradevalue = 3, BASETYPE = BaseType.ItemBase },
+            });
+            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
+            SetField(inventory, "itemDatabase", db);
+                        inventory.Load();
+            var trade = ScriptableObject.CreateInstance<TradeSystem>();
+
+            var items = new List<ItemInfo>
+            {
+                new ItemInfo { itemId = "Bread", count = 1, endurance = 50 },
+                new ItemInfo { itemId = "Nail", count = 4 },
+            };
+
+            Assert.Equal(10f + 12f, trade.CalculateWorth(items, BaseType.Food));
+            Assert.Equal(5f + 24f, trade.CalculateWorth(items, BaseType.ItemBase));
+        }
+    }
+}
