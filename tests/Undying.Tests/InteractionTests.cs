@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Undying.Interaction;
 using Undying.Save;
+using Undying.Service;
 using Undying.Weather;
 using Undying.World;
 using UnityEngine;
@@ -24,6 +25,8 @@ namespace Undying.Tests
         {
             foreach (var system in systems) system.Unload();
             GameWorldBase.Instance = null;
+            GameLocationService.GetLocationIdByLevelIdImpl = null;
+            GameLocationService.GetCarMaxLevelImpl = null;
             Dispose();
         }
 
@@ -80,6 +83,29 @@ namespace Undying.Tests
             Assert.True(box.Unlocked && box.GetJustUnlock());
             Assert.False(box.Available);
             Assert.False(option.CheckInteract(box));
+        }
+
+        [Fact]
+        public void ALocationUnlocksOnceBothItsDirectionAndDistanceAreKnown()
+        {
+            var database = ScriptableObject.CreateInstance<LocationDatabase>();
+            SetField(database, "locations", new List<LocationDefine>
+            {
+                new LocationDefine { locationId = "Location_Farm", sceneId = "Farm_Main", subScenes = { "Farm_Barn" } }
+            });
+            var map = Load<MapSystem>();
+            SetField(map, "locationDatabase", database);
+            map.Load();
+            GameWorldBase.Instance = new StoryModeGameWorld();
+
+            GameLocationService.AddInformation("Location_Farm", LocationInformationType.Direction);
+            Assert.True(GameLocationService.CheckLocationHaveInformation("Location_Farm", LocationInformationType.Direction));
+            Assert.False(GameLocationService.CheckLocationHaveInformation("Location_Farm", LocationInformationType.Distance));
+            Assert.Empty(GameWorldBase.Instance.hasUnlockedLocations);
+
+            GameLocationService.AddInformation("Location_Farm", LocationInformationType.Distance);
+            Assert.Equal(new[] { "Location_Farm" }, GameWorldBase.Instance.hasUnlockedLocations);
+            Assert.Equal("Location_Farm", GameLocationService.GetLocationIdByLevelId("Farm_Barn"));
         }
     }
 }
