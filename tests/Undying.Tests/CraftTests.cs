@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using Undying.Actor;
+using Undying.Craft;
+using Undying.Item;
+using Undying.Plants;
+using Undying.Service;
+using Undying.World;
+using UnityEngine;
+using Xunit;
+
+namespace Undying.Tests
+{
+    public class CraftTests : EngineTest
+    {
+        // The inventory system registers the item database with the item service on load.
+        static void Items(params ItemData[] items)
+        {
+            var db = ScriptableObject.CreateInstance<ItemDatabase>();
+            SetField(db, "items", new List<ItemData>(items));
+            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
+            SetField(inventory, "itemDatabase", db);
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            SetField(difficulty, "enduranceScale", new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
+            SetField(inventory, "difficultySystem", difficulty);
+            inventory.Load();
+            GameWorldBase.Instance = new GameWorldBase();
+        }
+
+        [Fact]
+        public void ACookRecipeNeedsEnoughFoodValueAndMakesOneDishPerWholeShare()
+        {
+            Items(new ItemData { _Itemid = "Meat", _Itemvalue = 3, _Stackable = 10 },
+                  new ItemData { _Itemid = "Soup", _Stackable = 10 });
+            var recipe = ScriptableObject.CreateInstance<FoodRecipe>();
+            SetField(recipe, "output", new ItemDescription { ItemId = "Soup" });
+            SetField(recipe, "totalValueNeed", 4f);
+            var pot = new[] { ItemService.CreateItemInfo("Meat", 3), ItemInfo.Null };
+
+            Assert.True(recipe.CheckCanCraft(pot, 1f));
+            Assert.Equal(("Soup", 2), (recipe.GetOutput(pot, 1f).itemId, recipe.GetOutput(pot, 1f).count));
+            Assert.False(recipe.CheckCanCraft(pot, 2.5f));
+        }
+
+        [Fact]
+        public void AnExtraDisassembleRecipeTakesPriorityOverTheDatabaseRow()
+        {
+            var db = ScriptableObject.CreateInstance<DisassembleDatabase>();
+            SetField(db, "datas", new List<DisassembleData>
+            {
+                new DisassembleData { item_id = "Knife", count_1_1 = 1 },
+                new DisassembleData { item_id = "Axe", count_1_1 = 2 },
+            });
+            var extra = new RandomDisassembleData();
+            SetField(extra, "itemId", "Knife");
+            var system = ScriptableObject.CreateInstance<DisassembleSystem>();
+            SetField(system, "disassembleDatabase", db);
+            SetField(system, "additionalDisassembleDatas", new[] { extra });
+            system.Load();
+
+            Assert.Same(extra, DisassembleService.GetRecipe("Knife"));
+            Assert.Equal(2, ((DisassembleData)DisassembleService.GetRecipe("Axe")).count_1_1);
+        }
+
+        [Fact]
+        public void PlantsGrowByElapsedShareOfTheirMaturityTimeAndSlowWhenDry()
+        {
+            var plants = ScriptableObject.CreateInstance<PlantDatabase>();
+            SetField(plants, "datas", new List<PlantData> { new PlantData { 作物Id = "Corn", 成熟时间天 = 2 } });
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            SetField(difficulty, "resourceRegrowthSpeedScale", new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
+            var system = ScriptableObject.CreateInstance<PlantSystem>();
+            SetField(system, "difficultySystem", difficulty);
+            SetField(system, "plantDatabase", plants);
+            var time = ScriptableObject.CreateInstance<GameTimeSystem>();
+            time.Load();
+            difficulty.Load();
+            system.Load();
+
+            var world = new GameWorldBase();
+            GameWorldBase.Instance = world;
+            var watered = new PlantPlatform { needWatering = true, quantityOfWater = 30, task = new PlantTask { PlantId = "Corn", Planted = true } };
+            var dry = new PlantPlatform { needWatering = true, growthRateOfDrought = 0.5f, task = new PlantTask { PlantId = "Corn", Planted = true } };
+            var level = new Level { levelId = "Farm" };
+            level.actorMap[Guid.NewGuid()] = watered;
+            level.actorMap[Guid.NewGuid()] = dry;
+            world.levels["Farm"] = level;
+            system.StartRunning();
+
+            world.timeTick = 86400 / 4;
+            PlantService.UpdatePlantPlatformImmediately();
+
+            Assert.Equal(0.125f, watered.Progress, 4);
+            Assert.Equal(6f, watered.QuantityOfWater, 3);
+            Assert.Equal(0.0625f, dry.Progress, 4);
+        }
+    }
+}
