@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Undying.Actor;
 using Undying.Craft;
+using Undying.Inventory;
 using Undying.Item;
 using Undying.Plants;
 using Undying.Service;
@@ -21,10 +22,46 @@ namespace Undying.Tests
             var inventory = ScriptableObject.CreateInstance<InventorySystem>();
             SetField(inventory, "itemDatabase", db);
             var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
-            SetField(difficulty, "enduranceScale", new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
+            var one = new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } };
+            SetField(difficulty, "enduranceScale", one);
+            SetField(difficulty, "stackCountScale", one);
             SetField(inventory, "difficultySystem", difficulty);
+            difficulty.Load();
             inventory.Load();
             GameWorldBase.Instance = new GameWorldBase();
+        }
+
+        [Fact]
+        public void ACraftChecksItsMaterialsInTheTeamInventoryAndTakesThemOnlyWhenAllAreThere()
+        {
+            Items(new ItemData { _Itemid = "Wood", _Stackable = 10, _Endurance = 100 },
+                  new ItemData { _Itemid = "Plank", _Stackable = 10, _Endurance = 100 });
+            var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(recipes, "datas", new List<CraftDataAsset>
+            {
+                new CraftDataAsset { _craftId = "Plank", _targetItemId = "Plank", _targetItemNum = 1, _platforms = new[] { "Bench_1" }, _mat1 = "Wood", _mat1Num = 3 },
+            });
+            SingletonData.CraftDatabase = recipes;
+            var levels = ScriptableObject.CreateInstance<LevelSystem>();
+            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
+            levels.Load();
+            var bag = CommonInventory.InventoryFactory.CreateInventory(2, 0);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5, 100), out _);
+            var bench = new GameObject().AddComponent<CraftPlatformBehaviour>();
+            SetField(bench, "platformTypeStr", "Bench");
+            SetField(bench, "_craftPlatformActor", new CraftPlatform { level = 1 });
+            SetField(bench, "utilizationStages", new CraftPlatformUtilizationStage[0]);
+            SetField(bench, "homePowerSoruce", ScriptableObject.CreateInstance<HomePowerSource>());
+            bench.GetCraftOptionList();
+
+            Assert.True(bench.CheckMaterialsEnough("Plank", 1));
+            Assert.False(bench.CheckMaterialsEnough("Plank", 2));
+            Assert.False(bench.ProvideMaterials("Plank", 2, out _));
+            Assert.Equal(5, bag.GetCanProvideCount("Wood"));
+            Assert.True(bench.ProvideMaterials("Plank", 1, out var taken));
+            Assert.Equal(3, taken[0].count);
+            Assert.Equal(2, bag.GetCanProvideCount("Wood"));
         }
 
         [Fact]
