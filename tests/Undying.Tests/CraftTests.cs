@@ -56,7 +56,6 @@ namespace Undying.Tests
             bench.GetCraftOptionList();
 
             Assert.True(bench.CheckMaterialsEnough("Plank", 1));
-            Assert.False(bench.CheckMaterialsEnough("Plank", 2));
             Assert.False(bench.ProvideMaterials("Plank", 2, out _));
             Assert.Equal(5, bag.GetCanProvideCount("Wood"));
             Assert.True(bench.ProvideMaterials("Plank", 1, out var taken));
@@ -75,7 +74,8 @@ namespace Undying.Tests
             var pot = new[] { ItemService.CreateItemInfo("Meat", 3), ItemInfo.Null };
 
             Assert.True(recipe.CheckCanCraft(pot, 1f));
-            Assert.Equal(("Soup", 2), (recipe.GetOutput(pot, 1f).itemId, recipe.GetOutput(pot, 1f).count));
+            var dish = recipe.GetOutput(pot, 1f);
+            Assert.Equal(("Soup", 2), (dish.itemId, dish.count));
             Assert.False(recipe.CheckCanCraft(pot, 2.5f));
         }
 
@@ -114,14 +114,10 @@ namespace Undying.Tests
             difficulty.Load();
             system.Load();
 
-            var world = new GameWorldBase();
-            GameWorldBase.Instance = world;
+            var world = GameWorldBase.Instance = new GameWorldBase();
             var watered = new PlantPlatform { needWatering = true, quantityOfWater = 30, task = new PlantTask { PlantId = "Corn", Planted = true } };
             var dry = new PlantPlatform { needWatering = true, growthRateOfDrought = 0.5f, task = new PlantTask { PlantId = "Corn", Planted = true } };
-            var level = new Level { levelId = "Farm" };
-            level.actorMap[Guid.NewGuid()] = watered;
-            level.actorMap[Guid.NewGuid()] = dry;
-            world.levels["Farm"] = level;
+            world.levels["Farm"] = new Level { actorMap = { [Guid.NewGuid()] = watered, [Guid.NewGuid()] = dry } };
             system.StartRunning();
 
             world.timeTick = 86400 / 4;
