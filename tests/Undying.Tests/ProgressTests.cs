@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using Undying.GameData;
+using Undying.Service;
+using Undying.World;
+using UnityAtoms.BaseAtoms;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Undying.Tests
+{
+    public class ProgressTests : EngineTest, IDisposable
+    {
+        TrackProgressSystem track;
+        TrackService trackService;
+        Text tipText;
+
+        // The track system joined as the program loads it, with the HUD tip that registers the
+        // tip hook and a platform table where P1 upgrades to P2.
+        void LoadTrack()
+        {
+            var ui = new GameObject().AddComponent<GameUI>();
+            SetField(ui, "tipCanvas", new GameObject().AddComponent<Canvas>());
+            var hud = new GameObject();
+            hud.SetActive(false);
+            hud.AddComponent<Canvas>();
+            var tip = hud.AddComponent<HUD_Tip>();
+            tipText = new GameObject().AddComponent<Text>();
+            SetField(tip, "tipText", tipText);
+            SetField(tip, "tipRoot", new GameObject());
+            SetField(tip, "hudTipCommand", ScriptableObject.CreateInstance<StringEvent>());
+            hud.SetActive(true);
+
+            SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
+            SetField(SingletonData.CraftPlatformDatabase, "datas", new List<CraftPlatformData>
+            {
+                new CraftPlatformData { _Platformid = "P1", _Name = "Bench", _Upgradeplatformid = "P2" },
+            });
+            GameWorldBase.Instance = new GameWorldBase();
+            var upgradeEvent = ScriptableObject.CreateInstance<StringConstant>();
+            upgradeEvent.Value = "CraftPlatformUpgraded";
+            trackService = ScriptableObject.CreateInstance<TrackService>();
+            track = ScriptableObject.CreateInstance<TrackProgressSystem>();
+            SetField(track, "upgradeEvent", upgradeEvent);
+            SetField(track, "trackService", trackService);
+            track.Load();
+        }
+
+        void IDisposable.Dispose()
+        {
+            track?.Unload();
+            UIService.ShowHudTipImpl = null;
+            UIService.CheckAnyDialogShowingImpl = null;
+            GameUI.Instance = null;
+            TrackService.TrackSkillUnlockConditionImpl = null;
+            SingletonData.CraftPlatformDatabase = null;
+            GameWorldBase.Instance = null;
+            Dispose();
+        }
+
+        [Fact]
+        public void BenchUpgradeTrackCompletesOnlyWhenThePlatformReachesItsNextLevel()
+        {
+            LoadTrack();
+            track.TrackBenchUpgrade("P1");
+            Assert.Equal("UI_Trackit_Notification", tipText.text);
+
+            EventService.Trigger("UpgradePlateform", "P1");
+            Assert.IsType<UpgradeTracking>(TrackProgressSystem.CurrentTrack);
+
+            EventService.Trigger("UpgradePlateform", "P2");
+            Assert.Null(TrackProgressSystem.CurrentTrack);
+            Assert.True(track.IsFinished);
+        }
+
+        [Fact]
+        public void SkillTrackIsRecognisedAndAnEmptyIdCancelsItUnfinished()
+        {
+            LoadTrack();
+            TrackService.TrackSkillUnlockCondition("Skill1");
+            Assert.True(trackService.CheckIsTrackingSkill("Skill1"));
+            Assert.False(trackService.CheckIsTrackingSkill("Skill2"));
+
+            TrackService.TrackSkillUnlockCondition("");
+            Assert.Null(TrackProgressSystem.CurrentTrack);
+            Assert.False(track.IsFinished);
+            Assert.False(trackService.CheckIsTrackingSkill("Skill1"));
+        }
+    }
+}
