@@ -12,6 +12,7 @@ namespace Undying.Tests
 {
     public class ProgressTests : EngineTest, IDisposable
     {
+        EventBus.EventBusSystem bus;
         TrackProgressSystem track;
         TrackService trackService;
         Text tipText;
@@ -20,6 +21,8 @@ namespace Undying.Tests
         // tip hook and a platform table where P1 upgrades to P2.
         void LoadTrack()
         {
+            bus = ScriptableObject.CreateInstance<EventBus.EventBusSystem>();
+            bus.Load();
             var ui = new GameObject().AddComponent<GameUI>();
             SetField(ui, "tipCanvas", new GameObject().AddComponent<Canvas>());
             var hud = new GameObject();
@@ -50,6 +53,10 @@ namespace Undying.Tests
         void IDisposable.Dispose()
         {
             track?.Unload();
+            bus?.Unload();
+            EventService.TriggerImpl = null;
+            EventService.RegisterImpl = null;
+            EventService.UnregisterImpl = null;
             UIService.ShowHudTipImpl = null;
             UIService.CheckAnyDialogShowingImpl = null;
             GameUI.Instance = null;
