@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Undying.GameData;
+using Undying.Inventory;
+using Undying.Item;
 using Undying.Service;
 using Undying.World;
 using UnityAtoms.BaseAtoms;
@@ -93,6 +95,51 @@ namespace Undying.Tests
             Assert.Null(TrackProgressSystem.CurrentTrack);
             Assert.False(track.IsFinished);
             Assert.False(trackService.CheckIsTrackingSkill("Skill1"));
+        }
+        // A storage box upgrade through UpgradeContext, with the inventory and level systems
+        // joined as the craft tests join them: each level costs one more of the base material.
+        [Fact]
+        public void StorageBoxUpgradeTakesTheLevelCostFromTheBagAndAddsSlots()
+        {
+            var db = ScriptableObject.CreateInstance<ItemDatabase>();
+            SetField(db, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 20, _Endurance = 100 } });
+            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
+            SetField(inventory, "itemDatabase", db);
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            var one = new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } };
+            SetField(difficulty, "enduranceScale", one);
+            SetField(difficulty, "stackCountScale", one);
+            SetField(inventory, "difficultySystem", difficulty);
+            difficulty.Load();
+            inventory.Load();
+            GameWorldBase.Instance = new GameWorldBase();
+            var levels = ScriptableObject.CreateInstance<LevelSystem>();
+            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
+            levels.Load();
+            var bag = CommonInventory.InventoryFactory.CreateInventory(2, 0);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5, 100), out _);
+
+            var cost = ScriptableObject.CreateInstance<StorageBoxUpgradeData>();
+            SetField(cost, "baseMaterials", new List<ItemMaterial> { new ItemMaterial("Wood", 2) });
+            var box = new GameObject().AddComponent<StorageBoxBehaviour>();
+            var actor = new HomeStorageBox();
+            actor.slots.AddRange(new[] { new HomeStorageBoxSlot(), new HomeStorageBoxSlot() });
+            SetField(box, "storageBox", actor);
+            SetField(box, "upgradeData", cost);
+            SetField(box, "defaultSlotCount", 2);
+            SetField(box, "extraSlotEachLv", 1);
+            var upgrade = new UpgradeContext(box, null);
+
+            Assert.True(upgrade.ProvideMaterials());
+            upgrade.Upgrade();
+            Assert.Equal(2, bag.GetCanProvideCount("Wood"));
+            Assert.Equal(1, actor.currentLevel);
+            Assert.Equal(3, actor.slots.Count);
+            Assert.Equal(1, actor.returnMaterialsWhenBroken[0].count);
+
+            Assert.False(upgrade.ProvideMaterials());
+            Assert.Equal(2, bag.GetCanProvideCount("Wood"));
         }
     }
 }
