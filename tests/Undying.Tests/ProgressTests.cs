@@ -19,8 +19,7 @@ namespace Undying.Tests
         TrackService trackService;
         Text tipText;
 
-        // The track system joined as the program loads it, with the HUD tip that registers the
-        // tip hook and a platform table where P1 upgrades to P2.
+        // Track system loaded on the event bus, the HUD tip registering the tip hook; P1 upgrades to P2.
         void LoadTrack()
         {
             bus = ScriptableObject.CreateInstance<EventBus.EventBusSystem>();
@@ -38,15 +37,13 @@ namespace Undying.Tests
             hud.SetActive(true);
 
             SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
-            SetField(SingletonData.CraftPlatformDatabase, "datas", new List<CraftPlatformData>
-            {
-                new CraftPlatformData { _Platformid = "P1", _Name = "Bench", _Upgradeplatformid = "P2" },
-            });
+            SetField(SingletonData.CraftPlatformDatabase, "datas",
+                new List<CraftPlatformData> { new CraftPlatformData { _Platformid = "P1", _Upgradeplatformid = "P2" } });
             GameWorldBase.Instance = new GameWorldBase();
-            var upgradeEvent = ScriptableObject.CreateInstance<StringConstant>();
-            upgradeEvent.Value = "CraftPlatformUpgraded";
             trackService = ScriptableObject.CreateInstance<TrackService>();
             track = ScriptableObject.CreateInstance<TrackProgressSystem>();
+            var upgradeEvent = ScriptableObject.CreateInstance<StringConstant>();
+            upgradeEvent.Value = "CraftPlatformUpgraded";
             SetField(track, "upgradeEvent", upgradeEvent);
             SetField(track, "trackService", trackService);
             track.Load();
@@ -96,8 +93,7 @@ namespace Undying.Tests
             Assert.False(track.IsFinished);
             Assert.False(trackService.CheckIsTrackingSkill("Skill1"));
         }
-        // A storage box upgrade through UpgradeContext, with the inventory and level systems
-        // joined as the craft tests join them: each level costs one more of the base material.
+        // Inventory and level systems joined as in the craft tests; each level costs one more Wood.
         [Fact]
         public void StorageBoxUpgradeTakesTheLevelCostFromTheBagAndAddsSlots()
         {
