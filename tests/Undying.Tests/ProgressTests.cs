@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using Undying.GameData;
+using Undying.Inventory;
+using Undying.Item;
+using Undying.Service;
+using Undying.World;
+using UnityAtoms.BaseAtoms;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Undying.Tests
+{
+    public class ProgressTests : EngineTest, IDisposable
+    {
+        EventBus.EventBusSystem bus;
+        TrackProgressSystem track;
+        TrackService trackService;
+        Text tipText;
+
+        // Track system loaded on the event bus, the HUD tip registering the tip hook; P1 upgrades to P2.
+        void LoadTrack()
+        {
+            bus = ScriptableObject.CreateInstance<EventBus.EventBusSystem>();
+            bus.Load();
+            var ui = new GameObject().AddComponent<GameUI>();
+            SetField(ui, "tipCanvas", new GameObject().AddComponent<Canvas>());
+            var hud = new GameObject();
+            hud.SetActive(false);
+            hud.AddComponent<Canvas>();
+            var tip = hud.AddComponent<HUD_Tip>();
+            tipText = new GameObject().AddComponent<Text>();
+            SetField(tip, "tipText", tipText);
+            SetField(tip, "tipRoot", new GameObject());
+            SetField(tip, "hudTipCommand", ScriptableObject.CreateInstance<StringEvent>());
+            hud.SetActive(true);
+
+            SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
+            SetField(SingletonData.CraftPlatformDatabase, "datas",
+                new List<CraftPlatformData> { new CraftPlatformData { _Platformid = "P1", _Upgradeplatformid = "P2" } });
+            GameWorldBase.Instance = new GameWorldBase();
+            trackService = ScriptableObject.CreateInstance<TrackService>();
+            track = ScriptableObject.CreateInstance<TrackProgressSystem>();
+            var upgradeEvent = ScriptableObject.CreateInstance<StringConstant>();
+            upgradeEvent.Value = "CraftPlatformUpgraded";
+            SetField(track, "upgradeEvent", upgradeEvent);
+            SetField(track, "trackService", trackService);
+            track.Load();
+        }
+
+        void IDisposable.Dispose()
+        {
+            track?.Unload();
+            bus?.Unload();
+            EventService.TriggerImpl = null;
+            EventService.RegisterImpl = null;
+            EventService.UnregisterImpl = null;
+            UIService.ShowHudTipImpl = null;
+            UIService.CheckAnyDialogShowingImpl = null;
+            GameUI.Instance = null;
+            TrackService.TrackSkillUnlockConditionImpl = null;
+            SingletonData.CraftPlatformDatabase = null;
+            GameWorldBase.Instance = null;
+            Dispose();
+        }
+
+        [Fact]
+        public void BenchUpgradeTrackCompletesOnlyWhenThePlatformReachesItsNextLevel()
+        {
+            LoadTrack();
+            track.TrackBenchUpgrade("P1");
+            Assert.Equal("UI_Trackit_Notification", tipText.text);
+
+            EventService.Trigger("UpgradePlateform", "P1");
+            Assert.IsType<UpgradeTracking>(TrackProgressSystem.CurrentTrack);
+
+            EventService.Trigger("UpgradePlateform", "P2");
+            Assert.Null(TrackProgressSystem.CurrentTrack);
+            Assert.True(track.IsFinished);
+        }
+
+        [Fact]
+        public void SkillTrackIsRecognisedAndAnEmptyIdCancelsItUnfinished()
+        {
+            LoadTrack();
+            TrackService.TrackSkillUnlockCondition("Skill1");
+            Assert.True(trackService.CheckIsTrackingSkill("Skill1"));
+            Assert.False(trackService.CheckIsTrackingSkill("Skill2"));
+
+            TrackService.TrackSkillUnlockCondition("");
+            Assert.Null(TrackProgressSystem.CurrentTrack);
+            Assert.False(track.IsFinished);
+            Assert.False(trackService.CheckIsTrackingSkill("Skill1"));
+        }
+        // Inventory and level systems joined as in the craft tests; each level costs one more Wood.
+        [Fact]
+        public void StorageBoxUpgradeTakesTheLevelCostFromTheBagAndAddsSlots()
+        {
+            var db = ScriptableObject.CreateInstance<ItemDatabase>();
+            SetField(db, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 20, _Endurance = 100 } });
+            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
+            SetField(inventory, "itemDatabase", db);
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            var one = new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } };
+            SetField(difficulty, "enduranceScale", one);
+            SetField(difficulty, "stackCountScale", one);
+            SetField(inventory, "difficultySystem", difficulty);
+            difficulty.Load();
+            inventory.Load();
+            GameWorldBase.Instance = new GameWorldBase();
+            var levels = ScriptableObject.CreateInstance<LevelSystem>();
+            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
+            levels.Load();
+            var bag = CommonInventory.InventoryFactory.CreateInventory(2, 0);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5, 100), out _);
+
+            var cost = ScriptableObject.CreateInstance<StorageBoxUpgradeData>();
+            SetField(cost, "baseMaterials", new List<ItemMaterial> { new ItemMaterial("Wood", 2) });
+            var box = new GameObject().AddComponent<StorageBoxBehaviour>();
+            var actor = new HomeStorageBox();
+            actor.slots.AddRange(new[] { new HomeStorageBoxSlot(), new HomeStorageBoxSlot() });
+            SetField(box, "storageBox", actor);
+            SetField(box, "upgradeData", cost);
+            SetField(box, "defaultSlotCount", 2);
+            SetField(box, "extraSlotEachLv", 1);
+            var upgrade = new UpgradeContext(box, null);
+
+            Assert.True(upgrade.ProvideMaterials());
+            upgrade.Upgrade();
+            Assert.Equal(2, bag.GetCanProvideCount("Wood"));
+            Assert.Equal(1, actor.currentLevel);
+            Assert.Equal(3, actor.slots.Count);
+            Assert.Equal(1, actor.returnMaterialsWhenBroken[0].count);
+
+            Assert.False(upgrade.ProvideMaterials());
+            Assert.Equal(2, bag.GetCanProvideCount("Wood"));
+        }
+    }
+}
