@@ -14,27 +14,10 @@ namespace Undying.Tests
 {
     public class CraftTests : EngineTest
     {
-        // The inventory system registers the item database with the item service on load.
-        static void Items(params ItemData[] items)
-        {
-            var db = ScriptableObject.CreateInstance<ItemDatabase>();
-            SetField(db, "items", new List<ItemData>(items));
-            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
-            SetField(inventory, "itemDatabase", db);
-            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
-            var one = new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } };
-            SetField(difficulty, "enduranceScale", one);
-            SetField(difficulty, "stackCountScale", one);
-            SetField(inventory, "difficultySystem", difficulty);
-            difficulty.Load();
-            inventory.Load();
-            GameWorldBase.Instance = new GameWorldBase();
-        }
-
         [Fact]
         public void ACraftChecksItsMaterialsInTheTeamInventoryAndTakesThemOnlyWhenAllAreThere()
         {
-            Items(new ItemData { _Itemid = "Wood", _Stackable = 10, _Endurance = 100 },
+            LoadItems(new ItemData { _Itemid = "Wood", _Stackable = 10, _Endurance = 100 },
                   new ItemData { _Itemid = "Plank", _Stackable = 10, _Endurance = 100 });
             var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
             SetField(recipes, "datas", new List<CraftDataAsset>
@@ -66,7 +49,7 @@ namespace Undying.Tests
         [Fact]
         public void ACookRecipeNeedsEnoughFoodValueAndMakesOneDishPerWholeShare()
         {
-            Items(new ItemData { _Itemid = "Meat", _Itemvalue = 3, _Stackable = 10 },
+            LoadItems(new ItemData { _Itemid = "Meat", _Itemvalue = 3, _Stackable = 10 },
                   new ItemData { _Itemid = "Soup", _Stackable = 10 });
             var recipe = ScriptableObject.CreateInstance<FoodRecipe>();
             SetField(recipe, "output", new ItemDescription { ItemId = "Soup" });

@@ -93,22 +93,11 @@ namespace Undying.Tests
             Assert.False(track.IsFinished);
             Assert.False(trackService.CheckIsTrackingSkill("Skill1"));
         }
-        // Inventory and level systems joined as in the craft tests; each level costs one more Wood.
+        // Inventory and level systems joined as in the craft tests (LoadItems); each level costs one more Wood.
         [Fact]
         public void StorageBoxUpgradeTakesTheLevelCostFromTheBagAndAddsSlots()
         {
-            var db = ScriptableObject.CreateInstance<ItemDatabase>();
-            SetField(db, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 20, _Endurance = 100 } });
-            var inventory = ScriptableObject.CreateInstance<InventorySystem>();
-            SetField(inventory, "itemDatabase", db);
-            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
-            var one = new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } };
-            SetField(difficulty, "enduranceScale", one);
-            SetField(difficulty, "stackCountScale", one);
-            SetField(inventory, "difficultySystem", difficulty);
-            difficulty.Load();
-            inventory.Load();
-            GameWorldBase.Instance = new GameWorldBase();
+            LoadItems(new ItemData { _Itemid = "Wood", _Stackable = 20, _Endurance = 100 });
             var levels = ScriptableObject.CreateInstance<LevelSystem>();
             SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
             levels.Load();
