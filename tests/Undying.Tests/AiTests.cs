@@ -18,19 +18,19 @@ namespace Undying.Tests
             fsm.AddTransition("Work", "Rest");
             fsm.AddTransitionFromAny("Flee", t => alarm, forceInstantly: true);
             fsm.Init();
-            Assert.Equal("Work", fsm.ActiveStateName);
+            Assert.Equal("Work", fsm.ActiveState.name);
 
             fsm.OnLogic();
-            Assert.Equal("Work", fsm.ActiveStateName);
+            Assert.Equal("Work", fsm.ActiveState.name);
             done = true;
             fsm.OnLogic();
-            Assert.Equal("Rest", fsm.ActiveStateName);
+            Assert.Equal("Rest", fsm.ActiveState.name);
 
             fsm.RequestStateChange("Work");
             done = false;
             alarm = true;
             fsm.OnLogic();
-            Assert.Equal("Flee", fsm.ActiveStateName);
+            Assert.Equal("Flee", fsm.ActiveState.name);
         }
 
         [Fact]
@@ -45,13 +45,13 @@ namespace Undying.Tests
             root.AddState("Done");
             root.AddTransition("Attack", "Done");
             root.Init();
-            Assert.Equal("Aim", sub.ActiveStateName);
+            Assert.Equal("Aim", sub.ActiveState.name);
 
             root.OnLogic();
-            Assert.Equal("Attack", root.ActiveStateName);
+            Assert.Equal("Attack", root.ActiveState.name);
             done = true;
             root.OnLogic();
-            Assert.Equal("Done", root.ActiveStateName);
+            Assert.Equal("Done", root.ActiveState.name);
             Assert.Equal(new[] { "Aim exit" }, log);
         }
 
@@ -69,10 +69,10 @@ namespace Undying.Tests
 
             fsm.RequestStateChange("Wait");
             fsm.OnLogic();
-            Assert.Equal("Wait", fsm.ActiveStateName);
+            Assert.Equal("Wait", fsm.ActiveState.name);
             StandIn.Engine.Run(70);
             fsm.OnLogic();
-            Assert.Equal("Go", fsm.ActiveStateName);
+            Assert.Equal("Go", fsm.ActiveState.name);
         }
 
         class Step : SGoap.Action

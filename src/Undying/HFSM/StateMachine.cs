@@ -44,8 +44,6 @@ namespace Undying.HFSM
             }
         }
 
-        public string ActiveStateName => ActiveState.name;
-
         public void AddState(string name, StateBase<string> state)
         {
             state.name = name;
