@@ -1,11 +1,15 @@
 namespace Undying
 {
+    /// <summary>
+    /// How a medicine use ended. The attribute system answers GetResult or NoTarget for what the
+    /// medicine interaction reads as Healed or NoEffect.
+    /// </summary>
     public enum HealResultType
     {
         PlayerCancel,
         NoTarget,
         GetResult,
-        NoEffect,
-        Healed
+        NoEffect = NoTarget,
+        Healed = GetResult
     }
 }

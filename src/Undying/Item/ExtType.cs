@@ -1,32 +1,33 @@
 namespace Undying.Item
 {
     /// <summary>
-    /// Extra kinds an item can have besides its base type (food, placement, weapon, ...).
+    /// Extra kinds an item can have besides its base type (food, placement, weapon, ...). The
+    /// first commit checks each kind under several spellings, so those share one value.
     /// </summary>
     public enum ExtType
     {
         Placement,
-        PlacementItem,
-        Hunger,
-        canequip_weapon,
-        Clothing,
-        vehicletools,
-        ExtTypes_Weapon,
-        ExtTypes_Food,
-        fresh,
         Food,
         Fresh,
-        PlaceOnGround,
-        PutStore,
-        Eat,
-        Eatable,
-        EatableAssem,
-        Perishable,
-        Card,
         Weapon,
+        Clothing,
+        vehicletools,
+        Card,
         Storage,
         Endurance,
-        EXTTYPE_FOOD,
-        Edible,
+        PlacementItem = Placement,
+        PlaceOnGround = Placement,
+        PutStore = Placement,
+        ExtTypes_Food = Food,
+        EXTTYPE_FOOD = Food,
+        Edible = Food,
+        Eatable = Food,
+        Eat = Food,
+        EatableAssem = Food,
+        Hunger = Food,
+        fresh = Fresh,
+        Perishable = Fresh,
+        canequip_weapon = Weapon,
+        ExtTypes_Weapon = Weapon,
     }
 }
