@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using Undying.Actor;
+using Undying.Craft;
+using Undying.GameCharacter;
+using Undying.Interaction;
+using Undying.Inventory;
+using Undying.Item;
+using Undying.Service;
+using Undying.Systems;
+using Undying.World;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Xunit;
+
+namespace Undying.Tests
+{
+    // Jobs that read one meaning under several enum names: equipping, dropping, crafting, medicine,
+    // the partner's commands, cooking, symptom levels and Cody's book exp.
+    public class SharedEnumValueJobTests : EngineTest, System.IDisposable
+    {
+        void System.IDisposable.Dispose()
+        {
+            ItemService.DropItemImpl = null;
+            UIService.ShowSubtitleImpl = null;
+            SaveService.CheckSaveLoadedImpl = null;
+            LevelBase.Instance = null;
+            GameWorldBase.Instance = null;
+            Dispose();
+        }
+
+        // Anling's controller as the spawn system registers and binds it, the world holding the
+        // team's bag with the given items.
+        AnlingMainCharacterController SpawnAnling(WeaponDatabase weapons, params ItemData[] items)
+        {
+            LoadItems(items);
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            GameWorldBase.Instance.commonInventory = CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            ScriptableObject.CreateInstance<PlayerSpawnSystem>().Load();
+            var body = new GameObject("Anling");
+            body.SetActive(false);
+            var anling = body.AddComponent<AnlingMainCharacterController>();
+            SetField(anling, "_character", GameWorldBase.Instance.anling);
+            SetField(anling, "weaponDatabase", weapons);
+            var states = new CharacterStateMachine();
+            states.AddState("Normal");
+            states.Init();
+            SetField(anling, "_stateMachine", states);
+            var offsets = ScriptableObject.CreateInstance<WeaponOffsetConfigAsset>();
+            SetField(offsets, "config", new WeaponOffsetConfigAsset.WeaponOffsetConfig { configItems = new WeaponOffsetConfigAsset.WeaponOffsetConfig.ConfigItem[0] });
+            SetField(anling, "weaponOffsetConfig", offsets);
+            CharacterService.AddPlayer(anling);
+            return anling;
+        }
+
+        [Fact]
+        public void AKnifeIsEquippedIntoAnlingsHandAndAnUnequippedStackIsDropped()
+        {
+            var weapons = ScriptableObject.CreateInstance<WeaponDatabase>();
+            SetField(weapons, "datas", new List<WeaponData> { new WeaponData { WeaponId = "Knife" } });
+            SingletonData.WeaponDatabase = weapons;
+            StandIn.Catalog.Register("Assets/_GameAssets/Groups/Item/ItemPrefabs/Prefab_Item_Weapon_Knife.prefab", new GameObject());
+            var anling = SpawnAnling(weapons, new ItemData { _Itemid = "Item_Weapon_Knife", _Stackable = 1, _Endurance = 100, ExtTypes = new[] { ExtType.canequip_weapon } },
+                new ItemData { _Itemid = "Wood", _Stackable = 10 });
+            var bag = InventoryService.CommonInventory;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Item_Weapon_Knife", 1, 100), out var knife);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 4), out var wood);
+            var equip = new GameObject().AddComponent<EquipInteract>();
+
+            Assert.True(equip.CheckInteract(knife[0]).Item1);
+            Assert.True(equip.OnInteract(knife[0]).Item1);
+            Assert.NotNull(anling.RightHandEquipment);
+            Assert.Equal(MemberType.Anling, InventoryService.GetCharacterEquippedWithThisItem(knife[0]));
+
+            // The level's drop container takes what is dropped.
+            var dropped = new List<ItemInfo>();
+            ItemService.DropItemImpl = (item, position, animate) => { dropped.Add(item); return null; };
+            var drop = new GameObject().AddComponent<DropItemInteract>();
+            Assert.False(drop.CheckInteract(knife[0]).Item1);
+            Assert.True(drop.CheckInteract(wood[0]).Item1);
+            drop.OnInteract(wood[0]);
+            Assert.Equal(0, bag.GetCanProvideCount("Wood"));
+            Assert.Equal(("Wood", 4), (dropped[0].itemId, dropped[0].count));
+        }
+
+        [Fact]
+        public void ASoloCraftAtABenchIsAnsweredSuccessAndStartsAnlingsCraft()
+        {
+            var anling = SpawnAnling(ScriptableObject.CreateInstance<WeaponDatabase>(),
+                new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Plank", _Stackable = 10 });
+            var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(recipes, "datas", new List<CraftDataAsset>
+            {
+                new CraftDataAsset { _craftId = "Plank", _targetItemId = "Plank", _targetItemNum = 2, _platforms = new[] { "Bench_1" }, _mat1 = "Wood", _mat1Num = 3 },
+            });
+            SingletonData.CraftDatabase = recipes;
+            LoadDifficulty();
+            var levels = ScriptableObject.CreateInstance<LevelSystem>();
+            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
+            levels.Load();
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
+            var bench = new GameObject().AddComponent<CraftPlatformBehaviour>();
+            SetField(bench, "platformTypeStr", "Bench");
+            SetField(bench, "_craftPlatformActor", new CraftPlatform { level = 1 });
+            SetField(bench, "utilizationStages", new CraftPlatformUtilizationStage[0]);
+            SetField(bench, "efficiencyStages", new CraftPlatformEfficiencyStage[0]);
+            SetField(bench, "homePowerSoruce", ScriptableObject.CreateInstance<HomePowerSource>());
+            LoadCodySkills();
+            var craft = anling.gameObject.AddComponent<CraftInteract>();
+            SetField(craft, "animationPlayer", anling.gameObject.AddComponent<TimelineAnimationPlayerV2>());
+            SetField(anling, "craftInteract", craft);
+
+            var result = bench.HandlePlayerCraft(MemberType.Anling, bench.GetCraftOptionList()[0], 1, false, out _);
+
+            Assert.Equal(CraftResult.Success, result);
+            Assert.IsType<MainCharacterCraftCommand>(anling.CurrentCommand);
+        }
+
+        // The difficulty system with every preset and scale at 1.
+        static void LoadDifficulty()
+        {
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            foreach (var preset in new[] { "easy", "normal", "hard", "extremelyDifficult", "custom" })
+                SetField(difficulty, preset, new DifficultyConfig { craftTimeScale = 1f });
+            foreach (var scale in new[] { "enduranceScale", "stackCountScale", "symptomDurationScale" })
+                SetField(difficulty, scale, new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
+            difficulty.Load();
+        }
+
+        // Cody's skill system as the game loads it: its handler centre comes from the catalogue.
+        static void LoadCodySkills()
+        {
+            LevelBase.Instance = new GameObject().AddComponent<LevelBase>();
+            var prefab = new GameObject("Skills");
+            prefab.SetActive(false);
+            var center = prefab.AddComponent<SkillHandlerCenter>();
+            foreach (var root in new[] { "craftSkillRoot", "survivalSkillRoot", "combatSkillRoot" }) SetField(center, root, prefab);
+            StandIn.Catalog.Register("Skills", prefab);
+            var skills = ScriptableObject.CreateInstance<CodySkillSystem>();
+            SetField(skills, "skillHandlerCenterPrefab", new AssetReferenceGameObject("Skills"));
+            SetField(skills, "craftSpeedPercentPerSkillLevel", new UnityAtoms.BaseAtoms.FloatReference());
+            SetField(skills, "codyService", ScriptableObject.CreateInstance<CodyService>());
+            skills.Load();
+        }
+
+        // The symptom system as the game loads it, its handlers from the catalogue once the save is in.
+        static void LoadSymptoms(params GameObject[] handlers)
+        {
+            var prefab = new GameObject("Symptoms");
+            foreach (var handler in handlers) handler.transform.SetParent(prefab.transform);
+            StandIn.Catalog.Register("Symptoms", prefab);
+            LevelBase.Instance = new GameObject().AddComponent<LevelBase>();
+            SaveService.CheckSaveLoadedImpl = () => true;
+            var symptoms = ScriptableObject.CreateInstance<SymptomSystem>();
+            SetField(symptoms, "symptomInfoPrefab", new AssetReferenceGameObject("Symptoms"));
+            symptoms.Load();
+        }
+
+        static UnityAtoms.BaseAtoms.FloatConstant Setting(float value)
+        {
+            var constant = ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.FloatConstant>();
+            constant.Value = value;
+            return constant;
+        }
+
+        [Fact]
+        public void ANormalSymptomReadsItsMiddleLevelSetting()
+        {
+            var starving = new GameObject("Starving");
+            starving.AddComponent<SymptomHandler>();
+            SetField(starving.AddComponent<LevelConfigContainer>(), "configs", new[]
+            {
+                new LevelConfigContainer.LevelConfigItem { label = "HpLoss", level1 = Setting(10), level2 = Setting(20), level3 = Setting(30) }
+            });
+            LoadSymptoms(starving);
+
+            Assert.Equal(20f, AnlingService.GetSymptomConfigFloat("Starving", "HpLoss"));
+        }
+
+        [Fact]
+        public void ASkillBookGivesItsExpToCodysAbility()
+        {
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            LoadCodySkills();
+
+            CodyService.ChangeCodyExp(SofaGame_BookType.Basic_STR, 4);
+
+            Assert.Equal(4, CodyService.GetExp(BasicAbilityType.Combat));
+        }
+
+        [Fact]
+        public void EachAiWheelChoiceGivesCodyItsAttackAndMoveStance()
+        {
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            ScriptableObject.CreateInstance<PlayerSpawnSystem>().Load();
+            var body = new GameObject("Cody");
+            body.SetActive(false);
+            var cody = body.AddComponent<CodyPartnerController>();
+            SetField(cody, "aiAgent", body.AddComponent<SGoap.Agent>());
+            CharacterService.AddPlayer(cody);
+            var hud = body.AddComponent<HUD_CodyAIWheel>();
+            SetField(hud, "root", new GameObject());
+
+            var stances = new List<(bool attack, bool move)>();
+            foreach (var choice in new[] { "stayAttack", "followAttack", "stayNotAttack", "followNotAttack" })
+            {
+                var option = body.AddComponent<UICodyAIWheelOption>();
+                SetField(hud, choice, option);
+                SetField(hud, "_highLightedOption", new Cysharp.Threading.Tasks.AsyncReactiveProperty<UICodyAIWheelOption>(option));
+                hud.Hide();
+                stances.Add((cody.AllowAttack, cody.AllowMove));
+            }
+
+            Assert.Equal(new[] { (true, false), (true, true), (false, false), (false, true) }, stances);
+        }
+
+        [Fact]
+        public void MedicineHealsASymptomAndIsUsedUp()
+        {
+            var anling = SpawnAnling(ScriptableObject.CreateInstance<WeaponDatabase>(), new ItemData { _Itemid = "Pill", _Stackable = 5 });
+            var cough = new GameObject("Cough");
+            cough.AddComponent<SymptomHandler>();
+            LoadSymptoms(cough);
+            LoadDifficulty();
+            var attributes = ScriptableObject.CreateInstance<CharacterAttributeSystem>();
+            SetField(attributes, "codyDynamicAttributeEdgeSOs", new ScriptableObject[0]);
+            SetField(attributes, "eatFoodEvent", ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.StringPairEvent>());
+            SetField(attributes, "codyExpChangeEvent", ScriptableObject.CreateInstance<UnityAtomsCustom.StringConstant>());
+            SetField(attributes, "medicineEffectConfigs", new[]
+            {
+                new MedicineEffectConfig { medicineItemId = "Pill", healingType = HealingEffectType.RemoveSymptomBuffAndAdditionEffectBuff, targetType = HealingTargetType.RandomTarget }
+            });
+            attributes.Load();
+            AnlingService.AddSymptom("Cough", SymptomLevelType.Normal);
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Pill", 2), out var pills);
+
+            UIService.ShowSubtitleImpl = text => { };
+            var runtime = new GameObject();
+            runtime.SetActive(false);
+            SetField(runtime.AddComponent<GameRuntime>(), "active", false);
+            runtime.SetActive(true);
+            new GameObject().AddComponent<AnlingUseMedicineInteract>().OnInteract(pills[0]);
+
+            Assert.Empty(AnlingService.GetCurrentSymptoms());
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pill"));
+        }
+    }
+}
