@@ -187,16 +187,50 @@ namespace Undying.Tests
             Assert.Equal(4, CodyService.GetExp(BasicAbilityType.Combat));
         }
 
-        [Fact]
-        public void EachAiWheelChoiceGivesCodyItsAttackAndMoveStance()
+        // The partner Cody as the spawn system registers it, bound to the world's Cody, idle.
+        CodyPartnerController SpawnPartnerCody()
         {
-            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
             ScriptableObject.CreateInstance<PlayerSpawnSystem>().Load();
             var body = new GameObject("Cody");
             body.SetActive(false);
             var cody = body.AddComponent<CodyPartnerController>();
-            SetField(cody, "aiAgent", body.AddComponent<SGoap.Agent>());
+            var agent = body.AddComponent<SGoap.Agent>();
+            SetField(agent, "<CurrentAction>k__BackingField", body.AddComponent<IdleAction>());
+            SetField(cody, "aiAgent", agent);
+            SetField(cody, "_character", GameWorldBase.Instance.cody = cody.Get_NewActor());
+            var states = new CharacterStateMachine();
+            states.AddState("Normal");
+            states.Init();
+            SetField(cody, "_stateMachine", states);
             CharacterService.AddPlayer(cody);
+            return cody;
+        }
+
+        [Fact]
+        public void CodysCookIsAnsweredSuccess()
+        {
+            LoadItems();
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            LoadCodySkills();
+            var cody = SpawnPartnerCody();
+            GameWorldBase.Instance.cody.skillDatabase.SetSkillLevel(CodyService.IndependentlyCookSkillLimit, 1);
+            SetField(cody, "cookAction", cody.gameObject.AddComponent<CookAction>());
+            var pot = new GameObject().AddComponent<CookPlatformBehaviour>();
+            var power = ScriptableObject.CreateInstance<HomePowerSource>();
+            SetField(power, "forceProvidePower", true);
+            SetField(pot, "powerSource", power);
+            SetField(pot, "cookPlatform", new CookPlatform { needPower = true });
+
+            Assert.Equal(CraftResult.Success, pot.PartnerTryCook(out var reason));
+            Assert.Empty(reason);
+        }
+
+        [Fact]
+        public void EachAiWheelChoiceGivesCodyItsAttackAndMoveStance()
+        {
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            var cody = SpawnPartnerCody();
+            var body = cody.gameObject;
             var hud = body.AddComponent<HUD_CodyAIWheel>();
             SetField(hud, "root", new GameObject());
 
