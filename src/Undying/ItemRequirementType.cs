@@ -1,15 +1,19 @@
 namespace Undying
 {
+    /// <summary>
+    /// Which payload Dialog_ItemRequirement is sent; the senders name the four layouts their own
+    /// way.
+    /// </summary>
     public enum ItemRequirementType
     {
-        FarmRent,
         CraftPlatform,
+        Upgrade_CraftPlat = CraftPlatform,
         InteractableMission,
+        FarmRent = InteractableMission,
         NPCInteractPoint,
+        GiveItem = NPCInteractPoint,
         Upgradable,
-        EquipmentRepair,
-        GiveItem,
-        Raid,
-        Upgrade_CraftPlat,
+        EquipmentRepair = Upgradable,
+        Raid = Upgradable,
     }
 }

@@ -4,6 +4,7 @@ namespace Undying
     {
         Normal,
         Look,
-        InLook
+        // Anling's look control names the looking state so.
+        InLook = Look
     }
 }

@@ -4,18 +4,18 @@ namespace Undying
     {
         Normal,
         Dead,
+        Death = Dead,
+        Dead_Unburied = Dead,
         None,
         Active,
         Virus,
         Settled,
-        Death,
         Down,
+        KO = Down,
         Zombie,
         Alive,
-        KO,
         Trading,
         Dead_Buried,
-        Dead_Unburied,
         WanderNormal,
         Talking
     }

@@ -3,10 +3,10 @@ namespace Undying
     public enum NPCThreatenType
     {
         Field,
+        InArea = Field,
         Hostile,
+        Stink = Hostile,
         Normal,
-        LockedOn,
-        InArea,
-        Stink
+        LockedOn = Normal,
     }
 }

@@ -2,15 +2,15 @@ namespace Undying
 {
     public enum PlantPlatformType
     {
-        Ground,
         HandMade,
+        Streak = HandMade,
         Dispensary,
+        DispensaryPlat = Dispensary,
         CardPlay,
-        DispensaryPlat,
         Plant,
+        Ground = Plant,
+        Normal = Plant,
         Penner,
-        Normal,
         Tree,
-        Streak,
     }
 }

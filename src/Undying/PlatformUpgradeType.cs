@@ -2,14 +2,14 @@ namespace Undying
 {
     public enum PlatformUpgradeType
     {
-        Disassemble,
         UpgradeLevel,
-        System,
+        System = UpgradeLevel,
         Independent,
-        Partship,
-        Inventory,
-        UpgradeFacility,
-        InGame,
-        UpgradeLvlUpPlatform,
+        Disassemble = Independent,
+        Partship = Independent,
+        Inventory = Independent,
+        UpgradeFacility = Independent,
+        InGame = Independent,
+        UpgradeLvlUpPlatform = Independent,
     }
 }

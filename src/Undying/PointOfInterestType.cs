@@ -7,6 +7,6 @@ namespace Undying
     {
         SearchPoint,
         Sofa,
-        SmallSofa
+        SmallSofa = Sofa,
     }
 }

@@ -6,14 +6,14 @@ namespace Undying
     public enum ReduceHpReasonType
     {
         ThirstReduce,
+        Thirsty = ThirstReduce,
+        Thirst = ThirstReduce,
         HungerReduce,
+        Hunger = HungerReduce,
+        Hungry = HungerReduce,
         StenchReduce,
         Hurt,
         Attack,
-        Hunger,
-        Thirsty,
-        Hungry,
-        Thirst,
-        Monster,
+        Monster = Attack,
     }
 }

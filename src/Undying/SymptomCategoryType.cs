@@ -3,11 +3,11 @@ namespace Undying
     public enum SymptomCategoryType
     {
         Will,
+        意志 = Will,
         Mad,
-        Rage,
+        Rage = Mad,
+        狂化 = Mad,
         General,
         None,
-        意志,
-        狂化
     }
 }

@@ -2,9 +2,9 @@ namespace Undying
 {
     public enum UseTimeFactor
     {
-        Default,
         min,
+        Default = min,
         day,
-        None,
+        None = day,
     }
 }

@@ -4,11 +4,11 @@ namespace Undying
     {
         IsHiding,
         Appear,
+        PreShow = Appear,
         Disappear,
         Visible,
+        Show = Visible,
         Hidden,
-        PreShow,
-        Show,
         // The map dialog spells the visible state this way.
         Visiable = Visible
     }

@@ -3,13 +3,13 @@ namespace Undying.Actor
     public enum CraftAnimationType
     {
         Tool,
-        Medcine,
         Food,
-        UseMachine,
-        Cook,
-        medicine,
-        cook,
+        Cook = Food,
+        cook = Food,
         Medicine,
+        medicine = Medicine,
+        Medcine = Medicine,
         Machine,
+        UseMachine = Machine,
     }
 }

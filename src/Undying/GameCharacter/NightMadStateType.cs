@@ -1,15 +1,19 @@
 namespace Undying.GameCharacter
 {
+    /// <summary>
+    /// The night-madness cycle: the night-mad system computes Normal, Tired (the half hour before)
+    /// and Mad; its readers name Tired and Mad in their own ways.
+    /// </summary>
     public enum NightMadStateType
     {
-        PotableAndNailEffected,
-        NightMadLight,
         Normal,
-        Mad,
         Tired,
-        BeforeMad,
-        Able,
-        nightMad,
+        BeforeMad = Tired,
+        Mad,
+        NightMadLight = Mad,
+        Able = Mad,
+        nightMad = Mad,
+        PotableAndNailEffected,
         Close
     }
 }

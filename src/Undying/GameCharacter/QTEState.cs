@@ -2,10 +2,11 @@ namespace Undying.GameCharacter
 {
     public enum QTEState
     {
-        Success,
         NotStart,
         InProcess,
         Win,
+        // The zombie catch reads a won prompt as Success.
+        Success = Win,
         Lose
     }
 }

@@ -1,21 +1,20 @@
 namespace Undying.Interaction
 {
+    /// <summary>
+    /// What an interaction asks items for. The requirement panel picks its picture by UnlockDoor
+    /// to Fishing; the interactions that use those pictures spell them their own way.
+    /// </summary>
     public enum InteractItemProvideType
     {
-        SpecificCrowbar,
         SpecificLockpick,
         None,
         Tool,
-        RepairingDoor,
-        Repairing,
         Progress,
         General,
         Medical,
         Required,
         PlantReclaim,
-        IndependentConsumable,
         InteractCost,
-        Simple,
         WATER_ITEM,
         Watering,
         Group,
@@ -23,14 +22,19 @@ namespace Undying.Interaction
         InteractItemProvideType6,
         CallCody,
         CAT_BOWL,
-        Fuel,
         UnlockDoor,
         Window,
+        Repairing = Window,
         Gate,
+        RepairingDoor = Gate,
         Refuel,
+        Fuel = Refuel,
         ReclaimTrap,
         PlaceTrap,
+        Simple = PlaceTrap,
         Crowbar,
+        SpecificCrowbar = Crowbar,
         Fishing,
+        IndependentConsumable = Fishing,
     }
 }

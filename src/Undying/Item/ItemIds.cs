@@ -79,8 +79,6 @@ namespace Undying.Item
         Item_Medicine_RemoveSymptom_Selected_T02,
         Item_Medicine_ExtendSymptom_T01,
         Item_Medicine_Pill_T01,
-        Item_Weapon_Sword,
-        Item_Weapon_,
         Item_Tools_Raincoat_T01,
         Item_Event_CatCage_Empty_T01,
         Item_Tools_Lockpick_T01,
@@ -89,9 +87,6 @@ namespace Undying.Item
         Item_Weapon_Ammo_Shotgun_Bullet_T01,
         Item_Weapon_Melee_PeachWoodSword_T01,
         Item_Food_Canned_Corn_T01,
-        Item_Food_,
-        Item_Medicine_,
-        Item_Material_,
         Item_Tools_GasMask_T01,
         Item_Event_Armband_T01,
         Item_Event_HotelKey_T01,
@@ -103,6 +98,5 @@ namespace Undying.Item
         Item_Food_Bread_T01,
         Item_Tool_Hoe,
         Item_Material_Fish_Bait_T01,
-        Item_Diary,
     }
 }

@@ -54,6 +54,8 @@ namespace Undying.Service
         Sleep = 12,
         Dialog = 13,
         Stop = 14,
+        // The game over system stops the game with Stop; the night-mad screen effect tests GameOver.
+        GameOver = Stop,
         Recover,
         QTE,
         ActivatedMode,
@@ -69,7 +71,6 @@ namespace Undying.Service
         Prepared,
         GmMenu,
         DataRecord,
-        GameOver,
         ModalResult,
         CapturePhotos,
         CAMERA,

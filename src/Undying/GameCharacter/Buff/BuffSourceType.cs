@@ -6,11 +6,12 @@ namespace Undying.GameCharacter.Buff
         Symptom,
         CharacterFunction,
         Cutscene,
-        CodyEffectBook,
-        Antidote,
-        CodySofaPlayEffect,
+        // A buff given by one of Cody's sofa-play effects, by whichever name its reader uses.
         Effect,
-        SocialHealing,
+        CodyEffectBook = Effect,
+        CodySofaPlayEffect = Effect,
+        SocialHealing = Effect,
+        Antidote,
         OriginEffect,
         EnactingEffect,
         System
