@@ -4134,7 +4134,7 @@ namespace Undying
             _carrier = carrier;
             if (carrier is RailCartBehaviour)
             {
-                _stateMachine.RequestStateChange("DriveRailCart");
+                _stateMachine.RequestStateChange("DriveRailCart", true);
             }
             else if (carrier is RocketSeatBehaviour)
             {

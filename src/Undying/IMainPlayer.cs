@@ -12,7 +12,7 @@ namespace Undying
     /// <summary>
     /// The character the player controls: commands, interaction, tools and crafting.
     /// </summary>
-    public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer
+    public interface IMainPlayer : Undying.GameCharacter.Player.IPlayer, ICharacterInteractOptionProvider
     {
         MemberType GetMemberType();
         bool CanHoldHands { get; }

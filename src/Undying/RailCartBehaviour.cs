@@ -17,7 +17,7 @@ namespace Undying
     /// correct input applies a short burst of acceleration. Friction slows the cart every frame,
     /// and it stops dead on stopper colliders or when CheckShouldStop reports a turnout.
     /// </summary>
-    public class RailCartBehaviour : MonoBehaviour, ICarrier
+    public class RailCartBehaviour : MonoBehaviour, ICarrier, Interaction.IInteractTarget
     {
         [Header("Movement")] [SerializeField] private float _maxSpeed = 3;
         [SerializeField] private float accelerationSpeed = 5;

@@ -22,7 +22,10 @@ namespace Undying.Interaction
 
         public abstract string Description { get; }
 
-        protected virtual string ButtonString => string.Empty;
+        /// <summary>
+        /// An option that names no button of its own is pressed with the first action.
+        /// </summary>
+        protected virtual string ButtonString => InteractOptionButtonString.FirstAction.ToString();
 
         public virtual bool IsHold => false;
 
