@@ -30,7 +30,7 @@ namespace Undying
         /// The save format version this was written with.
         /// </summary>
         public int serializedVersion;
-        public SimpleBlackboard.Blackboard blackboard;
+        public SimpleBlackboard.Blackboard blackboard = new SimpleBlackboard.Blackboard();
         public AchievementRecordLibrary achievementRecordLibrary = new AchievementRecordLibrary();
         public List<EndlessModeRecord> endlessModeRecords = new List<EndlessModeRecord>();
         public bool endlessModeUnlocked;
@@ -47,8 +47,8 @@ namespace Undying
         public List<string> tutorialsShown = new List<string>();
         public List<EndingType> endingsAchieved = new List<EndingType>();
         public List<TwitchDropData> twitchDropRewards = new List<TwitchDropData>();
-        public CharacterCostumesData AnlingCostumes;
-        public CharacterCostumesData CodyCostumes;
+        public CharacterCostumesData AnlingCostumes = new CharacterCostumesData();
+        public CharacterCostumesData CodyCostumes = new CharacterCostumesData();
 
         /// <summary>
         /// Marks a tutorial as shown, so it can be read again in the tutorial review.
