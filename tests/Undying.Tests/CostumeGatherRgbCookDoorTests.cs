@@ -4,11 +4,14 @@ using Undying.Achievement;
 using Undying.Costumes;
 using Undying.EventBus;
 using Undying.GameSystem;
+using Undying.RGB;
 using Undying.Save;
 using Undying.Service;
 using Undying.World;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.UI;
+using MiniUI;
 using Xunit;
 
 namespace Undying.Tests
@@ -93,6 +96,44 @@ namespace Undying.Tests
             EventService.TriggerCodyGatherEvent("Item_Material_Gasoline_T01", 2);
 
             Assert.Equal(6, StatisticsService.GetRecordValue(StatisticalDataType.CollectGasNum.ToString()));
+        }
+
+        // RGB on in the game settings, a Razer device found; the settings page shows one switch a brand.
+        [Fact]
+        public void RgbIsSwitchedOffAndOnFromTheSettingsPage()
+        {
+            PlayerPrefs.DeleteKey("Razer");
+            var rgb = Load<RGBSystem>();
+            rgb._enableRGB = true;
+            var prefabs = new GameObject();
+            prefabs.SetActive(false);
+            var razer = new GameObject();
+            razer.transform.SetParent(prefabs.transform);
+            SetField(rgb, "prefab_razor", razer.AddComponent<RazorRGBController>());
+            rgb.Load();
+            var page = new GameObject().AddComponent<RGBSettingPage>();
+            SetField(page, "_buttonGroup", page.gameObject.AddComponent<MouseKeyButtonGroup>());
+            var roots = new GameObject[3];
+            for (var i = 0; i < roots.Length; i++)
+            {
+                roots[i] = new GameObject();
+                roots[i].transform.SetParent(page.transform);
+                roots[i].AddComponent<Button>();
+                roots[i].AddComponent<HorverButton>();
+                SetField(roots[i].AddComponent<OptionSwitch>(), "_text", new GameObject().AddComponent<Text>());
+            }
+            SetField(page, "_optionRGBBrandRoots", roots);
+
+            page.OnOpen();
+            Assert.True(RazorRGBController.Instance.InitedAPI);
+            page.OnNavigateButton(-1, 0);
+            Assert.False(RazorRGBController.Instance.InitedAPI);
+            Assert.False(RGBService.GetRGBBrandState(RGBBrandType.Razer));
+            page.OnNavigateButton(1, 0);
+
+            Assert.True(RazorRGBController.Instance.InitedAPI);
+            Assert.True(RGBService.GetRGBBrandState(RGBBrandType.Razer));
+            Assert.False(roots[1].activeSelf);
         }
     }
 }

@@ -39,7 +39,6 @@ namespace Undying.Service
         public static void SetRGBBrandState(RGBBrandType brand, bool turnOn)
         {
             PlayerPrefs.SetInt(brand.ToString(), turnOn ? 1 : 0);
-            TurnOnOffRGBBrandImpl?.Invoke(brand, turnOn);
         }
 
         public static bool IsAnyRGBBrandExist()
