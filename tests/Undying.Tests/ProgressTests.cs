@@ -103,7 +103,7 @@ namespace Undying.Tests
             levels.Load();
             var bag = CommonInventory.InventoryFactory.CreateInventory(2, 0);
             GameWorldBase.Instance.commonInventory = bag;
-            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5, 100), out _);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 4, 100), out _);
 
             var cost = ScriptableObject.CreateInstance<StorageBoxUpgradeData>();
             SetField(cost, "baseMaterials", new List<ItemMaterial> { new ItemMaterial("Wood", 2) });

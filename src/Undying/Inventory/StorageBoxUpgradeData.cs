@@ -16,12 +16,12 @@ namespace Undying.Inventory
         [SerializeField] private float downgradeReturnRate = 0.5f;
 
         /// <summary>
-        /// The materials of the upgrade from level to level + 1.
+        /// The materials of the upgrade from level - 1 to level; the first upgrade costs the base.
         /// </summary>
         public ItemMaterial[] GetUpgradeMaterials(int level)
         {
             return baseMaterials
-                .Select(x => new ItemMaterial(x.itemId, x.count + Mathf.Max(0, level) * countIncreasePerLevel))
+                .Select(x => new ItemMaterial(x.itemId, x.count + Mathf.Max(0, level - 1) * countIncreasePerLevel))
                 .ToArray();
         }
 
@@ -35,7 +35,7 @@ namespace Undying.Inventory
                 return Enumerable.Empty<ItemMaterial>();
             }
 
-            return GetUpgradeMaterials(level - 1)
+            return GetUpgradeMaterials(level)
                 .Select(x => new ItemMaterial(x.itemId, Mathf.FloorToInt(x.count * downgradeReturnRate)))
                 .Where(x => x.count > 0)
                 .ToArray();
