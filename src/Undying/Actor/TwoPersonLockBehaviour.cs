@@ -12,7 +12,7 @@ namespace Undying.Actor
     /// </summary>
     public class TwoPersonLockBehaviour : LockBehaviour, IInteractTarget, ILock, IProgressReader
     {
-        [SerializeField] private string interactId = "InteractData_Repair_BrokenRamp";
+        [SerializeField] private string interactId = "InteractData_CoopUnlock_BarnDoor";
         [SerializeField] private string titleTerm = "Locked Door";
         [SerializeField] private UnlockAnimationType unlockAnimationType;
         [SerializeField] private float unlockTime = 5f;
