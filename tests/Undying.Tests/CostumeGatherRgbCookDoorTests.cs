@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Undying.Achievement;
+using Undying.Actor;
 using Undying.Costumes;
 using Undying.EventBus;
 using Undying.GameSystem;
+using Undying.Inventory;
+using Undying.Item;
 using Undying.RGB;
 using Undying.Save;
 using Undying.Service;
@@ -134,6 +137,30 @@ namespace Undying.Tests
             Assert.True(RazorRGBController.Instance.InitedAPI);
             Assert.True(RGBService.GetRGBBrandState(RGBBrandType.Razer));
             Assert.False(roots[1].activeSelf);
+        }
+
+        // The door is bound to its saved actor as the level loader binds a new one; the repair takes its planks from the bag.
+        [Fact]
+        public void ABrokenDoorIsRepairedWithItsMaterials()
+        {
+            LoadItems(new ItemData { _Itemid = "Plank", _Stackable = 10, _Endurance = 100 });
+            var bag = CommonInventory.InventoryFactory.CreateInventory(2, 0);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Plank", 3, 100), out _);
+            var door = new GameObject().AddComponent<DoorBehaviour>();
+            SetField(door, "itemRequipment", new[] { new ItemDescription { ItemId = "Plank", Count = 2 } });
+            var fixedModel = new GameObject();
+            SetField(door, "fixedState", fixedModel);
+            door.TryBind(door.GetNewActor());
+            Assert.False(fixedModel.activeSelf);
+
+            var repair = new FixContext(door, null);
+            repair.ProvideMaterials();
+            repair.Fix();
+
+            Assert.True(door.HasFixed);
+            Assert.True(fixedModel.activeSelf);
+            Assert.Equal(1, bag.GetCanProvideCount("Plank"));
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Undying.Interaction;
@@ -9,7 +11,7 @@ namespace Undying.Actor
     /// Door that sends the player to another level; its repair state lives in a FixableActor that
     /// this class reads and writes.
     /// </summary>
-    public class DoorBehaviour : MonoBehaviour, IInteractTarget, IStudyTarget, IProgressReader, IWorldMap
+    public class DoorBehaviour : MonoActorBehaviour<FixableActor>, IInteractTarget, IStudyTarget, IProgressReader, IWorldMap, IFixableObjectBehaviour
     {
         [SerializeField] private string targetlevel = "Town";
         [SerializeField] private string targetSpawnPoint = "SpawnPoint_1";
@@ -33,6 +35,20 @@ namespace Undying.Actor
         public string TargetLevel => targetlevel;
         public string TargetSpawnPoint => targetSpawnPoint;
         public string SpawnPointId => spawnPoint ? spawnPoint.Id : "SpawnPoint_1";
+
+        public override void Bind(FixableActor actor)
+        {
+            door = actor;
+            RefreshModel();
+        }
+
+        /// <summary>
+        /// Only a new actor takes initFixed; after that the saved state is used.
+        /// </summary>
+        public override FixableActor Get_NewActor()
+        {
+            return new FixableActor { ActorIdHash = GetActorId(), SerializeIdBytes = GetSerializedId(), hasFixed = initFixed };
+        }
 
         /// <summary>
         /// Exactly one of the fixed and broken models is shown; either model may be left
@@ -149,6 +165,13 @@ namespace Undying.Actor
         }
 
         public float _Progress { get; set; }
+
+        ItemMaterial[] IFixableObjectBehaviour.ItemRequirement =>
+            itemRequipment.Select(x => new ItemMaterial(x.ItemId, x.Count)).ToArray();
+        ItemMaterial[] IFixableObjectBehaviour.RemoveFixOutput => Array.Empty<ItemMaterial>();
+        public bool GetFixInteractNameTermByInteractId => true;
+        public string FixInteractNameTerm => string.Empty;
+        public bool PopupWindow => false;
     }
 
 }
