@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Undying.Achievement;
 using Undying.Actor;
 using Undying.Costumes;
+using Undying.Craft;
 using Undying.EventBus;
 using Undying.GameSystem;
 using Undying.Inventory;
@@ -38,6 +40,8 @@ namespace Undying.Tests
             EventService.UnregisterImpl = null;
             GameWorldBase.Instance = null;
             PublicSave.Instance = null;
+            SingletonData.CraftDatabase = null;
+            SingletonData.CraftPlatformDatabase = null;
             Dispose();
         }
 
@@ -161,6 +165,52 @@ namespace Undying.Tests
             Assert.True(door.HasFixed);
             Assert.True(fixedModel.activeSelf);
             Assert.Equal(1, bag.GetCanProvideCount("Plank"));
+        }
+
+        // A level-1 cook bench at home: a meat (value 3) makes a soup, each soup burns a wood; one
+        // meat is in the bag, one in the home's storage box. The crafts ask the bench for two.
+        [Fact]
+        public void CookingTwoPortionsTakesTwoPortionsFromTheBagAndTheLevelsStorage()
+        {
+            LoadItems(new ItemData { _Itemid = "Meat", _Itemvalue = 3, _Stackable = 10, _Endurance = 100 },
+                new ItemData { _Itemid = "Soup", _Stackable = 10, _Endurance = 100 },
+                new ItemData { _Itemid = "Wood", _Stackable = 10, _Endurance = 100 });
+            var levels = ScriptableObject.CreateInstance<LevelSystem>();
+            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
+            levels.Load();
+            SetField(levels, "_cachedLevelId", "Home");
+            var bag = CommonInventory.InventoryFactory.CreateInventory(3, 0);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Meat", 1, 100), out _);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 2, 100), out _);
+            var shelf = new HomeStorageBoxSlot();
+            shelf.SetItem(ItemService.CreateItemInfo("Meat", 1, 100));
+            var box = new HomeStorageBox();
+            box.slots.Add(shelf);
+            GameWorldBase.Instance.levels["Home"] = new Level { actorMap = { [Guid.NewGuid()] = box } };
+            SingletonData.CraftDatabase = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(SingletonData.CraftDatabase, "datas", new List<CraftDataAsset>());
+            SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
+            SetField(SingletonData.CraftPlatformDatabase, "datas", new List<CraftPlatformData> { new CraftPlatformData { _Platformid = "craft_platform_food_1" } });
+            var soup = ScriptableObject.CreateInstance<FoodRecipe>();
+            SetField(soup, "output", new ItemDescription { ItemId = "Soup" });
+            SetField(soup, "totalValueNeed", 3f);
+            SetField(soup, "fuelCount", 1);
+            var bench = new GameObject().AddComponent<CookPlatformBehaviour>();
+            SetField(bench, "cookableItems", new[] { "Meat" });
+            SetField(bench, "foodRecipes", new CookRecipeBase[] { soup });
+            SetField(bench, "fuelItem", new ItemDescription { ItemId = "Wood" });
+            SetField(bench, "models", new[] { new GameObject(), new GameObject(), new GameObject(), new GameObject() });
+            SetField(bench, "utilizationStages", new CraftPlatformUtilizationStage[0]);
+            bench.TryBind(new CookPlatform { Level = 1 });
+            bench.SetRecipe(RecipeType.Cook);
+            bench.SendMaterialToCraftArea(0, true);
+            ICraftPlatform platform = bench;
+
+            Assert.True(platform.ProvideMaterials("Soup", 2, out var taken));
+            Assert.Equal(new[] { ("Meat", 2), ("Wood", 2) }, taken.Select(x => (x.itemId, x.count)));
+            Assert.Equal((0, 0, 0), (bag.GetCanProvideCount("Meat"), shelf.GetCount(), bag.GetCanProvideCount("Wood")));
+            Assert.Equal(2, platform.GetGivePlayerNormalItem("Soup", 2).Length);
         }
     }
 }

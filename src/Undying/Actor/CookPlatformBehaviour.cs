@@ -424,6 +424,34 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
     {
         return _craftArea;
     }
+    /// <summary>
+    /// Takes what cooking the items put in costs, with the fuel unless power is used, from the
+    /// team inventory and the current level's storage as the cook commands do; nothing is taken
+    /// unless all of it is there. The cost already covers every portion, so craftCount adds
+    /// nothing.
+    /// </summary>
+    public bool ProvideMaterials(string recipeId, int craftCount, out ItemInfo[] providedItems)
+    {
+        var storageLevels = new[] { LevelService.GetCurrentLevelId() };
+        var materials = GetMaterialsCost(!UsePower);
+        providedItems = Array.Empty<ItemInfo>();
+        if (materials.Any(x => InventoryService.GetInventoryItemCount(x.itemId, storageLevels) < x.count))
+        {
+            return false;
+        }
+
+        var providedItemList = new List<ItemInfo>();
+        foreach (var material in materials)
+        {
+            if (InventoryService.TryProvideInventoryItem(material, storageLevels, out var item))
+            {
+                providedItemList.Add(item);
+            }
+        }
+        providedItems = providedItemList.ToArray();
+        UIService.ShowConsumeItems(providedItems, GameObject.transform.position);
+        return true;
+    }
     public float GetCraftDuration(string recipeId, int craftCount, bool costPower)
     {
         // Time is in game minutes: the per-portion cost times the count times the difficulty

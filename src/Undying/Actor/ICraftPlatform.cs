@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using Undying.Item;
-using Undying.Service;
 using UnityEngine;
 
 namespace Undying.Actor
@@ -45,33 +41,9 @@ namespace Undying.Actor
         (string, string) GetSubUpgradeInfoText();
 
         /// <summary>
-        /// Takes the materials of craftCount crafts from the team's inventory, only when all of
-        /// them are there. A platform that is a cook platform costs its recipe's materials and
-        /// fuel.
+        /// Takes the materials of craftCount crafts of the recipe, only when all of them are there;
+        /// providedItems holds what was taken.
         /// </summary>
-        bool ProvideMaterials(string recipeId, int craftCount, out ItemInfo[] providedItems)
-        {
-            providedItems = Array.Empty<ItemInfo>();
-            var materials = this is ICookPlatform cookPlatform
-                ? cookPlatform.GetMaterialsCost(true)
-                : Array.Empty<ItemMaterial>();
-            var store = InventoryService.CommonInventory;
-            if (materials.Any(x => store.GetCanProvideCount(x.itemId) < x.count * craftCount))
-            {
-                return false;
-            }
-
-            var provided = new List<ItemInfo>();
-            foreach (var material in materials)
-            {
-                if (store.TryProvideItem(material.itemId, material.count * craftCount, out var item))
-                {
-                    provided.Add(item);
-                }
-            }
-
-            providedItems = provided.ToArray();
-            return true;
-        }
+        bool ProvideMaterials(string recipeId, int craftCount, out ItemInfo[] providedItems);
     }
 }
