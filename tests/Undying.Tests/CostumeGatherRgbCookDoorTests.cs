@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MiniUI;
 using Undying.Achievement;
 using Undying.Actor;
 using Undying.Costumes;
@@ -16,7 +17,6 @@ using Undying.World;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
-using MiniUI;
 using Xunit;
 
 namespace Undying.Tests
