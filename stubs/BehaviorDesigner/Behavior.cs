@@ -168,6 +168,8 @@ namespace BehaviorDesigner.Runtime
                 OnBehaviorEnd = null;
             }
             source.owner = this;
+            // A tree given in the serialized field (as a prefab gives it) is taken as if it were set.
+            if (source.RootTask == null && externalBehavior != null) ExternalBehavior = externalBehavior;
         }
 
         void Start()
