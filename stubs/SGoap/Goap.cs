@@ -124,7 +124,10 @@ namespace SGoap
         public List<State> AfterEffects = new List<State>();
         public UsableEvaluator AbortEvaluator;
 
-        public Agent Agent { get; set; }
+        Agent agent;
+
+        // The agent above the action, found on first use when the agent has not handed itself yet (as in an action's Start).
+        public Agent Agent { get => agent != null ? agent : agent = GetComponentInParent<Agent>(); set => agent = value; }
         public ActionCooldown Cooldown { get; } = new ActionCooldown();
         public virtual float CooldownTime => 0f;
 
