@@ -85,9 +85,17 @@ namespace UnityEngine.InputSystem
 
         InputActionPhase phase_ = InputActionPhase.Waiting;
 
-        public event Action<CallbackContext> started;
-        public event Action<CallbackContext> performed;
-        public event Action<CallbackContext> canceled;
+        Action<CallbackContext> started_, performed_, canceled_;
+
+        // A handler that is already subscribed is not added again: the engine keeps one.
+        public event Action<CallbackContext> started { add => Subscribe(ref started_, value); remove => started_ -= value; }
+        public event Action<CallbackContext> performed { add => Subscribe(ref performed_, value); remove => performed_ -= value; }
+        public event Action<CallbackContext> canceled { add => Subscribe(ref canceled_, value); remove => canceled_ -= value; }
+
+        static void Subscribe(ref Action<CallbackContext> handlers, Action<CallbackContext> handler)
+        {
+            if (handlers == null || Array.IndexOf(handlers.GetInvocationList(), handler) < 0) handlers += handler;
+        }
 
         public void Enable()
         {
@@ -149,7 +157,7 @@ namespace UnityEngine.InputSystem
             phase_ = p;
             if (p == InputActionPhase.Performed) performedFrame = StandIn.Engine.Frame;
             var ctx = new CallbackContext { action_ = this, control_ = control, phase_ = p, value_ = value, time_ = Time.realtimeSinceStartupAsDouble };
-            var handlers = p == InputActionPhase.Started ? started : p == InputActionPhase.Performed ? performed : canceled;
+            var handlers = p == InputActionPhase.Started ? started_ : p == InputActionPhase.Performed ? performed_ : canceled_;
             handlers?.Invoke(ctx);
         }
 
