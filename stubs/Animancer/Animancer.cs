@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityEngine.Timeline;
 
 namespace Animancer
 {
@@ -77,6 +78,9 @@ namespace Animancer
 
         protected virtual Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
 
+        // Called after the time moves and when the state stops, with the state's playable as it stands.
+        protected virtual void Evaluate(Playable playable, float deltaTime) { }
+
         /// <summary>Moves the weight to the target over the duration (0 sets it at once).</summary>
         public void StartFade(float targetWeight, float fadeDuration = 0.25f)
         {
@@ -101,6 +105,7 @@ namespace Animancer
             TargetWeight = 0f;
             FadeSpeed = 0f;
             time = 0f;
+            Evaluate(playable, 0f);
         }
 
         /// <summary>Playing, at or fading toward a non-zero weight, and not past its end.</summary>
@@ -143,6 +148,7 @@ namespace Animancer
                     }
                 }
             }
+            Evaluate(playable, deltaTime);
             bool ended = Speed >= 0f ? NormalizedTime >= 1f : NormalizedTime <= 0f;
             if (ended) events?.OnEnd?.Invoke();
         }
@@ -165,6 +171,13 @@ namespace Animancer
 
         protected override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
             => Asset != null ? Asset.CreatePlayable(graph, owner) : base.CreatePlayable(graph, owner);
+
+        // A timeline's clips play as the state's time passes through them, and pause when it stops.
+        protected override void Evaluate(Playable playable, float deltaTime)
+        {
+            if (IsPlaying) TimelineClips.Evaluate(playable, Time, Length, deltaTime, PlayState.Playing, null);
+            else TimelineClips.PauseAll(playable, deltaTime);
+        }
     }
 
     [Serializable]
@@ -256,6 +269,7 @@ namespace Animancer
         internal void Add(AnimancerState state)
         {
             state.Layer = this;
+            _ = state.Playable; // made as the state joins the layer, so its clips' playables exist when it is played
             if (!states.Contains(state)) states.Add(state);
         }
 

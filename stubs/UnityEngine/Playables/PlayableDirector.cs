@@ -8,18 +8,10 @@ namespace UnityEngine.Playables
 {
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
-        // A clip's playable with the track it sits on.
-        sealed class ClipInstance
-        {
-            public TimelineClip clip;
-            public TrackAsset track;
-            public Playable playable;
-        }
-
         readonly Dictionary<Object, Object> bindings = new Dictionary<Object, Object>();
         readonly Dictionary<string, Object> references = new Dictionary<string, Object>();
-        readonly List<ClipInstance> instances = new List<ClipInstance>();
         PlayableGraph graph;
+        Playable root;
         bool hooked;
 
         public PlayableAsset playableAsset { get; set; }
@@ -101,25 +93,10 @@ namespace UnityEngine.Playables
         {
             graph = PlayableGraph.Create(name);
             graph.graph.resolver = this;
-            var root = playableAsset.CreatePlayable(graph, gameObject);
+            root = playableAsset.CreatePlayable(graph, gameObject);
             if (!root.IsValid()) root = Playable.Create(graph);
             graph.graph.roots.Add(root.node);
-            instances.Clear();
-            if (playableAsset is TimelineAsset timeline)
-            {
-                foreach (var track in timeline.GetOutputTracks())
-                {
-                    if (track.muted) continue;
-                    foreach (var clip in track.GetClips())
-                    {
-                        if (!(clip.asset is IPlayableAsset asset)) continue;
-                        var p = asset.CreatePlayable(graph, gameObject);
-                        if (p.IsValid()) p.SetDuration(clip.duration);
-                        if (p.IsValid()) instances.Add(new ClipInstance { clip = clip, track = track, playable = p });
-                    }
-                }
-            }
-            foreach (var i in instances) i.playable.node.behaviour?.OnGraphStart(i.playable);
+            foreach (var n in root.node.inputs) n.behaviour?.OnGraphStart(new Playable(n));
         }
 
         void Teardown()
@@ -127,49 +104,15 @@ namespace UnityEngine.Playables
             Hook(false);
             if (!graph.IsValid()) return;
             PauseAll(0f);
-            foreach (var i in instances) i.playable.node.behaviour?.OnGraphStop(i.playable);
-            instances.Clear();
+            foreach (var n in root.node.inputs) n.behaviour?.OnGraphStop(new Playable(n));
             graph.Destroy();
             graph = default;
+            root = default;
         }
 
-        void PauseAll(float dt)
-        {
-            foreach (var i in instances)
-            {
-                var n = i.playable.node;
-                if (!n.playing) continue;
-                n.playing = false;
-                n.behaviour?.OnBehaviourPause(i.playable, new FrameData { deltaTime = dt, weight = 1f, effectivePlayState = PlayState.Paused });
-            }
-        }
+        void PauseAll(float dt) => TimelineClips.PauseAll(root, dt);
 
-        void Evaluate(float dt)
-        {
-            foreach (var i in instances.ToArray())
-            {
-                var n = i.playable.node;
-                var inside = time >= i.clip.start && (time < i.clip.end || (time <= i.clip.end && time >= duration));
-                var info = new FrameData { deltaTime = dt, weight = 1f, effectivePlayState = state };
-                if (inside)
-                {
-                    if (!n.playing)
-                    {
-                        n.playing = true;
-                        n.behaviour?.OnBehaviourPlay(i.playable, info);
-                    }
-                    n.time = time - i.clip.start;
-                    n.behaviour?.PrepareFrame(i.playable, info);
-                    n.behaviour?.ProcessFrame(i.playable, info, GetGenericBinding(i.track));
-                }
-                else if (n.playing)
-                {
-                    n.playing = false;
-                    info.effectivePlayState = PlayState.Paused;
-                    n.behaviour?.OnBehaviourPause(i.playable, info);
-                }
-            }
-        }
+        void Evaluate(float dt) => TimelineClips.Evaluate(root, time, duration, dt, state, GetGenericBinding);
 
         void Hook(bool on)
         {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Playables: playables and graphs as plain objects, behaviours called as a director evaluates them.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Timeline;
 
 namespace UnityEngine.Playables
 {
@@ -90,6 +91,8 @@ namespace UnityEngine.Playables
         public double duration = double.MaxValue;
         public bool destroyed;
         public bool playing;
+        public TimelineClip clip;
+        public TrackAsset track;
         public readonly List<PlayableNode> inputs = new List<PlayableNode>();
     }
 

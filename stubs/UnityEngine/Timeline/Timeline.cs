@@ -206,6 +206,69 @@ namespace UnityEngine.Timeline
             return t;
         }
 
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
+        // The timeline's playable has the playables of its tracks' clips as inputs.
+        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
+        {
+            var root = Playable.Create(graph);
+            foreach (var track in tracks.Where(t => !t.muted))
+            {
+                foreach (var clip in track.clips)
+                {
+                    if (!(clip.asset is IPlayableAsset asset)) continue;
+                    var p = asset.CreatePlayable(graph, owner);
+                    if (!p.IsValid()) continue;
+                    p.SetDuration(clip.duration);
+                    p.node.clip = clip;
+                    p.node.track = track;
+                    root.node.inputs.Add(p.node);
+                }
+            }
+            return root;
+        }
+    }
+
+    // Plays the clips under a timeline's playable at a time: a clip's behaviour plays as the time enters the clip,
+    // is prepared and processed while the time is in it, and pauses as the time leaves it.
+    internal static class TimelineClips
+    {
+        internal static void Evaluate(Playable root, double time, double duration, float dt, PlayState state, Func<TrackAsset, Object> binding)
+        {
+            if (!root.IsValid()) return;
+            foreach (var n in root.node.inputs.ToArray())
+            {
+                if (n.clip == null || n.destroyed) continue;
+                var p = new Playable(n);
+                var inside = time >= n.clip.start && (time < n.clip.end || (time <= n.clip.end && time >= duration));
+                var info = new FrameData { deltaTime = dt, weight = 1f, effectivePlayState = state };
+                if (inside)
+                {
+                    if (!n.playing)
+                    {
+                        n.playing = true;
+                        n.behaviour?.OnBehaviourPlay(p, info);
+                    }
+                    n.time = time - n.clip.start;
+                    n.behaviour?.PrepareFrame(p, info);
+                    n.behaviour?.ProcessFrame(p, info, binding?.Invoke(n.track));
+                }
+                else if (n.playing)
+                {
+                    n.playing = false;
+                    info.effectivePlayState = PlayState.Paused;
+                    n.behaviour?.OnBehaviourPause(p, info);
+                }
+            }
+        }
+
+        internal static void PauseAll(Playable root, float dt)
+        {
+            if (!root.IsValid()) return;
+            foreach (var n in root.node.inputs.ToArray())
+            {
+                if (!n.playing) continue;
+                n.playing = false;
+                n.behaviour?.OnBehaviourPause(new Playable(n), new FrameData { deltaTime = dt, weight = 1f, effectivePlayState = PlayState.Paused });
+            }
+        }
     }
 }
