@@ -1,3 +1,6 @@
+using BehaviorDesigner.Runtime;
+using Undying.Buff;
+using Undying.GameCharacter.Buff;
 using Undying.Service;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,6 +47,46 @@ namespace Undying.Tests
 
             Assert.Equal(2, bet._totelCounter);
             Assert.Equal(2, bet._npcSlot.childCount);
+        }
+
+        // A zombie whose controller prefab gives its tree in the serialized field, put together as
+        // the enemy template helper does it: the tree runs and its task makes the zombie aggressive.
+        [Fact]
+        public void ZombieFromPrefab_RunsTheTreeGivenInItsSerializedField()
+        {
+            Behavior.CreateBehaviorManager();
+            SingletonData.PlayerConfig = ScriptableObject.CreateInstance<PlayerConfig>();
+            var buffs = ScriptableObject.CreateInstance<CharacterBuffSystem>();
+            SetField(buffs, "buffHandles", new BuffHandlerBase[0]);
+            buffs.Load();
+            var search = new GameObject("SearchTargetController").AddComponent<SearchTargetController>();
+            SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
+            SetField(search, "targetInfos", new SearchTargetInfo[0]);
+            StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
+            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", new GameObject("AT").AddComponent<AttackDetector>().gameObject);
+
+            var prefab = new GameObject("Controller_Enemy_Zombie");
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<CompHumanDetect>();
+            prefab.AddComponent<ZombieEnemyController>();
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            tree.BehaviorSource.RootTask = new BHA_SendMessage { _message = new SharedString { Value = "SetSearchDetectForAggressive" } };
+            SetField(prefab.AddComponent<BehaviorTree>(), "externalBehavior", tree);
+            var body = new GameObject("Zombie");
+            body.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            body.AddComponent<Enemy>().enemyData = new EnemyData();
+            body.AddComponent<CompLocomotion>();
+            var skin = new GameObject("Skin");
+            skin.AddComponent<Animator>();
+            skin.transform.SetParent(body.transform);
+            var zombie = Object.Instantiate(prefab, body.transform).GetComponent<ZombieEnemyController>();
+            zombie.ModelTransform = skin.transform;
+            zombie.Initialize();
+            Assert.NotSame(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
+
+            StandIn.Engine.Run(3);
+
+            Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
         }
     }
 }
