@@ -1,8 +1,11 @@
+using Animancer;
 using BehaviorDesigner.Runtime;
 using Undying.Buff;
 using Undying.GameCharacter.Buff;
 using Undying.Service;
 using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Xunit;
 
@@ -49,10 +52,9 @@ namespace Undying.Tests
             Assert.Equal(2, bet._npcSlot.childCount);
         }
 
-        // A zombie whose controller prefab gives its tree in the serialized field, put together as
-        // the enemy template helper does it: the tree runs and its task makes the zombie aggressive.
-        [Fact]
-        public void ZombieFromPrefab_RunsTheTreeGivenInItsSerializedField()
+        // A zombie put together as the enemy template helper does it, from a controller prefab
+        // whose behaviour tree is given in its serialized field.
+        ZombieEnemyController BuildZombie(ExternalBehaviorTree tree)
         {
             Behavior.CreateBehaviorManager();
             SingletonData.PlayerConfig = ScriptableObject.CreateInstance<PlayerConfig>();
@@ -63,18 +65,22 @@ namespace Undying.Tests
             SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
             SetField(search, "targetInfos", new SearchTargetInfo[0]);
             StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
-            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", new GameObject("AT").AddComponent<AttackDetector>().gameObject);
+            var hurtBox = new GameObject("AT");
+            hurtBox.AddComponent<BoxCollider>();
+            hurtBox.AddComponent<AttackDetector>();
+            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", hurtBox);
 
             var prefab = new GameObject("Controller_Enemy_Zombie");
             prefab.AddComponent<Animator>();
             prefab.AddComponent<CompHumanDetect>();
             prefab.AddComponent<ZombieEnemyController>();
-            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
-            tree.BehaviorSource.RootTask = new BHA_SendMessage { _message = new SharedString { Value = "SetSearchDetectForAggressive" } };
             SetField(prefab.AddComponent<BehaviorTree>(), "externalBehavior", tree);
             var body = new GameObject("Zombie");
             body.AddComponent<UnityEngine.AI.NavMeshAgent>();
-            body.AddComponent<Enemy>().enemyData = new EnemyData();
+            var enemy = body.AddComponent<Enemy>();
+            enemy.enemyData = new EnemyData();
+            enemy.MaxHp = 10;
+            enemy.Hp = 10;
             body.AddComponent<CompLocomotion>();
             var skin = new GameObject("Skin");
             skin.AddComponent<Animator>();
@@ -82,11 +88,56 @@ namespace Undying.Tests
             var zombie = Object.Instantiate(prefab, body.transform).GetComponent<ZombieEnemyController>();
             zombie.ModelTransform = skin.transform;
             zombie.Initialize();
+            return zombie;
+        }
+
+        // The tree's task makes the zombie aggressive.
+        [Fact]
+        public void ZombieFromPrefab_RunsTheTreeGivenInItsSerializedField()
+        {
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            tree.BehaviorSource.RootTask = new BHA_SendMessage { _message = new SharedString { Value = "SetSearchDetectForAggressive" } };
+            var zombie = BuildZombie(tree);
             Assert.NotSame(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
 
             StandIn.Engine.Run(3);
 
             Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
+        }
+
+        // The player's attack module plays a swing's timeline through Animancer; its hit-box clip
+        // opens the knife's hit box, and the knife, in reach of a zombie, reports the zombie hit.
+        [Fact]
+        public void PlayerMeleeSwing_OpensTheHitBoxAndHitsTheZombieInReach()
+        {
+            var zombie = BuildZombie(ScriptableObject.CreateInstance<ExternalBehaviorTree>());
+            zombie.transform.parent.position = new Vector3(10f, 0f, 0f);
+            var user = new GameObject("Anling");
+            user.SetActive(false);
+            var player = new GameObject("AttackModule");
+            var animancer = player.AddComponent<AnimancerComponent>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.CreateTrack<PlayableTrack>("HitBox").CreateClip<HitBoxActiveAsset>().duration = 0.3;
+            var swing = new GameObject("Swing");
+            swing.transform.SetParent(player.transform);
+            swing.AddComponent<AttackReference>();
+            swing.AddComponent<PlayableDirector>().playableAsset = timeline;
+            var module = player.AddComponent<AttackModule>();
+            SetField(module, "user", user.AddComponent<AnlingMainCharacterController>());
+            SetField(module, "animancer", animancer);
+            var knife = new GameObject("Knife");
+            knife.transform.position = new Vector3(10f, 0f, 0f);
+            knife.AddComponent<BoxCollider>().isTrigger = true;
+            var weapon = knife.AddComponent<MeleeWeaponBehaviour>();
+            weapon.SetWeaponData(new WeaponData { AnimaType = WeaponAnimaType.OneHandCommon });
+            IAttackTarget hit = null;
+            weapon.OnHitTargetEvent += (target, point) => hit = target;
+            StandIn.Engine.Step();
+
+            module.OnAttackInput(weapon, "Swing", null, false, false, 1f);
+            StandIn.Engine.Run(5);
+
+            Assert.Same(zombie, hit);
         }
     }
 }
