@@ -1,6 +1,7 @@
 // The start: plays the engine's part and no more. It starts the engine stand-in, runs the game's
-// [RuntimeInitializeOnLoadMethod] methods, creates the object that the first scene holds (SteamMain
-// with the BootScript it is handed), and steps frames, printing the log.
+// [RuntimeInitializeOnLoadMethod] methods, creates the objects that the first scene holds (SteamMain
+// with the BootScript it is handed, and the AntiCracking login beside them), and steps frames,
+// printing the log.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -28,6 +29,8 @@ public static class Program
             Debug.LogError("SteamMain or BootScript is not in the build yet: nothing to boot.");
             return 1;
         }
+        // Its shared-secret config is not here and stays unset: the login ends on its own error path.
+        new GameObject("AntiCracking").AddComponent(game.GetType("AntiCracking"));
         var boot = new GameObject("Boot");
         var script = boot.AddComponent(bootScript);
         var main = boot.AddComponent(steamMain);

@@ -11,6 +11,7 @@ namespace Undying.Tests
         public void BootScriptSwitchesToTheMainMenuScene()
         {
             StandIn.Catalog.RegisterScene("SceneBootScreen");
+            new GameObject("AntiCracking").AddComponent<AntiCracking>();
             var boot = new GameObject("Boot").AddComponent<BootScript>();
 
             var switching = boot.SwitchToMainMenuAsync(CancellationToken.None);

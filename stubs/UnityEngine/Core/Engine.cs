@@ -129,6 +129,7 @@ namespace StandIn
             CullingGroup.ResetState();
             UnityEngine.AI.NavMeshAgent.ResetState();
             Input.ResetState();
+            Web.Answer = null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking: there is no network here, so every request completes on the next frame with a connection error.
+// Stand-in for UnityEngine.Networking: there is no network here, so every request completes on the next frame with a connection error, unless a test's own call gives the answer (StandIn.Web).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -38,6 +38,12 @@ namespace UnityEngine.Networking
             var op = new UnityWebRequestAsyncOperation(this);
             op.Start(() =>
             {
+                if (StandIn.Web.Answer != null)
+                {
+                    downloadHandler.data = Encoding.UTF8.GetBytes(StandIn.Web.Answer);
+                    result = Result.Success;
+                    return;
+                }
                 error = "Cannot connect to destination host";
                 result = Result.ConnectionError;
             });
@@ -84,11 +90,20 @@ namespace UnityEngine.Networking
 
     public abstract class DownloadHandler
     {
-        public byte[] data { get; protected set; } = Array.Empty<byte>();
+        public byte[] data { get; internal set; } = Array.Empty<byte>();
         public string text => Encoding.UTF8.GetString(data);
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
+    }
+}
+
+namespace StandIn
+{
+    // The server's side of the web requests: offline; only a test's own call sets the body that every request then receives.
+    public static class Web
+    {
+        public static string Answer;
     }
 }
