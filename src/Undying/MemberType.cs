@@ -3,13 +3,12 @@ namespace Undying
     /// <summary>
     /// The game's characters. Several names stand for the same one: the first commit means Anling
     /// by MainHero/Player/MainPlayer/Mother, Cody by Undying/Undead/Character1, and "nobody" by
-    /// None/Invalid/Unknow, which its callers test as (MemberType)(-1).
+    /// None/Invalid/Unknow, which its callers test as (MemberType)(-1). A value prints as the name
+    /// declared first for it (track names, event and text ids read "Anling"/"Cody") only while the
+    /// members stand in the order the runtime sorts them, as unsigned numbers: -1 comes last.
     /// </summary>
     public enum MemberType
     {
-        None = -1,
-        Invalid = None,
-        Unknow = None,
         Anling = 0,
         MainHero = Anling,
         Player = Anling,
@@ -27,6 +26,9 @@ namespace Undying
         Zombie,
         All,
         CodyZombie,
-        XiaoMei
+        XiaoMei,
+        None = -1,
+        Invalid = None,
+        Unknow = None
     }
 }
