@@ -2,8 +2,8 @@ using UnityEngine.InputSystem;
 
 /// <summary>
 /// The game's input actions: the action maps of the player (MainPlayer), the menus (UI), the bag
-/// (BagUI) and the card game (FaceDownFaceUp), built in code, with the control schemes whose
-/// groups the bindings use. Each map is reached through its *Actions wrapper.
+/// (BagUI) and the card game (FaceDownFaceUp), read from PlayerInput.inputactions, with the control
+/// schemes whose groups the bindings use. Each map is reached through its *Actions wrapper.
 /// </summary>
 public class PlayerInput
 {
@@ -29,85 +29,16 @@ public class PlayerInput
 
     public PlayerInput()
     {
-        asset = UnityEngine.ScriptableObject.CreateInstance<InputActionAsset>();
-        asset.name = "PlayerInput";
-        m_MainPlayer = asset.AddActionMap("MainPlayer");
-        m_MainPlayer.AddAction("AICommand", InputActionType.Button);
-        m_MainPlayer.AddAction("AimDirection", InputActionType.Value);
-        m_MainPlayer.AddAction("AimSwitchTarget", InputActionType.Button);
-        m_MainPlayer.AddAction("AimSwitchTarget_ConsoleOnly", InputActionType.Button);
-        m_MainPlayer.AddAction("AnlingSkill_Whistling", InputActionType.Button);
-        m_MainPlayer.AddAction("AvailableControls", InputActionType.Button);
-        m_MainPlayer.AddAction("Bag", InputActionType.Button);
-        m_MainPlayer.AddAction("CallPartnerHelp", InputActionType.Button);
-        m_MainPlayer.AddAction("Cancel", InputActionType.Button);
-        m_MainPlayer.AddAction("CheckMiniMap", InputActionType.Button);
-        m_MainPlayer.AddAction("CheckMission", InputActionType.Button);
-        m_MainPlayer.AddAction("CheckNote", InputActionType.Button);
-        m_MainPlayer.AddAction("CheckSkill", InputActionType.Button);
-        m_MainPlayer.AddAction("CodySkill_Whistling", InputActionType.Button);
-        m_MainPlayer.AddAction("ControllerEquipItem", InputActionType.Button);
-        m_MainPlayer.AddAction("ControllerEquipmentNavigate", InputActionType.Value);
-        m_MainPlayer.AddAction("Equipment1", InputActionType.Button);
-        m_MainPlayer.AddAction("Equipment2", InputActionType.Button);
-        m_MainPlayer.AddAction("Equipment3", InputActionType.Button);
-        m_MainPlayer.AddAction("Equipment4", InputActionType.Button);
-        m_MainPlayer.AddAction("Equipment5", InputActionType.Button);
-        m_MainPlayer.AddAction("Equipment6", InputActionType.Button);
-        m_MainPlayer.AddAction("FirstAction", InputActionType.Button);
-        m_MainPlayer.AddAction("ForceHoldHands", InputActionType.Button);
-        m_MainPlayer.AddAction("FourthAction", InputActionType.Button);
-        m_MainPlayer.AddAction("HudMenuModifier", InputActionType.Button);
-        m_MainPlayer.AddAction("Map", InputActionType.Button);
-        m_MainPlayer.AddAction("Move", InputActionType.Value);
-        m_MainPlayer.AddAction("Pause", InputActionType.Button);
-        m_MainPlayer.AddAction("PointerAim", InputActionType.Button);
-        m_MainPlayer.AddAction("QTE", InputActionType.Button);
-        m_MainPlayer.AddAction("Reload", InputActionType.Button);
-        m_MainPlayer.AddAction("Rescue", InputActionType.Button);
-        m_MainPlayer.AddAction("SecondAction", InputActionType.Button);
-        m_MainPlayer.AddAction("Shoot", InputActionType.Button);
-        m_MainPlayer.AddAction("Sneak", InputActionType.Button);
-        m_MainPlayer.AddAction("ThirdAction", InputActionType.Button);
-        m_MainPlayer.AddAction("TryLockOn", InputActionType.Button);
-        m_UI = asset.AddActionMap("UI");
-        m_UI.AddAction("AIWheelDirection", InputActionType.Value);
-        m_UI.AddAction("ArrowButton", InputActionType.Button);
-        m_UI.AddAction("Cancel", InputActionType.Button);
-        m_UI.AddAction("ComboInput_01", InputActionType.Button);
-        m_UI.AddAction("Navigate", InputActionType.Value);
-        m_UI.AddAction("NavigateButton", InputActionType.Button);
-        m_UI.AddAction("NavigatePressing", InputActionType.Button);
-        m_UI.AddAction("NavigatePressRelease", InputActionType.Button);
-        m_UI.AddAction("NavigationButtonDown", InputActionType.Button);
-        m_UI.AddAction("NavigationButtonUp", InputActionType.Button);
-        m_UI.AddAction("PageLeft", InputActionType.Button);
-        m_UI.AddAction("PageLeft2", InputActionType.Button);
-        m_UI.AddAction("PageRight", InputActionType.Button);
-        m_UI.AddAction("PageRight2", InputActionType.Button);
-        m_UI.AddAction("Rescue", InputActionType.Button);
-        m_UI.AddAction("ScrollWheel", InputActionType.Value);
-        m_UI.AddAction("Submit", InputActionType.Button);
-        m_UI.AddAction("Submit2", InputActionType.Button);
-        m_UI.AddAction("Submit3", InputActionType.Button);
-        m_UI.AddAction("Submit_Sort", InputActionType.Button);
-        m_UI.AddAction("Track", InputActionType.Button);
-        m_UI.AddAction("TutorialScroll", InputActionType.Value);
-        m_UI.AddAction("Upgrade", InputActionType.Button);
-        m_BagUI = asset.AddActionMap("BagUI");
-        m_BagUI.AddAction("DropSlot", InputActionType.Button);
-        m_BagUI.AddAction("OpenOptionMenu", InputActionType.Button);
-        m_BagUI.AddAction("PickSlot", InputActionType.Button);
-        m_FaceDownFaceUp = asset.AddActionMap("FaceDownFaceUp");
-        m_FaceDownFaceUp.AddAction("Discard", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("Giveup", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("Raise", InputActionType.Value);
-        m_FaceDownFaceUp.AddAction("RaiseHold", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("RaiseSubmit", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("Selected", InputActionType.Value);
-        m_FaceDownFaceUp.AddAction("Skip", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("Submit", InputActionType.Button);
-        m_FaceDownFaceUp.AddAction("Trick", InputActionType.Button);
+        // The actions with their default bindings, read from the input actions file shipped with the game.
+        using (var file = typeof(PlayerInput).Assembly.GetManifestResourceStream("PlayerInput.inputactions"))
+        using (var reader = new System.IO.StreamReader(file))
+        {
+            asset = InputActionAsset.FromJson(reader.ReadToEnd());
+        }
+        m_MainPlayer = asset.FindActionMap("MainPlayer", true);
+        m_UI = asset.FindActionMap("UI", true);
+        m_BagUI = asset.FindActionMap("BagUI", true);
+        m_FaceDownFaceUp = asset.FindActionMap("FaceDownFaceUp", true);
     }
 
     /// <summary>

@@ -22,18 +22,12 @@ namespace SF
         public RectTransform HudUI => hudUI;
 
         /// <summary>
-        /// Shows the cached dialog with the key on top of the dialogs.
+        /// Shows the cached dialog with the key on top of the dialogs; an unknown key throws
+        /// KeyNotFoundException.
         /// </summary>
         public BaseUI PushDialog(string key)
         {
-            var dialog = FindDialogUI(key);
-            if (dialog == null)
-            {
-                Debug.LogError($"[SGameUI] no dialog {key}");
-                return null;
-            }
-
-            return dialogUI.PushAt(dialog, 0);
+            return dialogUI.PushAt(_gameUICaches[key], 0);
         }
 
         public void PopDialog(string id)

@@ -547,7 +547,6 @@ namespace Undying
                 yield return null;
             }
 			
-            submitAction = null;
             useBranchOption.SetActive(false);
             currentState = YarnState.Normal;
 

@@ -72,10 +72,10 @@ public class LoadSaveMenuPage : UIPage {
         InputService.PlayerInput.UI.ScrollWheel.performed -= OnScrowWheel;
     }
 
-    public override void OnOpen() {
+    public override void OnOpen(object ins) {
         _animator?.Play("open");
         // The open argument must be a boxed Mode value, otherwise the cast throws.
-        _mode = (Mode)uiPageOpenParam;
+        _mode = (Mode)ins;
         InitLoadSaveMenu();
         _buttonGroup.OnSelectButtonDelegate = OnSelectButton;
         _buttonGroup.OnNavigateDelegate = AutoScrollToCurrent;

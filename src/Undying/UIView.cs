@@ -16,7 +16,7 @@ namespace Undying
 
         public UIViewId Id;
 
-        public VisibilityState visibilityState { get; private set; } = VisibilityState.Visible;
+        public VisibilityState visibilityState { get; private set; } = VisibilityState.Hidden;
 
         public bool isVisible => visibilityState == VisibilityState.Visible;
 

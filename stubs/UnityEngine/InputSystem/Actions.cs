@@ -240,6 +240,21 @@ namespace UnityEngine.InputSystem
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(maps.ToArray());
         public bool enabled => maps.Any(m => m.enabled);
 
+        // The asset an .inputactions file holds: its maps, with their actions and the actions' bindings.
+        public static InputActionAsset FromJson(string json)
+        {
+            var file = Newtonsoft.Json.Linq.JObject.Parse(json);
+            var asset = CreateInstance<InputActionAsset>();
+            asset.name = (string)file["name"];
+            foreach (var m in file["maps"])
+            {
+                var map = asset.AddActionMap((string)m["name"]);
+                foreach (var a in m["actions"]) map.AddAction((string)a["name"], a["type"].ToObject<InputActionType>()).id = (Guid)a["id"];
+                foreach (var b in m["bindings"]) map.FindAction((string)b["action"], true).bindingsList.Add(b.ToObject<InputBinding>());
+            }
+            return asset;
+        }
+
         public InputActionMap AddActionMap(string name)
         {
             var m = new InputActionMap(name) { asset = this };
@@ -352,7 +367,7 @@ namespace UnityEngine.InputSystem
             var p = (options & DisplayStringOptions.IgnoreBindingOverrides) != 0 ? path : effectivePath;
             if (string.IsNullOrEmpty(p)) return "";
             var control = InputSystem.FindControl(p);
-            if (control != null) return control.displayName;
+            if (control != null) return control.shortDisplayName ?? control.displayName;
             var last = p.Substring(p.LastIndexOf('/') + 1);
             switch (last)
             {

@@ -14,6 +14,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; internal set; }
         public string displayName { get; internal set; }
+        public string shortDisplayName { get; internal set; }
         public InputControl parent { get; internal set; }
         public InputDevice device { get; internal set; }
         public string path => parent == null ? "/" + name : parent.path + "/" + name;
@@ -134,7 +135,7 @@ namespace UnityEngine.InputSystem
             Button("anyKey", "Any Key");
             var all = keys.Select(k => k.Split(new[] { ':' }, 2))
                 .Concat("abcdefghijklmnopqrstuvwxyz".Select(c => new[] { c.ToString(), char.ToUpperInvariant(c).ToString() }))
-                .Concat(Enumerable.Range(0, 10).Select(i => new[] { "digit" + i, i.ToString() }))
+                .Concat(Enumerable.Range(0, 10).Select(i => new[] { i.ToString(), i.ToString() }))
                 .Concat(Enumerable.Range(1, 12).Select(i => new[] { "f" + i, "F" + i }));
             foreach (var k in all) byName[k[0]] = Button(k[0], k[1]);
         }
@@ -167,9 +168,11 @@ namespace UnityEngine.InputSystem
             position = Stick("position", "Position");
             delta = Stick("delta", "Delta");
             scroll = Stick("scroll", "Scroll");
-            leftButton = Button("leftButton", "LMB");
-            rightButton = Button("rightButton", "RMB");
-            Button("middleButton", "MMB");
+            leftButton = Button("leftButton", "Left Button");
+            leftButton.shortDisplayName = "LMB";
+            rightButton = Button("rightButton", "Right Button");
+            rightButton.shortDisplayName = "RMB";
+            Button("middleButton", "Middle Button").shortDisplayName = "MMB";
         }
 
         public Vector2Control position { get; }

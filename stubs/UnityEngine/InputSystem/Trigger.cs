@@ -1,7 +1,8 @@
 // Stand-in for the hardware input the engine reads: the host or a test sets controls or triggers actions through StandIn.InputDriver.
 using System.Collections.Generic;
-using System.Linq;
+using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.LowLevel;
 
 namespace StandIn
@@ -27,7 +28,28 @@ namespace StandIn
 
         static void Drive(InputAction action, InputControl control)
         {
-            if (action.bindingsList.Any(b => !b.isComposite && InputBinding.Matches(b.effectivePath, control))) action.Drive(control.Value, control);
+            var bindings = action.bindingsList;
+            var i = bindings.FindIndex(b => !b.isComposite && InputBinding.Matches(b.effectivePath, control));
+            if (i < 0) return;
+            if (!bindings[i].isPartOfComposite)
+            {
+                action.Drive(control.Value, control);
+                return;
+            }
+            // A part of a 2D vector composite: the action reads the composite's up, down, left and right parts as one vector.
+            var value = Vector2.zero;
+            for (var p = bindings.FindLastIndex(i, b => b.isComposite) + 1; p < bindings.Count && bindings[p].isPartOfComposite; p++)
+            {
+                if (!(InputSystem.FindControl(bindings[p].effectivePath) is ButtonControl part) || !part.isPressed) continue;
+                switch (bindings[p].name)
+                {
+                    case "up": value.y += 1f; break;
+                    case "down": value.y -= 1f; break;
+                    case "left": value.x -= 1f; break;
+                    case "right": value.x += 1f; break;
+                }
+            }
+            action.Drive(value, control);
         }
     }
 }
