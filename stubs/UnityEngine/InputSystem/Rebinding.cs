@@ -59,6 +59,7 @@ namespace UnityEngine.InputSystem
             string expectedLayout;
             Type expectedType;
             int bindingIndex = -1;
+            bool suppress;
             Action<RebindingOperation> onComplete;
             Action<RebindingOperation> onCancel;
 
@@ -74,7 +75,11 @@ namespace UnityEngine.InputSystem
             }
 
             public RebindingOperation OnMatchWaitForAnother(float seconds) => this;
-            public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true) => this;
+            public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true)
+            {
+                suppress = value;
+                return this;
+            }
 
             public RebindingOperation WithControlsHavingToMatchPath(string path)
             {
@@ -137,23 +142,25 @@ namespace UnityEngine.InputSystem
 
             public void Dispose() => active.Remove(this);
 
-            internal void OnControl(InputControl control)
+            // Whether the press is kept from the actions: a matching press is, when the operation suppresses them.
+            internal bool OnControl(InputControl control)
             {
-                if (!started || completed || canceled) return;
-                if (!(control is ButtonControl b) || !b.isPressed) return;
+                if (!started || completed || canceled) return false;
+                if (!(control is ButtonControl b) || !b.isPressed) return false;
                 if (cancelPath != null && InputBinding.Matches(cancelPath, control))
                 {
                     Cancel();
-                    return;
+                    return false;
                 }
-                if (expectedType != null && !expectedType.IsInstanceOfType(control)) return;
-                if (expectedLayout != null && !string.Equals(expectedLayout, control.layout, StringComparison.OrdinalIgnoreCase)) return;
-                if (paths.Count > 0 && !paths.Any(p => InputBinding.Matches(p, control))) return;
+                if (expectedType != null && !expectedType.IsInstanceOfType(control)) return false;
+                if (expectedLayout != null && !string.Equals(expectedLayout, control.layout, StringComparison.OrdinalIgnoreCase)) return false;
+                if (paths.Count > 0 && !paths.Any(p => InputBinding.Matches(p, control))) return false;
                 var index = bindingIndex >= 0 ? bindingIndex : action.bindingsList.FindIndex(x => !x.isComposite);
                 if (index >= 0) action.ApplyBindingOverride(index, "<" + control.device.layout + ">/" + control.path.Substring(control.device.path.Length + 1));
                 completed = true;
                 active.Remove(this);
                 onComplete?.Invoke(this);
+                return suppress;
             }
         }
     }

@@ -15,7 +15,9 @@ namespace StandIn
             control.Value = value;
             var e = new InputEventPtr { values = new Dictionary<InputControl, object> { [control] = control.Value }, type = typeof(StateEvent) };
             InputSystem.RaiseEvent(e, control.device);
-            foreach (var op in InputActionRebindingExtensions.RebindingOperation.active.ToArray()) op.OnControl(control);
+            var suppressed = false;
+            foreach (var op in InputActionRebindingExtensions.RebindingOperation.active.ToArray()) suppressed |= op.OnControl(control);
+            if (suppressed) return;
             foreach (var action in InputAction.enabledActions.ToArray()) Drive(action, control);
         }
 
