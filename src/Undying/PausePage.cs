@@ -139,7 +139,7 @@ namespace Undying
 
 		public void OnLoadSave()
 		{
-			UIManager.Instance.OpenDialogPage("LoadSave", null);
+			UIManager.Instance.OpenDialogPage("LoadSave", LoadSaveMenuPage.Mode.StoryModeLoadSave);
 		}
 
 		public void OnSetting()

@@ -4,13 +4,17 @@ using System.Linq;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
 using SF;
+using MiniUI;
+using Undying.GameCharacter;
 using Undying.GameSystem;
 using Undying.MiniGame.RabbitApocalypse;
 using Undying.Save;
 using Undying.UI;
 using Undying.Service;
 using UnityAtoms.BaseAtoms;
+using Undying.World;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -133,6 +137,105 @@ namespace Undying.Tests
             StandIn.InputDriver.Release(Keyboard.current.allControls.First(c => c.name == "d"));
 
             Assert.Same(swing[(int)InputDirection.Right], farmer.sprite);
+        }
+
+        static GameObject Child(GameObject parent)
+        {
+            var child = new GameObject();
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        static T Part<T>(GameObject parent) where T : Component => Child(parent).AddComponent<T>();
+
+        // The map system as the game loads it: a story map with the home at its centre.
+        MapSystem LoadMapSystem()
+        {
+            var locations = ScriptableObject.CreateInstance<LocationDatabase>();
+            SetField(locations, "locations", new List<LocationDefine>());
+            var template = ScriptableObject.CreateInstance<MapData>();
+            template.data = new string[25, 25];
+            template.data[12, 12] = "Location_Home";
+            var story = ScriptableObject.CreateInstance<StoryModeLocationModule>();
+            SetField(story, "mapTemplates", new[] { template });
+            var map = Load<MapSystem>();
+            SetField(map, "locationDatabase", locations);
+            SetField(map, "storyModeLocationModule", story);
+            SetField(map, "carLevelConfigs", new[] { new MapSystem.CarLevelConfig { moveRange = 2 } });
+            map.Load();
+            return map;
+        }
+
+        // A save slot row of the load save page.
+        static HorverButton SaveSlot(GameObject parent)
+        {
+            var row = Child(parent);
+            row.AddComponent<Button>();
+            var item = row.AddComponent<LoadSaveItem>();
+            foreach (var text in new[] { "_txtIdx", "_txtDay", "_txtItems", "_txtDifficulty", "_txtMaps", "_txtSaveDate" })
+                SetField(item, text, Part<RectTransform>(row).gameObject.AddComponent<Text>());
+            SetField(item, "locationDatabase", MapSystem.Instance.LocationDatabase);
+            return row.AddComponent<HorverButton>();
+        }
+
+        static ButtonController ConfirmButton(GameObject parent)
+        {
+            var button = Part<Button>(parent);
+            button.image = button.gameObject.AddComponent<Image>();
+            var confirm = button.gameObject.AddComponent<ButtonController>();
+            SetField(confirm, "btn", button);
+            SetField(confirm, "text_btn", Part<Text>(parent));
+            SetField(confirm, "img_key", Part<Image>(parent));
+            return confirm;
+        }
+
+        [Fact]
+        public void ThePauseMenusLoadSaveListsTheSlots()
+        {
+            var saves = Load<LoadSaveSystem>();
+            var levels = ScriptableObject.CreateInstance<LevelDataAsset>();
+            levels.levels = new List<Level>();
+            SetField(saves, "levelData", levels);
+            SetField(saves, "passWorldData", ScriptableObject.CreateInstance<DevSaveData_Password>());
+            SetField(saves, "locationDatabase", LoadMapSystem().LocationDatabase);
+            saves.Load();
+            PublicSave.Instance = new PublicSave();
+            // A story world as the game saves it, on its third day.
+            var world = new StoryModeGameWorld { timeTick = 2 * 86400, cody = new Cody(), anling = new Anling(), noteBooks = new RTD_NoteBooks(),
+                npcTable = new RTD_NPCTable(), MapData = new RTD_MapSaveData(), serializedVersion = 10, difficultyLevel = (int)DifficultyType.Story };
+            world.SetWorldSetting(new WorldSetting());
+            SaveService.SaveWorld(world, "Slot2");
+            UISavePackageCache.Clear();
+
+            var prefab = new GameObject("LoadSave");
+            prefab.SetActive(false);
+            var page = prefab.AddComponent<LoadSaveMenuPage>();
+            var scroll = prefab.AddComponent<ScrollRect>();
+            scroll.content = Part<RectTransform>(prefab);
+            var slots = Child(prefab);
+            for (var i = 0; i < 3; i++) SaveSlot(slots);
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("_title", prefab.AddComponent<Text>()), ("_buttonGroup", prefab.AddComponent<MouseKeyButtonGroup>()),
+                ("_StoryModeOnlyNodes", Part<RectTransform>(prefab).gameObject), ("_btnConfirm", ConfirmButton(prefab)),
+                ("_scrollView", scroll), ("_scrollBar", prefab.AddComponent<Scrollbar>()), ("_autoSaveBtn", SaveSlot(prefab)), ("_slots", slots),
+                ("skillPtText", Part<Text>(prefab)), ("stars", new[] { 0, 1, 2, 3, 4, 5 }.Select(_ => Part<Animator>(prefab)).ToArray())
+            }) SetField(page, field, value);
+            StandIn.Catalog.Register("LoadSavePage", prefab);
+            var config = ScriptableObject.CreateInstance<UIPageConfig>();
+            config.PageInfos = new[] { new UIPageInfo { PageId = "LoadSave", PrefabAsset = new AssetReference("LoadSavePage") } };
+            config.OnAfterDeserialize();
+            var root = new GameObject("UIManager");
+            root.SetActive(false);
+            var manager = root.AddComponent<UIManager>();
+            foreach (var field in new[] { "_rootUI", "_rootDialog", "_pagePool" }) SetField(manager, field, root.transform);
+            SetField(manager, "_pageConfig", config);
+            root.SetActive(true);
+
+            new GameObject("Pause").AddComponent<PausePage>().OnLoadSave();
+
+            var listed = UIManager.Instance.FindPage("LoadSave").GetComponentsInChildren<LoadSaveItem>().Select(item => item.GetSaveItem());
+            Assert.Equal(3, listed.Single(save => save.id == 2 && !save.isEmpty()).day);
         }
 
         [Fact]
