@@ -37,6 +37,10 @@ namespace Undying.Tests
             foreach (var system in systems) system.Unload();
             InputService.ClearAllRebinding();
             PublicSave.Instance = null;
+            SingletonData.GameSetting = null;
+            LanguageService.GetCurrentGameLanguageImpl = null;
+            WorldService.GetMainPlayerTypeImpl = null;
+            LevelService.GetCurrentLevelIdImpl = null;
             EventService.TriggerImpl = null;
             EventService.RegisterImpl = null;
             EventService.UnregisterImpl = null;
@@ -236,6 +240,81 @@ namespace Undying.Tests
 
             var listed = UIManager.Instance.FindPage("LoadSave").GetComponentsInChildren<LoadSaveItem>().Select(item => item.GetSaveItem());
             Assert.Equal(3, listed.Single(save => save.id == 2 && !save.isEmpty()).day);
+        }
+
+        // A branch option panel of the conversation window with two options.
+        static BranchOptions OptionPanel(GameObject parent)
+        {
+            var panel = Part<Animator>(parent).gameObject;
+            var options = new[] { 0, 1 }.Select(_ =>
+            {
+                var option = Part<Toggle>(panel).gameObject.AddComponent<BranchSingleOption>();
+                foreach (var (field, value) in new (string, object)[]
+                {
+                    ("rectTrans", option.gameObject.AddComponent<RectTransform>()), ("mainText", Part<Text>(option.gameObject)),
+                    ("subText", Part<Text>(option.gameObject)), ("subRoot", Child(option.gameObject).transform), ("icon", Part<Image>(option.gameObject))
+                }) SetField(option, field, value);
+                return option;
+            }).ToArray();
+            var branches = panel.AddComponent<BranchOptions>();
+            SetField(branches, "optionItem", options);
+            SetField(branches, "_verti", panel.AddComponent<VerticalLayoutGroup>());
+            return branches;
+        }
+
+        [Fact]
+        public void AConversationWithAnOptionRunsToItsEnd()
+        {
+            LoadPlayerInput();
+            var dialogues = Load<DialogueSystem>();
+            dialogues.Load();
+            PublicSave.Instance = new PublicSave();
+            SingletonData.GameSetting = ScriptableObject.CreateInstance<GameSetting>();
+            SingletonData.GameSetting._language = GameLanguage.English;
+            LanguageService.GetCurrentGameLanguageImpl = () => GameLanguage.English;
+            WorldService.GetMainPlayerTypeImpl = () => MemberType.Anling;
+            LevelService.GetCurrentLevelIdImpl = () => "AnLing_House_L1";
+            var window = new GameObject(nameof(Dialog_YarnConversation));
+            window.SetActive(false);
+            window.AddComponent<BaseUI>();
+            window.AddComponent<Animator>();
+            var conversation = window.AddComponent<Dialog_YarnConversation>();
+            conversation.textSpeed = 0f;
+            var next = Part<Button>(window);
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("leftHolder", Child(window).transform), ("rightHolder", Child(window).transform), ("img_firstSpeaker", Part<Image>(window)),
+                ("img_secSpeaker", Part<Image>(window)), ("text_firstSpeaker", Part<Text>(window)), ("text_secSpeaker", Part<Text>(window)),
+                ("cancelBtn", Part<Button>(window)), ("nextBtn", next), ("normalDialogue_L", Child(window)), ("normalDialogue_R", Child(window)),
+                ("ob_OptionBranchesLeft", OptionPanel(window)), ("ob_OptionBranchesRight", OptionPanel(window)), ("dialogueSystem", dialogues)
+            }) SetField(conversation, field, value);
+            LoadGameUI(conversation);
+            var runner = new GameObject("YarnRunner");
+            runner.SetActive(false);
+            var yarn = runner.AddComponent<Yarn.Unity.DialogueRunner>();
+            runner.AddComponent<ConversationYarnRunnerRegister>();
+            runner.SetActive(true);
+            Frames(2);
+            var program = YarnProgram.FromSource("Farm", string.Join("\n", "title: Start", "---", "A:Shall we go?", "[[Yes|Go]]", "[[No|Stay]]", "===",
+                "title: Go", "---", "C:Let's go.", "A:Off we go.", "===", "title: Stay", "---", "A:Another day.", "==="));
+
+            DialogueService.StartConversation(program, "Start");
+            // The first line waits a second of real time; the text then shows at once.
+            System.Threading.Thread.Sleep(1100);
+            Frames(2);
+            next.onClick.Invoke();
+            Frames(30);
+            StandIn.InputDriver.Press(Keyboard.current.allControls.First(c => c.name == "downArrow"));
+            StandIn.InputDriver.Release(Keyboard.current.allControls.First(c => c.name == "downArrow"));
+            next.onClick.Invoke();
+            for (var line = 0; line < 2; line++)
+            {
+                Frames(2);
+                next.onClick.Invoke();
+            }
+            Frames(2);
+
+            Assert.False(yarn.IsDialogueRunning);
         }
 
         [Fact]
