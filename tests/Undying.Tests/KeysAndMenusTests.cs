@@ -7,6 +7,7 @@ using SF;
 using MiniUI;
 using Undying.GameCharacter;
 using Undying.GameSystem;
+using Undying.Inventory;
 using Undying.MiniGame.RabbitApocalypse;
 using Undying.Save;
 using Undying.UI;
@@ -37,6 +38,9 @@ namespace Undying.Tests
             foreach (var system in systems) system.Unload();
             InputService.ClearAllRebinding();
             PublicSave.Instance = null;
+            GameWorldBase.Instance = null;
+            GameLocationService.GetLocationIdByLevelIdImpl = null;
+            GameLocationService.GetCarMaxLevelImpl = null;
             SingletonData.GameSetting = null;
             LanguageService.GetCurrentGameLanguageImpl = null;
             WorldService.GetMainPlayerTypeImpl = null;
@@ -315,6 +319,73 @@ namespace Undying.Tests
             Frames(2);
 
             Assert.False(yarn.IsDialogueRunning);
+        }
+
+        // Gives a screen's unset serialized parts the way its prefab would: a child holding each part
+        // (with its own parts, two levels down), a child object, three rows, a material or an input action.
+        static void Fill(Component screen, int depth = 2)
+        {
+            for (var type = screen.GetType(); type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+                    var kind = field.FieldType;
+                    object part = null;
+                    if (field.GetValue(screen) != null && kind != typeof(InputActionProperty)) continue;
+                    if (typeof(Component).IsAssignableFrom(kind) && !kind.IsAbstract && depth > 0)
+                    {
+                        var component = Child(screen.gameObject).AddComponent(kind);
+                        Fill(component, depth - 1);
+                        part = component;
+                    }
+                    else if (kind == typeof(Transform[])) part = new[] { 0, 1, 2 }.Select(_ => Child(screen.gameObject).transform).ToArray();
+                    else if (kind == typeof(GameObject)) part = Child(screen.gameObject);
+                    else if (kind == typeof(Material)) part = new Material((Shader)null);
+                    else if (kind == typeof(InputActionProperty)) part = new InputActionProperty(new InputAction(field.Name));
+                    if (part != null) field.SetValue(screen, part);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheMapScreenOpensFromTheWorldMapCall()
+        {
+            var map = LoadMapSystem();
+            LoadGameUI();
+            LoadItems();
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling { CurrentLevelId = "AnLing_House_L1" }, cody = new Cody(),
+                dungeons = new List<MapDungeon>(), commonInventory = CommonInventory.InventoryFactory.CreateInventory(12, 12) };
+            GameWorldBase.Instance.Blackboard.SetBool("Tutorial_WorldMap", true);
+            GameWorldBase.Instance.InitializeCar(0);
+            map.InitializeLocationModule();
+            LevelService.GetCurrentLevelIdImpl = () => "AnLing_House_L1";
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            var screen = new GameObject("Map");
+            screen.SetActive(false);
+            screen.AddComponent<Canvas>();
+            var view = screen.AddComponent<UIView>();
+            view.Id = new UIViewId { Category = "Screen", Name = "Map" };
+            var dialog = screen.AddComponent<Dialog_Map2>();
+            SetField(dialog, "uiView", view);
+            SetField(dialog, "mapSystem", map);
+            SetField(dialog, "confirm", ConfirmButton(screen).GetComponent<Button>());
+            var tileInfo = Part<Canvas>(screen).gameObject.AddComponent<UIView>().gameObject.AddComponent<TileInfoPanel>();
+            Fill(tileInfo, 1);
+            SetField(dialog, "tileInfoPanel", tileInfo);
+            var tile = new GameObject("Tile");
+            tile.SetActive(false);
+            Fill(tile.AddComponent<MapTileView>(), 1);
+            SetField(dialog, "tilePrefab", tile);
+            Fill(dialog);
+            screen.SetActive(true);
+            Frames(1);
+
+            UIService.OpenWorldMap(null);
+
+            // The map screen shows with its own camera in place of the world's.
+            Assert.Equal((true, false), (view.isVisible, camera.gameObject.activeSelf));
         }
 
         [Fact]
