@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
-using SF;
 using MiniUI;
+using SF;
 using Undying.GameCharacter;
 using Undying.GameSystem;
 using Undying.Inventory;
 using Undying.MiniGame.RabbitApocalypse;
 using Undying.Save;
-using Undying.UI;
 using Undying.Service;
-using UnityAtoms.BaseAtoms;
+using Undying.UI;
 using Undying.World;
+using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.InputSystem;
@@ -140,9 +140,10 @@ namespace Undying.Tests
             }) SetField(rabbit, field, value);
             LoadGameUI(rabbit).Dialog.Show("Dialog_RabbitApocalypse").SendData(Dialog_RabbitApocalypse.MiniGameName.DefenceRabbit, true);
 
-            StandIn.InputDriver.Press(Keyboard.current.allControls.First(c => c.name == "d"));
+            var right = Keyboard.current.allControls.First(c => c.name == "d");
+            StandIn.InputDriver.Press(right);
             Assert.NotSame(swing[(int)InputDirection.Right], farmer.sprite);
-            StandIn.InputDriver.Release(Keyboard.current.allControls.First(c => c.name == "d"));
+            StandIn.InputDriver.Release(right);
 
             Assert.Same(swing[(int)InputDirection.Right], farmer.sprite);
         }
@@ -308,8 +309,7 @@ namespace Undying.Tests
             Frames(2);
             next.onClick.Invoke();
             Frames(30);
-            StandIn.InputDriver.Press(Keyboard.current.allControls.First(c => c.name == "downArrow"));
-            StandIn.InputDriver.Release(Keyboard.current.allControls.First(c => c.name == "downArrow"));
+            Press("downArrow");
             next.onClick.Invoke();
             for (var line = 0; line < 2; line++)
             {
