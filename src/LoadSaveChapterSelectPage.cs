@@ -187,8 +187,8 @@ public class LoadSaveChapterSelectPage : UIPage
         var saveTime = DateTime.FromBinary(world.SaveTimeLong);
 
         var settingData = world.WorldSetting;
-        var isLoder = settingData.settingType == WorldSettingSourceType.Custom;
-        // Worlds with custom settings show difficulty 5; otherwise the preset index
+        var isLoder = settingData.settingType == WorldSettingSourceType.Loader;
+        // Worlds whose settings come from a loader show difficulty 5; otherwise the preset index
         // is shown.
         var difficultLevel = isLoder ? 5 : settingData.presetIndex;
 

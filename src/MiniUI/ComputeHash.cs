@@ -879,7 +879,8 @@ namespace Undying
     {
         YarnConversation,
         BubbleTalk,
-        OverheadTalk
+        // The talk interaction names the default (conversation) talk OverheadTalk.
+        OverheadTalk = YarnConversation
     }
 
     public enum TaskPassedConditionType

@@ -130,7 +130,11 @@ namespace Undying
             this.RemoveLocomotionAction<ActionPlaneXZRotTo>((LocomotionType)2);
         }
 
-        public void StartRotYTo(Vector3 targetPos, bool force = false, Action<bool> callback = null, float lerpRate = -1f)
+        /// <summary>
+        /// This locomotion has no dash, so a turn never starts one; targetEnableDash (false where a
+        /// caller turns in place) changes nothing here.
+        /// </summary>
+        public void StartRotYTo(Vector3 targetPos, bool force = false, Action<bool> callback = null, float lerpRate = -1f, bool targetEnableDash = true)
         {
             // Converts radians to degrees, since SetTargetDeg takes degrees; for example 1.5708
             // rad becomes 90.

@@ -239,7 +239,8 @@ namespace Undying
 
         public void PlayRotateAnim(Transform targetPostion)
         {
-            _user.Locomotion.StartRotYTo(transform.position + targetPostion.forward);
+            _user.Locomotion.StartRotYTo(transform.position + targetPostion.forward,
+                targetEnableDash: false);
         }
 
 
@@ -271,7 +272,8 @@ namespace Undying
                     time = currentPatrolPoint.stayTime;
                     if (currentPatrolPoint.lookForward)
                     {
-                        _user.Locomotion.StartRotYTo(transform.position + currentPatrolPoint.transform.forward);
+                        _user.Locomotion.StartRotYTo(transform.position + currentPatrolPoint.transform.forward,
+                            targetEnableDash: false);
                     }
                     var tk = currentPatrolPoint.GetTalkContent();
                     if (!string.IsNullOrEmpty(tk))
@@ -308,7 +310,8 @@ namespace Undying
                             // for 3 seconds.
                             if (Vector3.Distance(data.targetPos.position, _npcUser.Position) < 0.3f)
                             {
-                                _user.Locomotion.StartRotYTo(transform.position + data.targetPos.transform.forward);
+                                _user.Locomotion.StartRotYTo(transform.position + data.targetPos.transform.forward,
+                                    targetEnableDash: false);
                                 _npcUser.PlayTimeline(data.targetTimeline).Forget();
                             }
                             else
@@ -405,7 +408,7 @@ namespace Undying
                 return;
             }
 
-            if (WeatherService.GetCurrentWeatherState() != Weather.WeatherStateType.Haze)
+            if (WeatherService.GetCurrentWeatherState() != Weather.WeatherStateType.ACIDRAIN)
             {
                 return;
             }

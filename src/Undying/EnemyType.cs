@@ -1,17 +1,21 @@
 namespace Undying
 {
+    /// <summary>
+    /// An enemy's type. Zombies and human enemies (bad guys, NPCs as enemies) each go by several
+    /// names.
+    /// </summary>
     public enum EnemyType
     {
         Ranger,
         HUMAN,
+        Human = HUMAN,
+        Human_Bad = HUMAN,
+        NPC = HUMAN,
+        NpcEnemyType = HUMAN,
         ZOMBIE,
-        Zombie,
-        Human_Bad,
+        Zombie = ZOMBIE,
+        MonsterEnemyType = ZOMBIE,
         Ally,
-        MonsterEnemyType,
-        NpcEnemyType,
-        NPC,
-        Human,
         Smart,
         SigLargeSize,
         Normal

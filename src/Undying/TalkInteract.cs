@@ -53,7 +53,7 @@ namespace Undying
             YarnProgram yarnProgram = controller._yarnProgram;
             string startNode = controller._yarnStartNode;
             AotDictionary variables = new AotDictionary { { "NPC", controller.gameObject } };
-            if (controller.TalkType == TalkType.YarnConversation)
+            if (controller.TalkType == TalkType.OverheadTalk)
             {
                 //处理正常的NPC交互（可以加入任务）
                 if (controller is NPCControllerNormalAI normalAI)

@@ -1,12 +1,12 @@
 namespace Undying.Costumes
 {
     /// <summary>
-    /// Costume slots.
+    /// Costume slots, numbered as the costumes page's tabs: head, body, suit.
     /// </summary>
     public enum CostumeType
     {
-        Suit,
         Head,
         Body,
+        Suit,
     }
 }

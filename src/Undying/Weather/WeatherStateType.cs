@@ -9,6 +9,8 @@ namespace Undying.Weather
         Sunny,
         RainGoingToStart,
         Raining,
+        // The rain is acid: people shelter from it and lose hp in it, and human enemies cough.
+        ACIDRAIN = Raining,
         RainFinishing,
         Haze,
         超强沙尘,

@@ -8,7 +8,9 @@ namespace Undying.World
     public enum WorldSettingSourceType
     {
         Preset,
-        Custom
+        Custom,
+        // The save list names custom settings, loaded from the player's choice, Loader.
+        Loader = Custom
     }
 
     /// <summary>
