@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using Undying.EventBus;
+using Undying.Service;
+using Undying.Storyline;
+using Undying.World;
+using UnityEngine;
+using Xunit;
+
+namespace Undying.Tests
+{
+    public class QuestFriendshipMeleeTradeCostumeTests : EngineTest, System.IDisposable
+    {
+        readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
+
+        T Load<T>() where T : GameSystem.GameSystemBase
+        {
+            var system = ScriptableObject.CreateInstance<T>();
+            systems.Add(system);
+            return system;
+        }
+
+        void System.IDisposable.Dispose()
+        {
+            for (var i = systems.Count - 1; i >= 0; i--) systems[i].Unload();
+            GameWorldBase.Instance = null;
+            SingletonSceneService.CheckSingletonSceneInitializedImpl = null;
+            GameStateService.GetPlayerSpawnedImpl = null;
+            GameStateService.ChangeGameState(GameState.Boot);
+            Dispose();
+        }
+
+        static UnityAtomsCustom.StringConstant Tag(string value)
+        {
+            var tag = ScriptableObject.CreateInstance<UnityAtomsCustom.StringConstant>();
+            tag.Value = value;
+            return tag;
+        }
+
+        [Fact]
+        public void AQuestsTasksAreAcceptedInOrderAndTheQuestEndsWithItsLastTask()
+        {
+            Load<EventBusSystem>().Load();
+            var quest = ScriptableObject.CreateInstance<QuestGraph>();
+            quest.questId = "Q1";
+            var t1 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T1", triggerTag = Tag("Trig1") });
+            var t2 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T2", triggerTag = Tag("Trig2") });
+            var end = quest.AddNode(new EndTaskNode());
+            quest.Connect(t2, "input", t1, "output");
+            quest.Connect(end, "input", t2, "output");
+            var storylineGraph = ScriptableObject.CreateInstance<StorylineGraph>();
+            storylineGraph.AddNode(new QuestNode { questGraph = quest });
+            var storyline = Load<StorylineSystem>();
+            SetField(storyline, "storylineGraph", storylineGraph);
+            SetField(storyline, "updateGraphState", true);
+            GameWorldBase.Instance = new StoryModeGameWorld { storyline = new StorylineSaveData() };
+            SingletonSceneService.CheckSingletonSceneInitializedImpl = () => true;
+            GameStateService.GetPlayerSpawnedImpl = () => true;
+            GameStateService.ChangeGameState(GameState.Running);
+            storyline.Load();
+            storyline.StartRunning();
+
+            StorylineService.SetQuestState("Q1", QuestState.Running);
+            StorylineService.SetTaskState("Q1", "T1", QuestState.Running);
+            EventService.Trigger("Trig2");
+            StandIn.Engine.Run(70);
+            Assert.Equal(QuestState.NotStart, StorylineService.GetTaskState("Q1", "T2"));
+
+            EventService.Trigger("Trig1");
+            StandIn.Engine.Run(70);
+            Assert.True(StorylineService.CheckTaskRunning("T2"));
+            EventService.Trigger("Trig2");
+            StandIn.Engine.Run(70);
+
+            Assert.True(StorylineService.CheckTaskPassed("T1") && StorylineService.CheckTaskPassed("T2"));
+            Assert.Equal(QuestState.Finished, StorylineService.GetQuestState("Q1"));
+        }
+    }
+}
