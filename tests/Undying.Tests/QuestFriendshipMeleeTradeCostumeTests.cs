@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Undying.EventBus;
+using Undying.GameData;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;
@@ -26,7 +27,32 @@ namespace Undying.Tests
             SingletonSceneService.CheckSingletonSceneInitializedImpl = null;
             GameStateService.GetPlayerSpawnedImpl = null;
             GameStateService.ChangeGameState(GameState.Boot);
+            SaveService.CheckSaveLoadedImpl = null;
+            SingletonData.NpcTemplateDatabase = null;
+            SingletonData.NpcFriendshipLinkDatabase = null;
             Dispose();
+        }
+
+        // The NPC system as the game loads it, with one setting per friendship level, Hatred to
+        // Intimacy.
+        NPCActor LoadNpc()
+        {
+            SaveService.CheckSaveLoadedImpl = () => true;
+            SingletonData.NpcTemplateDatabase = ScriptableObject.CreateInstance<NpcTemplateDatabase>();
+            SingletonData.NpcFriendshipLinkDatabase = ScriptableObject.CreateInstance<NpcFriendshipLinkDatabase>();
+            SetField(SingletonData.NpcFriendshipLinkDatabase, "configs", new NpcFriendshipLinkDatabase.NpcIdAndFriendshipLink[0]);
+            SingletonData.NpcFriendshipLinkDatabase.InitDatabase();
+            GameWorldBase.Instance ??= new StoryModeGameWorld();
+            GameWorldBase.Instance.npcTable = new RTD_NPCTable();
+            var npc = new NPCActor { _npcState = NPCState.Trading, characteristics = new NpcCharacteristics { npcId = "Noah" } };
+            GameWorldBase.Instance.npcTable.npsList.Add(npc);
+            var npcSystem = Load<NPCUpdateSystem>();
+            var levels = new NPCUpdateSystem.FriendShipSetting[7];
+            for (var i = 0; i < levels.Length; i++) levels[i] = new NPCUpdateSystem.FriendShipSetting { _friendShipType = (NpcRelationshipV2)i };
+            SetField(npcSystem, "_friendshipSettings", levels);
+            npcSystem.Load();
+            NPCSystem.instance.InitGlobalNPC();
+            return npc;
         }
 
         static UnityAtomsCustom.StringConstant Tag(string value)
@@ -73,6 +99,17 @@ namespace Undying.Tests
 
             Assert.True(StorylineService.CheckTaskPassed("T1") && StorylineService.CheckTaskPassed("T2"));
             Assert.Equal(QuestState.Finished, StorylineService.GetQuestState("Q1"));
+        }
+
+        [Fact]
+        public void FriendshipSetToANamedLevelTakesThatLevel()
+        {
+            var npc = LoadNpc();
+
+            NPCService.SetNpcFriendshipToLv("Noah", NpcRelationshipV2.Hostility);
+            Assert.Equal((1, NpcRelationshipV2.Hostility), (npc._friendshipLv, NPCService.GetNpcRelationship("Noah")));
+            NPCService.SetNpcFriendshipToLv("Noah", NpcRelationshipV2.Hate);
+            Assert.Equal((0, NpcRelationshipV2.Hatred), (npc._friendshipLv, NPCService.GetNpcRelationship("Noah")));
         }
     }
 }
