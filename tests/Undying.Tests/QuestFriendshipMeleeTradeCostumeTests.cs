@@ -111,5 +111,36 @@ namespace Undying.Tests
             NPCService.SetNpcFriendshipToLv("Noah", NpcRelationshipV2.Hate);
             Assert.Equal((0, NpcRelationshipV2.Hatred), (npc._friendshipLv, NPCService.GetNpcRelationship("Noah")));
         }
+
+        [Fact]
+        public void TheFirstDifficultyOnTheChoosePageCreatesTheEasyPreset()
+        {
+            var difficulty = Load<DifficultySystem>();
+            for (var i = 0; i < 3; i++)
+            {
+                SetField(difficulty, new[] { "easy", "normal", "hard" }[i], new DifficultyConfig { worldSetting = new WorldSetting { dayTimeLevel = i } });
+            }
+            difficulty.Load();
+            new GameObject().AddComponent<MiniUI.UIManager>();
+            var page = new GameObject().AddComponent<DifficulityChoosePage>();
+            SetField(page, "_txtDifficulityDesp", page.gameObject.AddComponent<UnityEngine.UI.Text>());
+            SetField(page, "selectIcons", new DifficultSelectIcon[0]);
+            // The main menu as the story-mode menu leaves it.
+            var menu = new GameObject().AddComponent<MainMenuPage>();
+            var storyMenu = new GameObject("Story", typeof(RectTransform)).AddComponent<MiniUI.UISubPage>();
+            SetField(menu, "_curMenuPage", storyMenu);
+            SetField(menu, "_socialSubPage", storyMenu);
+            SetField(menu, "_bg", storyMenu.transform);
+            SetField(page, "_mainMenu", menu);
+            GameBoot.DifficultySelectGameModeType = GameModeType.StoryMode;
+
+            page.SetSelection(0);
+            page.OnSubmitButton();
+            GameWorldBase.Instance = new StoryModeGameWorld();
+            GameWorldBase.Instance.SetWorldSetting(GameBoot.DifficultyWorldSetting);
+
+            Assert.Equal(DifficultyType.Easy, DifficultyService.GetCurrentDifficulty());
+            Assert.Equal(0, GameWorldBase.Instance.WorldSetting.dayTimeLevel);
+        }
     }
 }
