@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Undying.EventBus;
+using Undying.GameCharacter;
 using Undying.GameData;
 using Undying.Service;
 using Undying.Storyline;
@@ -30,6 +31,7 @@ namespace Undying.Tests
             SaveService.CheckSaveLoadedImpl = null;
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
+            SingletonData.ZombieCombatDatabase = null;
             Dispose();
         }
 
@@ -136,11 +138,88 @@ namespace Undying.Tests
 
             page.SetSelection(0);
             page.OnSubmitButton();
+            StandIn.Engine.Step();
             GameWorldBase.Instance = new StoryModeGameWorld();
             GameWorldBase.Instance.SetWorldSetting(GameBoot.DifficultyWorldSetting);
 
             Assert.Equal(DifficultyType.Easy, DifficultyService.GetCurrentDifficulty());
             Assert.Equal(0, GameWorldBase.Instance.WorldSetting.dayTimeLevel);
+        }
+
+        // A zombie put together as the enemy template helper builds it from its controller prefab;
+        // its melee swing opens the enemy attack box that the game spawns from "EnemyAD.prefab".
+        ZombieEnemyController BuildZombie(EnemyWeaponData weapon)
+        {
+            BehaviorDesigner.Runtime.Behavior.CreateBehaviorManager();
+            SingletonData.PlayerConfig = ScriptableObject.CreateInstance<PlayerConfig>();
+            SingletonData.ZombieCombatDatabase = ScriptableObject.CreateInstance<ZombieCombatDatabase>();
+            var buffs = Load<Buff.CharacterBuffSystem>();
+            SetField(buffs, "buffHandles", new GameCharacter.Buff.BuffHandlerBase[0]);
+            buffs.Load();
+            var attackBox = new GameObject("AD");
+            attackBox.AddComponent<BoxCollider>().isTrigger = true;
+            attackBox.AddComponent<Detector>();
+            StandIn.Catalog.Register("EnemyAD.prefab", attackBox);
+            var hurtBox = new GameObject("AT");
+            hurtBox.AddComponent<BoxCollider>();
+            hurtBox.AddComponent<AttackDetector>();
+            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", hurtBox);
+            var search = new GameObject("SearchTargetController").AddComponent<SearchTargetController>();
+            SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
+            SetField(search, "targetInfos", new SearchTargetInfo[0]);
+            StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
+            var prefab = new GameObject("Controller_Enemy_Zombie");
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<CompHumanDetect>();
+            prefab.AddComponent<ZombieEnemyController>();
+            prefab.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+            var body = new GameObject("Zombie");
+            body.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            var enemy = body.AddComponent<Enemy>();
+            enemy.enemyData = new EnemyData { _attackDetectorSize = Vector3.one, _attackDetectorPos = new Vector3(0f, 0f, 1f) };
+            enemy.MaxHp = 10;
+            enemy.Hp = 10;
+            body.AddComponent<CompLocomotion>();
+            var zombie = Object.Instantiate(prefab, body.transform).GetComponent<ZombieEnemyController>();
+            zombie.ModelTransform = body.transform;
+            zombie.Initialize();
+            zombie.set_CurrWeapon(weapon);
+            return zombie;
+        }
+
+        [Fact]
+        public void AZombiesMeleeSwingInReachTakesThePlayersHp()
+        {
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            var attributes = Load<CharacterAttributeSystem>();
+            SetField(attributes, "codyDynamicAttributeEdgeSOs", new ScriptableObject[0]);
+            SetField(attributes, "eatFoodEvent", ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.StringPairEvent>());
+            SetField(attributes, "codyExpChangeEvent", Tag("CodyExpChange"));
+            attributes.Load();
+            var difficulty = Load<DifficultySystem>();
+            SetField(difficulty, "damageTakenPercentScale", new FloatValueConfigCollection { array = new[] { new FloatValueConfig() } });
+            difficulty.Load();
+            ScriptableObject.CreateInstance<Systems.PlayerSpawnSystem>().Load();
+            // Anling bound to the world's character, her body's collider her hurt box, in the
+            // zombie's reach.
+            var anling = new GameObject("Anling").AddComponent<AnlingMainCharacterController>();
+            SetField(anling, "_character", GameWorldBase.Instance.anling);
+            var states = new CharacterStateMachine();
+            states.AddState("Normal");
+            states.Init();
+            SetField(anling, "_stateMachine", states);
+            anling.transform.position = new Vector3(0f, 0f, 1f);
+            anling.gameObject.AddComponent<Rigidbody>();
+            anling.gameObject.AddComponent<BoxCollider>();
+            anling.gameObject.AddComponent<HurtBox>();
+            var zombie = BuildZombie(new EnemyWeaponData { AttackType = AttackType.Melee, BaseAtk = 5f });
+            StandIn.Engine.Step();
+            var hp = anling.GetAttributeValue("Hp");
+
+            zombie.OnStateEvent(new GameStateEvent { _eventType = GameStateEventType.ZombieMeleeAttack }, zombie);
+            StandIn.Engine.Step();
+
+            Assert.Equal(hp - 5f, anling.GetAttributeValue("Hp"));
         }
     }
 }
