@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Reflection;
+using Undying.Costumes;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameData;
@@ -32,6 +34,7 @@ namespace Undying.Tests
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
             SingletonData.ZombieCombatDatabase = null;
+            PublicSave.Instance = null;
             Dispose();
         }
 
@@ -220,6 +223,98 @@ namespace Undying.Tests
             StandIn.Engine.Step();
 
             Assert.Equal(hp - 5f, anling.GetAttributeValue("Hp"));
+        }
+
+        // A prefab's blank parts: each empty field of a component or GameObject type gets a child
+        // object holding that component.
+        static T WithParts<T>(GameObject go) where T : Component
+        {
+            var owner = go.AddComponent<T>();
+            for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var isPart = f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract;
+                    if (!isPart || f.GetValue(owner) as Object != null) continue;
+                    var part = new GameObject(f.Name, typeof(RectTransform));
+                    part.transform.SetParent(go.transform, false);
+                    f.SetValue(owner, f.FieldType == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(f.FieldType) ? part.transform : (object)part.AddComponent(f.FieldType));
+                }
+            }
+            return owner;
+        }
+
+        static CostumeInfo Costume(string id, CostumeType type)
+        {
+            var info = new CostumeInfo();
+            SetField(info, "id", id);
+            SetField(info, "type", type);
+            SetField(info, "iconSpriteAsset", new UnityEngine.AddressableAssets.AssetReferenceSprite(""));
+            SetField(info, "prefabAsset", new UnityEngine.AddressableAssets.AssetReference(id));
+            StandIn.Catalog.Register(id, new GameObject(id));
+            return info;
+        }
+
+        // Buttons under a button group of the page, as its prefab lays them out.
+        static void Tabs(object page, string group, int count)
+        {
+            var parent = ((Component)page.GetType().GetField(group, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).transform;
+            for (var i = 0; i < count; i++) new GameObject("Tab" + i).AddComponent<MiniUI.HorverButton>().transform.SetParent(parent);
+        }
+
+        // The costumes page with its character tabs (Anling, Cody) and slot tabs (head, body,
+        // suit), each character's config listing the default look first, and a preview model each.
+        [Fact]
+        public void AnlingWearsAHeadCostumeChosenOnTheCostumesPagesFirstTabs()
+        {
+            PublicSave.Instance = new PublicSave { AnlingCostumes = new CharacterCostumesData(), CodyCostumes = new CharacterCostumesData() };
+            var configs = new CostumesConfig[2];
+            for (var i = 0; i < 2; i++)
+            {
+                configs[i] = ScriptableObject.CreateInstance<CostumesConfig>();
+                var who = i == 0 ? "Anling" : "Cody";
+                SetField(configs[i], "headInfos", new List<CostumeInfo> { Costume("000_H", CostumeType.Head), Costume(who + "_Hat", CostumeType.Head) });
+                SetField(configs[i], "bodyInfos", new List<CostumeInfo> { Costume("000_B", CostumeType.Body) });
+                SetField(configs[i], "suitInfos", new List<CostumeInfo> { Costume("000_S", CostumeType.Suit), Costume(who + "_Suit", CostumeType.Suit) });
+            }
+            var manager = new GameObject("Costumes").AddComponent<CostumeManager>();
+            SetField(manager, "_anlingConfig", configs[0]);
+            SetField(manager, "_codyConfig", configs[1]);
+            manager.Init();
+            var preview = new GameObject("Preview").AddComponent<CostumePreviewManager>();
+            var models = new GameObject[2];
+            for (var i = 0; i < 2; i++)
+            {
+                models[i] = new GameObject("Model" + i);
+                models[i].SetActive(false);
+                var agent = WithParts<CostumeTargetAgent>(models[i]);
+                agent.CharacterType = i == 0 ? CostumeCharacterType.Anling : CostumeCharacterType.Cody;
+            }
+            preview.PrefabPreviewAnling = models[0];
+            preview.PrefabPreviewCody = models[1];
+            var pageObject = new GameObject("CostumesPage");
+            pageObject.SetActive(false);
+            var page = WithParts<CostumesPage>(pageObject);
+            SetField(page, "_costumePreview", preview);
+            // The hint of the second page switch sits in a row of its own, hidden on a keyboard.
+            var hint = new GameObject("Hint");
+            hint.transform.SetParent(new GameObject("HintRow").transform);
+            SetField(page, "_txtPageLeft2", hint.AddComponent<UnityEngine.UI.Text>());
+            Tabs(page, "_buttonGroupCharType", 2);
+            Tabs(page, "_buttonGroupCostumeType", 3);
+            var item = new GameObject("Item");
+            item.AddComponent<MiniUI.HorverButton>();
+            WithParts<CostumeItem>(item);
+            page.CostumeItemPrefab = item;
+            pageObject.SetActive(true);
+
+            page.OnInit();
+            page.OnOpen();
+            page.OnNavigateButton(0, 1);
+
+            var model = preview.CurrentAgent;
+            Assert.Equal((CostumeCharacterType.Anling, "Anling_Hat"), (model.CharacterType, model.AttachedHeadId));
+            Assert.Equal("Anling_Hat", model.HeadParent.GetChild(0).name.Replace("(Clone)", ""));
         }
     }
 }
