@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class QuestFriendshipMeleeTradeCostumeTests : EngineTest, System.IDisposable
+    public class QuestFriendshipDifficultyMeleeCostumeTests : EngineTest, System.IDisposable
     {
         readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
 
