@@ -583,7 +583,7 @@ namespace Undying
                     CancelCurrentCommand();
                     DisableAI();
                 },
-                null, true, false);
+                null, false, false);
             normalState.PrintLog = printStateMachineLog;
             normalState.AddState("Normal");
             normalState.SetStartState("Normal");
@@ -4134,7 +4134,7 @@ namespace Undying
             _carrier = carrier;
             if (carrier is RailCartBehaviour)
             {
-                _stateMachine.RequestStateChange("DriveRailCart", true);
+                _stateMachine.RequestStateChange("DriveRailCart");
             }
             else if (carrier is RocketSeatBehaviour)
             {

@@ -17,7 +17,7 @@ namespace Undying.Tests
     /// The options that the interact system offers the player for the focused actor, on the buttons
     /// that press them, with Anling as main player and Cody beside her.
     /// </summary>
-    public class PlayerInteractOptionTests : EngineTest, IDisposable
+    public partial class PlayerInteractOptionTests : EngineTest, IDisposable
     {
         const int InteractLayer = 9;
         readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
@@ -123,7 +123,7 @@ namespace Undying.Tests
                     }
                     else if (root != null && typeof(Component).IsAssignableFrom(fieldType))
                     {
-                        var part = root.GetComponentInChildren(fieldType, true);
+                        var part = root.GetComponentsInChildren(fieldType, true).FirstOrDefault(c => fieldType.IsAbstract || c.GetType() == fieldType);
                         var partType = fieldType.IsAbstract
                             ? fieldType.Assembly.GetTypes().FirstOrDefault(t => fieldType.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
                             : fieldType;
