@@ -280,6 +280,7 @@ namespace DG.Tweening
             {
                 hooked = true;
                 StandIn.Engine.OnFrame += Step;
+                StandIn.Engine.OnReset += tweens.Clear;
             }
             tweens.Add(tween);
             return tween;

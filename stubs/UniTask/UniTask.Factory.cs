@@ -44,6 +44,11 @@ namespace Cysharp.Threading.Tasks
         {
             StandIn.Engine.OnFrame += () => Run(update);
             StandIn.Engine.OnFixedFrame += () => Run(fixedUpdate);
+            StandIn.Engine.OnReset += () =>
+            {
+                lock (update) update.Clear();
+                lock (fixedUpdate) fixedUpdate.Clear();
+            };
         }
 
         // step runs once a frame until it returns false.

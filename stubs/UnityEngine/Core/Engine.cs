@@ -31,16 +31,21 @@ namespace StandIn
         {
             Started = true;
             System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-            var order = new[]
-            {
-                RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+            RunInitializers(game, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad,
-                RuntimeInitializeLoadType.AfterSceneLoad
-            };
-            var methods = game.SelectMany(a => SafeTypes(a))
+                RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        static readonly Dictionary<Assembly, List<(MethodInfo m, RuntimeInitializeOnLoadMethodAttribute a)>> initializers =
+            new Dictionary<Assembly, List<(MethodInfo, RuntimeInitializeOnLoadMethodAttribute)>>();
+
+        static void RunInitializers(Assembly[] game, params RuntimeInitializeLoadType[] order)
+        {
+            var methods = game.SelectMany(assembly => initializers.TryGetValue(assembly, out var found) ? found
+                    : initializers[assembly] = SafeTypes(assembly)
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
-                .Where(x => x.a != null).ToList();
+                .Where(x => x.a != null).ToList()).ToList();
             foreach (var when in order)
             {
                 foreach (var (m, _) in methods.Where(x => x.a.loadType == when))
@@ -115,8 +120,13 @@ namespace StandIn
             for (var i = 0; i < frames; i++) Step(deltaTime);
         }
 
-        // Tears everything down: for tests that start over.
-        public static void Reset()
+        // The add-ons drop the work they keep waiting on frames (UniTask's waits, tweens) when the engine is reset.
+        public static event Action OnReset;
+
+        // Tears everything down for tests that start over, as a new play session does: no objects, no awaits
+        // or add-on waits left to resume on the frame loop, and the game's SubsystemRegistration methods run
+        // again to clear the statics they own.
+        public static void Reset(params Assembly[] game)
         {
             foreach (var go in Objects.ToArray()) UnityEngine.Object.DestroyImmediate(go);
             Behaviours.Clear();
@@ -129,7 +139,11 @@ namespace StandIn
             CullingGroup.ResetState();
             UnityEngine.AI.NavMeshAgent.ResetState();
             Input.ResetState();
+            UnityEngine.SceneManagement.SceneManager.ResetState();
             Web.Answer = null;
+            context.Clear();
+            OnReset?.Invoke();
+            RunInitializers(game, RuntimeInitializeLoadType.SubsystemRegistration);
         }
     }
 }

@@ -18,6 +18,9 @@ namespace StandIn
 
         public override SynchronizationContext CreateCopy() => this;
 
+        // Drops what was posted and not yet run.
+        internal void Clear() => queue.Clear();
+
         // Runs what was posted before this frame's run; what those post runs next frame.
         internal void Run()
         {

@@ -43,6 +43,7 @@ namespace UnityEngine
             unscaledDeltaTime = 0f;
             frameCount = 0;
             timeScale = 1f;
+            levelLoadTime = 0f;
         }
     }
 

@@ -54,6 +54,13 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => loaded.Count;
 
+        // A fresh start has only its first scene.
+        internal static void ResetState()
+        {
+            loaded.Clear();
+            active = default;
+        }
+
         public static Scene GetActiveScene()
         {
             if (active.handle == 0) active = Open("Boot");
