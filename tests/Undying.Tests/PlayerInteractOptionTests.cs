@@ -111,7 +111,10 @@ namespace Undying.Tests
                     if (depth > 3 || (value is UnityEngine.Object asset ? asset != null : value != null)) continue;
                     if (typeof(ScriptableObject).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
                     {
-                        field.SetValue(target, ScriptableObject.CreateInstance(fieldType));
+                        var part = ScriptableObject.CreateInstance(fieldType);
+                        // A string constant asset holds its text, here the field's name.
+                        if (part is UnityAtomsCustom.StringConstant text) text.Value = field.Name;
+                        field.SetValue(target, part);
                     }
                     else if (fieldType.IsArray)
                     {
