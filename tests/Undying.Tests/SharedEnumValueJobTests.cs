@@ -83,30 +83,6 @@ namespace Undying.Tests
         }
 
         [Fact]
-        public void TheTradeWindowHoldsBackOnlyAnEquippedItemFromTheOffer()
-        {
-            LoadItems(new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Knife", _Stackable = 1 });
-            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
-            var bag = GameWorldBase.Instance.commonInventory = CommonInventory.InventoryFactory.CreateInventory(4, 0);
-            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 4), out var wood);
-            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Knife", 1), out var knife);
-            GameWorldBase.Instance.anling.SetEquipment(EquipmentSlotType.Weapon, knife[0]);
-            var window = new GameObject();
-            window.SetActive(false);
-            var trade = window.AddComponent<Dialog_Trade>();
-            var isEquipped = typeof(Dialog_Trade).GetMethod("CheckSlotEquipped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            bool Held(ItemReference item)
-            {
-                var slot = window.AddComponent<UIItemSlot>();
-                slot.SlotReference = new ItemSlotReference(bag, bag.GetSlotIndexByItemReference(item));
-                return (bool)isEquipped.Invoke(trade, new object[] { slot, null });
-            }
-
-            Assert.False(Held(wood[0]));
-            Assert.True(Held(knife[0]));
-        }
-
-        [Fact]
         public void ASoloCraftAtABenchIsAnsweredSuccessAndStartsAnlingsCraft()
         {
             var anling = SpawnAnling(ScriptableObject.CreateInstance<WeaponDatabase>(),

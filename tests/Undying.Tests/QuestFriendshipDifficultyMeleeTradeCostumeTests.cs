@@ -4,15 +4,17 @@ using Undying.Costumes;
 using Undying.EventBus;
 using Undying.GameCharacter;
 using Undying.GameData;
+using Undying.Item;
 using Undying.Service;
 using Undying.Storyline;
 using Undying.World;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Undying.Tests
 {
-    public class QuestFriendshipDifficultyMeleeCostumeTests : EngineTest, System.IDisposable
+    public class QuestFriendshipDifficultyMeleeTradeCostumeTests : EngineTest, System.IDisposable
     {
         readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
 
@@ -34,6 +36,10 @@ namespace Undying.Tests
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
             SingletonData.ZombieCombatDatabase = null;
+            SingletonData.NpcConfig = null;
+            SingletonData.CodyPressureItemDatabase = null;
+            SingletonData.CraftDatabase = null;
+            SingletonData.AdditionalCraftDatabase = null;
             PublicSave.Instance = null;
             Dispose();
         }
@@ -57,6 +63,7 @@ namespace Undying.Tests
             SetField(npcSystem, "_friendshipSettings", levels);
             npcSystem.Load();
             NPCSystem.instance.InitGlobalNPC();
+            NPCSystem.instance.InitSceneContext();
             return npc;
         }
 
@@ -226,11 +233,13 @@ namespace Undying.Tests
         }
 
         // A prefab's blank parts: each empty field of a component or GameObject type gets a child
-        // object holding that component.
-        static T WithParts<T>(GameObject go) where T : Component
+        // object holding that component (the game's own components with their parts in turn).
+        static T WithParts<T>(GameObject go) where T : Component => (T)WithParts(go, typeof(T), 2);
+
+        static Component WithParts(GameObject go, System.Type type, int depth)
         {
-            var owner = go.AddComponent<T>();
-            for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+            var owner = go.AddComponent(type);
+            for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -238,7 +247,8 @@ namespace Undying.Tests
                     if (!isPart || f.GetValue(owner) as Object != null) continue;
                     var part = new GameObject(f.Name, typeof(RectTransform));
                     part.transform.SetParent(go.transform, false);
-                    f.SetValue(owner, f.FieldType == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(f.FieldType) ? part.transform : (object)part.AddComponent(f.FieldType));
+                    f.SetValue(owner, f.FieldType == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(f.FieldType) ? part.transform
+                        : depth > 0 && f.FieldType.Assembly == typeof(GameUI).Assembly ? WithParts(part, f.FieldType, depth - 1) : (object)part.AddComponent(f.FieldType));
                 }
             }
             return owner;
@@ -315,6 +325,175 @@ namespace Undying.Tests
             var model = preview.CurrentAgent;
             Assert.Equal((CostumeCharacterType.Anling, "Anling_Hat"), (model.CharacterType, model.AttachedHeadId));
             Assert.Equal("Anling_Hat", model.HeadParent.GetChild(0).name.Replace("(Clone)", ""));
+        }
+
+        // Records a custom event that reaches a flow graph on the NPC's speech bubble.
+        class Heard : Bolt.Unit
+        {
+            public string name;
+            public List<string> log;
+            public Bolt.ControlInput enter;
+
+            protected override void Definition() => enter = ControlInput(nameof(enter), f =>
+            {
+                log.Add(name);
+                return null;
+            });
+        }
+
+        // The trade window as its prefab gives it, on the game's dialog stack.
+        Dialog_Trade TradeWindow()
+        {
+            var root = new GameObject("GameUI");
+            root.SetActive(false);
+            var stack = new GameObject("Dialogs").AddComponent<SF.UIStack>();
+            stack.transform.SetParent(root.transform);
+            SetField(root.AddComponent<SF.SGameUI>(), "dialogUI", stack);
+            SetField(root.AddComponent<GameUI>(), "anyDialogShowed", ScriptableObject.CreateInstance<UnityAtomsCustom.BoolVariable>());
+            var window = new GameObject("Dialog_Trade");
+            window.transform.SetParent(stack.transform);
+            window.AddComponent<SF.BaseUI>();
+            var trade = WithParts<Dialog_Trade>(window);
+            var select = ScriptableObject.CreateInstance<UnityAtomsCustom.GameObjectEvent>();
+            SetField(trade, "slotSelectEvent", select);
+            SetField(trade, "dropEvent", ScriptableObject.CreateInstance<UnityAtomsCustom.GameObjectEvent>());
+            SetField(trade, "draggingObject", ScriptableObject.CreateInstance<UnityAtomsCustom.GameObjectVariable>());
+            SetField(trade, "TradeSystem", ScriptableObject.CreateInstance<TradeSystem>());
+            SetField(trade.GetComponentInChildren<UI_ItemInfoPanel>(true), "attributeHandleCenter", ScriptableObject.CreateInstance<ItemAttributeHandleCenter>());
+            var slot = new GameObject("Slot");
+            slot.SetActive(false);
+            slot.AddComponent<Button>();
+            SetField(WithParts<UIItemSlot>(slot), "slotSelectEvent", select);
+            SetField(trade.GetComponentInChildren<GameObjectPooler>(true), "entries", new List<GameObjectPooler.PoolEntry> { new GameObjectPooler.PoolEntry { key = "Slot", prefab = slot } });
+            for (var i = 0; i < 5; i++)
+            {
+                foreach (var area in new[] { "playerTradeAreaSlots", "npcTradeAreaSlots" })
+                {
+                    ((List<UIItemSlot>)typeof(Dialog_Trade).GetField(area, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trade)).Add(Object.Instantiate(slot, window.transform).GetComponent<UIItemSlot>());
+                }
+            }
+            foreach (var grid in window.GetComponentsInChildren<GridLayoutGroup>(true)) grid.constraintCount = 5;
+            root.SetActive(true);
+            StandIn.Engine.Step();
+            return trade;
+        }
+
+        static List<UIItemSlot> Offer(Dialog_Trade trade, string side) => (List<UIItemSlot>)typeof(Dialog_Trade).GetField(side, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trade);
+
+        // Selects a slot of the trade window as the pointer or pad does, and presses the move
+        // button.
+        static void Move(Dialog_Trade trade, Transform slot)
+        {
+            ((UnityAtomsCustom.GameObjectEvent)typeof(Dialog_Trade).GetField("slotSelectEvent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trade)).Raise(slot.gameObject);
+            ((Button)typeof(Dialog_Trade).GetField("btn_submit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trade)).onClick.Invoke();
+        }
+
+        // The trade with Noah, who holds a nail, opened from his trade option, the team's bag
+        // holding the given items (a gold bar is worth 40 to him, a nail 10).
+        (Dialog_Trade, NPCActor, NPCController) OpenTrade(params string[] bag)
+        {
+            LoadItems(new ItemData { _Itemid = "Gold", _Stackable = 5, Tradevalue = 40 }, new ItemData { _Itemid = "Nail", _Stackable = 5, Tradevalue = 10 },
+                new ItemData { _Itemid = "Wood", _Stackable = 10, Tradevalue = 5 }, new ItemData { _Itemid = "Knife", _Stackable = 1, Tradevalue = 20 });
+            // The item icons' atlas, loaded as the inventory system's start loads it.
+            var icons = new UnityEngine.AddressableAssets.AssetReference("ItemIcons");
+            StandIn.Catalog.Register("ItemIcons", new UnityEngine.U2D.SpriteAtlas());
+            icons.LoadAssetAsync<UnityEngine.U2D.SpriteAtlas>().WaitForCompletion();
+            SetField(InventorySystem.Instance, "itemIconAtlas", icons);
+            // What the item info panel reads of a selected item: no recipe, unlock skill or
+            // pressure value.
+            SingletonData.CodyPressureItemDatabase = ScriptableObject.CreateInstance<CodyPressureItemDatabase>();
+            SingletonData.CraftDatabase = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(SingletonData.CraftDatabase, "datas", new List<CraftDataAsset>());
+            SingletonData.AdditionalCraftDatabase = ScriptableObject.CreateInstance<Actor.AdditionalCraftDatabase>();
+            SetField(SingletonData.AdditionalCraftDatabase, "providers", new CraftOptionProvider[0]);
+            foreach (var provider in new[] { "abilityUnlockToolProvider", "abilityUnlockMedicineProvider" })
+            {
+                var unlocks = ScriptableObject.CreateInstance<Actor.AbilityCraftOptionProvider>();
+                SetField(unlocks, "configs", new Actor.AbilityCraftOptionProvider.ConfigItem[0]);
+                SetField(InventorySystem.Instance, provider, unlocks);
+            }
+            var npc = LoadNpc();
+            GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            GameWorldBase.Instance.anling = new Anling();
+            GameWorldBase.Instance.cody = new Cody();
+            GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            foreach (var id in bag) GameWorldBase.Instance.commonInventory.TryReceiveItem(new ItemInfo { itemId = id, count = 1 }, out _);
+            // Friendship gained by a trade, by how much the player overpays, and the day's prices.
+            SingletonData.NpcConfig = ScriptableObject.CreateInstance<NPC_Config>();
+            SingletonData.NpcConfig._friendship_trade = new[] { 40f, 30f, 20f, 10f };
+            var prices = ScriptableObject.CreateInstance<ZombieCombatDataCollection>();
+            prices.dataArray = new[] { new ZombieCombatData { Days = 1 } };
+            SetField(prices.dataArray[0], "merchantPrice", 1f);
+            SingletonData.ZombieCombatDatabase = ScriptableObject.CreateInstance<ZombieCombatDatabase>();
+            SetField(SingletonData.ZombieCombatDatabase, "dataCollection", prices);
+            SingletonData.ZombieCombatDatabase.InitDatabase();
+            ScriptableObject.CreateInstance<Systems.PlayerSpawnSystem>().Load();
+            var player = new GameObject("Anling");
+            player.SetActive(false);
+            CharacterService.AddPlayer(player.AddComponent<AnlingMainCharacterController>());
+            var trade = TradeWindow();
+            // Noah as the NPC spawn helper assembles him: his controller under his body, bound to
+            // his data.
+            var buffs = Load<Buff.CharacterBuffSystem>();
+            SetField(buffs, "buffHandles", new GameCharacter.Buff.BuffHandlerBase[0]);
+            buffs.Load();
+            Load<PoisonFogSystem>().Load();
+            var body = new GameObject("NPC_Noah").AddComponent<Enemy>();
+            var noah = new GameObject("Noah").AddComponent<NPCControllerNormalAI>();
+            noah.transform.SetParent(body.transform);
+            noah._npcMaxHp = 100;
+            noah.EnemyParent = body;
+            noah.Bind(npc);
+            noah.PlayerTradeWorthDelta = 1f;
+            noah.DemandItemType = BaseType.Food;
+            npc.Bag.TryReceiveItem(new ItemInfo { itemId = "Nail", count = 1 }, out _);
+            NPCSystem.instance.GetNPCSystemSceneContext().AddSceneProxy(new NPCSystemCore.NPCSceneProxy(npc) { _controller = noah });
+
+            new TradeInteract().OnInteract(noah, null);
+            return (trade, npc, noah);
+        }
+
+        [Fact]
+        public void AnUnequippedItemMovesIntoTheTradeOfferAndAnEquippedOneStaysInTheBag()
+        {
+            var (trade, _, _) = OpenTrade("Wood", "Knife");
+            var knife = trade.playerSlotRoot.transform.GetChild(1);
+            GameWorldBase.Instance.anling.SetEquipment(EquipmentSlotType.Weapon, knife.GetComponent<UIItemSlot>().SlotReference.GetItemReference());
+
+            Move(trade, knife);
+            Move(trade, trade.playerSlotRoot.transform.GetChild(0));
+
+            Assert.Equal("Wood", Offer(trade, "playerTradeAreaSlots")[0].SlotReference.ItemId);
+            Assert.True(Offer(trade, "playerTradeAreaSlots")[1].IsEmpty);
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Knife"));
+        }
+
+        [Fact]
+        public void APlayersTradeEndsWithItsFriendshipChangeAndTradeEndEvent()
+        {
+            var (trade, npc, noah) = OpenTrade("Gold");
+            // Noah's speech bubble graph hears the trade's end.
+            var bubble = new GameObject("Bubble").AddComponent<NpcDialogueBubbleBehaviour>();
+            noah.AddDialogueBubbleBehaviour(bubble);
+            var graph = bubble.gameObject.AddComponent<Bolt.FlowMachine>().graph;
+            var heard = new List<string>();
+            foreach (var name in new[] { "TradeEnd", "TradeCancel" })
+            {
+                var custom = new Bolt.CustomEvent { eventName = name };
+                var log = new Heard { name = name, log = heard };
+                graph.Add(custom);
+                graph.Add(log);
+                custom.trigger.ConnectTo(log.enter);
+            }
+
+            Move(trade, trade.playerSlotRoot.transform.GetChild(0));
+            Move(trade, trade.npcSlotRoot.transform.GetChild(0));
+            trade.OnSubmit2();
+
+            Assert.Equal(new[] { "TradeEnd" }, heard);
+            // Gold for a nail overpays by 30: the second friendship step.
+            Assert.Equal(30, npc._friendshipExp);
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Nail"));
         }
     }
 }
