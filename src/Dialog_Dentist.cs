@@ -87,16 +87,16 @@ public class Dialog_Dentist : MonoBehaviour,IInputDeviceChangeListener
     { 
         switch (curDevice)
         {
-            case InputDeviceModel.KeyboardAndMouse:
+            case InputDeviceModel.Keyboard:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                 break;
-            case InputDeviceModel.XBox:
+            case InputDeviceModel.Xbox:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                 break;
-            case InputDeviceModel.PlayStation:
+            case InputDeviceModel.PS:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                 break;
-            case InputDeviceModel.Switch:
+            case InputDeviceModel.Nintendo:
                 text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                 break;
         }

@@ -455,9 +455,9 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
     {
         switch (deviceModel)
         {
-            case InputDeviceModel.KeyboardAndMouse:
-            case InputDeviceModel.XBox:
-            case InputDeviceModel.PlayStation:
+            case InputDeviceModel.keyboard:
+            case InputDeviceModel.xbox:
+            case InputDeviceModel.ps:
                 if(currSelectedSlot != null)
                 {
                     currSelectedSlot.GetComponent<QuickEquipmentSlot>().ShowArrowtip(CheckCurrSelectedSlotHasInteract());

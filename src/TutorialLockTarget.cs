@@ -36,7 +36,7 @@ public class TutorialLockTarget :MonoBehaviour, IInputDeviceChangeListener
 
     void SetImage()
     {
-        if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
+        if (InputService.CurrentInputDevice == InputDeviceModel.PC)
         {
             GroupKeyBoard.SetActive(true);
             GroupController.SetActive(false);

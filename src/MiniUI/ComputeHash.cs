@@ -133,10 +133,11 @@ namespace Undying
 
     public enum CharacterCommandState
     {
-        NotAccepted,
+        None,
         Running,
         Completed,
-        Aborted
+        Aborted,
+        NotAccepted = None
     }
 
     public enum CodyLocomotionType
@@ -929,7 +930,8 @@ namespace Undying
     {
         Always,
         Rain,
-        Never
+        Never,
+        None = Always
     }
 
     public enum WorkType
@@ -1029,12 +1031,12 @@ namespace Undying.Actor
 
     public enum TheftEventType
     {
-        Null,
         PeaceDay,
         DefendSuccessAndBreakDefense,
         DefendSuccess,
         DefendFailEventCodyStayHome,
-        DefendFail
+        DefendFail,
+        Null
     }
 
     public enum UpgradeOption

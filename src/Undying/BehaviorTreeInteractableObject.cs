@@ -93,7 +93,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Normal,
+                State = InteractOptionState.Enable,
                 Description = x.Description,
                 Action = x.OnInteract
             });

@@ -28,7 +28,7 @@ namespace Undying
         public override InteractOptionInstance ConvertToInteractOptionInstance(IInteractTarget interactTarget)
         {
             var result = base.ConvertToInteractOptionInstance(interactTarget);
-            result.State = CheckInteractable() ? InteractOptionState.Normal : InteractOptionState.Disable;
+            result.State = CheckInteractable() ? InteractOptionState.Enable : InteractOptionState.Disable;
             return result;
         }
 

@@ -67,23 +67,24 @@ namespace Undying
         }
 
         /// <summary>
-        /// Any model not listed leaves the panels as they were.
+        /// Both Xbox models share one panel. Any model not listed leaves the panels as they were.
         /// </summary>
         private void ShowCurrentControllerPanel(InputDeviceModel deviceModel)
         {
             switch (deviceModel)
             {
-                case InputDeviceModel.PlayStation:
+                case InputDeviceModel.PS:
                     psPanel.SetActive(true);
                     xboxPanel.SetActive(false);
                     switchPanel.SetActive(false);
                     break;
-                case InputDeviceModel.XBox:
+                case InputDeviceModel.XBOX_360:
+                case InputDeviceModel.XBOX_ONE:
                     psPanel.SetActive(false);
                     xboxPanel.SetActive(true);
                     switchPanel.SetActive(false);
                     break;
-                case InputDeviceModel.Switch:
+                case InputDeviceModel.SWITCH:
                     psPanel.SetActive(false);
                     xboxPanel.SetActive(false);
                     switchPanel.SetActive(true);

@@ -201,13 +201,13 @@ namespace Undying
                 case InputDeviceModel.KeyboardAndMouse:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                     break;
-                case InputDeviceModel.PlayStation:
+                case InputDeviceModel.PS4:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                     break;
-                case InputDeviceModel.Switch:
+                case InputDeviceModel.SWITCH:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                     break;
-                case InputDeviceModel.XBox:
+                case InputDeviceModel.VCI:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                     break;
                 default: break;

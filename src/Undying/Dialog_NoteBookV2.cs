@@ -305,7 +305,7 @@ namespace Undying
             // navigation, cancel and a second submit while reading.
             isPlotOpening = true;
             PlotInfo lTemp = PlotItemBehaviour.ConvertPlotConfigToPlotInfo(item);
-            GameUI.Instance.Dialog.Show("Dialog_Plot").SendData(OpenPlotType.Page, lTemp, onReadPlotDone);
+            GameUI.Instance.Dialog.Show("Dialog_Plot").SendData(OpenPlotType.PlotDialogRead, lTemp, onReadPlotDone);
         }
 
         private void OnSort()

@@ -116,16 +116,16 @@ namespace Undying
         {
             switch (curDevice)
             {
-                case InputDeviceModel.XBox:
+                case InputDeviceModel.Xbox:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "X");
                     break;
                 case InputDeviceModel.Switch:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "A");
                     break;
-                case InputDeviceModel.PlayStation:
+                case InputDeviceModel.PS:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "B");
                     break;
-                case InputDeviceModel.KeyboardAndMouse:
+                case InputDeviceModel.Keyboard:
                     text_GameOver.text = string.Format(LanguageService.GetTranslation("UI_ArcadeGame_CtrDes_03"), "F");
                     break;
                 default:

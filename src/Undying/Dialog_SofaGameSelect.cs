@@ -81,7 +81,7 @@ namespace Undying
             options.Clear();
             switch (gameType)
             {
-                case SofaGameType.Book:
+                case SofaGameType.BOOK:
                     var books = MiniGameCtrlSystem.Instance.GetBooks();
                     for (var i = 0; i < books.Count; i++)
                     {
@@ -89,7 +89,7 @@ namespace Undying
                         var bookData = SingletonData.BookDatabase.GetBookData(itemId);
                         BookGame bookG;
                         string description = string.Empty;
-                        if (bookData.bookType == SofaGame_BookType.Comic)
+                        if (bookData.bookType == SofaGame_BookType.COMIC)
                         {
                             bookG = new ComicBookGame(bookData, itemId);
                         }
@@ -109,7 +109,7 @@ namespace Undying
                     }
                     RefreshItems(options);
                      break;
-                case SofaGameType.Story:
+                case SofaGameType.STORY:
                     var plotCollectionTemplates = MiniGameCtrlSystem.Instance.GetPlotCollection;
                     for (var i = 0; i < plotCollectionTemplates.Count; i++)
                     {

@@ -1804,7 +1804,7 @@ namespace Undying
             img_combo.sprite = PlatformInputService.GetButtonSprite(ButtonDefine.PlayerButtonClick);
 
             // On mouse and keyboard only the L1 button is hidden. The R1 button stays.
-            if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
+            if (InputService.CurrentInputDevice == InputDeviceModel.MouseKeyboard)
             {
                 btn_l1.gameObject.SetActive(false);
             }else

@@ -367,7 +367,7 @@ namespace Undying
 		{
 			// The device argument is ignored; the current device is read from InputService
 			// instead.
-			if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse)
+			if (InputService.CurrentInputDevice == InputDeviceModel.KeyboardMouse)
 			{
 				btn_l1.gameObject.SetActive(false);
 			}

@@ -158,7 +158,7 @@ namespace Undying
             DifficultyType diffi = (DifficultyType)(currentSetting.presetIndex);
             // Worlds saved with a custom source show the custom title whatever their presetIndex
             // holds.
-            if (currentSetting.settingType == WorldSettingSourceType.Custom)
+            if (currentSetting.settingType == WorldSettingSourceType.custom)
             {
                 diffi = DifficultyType.Endless; // 兼容原有的自定义模式
             }
@@ -407,7 +407,7 @@ namespace Undying
             if (_optionPresetSwitch.CurrentOptionIndex == kCustomPresetIdx)
             {
                 currentWorldSetting = new WorldSetting();
-                currentWorldSetting.settingType = WorldSettingSourceType.Custom;
+                currentWorldSetting.settingType = WorldSettingSourceType.custom;
                 for (int i = 0; i < _options.Length; ++i)
                 {
                     var theOption = _options[i];

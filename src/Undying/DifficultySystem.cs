@@ -149,7 +149,7 @@ namespace Undying
             // preset config is not settled here.
             WorldSetting worldSetting = config.worldSetting;
             //如果是自定义难度就从本地读取 不然就是预设难度
-            worldSetting.settingType = difficultyType == DifficultyType.Custom ? WorldSettingSourceType.Custom : WorldSettingSourceType.Preset;
+            worldSetting.settingType = difficultyType == DifficultyType.Custom ? WorldSettingSourceType.Local : WorldSettingSourceType.Preset;
             if(worldSetting.settingType == WorldSettingSourceType.Preset)
             {
                 // The preset index is the enum value, which GetCurrentDifficulty later casts back

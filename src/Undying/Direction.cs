@@ -10,9 +10,9 @@ namespace Undying
         Down,
         Left,
         Right,
-        North,
-        South,
-        East,
-        West
+        North = Up,
+        South = Down,
+        East = Right,
+        West = Left
     }
 }

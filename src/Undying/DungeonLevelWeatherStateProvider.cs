@@ -44,7 +44,7 @@ namespace Undying
         {
             var worldLocation = WorldLocation;
             if (worldLocation == null)
-                return WeatherStateType.Sunny;
+                return WeatherStateType.Normal;
 
             return worldLocation.weatherState.weatherStateType;
         }

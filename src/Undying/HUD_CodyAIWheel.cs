@@ -109,7 +109,7 @@ namespace Undying
             if (!_aiWheelEnable) return;
             
             var needOpenWheel = false;
-            var device = InputDeviceModel.KeyboardAndMouse;
+            var device = InputDeviceModel.KeyBoardMouse;
 
             // Returns before the hide branch, so an already open wheel stays open while the mouse
             // hovers a HUD element.
@@ -168,7 +168,7 @@ namespace Undying
             
             if (LevelService.CheckInDream()) return;
 
-            if (_openDevice == InputDeviceModel.KeyboardAndMouse)
+            if (_openDevice == InputDeviceModel.KeyBoardMouse)
             {
                 var mousePosition = Mouse.current.position.ReadValue();
                 // Mouse direction is relative to the wheel's screen position, so it assumes root
@@ -301,15 +301,15 @@ namespace Undying
         /// </summary>
         private static InputDeviceModel GetInputDeviceTypeByActiveControl(InputAction wheelDirAction)
         {
-            var type = InputDeviceModel.KeyboardAndMouse;
+            var type = InputDeviceModel.KeyBoardMouse;
             var device = wheelDirAction.activeControl.device;
             if (device is XInputController)
             {
-                type = InputDeviceModel.XBox;
+                type = InputDeviceModel.Xbox;
             }
             else if (device is DualShockGamepad)
             {
-                type = InputDeviceModel.PlayStation;
+                type = InputDeviceModel.PS5;
             }
             return type;
         }

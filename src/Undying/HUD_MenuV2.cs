@@ -811,13 +811,13 @@ namespace Undying
 
             // Modifier-button prompts and the "+" marks appear for every device except keyboard
             // and mouse.
-            mapButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
-            noteButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
-            skillButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
+            mapButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
+            noteButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
+            skillButtonIcon.gameObject.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
 
-            mapPlus.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
-            notePlus.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
-            skillPlus.SetActive(currentInput != InputDeviceModel.KeyboardAndMouse);
+            mapPlus.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
+            notePlus.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
+            skillPlus.SetActive(currentInput != InputDeviceModel.KeyboardMouse);
         }
     }
 }

@@ -373,9 +373,9 @@ namespace Undying
             }
 
             // Mouse devices get a separate button presentation.
-            optionUI.SetButton(buttonSprite, interactOption.IsHold, InputService.CurrentInputDevice == InputDeviceModel.KeyboardAndMouse);
+            optionUI.SetButton(buttonSprite, interactOption.IsHold, InputService.CurrentInputDevice == InputDeviceModel.Mouse);
             optionUI.Description = interactOption.Description;
-            bool isInteractable = interactOption.State == InteractOptionState.Normal;
+            bool isInteractable = interactOption.State == InteractOptionState.Enable;
             optionUI.SetInteractable(isInteractable);
         }
 

@@ -73,7 +73,7 @@ namespace Undying
         [SerializeField] private Transform dungeonClearDotProgress;
 
         private EventInstance eventInstance;
-        public static AsyncReactiveProperty<WeatherStateType> CurrentWeatherState = new AsyncReactiveProperty<WeatherStateType>(WeatherStateType.Sunny);
+        public static AsyncReactiveProperty<WeatherStateType> CurrentWeatherState = new AsyncReactiveProperty<WeatherStateType>(WeatherStateType.Sun);
         
         private void Awake()
         {
@@ -338,11 +338,11 @@ namespace Undying
         
         private Sprite GetWeatherSprite(WeatherStateType weatherStateType) => weatherStateType switch
         {
-            WeatherStateType.Sunny => sunnySprite,
-            WeatherStateType.RainGoingToStart => cloudSprite ,
-            WeatherStateType.Raining => rainingSprite ,
-            WeatherStateType.RainFinishing => rainingSprite ,
-            WeatherStateType.Haze => fogSprite ,
+            WeatherStateType.Sun => sunnySprite,
+            WeatherStateType.Cloudy => cloudSprite ,
+            WeatherStateType.Rain => rainingSprite ,
+            WeatherStateType.Storm => rainingSprite ,
+            WeatherStateType.Fog => fogSprite ,
             _=> sunnySprite,
         };
 

@@ -60,7 +60,7 @@ namespace Undying
                 InputAction inputAction = null;
                    // Only keyboard/mouse looks up an icon from the live binding; any other device
                    // falls back to the platform sprite for the ButtonDefine.
-                   bool canSwitch = deviceModel == InputDeviceModel.KeyboardAndMouse;
+                   bool canSwitch = deviceModel == InputDeviceModel.KeyboardMouse;
                 switch (_actions[i].ButtonType)
                 {
                     case ButtonDefine.Interact:

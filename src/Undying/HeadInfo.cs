@@ -9,7 +9,8 @@ namespace Undying
         public enum HeadInfoType
         {
             question_mark,
-            exclamatory_mark
+            exclamatory_mark,
+            QuestionMark = question_mark
         }
 
         [SerializeField]

@@ -33,10 +33,10 @@ namespace Undying
 				if (Instance != null) InputSystem.onDeviceChange -= Instance.OnDeviceChange;
 				InputDeviceInitialized = false;
 			}
-			_inputDevice = InputDeviceModel.KeyboardAndMouse;
+			_inputDevice = InputDeviceModel.Keyboard;
 			DisposeListener();
 		}
-		static InputDeviceModel _inputDevice = InputDeviceModel.KeyboardAndMouse;
+		static InputDeviceModel _inputDevice = InputDeviceModel.Keyboard;
 		/// <summary>
 		/// The forced icon set only overrides controller devices; keyboard is always reported as
 		/// keyboard.
@@ -45,7 +45,7 @@ namespace Undying
 		{
 			get
 			{
-				if (_inputDevice != InputDeviceModel.KeyboardAndMouse && Instance != null && Instance.forceSetControllerInputDevice)
+				if (_inputDevice != InputDeviceModel.Keyboard && Instance != null && Instance.forceSetControllerInputDevice)
 					return Instance.inputDeviceToSet;
 
 				return _inputDevice;
@@ -63,7 +63,7 @@ namespace Undying
 				foreach (var item in _listeners)
 					item.OnSwitchInputDevice(_inputDevice);
 
-				if (_inputDevice == InputDeviceModel.KeyboardAndMouse)
+				if (_inputDevice == InputDeviceModel.Keyboard)
 				{
 					Cursor.lockState = CursorLockMode.None;
 				}
@@ -75,7 +75,7 @@ namespace Undying
 		}
 
 		[SerializeField]
-		InputDeviceModel inputDeviceToSet = InputDeviceModel.Switch;
+		InputDeviceModel inputDeviceToSet = InputDeviceModel.NS;
 
 		[SerializeField]
 		LegacyInputButton[] legacyKeyboardButtons;
@@ -128,7 +128,7 @@ namespace Undying
 		/// </summary>
 		protected override void OnUpdate()
 		{
-			if (InputDevice != InputDeviceModel.KeyboardAndMouse)
+			if (InputDevice != InputDeviceModel.Keyboard)
 			{
 				var mouseX = Input.GetAxis("Mouse X");
 				var mouseY = Input.GetAxis("Mouse Y");
@@ -158,24 +158,24 @@ namespace Undying
 
 			//初始化普通按键按键映射
 			_legacyButtonSpriteMap = new Dictionary<InputDeviceModel, Dictionary<ButtonDefine, LegacyInputButton>>();
-			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.KeyboardAndMouse, legacyKeyboardButtons);
-			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.XBox, legacyXboxButtons);
-			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.PlayStation, legacyPsButtons);
-			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.Switch, legacyNsButtons);
+			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.Keyboard, legacyKeyboardButtons);
+			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.Xbox, legacyXboxButtons);
+			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.Ps, legacyPsButtons);
+			InitLegacyMap(_legacyButtonSpriteMap, InputDeviceModel.NS, legacyNsButtons);
 
 			//初始化按键映射
 			_buttonSpriteMap = new Dictionary<InputDeviceModel, Dictionary<string, Sprite>>();
-			InitMap(_buttonSpriteMap, InputDeviceModel.KeyboardAndMouse, keyboardButtons);
-			InitMap(_buttonSpriteMap, InputDeviceModel.XBox, xboxButtons);
-			InitMap(_buttonSpriteMap, InputDeviceModel.PlayStation, psButtons);
-			InitMap(_buttonSpriteMap, InputDeviceModel.Switch, nsButtons);
+			InitMap(_buttonSpriteMap, InputDeviceModel.Keyboard, keyboardButtons);
+			InitMap(_buttonSpriteMap, InputDeviceModel.Xbox, xboxButtons);
+			InitMap(_buttonSpriteMap, InputDeviceModel.Ps, psButtons);
+			InitMap(_buttonSpriteMap, InputDeviceModel.NS, nsButtons);
 
 			//初始化长按按键按键映射
 			_holdButtonSpriteMap = new Dictionary<InputDeviceModel, Dictionary<string, Sprite>>();
-			InitMap(_holdButtonSpriteMap, InputDeviceModel.KeyboardAndMouse, keyboardHoldButtons);
-			InitMap(_holdButtonSpriteMap, InputDeviceModel.XBox, xboxHoldButtons);
-			InitMap(_holdButtonSpriteMap, InputDeviceModel.PlayStation, psHoldButtons);
-			InitMap(_holdButtonSpriteMap, InputDeviceModel.Switch, nsHoldButtons);
+			InitMap(_holdButtonSpriteMap, InputDeviceModel.Keyboard, keyboardHoldButtons);
+			InitMap(_holdButtonSpriteMap, InputDeviceModel.Xbox, xboxHoldButtons);
+			InitMap(_holdButtonSpriteMap, InputDeviceModel.Ps, psHoldButtons);
+			InitMap(_holdButtonSpriteMap, InputDeviceModel.NS, nsHoldButtons);
 
 			// A duplicate define in the list overwrites the earlier entry; the last one wins. A
 			// null array throws.
@@ -218,33 +218,33 @@ namespace Undying
 				if (control is ButtonControl button && button.ReadValueFromEvent(eventPtr) > InputSystem.settings.defaultButtonPressPoint)
 				{
 					//识别当前输入设备并自动切换
-					InputDeviceModel deviceToSet = InputDeviceModel.KeyboardAndMouse;
+					InputDeviceModel deviceToSet = InputDeviceModel.Keyboard;
 					if (device is Gamepad gamepad)
 					{
 						if (gamepad is UnityEngine.InputSystem.DualShock.DualShockGamepad)
 						{
-							deviceToSet = InputDeviceModel.PlayStation;
+							deviceToSet = InputDeviceModel.Ps;
 						}
 						else if (gamepad is UnityEngine.InputSystem.XInput.XInputController)
 						{
-							deviceToSet = InputDeviceModel.XBox;
+							deviceToSet = InputDeviceModel.Xbox;
 						}
 						else if (gamepad is SwitchProControllerHID ||
 							gamepad?.displayName == "Switch Controller (on Switch)")
 						{
-							deviceToSet = InputDeviceModel.Switch;
+							deviceToSet = InputDeviceModel.NS;
 						}
 						else
 						{
 							// Unrecognised gamepads fall back to the Xbox icon set.
-							deviceToSet = InputDeviceModel.XBox;
+							deviceToSet = InputDeviceModel.Xbox;
 						}
 
 						Cursor.lockState = CursorLockMode.Locked;
 					}
 					else
 					{
-						deviceToSet = InputDeviceModel.KeyboardAndMouse;
+						deviceToSet = InputDeviceModel.Keyboard;
 					}
 
 					if (deviceToSet != InputDevice)
@@ -315,23 +315,23 @@ namespace Undying
 				switch (Gamepad.current)
 				{
 					case UnityEngine.InputSystem.XInput.XInputController xInputController:
-						InputDevice = InputDeviceModel.XBox;
+						InputDevice = InputDeviceModel.Xbox;
 						break;
 					case UnityEngine.InputSystem.DualShock.DualShockGamepad dualShockGamepad:
-						InputDevice = InputDeviceModel.PlayStation;
+						InputDevice = InputDeviceModel.Ps;
 						break;
 					case SwitchProControllerHID switchProReinputHID:
-						InputDevice = InputDeviceModel.Switch;
+						InputDevice = InputDeviceModel.NS;
 						break;
 					default:
-						InputDevice = InputDeviceModel.XBox;
+						InputDevice = InputDeviceModel.Xbox;
 						Debug.Log("无法识别Gamepad:" + Gamepad.current + ",切换为Xbox");
 						break;
 				}
 			}
 			else
 			{
-				InputDevice = InputDeviceModel.KeyboardAndMouse;
+				InputDevice = InputDeviceModel.Keyboard;
 			}
 		}
 

@@ -11,6 +11,8 @@ namespace Undying
     public enum InteractOptionState
     {
         Normal,
+        Enable = Normal,
+        Available = Normal,
         Warning,
         Disable
     }

@@ -279,10 +279,10 @@ namespace Undying
             var result = string.Empty;
             switch (gameType)
             {
-                case SofaGameType.Book:
+                case SofaGameType.MagazineRead:
                     result = "Book";
                     break;
-                case SofaGameType.Instrument:
+                case SofaGameType.ChildrenOrgan:
                     result = "Organ";
                     break;
                 //没有可玩的沙发

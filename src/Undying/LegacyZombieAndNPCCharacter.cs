@@ -436,7 +436,7 @@ namespace Undying
             }
 
             _tempHeadInfo = HeadInfo.GetHeadInfoFromPool();
-            var sprite = headInfoType == HeadInfo.HeadInfoType.question_mark ? _tempHeadInfo.QuestionMark : _tempHeadInfo.ExclamatoryMark;
+            var sprite = headInfoType == HeadInfo.HeadInfoType.QuestionMark ? _tempHeadInfo.QuestionMark : _tempHeadInfo.ExclamatoryMark;
             // Shown with value 1 at two units above this character.
             _tempHeadInfo.Show(
                 sprite

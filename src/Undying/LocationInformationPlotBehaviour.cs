@@ -50,7 +50,7 @@ namespace Undying
                     text = content,
                     title = noteTitleTerm,
                     pt_explain = LanguageService.GetTranslation(explainTerm),
-                    pageType = photo != null ? PlotInfoType.OnlyPhoto : PlotInfoType.OnlyTxt,
+                    pageType = photo != null ? PlotInfoType.PictureOnly : PlotInfoType.ArabicWord,
                     picture = photo,
                 }
             }};

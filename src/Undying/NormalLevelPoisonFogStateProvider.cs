@@ -27,9 +27,9 @@ namespace Undying
                     return false;
 
                 var isInDoor = LevelService.CurrentLevelIsInDoorLevel;
-                // Fog needs both an outdoor level and Haze weather; an indoor level never has
-                // fog even when the weather is Haze.
-                return !isInDoor && _levelBase.WeatherState == WeatherStateType.Haze;
+                // Fog needs both an outdoor level and Toxicfog weather; an indoor level never has
+                // fog even when the weather is Toxicfog.
+                return !isInDoor && _levelBase.WeatherState == WeatherStateType.Toxicfog;
             }
         }
     }

@@ -34,7 +34,7 @@ namespace Undying
                 var weatherState = locationData.weatherState;
                 return weatherState.weatherStateType;
             }
-            return WeatherStateType.Sunny;
+            return WeatherStateType.Default;
         }
     }
 }

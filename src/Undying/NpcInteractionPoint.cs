@@ -70,7 +70,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Normal,
+                State = InteractOptionState.Available,
                 Description = x.Description,
                 Action = x.OnInteract
             });

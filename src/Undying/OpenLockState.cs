@@ -146,7 +146,7 @@ namespace Undying
                 case UnlockAnimationType.Crowbar:
                     animationPlayer.SetDirector(crowbarDirector);
                     break;
-                case UnlockAnimationType.LockPick:
+                case UnlockAnimationType.Lockpick:
                     animationPlayer.SetDirector(lockPickDirector);
                     break;
                 case UnlockAnimationType.Bridge:

@@ -6,6 +6,8 @@ namespace Undying
     public enum OpenPlotType
     {
         TakeIt,
-        Page
+        Story = TakeIt,
+        Page,
+        PlotDialogRead = Page
     }
 }

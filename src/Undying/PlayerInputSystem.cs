@@ -305,23 +305,23 @@ namespace Undying
                     if (buttonControl.ReadValueFromEvent(eventPtr) > InputSystem.settings.defaultButtonPressPoint)
                     {
                         // 先改变输入设备的（手柄）类型
-                        InputDeviceModel deviceModel = InputDeviceModel.KeyboardAndMouse;
+                        InputDeviceModel deviceModel = InputDeviceModel.PC;
                         if (device is Gamepad gamepad)
                         {
                             if (gamepad is XInputController)
-                                deviceModel = InputDeviceModel.XBox;
+                                deviceModel = InputDeviceModel.Xbox;
                             else if (gamepad is DualShockGamepad)
-                                deviceModel = InputDeviceModel.PlayStation;
+                                deviceModel = InputDeviceModel.PS;
                             else if (gamepad.displayName == "Switch Controller (on Switch)")
                                 deviceModel = InputDeviceModel.Switch;
                             else if (gamepad is SwitchProControllerHID)
                                 deviceModel = InputDeviceModel.Switch;
                             else
-                                deviceModel = InputDeviceModel.XBox;
+                                deviceModel = InputDeviceModel.Xbox;
                         }
                         else
                         {
-                            deviceModel = InputDeviceModel.KeyboardAndMouse;
+                            deviceModel = InputDeviceModel.PC;
                         }
 
                         // The shared device model is written only when it changes, so anything
@@ -435,13 +435,13 @@ namespace Undying
                 string controllScheme = "";
                 switch (deviceModel)
                 {
-                    case InputDeviceModel.KeyboardAndMouse:
+                    case InputDeviceModel.PC:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PC");
                         break;
-                    case InputDeviceModel.XBox:
+                    case InputDeviceModel.Xbox:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "Xbox");
                         break;
-                    case InputDeviceModel.PlayStation:
+                    case InputDeviceModel.PS:
                         controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PS4");
                         break;
                     case InputDeviceModel.Switch:
@@ -464,13 +464,13 @@ namespace Undying
             string controllScheme = string.Empty;
             switch (currentDeviceModel)
             {
-                case InputDeviceModel.KeyboardAndMouse:
+                case InputDeviceModel.PC:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PC");
                     break;
-                case InputDeviceModel.XBox:
+                case InputDeviceModel.Xbox:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "Xbox");
                     break;
-                case InputDeviceModel.PlayStation:
+                case InputDeviceModel.PS:
                     controllScheme = action.GetBindingDisplayString(default(InputBinding.DisplayStringOptions), "PS4");
                     break;
                 case InputDeviceModel.Switch:

@@ -59,7 +59,7 @@ namespace Undying
                 {
                     new()
                     {
-                        pageType = PlotInfoType.OnlyTxt,
+                        pageType = PlotInfoType.ArabicWord,
                         text = "**************",
                     }
                 }

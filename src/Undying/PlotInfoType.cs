@@ -7,6 +7,8 @@ namespace Undying
     {
         All,
         OnlyPhoto,
-        OnlyTxt
+        PictureOnly = OnlyPhoto,
+        OnlyTxt,
+        ArabicWord = OnlyTxt
     }
 }

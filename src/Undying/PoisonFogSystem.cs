@@ -161,7 +161,7 @@ namespace Undying
                         // outdoors under the strongest sandstorm weather.
                         shouldPoisoned = !LevelService.CheckIsInDoorLevel(currentLevelId)
                                          && WeatherService.GetLevelWeatherState(currentLevelId).weatherStateType ==
-                                         WeatherStateType.Haze;
+                                         WeatherStateType.超强沙尘;
                     }
 
                     if (shouldPoisoned)
@@ -241,7 +241,7 @@ namespace Undying
 
             if (GameWorldBase.Instance.locations.TryGetValue(locationId, out var worldLocation))
             {
-                return worldLocation.weatherState.weatherStateType == WeatherStateType.Haze;
+                return worldLocation.weatherState.weatherStateType == WeatherStateType.超强沙尘;
             }
 
             return false;

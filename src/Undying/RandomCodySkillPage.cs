@@ -308,7 +308,7 @@ namespace Undying
 			else
 			{
 				// Endless mode reads the count from the world settings.
-				_skillCount = GameBoot.DifficultyWorldSetting.GetSettingValue(SettingType.CodyStartSkillCount);
+				_skillCount = GameBoot.DifficultyWorldSetting.GetSettingValue(SettingType.RandomCodySKillStartOnNewGame);
 			}
 		}
 

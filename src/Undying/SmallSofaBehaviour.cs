@@ -24,7 +24,7 @@ namespace Undying
                     return false;
                 }
 
-                return player.GetMemberType() == MemberType.Anling;
+                return player.GetMemberType() == MemberType.Antling;
             }
         }
 

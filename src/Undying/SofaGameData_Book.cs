@@ -8,6 +8,7 @@ namespace Undying
     public enum SofaGame_BookType
     {
         Comic,
+        COMIC = Comic,
         Basic_INT,
         Basic_DEX,
         Basic_STR

@@ -6,8 +6,12 @@ namespace Undying
     public enum SofaGameType
     {
         Book,
+        BOOK = Book,
+        MagazineRead = Book,
         Instrument,
+        ChildrenOrgan = Instrument,
         Story,
+        STORY = Story,
         GunRabbit,
         SuperBombFarmer,
         RabbitApocalyse

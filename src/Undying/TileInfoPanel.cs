@@ -146,11 +146,11 @@ namespace Undying
             var weatherState = WeatherSystem.GetRainStateByLocationId(locationId);
             switch (weatherState)
             {
-                case WeatherStateType.Raining:
-                case WeatherStateType.RainFinishing:
+                case WeatherStateType.Rain:
+                case WeatherStateType.HeavyRain:
                     weatherIcon.sprite = rainIconSprite;
                     break;
-                case WeatherStateType.Haze:
+                case WeatherStateType.PoisonFog:
                     weatherIcon.sprite = poisonFogIconSprite;
                     break;
                 default:

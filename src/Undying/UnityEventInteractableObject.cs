@@ -52,7 +52,7 @@ namespace Undying
             {
                 ButtonString = x.ButtonString,
                 IsHold = x.IsHold,
-                State = InteractOptionState.Normal,
+                State = InteractOptionState.Available,
                 Description = x.Description,
                 Action = x.OnInteract
             });

@@ -49,13 +49,13 @@ namespace Undying {
 
             switch (weatherState)
             {
-                case Weather.WeatherStateType.Sunny:
+                case Weather.WeatherStateType.None:
                     _targetCloudyValue = 0;
                     break;
 
-                case Weather.WeatherStateType.RainGoingToStart:
-                // Rain about to start uses the rain volume too, with strength chosen by the rain level.
-                case Weather.WeatherStateType.Raining:
+                case Weather.WeatherStateType.Wind:
+                // Wind uses the rain volume too, with strength chosen by the rain level.
+                case Weather.WeatherStateType.Rain:
                     if (_disableRainEffect)
                     {
                         _targetCloudyValue = 0;
@@ -79,7 +79,7 @@ namespace Undying {
                     }
                     break;
 
-                case Weather.WeatherStateType.RainFinishing:
+                case Weather.WeatherStateType.NorthWind:
                     _targetCloudyValue = 0;
                     break;
             }

@@ -49,7 +49,7 @@ namespace Undying
                 // and not the current one.
                 var weatherState = WeatherService.GetLevelRainState(levelID);
 
-                bool rain = (weatherState == WeatherStateType.Raining) || (weatherState == WeatherStateType.RainFinishing);
+                bool rain = (weatherState == WeatherStateType.Rain) || (weatherState == WeatherStateType.HeavyRain);
 
                 foreach (var source in sources)
                 {
@@ -60,7 +60,7 @@ namespace Undying
 
                     // Unconditional sources always refill. Rain-only sources refill only under
                     // Rain or HeavyRain. Any other condition never advances here.
-                    if (source.RefillCondition == WaterRefillCondition.Always || (source.RefillCondition == WaterRefillCondition.Rain && rain))
+                    if (source.RefillCondition == WaterRefillCondition.None || (source.RefillCondition == WaterRefillCondition.Rain && rain))
                     {
                         source.PassTime(ticks);
                     }

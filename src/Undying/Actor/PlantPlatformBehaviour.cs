@@ -721,7 +721,7 @@ namespace Undying.Actor
         public CraftResult HandlePlayerCraft(MemberType role, ICraftOption craftOption, int craftCount, bool usePwr, out string failReason)
         {
             failReason = null;
-            var player = role == MemberType.Anling
+            var player = role == MemberType.安邻
                 ? CharacterService.GetAnling()
                 : CharacterService.GetCody();
             var recipeId = craftOption.RecipeId;
@@ -731,14 +731,14 @@ namespace Undying.Actor
             bool mainPlayerMatch = mainPlayer.GetMemberType() == role;
             switch (role)
             {
-                case MemberType.Anling:
+                case MemberType.安邻:
                     if (mainPlayerMatch)
                     {
                         mainPlayer.Plant(gameObject, recipeId);
                         return CraftResult.Success;
                     }
                     break;
-                case MemberType.Cody:
+                case MemberType.科迪:
                     // Fish traps and plant plots check different Cody skills, and the skill check
                     // runs before any planting is attempted.
                     if (IsFishCage)

@@ -8,6 +8,7 @@ namespace Undying.Actor
         None,
         Crowbar,
         LockPick,
+        Lockpick = LockPick,
         Bridge,
         NormalPlayAnimation,
         WorkForward

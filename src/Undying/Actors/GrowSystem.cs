@@ -34,7 +34,7 @@ namespace Undying.Actors
             foreach (var growables in _growableDic)
             {
                 var levelRainState = WeatherService.GetLevelRainState(growables.Key.levelId);
-                _isRaining = levelRainState is WeatherStateType.Raining or WeatherStateType.RainFinishing;
+                _isRaining = levelRainState is WeatherStateType.Raining or WeatherStateType.Storm;
                 
                 growables.Value.ForEach(ForeachFunc);
             }

@@ -60,7 +60,7 @@ namespace Undying.Interaction
 
                 _lockCache = champion;
 
-                _tipGenerator.MemberType = MemberType.Cody;
+                _tipGenerator.MemberType = MemberType.CODY;
                 _tipGenerator.Term = InteractService.GetInteractDescriptionTerm(_lockCache.InteractId);
                 return true;
             }

@@ -53,7 +53,7 @@ namespace Undying.Interaction
 
                 _plantPlatformCache = champion;
 
-                _tipGenerator.MemberType = MemberType.Cody;
+                _tipGenerator.MemberType = MemberType.CODY;
                 _tipGenerator.Term = InteractService.GetInteractDescriptionTerm(_plantPlatformCache.WateringInteractId);
 
                 return true;

@@ -45,7 +45,7 @@ namespace Undying.Interaction
                 
                 nestCache = champion;
 
-                _tipGenerator.MemberType = MemberType.Cody;
+                _tipGenerator.MemberType = MemberType.CODY;
                 _tipGenerator.Term = InteractService.GetInteractDescriptionTerm("InteractData_PourWater_RabbitHole");
                 
                 // Held counts are refreshed on every successful check so the shown counts follow

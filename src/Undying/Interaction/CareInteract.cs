@@ -158,10 +158,10 @@ namespace Undying.Interaction
 
             switch (partner.GetMemberType())
             {
-                case MemberType.Anling:
+                case MemberType.ANLING:
                     UIService.ShowAnlingStatusBubble();
                     break;
-                case MemberType.Cody:
+                case MemberType.CODY:
                     UIService.ShowCodyStatusBubble();
                     break;
             }

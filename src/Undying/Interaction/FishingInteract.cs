@@ -98,7 +98,7 @@ namespace Undying.Interaction
                if (!mainPlayer.FindToolWithItemId(fishingSpotCache.ToolItemId, fishingSpotCache.CostEndurance, out ItemReference toolItemRef))
                {
                     string toolName = ItemService.GetItemName(fishingSpotCache.ToolItemId);
-                    DialogueService.ShowNeedItemBubble(MemberType.Anling, toolName);
+                    DialogueService.ShowNeedItemBubble(MemberType.AnLing, toolName);
                     return;
                }
                

@@ -28,7 +28,7 @@ namespace Undying.Interaction
                 {
                     ButtonString = x.ButtonString,
                     IsHold = x.IsHold,
-                    State = InteractOptionState.Normal,
+                    State = InteractOptionState.Available,
                     Description = x.Description,
                     Action = x.OnInteract
                 }

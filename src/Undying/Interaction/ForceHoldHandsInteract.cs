@@ -53,9 +53,9 @@ namespace Undying.Interaction
                 await Task.Yield();
             }
             var mainPlayer = CharacterService.GetMainPlayer();
-            _tipGenerator.MemberType = mainPlayer.GetMemberType() == MemberType.Anling
+            _tipGenerator.MemberType = mainPlayer.GetMemberType() == MemberType.AnLing
                 ? MemberType.Cody
-                : MemberType.Anling;
+                : MemberType.AnLing;
             _tipGenerator.Term = InteractService.GetInteractDescriptionTerm("InteractData_Common_HoldHand");
             _tipGenerator.IsHold = IsHold;
         }

@@ -1030,13 +1030,13 @@ namespace Undying.Interaction
             // throw on isPressed.
             switch (InputService.CurrentInputDevice)
             {
-                case InputDeviceModel.KeyboardAndMouse:
+                case InputDeviceModel.Keyboard:
                     buttonControl = ButtonStringToButtonControl_Keyboard(buttonString);
                     break;
-                case InputDeviceModel.XBox:
+                case InputDeviceModel.Xbox:
                     buttonControl = ButtonStringToButtonControl_Xbox(buttonString);
                     break;
-                case InputDeviceModel.PlayStation:
+                case InputDeviceModel.Ps:
                     buttonControl = ButtonStringToButtonControl_Ps(buttonString);
                     break;
                 case InputDeviceModel.Switch:

@@ -300,8 +300,8 @@ namespace Undying.Interaction
                 return;
             }
 
-            // Only the Auto mode fades here by distance. Manual leaves alpha as it is.
-            if (hideMode != HideMode.Auto)
+            // Only the DistanceToIcon mode fades here. Other modes leave alpha as it is.
+            if (hideMode != HideMode.DistanceToIcon)
             {
                 return;
             }

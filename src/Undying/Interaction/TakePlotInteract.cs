@@ -64,7 +64,7 @@ namespace Undying.Interaction
                 {
                     var plotInfo = plot.GetPlotInfo();
                     // The plot is marked as taken only from the dialog callback.
-                    GameUI.Instance.Dialog.Show("Dialog_Plot").SendData(OpenPlotType.TakeIt, plotInfo, (Action)(() =>
+                    GameUI.Instance.Dialog.Show("Dialog_Plot").SendData(OpenPlotType.Story, plotInfo, (Action)(() =>
                     {
                         plot.OnTaken();
                     }));

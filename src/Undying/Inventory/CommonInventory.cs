@@ -1319,7 +1319,7 @@ namespace Undying.Inventory
             {
                 var slot = slotList[i];
                 var equipState = InventoryService.GetCharacterEquippedWithThisItem(new ItemSlotReference(this, i).GetItemReference());
-                if (equipState == MemberType.Anling || equipState == MemberType.Cody)
+                if (equipState == MemberType.ANLING || equipState == MemberType.CODY)
                 {
                     otherList.Add(slot);
                 }
@@ -1704,14 +1704,14 @@ namespace Undying.Inventory
             if (AnlingService.GetEquipmentItemReference(EquipmentSlotType.FLASHLIGHT) ==
                 GetItemReference(slotIndex) && slot.GetEndurance()<= 5)
             {
-                EventService.TriggerLowEnduranceEvent(MemberType.Anling);
+                EventService.TriggerLowEnduranceEvent(MemberType.ANLING);
             }
 
             
             if (CodyService.GetEquipmentItemReference(EquipmentSlotType.FLASHLIGHT) ==
                 GetItemReference(slotIndex) && slot.GetEndurance() <= 5)
             {
-                EventService.TriggerLowEnduranceEvent(MemberType.Cody);
+                EventService.TriggerLowEnduranceEvent(MemberType.CODY);
             }
             
         }

@@ -78,7 +78,7 @@ namespace Undying.Plants
 
                 WeatherStateType levelRainState = WeatherService.GetLevelRainState(level.levelId);
                 // Only rain falling or finishing counts as rain for refilling water.
-                bool isRaining = levelRainState == WeatherStateType.RainFinishing || levelRainState == WeatherStateType.Raining;
+                bool isRaining = levelRainState == WeatherStateType.Sprinkling || levelRainState == WeatherStateType.RainingHeavily;
 
                 List<IPlantPlatform> plantPlatforms = kvp.Value;
                 foreach (IPlantPlatform plantPlatform in plantPlatforms)

@@ -195,7 +195,7 @@ namespace Undying.Service
         }
 
         /// <summary>
-        /// Horizontal difference wins over vertical; e.g. (0,0) to (2,5) is East.
+        /// Horizontal difference wins over vertical; e.g. (0,0) to (2,5) is Right.
         /// </summary>
         public static Direction GetLocationDirectionInformation(string locationA, string locationB)
         {
@@ -203,26 +203,26 @@ namespace Undying.Service
             var postB = GetPositionByLocationId(locationB).Value;
             if (postA.x < postB.x)
             {
-                return Direction.East;
+                return Direction.Right;
             }
 
             if (postA.x > postB.x)
             {
-                return Direction.West;
+                return Direction.Left;
             }
 
             if (postA.y < postB.y)
             {
-                return Direction.North;
+                return Direction.Up;
             }
 
             if (postA.y > postB.y)
             {
-                return Direction.South;
+                return Direction.Down;
             }
 
-            // Same position falls back to North.
-            return Direction.North;
+            // Same position falls back to Up.
+            return Direction.Up;
         }
 
         public static LocationDangerLevel CalculateLocationDangerLevel(string locationId)

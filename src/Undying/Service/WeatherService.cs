@@ -101,13 +101,13 @@ namespace Undying.Service
             {
                 case WeatherStateType.Sunny:
                     return imgSunny;
-                case WeatherStateType.RainGoingToStart:
+                case WeatherStateType.Cloudy:
                     return imgCloudy;
-                case WeatherStateType.Raining:
+                case WeatherStateType.Rainy:
                     return imgRainy;
                 // Rain finishing has no icon of its own and shows the cloudy one. Unknown states show
                 // sunny.
-                case WeatherStateType.RainFinishing:
+                case WeatherStateType.Thundery:
                     return imgCloudy;
                 default:
                     return imgSunny;

@@ -11,7 +11,9 @@ namespace Undying.Weather
     {
         None,
         Rain,
-        PoisonFog
+        Endless = Rain,
+        PoisonFog,
+        Day = PoisonFog
     }
 
     /// <summary>

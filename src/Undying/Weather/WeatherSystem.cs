@@ -184,7 +184,7 @@ namespace Undying.Weather
                         // A Sunny location rolls for rain only when the day's type is Rain and
                         // more than one game hour (3600 s) has passed since its timestamp.
                         // Otherwise the timestamp stays put and the delta keeps growing.
-                        if (rainConfig.GetWeatherType(currentDay) == WeatherType.Rain && delta > 60 * 60)
+                        if (rainConfig.GetWeatherType(currentDay) == WeatherType.Endless && delta > 60 * 60)
                         {
                             if (weatherState.rainCooldown <= 0)
                             {
@@ -287,7 +287,7 @@ namespace Undying.Weather
                         var probability = rainConfig.GetProbability(currentDay);
                         // Haze can start only on days of type PoisonFog, with that day's probability,
                         // for example 0.3 means a 30% chance on each wake-up.
-                        if (type == WeatherType.PoisonFog && UnityEngine.Random.Range(0f, 1f) < probability)
+                        if (type == WeatherType.Day && UnityEngine.Random.Range(0f, 1f) < probability)
                         {
                             weatherState.weatherStateType = WeatherStateType.Haze;
                             weatherState.startTimeStamp   = now;

@@ -10,7 +10,9 @@ namespace Undying.World
         Preset,
         Custom,
         // The save list names custom settings, loaded from the player's choice, Loader.
-        Loader = Custom
+        Loader = Custom,
+        custom = Custom,
+        Local = Custom
     }
 
     /// <summary>
@@ -31,6 +33,7 @@ namespace Undying.World
         EnemyRespawnSpeed,
         EnemyToughness,
         CodyStartSkillCount,
+        RandomCodySKillStartOnNewGame = CodyStartSkillCount,
         Information
     }
 
