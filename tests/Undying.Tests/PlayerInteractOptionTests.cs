@@ -113,7 +113,7 @@ namespace Undying.Tests
                     {
                         var part = ScriptableObject.CreateInstance(fieldType);
                         // A string constant asset holds its text, here the field's name.
-                        if (part is UnityAtomsCustom.StringConstant text) text.Value = field.Name;
+                        if (part is UnityAtoms.BaseAtoms.StringConstant text) text.Value = field.Name;
                         field.SetValue(target, part);
                     }
                     else if (fieldType.IsArray)
