@@ -18,8 +18,10 @@ namespace Undying
         handgun = Handgun,
         Rifle,
         LGun = Rifle,
-        Slingshot,
-        slingshot = Slingshot,
+        // Anling's aim animations are named from these (Aim_Slingshot). With more than 32 names the
+        // runtime finds a value's name by binary search, which lands on the second name given 14.
+        slingshot = 14,
+        Slingshot = slingshot,
         ShortArms,
         LongArms,
         longArms = LongArms,
