@@ -386,14 +386,15 @@ namespace UnityEngine
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             // The engine's own bookkeeping (life cycle flags, coroutines) is not copied: a copy starts
-            // its own life cycle; only whether it is enabled carries over.
+            // its own life cycle; only whether it is enabled carries over. A readonly field is never
+            // serialized, so the copy keeps the one its constructor made (a queue or set of its own).
             if (src is Behaviour sb && dst is Behaviour db) db.enabled_ = sb.enabled_;
             for (var type = src.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(Behaviour)
                  && type != typeof(Component) && type != typeof(Object); type = type.BaseType)
             {
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+                    if (f.IsInitOnly) continue;
                     var v = f.GetValue(src);
                     if (v != null && map.TryGetValue(v, out var mapped)) v = mapped;
                     f.SetValue(dst, v);
