@@ -1,9 +1,14 @@
-using Animancer;
+using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
 using Undying.Buff;
 using Undying.GameCharacter.Buff;
+using Undying.Interaction;
+using Undying.Inventory;
+using Undying.Item;
 using Undying.Service;
+using Undying.World;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
@@ -11,7 +16,7 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class BetTreeMeleeTests : EngineTest
+    public class BetTreeMeleeTests : PlayerLevelTest
     {
         // The card game's stake panel: a stake the NPC can't match is refused (which subscribes the
         // confirm again); a lower one is called, and one press calls it once.
@@ -105,39 +110,45 @@ namespace Undying.Tests
             Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
         }
 
-        // The player's attack module plays a swing's timeline through Animancer; its hit-box clip
-        // opens the knife's hit box, and the knife, in reach of a zombie, reports the zombie hit.
+        // Anling, spawned as the game spawns her, equips a knife from the bag; the attack button
+        // goes through AttackModule.OnAttackInput, the swing's timeline opens the knife's hit box
+        // and the zombie in reach loses the knife's attack in hp.
         [Fact]
-        public void PlayerMeleeSwing_OpensTheHitBoxAndHitsTheZombieInReach()
+        public void PlayersKnifeSwing_TakesTheHpOfTheZombieInReach()
         {
-            var zombie = BuildZombie(ScriptableObject.CreateInstance<ExternalBehaviorTree>());
-            zombie.transform.parent.position = new Vector3(10f, 0f, 0f);
-            var user = new GameObject("Anling");
-            user.SetActive(false);
-            var player = new GameObject("AttackModule");
-            var animancer = player.AddComponent<AnimancerComponent>();
+            var weapons = ScriptableObject.CreateInstance<WeaponDatabase>();
+            SetField(weapons, "datas", new List<WeaponData> { new WeaponData { WeaponId = "Knife", AnimaType = WeaponAnimaType.OneHandCommon, BaseAtk = 3f } });
+            SingletonData.WeaponDatabase = weapons;
+            Fill(SingletonData.EnemyConfig = ScriptableObject.CreateInstance<EnemyConfig>(), null);
+            var prefab = new GameObject("Knife");
+            prefab.AddComponent<BoxCollider>().isTrigger = true;
+            prefab.AddComponent<MeleeWeaponBehaviour>();
+            StandIn.Catalog.Register("Assets/_GameAssets/Groups/Item/ItemPrefabs/Prefab_Item_Weapon_Knife.prefab", prefab);
+            LoadSymptoms();
+            // The input system raises the attack button's event that Anling listens to.
+            var attackButton = ScriptableObject.CreateInstance<UnityAtomsCustom.VoidEvent>();
+            SetField(Load<PlayerInputSystem>(), "shootButtonEventOld", attackButton);
+            var (anling, _) = SpawnPlayers(a => { SetField(a, "weaponDatabase", weapons); SetField(a, "shootButtonEvent", attackButton); },
+                new ItemData { _Itemid = "Item_Weapon_Knife", _Stackable = 1, _Endurance = 100, ExtTypes = new[] { ExtType.canequip_weapon } });
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
             timeline.CreateTrack<PlayableTrack>("HitBox").CreateClip<HitBoxActiveAsset>().duration = 0.3;
-            var swing = new GameObject("Swing");
-            swing.transform.SetParent(player.transform);
+            var swing = new GameObject("OneHandedWeaponAttack1");
+            swing.transform.SetParent(anling.GetComponentInChildren<AttackModule>().transform);
             swing.AddComponent<AttackReference>();
             swing.AddComponent<PlayableDirector>().playableAsset = timeline;
-            var module = player.AddComponent<AttackModule>();
-            SetField(module, "user", user.AddComponent<AnlingMainCharacterController>());
-            SetField(module, "animancer", animancer);
-            var knife = new GameObject("Knife");
-            knife.transform.position = new Vector3(10f, 0f, 0f);
-            knife.AddComponent<BoxCollider>().isTrigger = true;
-            var weapon = knife.AddComponent<MeleeWeaponBehaviour>();
-            weapon.SetWeaponData(new WeaponData { AnimaType = WeaponAnimaType.OneHandCommon });
-            IAttackTarget hit = null;
-            weapon.OnHitTargetEvent += (target, point) => hit = target;
+            var enemy = BuildZombie(ScriptableObject.CreateInstance<ExternalBehaviorTree>()).GetComponentInParent<Enemy>();
+            enemy.transform.position = new Vector3(0f, 0f, 0.5f);
             StandIn.Engine.Step();
+            var bag = GameWorldBase.Instance.commonInventory = CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Item_Weapon_Knife", 1, 100), out var knife);
+            new GameObject().AddComponent<EquipInteract>().OnInteract(knife[0]);
+            StandIn.Engine.Run(10);
 
-            module.OnAttackInput(weapon, "Swing", null, false, false, 1f);
-            StandIn.Engine.Run(5);
+            StandIn.InputDriver.Press(Mouse.current.leftButton);
+            StandIn.InputDriver.Release(Mouse.current.leftButton);
+            StandIn.Engine.Run(30);
 
-            Assert.Same(zombie, hit);
+            Assert.Equal(7f, enemy.Hp);
         }
     }
 }

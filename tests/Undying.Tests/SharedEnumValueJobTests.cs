@@ -166,19 +166,6 @@ namespace Undying.Tests
             skills.Load();
         }
 
-        // The symptom system as the game loads it, its handlers from the catalogue once the save is in.
-        static void LoadSymptoms(params GameObject[] handlers)
-        {
-            var prefab = new GameObject("Symptoms");
-            foreach (var handler in handlers) handler.transform.SetParent(prefab.transform);
-            StandIn.Catalog.Register("Symptoms", prefab);
-            LevelBase.Instance = new GameObject().AddComponent<LevelBase>();
-            SaveService.CheckSaveLoadedImpl = () => true;
-            var symptoms = ScriptableObject.CreateInstance<SymptomSystem>();
-            SetField(symptoms, "symptomInfoPrefab", new AssetReferenceGameObject("Symptoms"));
-            symptoms.Load();
-        }
-
         static UnityAtoms.BaseAtoms.FloatConstant Setting(float value)
         {
             var constant = ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.FloatConstant>();
