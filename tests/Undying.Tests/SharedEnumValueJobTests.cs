@@ -115,6 +115,34 @@ namespace Undying.Tests
             Assert.IsType<MainCharacterCraftCommand>(anling.CurrentCommand);
         }
 
+        // An NPC's "LootPlayerItem" task, run by its behaviour tree, takes the player's stacks of
+        // the kind it looks for (crops are resources) and leaves the others.
+        [Fact]
+        public void AnNpcsLootTaskTakesThePlayersItemsOfItsKind()
+        {
+            var anling = SpawnAnling(ScriptableObject.CreateInstance<WeaponDatabase>(),
+                new ItemData { _Itemid = "Potato", _Stackable = 10, BASETYPE = BaseType.ItemCrop }, new ItemData { _Itemid = "Bread", _Stackable = 10, BASETYPE = BaseType.Food });
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Potato", 3), out _);
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Bread", 2), out _);
+            var body = new GameObject("NPC_Noah").AddComponent<Enemy>();
+            var noah = new GameObject("Noah").AddComponent<NPCControllerNormalAI>();
+            noah.transform.SetParent(body.transform);
+            noah._npcMaxHp = 100;
+            noah.EnemyParent = body;
+            var actor = new NPCActor { characteristics = new NpcCharacteristics { npcId = "Noah" } };
+            noah.Bind(actor);
+            var loot = new LootPlayerAllItem();
+            SetField(loot, "player", new BehaviorDesigner.Runtime.SharedGameObject { Value = anling.gameObject });
+            SetField(loot, "npc", new BehaviorDesigner.Runtime.SharedGameObject { Value = body.gameObject });
+            SetField(loot, "typeFilter", BaseTypeWrapper.res);
+            body.gameObject.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>().GetBehaviorSource().RootTask = loot;
+
+            StandIn.Engine.Run(3);
+
+            Assert.Equal(3, actor.Bag.GetCanProvideCount("Potato"));
+            Assert.Equal((0, 2), (InventoryService.CommonInventory.GetCanProvideCount("Potato"), InventoryService.CommonInventory.GetCanProvideCount("Bread")));
+        }
+
         // The difficulty system with every preset and scale at 1.
         static void LoadDifficulty()
         {
