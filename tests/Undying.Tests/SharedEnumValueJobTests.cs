@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Undying.Actor;
-using Undying.Craft;
 using Undying.GameCharacter;
 using Undying.Interaction;
 using Undying.Inventory;
@@ -14,8 +13,8 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    // Jobs that read one meaning under several enum names: equipping, dropping, crafting, medicine,
-    // the partner's commands, cooking, symptom levels and Cody's book exp.
+    // Jobs that read one meaning under several enum names: equipping, dropping, an NPC's looting,
+    // medicine, the partner's commands, cooking, symptom levels and Cody's book exp.
     public class SharedEnumValueJobTests : EngineTest, System.IDisposable
     {
         void System.IDisposable.Dispose()
@@ -82,39 +81,6 @@ namespace Undying.Tests
             Assert.Equal(("Wood", 4), (dropped[0].itemId, dropped[0].count));
         }
 
-        [Fact]
-        public void ASoloCraftAtABenchIsAnsweredSuccessAndStartsAnlingsCraft()
-        {
-            var anling = SpawnAnling(ScriptableObject.CreateInstance<WeaponDatabase>(),
-                new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Plank", _Stackable = 10 });
-            var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
-            SetField(recipes, "datas", new List<CraftDataAsset>
-            {
-                new CraftDataAsset { _craftId = "Plank", _targetItemId = "Plank", _targetItemNum = 2, _platforms = new[] { "Bench_1" }, _mat1 = "Wood", _mat1Num = 3 },
-            });
-            SingletonData.CraftDatabase = recipes;
-            LoadDifficulty();
-            var levels = ScriptableObject.CreateInstance<LevelSystem>();
-            SetField(levels, "config", ScriptableObject.CreateInstance<LevelTotalResourcePointCountConfig>());
-            levels.Load();
-            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
-            var bench = new GameObject().AddComponent<CraftPlatformBehaviour>();
-            SetField(bench, "platformTypeStr", "Bench");
-            SetField(bench, "_craftPlatformActor", new CraftPlatform { level = 1 });
-            SetField(bench, "utilizationStages", new CraftPlatformUtilizationStage[0]);
-            SetField(bench, "efficiencyStages", new CraftPlatformEfficiencyStage[0]);
-            SetField(bench, "homePowerSoruce", ScriptableObject.CreateInstance<HomePowerSource>());
-            LoadCodySkills();
-            var craft = anling.gameObject.AddComponent<CraftInteract>();
-            SetField(craft, "animationPlayer", anling.gameObject.AddComponent<TimelineAnimationPlayerV2>());
-            SetField(anling, "craftInteract", craft);
-
-            var result = bench.HandlePlayerCraft(MemberType.Anling, bench.GetCraftOptionList()[0], 1, false, out _);
-
-            Assert.Equal(CraftResult.Success, result);
-            Assert.IsType<MainCharacterCraftCommand>(anling.CurrentCommand);
-        }
-
         // An NPC's "LootPlayerItem" task, run by its behaviour tree, takes the player's stacks of
         // the kind it looks for (crops are resources) and leaves the others.
         [Fact]
@@ -144,18 +110,18 @@ namespace Undying.Tests
         }
 
         // The difficulty system with every preset and scale at 1.
-        static void LoadDifficulty()
+        internal static void LoadDifficulty()
         {
             var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
             foreach (var preset in new[] { "easy", "normal", "hard", "extremelyDifficult", "custom" })
                 SetField(difficulty, preset, new DifficultyConfig { craftTimeScale = 1f });
-            foreach (var scale in new[] { "enduranceScale", "stackCountScale", "symptomDurationScale" })
+            foreach (var scale in new[] { "enduranceScale", "stackCountScale", "symptomDurationScale", "dayTimeScale" })
                 SetField(difficulty, scale, new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
             difficulty.Load();
         }
 
         // Cody's skill system as the game loads it: its handler centre comes from the catalogue.
-        static void LoadCodySkills()
+        internal static void LoadCodySkills()
         {
             LevelBase.Instance = new GameObject().AddComponent<LevelBase>();
             var prefab = new GameObject("Skills");

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Undying.Actor;
+using Undying.Craft;
+using Undying.Item;
+using Undying.Service;
+using Undying.World;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using Xunit;
+
+namespace Undying.Tests
+{
+    /// <summary>
+    /// Anling, spawned as in the interact option tests, crafts alone at a bench as the craft dialog
+    /// asks it: her craft command plays its timeline and runs to its end as the frames go by.
+    /// </summary>
+    public partial class PlayerInteractOptionTests
+    {
+        [Fact]
+        public void ASoloCraftAtABenchTakesThreeWoodAndGivesTwoPlanks()
+        {
+            // The inventory system's items; the world as a new game makes it, with the team's bag
+            // and the items seen so far.
+            var items = (ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
+            SetField(items, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Plank", _Stackable = 10 } });
+            items.InitDatabase();
+            GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(recipes, "datas", new List<CraftDataAsset>
+            {
+                new CraftDataAsset { _craftId = "Plank", _targetItemId = "Plank", _targetItemNum = 2, _platforms = new[] { "Bench_1" }, _mat1 = "Wood", _mat1Num = 3, _timeConsumeMin = 1 },
+            });
+            SingletonData.CraftDatabase = recipes;
+            SharedEnumValueJobTests.LoadDifficulty();
+            SharedEnumValueJobTests.LoadCodySkills();
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
+            var bench = new GameObject().AddComponent<CraftPlatformBehaviour>();
+            SetField(bench, "platformTypeStr", "Bench");
+            SetField(bench, "_craftPlatformActor", new CraftPlatform { level = 1 });
+            SetField(bench, "utilizationStages", new CraftPlatformUtilizationStage[0]);
+            SetField(bench, "efficiencyStages", new CraftPlatformEfficiencyStage[0]);
+            SetField(bench, "homePowerSoruce", ScriptableObject.CreateInstance<HomePowerSource>());
+            // The tool craft's timeline on Anling, a second long.
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.CreateTrack<PlayableTrack>("Craft").CreateClip<ControlPlayableAsset>().duration = 1;
+            var director = new GameObject("CraftTool").AddComponent<PlayableDirector>();
+            director.playableAsset = timeline;
+            SetField(anling.GetComponentInChildren<Interaction.CraftInteract>(true), "craftToolDirector", director);
+            // The game clock, which the craft's progress waits on, and the player's input, which
+            // Anling's state machine reads each frame, running as in play.
+            SingletonData.GameSetting = ScriptableObject.CreateInstance<GameSetting>();
+            Load<NormalTimeDriveSystem>().StartRunning();
+            Load<PlayerInputSystem>();
+            GameStateService.ChangeGameState(GameState.GAMING);
+
+            Assert.Equal(CraftResult.Success, bench.HandlePlayerCraft(MemberType.Anling, bench.GetCraftOptionList()[0], 1, false, out _));
+            StandIn.Engine.Run(120);
+
+            Assert.Equal((2, 2), (InventoryService.CommonInventory.GetCanProvideCount("Plank"), InventoryService.CommonInventory.GetCanProvideCount("Wood")));
+        }
+    }
+}
