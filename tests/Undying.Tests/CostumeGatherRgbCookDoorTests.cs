@@ -21,28 +21,14 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class CostumeGatherRgbCookDoorTests : EngineTest, IDisposable
+    public class CostumeGatherRgbCookDoorTests : EngineTest
     {
-        readonly List<GameSystemBase> systems = new List<GameSystemBase>();
-
-        T Load<T>() where T : GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (var system in systems) system.Unload();
-            EventService.TriggerImpl = null;
-            EventService.RegisterImpl = null;
-            EventService.UnregisterImpl = null;
             GameWorldBase.Instance = null;
             PublicSave.Instance = null;
             SingletonData.CraftDatabase = null;
             SingletonData.CraftPlatformDatabase = null;
-            Dispose();
         }
 
         // A fresh install: no public save on disk, so the save system makes a new one.

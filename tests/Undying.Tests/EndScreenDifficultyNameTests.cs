@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class EndScreenDifficultyNameTests : EngineTest, System.IDisposable
+    public class EndScreenDifficultyNameTests : EngineTest
     {
         static T Make<T>(string name, Transform parent = null) where T : Component
         {
@@ -31,21 +31,10 @@ namespace Undying.Tests
             return row;
         }
 
-        readonly List<GameSystemBase> systems = new List<GameSystemBase>();
-
-        T Load<T>() where T : GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void System.IDisposable.Dispose()
-        {
-            for (var i = systems.Count - 1; i >= 0; i--) systems[i].Unload();
             GameWorldBase.Instance = null;
             PublicSave.Instance = null;
-            Dispose();
         }
 
         [Fact]

@@ -10,24 +10,11 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class InteractionTests : EngineTest, System.IDisposable
+    public class InteractionTests : EngineTest
     {
-        readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
-
-        T Load<T>() where T : GameSystem.GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void System.IDisposable.Dispose()
-        {
-            foreach (var system in systems) system.Unload();
             GameWorldBase.Instance = null;
-            GameLocationService.GetLocationIdByLevelIdImpl = null;
-            GameLocationService.GetCarMaxLevelImpl = null;
-            Dispose();
         }
 
         [Fact]

@@ -22,33 +22,14 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class KeysAndMenusTests : EngineTest, IDisposable
+    public class KeysAndMenusTests : EngineTest
     {
-        readonly List<GameSystemBase> systems = new List<GameSystemBase>();
-
-        T Load<T>() where T : GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (var system in systems) system.Unload();
             InputService.ClearAllRebinding();
             PublicSave.Instance = null;
             GameWorldBase.Instance = null;
-            GameLocationService.GetLocationIdByLevelIdImpl = null;
-            GameLocationService.GetCarMaxLevelImpl = null;
             SingletonData.GameSetting = null;
-            LanguageService.GetCurrentGameLanguageImpl = null;
-            WorldService.GetMainPlayerTypeImpl = null;
-            LevelService.GetCurrentLevelIdImpl = null;
-            EventService.TriggerImpl = null;
-            EventService.RegisterImpl = null;
-            EventService.UnregisterImpl = null;
-            Dispose();
         }
 
         // A key pressed and let go.

@@ -9,10 +9,8 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class NpcTests : EngineTest, IDisposable
+    public class NpcTests : EngineTest
     {
-        NPCUpdateSystem npcSystem;
-
         // The NPC system joined as the program runs it: hooks on load, proxies built from the
         // world's NPC table once the save reads as loaded.
         NPCActor[] LoadNpcs(params NPCState[] states)
@@ -29,7 +27,7 @@ namespace Undying.Tests
                 actors[i] = new NPCActor { _npcState = states[i], characteristics = new NpcCharacteristics { npcId = "Npc" + i } };
                 GameWorldBase.Instance.npcTable.npsList.Add(actors[i]);
             }
-            npcSystem = ScriptableObject.CreateInstance<NPCUpdateSystem>();
+            var npcSystem = Load<NPCUpdateSystem>();
             SetField(npcSystem, "_friendshipSettings", new[]
             {
                 new NPCUpdateSystem.FriendShipSetting { _friendShipType = NpcRelationshipV2.Hate, _expToNextLv = 100 },
@@ -41,15 +39,12 @@ namespace Undying.Tests
             return actors;
         }
 
-        void IDisposable.Dispose()
+        protected override void TearDown()
         {
-            npcSystem?.Unload();
-            SaveService.CheckSaveLoadedImpl = null;
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcDailyFriendshipDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
             GameWorldBase.Instance = null;
-            Dispose();
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Undying.Actor;
@@ -15,26 +14,21 @@ namespace Undying.Tests
     /// Tests that play in a level: the systems a level uses, loaded as the game joins them, and the
     /// main player Anling spawned with Cody beside her, from prefabs made up for the test.
     /// </summary>
-    public abstract class PlayerLevelTest : EngineTest, IDisposable
+    public abstract class PlayerLevelTest : EngineTest
     {
-        readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
-
-        void IDisposable.Dispose()
+        protected override void TearDown()
         {
-            foreach (var system in systems) system.Unload();
             GameStateService.ChangeGameState(GameState.Boot);
             SingletonData.InteractDatabase = null;
             SingletonData.EnemyConfig = null;
-            SaveService.CheckSaveLoadedImpl = null;
             GameWorldBase.Instance = null;
-            Dispose();
         }
 
-        protected T Load<T>() where T : GameSystem.GameSystemBase
+        // A level's system, its parts filled as a made-up prefab's are, loaded.
+        protected new T Load<T>() where T : GameSystem.GameSystemBase
         {
-            var system = ScriptableObject.CreateInstance<T>();
+            var system = base.Load<T>();
             Fill(system, null);
-            systems.Add(system);
             system.Load();
             return system;
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Undying.GameData;
 using Undying.Inventory;
@@ -12,9 +11,8 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class ProgressTests : EngineTest, IDisposable
+    public class ProgressTests : EngineTest
     {
-        EventBus.EventBusSystem bus;
         TrackProgressSystem track;
         TrackService trackService;
         Text tipText;
@@ -22,8 +20,7 @@ namespace Undying.Tests
         // Track system loaded on the event bus, the HUD tip registering the tip hook; P1 upgrades to P2.
         void LoadTrack()
         {
-            bus = ScriptableObject.CreateInstance<EventBus.EventBusSystem>();
-            bus.Load();
+            Load<EventBus.EventBusSystem>().Load();
             var ui = new GameObject().AddComponent<GameUI>();
             SetField(ui, "tipCanvas", new GameObject().AddComponent<Canvas>());
             var hud = new GameObject();
@@ -41,7 +38,7 @@ namespace Undying.Tests
                 new List<CraftPlatformData> { new CraftPlatformData { _Platformid = "P1", _Upgradeplatformid = "P2" } });
             GameWorldBase.Instance = new GameWorldBase();
             trackService = ScriptableObject.CreateInstance<TrackService>();
-            track = ScriptableObject.CreateInstance<TrackProgressSystem>();
+            track = Load<TrackProgressSystem>();
             var upgradeEvent = ScriptableObject.CreateInstance<StringConstant>();
             upgradeEvent.Value = "CraftPlatformUpgraded";
             SetField(track, "upgradeEvent", upgradeEvent);
@@ -49,20 +46,11 @@ namespace Undying.Tests
             track.Load();
         }
 
-        void IDisposable.Dispose()
+        protected override void TearDown()
         {
-            track?.Unload();
-            bus?.Unload();
-            EventService.TriggerImpl = null;
-            EventService.RegisterImpl = null;
-            EventService.UnregisterImpl = null;
-            UIService.ShowHudTipImpl = null;
-            UIService.CheckAnyDialogShowingImpl = null;
             GameUI.Instance = null;
-            TrackService.TrackSkillUnlockConditionImpl = null;
             SingletonData.CraftPlatformDatabase = null;
             GameWorldBase.Instance = null;
-            Dispose();
         }
 
         [Fact]

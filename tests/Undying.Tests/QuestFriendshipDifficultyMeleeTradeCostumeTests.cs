@@ -14,25 +14,12 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class QuestFriendshipDifficultyMeleeTradeCostumeTests : EngineTest, System.IDisposable
+    public class QuestFriendshipDifficultyMeleeTradeCostumeTests : EngineTest
     {
-        readonly List<GameSystem.GameSystemBase> systems = new List<GameSystem.GameSystemBase>();
-
-        T Load<T>() where T : GameSystem.GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void System.IDisposable.Dispose()
-        {
-            for (var i = systems.Count - 1; i >= 0; i--) systems[i].Unload();
             GameWorldBase.Instance = null;
-            SingletonSceneService.CheckSingletonSceneInitializedImpl = null;
-            GameStateService.GetPlayerSpawnedImpl = null;
             GameStateService.ChangeGameState(GameState.Boot);
-            SaveService.CheckSaveLoadedImpl = null;
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
             SingletonData.ZombieCombatDatabase = null;
@@ -41,7 +28,6 @@ namespace Undying.Tests
             SingletonData.CraftDatabase = null;
             SingletonData.AdditionalCraftDatabase = null;
             PublicSave.Instance = null;
-            Dispose();
         }
 
         // The NPC system as the game loads it, with one setting per friendship level, Hatred to

@@ -15,16 +15,12 @@ namespace Undying.Tests
 {
     // Jobs that read one meaning under several enum names: equipping, dropping, an NPC's looting,
     // medicine, the partner's commands, cooking, symptom levels and Cody's book exp.
-    public class SharedEnumValueJobTests : EngineTest, System.IDisposable
+    public class SharedEnumValueJobTests : EngineTest
     {
-        void System.IDisposable.Dispose()
+        protected override void TearDown()
         {
-            ItemService.DropItemImpl = null;
-            UIService.ShowSubtitleImpl = null;
-            SaveService.CheckSaveLoadedImpl = null;
             LevelBase.Instance = null;
             GameWorldBase.Instance = null;
-            Dispose();
         }
 
         // Anling's controller as the spawn system registers and binds it, the world holding the

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
@@ -13,24 +12,12 @@ using Xunit;
 
 namespace Undying.Tests
 {
-    public class SystemTests : EngineTest, IDisposable
+    public class SystemTests : EngineTest
     {
-        readonly List<GameSystemBase> systems = new List<GameSystemBase>();
-
-        T Load<T>() where T : GameSystemBase
+        protected override void TearDown()
         {
-            var system = ScriptableObject.CreateInstance<T>();
-            systems.Add(system);
-            return system;
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (var system in systems) system.Unload();
             GameWorldBase.Instance = null;
             PublicSave.Instance = null;
-            AchievementService.AchievementSuccessToPlatformImpl = null;
-            Dispose();
         }
 
         [Fact]
