@@ -31,7 +31,7 @@ namespace StandIn
         static void Drive(InputAction action, InputControl control)
         {
             var bindings = action.bindingsList;
-            var i = bindings.FindIndex(b => !b.isComposite && InputBinding.Matches(b.effectivePath, control));
+            var i = action.GetBindingIndexForControl(control);
             if (i < 0) return;
             if (!bindings[i].isPartOfComposite)
             {
