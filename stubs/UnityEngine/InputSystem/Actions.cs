@@ -375,7 +375,6 @@ namespace UnityEngine.InputSystem
             var p = (options & DisplayStringOptions.IgnoreBindingOverrides) != 0 ? path : effectivePath;
             if (string.IsNullOrEmpty(p)) return "";
             var control = InputSystem.FindControl(p);
-            if (control != null) return control.shortDisplayName ?? control.displayName;
             var last = p.Substring(p.LastIndexOf('/') + 1);
             switch (last)
             {
@@ -383,6 +382,7 @@ namespace UnityEngine.InputSystem
                 case "rightButton": return "RMB";
                 case "middleButton": return "MMB";
             }
+            if (control != null) return control.displayName;
             return last.Length == 0 ? "" : char.ToUpperInvariant(last[0]) + last.Substring(1);
         }
 

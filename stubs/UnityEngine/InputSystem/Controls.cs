@@ -14,7 +14,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; internal set; }
         public string displayName { get; internal set; }
-        public string shortDisplayName { get; internal set; }
         public InputControl parent { get; internal set; }
         public InputDevice device { get; internal set; }
         public string path => parent == null ? "/" + name : parent.path + "/" + name;
@@ -169,10 +168,8 @@ namespace UnityEngine.InputSystem
             delta = Stick("delta", "Delta");
             scroll = Stick("scroll", "Scroll");
             leftButton = Button("leftButton", "Left Button");
-            leftButton.shortDisplayName = "LMB";
             rightButton = Button("rightButton", "Right Button");
-            rightButton.shortDisplayName = "RMB";
-            Button("middleButton", "Middle Button").shortDisplayName = "MMB";
+            Button("middleButton", "Middle Button");
         }
 
         public Vector2Control position { get; }
