@@ -1,7 +1,7 @@
 // The start: plays the engine's part and no more. It starts the engine stand-in, runs the game's
 // [RuntimeInitializeOnLoadMethod] methods, creates the objects that the first scene holds (SteamMain
-// with the BootScript it is handed, and the AntiCracking login beside them), and steps frames,
-// printing the log.
+// with the BootScript it is handed, and the AntiCracking login beside them, kept through scene loads as
+// one marked DontDestroyOnLoad is, for the menus read its token), and steps frames, printing the log.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -30,7 +30,9 @@ public static class Program
             return 1;
         }
         // Its shared-secret config is not here and stays unset: the login ends on its own error path.
-        new GameObject("AntiCracking").AddComponent(game.GetType("AntiCracking"));
+        var login = new GameObject("AntiCracking");
+        UnityEngine.Object.DontDestroyOnLoad(login);
+        login.AddComponent(game.GetType("AntiCracking"));
         var boot = new GameObject("Boot");
         var script = boot.AddComponent(bootScript);
         var main = boot.AddComponent(steamMain);
