@@ -72,7 +72,7 @@ namespace Undying
         {
             string value = args[0].ToString();
             // Enum.Parse throws when the name does not match a SofaGameType member, so the sender
-            // must pass an exact member name such as Book.
+            // must pass an exact member name such as BOOK.
             SofaGameType type = (SofaGameType)System.Enum.Parse(typeof(SofaGameType), value);
             GetRelevantItems(type);
         }

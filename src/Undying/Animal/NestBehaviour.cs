@@ -157,8 +157,8 @@ namespace Undying.Animal
             }
 
             _nest.deltaTime += currentTime - _nest.checkTimeStamp;
-            // The cap is a full refill's worth of time: maxCount 4 with generateRate 1 day
-            // allows 345600 s.
+            // The cap is a full refill's worth of time: maxCount 4 with generateRate 0.5 days
+            // allows 172800 s.
             var maxDeltaTime = NestConfig.maxCount * NestConfig.generateRate * 24 * 3600;
             if (_nest.deltaTime > maxDeltaTime)
             {

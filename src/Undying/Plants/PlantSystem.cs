@@ -77,7 +77,7 @@ namespace Undying.Plants
                 Level level = kvp.Key;
 
                 WeatherStateType levelRainState = WeatherService.GetLevelRainState(level.levelId);
-                // Only rain falling or finishing counts as rain for refilling water.
+                // Only sprinkling and heavy rain count as rain for refilling water.
                 bool isRaining = levelRainState == WeatherStateType.Sprinkling || levelRainState == WeatherStateType.RainingHeavily;
 
                 List<IPlantPlatform> plantPlatforms = kvp.Value;

@@ -105,7 +105,7 @@ namespace Undying.Service
                     return imgCloudy;
                 case WeatherStateType.Rainy:
                     return imgRainy;
-                // Rain finishing has no icon of its own and shows the cloudy one. Unknown states show
+                // Thundery has no icon of its own and shows the cloudy one. Unknown states show
                 // sunny.
                 case WeatherStateType.Thundery:
                     return imgCloudy;

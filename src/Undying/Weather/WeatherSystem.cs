@@ -181,7 +181,7 @@ namespace Undying.Weather
                 switch (weatherState.weatherStateType)
                 {
                     case WeatherStateType.Sunny:
-                        // A Sunny location rolls for rain only when the day's type is Rain and
+                        // A Sunny location rolls for rain only when the day's type is Endless and
                         // more than one game hour (3600 s) has passed since its timestamp.
                         // Otherwise the timestamp stays put and the delta keeps growing.
                         if (rainConfig.GetWeatherType(currentDay) == WeatherType.Endless && delta > 60 * 60)
@@ -285,7 +285,7 @@ namespace Undying.Weather
                         var currentDay  = TimeService.GetCurrentDay();
                         var type        = rainConfig.GetWeatherType(currentDay);
                         var probability = rainConfig.GetProbability(currentDay);
-                        // Haze can start only on days of type PoisonFog, with that day's probability,
+                        // Haze can start only on days of type Day, with that day's probability,
                         // for example 0.3 means a 30% chance on each wake-up.
                         if (type == WeatherType.Day && UnityEngine.Random.Range(0f, 1f) < probability)
                         {
