@@ -3,20 +3,20 @@ namespace Undying
     public enum NPCState
     {
         Normal,
+        Active = Normal,
+        WanderNormal = Normal,
         Dead,
         Death = Dead,
         Dead_Unburied = Dead,
         None,
-        Active,
-        Virus,
         Settled,
+        Trading = Settled,
+        Virus,
+        Talking = Virus,
         Down,
         KO = Down,
         Zombie,
         Alive,
-        Trading,
-        Dead_Buried,
-        WanderNormal,
-        Talking
+        Dead_Buried
     }
 }

@@ -44,7 +44,10 @@ namespace Undying.Tests
             SingletonData.NpcTemplateDatabase = null;
             SingletonData.NpcDailyFriendshipDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
+            SingletonData.ZombieCombatDatabase = null;
+            SingletonData.PlayerConfig = null;
             GameWorldBase.Instance = null;
+            GameStateService.ChangeGameState(GameState.Boot);
         }
 
         [Fact]
@@ -91,6 +94,30 @@ namespace Undying.Tests
             NPCService.NpcFriendshipDayChange();
 
             Assert.Equal(new[] { 50, 40, 30, 40 }, Array.ConvertAll(npc, n => n._friendshipExp));
+        }
+
+        [Fact]
+        public void AnNpcLeavesTheLevelWhenItsRestTimeComesAndIsBackWhenItEnds()
+        {
+            // Jack is about from midnight to six in the evening, from the first day on, and leaves
+            // and comes in at once; the game's clock lets the hours pass, running the NPC system's
+            // update each game minute.
+            var jack = ScriptableObject.CreateInstance<NPCTemplate>();
+            jack._npcId = "Jack";
+            jack._npcBehavior = new NPCData_Behavior
+            {
+                _activeTimes = new[] { new NPCData_Behavior.ActiveTimeData { _endDay = -1, _endHour = 18 } },
+                _flashEnter = true,
+                _flashExit = true,
+            };
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0], jack);
+            Assert.NotNull(NPCSystem.instance.GetNPCController("Jack"));
+
+            TimeService.PassTime_Hour(18);
+            Assert.True(NPCSystem.instance.GetNPCController("Jack") == null);
+
+            TimeService.PassTime_Hour(6);
+            Assert.NotNull(NPCSystem.instance.GetNPCController("Jack"));
         }
 
         [Fact]

@@ -30,8 +30,15 @@ namespace Undying.Tests
             PublicSave.Instance = null;
         }
 
-        // The NPC system as the game loads it, with one setting per friendship level, Hatred to
-        // Intimacy.
+        // One setting per friendship level, Hatred to Intimacy.
+        static NPCUpdateSystem.FriendShipSetting[] Levels()
+        {
+            var levels = new NPCUpdateSystem.FriendShipSetting[7];
+            for (var i = 0; i < levels.Length; i++) levels[i] = new NPCUpdateSystem.FriendShipSetting { _friendShipType = (NpcRelationshipV2)i };
+            return levels;
+        }
+
+        // The NPC system as the game loads it.
         NPCActor LoadNpc()
         {
             SaveService.CheckSaveLoadedImpl = () => true;
@@ -44,9 +51,7 @@ namespace Undying.Tests
             var npc = new NPCActor { _npcState = NPCState.Trading, characteristics = new NpcCharacteristics { npcId = "Noah" } };
             GameWorldBase.Instance.npcTable.npsList.Add(npc);
             var npcSystem = Load<NPCUpdateSystem>();
-            var levels = new NPCUpdateSystem.FriendShipSetting[7];
-            for (var i = 0; i < levels.Length; i++) levels[i] = new NPCUpdateSystem.FriendShipSetting { _friendShipType = (NpcRelationshipV2)i };
-            SetField(npcSystem, "_friendshipSettings", levels);
+            SetField(npcSystem, "_friendshipSettings", Levels());
             npcSystem.Load();
             NPCSystem.instance.InitGlobalNPC();
             NPCSystem.instance.InitSceneContext();
@@ -398,7 +403,20 @@ namespace Undying.Tests
                 SetField(unlocks, "configs", new Actor.AbilityCraftOptionProvider.ConfigItem[0]);
                 SetField(InventorySystem.Instance, provider, unlocks);
             }
-            var npc = LoadNpc();
+            // Noah, a trader of the level who stays all day, his goods a nail, paying the player's full
+            // worth and wanting food.
+            var noahData = ScriptableObject.CreateInstance<NPCTemplate>();
+            noahData._npcId = "Noah";
+            noahData._npcBehavior = new NPCData_Behavior { _alwaysStay = true };
+            var goods = ScriptableObject.CreateInstance<NPCData_Trade>();
+            goods.items = new List<ItemDescription> { new ItemDescription() };
+            SetField(goods.items[0], "itemId", "Nail");
+            noahData._tradeInfos = new List<NPCData_Trade> { goods };
+            noahData._playerTradeWorthDelta = 1f;
+            noahData.demandItemType = BaseType.Food;
+            StartLevelNpcs(Levels(), noahData);
+            var npc = NPCSystem.instance.GetNPC_RTDData("Noah");
+            var noah = NPCSystem.instance.GetNPCController("Noah");
             GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
             GameWorldBase.Instance.anling = new Anling();
             GameWorldBase.Instance.cody = new Cody();
@@ -418,22 +436,6 @@ namespace Undying.Tests
             player.SetActive(false);
             CharacterService.AddPlayer(player.AddComponent<AnlingMainCharacterController>());
             var trade = TradeWindow();
-            // Noah as the NPC spawn helper assembles him: his controller under his body, bound to
-            // his data.
-            var buffs = Load<Buff.CharacterBuffSystem>();
-            SetField(buffs, "buffHandles", new GameCharacter.Buff.BuffHandlerBase[0]);
-            buffs.Load();
-            Load<PoisonFogSystem>().Load();
-            var body = new GameObject("NPC_Noah").AddComponent<Enemy>();
-            var noah = new GameObject("Noah").AddComponent<NPCControllerNormalAI>();
-            noah.transform.SetParent(body.transform);
-            noah._npcMaxHp = 100;
-            noah.EnemyParent = body;
-            noah.Bind(npc);
-            noah.PlayerTradeWorthDelta = 1f;
-            noah.DemandItemType = BaseType.Food;
-            npc.Bag.TryReceiveItem(new ItemInfo { itemId = "Nail", count = 1 }, out _);
-            NPCSystem.instance.GetNPCSystemSceneContext().AddSceneProxy(new NPCSystemCore.NPCSceneProxy(npc) { _controller = noah });
 
             new TradeInteract().OnInteract(noah, null);
             return (trade, npc, noah);
