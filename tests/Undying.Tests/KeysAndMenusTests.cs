@@ -33,7 +33,7 @@ namespace Undying.Tests
         }
 
         // A key pressed and let go.
-        static void Press(string key)
+        internal static void Press(string key)
         {
             foreach (var c in Keyboard.current.allControls)
             {

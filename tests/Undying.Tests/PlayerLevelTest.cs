@@ -24,10 +24,11 @@ namespace Undying.Tests
             GameWorldBase.Instance = null;
         }
 
-        // A level's system, its parts filled as a made-up prefab's are, loaded.
-        protected new T Load<T>() where T : GameSystem.GameSystemBase
+        // A level's system, its parts filled as a made-up prefab's are (setUp gives some first), loaded.
+        protected new T Load<T>(Action<T> setUp = null) where T : GameSystem.GameSystemBase
         {
             var system = base.Load<T>();
+            setUp?.Invoke(system);
             Fill(system, null);
             system.Load();
             return system;

@@ -220,7 +220,7 @@ namespace Undying.Tests
 
         // A prefab's blank parts: each empty field of a component or GameObject type gets a child
         // object holding that component (the game's own components with their parts in turn).
-        static T WithParts<T>(GameObject go) where T : Component => (T)WithParts(go, typeof(T), 2);
+        internal static T WithParts<T>(GameObject go) where T : Component => (T)WithParts(go, typeof(T), 2);
 
         static Component WithParts(GameObject go, System.Type type, int depth)
         {

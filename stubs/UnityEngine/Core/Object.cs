@@ -274,7 +274,7 @@ namespace UnityEngine
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
             => transform.SelfAndDescendants()
-                .Where(t => includeInactive || t.gameObject.activeInHierarchy)
+                .Where(t => includeInactive || t == transform || t.gameObject.activeInHierarchy)
                 .SelectMany(t => t.gameObject.GetComponents(type)).ToArray();
 
         public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
