@@ -25,7 +25,7 @@ namespace Undying.Tests
         }
 
         // A level's system, its parts filled as a made-up prefab's are (setUp gives some first), loaded.
-        protected new T Load<T>(Action<T> setUp = null) where T : GameSystem.GameSystemBase
+        protected T Load<T>(Action<T> setUp = null) where T : GameSystem.GameSystemBase
         {
             var system = base.Load<T>();
             setUp?.Invoke(system);
