@@ -128,9 +128,9 @@ public class AccessFullVersionButton : MonoBehaviour
         }
         
         fadeInOutCoroutine = StartCoroutine(FadeInOrOut(true, fadeIn_Time, tempShowImage));
-        // Waits until FadeInOrOut clears the handle, so the fade-out starts only after the fade-in
+        // Waits for the fade-in coroutine itself, so the fade-out starts only after the fade-in
         // has finished.
-        yield return new WaitUntil(()=>{return fadeInOutCoroutine == null;});
+        yield return fadeInOutCoroutine;
         fadeInOutCoroutine = StartCoroutine(FadeInOrOut(false, fadeOut_Time, tempHideImage));
         
         // Flipped right after fade-out starts, so the next swap picks the opposite pair of images.
