@@ -23,11 +23,12 @@ public class SpawnPartnerCody : Action
         result = TaskStatus.Running;
         
         _tokenSource = new CancellationTokenSource();
+        var token = _tokenSource.Token;
         // Polls once per frame, and cancelling in OnEnd makes the wait loop throw, stopping the
         // spawn.
         while (PlayerSpawnSystem.Instance == null || CharacterService.GetMainPlayer() == null)
         {
-            _tokenSource.Token.ThrowIfCancellationRequested();
+            token.ThrowIfCancellationRequested();
             await Task.Yield();
         }
         
