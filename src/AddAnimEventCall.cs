@@ -23,6 +23,10 @@ public class AddAnimEventCall : MonoBehaviour {
         {
             // Clips are shared assets, so the events stay on them for other animators until
             // RemoveAllEvent clears them.
+            if (Array.Exists(clips[i].events, e => e.functionName == "AnimationComplate"))
+            {
+                continue;
+            }
             clips[i].AddEvent(GenerateEvent(clips[i].length, "AnimationComplate"));
         }
     }
@@ -35,7 +39,7 @@ public class AddAnimEventCall : MonoBehaviour {
         }
         for (int i = 0; i < clips.Length; i++)
         {
-            clips[i].events = new AnimationEvent[0];
+            clips[i].events = Array.FindAll(clips[i].events, e => e.functionName != "AnimationComplate");
         }
     }
 
