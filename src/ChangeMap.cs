@@ -31,9 +31,9 @@ public class ChangeMap : Action
         
         // 加载新场景
         var handle = UnityEngine.AddressableAssets.Addressables.LoadSceneAsync(SceneReferenceWrapper.asset, UnityEngine.SceneManagement.LoadSceneMode.Additive);
-        // This blocks until the load finishes, so the success status below is set only once the
+        // This awaits the load, so the success status below is set only once the
         // scene is loaded.
-        handle.WaitForCompletion();
+        await handle.Task;
         
         // The handle is kept in the scene so a later map change can unload it through
         // Addressables.
