@@ -54,10 +54,14 @@ public class CheckHarvestInfoInteract : InteractOptionProvider
             return;
         }
 
-        // Reads the platform cached by the last CheckInteract, not the argument.
-        var plantName = _plantPlatformCache.GetDialogTitle();
-        var growPercent = _plantPlatformCache.GrowProgress;
-        var remainDays = PlantService.GetHarvestRemainingDays(_plantPlatformCache.PlantId, _plantPlatformCache.StartTime, _plantPlatformCache.GrowProgress);
+        // Reads the platform passed in as the argument.
+        if (!(plantPlatformBehaviour is PlantPlatformBehaviour plantPlatform))
+        {
+            return;
+        }
+        var plantName = plantPlatform.GetDialogTitle();
+        var growPercent = plantPlatform.GrowProgress;
+        var remainDays = PlantService.GetHarvestRemainingDays(plantPlatform.PlantId, plantPlatform.StartTime, plantPlatform.GrowProgress);
         GameUI.Instance.Dialog.Show("Dialog_HarvestTip").SendData(plantName, growPercent, remainDays);
     }
 }
