@@ -21,7 +21,7 @@ public class CodyCommandDestination : Action
         var partner = CharacterService.GetPartnerPlayer();
         // An assigned anchor wins over the fixed destination. Its position is read once and not
         // followed afterwards.
-        if (destinationAnchor != null)
+        if (destinationAnchor != null && destinationAnchor.Value != null)
         {
             partner.CommandDestination = destinationAnchor.Value.position;
         }
