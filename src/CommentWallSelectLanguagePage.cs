@@ -54,7 +54,8 @@ public class CommentWallSelectLanguagePage : MonoBehaviour
         {
             var button = buttons[i];
             _buttonGroup.AddButton(button);
-            // Adds a click listener on each open without removing earlier ones.
+            // Removes any earlier click listener before adding it, so each button has one.
+            button.Button.onClick.RemoveListener(OnSubmitButton);
             button.Button.onClick.AddListener(OnSubmitButton);
         }
     }
@@ -66,9 +67,8 @@ public class CommentWallSelectLanguagePage : MonoBehaviour
 
         InitButtonGroup();
         _buttonGroup.SelectFirst();
-        // Only the first listener is kept; later calls to OnOpen with a different listener do not
-        // replace it.
-        clickListener ??= listener;
+        // The listener given to the latest call to OnOpen replaces any earlier one.
+        clickListener = listener;
     }
 
     public void OnNavigateButton(int dirx, int diry)
