@@ -155,6 +155,11 @@ public class ConvinceGame : ScriptableObject
         judgeChatHistory.Add(new OpenAIClient.Message() { role = "system", content = judgeSetting });
         judgeChatHistory.Add(judgeMessage);
 
+        if (_judgeClient == null)
+        {
+            _judgeClient = new OpenAIClient("YOUR_OPENAI_API_KEY");
+        }
+
         var judgeResponse = await _judgeClient.Generate(judgeChatHistory.ToArray());
         judgeChatHistory.Add(judgeResponse.choices[0].message);
 
