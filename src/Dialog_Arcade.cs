@@ -109,6 +109,7 @@ public class Dialog_Arcade : MonoBehaviour
         selectPanel.SetActive(false);
 
         // The coroutine is started by name, and OnCancel stops it through the stored handle.
+        loading = true;
         Coroutine = StartCoroutine("LoadingAnimate");
     }
 
