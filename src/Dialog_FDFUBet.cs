@@ -327,7 +327,7 @@ public class Dialog_FDFUBet : MonoBehaviour
                 }
                 break;
             case BetState.Raise:
-                if (_raiseWealthMultipleWeight * Counter < _npcWealthValue)
+                if (_raiseWealthMultipleWeight * (Counter + _totelCounter) < _npcWealthValue)
                 {
                     RaiseCall();
                 }
@@ -342,8 +342,8 @@ public class Dialog_FDFUBet : MonoBehaviour
 
     /// <summary>
     /// The input path tests the running total (Counter + _totelCounter) against the NPC's wealth.
-    /// The button overload above tests Counter alone. The two give the same answer while
-    /// _totelCounter is zero.
+    /// The button overload above tests Counter alone for a stake. The two give the same answer
+    /// while _totelCounter is zero.
     /// </summary>
     public void OnConfirmButton(InputAction.CallbackContext context)
     {
@@ -552,6 +552,8 @@ public class Dialog_FDFUBet : MonoBehaviour
         // free-play warning.
         InputService.PlayerInput.FaceDownFaceUp.RaiseSubmit.performed += OnGameStart;
         _submitBtn.GetComponent<ButtonController>().text = Language.GetTheTranslation("FDFU/UI/Bet/Button/Start");
+        _submitBtn.onClick.RemoveAllListeners();
+        _submitBtn.onClick.AddListener(OnGameStart);
     }
 
     private void WontCall()
@@ -560,6 +562,7 @@ public class Dialog_FDFUBet : MonoBehaviour
         _npcDialogText.text = Language.GetTheTranslation("FDFU/UI/Bet/Player2WontCall");
         // A refused stake re-arms confirm and the counter inputs that OnConfirmButton removed, so
         // the player can change the amount and try again.
+        InputService.PlayerInput.FaceDownFaceUp.RaiseSubmit.performed -= OnConfirmButton;
         InputService.PlayerInput.FaceDownFaceUp.RaiseSubmit.performed += OnConfirmButton;
 
         InputService.PlayerInput.FaceDownFaceUp.Raise.performed += ChangeCounter;
@@ -692,6 +695,10 @@ public class Dialog_FDFUBet : MonoBehaviour
                 else if (Counter > 0)
                 {
                     DecreaseCounter();
+                    await Task.Delay(100);
+                }
+                else
+                {
                     await Task.Delay(100);
                 }
             }
