@@ -363,6 +363,7 @@ public class Dialog_TrickBook : MonoBehaviour
         InputService.PlayerInput.UI.PageRight2.performed -= OnTab;
         PanelCurrentState = ConfirmState.EquipTrick;
 
+        bool firstItemSelected = false;
         for (int i = 0; i < trickList.Count; i++)
         {
             string trickId = trickList[i];
@@ -377,10 +378,10 @@ public class Dialog_TrickBook : MonoBehaviour
                     _currentSelectedItem = id;
                     ShowTrickDescripts(id);
                 };
-                // Only the list's first entry is selected; if that entry is skipped by the filter
-                // above, nothing in the panel gets selected here.
-                if (i == 0)
+                // Only the first entry that passes the filter above is selected.
+                if (!firstItemSelected)
                 {
+                    firstItemSelected = true;
                     EventSystem.current.SetSelectedGameObject(choosingItem);
                 }
             }
