@@ -97,7 +97,7 @@ public class HUD_KeyInformation : MonoBehaviour
 
         isShowing = true;
         DisableButton();
-        if (!continueShow)
+        if (!continueShow || !root.gameObject.activeSelf)
         {
             //Start Scaling
             GameUI.Instance.Dialog.Show("Dialog_Pause");
@@ -177,6 +177,7 @@ public class HUD_KeyInformation : MonoBehaviour
     /// </summary>
     public void OnConfirm()
     {
+        DisableButton();
         informationCount--;
         if (informationCount == 0)
         {
