@@ -27,10 +27,12 @@ public class JustifyText : MonoBehaviour
 
     private void Update()
     {
-        // Runs when the text or font size differs from the values stored in Start.
+        // Runs when the text or font size differs from the stored values.
         if (currTextValue != textComponent.text || initialFontSize != textComponent.fontSize)
         {
             JustifyTheText();
+            currTextValue = textComponent.text;
+            initialFontSize = textComponent.fontSize;
         }
     }
 
@@ -76,15 +78,17 @@ public class JustifyText : MonoBehaviour
                                           
                     if (isWesternCharacter)
                     {
-                        var previousLine = generator.lines[i - 1].ToString();
+                        var previousLineStart = generator.lines[i - 1].startCharIdx;
+                        var previousLine = textComponent.text.Substring(previousLineStart, lineStartIndex - previousLineStart);
                         var regex = new Regex(wordRegex);
                         Match match = regex.Match(previousLine);
+                        while (match.Success && match.NextMatch().Success) match = match.NextMatch();
                         if (match.Success)
                         {
                             int length = match.Length;
                             // The space goes before the word that ends at the character just
                             // before the punctuation.
-                            int startIndex = previousLetterInd - length;
+                            int startIndex = previousLineStart + match.Index;
                             textComponent.text = textComponent.text.Insert(startIndex, emptyString);
                             // The text changed, so the layout is rebuilt before the remaining
                             // lines are checked.
