@@ -61,16 +61,17 @@ public class KeyInformationItem : MonoBehaviour
     {   
         transform.SetSiblingIndex(0);
 
-        DOTween.To(() => { return _frameBg.fillAmount; }, (x) => { _frameBg.fillAmount = x; }, 0, 2).SetUpdate(true);
-        DOTween.To(() => { return _canvasGroup.alpha; }, (x) => { _canvasGroup.alpha = x; }, 0, 2).SetUpdate(true).OnComplete(() => { onFinish?.Invoke(); ResetItem(); onFinish = null; });
+        DOTween.To(() => { return _frameBg.fillAmount; }, (x) => { _frameBg.fillAmount = x; }, 0, 2).SetUpdate(true).SetTarget(this);
+        DOTween.To(() => { return _canvasGroup.alpha; }, (x) => { _canvasGroup.alpha = x; }, 0, 2).SetUpdate(true).SetTarget(this).OnComplete(() => { onFinish?.Invoke(); ResetItem(); onFinish = null; });
     }
 
     /// <summary>
     /// Fires the callback and resets at once, without a tween. A fade still running from OnFinish
-    /// is not stopped, and it calls its own completion later with a callback that is null by then.
+    /// is killed first, so its completion never runs.
     /// </summary>
     public void FinishImmediately()
     {
+        DOTween.Kill(this);
         onFinish?.Invoke();
         ResetItem();
         onFinish = null;

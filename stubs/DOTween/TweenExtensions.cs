@@ -28,6 +28,12 @@ namespace DG.Tweening
             return t;
         }
 
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            t.target = target;
+            return t;
+        }
+
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
             t.loops = loops == 0 ? 1 : loops;
