@@ -73,6 +73,7 @@ public class KeyInformationSystem : GameSystemBase
             {
                 return;
             }
+            data.dayCount = TimeService.GetCurrentDay();
             GameWorldBase.Instance._keyDatasOnShow.Add(data);
             //满足条件，开始显示            
             EventService.Trigger("ShowKeyInformation", data);
@@ -129,9 +130,7 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.YarnNode)
             {
-                // The day is stamped on every entry of this type, even those whose condition does
-                // not match.
-                _datas[i].dayCount = TimeService.GetCurrentDay();
+                // The day is stamped only when the entry is first added to the on-show list.
                 AddDataOnShow(_datas[i], condition);
             }
             // Show and hide are checked on the same pass, so one event can both add an entry to
@@ -154,7 +153,6 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.LocationInfoDirect)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.LocationInfoDirect)
@@ -171,7 +169,6 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.LocationInfoDistance)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.LocationInfoDistance)
@@ -188,7 +185,6 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.UnlockMap)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.UnlockMap)
@@ -205,7 +201,6 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.FirstArrive)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.FirstArrive)
@@ -222,7 +217,6 @@ public class KeyInformationSystem : GameSystemBase
         {
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.TaskStart)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.TaskStart)
@@ -239,7 +233,6 @@ public class KeyInformationSystem : GameSystemBase
         {       
             if (_datas[i].ShowType == KeyInfomationData.ConditionType.TaskEnd)
             {
-                _datas[i].dayCount = TimeService.GetCurrentDay();
                 AddDataOnShow(_datas[i], condition);
             }
             if (_datas[i].NoShowType == KeyInfomationData.ConditionType.TaskEnd)
