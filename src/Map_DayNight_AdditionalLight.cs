@@ -23,6 +23,8 @@ public class Map_DayNight_AdditionalLight : MonoBehaviour
 
     private Vector3 PlayerPosition;
     private Light thisLight;
+    private float baseIntensity;
+    private float appliedIntensity = float.NaN;
 
     private Color GetBarColor(float value)
     {
@@ -76,14 +78,21 @@ public class Map_DayNight_AdditionalLight : MonoBehaviour
                     // Arguments run from max to min, so the factor is 1 at minDis or closer and 0
                     // at maxDis or beyond; with 5 and 10, a light 7.5 away gets 0.5.
                     lerp = Mathf.InverseLerp(maxDis, minDis, Vector3.Distance(transform.position, PlayerPosition));
-                    // Multiplies the value already set this frame; without UseBlending nothing
-                    // resets intensity, so it keeps shrinking every frame.
-                    thisLight.intensity *= lerp;
+                    // Scales the unfaded intensity by the factor: the blended value, or else the
+                    // value last set on the light by anything but this fade (e.g. Map_Switcher).
+                    if (thisLight.intensity != appliedIntensity) baseIntensity = thisLight.intensity;
+                    thisLight.intensity = appliedIntensity = (UseBlending ? Mathf.Lerp(dayIntensity, nightIntensity, Utilities.GetProgress) : baseIntensity) * lerp;
 
                     break;
                 default:
                     break;
             }
+        }
+        else
+        {
+            // While overridden the light is driven elsewhere; its value then is taken as the new
+            // unfaded intensity.
+            appliedIntensity = float.NaN;
         }
     }
 
