@@ -74,9 +74,8 @@ public class Map_LightManager : MonoBehaviour
         // NaN makes the first play-mode comparison always unequal.
         preProgress = float.NaN;
         MainLight = Lighting.GetMainLight();
-        // Camera.current may be null outside rendering, in which case the skybox sync below is
-        // skipped.
-        currentCam = Camera.current;
+        // Camera.current may be null outside rendering, in which case the main camera is used.
+        currentCam = Camera.current != null ? Camera.current : Camera.main;
     }
 
     private void Update()
