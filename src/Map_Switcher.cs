@@ -84,8 +84,8 @@ public class Map_Switcher : MonoBehaviour
     }
 
     /// <summary>
-    /// Ignored while a fade is running; lerping clears only when a Lerp_Light coroutine finishes,
-    /// so an entry with no light leaves it set.
+    /// Ignored while a fade is running; lerping clears when a Lerp_Light coroutine finishes,
+    /// or at once when no entry has a light.
     /// </summary>
     void OnWeatherChange(float duration)
     {
@@ -139,6 +139,7 @@ public class Map_Switcher : MonoBehaviour
                         break;
                 }
             });
+            if (!contentC.Any(c => c.gameObject.GetComponent<Light>() != null)) lerping = false;
         }
     }
 
@@ -166,13 +167,14 @@ public class Map_Switcher : MonoBehaviour
             {
                 // Holds the day/night light's distance logic off while the fade runs, so it does
                 // not fight the fade.
-                _DAL.Override = !condition;
+                _DAL.Override = true;
             }
             light.intensity = Mathf.Lerp(startValue, endValue, timeElapsed / duration);
             timeElapsed += Time.deltaTime;
             yield return null;
         }
         light.intensity = endValue;
+        if (light.gameObject.TryGetComponent(out Map_DayNight_AdditionalLight dal)) dal.Override = false;
         // The first fade to finish clears the flag, even if others are still running.
         lerping = false;
     }
