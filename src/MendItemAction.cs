@@ -129,7 +129,7 @@ public class MendItemAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
             // untouched and the platform never gets a main worker.
             foreach (var cost in costs)
             {
-                if (InventoryService.GetInventoryItemCount(cost.itemId, new[] { "AnLing_House_L1" }) < cost.count)
+                if (InventoryService.GetInventoryItemCount(cost.itemId, new[] { LevelService.GetCurrentLevelId() }) < cost.count)
                 {
                     Debug.LogError("材料不足");
                     return false;
