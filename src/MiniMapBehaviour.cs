@@ -175,6 +175,8 @@ public class MiniMapBehaviour : MonoActorBehaviour<MiniMap>
         RegisterServiceImpl();
         
         _realMapRect = new Rect (new Vector2 (leftBottomPosition.x, leftBottomPosition.z), mapSize);
+        _moveBounds = new Bounds(new Vector3(_realMapRect.center.x, 0, _realMapRect.center.y),
+            new Vector3(mapSize.x, float.PositiveInfinity, mapSize.y));
         _miniMapRect = GetMiniMapRect ();
         // Sight range is recalculated at most once per second instead of every physics step.
         _cooldown = new Cooldown(1);
