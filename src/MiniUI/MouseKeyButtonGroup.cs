@@ -44,8 +44,8 @@ namespace MiniUI
                 return;
             
             _buttons.Add(button);
-            // The index is the position at insertion time. RemoveButton does not renumber the
-            // buttons after it.
+            // The index is the position at insertion time. RemoveButton renumbers the buttons
+            // after it.
             button.SetGroup(this, _buttons.Count - 1);
 
             // Row count rounds up. Example: 7 buttons at 3 per row gives 3 rows.
@@ -54,8 +54,17 @@ namespace MiniUI
         
         public void RemoveButton(HorverButton button)
         {
-            if (_buttons.Contains(button))
-                _buttons.Remove(button);
+            int removedIdx = _buttons.IndexOf(button);
+            if (removedIdx >= 0)
+            {
+                _buttons.RemoveAt(removedIdx);
+                for (int i = removedIdx; i < _buttons.Count; i++)
+                    _buttons[i].SetGroup(this, i);
+                if (removedIdx < _curBtnIdx)
+                    _curBtnIdx--;
+                else if (removedIdx == _curBtnIdx)
+                    _curBtnIdx = -1;
+            }
 
             _majorAxisCount = Mathf.CeilToInt((float)_buttons.Count / (float)_secondAxisButtonCount);
         }
@@ -233,7 +242,7 @@ namespace MiniUI
         {
             for (int i = 0; i < _buttons.Count; i++)
             {
-                if (_buttons[i].UserData.Equals(userData))
+                if (object.Equals(_buttons[i].UserData, userData))
                 {
                     return i;
                 }
