@@ -373,6 +373,7 @@ namespace MiniUI
                 RecyclePage(pge);
             }
             
+            CurrentMasterPage.gameObject.SetActive(false);
             CurrentMasterPage.OnClose();
             RecyclePage(CurrentMasterPage);
             CurrentMasterPage = null;
