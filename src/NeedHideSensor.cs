@@ -42,15 +42,18 @@ public class NeedHideSensor : AIBasicSensor
     private HidePointBehaviour SearchSurroundingHidePoint()
     {
         float radius = searchRaidus;
-        // Only the first overlapped collider is checked; if it has no hide point, null is returned
-        // even when others in range do.
-        if (Physics.OverlapSphereNonAlloc(transform.position, radius, _tempCollider, Undying.Constants.GameConstants.ACTOR_LAYER_MASK) == 0)
+        // Each overlapped collider is checked in turn; the first one carrying a hide point is returned.
+        int count = Physics.OverlapSphereNonAlloc(transform.position, radius, _tempCollider, Undying.Constants.GameConstants.ACTOR_LAYER_MASK);
+        if (count == 0)
         {
             return null;
         }
-        if (_tempCollider[0].TryGetComponent<HidePointBehaviour>(out HidePointBehaviour hidePoint))
+        for (int i = 0; i < count; i++)
         {
-            return hidePoint;
+            if (_tempCollider[i].TryGetComponent<HidePointBehaviour>(out HidePointBehaviour hidePoint))
+            {
+                return hidePoint;
+            }
         }
         return null;
     }
