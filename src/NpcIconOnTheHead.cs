@@ -206,7 +206,7 @@ public class NpcIconOnTheHead : MonoBehaviour
             return;
         }
 
-        if (_controller == null || _controller.Actor == null)
+        if (whichType != type.Thing && (_controller == null || _controller.Actor == null))
         {
             return;
         }
