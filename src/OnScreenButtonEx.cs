@@ -14,8 +14,8 @@ public class OnScreenButtonEx : OnScreenControl,IPointerDownHandler,IPointerUpHa
     [InputControl(layout = "Button")]
     [SerializeField]
     private string m_ControlPath;
-    public void OnPointerUp(PointerEventData eventData) => SendValueToControl(1f);
-    public void OnPointerDown(PointerEventData eventData) => SendValueToControl(0.0f);
+    public void OnPointerUp(PointerEventData eventData) => SendValueToControl(0.0f);
+    public void OnPointerDown(PointerEventData eventData) => SendValueToControl(1f);
 
     /// <summary>
     /// The base OnScreenControl reads this path to find which device control the sent values go to.
