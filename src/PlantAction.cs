@@ -226,6 +226,7 @@ public class PlantAction : AIBasicAction, IProgressSource, IPerformingAction
         DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.PlantProcess, "Success");
 
         plantPlatformCache = null;
+        providedItem = ItemInfo.Null;
 
         return base.PostPerform();
     }
@@ -249,8 +250,8 @@ public class PlantAction : AIBasicAction, IProgressSource, IPerformingAction
         }
 
         _reader = null;
-        // Assumes PrePerform ran; a failure before it leaves the cache null here.
-        plantPlatformCache.PlayerPlantFail();
+        // The cache is null if PrePerform never ran or PostPerform already cleared it.
+        plantPlatformCache?.PlayerPlantFail();
         plantPlatformCache = null;
 
         Agent.SetGoalTarget("Work", null);
