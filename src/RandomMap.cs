@@ -88,6 +88,7 @@ public class RandomMap : MonoBehaviour
     }
     private void NewDoublePoint()
     {
+        bool placed = false;
         for (int i = 0; i < DoublePoint.Count; i++)
         {            
             List<Vector3> usePos = new List<Vector3>();
@@ -133,6 +134,7 @@ public class RandomMap : MonoBehaviour
                     DoublePoint[i].gameObject.SetActive(true);
                     _usedPos.Add(DoublePoint[i].transform.localPosition);
                     DoublePoint.RemoveAt(i);                  
+                    placed = true;
                     break;
                 }
                 else
@@ -141,7 +143,7 @@ public class RandomMap : MonoBehaviour
                 }           
             }
         }
-        if (DoublePoint.Count > 0)
+        if (placed && DoublePoint.Count > 0)
         {
            NewDoublePoint();
         }
