@@ -69,7 +69,7 @@ namespace SF
         {
             if (_manualEndTime > 0f)
             {
-                if (_timerForEnd.overTime)
+                if (_timerForEnd != null && _timerForEnd.overTime)
                 {
                     HandleDisable();
                 }
