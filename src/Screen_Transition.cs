@@ -128,9 +128,9 @@ public class Screen_Transition : MonoBehaviour
         var sw = new Stopwatch();
         sw.Start();
         
-        // Elapsed.Seconds is the whole-seconds part only. With waitTime 0.5 the loop ends once one
-        // full second has passed, so 0.5 behaves like 1.
-        while (sw.Elapsed.Seconds < waitTime)
+        // Elapsed.TotalSeconds includes the fractional part, so a waitTime of 0.5 waits half a
+        // second.
+        while (sw.Elapsed.TotalSeconds < waitTime)
         {
             await Task.Yield();
         }
@@ -149,7 +149,7 @@ public class Screen_Transition : MonoBehaviour
         var sw = new Stopwatch();
         sw.Start();
         
-        while (sw.Elapsed.Seconds < time)
+        while (sw.Elapsed.TotalSeconds < time)
         {
             await Task.Yield();
         }
