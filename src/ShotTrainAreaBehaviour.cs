@@ -36,7 +36,7 @@ public class ShotTrainAreaBehaviour : MonoBehaviour
 
         // Bolt graph events fire whenever the synced state and the finish flag disagree. They
         // repeat every step until the graph calls SyncState.
-        if (_currentState == ShotTrainAreaState.Normal)
+        if (_currentState != ShotTrainAreaState.Normal)
         {
             if (BlackboardService.GetBool("ShotTutorial_Finish"))
             {
