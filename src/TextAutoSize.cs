@@ -46,7 +46,7 @@ public class TextAutoSize : MonoBehaviour
     {
         richLableLength = 0;
         Regex rx = new Regex(richColorStart);
-        MatchCollection collection = rx.Matches(currTextValue );
+        MatchCollection collection = rx.Matches(textComponent.text);
 
         for (int i = 0; i < collection.Count; i++)
         {
@@ -56,7 +56,7 @@ public class TextAutoSize : MonoBehaviour
             }
         }
         Regex rx2 = new Regex(richColorEnd);
-        MatchCollection collection2 = rx2.Matches(currTextValue );
+        MatchCollection collection2 = rx2.Matches(textComponent.text);
 
         for (int i = 0; i < collection2.Count; i++)
         {
