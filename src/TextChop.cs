@@ -49,14 +49,14 @@ public class TextChop : MonoBehaviour {
             int nextExpandLength = GetNextExpandLength(text,i);
 
             // 添加单词
-            if(charPerLineEn - lineLength >= nextExpandLength) {
+            if(charPerLineEn - lineLength >= nextExpandLength || lineLength == 0) {
                 do{
                     sb.Append(text[i ++]);
                     lineLength++;
                     if(i >= text.Length) break;
                 }while(text[i] != ' ');
             }
-            else if(nextExpandLength <= charPerLineEn){
+            else if(lineLength > 0){
                 sb.Append('\n');
                 lineLength = 0;
             }
