@@ -119,6 +119,10 @@ public class TextEffect : BaseMeshEffect
             }
         }
 
+        // Lines without glyphs, such as empty lines, have no bounds and get no background.
+        m_lineInfos.RemoveAll(info => info.maxY < info.minY);
+        m_lineCount = m_lineInfos.Count;
+
         return true;
     }
 
