@@ -65,9 +65,12 @@ public class TwitchDropPage : UIPage
 	
 	void OnDisable()
 	{
-		// Stops any request in flight. Its state then stays Checking, so a waiting loop keeps
-		// polling.
+		// Stops any request in flight. Its state is then set to Unpassed, so a waiting loop ends.
 		StopAllCoroutines();
+		if (_checkState == CheckState.Checking)
+		{
+			_checkState = CheckState.Unpassed;
+		}
 	}
 
 	public void ShowEmailInput()
@@ -374,9 +377,8 @@ public class TwitchDropPage : UIPage
 				var twitchDrop = _twitchDropConfig.GetTwitchDropByBenefitId(benifit);
 				if (twitchDrop == null)
 				{
-					// An unknown benefit id stops the loop, so later benefits are skipped while
-					// earlier ones are already added.
-					break;
+					// An unknown benefit id is skipped, and later benefits are still added.
+					continue;
 				}
 				
 				for (int i = 0; i < twitchDrop.Items.Length; i++)
