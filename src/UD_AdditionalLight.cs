@@ -20,6 +20,12 @@ public class UD_AdditionalLight : MonoBehaviour
         // applies the colour and intensity.
         progress = float.NaN; 
         light = transform.GetComponent<Light>();
+    }
+
+    // Called when the component is first added or reset from the inspector.
+    void Reset()
+    {
+        light = transform.GetComponent<Light>();
         // Day and night values both start from the light's current settings, so nothing changes
         // until they are edited.
         dayColor = light.color;
