@@ -55,8 +55,8 @@ namespace Undying.AI
 
         private void FixedUpdate()
         {
-            // Once a sofa is held, the search stops until PostPerform or OnFailed clears it.
-            if (_sofaTarget != null)
+            // Once a sofa is held and sitting is allowed, the search stops until PostPerform or OnFailed clears it.
+            if (_sofaTarget != null && (_canSit || forceCanSit))
             {
                 return;
             }
