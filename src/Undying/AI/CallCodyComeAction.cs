@@ -158,7 +158,7 @@ namespace Undying.AI
 
         public override SGoap.EActionStatus Perform()
         {
-            if (!_zombieAnlingDiscoveryPoint.CodyInvested)
+            if (_zombieAnlingDiscoveryPoint != null && !_zombieAnlingDiscoveryPoint.CodyInvested)
             {
                 return SGoap.EActionStatus.Running;
             }
@@ -168,6 +168,7 @@ namespace Undying.AI
         public override bool PostPerform()
         {
             _zombieAnlingDiscoveryPoint = null;
+            desiredCareBehaviour.Value = -1;
             return true;
         }
 
