@@ -616,12 +616,17 @@ namespace Undying
             // Both entries must be in the pool; a missing key throws.
             var attackTargetInfoY = data.potentialAttackTargets[y];
             var attackTargetInfoX = data.potentialAttackTargets[x];
-            // Only the x side is checked for CallAttack, so a CallAttack y against a non-call x
-            // falls through to distance.
+            // A CallAttack target sorts after a non-call target, whichever side it is on.
             if (attackTargetInfoX.becomeTargetReason == BecomeTargetReasonType.CallAttack &&
                 attackTargetInfoY.becomeTargetReason != BecomeTargetReasonType.CallAttack)
             {
                 return 1;
+            }
+
+            if (attackTargetInfoY.becomeTargetReason == BecomeTargetReasonType.CallAttack &&
+                attackTargetInfoX.becomeTargetReason != BecomeTargetReasonType.CallAttack)
+            {
+                return -1;
             }
 
             var source = transform.position;
