@@ -83,10 +83,10 @@ namespace Undying.Achievement
             {
                 // No null check here, unlike AddRecord, so a missing world throws.
                 AchievementRecordLibrary achievementRecordLibrary = GameWorldBase.Instance.achievementRecordLibrary;
-                achievementRecordLibrary.SetRecordCount(id, count);
-                newCount = achievementRecordLibrary.GetRecordCount(id);
+                achievementRecordLibrary.SetRecordCount(config.dataId, count);
+                newCount = achievementRecordLibrary.GetRecordCount(config.dataId);
             }
-            AchievementService.UpdateRecord(id, newCount);
+            AchievementService.UpdateRecord(config.dataId, newCount);
             if (newCount == config.count)
                 OnRecordCountReach?.Invoke(id);
         }
