@@ -121,11 +121,11 @@ namespace Undying.Actor
         /// <returns></returns>
         public float CalculateSleepTimeInMinutes()
         {
-            // Day minutes run from 0 to 1439. Before 06:00 (360 minutes) the wake time is taken as
+            // Day minutes run from 0 to 1439. Before the stage's wake minute the wake time is taken as
             // today; otherwise sleep runs through midnight. For example, at 1380 with awakeTime 6:
             // 360 + 60 = 420 minutes.
             uint time = TimeService.GetDayTotalMinutes();
-            if (time < 360u)
+            if (time < GetAwakeTime() * 60)
             {
                 // This branch assumes the wake time is after the current minute; a smaller value
                 // would underflow the uint.
