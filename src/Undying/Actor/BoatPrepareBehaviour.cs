@@ -248,7 +248,7 @@ namespace Undying.Actor
                 return;
             }
             ItemInfo material = _materialsArea[materialIndex];
-            if (material.Equals(ItemInfo.Null))
+            if (material.Equals(ItemInfo.Null) || material.count <= 0)
             {
                 return;
             }
@@ -447,9 +447,9 @@ namespace Undying.Actor
         public override void Bind(BoatPrepareActor actor)
         {
             _boatPrepareActor = actor;
-            // Only full completion shows the fixed model, so a boat saved in the hoarding stage
-            // loads with the broken model.
-            if (_boatPrepareActor.isAllPrepareDone)
+            // The fixed model is shown once the repair is done, so a boat saved in the hoarding
+            // stage loads with the fixed model.
+            if (_boatPrepareActor.isAllPrepareDone || _boatPrepareActor.level != BoatPrepareLevel.Broken)
             {
                 brokenModel.SetActive(false);
                 fixedModel.SetActive(true);
