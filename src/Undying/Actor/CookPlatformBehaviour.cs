@@ -461,10 +461,9 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
             seconds = (int)maxTimeCostMin;
         if(UsePower)
             seconds *= 0.5f;
-        // Only efficiency level exactly 1 halves the time. Higher levels get no reduction here,
-        // and GetEfficiencyCraftDurationRate is not applied.
-        if(cookPlatform.efficiencyLevel == 1)
-            seconds *= 0.5f;
+        // Any efficiency upgrade scales the time by the rate of its efficiency stage.
+        if(cookPlatform.efficiencyLevel >= 1)
+            seconds *= GetEfficiencyCraftDurationRate();
         return seconds * 60;
     }
 
@@ -1364,7 +1363,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         result = CraftResult.Fuel;
 
         // 没有电力且燃料不足则失败
-        if (!HasPower && HaveFuelItemCount < NeedFuelItemCount)
+        if (!UsePower && HaveFuelItemCount < NeedFuelItemCount)
         {
             failReason = string.Format(Language.GetTheTranslation(CommonTerms.NeedItem), NeedFuelItemCount, ItemService.GetItemName(FuelItemId));
             result = CraftResult.Fuel;
@@ -1378,17 +1377,18 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
     public CraftDataAsset CraftDataAsset { get; private set; }
     public bool UseCraftOutput { get; private set; }
     CraftDataAsset[] foodCraftDataCache = null;
+    int foodCraftDataCacheLevel = -1;
 
     public bool CanToggle => true;
 
     ItemInfo GetCraftOutput()
     {
-        // The cache is filled once from the level in effect at first use. An upgrade or downgrade
-        // does not reset it, so it keeps the data from that level.
-        if (foodCraftDataCache == null || foodCraftDataCache.Length == 0)
+        // The cache is filled from the current level and refilled whenever the level changes.
+        if (foodCraftDataCache == null || foodCraftDataCache.Length == 0 || foodCraftDataCacheLevel != cookPlatform.Level)
         {
             var craftDb = SingletonData.CraftDatabase;
             this.foodCraftDataCache = craftDb.GetAllFoodData(cookPlatform.Level);
+            this.foodCraftDataCacheLevel = cookPlatform.Level;
         }
         foreach (var craftData in foodCraftDataCache)
         {
