@@ -138,10 +138,21 @@ namespace Undying.Actor
 
             foreach (var driftActor in _driftArea.driftActors)
             {
+                if (_driftInstanceDic.ContainsKey(driftActor))
+                {
+                    continue;
+                }
+
                 if (!driftActor.hasPath)
                 {
                     // Random.Range with ints excludes the upper bound, so an empty candidate list
-                    // asks for index 0 on an empty list and throws.
+                    // is handled before drawing an index.
+                    if (driftPathCache.Count == 0)
+                    {
+                        Debug.LogError("找不到路径,添加失败");
+                        continue;
+                    }
+
                     int random = UnityEngine.Random.Range(0, driftPathCache.Count);
                     var driftPath = driftPathCache[random];
                     if (driftPath == null)
