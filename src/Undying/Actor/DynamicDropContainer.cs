@@ -187,9 +187,9 @@ namespace Undying.Actor
                     if (itemInfo.count + checkCount > count)
                     {
                         var delta = count - checkCount;
-                        // The shrunk stack is rebuilt through CreateItemInfo rather than by
-                        // editing its count.
-                        itemActor.itemInfo = Service.ItemService.CreateItemInfo(itemId, itemInfo.count - delta);
+                        // The shrunk stack keeps its own info and only its count is edited.
+                        itemInfo.count -= delta;
+                        itemActor.itemInfo = itemInfo;
                         checkCount = count;
                         break;
                     }
