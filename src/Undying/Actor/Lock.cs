@@ -134,8 +134,8 @@ namespace Undying.Actor
         [SerializeField]
         private string unlockNeedItemId = string.Empty;
         /// <summary>
-        /// In the new config the getter always returns groupId, but the setter writes ItemId when
-        /// the item is not a group, so a set followed by a get can return a different value.
+        /// In the new config the getter returns groupId for a group item and ItemId otherwise,
+        /// matching what the setter writes.
         /// </summary>
         public string UnlockNeedItemIdOrGroupId
         {
@@ -143,7 +143,7 @@ namespace Undying.Actor
             {
                 if (!useNewConfig)
                     return unlockNeedItemId;
-                return unlockItem.groupId;
+                return unlockItem.isGroup ? unlockItem.groupId : unlockItem.ItemId;
             }
             set
             {
