@@ -40,10 +40,10 @@ namespace Undying.Actor
         private Transform codyAnchor;
 
         [SerializeField]
-        private UnityAction onBind;
+        private UnityEvent onBind = new UnityEvent();
         
         [SerializeField]
-        private UnityAction onRemoved;
+        private UnityEvent onRemoved = new UnityEvent();
 
         private Part _part;
 
