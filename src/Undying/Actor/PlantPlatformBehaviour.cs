@@ -548,6 +548,7 @@ namespace Undying.Actor
         private void UpdatePlantModel()
         {
             // When the task is cleared, the model is destroyed and nothing else runs this frame.
+            if (!data.task.Planted) _counter = 0;
             if (!data.task.Planted && _plantCache != null)
             {
                 Destroy(_plantCache.gameObject);
@@ -584,8 +585,8 @@ namespace Undying.Actor
         private int _counter;
         private Plant InstancePlantModel()
         {
-            // The attempt counter is never reset, so after 11 failed or completed instantiations
-            // this platform never spawns a model again.
+            // The attempt counter is reset while the plot is empty, so after 11 failed or completed
+            // instantiations within one planting this platform spawns no further model.
             if (_counter > 10) return null;
             _counter++;
             PlantData plantData = SingletonData.PlantDatabase.GetData(data.task.PlantId);
