@@ -138,7 +138,7 @@ namespace Undying.Actor
             // The cart is given its destination level before the level change begins.
             mineRailCartBehaviour.SetLevelId(locationId);
 
-            LevelService.GotoLevelFromSameLocation(LevelService.GetCurrentLevelId(), "SpawnPoint_1", locationId,
+            LevelService.GotoLevelFromSameLocation(LevelService.GetCurrentLevelId(), SpawnPointId, locationId,
                 flowMachine.Get<string>("SpawnPointId"));
         }
 
