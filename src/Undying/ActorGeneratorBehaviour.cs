@@ -48,6 +48,7 @@ namespace Undying
                 SerializeIdBytes = GetSerializedId(),
                 ActorIdHash = GetActorId(),
                 count = initCount,
+                timeStamp = (int)TimeService.GetGameTotalSeconds(),
             };
 
             return newGenerator;
