@@ -297,6 +297,7 @@ namespace Undying.Actors
             {
                 if (token.IsCancellationRequested)
                 {
+                    EndPerformance(animationPlayer, partner);
                     return;
                 }
                 
@@ -304,14 +305,16 @@ namespace Undying.Actors
                 await Task.Yield();
             }
 
+            waitingMiniGame = true;
             MiniGameService.StartSofaMiniGame(game);
 
-            // waitingMiniGame is only cleared here and is never set true, so this loop exits at
-            // once unless it was already true.
+            // waitingMiniGame is set before the mini-game starts and cleared by OnMiniGameEnd, so
+            // this loop waits for the mini-game to finish.
             while (waitingMiniGame)
             {
                 if (token.IsCancellationRequested)
                 {
+                    EndPerformance(animationPlayer, partner);
                     return;
                 }
                 
@@ -324,6 +327,7 @@ namespace Undying.Actors
             {
                 if (token.IsCancellationRequested)
                 {
+                    EndPerformance(animationPlayer, partner);
                     return;
                 }
                 
@@ -424,6 +428,22 @@ namespace Undying.Actors
         private void LetPartnerExitSofa(IPartner partner)
         {
             partner.AfterSofaPlay(gameObject);
+        }
+
+        private void EndPerformance(AnimationPlayer animationPlayer, IPartner partner)
+        {
+            exitDarkCommand.Raise();
+            animationPlayer.Stop();
+
+            if (_gameType == SofaGameType.Story)
+            {
+                SoundService.PauseTheme(false);
+            }
+
+            movieMode.Value = false;
+            GameUI.Instance.LockHud(false);
+            GameUI.Instance.ShowHUD();
+            LetPartnerExitSofa(partner);
         }
 
         private void OnMiniGameEnd(object[] args)

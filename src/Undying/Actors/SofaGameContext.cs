@@ -27,8 +27,8 @@ namespace Undying.Actors
         {
             SofaBehaviour sofa = sofaObj.GetComponent<SofaBehaviour>();
             CharacterService.HidePlayer();
-            // If the token is cancelled, PlayPerformance returns early without restoring HUD or
-            // movie mode, but ShowPlayer and OnPlayed below still run.
+            // If the token is cancelled, PlayPerformance returns early, having undone any HUD lock
+            // and movie mode it set, and ShowPlayer and OnPlayed below still run.
             await sofa.PlayPerformance(game, MainPlayer, Partner, token);
             CharacterService.ShowPlayer();
             sofa.OnPlayed(game);
