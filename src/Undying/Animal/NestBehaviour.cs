@@ -30,9 +30,10 @@ namespace Undying.Animal
         {
             _nest = actor;
 
-            // Unsigned subtraction: more instances than count wraps around to a huge spawn
-            // request.
-            uint needNum = _nest.count - (uint)animalInstances.Count;
+            // Only the shortfall is spawned; more instances than count spawns nothing.
+            uint needNum = _nest.count > (uint)animalInstances.Count
+                ? _nest.count - (uint)animalInstances.Count
+                : 0;
             GenerateAnimal(needNum);
             SupplyAnimal();
         }
@@ -179,9 +180,10 @@ namespace Undying.Animal
                 return;
             }
 
-            // GenerateAnimal adds instances but never raises _nest.count, so the full-nest check
-            // below relies on count alone.
+            // GenerateAnimal adds instances but never raises _nest.count, so it is raised here
+            // before the full-nest check below.
             GenerateAnimal((uint)n);
+            _nest.count += (uint)n;
 
             // 动物已经补满了
             if (_nest.count == NestConfig.maxCount)
@@ -191,7 +193,8 @@ namespace Undying.Animal
             }
 
             //没补满，但是位置补完了，进入等待期
-            _nest.deltaTime -= (uint)(n * NestConfig.generateRate * 24 * 3600);
+            uint usedTime = (uint)(n * NestConfig.generateRate * 24 * 3600 / resourceRegrowthSpeedScale);
+            _nest.deltaTime = _nest.deltaTime > usedTime ? _nest.deltaTime - usedTime : 0;
         }
 
         private void GenerateAnimal(uint count)
