@@ -297,9 +297,12 @@ namespace Undying.Animal
             {
                 MoveToHidePosition();
             });
-            // ReturnNest has no callbacks, so nothing here moves the agent. It only leaves through
+            // ReturnNest moves the agent toward the nest each tick. It only leaves through
             // AroundHidePosition, which is computed from the current _hidePos.
-            _normalStateMachine.AddState("ReturnNest", null, null, null);
+            _normalStateMachine.AddState("ReturnNest", null, x =>
+            {
+                MoveToHidePosition();
+            }, null);
             _normalStateMachine.AddState("Hide", x =>
             {
                 HideState = true;
@@ -435,10 +438,9 @@ namespace Undying.Animal
             {
                 return;
             }
-            // This overwrites the corner-based _hidePos with the raw nest position. If the nest is
-            // off the NavMesh the agent stops short, AroundHidePosition stays false, and
-            // EscapeToNest never reaches Hide.
-            _hidePos = _nest.transform.position;
+            // The hide position is recomputed as the last reachable corner toward the nest, so
+            // AroundHidePosition can become true even when the nest sits off the NavMesh.
+            CalculateHidePosition();
             navMeshAgent.SetDestination(_hidePos);
         }
 
