@@ -190,7 +190,8 @@ namespace Undying.Animal
             _stateMachine.OnLogic();
         }
 
-        public override bool InNest => _stateMachine.ActiveState.name.Equals("Hide");
+        public override bool InNest => _stateMachine.ActiveState.name.Equals("Normal") &&
+                                       _normalStateMachine.ActiveState.name.Equals("Hide");
 
         public override Vector3 Position
         {
