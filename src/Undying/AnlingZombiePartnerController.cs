@@ -176,7 +176,7 @@ namespace Undying
 
         bool IsCaught()
         {
-            return _catchContext != null;
+            return CatchContext != null;
         }
 
         public override MemberType GetMemberType() => MemberType.Anling;
