@@ -102,12 +102,12 @@ namespace Undying
 		}
 
 		/// <summary>
-		/// This check uses the unflattened vector, so a large height difference can keep the angle
-		/// at or above stopRotateAngle and leave the task turning.
+		/// This check uses the flattened vector, so a height difference does not keep the angle
+		/// at or above stopRotateAngle.
 		/// </summary>
 		bool IsLookTarget()
 		{
-			return Vector3.Angle(transform.forward, _destinationCache - transform.position) < stopRotateAngle;
+			return Vector3.Angle(transform.forward, Plane(_destinationCache - transform.position)) < stopRotateAngle;
 		}
 
 		Vector3 Plane(Vector3 input)
