@@ -16,6 +16,7 @@ namespace Undying
         private SharedGameObject animationPlayerObj;
 
         private int result;
+        private int runId;
 
         /// <summary>
         /// async void: OnUpdate reads result each tick, -1 for missing setup, 0 while playing, 1
@@ -23,6 +24,7 @@ namespace Undying
         /// </summary>
         public override async void OnStart()
         {
+            int id = ++runId;
             result = -1;
             if (animationPlayerObj.Value == null)
             {
@@ -43,7 +45,10 @@ namespace Undying
             CancellationTokenSource cts = new CancellationTokenSource();
             await animPlayer.Play(cts.Token, player);
 
-            result = 1;
+            if (id == runId)
+            {
+                result = 1;
+            }
         }
 
         public override TaskStatus OnUpdate()
