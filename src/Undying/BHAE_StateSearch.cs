@@ -28,6 +28,7 @@ namespace Undying
         Vector3 _lastFoundPos;
         bool _reachLastFoundPos;
         bool _interrupt;
+        bool _searchPathPending;
 
         GameObject ball;
         public float stateSearch_wanderRaius = 3;
@@ -95,7 +96,7 @@ namespace Undying
             user.Locomotion.StopRotYTo();
             var enemyCtrl = user as IEnemyController;
 
-            if (enemyCtrl.GetEnemyType == EnemyType.Smart)
+            if (enemyCtrl != null && enemyCtrl.GetEnemyType == EnemyType.Smart)
             {
                 user.legControl.SetWeight(0f);
                 user.AnimatorProxy.animator.CrossFade(FullName.enemy.none, 0.1f, 1);
@@ -122,9 +123,10 @@ namespace Undying
             _lastFoundPos = _searchDetector.GetCurrent_SearchPos();
             // A move of 0.1 m or more in the search position counts as a new sighting, which
             // resets the reached flag and restarts path-finding.
-            if (!((_lastFoundPos - cacheLastFoundPos).magnitude < 0.1f))
+            if (!((_lastFoundPos - cacheLastFoundPos).magnitude < 0.1f) || _searchPathPending)
             {
                 _reachLastFoundPos = false;
+                _searchPathPending = true;
                 StartPathFind(_lastFoundPos, _speedIndexMove.Value);
             }
 
@@ -185,6 +187,7 @@ namespace Undying
             if (t <= 0)
             {
                 t = 0.3f;
+                _searchPathPending = false;
                 user.Locomotion.StartPathFind(targetPos, true, null, -1f);
 
                 if (CurrentAnimationIsName(_walkAnim) == false)
