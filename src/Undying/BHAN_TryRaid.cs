@@ -148,6 +148,7 @@ namespace Undying
         void EnterState_Dialog()
         {
             UIService.OpenTradeWindow(Undying.TradeType.NpcSearch, user as NPCController);
+            _state = RaidState.Dialog;
         }
 
         bool UpdateState_End()
@@ -213,6 +214,7 @@ namespace Undying
         private enum RaidState
         {
             Notice,
+            Dialog,
             End,
             Cancel
         }
