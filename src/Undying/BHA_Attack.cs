@@ -142,6 +142,7 @@ namespace Undying
 		public override void OnStart()
 		{
 			// 让原来的逻辑一致。。
+			_currEnemyWeapon = null;
 			if (_attackTarget.Value == null)
 				return;
 
@@ -231,6 +232,7 @@ namespace Undying
 			user.popDetector();
 			user.set_tempTarget(null);
 			user.Locomotion.StopDirectXZ();
+			user._enemyCallbacks -= enemyEventsHandler;
 			enemy_exit_state();
 
 			// The cooldown starts on every end, including interrupts, whenever a timer index is
