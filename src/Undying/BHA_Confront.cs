@@ -89,7 +89,7 @@ namespace Undying
             Vector3 targetPos = calculateTargetPos();
             // The goal is recomputed here, so it follows where the target and blocker are at this
             // moment.
-            user.Locomotion.StartPathFind(targetPos, false, null, 3);
+            user.Locomotion.StartPathFind(targetPos, false, null, 3, pathfinder_arrived);
             PlayAnima(_walkAnimName);
         }
 
