@@ -95,6 +95,7 @@ namespace Undying
                         if (_timerForReAnim.overTime)
                         {    
                             PlayAnima(_animaName, 0.15f);
+                            _timerForReAnim.Restart(_reanimateTime);
                         }
 
                         if (_timerForChangeAnim.OverTime())
