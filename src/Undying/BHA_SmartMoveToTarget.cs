@@ -105,7 +105,7 @@ namespace Undying
         {
             // Pathing only starts when the target is outside the arrival radius; otherwise the
             // first update reports Success straight away.
-            if (!SUtils.CheckNearby_XZ(_targetTrans.Value.position, user.transform.position, _arrivedDistance.Value))
+            if (_targetTrans.Value != null && !SUtils.CheckNearby_XZ(_targetTrans.Value.position, user.transform.position, _arrivedDistance.Value))
                 enter_move_to();
         }
 
@@ -198,10 +198,13 @@ namespace Undying
                     // this method.
                     if (_timer.overTime && AIUtils.CheckBlock(user.transform.parent, target.position, _checkDis.Value, _userSize.Value) != null)
                         return TaskStatus.Success;
-                    // Re-paths toward the moving target once the interval has run out; the
-                    // interval timer itself is not restarted here.
+                    // Re-paths toward the moving target once the interval has run out, then
+                    // restarts the interval timer.
                     if (_timerForMoveToInterval.overTime)
+                    {
                         start_path_find(target.position, _speedIndexMove.Value);
+                        _timerForMoveToInterval.Restart(_timeMoveToInterval);
+                    }
                     // Once the path finder stops on its own, the task succeeds, even before the
                     // target is within arrival distance.
                     if (!user.Locomotion.IsPathFindRunning())
