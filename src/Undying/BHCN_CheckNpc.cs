@@ -86,6 +86,8 @@ namespace Undying
             else
             {
                 UnityEngine.Debug.LogError("[BHCN_CheckNPC] can not find npc proxcy :" + _npcId);
+                if (_CheckNpcAlive || _CheckNpcFriendly || _CheckNpcHPLower || _CheckNpcLocation)
+                    return TaskStatus.Failure;
             }
 
             if (!CheckTaskStatus())
