@@ -56,9 +56,9 @@ namespace Undying
                     {
                         // Ping-pong: after the last point, the walk turns back at the one before
                         // it, so with 4 points the order is 0,1,2,3,2,1,0,1. A path with a single
-                        // point gives -1 here.
-                        _currentPathIndex = path._points.Count - 2;
-                        _front = false;
+                        // point stays at 0.
+                        _currentPathIndex = Mathf.Max(0, path._points.Count - 2);
+                        _front = path._points.Count < 2;
                     }
 
                 }
