@@ -61,6 +61,7 @@ namespace Undying
                     //丢失目标
                     _targetTrans.Value = null;
                     _lost = true;
+                    _isLosting = false;
                     return TaskStatus.Success;
                 }
 
