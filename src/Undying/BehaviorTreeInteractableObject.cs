@@ -85,6 +85,7 @@ namespace Undying
             }
 
             _tipGenerator.MemberType = mainPlayer.GetMemberType();
+            _tipGenerator.Term = interactOptions[0].descriptionTerm;
             // Only the first option's description is refreshed, so the option list must not be
             // empty.
             interactOptions[0].description = _tipGenerator.Result;
