@@ -32,8 +32,8 @@ namespace Undying
             _boneDic = dic;
             _skinnedMeshRenderer=GetComponentInChildren<SkinnedMeshRenderer>();
             _bones = _skinnedMeshRenderer.bones.ToArray();
-            // Deepest bones come first, so children are set before their parents move.
-            Array.Sort(_bones, (a, b) => CalculateDepth(b) - CalculateDepth(a));
+            // Shallowest bones come first, so parents are set before their children.
+            Array.Sort(_bones, (a, b) => CalculateDepth(a) - CalculateDepth(b));
         }
 
         /// <summary>
