@@ -51,6 +51,7 @@ namespace Undying
 
         public IActor GetNewActor() {
             var newActor = new BossGeneratorActor();
+            newActor.alive = true;
             newActor.ActorIdHash = (this as IActorBehaviour).GetActorId();
             newActor.SerializeIdBytes = (this as IActorBehaviour).GetSerializedId();
             return newActor;
