@@ -51,6 +51,7 @@ namespace Undying
             // The shake animation plays both when opening and closing, but only opening waits and
             // subscribes to input.
             _animator.Play(play_shake);
+            RegistryInput(false);
             if (enable)
             {
                 // Waits 0.2 unscaled seconds, so it still counts when the game is paused, before
@@ -61,8 +62,8 @@ namespace Undying
                     t -= Time.unscaledDeltaTime;
                     await Task.Yield();
                 }
-                // Each enabling call adds both handlers again, and only Close removes them, so a
-                // second enable without Close doubles every press.
+                // Handlers are removed first, so repeated enabling keeps a single subscription.
+                RegistryInput(false);
                 RegistryInput();
                 SelectFirstOption();
             }
