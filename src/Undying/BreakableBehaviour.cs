@@ -17,10 +17,11 @@ namespace Undying
 
         [SerializeField] float destroyDelay = 10;
         private bool breaked;
+        private PhysicListener listener;
 
         void Start()
         {
-            PhysicListener listener = GetComponentInParent<PhysicListener>();
+            listener = GetComponentInParent<PhysicListener>();
             if (listener != null)
             {
                 // Also listens to a parent's physics listener, so collisions reported on the
@@ -59,6 +60,14 @@ namespace Undying
             SoundsManager.PlayGlassBreakSound(transform.position);
             GetComponent<MeshRenderer>().enabled = false;
             StartCoroutine(DelayDestory());
+        }
+
+        void OnDestroy()
+        {
+            if (listener != null)
+            {
+                listener.CollisionEnterEvent -= OnCollisionEnter;
+            }
         }
 
         private IEnumerator DelayDestory()
