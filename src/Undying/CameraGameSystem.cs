@@ -219,7 +219,7 @@ namespace Undying
             // The cache is refreshed only when the active virtual camera changes and its name
             // contains "VC_Default", so blending to any other camera keeps the last default
             // transposer and distance.
-            if (_cinemachineBrain.ActiveVirtualCamera != null && _virtualCameraCache != _cinemachineBrain.ActiveVirtualCamera &&
+            if (_cinemachineBrain != null && _cinemachineBrain.ActiveVirtualCamera != null && _virtualCameraCache != _cinemachineBrain.ActiveVirtualCamera &&
                 _cinemachineBrain.ActiveVirtualCamera.Name.Contains("VC_Default"))
             {
                 _virtualCameraCache = _cinemachineBrain.ActiveVirtualCamera;
