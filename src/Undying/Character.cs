@@ -326,13 +326,13 @@ namespace Undying
 
             SF.CoolTimer cache;
             // The array grows to exactly index + 1. Since index is at least _timers.Length here,
-            // copying index elements would read past the old array; this only holds while the copy
-            // length equals the old length.
+            // copying index elements would read past the old array, so the copy length is the old
+            // length.
             if (index >= _timers.Length)
             {
                 //重造記憶體
                 var tempArry = new SF.CoolTimer[index + 1];
-                Array.Copy(_timers, tempArry, index);
+                Array.Copy(_timers, tempArry, _timers.Length);
                 // A slot made while growing uses the parameterless constructor, whereas a slot
                 // that is still null below gets CoolTimer(0f).
                 tempArry[index] = new SF.CoolTimer();
