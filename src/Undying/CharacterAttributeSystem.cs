@@ -280,11 +280,11 @@ namespace Undying
 
             _states.SetState("NightTime", WorldService.IsNight ? 1 : 0);
             string currentLevel = LevelService.GetCurrentLevelId();
-            // Outdoor is 1 only for these two level ids; any other level, including an unknown
-            // one, counts as 0.
+            // Outdoor is 0 only for these two level ids; any other level, including an unknown
+            // one, counts as 1.
             bool isOutsideLevel =
-                currentLevel == "AnLing_House_L1" ||
-                currentLevel == "AnLing_House_L2";
+                currentLevel != "AnLing_House_L1" &&
+                currentLevel != "AnLing_House_L2";
             _states.SetState("Outdoor", isOutsideLevel ? 1 : 0);
             _states.SetState("Difficulty", (float)DifficultyService.GetCurrentDifficulty());
 
