@@ -79,8 +79,12 @@ namespace Undying
             {
                 _actionArray[i] = null;
             }
-            // CopyTo needs room for the whole queue; it throws when the queue holds more than 10.
-            _aiAgent.StoredActionQueue.CopyTo(_actionArray, 0);
+            // Copies at most as many queued actions as the array holds.
+            var copyIndex = 0;
+            foreach (var queuedAction in _aiAgent.StoredActionQueue.Take(_actionArray.Length))
+            {
+                _actionArray[copyIndex++] = queuedAction;
+            }
             var maxIndex = Mathf.Min(_aiAgent.StoredActionQueue.Count, _actionArray.Length);
             // Finds this action in the queue and takes the first performing action after it; none
             // means the plan can't start.
