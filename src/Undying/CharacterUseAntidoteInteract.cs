@@ -139,7 +139,11 @@ namespace Undying
                 case "Item_Medicine_Antidote_Potable_T02":
                 {
                     int pauseHour = config.PauseDeclineTimeHour;
-                    await UsePauseDeclineAntidoteAsync(itemRef, pauseHour, token);
+                    Decline targetDecline = await WaitSelectDelcineAsync(pauseHour, token);
+                    if (targetDecline is null)
+                        return;
+                    itemRef.ChangeCount(-1);
+                    AnlingService.PauseDecline(targetDecline, 3600 * pauseHour);
                     break;
                 }
                 case "Item_Medicine_Antidote_Potable_T03":
