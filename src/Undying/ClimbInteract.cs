@@ -34,7 +34,7 @@ namespace Undying
         {
             if(interactTarget is RopeBehaviour rope)
             {
-                InteractService.GetMainPlayerInteractButton(rope.InteractId);
+                return InteractService.GetMainPlayerInteractButton(rope.InteractId);
             }
             return "FirstAction";
         }
