@@ -20,7 +20,7 @@ namespace Undying
 
             var cody = CharacterService.GetPartnerPlayer();
             
-            if (cody.IsDying || cody.Dead)
+            if (cody == null || cody.IsDying || cody.Dead)
             {
                 return;
             }
