@@ -1046,7 +1046,8 @@ namespace Undying
             }
             else
             {
-                if (_navAgent.obstacleAvoidanceType == ObstacleAvoidanceType.NoObstacleAvoidance)
+                if (_navAgent.obstacleAvoidanceType == ObstacleAvoidanceType.NoObstacleAvoidance && !IsDying &&
+                    !(CurrentCommand is { Running: true } && CharacterService.GetPartnerPlayer() is IPartnerCody { IsAssistMoving: true }))
                 {
                     _navAgent.obstacleAvoidanceType = ObstacleAvoidanceType.MedQualityObstacleAvoidance;
                 }
@@ -2076,7 +2077,7 @@ namespace Undying
                 await healMomAnimationPlayer.Play(default, this);
             }
             injecting.Value = false;
-            _injectContext.InjectFinish();
+            _injectContext?.InjectFinish();
         }
 
         protected override void ApplyFoodEffect(string usedItemId)
@@ -2216,6 +2217,7 @@ namespace Undying
                 {
                     CommandType = "CallCommand",
                     LazyTask = UniTask.Lazy(() => ShoutAsync(ShoutType.CallAnling, tokenSource.Token)),
+                    CancelTokenSource = tokenSource
                 };
                 if (CheckCanPushCommand(command))
                 {
@@ -2233,6 +2235,7 @@ namespace Undying
                 {
                     CommandType = "CallCommand",
                     LazyTask = UniTask.Lazy(() => ShoutAsync(ShoutType.Hei, tokenSource.Token)),
+                    CancelTokenSource = tokenSource
                 };
                 if (CheckCanPushCommand(command))
                 {
