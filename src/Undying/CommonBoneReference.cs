@@ -31,7 +31,7 @@ namespace Undying
                 {
                     return redEye;
                 }
-                return transform.Find("VFX_Gameplay_RedEye");
+                return transform.Find("Bip001 Head/VFX_Gameplay_RedEye");
             }
         }
         /// <summary>
