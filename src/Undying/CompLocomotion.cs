@@ -208,10 +208,10 @@ namespace Undying
                 return 999f;
             }
 
-            // An empty corner list that still reports complete is also treated as unreachable.
+            // An empty corner list that reports complete or invalid is also treated as unreachable.
             if (path.corners.Length == 0)
             {
-                if (navMeshAgent.pathStatus == NavMeshPathStatus.PathComplete)
+                if (navMeshAgent.pathStatus == NavMeshPathStatus.PathComplete || path.status == NavMeshPathStatus.PathInvalid)
                 {
                     return 999f;
                 }
@@ -249,14 +249,14 @@ namespace Undying
             int capacity = _path.GetCornersNonAlloc(_corners);
             capacity = Mathf.Min(capacity, _corners.Length);
             // 如果没有完整路径，则返回999
-            if (navMeshAgent.pathStatus == NavMeshPathStatus.PathPartial)
+            if (_path.status == NavMeshPathStatus.PathPartial)
             {
                 return 999f;
             }
 
             if (capacity == 0)
             {
-                if (navMeshAgent.pathStatus == NavMeshPathStatus.PathComplete)
+                if (_path.status == NavMeshPathStatus.PathComplete || _path.status == NavMeshPathStatus.PathInvalid)
                 {
                     return 999f;
                 }
