@@ -172,6 +172,7 @@ namespace Undying
                 // A helper finishes when the main player's work progress reaches 1.
                 if ((CharacterService.GetMainPlayer() as IWorker).WorkProgress >= 1)
                 {
+                    _tokenSource?.Cancel();
                     return EActionStatus.Success;
                 }
                 else
