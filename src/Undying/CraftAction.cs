@@ -322,7 +322,7 @@ namespace Undying
             var partner = CharacterService.GetPartnerPlayer();
             // Runs before the null check below; it also runs when PrePerform failed after
             // MainWorkerJoin while providing materials.
-            _craftPlatform.MainWorkerExit();
+            _craftPlatform?.MainWorkerExit();
             if (_providedItems is not null)
             {
                 foreach (var item in _providedItems)
