@@ -185,7 +185,12 @@ namespace Undying
                 pwrOn = false;
             }
             // Starting at 1 also fills in materials, time and power cost; if even one craft cannot
-            // be afforded the count is not set and the dialog still opens.
+            // be afforded the count still shows 1 and the dialog still opens.
+            currCraftCount = 1;
+            UpdateCountPart();
+            UpdateSubMats();
+            UpdateTimeCost();
+            UpdatePowerCost(platformCache.RemainingPower, platformCache.GetCraftPowerCost(optionCache.RecipeId, 1));
             TryChangeCount(1);
             RefreshButton();
             base.gameObject.SetActive(true);
