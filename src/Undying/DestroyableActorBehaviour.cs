@@ -321,15 +321,15 @@ namespace Undying
         }
 
         /// <summary>
-        /// Picks the stage with the highest index whose threshold is at or above current health, so
+        /// Picks the stage with the lowest index whose threshold is at or above current health, so
         /// stages are expected in ascending threshold order. If none match, stage 0 is used.
         /// </summary>
         public void flush_state(bool init = false)
         {
             int stateIndex = 0;
             // Example: thresholds 0, 50, 100 with health 60 stop at index 2; with health 0 they
-            // stop at index 2 as well, because 0 is below 50 and 100.
-            for (int i = _stateDefs.Length - 1; i >= 0; i--)
+            // stop at index 0.
+            for (int i = 0; i < _stateDefs.Length; i++)
             {
                 DestroyStateDef stateDef = _stateDefs[i];
                 if (_actor._currHp <= stateDef._tempRatio)
