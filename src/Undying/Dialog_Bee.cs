@@ -759,7 +759,7 @@ namespace Undying
             bullet.gameObject.SetActive(false);
 
             await Task.Yield();
-            if (bullet.gameObject != null)
+            if (bullet.gameObject != null && !bullets.Contains(bullet.gameObject))
             {
                 bullets.Enqueue(bullet.gameObject);
             }
