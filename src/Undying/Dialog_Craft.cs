@@ -177,8 +177,8 @@ namespace Undying
                 return;
             }
 
-            // If no cell is selected, this read throws before the null check below is reached.
-            var levelRequire = currCraftItemCell.Data.RequiredLevel;
+            // If no cell is selected, this read yields null instead of throwing.
+            var levelRequire = currCraftItemCell?.Data.RequiredLevel;
             UpgradePanelOpen();
             if (currCraftItemCell != null)
             {
@@ -893,8 +893,8 @@ namespace Undying
                 closeDialog();
             }
             // When the upgrade panel is cancelled, it hands the public buttons back. Their
-            // listeners, focus and interactable states must be set again here. currCraftItemCell
-            // is used without a null check on the last line.
+            // listeners, focus and interactable states must be set again here. Focus and the
+            // interactable states are restored only when a cell is selected.
             void OnCancelCallback()
             {
                 // 切换为兼容PC和Xbox的序列
@@ -907,9 +907,9 @@ namespace Undying
                 if (currCraftItemCell != null)
                 {
                     EventSystem.current.SetSelectedGameObject(currCraftItemCell.gameObject);
+                    RefreshConfirmButton();
+                    PublicButtonController.Instance().GetTrackButtonController().interactable = currCraftItemCell.LevelCanCraft;
                 }
-                RefreshConfirmButton();
-                PublicButtonController.Instance().GetTrackButtonController().interactable = currCraftItemCell.LevelCanCraft;
             }
             void OnUpgradeFinish()
             {
