@@ -366,6 +366,7 @@ namespace Undying
             warningPanel.localScale = Vector3.zero;
             UISystem.SubmitEvent -= OnClose;
             UISystem.CancelEvent -= HideConfirm;
+            UISystem.CancelEvent -= Back;
             UISystem.CancelEvent += Back;
             codyExitButton.gameObject.SetActive(true);
         }
@@ -1025,8 +1026,8 @@ namespace Undying
             {
                 ItemInfo itemInfo = ItemService.CreateItemInfo(item.Key, item.Value);
                 IPlayer mainPlayer = CharacterService.GetMainPlayer();
-                mainPlayer.ReceiveItemAsMuchAsPossible(itemInfo, out var leftItem);
                 var canReceive = InventoryService.GetCanReceiveItemCount(item.Key);
+                mainPlayer.ReceiveItemAsMuchAsPossible(itemInfo, out var leftItem);
                 var player = CharacterService.GetMainPlayer();
                 if (item.Value > canReceive)
                     ItemService.DropItem(ItemService.CreateItemInfo(item.Key, item.Value - canReceive), player.Position, true);
