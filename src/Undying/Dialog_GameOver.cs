@@ -116,8 +116,8 @@ namespace Undying
             hunger_root.SetActive(false);
             lateNight_root.SetActive(false);
             general_root.SetActive(false);
-            // The restart button is hidden here and is not shown again anywhere in this class.
-            _btnRestart.gameObject.SetActive(false);
+            // The restart button is shown here; OnSubmit hides it again on the first submit.
+            _btnRestart.gameObject.SetActive(true);
 
             // Expects args[0] as a MemberType name, args[1] as a GameOverReason name, args[2] as
             // an optional secondary reason, args[3] as a symptom string and args[4] as a boxed
