@@ -776,7 +776,7 @@ namespace Undying
 
                         slot.RefreshWithItemInfo(ItemService.CreateItemInfo(temp.itemId,
                             itemCountData[temp.itemId]));
-                        tempSlot.RefreshWithItemInfo(ItemService.CreateItemInfo(temp.itemId,
+                        tempSlot.RefreshWithItemInfo(giftItemCountData[temp.itemId] == 0 ? ItemInfo.Null : ItemService.CreateItemInfo(temp.itemId,
                             giftItemCountData[temp.itemId]));
                         break;
                     }
@@ -830,8 +830,7 @@ namespace Undying
 
                         slot.RefreshWithItemInfo(
                             ItemService.CreateItemInfo(temp.itemId, itemCountData[temp.itemId]));
-                        tempSlot.RefreshWithItemInfo(ItemService.CreateItemInfo(temp.itemId,
-                            giftItemCountData[temp.itemId]));
+                        tempSlot.RefreshWithItemInfo(ItemInfo.Null);
                         break;
                     }
                 }
@@ -880,14 +879,14 @@ namespace Undying
 
         private void TryProvideItem()
         {
-            // The NPC must be set here; an empty list is created the first time this NPC is given
-            // items.
-            if (_npcController.Actor._helpedItems == null)
+            // Without an NPC the given items go to a local list; an empty list is created the
+            // first time this NPC is given items.
+            if (_npcController != null && _npcController.Actor._helpedItems == null)
             {
                 _npcController.Actor._helpedItems = new List<ItemInfo>();
             }
 
-            List<ItemInfo> temp = _npcController.Actor._helpedItems;
+            List<ItemInfo> temp = _npcController != null ? _npcController.Actor._helpedItems : new List<ItemInfo>();
 
             for (int i = 0; i < slot_catBow.Length; i++)
             {
@@ -926,7 +925,10 @@ namespace Undying
                             // This reset is overwritten below by the assignment from wealthValue,
                             // so the stored value after a passed mission is the full accumulated
                             // total.
-                            _npcController.Actor._helpedWealthValue = 0;
+                            if (_npcController != null)
+                            {
+                                _npcController.Actor._helpedWealthValue = 0;
+                            }
                             break;
                         }
 
