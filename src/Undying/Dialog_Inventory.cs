@@ -1024,7 +1024,7 @@ namespace Undying
                         enduranceText.enabled = false;
                         endurance.enabled = false;
                         endurance.gameObject.SetActive(true);
-                        rainDecayText.gameObject.SetActive(true);
+                        rainDecayText.gameObject.SetActive(WeatherService.CheckCurrentLevelIsRaining());
                     }
                     else
                     {
