@@ -105,6 +105,14 @@ namespace Undying
                 timer -= Time.unscaledDeltaTime;
                 await Task.Yield();
             }
+            // The panel may have been hidden or destroyed during the wait.
+            if (this == null || !isActiveAndEnabled)
+            {
+                return;
+            }
+            UI.UISystem.SubmitEvent -= OnSubmit;
+            UI.UISystem.Submit2Event -= OnSubmit2;
+            UI.UISystem.CancelEvent -= OnCancel;
             UI.UISystem.SubmitEvent += OnSubmit;
             UI.UISystem.Submit2Event += OnSubmit2;
             UI.UISystem.CancelEvent += OnCancel;
