@@ -1423,6 +1423,10 @@ namespace Undying
           {
             if (isViewMode == false) confirm.gameObject.SetActive(true);
           }
+          else
+          {
+            confirm.gameObject.SetActive(false);
+          }
         }
         else
         {
@@ -2168,9 +2172,9 @@ namespace Undying
           var escapeSuccessRate = DungeonService.CalculateEscapeSuccessRate(belongTo, distance, dungeonId,
             distanceToHome, day);
           var randomValue = Random.Range(0f, 1f);
-          // The roll succeeds only when it is above the computed rate. That makes
-          // escapeSuccessRate behave as the chance of failing to escape.
-          var canEscape = randomValue > escapeSuccessRate;
+          // The roll succeeds only when it is below the computed rate, so escapeSuccessRate is
+          // the chance of escaping.
+          var canEscape = randomValue < escapeSuccessRate;
           SingletonData.DungeonDatabase.GetDungeonLevelConfig(dungeonId, out var levelConfig);
           DungeonEventBase dungeonEvent = null;
           if (levelConfig != null && levelConfig.Events.Count > 0)
@@ -2209,7 +2213,6 @@ namespace Undying
           };
           System.Action handleNotEscape = () =>
           {
-            ListenInput();
             _moveCoroutine = null;
             OnVisible();
           };
