@@ -404,6 +404,11 @@ namespace Undying
 
         private void Update()
         {
+            if (_clone == null)
+            {
+                return;
+            }
+
             if (draggingMap)
             {
                 RightStickEvent();
