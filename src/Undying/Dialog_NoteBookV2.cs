@@ -362,16 +362,16 @@ namespace Undying
             }
             else if (y<-0.8f)
             {
-                // The bounds check uses 3, but the move uses colLength (5 by default). An index
-                // can pass this check and still land out of range.
-                if (index + 3 < noteItems.Count)
+                // The bounds check uses the same colLength as the move, so the target stays in
+                // range.
+                if (index + colLength < noteItems.Count)
                 {
                     lastNavigateDirection = Direction.Down;
                 }
             }
             else if (y > 0.8f)
             {
-                if (index - 3 >= 0)
+                if (index - colLength >= 0)
                 {
                     lastNavigateDirection = Direction.Up;
                 }
@@ -443,9 +443,16 @@ namespace Undying
         private void OnNoteItemSelect(UINoteItem item)
         {
             selectItemIndex = item.Index;
+            if (item.DiaryNote==null)
+            {
+                submitBtn.gameObject.SetActive(false);
+            }
+            else
+            {
+                submitBtn.gameObject.SetActive(true);
+            }
 
-            // Reselecting the same cell returns early, so the scroll tween and submit state are
-            // not redone.
+            // Reselecting the same cell returns early, so the scroll tween is not redone.
             if (selectItemIndex >=0 && lastItemIndex == selectItemIndex)
             {
                 return;
@@ -456,14 +463,6 @@ namespace Undying
                 noteItems[lastItemIndex].OnDeselect();
             }
             lastItemIndex = selectItemIndex;
-            if (item.DiaryNote==null)
-            {
-                submitBtn.gameObject.SetActive(false);
-            }
-            else
-            {
-                submitBtn.gameObject.SetActive(true);
-            }
             RectTransform rectTransform = item.GetComponent<RectTransform>();
             // 1.3f is passed through as given. A negative result means no scroll is needed.
             float value = UIService.GetScrollBarValue_Vertical(scrollRect, rectTransform, 1.3f);
