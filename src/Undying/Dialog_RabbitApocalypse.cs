@@ -276,12 +276,9 @@ namespace Undying
             }
             stackBomb.Clear();
 
-            foreach (GameObject o in stackBomb)
+            for (int i = 0; i < 3; i++)
             {
-                for (int i = 0; i < 3; i++)
-                {
-                    CreateBomb();
-                }
+                CreateBomb();
             }
         }
 

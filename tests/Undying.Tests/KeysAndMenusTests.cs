@@ -117,7 +117,8 @@ namespace Undying.Tests
                 ("sp_Atk", swing), ("atkpos", new[] { 0, 1, 2, 3 }.Select(_ => new GameObject().AddComponent<RectTransform>()).ToArray()),
                 ("AtkBox", attackBox), ("waveDatas", waves), ("pauseAction", new InputActionProperty(new InputAction("Pause"))),
                 ("text_Count", farmer.gameObject.AddComponent<Text>()), ("text_HighScore", farmer.gameObject.GetComponent<Text>()),
-                ("gameObject_GameOver", new GameObject()), ("root_ExplodeBomb", new GameObject().transform), ("stackRoot", new GameObject().transform)
+                ("gameObject_GameOver", new GameObject()), ("root_ExplodeBomb", new GameObject().transform), ("stackRoot", new GameObject().transform),
+                ("prefab_Bomb", new GameObject("Bomb")), ("root_Bomb", new GameObject().transform)
             }) SetField(rabbit, field, value);
             LoadGameUI(rabbit).Dialog.Show("Dialog_RabbitApocalypse").SendData(Dialog_RabbitApocalypse.MiniGameName.DefenceRabbit, true);
 
