@@ -391,9 +391,15 @@ namespace Undying
 			if (!string.IsNullOrEmpty(itemData.Booktag))
 			{
 				string bookTagStr = itemData.Booktag;
-				// Unlike the page filter, this parses the whole Booktag as one enum name, so
-				// Enum.Parse throws when the tag holds more than a single type.
-				return (int)Enum.Parse(typeof(SurvivalBookItemType), bookTagStr);
+				// Like the page filter, this matches type names within the Booktag and opens the
+				// first page the item appears on.
+				foreach (SurvivalBookItemType type in Enum.GetValues(typeof(SurvivalBookItemType)))
+				{
+					if (bookTagStr.Contains(type.ToString()))
+					{
+						return (int)type;
+					}
+				}
 			}
 			
 			return -1;
