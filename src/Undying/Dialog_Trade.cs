@@ -247,6 +247,8 @@ namespace Undying
         private IDisposable dropEventDisposable;
         private IDisposable slotSelectEventDisposable;
 
+        private int registryInputVersion;
+
         #endregion
 
         #region Life Cycle
@@ -329,13 +331,19 @@ namespace Undying
         async void RegistryInput()
         {
             var timer = 0f;
+            var version = ++registryInputVersion;
 
-            // If the dialog is disabled before the delay ends, the handlers are still added
-            // afterwards, and OnDisable has already run its removal.
+            // If the dialog is disabled or input is registered again before the delay ends, this
+            // call does not add the handlers.
             while (timer < 0.2f)
             {
                 timer += Time.unscaledDeltaTime;
                 await System.Threading.Tasks.Task.Yield();
+            }
+
+            if (version != registryInputVersion)
+            {
+                return;
             }
 
             UI.UISystem.Submit_Sort += OnSubmit2;
@@ -345,6 +353,7 @@ namespace Undying
 
         void OnDisable()
         {
+            registryInputVersion++;
             UI.UISystem.Submit_Sort -= OnSubmit2;
             UI.UISystem.SubmitEvent -= OnSubmit;
             UI.UISystem.CancelEvent -= OnCancel;
