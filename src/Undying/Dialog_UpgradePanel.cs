@@ -375,6 +375,11 @@ namespace Undying
             // between tracking and untracking.
             if (!isTracking)
             {
+                if (_currentOption == null)
+                {
+                    return;
+                }
+
                 //track item
 
                 var pack = _currentOption.GetInfoPack;
