@@ -203,9 +203,14 @@ namespace Undying
             // 之前有绑定过Runner，自动解绑
             if (yarnRunner != null)
             {
-                // The runner passed in is the one given to unregister, so the earlier runner is
-                // destroyed only when it is the same object as the new one.
-                UnregisterDialogRunner(runner);
+                // The earlier runner loses its listeners here, and is destroyed only when it is a
+                // different object from the new one.
+                yarnRunner.onNodeComplete.RemoveListener(OnNodeComplete);
+                yarnRunner.onDialogueComplete.RemoveListener(OnDialogueComplete);
+                if (yarnRunner != runner)
+                {
+                    UnregisterDialogRunner(yarnRunner);
+                }
             }
             yarnRunner = runner;
             yarnRunner.onNodeComplete.AddListener(OnNodeComplete);
@@ -1308,6 +1313,7 @@ namespace Undying
                 Addressables.Release(handle);
             }
             _dynamicLoadHandles.Clear();
+            _headSpriteTable.Clear();
         }
         #endregion
 
@@ -1565,8 +1571,8 @@ namespace Undying
             // The result is read straight away, so this only works when the load has already
             // completed by this point.
             Sprite result = handle.Result;
-            // Sprites are cached by "id_state" for the life of this object, but their handles are
-            // released at the end of each conversation.
+            // Sprites are cached by "id_state" until the end of each conversation, when the cache
+            // is cleared and their handles are released.
             _headSpriteTable.Add(key, result);
             return result;
         }
