@@ -445,13 +445,15 @@ namespace Undying
 
         public void SetupDialogueRunner(DialogueRunner runner)
         {
-            // Only a previous runner that is the same object as the new one is destroyed.
-            // UnregisterDialogRunner returns early when the two differ.
-            if (yarnRunner != null)
+            // A previous runner that differs from the new one is destroyed.
+            // The same runner is kept and its listeners are not added twice.
+            if (yarnRunner != null && yarnRunner != runner)
             {
-                UnregisterDialogRunner(runner);
+                UnregisterDialogRunner(yarnRunner);
             }
             yarnRunner = runner;
+            yarnRunner.onNodeComplete.RemoveListener(OnNodeComplete);
+            yarnRunner.onDialogueComplete.RemoveListener(OnDialogueComplete);
             
             yarnRunner.onNodeComplete.AddListener(OnNodeComplete);
             yarnRunner.onDialogueComplete.AddListener(OnDialogueComplete);
@@ -816,8 +818,7 @@ namespace Undying
             }
             
             _dynamicLoadHandles.Add(op);
-            // op.Result is read straight after the load call, without waiting for completion. The
-            // cached sprite is whatever Result holds at that moment.
+            // LoadRoleSprite has already waited for the load, so Result holds the loaded sprite.
             sprite = op.Result;
             _headSpriteTable.Add(spriteId, sprite);
             return sprite;
