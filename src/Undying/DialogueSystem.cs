@@ -989,16 +989,14 @@ namespace Undying
                     // must not be.
                     var needSafeState = value == 0;
                     var cody = CharacterService.GetCody();
-                    if (cody == null)
+                    //Dont Check Safe or not if cody notfound
+                    if (cody != null)
                     {
-                        //Dont Check Safe or not if cody notfound
-                        return true;
-                    }
-
-                    var codyIsHighPressure = cody.GetAttributeValue("PressureDirection") == 1;
-                    if (needSafeState != codyIsHighPressure)
-                    {
-                        return false;
+                        var codyIsHighPressure = cody.GetAttributeValue("PressureDirection") == 1;
+                        if (needSafeState != codyIsHighPressure)
+                        {
+                            return false;
+                        }
                     }
                 }
 
@@ -1067,7 +1065,6 @@ namespace Undying
                     if (codyPlayer == null)
                     {
                         Debug.LogFormat("[DialogueSys] : {0},CodyHide Cody Null", data._triggerType);
-                        return true;
                     }
                     var isHiden = false;
                     var cody = codyPlayer as ICody;
@@ -1076,10 +1073,10 @@ namespace Undying
                         isHiden = cody.CheckInHidePoint();
                     }
                     // With value 1 the talk is blocked while Cody hides; with 0 it is blocked
-                    // while Cody is not hiding.
+                    // while Cody is not hiding. Without Cody this check is skipped.
                     var NeedHiden = value == 1;
 
-                    if (NeedHiden == isHiden)
+                    if (codyPlayer != null && NeedHiden == isHiden)
                     {
                         Debug.LogFormat("[DialogueSys] : {0}, Cody Is Hide {1}, CantTalkInHide {2}", data._triggerType, isHiden, NeedHiden);
 
