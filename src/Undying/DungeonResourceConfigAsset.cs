@@ -308,13 +308,14 @@ namespace Undying
         }
 
         /// <summary>
-        /// Unlike the other lookups, this one ignores dungeonLevelId and always returns the first
+        /// Like the other lookups, this one prefers a row whose LevelId matches, otherwise the first
         /// row for the location.
         /// </summary>
         public DungeonWeaponDrop GetDungeonWeaponDropConfig(string locationTheDungeonBelongTo, string dungeonLevelId)
         {
             return configAsset.dungeonWeaponDrop
                 .Where(x => x.Location == locationTheDungeonBelongTo)
+                .OrderByDescending(x => x.LevelId == dungeonLevelId)
                 .FirstOrDefault();
         }
     }
