@@ -49,9 +49,9 @@ namespace Undying
 
         private RandomItemConfig[] ConvertToRandomItemConfigs(string value)
         {
-            // A trailing ';' or an empty value creates an empty entry, and parts[1] then throws.
+            // Empty entries, such as from a trailing ';' or an empty value, are skipped.
             // int.Parse throws on non-numeric fields.
-            var items = value.Split(';');
+            var items = (value ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             var results = new System.Collections.Generic.List<RandomItemConfig>();
 
             foreach (var item in items)
@@ -126,7 +126,7 @@ namespace Undying
 
         /// <summary>
         /// Parses "id,weight,enduMin,enduMax" entries separated by ';'. A null list gives an empty
-        /// array, but an empty string still goes through Split and fails in int.Parse.
+        /// array; empty entries, such as from an empty string or a trailing ';', are skipped.
         /// </summary>
         public void PostImport()
         {
@@ -136,7 +136,7 @@ namespace Undying
                 return;
             }
 
-            var split = StorageItemList.Split(';');
+            var split = StorageItemList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             StorageItems = new StorageItem[split.Length];
             for (int i = 0; i < split.Length; i++)
             {
@@ -210,7 +210,7 @@ namespace Undying
                 return;
             }
 
-            var split = value.Split(';');
+            var split = value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             for (var i = 0; i < split.Length; i++)
             {
                 var temp = split[i].Split(',');
