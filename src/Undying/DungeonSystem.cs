@@ -298,7 +298,7 @@ namespace Undying
                 {
                     for (int y = 0; y < map.Height; y++)
                     {
-                        if (string.IsNullOrEmpty(map.GetCell(x, y)) && UnityEngine.Random.value < globalDungeonProbability)
+                        if (string.IsNullOrEmpty(map.GetCell(x, y)) && UnityEngine.Random.value < globalDungeonProbability && MapDungeons.All(dungeon => dungeon.mapPos != new Vector2Int(x, y)))
                         {
                             string randomType = globalDungeonGenerateConfig.dungeonRandomPool.RandomElement();
                             MapDungeon newDungeon = new MapDungeon()
