@@ -75,7 +75,7 @@ namespace Undying
                 }
             }
             IPartner partner = CharacterService.GetPartnerPlayer();
-            if (!partner.IsDying)
+            if (!partner.IsDying && !partner.Dead)
             {
                 // Once set, later calls only wait for the recover animation, so this branch runs
                 // once per dying episode.
@@ -84,8 +84,8 @@ namespace Undying
                 dyingLoopAnimationPlayer.Stop();
                 UIService.ShowExitDyingInform(MemberType.Anling);
             }
-            // Checked after the recovery branch in the same tick, so a death overrides a recovery
-            // that was just started.
+            // Checked after the recovery branch in the same tick; a dead partner never starts a
+            // recovery.
             if (partner.Dead)
             {
                 dyingLoopAnimationPlayer.StopLoop();
