@@ -104,8 +104,8 @@ namespace Undying
             }
 
             _electricityGenerator = GameWorldBase.Instance.HomeElectricityGenerator;
-            // Starts from NoPower. The _stateCache default may equal the real state, so
-            // FixedUpdate will not refresh until the state changes.
+            // Starts from NoPower; FixedUpdate refreshes once the real state differs from it.
+            _stateCache = DeviceState.NoPower;
             Refresh(DeviceState.NoPower);
         }
 
