@@ -142,8 +142,12 @@ namespace Undying
             }
 
             // The cell value indexes the unlocked list directly; a negative cell or an index
-            // beyond the unlocked count throws.
+            // beyond the unlocked count gives an empty id.
             int locationIndex = mapTemplates[GameWorldBase.Instance.MapData.currMapIndex].data[x, y];
+            if (locationIndex < 0 || locationIndex >= gameWorld.unlockedLocations.Count)
+            {
+                return string.Empty;
+            }
             return gameWorld.unlockedLocations[locationIndex];
         }
 
