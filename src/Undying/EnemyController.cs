@@ -411,9 +411,10 @@ namespace Undying
                 if (!shouldClearSlowMotion)
                 {
                     var effectState = GetEffectStateController.GetCurrentState;
-                    // Detection, the behaviour tree and item search tick only in the Normal or
-                    // CounterAttack machine states. They are skipped while a Normal-effect enemy
-                    // is still asleep or waking up.
+                    // Detection, the behaviour tree and item search tick only in the Normal
+                    // machine state ("CounterAttack" names no state; the Counterattack state ticks
+                    // its own tree). They are skipped while a Normal-effect enemy is still asleep
+                    // or waking up.
                     if ((_stateMachine.ActiveState.name == "Normal" || _stateMachine.ActiveState.name == "CounterAttack") && !(effectState == EnemyState.Normal && (CurrentState is Enemy_State_Awaking || CurrentState is Enemy_State_Sleep)))
                     {
                         if (_searchDetector.enabled)
@@ -673,10 +674,10 @@ namespace Undying
                     switch (equipSlot)
                     {
                         case EnemyEquipSlot.Head:
-                            anchor = SUtils.FindTransformRecurse((_modelTransform != null ? _modelTransform : transform), nodeName_head).transform;
+                            anchor = SUtils.FindTransformRecurse((_modelTransform != null ? _modelTransform : transform), nodeName_head);
                             break;
                         case EnemyEquipSlot.LeftHand:
-                            anchor = SUtils.FindTransformRecurse((_modelTransform != null ? _modelTransform : transform), "Bip001 L Hand").transform;
+                            anchor = SUtils.FindTransformRecurse((_modelTransform != null ? _modelTransform : transform), "Bip001 L Hand");
                             break;
                         case EnemyEquipSlot.Spine:
                             var spine = SUtils.FindTransformRecurse((_modelTransform != null ? _modelTransform : transform), "Bip001 Pelvis");
@@ -871,7 +872,7 @@ namespace Undying
 
         public Vector3 GetAimTrianglePosition => transform.position + new Vector3(0, _modelHeight, 0) + new Vector3(0, 0.5f, 0);
         
-        private Renderer[] aimRelevantRenderers;        
+        private Renderer[] aimRelevantRenderers = Array.Empty<Renderer>();        
         private float _modelHeight = 1.8f;
 
         public Transform Transform => transform;
@@ -1685,7 +1686,7 @@ namespace Undying
                 {
                     FXService.CreateFX("P_GunShot", muzzle.position, null);
                 }
-                var from = muzzle.transform.position;
+                var from = muzzle != null ? muzzle.position : WeaponNode.position;
                 var dir = from - transform.position;
                 // The shot direction is flattened to the horizontal plane, from the body towards
                 // the muzzle.
