@@ -171,9 +171,11 @@ namespace Undying {
         /// 生成的默认版本
         /// </summary>
         public static async Task<Enemy> CreateEnemyByTemplateCell(Transform root, EnemyTemplateDropCell dropCell, Transform patrolRoot, EnemyTemplateCell templateCell, Vector3 pos, bool _fixGenPos, bool setInitPos = true) {
-            // Calls ObtainEnemy, which can return null, and null is then passed to InitDrop and
-            // InitPatrol.
+            // Calls ObtainEnemy, which can return null; a null result is returned as is.
             var enemy = EnemyGenerator.Instance.ObtainEnemy(root, pos, templateCell.GetTemplate(PoisonFogService.CheckCurrentLevelHasPoisonFog()), _fixGenPos, setInitPos);
+            if (enemy == null) {
+                return null;
+            }
             InitDrop(dropCell, enemy);
             InitPatrol(patrolRoot, enemy);
 
@@ -185,6 +187,9 @@ namespace Undying {
         /// </summary>
         public static async Task<Enemy> CreateEnemyByTemplate(Transform root, EnemyTemplateDropCell dropCell, Transform patrolRoot, EnemyTemplate template, Vector3 pos, bool _fixGenPos, bool setInitPos = true) {
             var enemy = EnemyGenerator.Instance.ObtainEnemy(root, pos, template, _fixGenPos, setInitPos);
+            if (enemy == null) {
+                return null;
+            }
             InitDrop(dropCell, enemy);
             InitPatrol(patrolRoot, enemy);
             
