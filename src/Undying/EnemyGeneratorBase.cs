@@ -81,6 +81,9 @@ namespace Undying {
 
         protected Enemy CreateEnemyByTemplateCell(EnemyTemplateCell templateCell, Vector3 pos, bool _fixGenPos, bool setInitPos = true) {
             var enemy = EnemyGenerator.Instance.ObtainEnemy(this.transform, pos, templateCell.GetTemplate(PoisonFogService.CheckCurrentLevelHasPoisonFog()), _fixGenPos, setInitPos);
+            if (enemy == null) {
+                return null;
+            }
             InitDrop(enemy);
             InitPatrol(enemy);
 
@@ -89,6 +92,9 @@ namespace Undying {
 
         protected async Task<Enemy> CreateEnemyByTemplate(EnemyTemplate template, Vector3 pos, bool _fixGenPos, bool setInitPos = true) {
             var enemy = EnemyGenerator.Instance.ObtainEnemy(this.transform, pos, template, _fixGenPos, setInitPos);
+            if (enemy == null) {
+                return null;
+            }
             // Registering first sets the owner before the wake-up check.
             InitEnemy(enemy);
 
