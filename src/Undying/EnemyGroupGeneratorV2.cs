@@ -87,6 +87,7 @@ namespace Undying
             if (LevelService.CheckLevelShouldDoHerdRefresh(miniLevelId))
             {
                 _actor._nextTimeStamp = 0;
+                _actor._allWaveDone = false;
             }
 
             // Saved progress is kept, so a finished generator or one still waiting on its
@@ -161,8 +162,9 @@ namespace Undying
                 if (TimeService.GetGameTotalSeconds() >= _actor._nextTimeStamp)
                 {
                     _actor._nextTimeStamp = 0;
-                    // Restart does not reset _allWaveDone, so OnUpdate_GeneratorState keeps
-                    // returning early for a finished generator.
+                    // _allWaveDone is reset before Restart so OnUpdate_GeneratorState runs the
+                    // waves again.
+                    _actor._allWaveDone = false;
                     this.Restart();
                 }
             }
@@ -287,6 +289,7 @@ namespace Undying
         private async UniTaskVoid InitGroup(int spawnGroupIndex)
         {
             var g = _spawnGroups[spawnGroupIndex];
+            _enableAI = false;
             _currentSpawnGroup = g;
             await g.SpawnGroup(this, transform, alwaysUpdate);
             _enableAI = true;
