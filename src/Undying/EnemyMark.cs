@@ -96,7 +96,7 @@ namespace Undying
         void create_enemy_on_load() {
             if (_save && !_enemyDestroy) {
                 _currState = EnemyMarkState.None;
-                create_enemy(false);
+                enter_enemy_exists(false);
             }
         }
         
@@ -190,7 +190,10 @@ namespace Undying
 
         EnemyController enter_enemy_exists(bool byGenPoint) {
             var ec = create_enemy(byGenPoint);
-            // Assumes create_enemy returned a controller; it returns null when ObtainEnemy fails.
+            // create_enemy returns null when ObtainEnemy fails.
+            if (ec == null) {
+                return null;
+            }
             _currentEnemy = ec.GetComponentInParent<Enemy>();
 
             _currState = EnemyMarkState.EnemyExists;
