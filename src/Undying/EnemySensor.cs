@@ -59,6 +59,10 @@ namespace Undying
             // Runs every physics step, and the agent state is set or removed each time so it never
             // goes stale.
             var count = Physics.OverlapSphereNonAlloc(transform.position, queryRadius, _colliderArray, enemyLayer);
+            for (var i = count; i < _colliderArray.Length; i++)
+            {
+                _colliderArray[i] = null;
+            }
             var aliveCount = FilterAliveEnemy(_colliderArray, count, _aliveZombieArray);
             threateningEnemyCount = FilterThreateningEnemy(_aliveZombieArray, aliveCount, _threateningZombieArray, out var threateningEnemyRangeCount);
             if (InDanger)
@@ -88,8 +92,8 @@ namespace Undying
         public GameObject GetOneBestEnemy()
         {
             var characters = new List<ICharacter>();
-            // Scans the whole buffer, which can include colliders left over from earlier, larger
-            // queries.
+            // Scans the whole buffer; entries past the latest hit count are cleared after each
+            // query.
             foreach (var col in _colliderArray)
             {
                 if (col != null && col.TryGetComponent<ICharacter>(out var character))
