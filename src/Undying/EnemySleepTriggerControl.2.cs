@@ -501,8 +501,9 @@ namespace Undying
             _compHumanDetect.enabled = false;
             _compHumanDetect._stateChangeCallback = null;
 
-            // This assumes boxCol is assigned; a null collider throws here.
-            boxCol.enabled = false;
+            // boxCol is optional and is only disabled when assigned.
+            if (boxCol != null)
+                boxCol.enabled = false;
             lockedItem = null;
             detectEnable = false;
         }
