@@ -78,6 +78,10 @@ namespace Undying
                 }
 
                 var enemy = await this.GenerateZombie(root, posCell, true);
+                if (enemy == null)
+                {
+                    continue;
+                }
                 // Enemies spawn one after another, each awaiting its creation, so a wave builds up
                 // over several frames.
                 this.InitEnemy(genBase, enemy, false, alwaysUpdate);
@@ -88,6 +92,10 @@ namespace Undying
         private async Task<Enemy> GenerateZombie(Transform root, PosCell posCell, bool _fixGenPos)
         {
             var newZom = await CreateEnemyFromTemplate(root, posCell._pos, _fixGenPos, true);
+            if (newZom == null)
+            {
+                return null;
+            }
             this.SetEnemyToPosCell(posCell._index, newZom);
             this.SetEnemyState(newZom);
             return newZom;
