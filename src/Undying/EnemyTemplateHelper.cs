@@ -17,7 +17,7 @@ namespace Undying
 
         private const string default_enemy_prefab = "zombie_prefab.prefab";
 
-        private const string default_controller_prefab = "Controller_Enemy_Zombie_Default.prefab";
+        private const string default_controller_prefab = "Controller_Enemy_Zombie_Default";
 
         private const string default_anim_controller_prefab = "zombieAnimator.controller";
 
@@ -201,8 +201,8 @@ namespace Undying
             }
             else
             {
-                var mat = GetMaterialAdnAsyncOperationHandle(GetMatAddress(template),
-                    out AsyncOperationHandle<Material> matHandle);
+                var mat = CreateMaterial(GetMaterialAdnAsyncOperationHandle(GetMatAddress(template),
+                    out AsyncOperationHandle<Material> matHandle), template.NoBloodTexture);
 
                 GameAssetService.RegisterAutoReleaseHandle(matHandle);
                 var controller = GetAnimatorAndAsyncOperationHandle(GetAnimatorControllerAddress(template),
