@@ -256,8 +256,8 @@ namespace Undying.EventBus
             if (!eventMap.ContainsKey(type)) //不存在
                 return;
 
-            var receiver = eventMap[type];
-            // Indexed loop: a listener removed during publish can make the next one be skipped.
+            var receiver = new List<IEventListener>(eventMap[type]);
+            // Iterates a snapshot, so listeners added or removed during publish do not shift the loop.
             for (var i = 0; i < receiver.Count; i++)
             {
                 var eventListener =
