@@ -408,25 +408,24 @@ namespace Undying
                     else if (whipAttack1.Enable && whipAttack1.Cooldown <= 0)
                     {
                         StartWhipAttack(target.GetComponent<IAttackTarget>());
-                        _stateMachine.RequestStateChange("WhipAttack", true);
-                        // whipAttackId is set after RequestStateChange. This works only if the
-                        // forced change defers WhipAttack's onEnter. If onEnter runs at once, it
-                        // reads the previous id.
+                        // whipAttackId is set before RequestStateChange, so WhipAttack's onEnter
+                        // reads the new id even when the forced change runs it at once.
                         whipAttackId = "WhipAttack1";
+                        _stateMachine.RequestStateChange("WhipAttack", true);
                         whipAttack1.Cooldown = whipAttack1.CooldownDuration;
                     }
                     else if (whipAttack2.Enable && whipAttack2.Cooldown <= 0)
                     {
                         StartWhipAttack(target.GetComponent<IAttackTarget>());
-                        _stateMachine.RequestStateChange("WhipAttack", true);
                         whipAttackId = "WhipAttack2";
+                        _stateMachine.RequestStateChange("WhipAttack", true);
                         whipAttack2.Cooldown = whipAttack2.CooldownDuration;
                     }
                     else if (whipAttack3.Enable && whipAttack3.Cooldown <= 0)
                     {
                         StartWhipAttack(target.GetComponent<IAttackTarget>());
-                        _stateMachine.RequestStateChange("WhipAttack", true);
                         whipAttackId = "WhipAttack3";
+                        _stateMachine.RequestStateChange("WhipAttack", true);
                         whipAttack3.Cooldown = whipAttack3.CooldownDuration;
                     }
                 }
@@ -563,7 +562,10 @@ namespace Undying
             {
                 if (Hp <= 0)
                 {
-                    _evilVine.alive = false;
+                    if (_evilVine != null)
+                    {
+                        _evilVine.alive = false;
+                    }
                     return true;
                 }
 
