@@ -33,8 +33,9 @@ namespace Undying
         {
             var fxName = GetFX(attackEffectType, attackTargetType);
             // FX
-            if (GameSpawn.Instance == null) return;
+            if (fxName == null || GameSpawn.Instance == null) return;
             var fx = GameSpawn.Instance.GetFX(fxName);
+            if (fx == null) return;
             fx.transform.position = hitPos;
             // A zero direction cannot set forward, so the effect keeps the rotation it came with.
             if (dir != Vector3.zero)
