@@ -176,7 +176,7 @@ namespace Undying
             else
             {
                 fixAnimationPlayer.Stop();
-                Reader._Progress = -1f;
+                if (Reader != null) { Reader._Progress = -1f; }
                 // Solo failure refunds the materials consumed in PrePerform.
                 _fixContext.ReturnMaterials();
 
