@@ -87,17 +87,18 @@ namespace Undying
             float dt = Time.fixedDeltaTime;
 
             // Hysteresis: chasing starts past 4 (2 in danger) and stops under startFollowDistance
-            // + 1 (4 by default), so the speed does not flicker at one threshold.
+            // + 1 (4 by default) or under the chase distance if that is lower, so the speed does
+            // not flicker at one threshold.
+            float chaseDistance = partner.InDanger ? dangerChaseDistance : normalChaseDistance;
             if (!_chasing)
             {
-                float chaseDistance = partner.InDanger ? dangerChaseDistance : normalChaseDistance;
                 if (anlingCodyDistance.Value > chaseDistance)
                 {
                     _chasing = true;
                 }
             }
 
-            else if(anlingCodyDistance.Value < startFollowDistance + 1f)
+            else if(anlingCodyDistance.Value < Mathf.Min(startFollowDistance + 1f, chaseDistance))
             {
                 _chasing = false;
             }
