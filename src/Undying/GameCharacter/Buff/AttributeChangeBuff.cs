@@ -15,11 +15,11 @@ namespace Undying.GameCharacter.Buff
         }
 
         /// <summary>
-        /// The id is fixed and ignores the buffId field.
+        /// The id is taken from the buffId field.
         /// </summary>
         public override string GetBuffId()
         {
-            return "AttributeChangeBuff";
+            return buffId;
         }
     }
     #endregion
