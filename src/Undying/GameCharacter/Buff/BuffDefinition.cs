@@ -277,10 +277,10 @@ namespace Undying.GameCharacter.Buff
     public class RecoverHpWhenNoThirstBuff : CharacterBuffBase
     {
         /// <summary>
-        /// Shares its id with RecoverHpWhenSatiatedBuff, so any lookup by id cannot tell the two
-        /// apart.
+        /// Has its own id, distinct from RecoverHpWhenSatiatedBuff, so a lookup by id can tell the
+        /// two apart.
         /// </summary>
-        public override string GetBuffId() => "RecoverHpWhenSatiatedBuff";
+        public override string GetBuffId() => "RecoverHpWhenNoThirstBuff";
     }
     #endregion
 
