@@ -145,7 +145,7 @@ namespace Undying.GameCharacter.Buff
             }
             else if (memberType == MemberType.Cody)
             {
-                return AnlingService.GetAttributeValue(attributeId);
+                return CodyService.GetAttributeValue(attributeId);
             }
 
             return 0;
