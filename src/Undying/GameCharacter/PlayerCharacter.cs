@@ -121,8 +121,8 @@ namespace Undying.GameCharacter
         /// <summary>
         /// Rounds to nearest, so 99.5 reads as 100 while HpUpperLimit truncates the max.
         /// </summary>
-        public int Hp => Mathf.RoundToInt(hp.CurrentValue);
-        public int HpUpperLimit => (int)hp.MaxValue;
+        public int Hp => Mathf.RoundToInt(HpAttribute.CurrentValue);
+        public int HpUpperLimit => (int)HpAttribute.MaxValue;
         
         /// <summary>
         /// 是否已死亡
