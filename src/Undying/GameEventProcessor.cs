@@ -101,12 +101,12 @@ namespace Undying
         }
 
         /// <summary>
-        /// Only cooldowns tick here; OnUpdateTime is never called from this update, so duration
-        /// timers stay at the value AddTime gave them.
+        /// Cooldowns and duration timers both tick here.
         /// </summary>
         protected override void OnUpdate()
         {
             OnUpdateCD();
+            OnUpdateTime();
         }
         #endregion
 
@@ -176,12 +176,11 @@ namespace Undying
 
         #region TimeCount
         /// <summary>
-        /// Assigning through the indexer while enumerating Keys modifies the dictionary, which the
-        /// enumerator rejects on the next step.
+        /// Walks a copy of the keys, since assigning through the indexer modifies the dictionary.
         /// </summary>
         private void OnUpdateTime()
         {
-            foreach (string key in dic_time.Keys)
+            foreach (string key in new List<string>(dic_time.Keys))
             {
                 dic_time[key] += Time.deltaTime;
             }
@@ -789,12 +788,13 @@ namespace Undying
 
                         if (talkDelay > 0.0f)
                         {
-                            // The callback is passed on but neither path invokes it.
+                            // The callback is passed on and invoked once the line starts.
                             DelayTalk(talkDelay, yarn, content, callBack);
                         }
                         else
                         {
                             DialogueSystem.Instance.FastStart(_bubbleTalkData, yarn, content);
+                            callBack?.Invoke();
                         }
 
 
@@ -821,7 +821,7 @@ namespace Undying
                 await Task.Yield();
             }
             DialogueSystem.Instance.FastStart(_bubbleTalkData, yarn, title);
-
+            _callBack?.Invoke();
         }
         /// <summary>
         /// Talk needs: not move mode, Anling present and not mad, Cody present with SicknessFlag 0,
