@@ -760,6 +760,16 @@ namespace Undying
             _npcUsedTrick.Clear();
             _playerTricks.Clear();
             _npcTricks.Clear();
+            foreach (var icon in _activeTrickSlotsItem.Values)
+            {
+                icon.SetActive(false);
+                Destroy(icon);
+            }
+            foreach (var icon in _passiveTrickSlotsItem.Values)
+            {
+                icon.SetActive(false);
+                Destroy(icon);
+            }
             _activeTrickSlotsItem.Clear();
             _passiveTrickSlotsItem.Clear();
             IntilizedPlayerTricks();
@@ -783,6 +793,15 @@ namespace Undying
             _paperMultiplier_npc = 1;
             _rockMultiplier_npc = 1;
             _scissorsMultiplier_npc = 1;
+            _paperMultiplier_player = 1;
+            _rockMultiplier_player = 1;
+            _scissorsMultiplier_player = 1;
+            _paperAdd_player = 0f;
+            _rockAdd_player = 0f;
+            _scissorsAdd_player = 0f;
+            _paperAdd_npc = 0f;
+            _rockAdd_npc = 0f;
+            _scissorsAdd_npc = 0f;
             _scissorsPlayed_player = 0;
             PlayerHp = _playerInitialHp;
             _playerHealthText.text = PlayerHp.ToString();
@@ -1579,8 +1598,8 @@ namespace Undying
                         // amount itself.
                         _winItemCount.text = (2 * Dialog_FDFUBet.GetInstance()._totelCounter).ToString();
                         var item = ItemService.CreateItemInfo(Dialog_FDFUBet.GetInstance()._npcWantedItemId, Dialog_FDFUBet.GetInstance()._totelCounter);
-                        CharacterService.GetMainPlayer().ReceiveItemAsMuchAsPossible(item, out var remainingItemInfo);
                         int receivableCount = InventoryService.GetCanReceiveItemCount(Dialog_FDFUBet.GetInstance()._npcWantedItemId);
+                        CharacterService.GetMainPlayer().ReceiveItemAsMuchAsPossible(item, out var remainingItemInfo);
                         IMainPlayer mainPlayer = CharacterService.GetMainPlayer();
                         // Whatever does not fit in the inventory is dropped at the player's
                         // position instead of being lost.
@@ -3100,11 +3119,11 @@ namespace Undying
 
         public void ChangeNpcHealth(int value)
         {
-            _npcHealth += value;
+            NpcHp += value;
 
             if (!_HpLimit)
             {
-                _npcHealth = Mathf.Clamp(_npcHealth, 0, _npcMaxHp);
+                NpcHp = Mathf.Clamp(NpcHp, 0, _npcMaxHp);
             }
 
             _npcHealthText.text = _npcHealth.ToString();
@@ -3627,6 +3646,7 @@ namespace Undying
                             return;
                         }
 
+                        tempGamestate = _state;
                         OnGiveUp();
                         break;
                     }
@@ -3800,8 +3820,7 @@ namespace Undying
                             return;
                         }
 
-                        // Only the gamepad path records the state before giving up. The button
-                        // path relies on whatever tempGamestate already holds.
+                        // Records the state before giving up, as the button path does.
                         tempGamestate = _state;
                         OnGiveUp();
                         break;
