@@ -54,7 +54,8 @@ namespace Undying.GameSystem
         }
         protected override void OnStartRunning()
         {
-            _tokenSource = new CancellationTokenSource();
+            if (_tokenSource == null || _tokenSource.IsCancellationRequested)
+                _tokenSource = new CancellationTokenSource();
             StartRunningAsync(_tokenSource.Token).Forget();
         }
         private async UniTaskVoid StartRunningAsync(CancellationToken token)
