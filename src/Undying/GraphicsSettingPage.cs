@@ -313,9 +313,9 @@ namespace Undying
 
                 var urp = (UniversalRenderPipelineAsset)UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline;
                 urp.renderScale = 1f;
-                if (s_savedQualitySettings.Count > 0)
+                if (_curQualityLevel < s_savedQualitySettings.Count)
                 {
-                    // This assumes each quality level has a recorded entry; the list is shorter
+                    // Only levels with a recorded entry are restored; the list is shorter
                     // when a level has no URP asset.
                     var saved = s_savedQualitySettings[_curQualityLevel];
                     urp.msaaSampleCount = saved.MSAASamples;
