@@ -52,6 +52,7 @@ private bool _dirty;
             // Refresh waits until Start has run, so the singletons it reads have had a chance to
             // exist.
             _firstFrameExecuted = true;
+            _dirty = true;
         }
 
         private void Update()
