@@ -261,6 +261,7 @@ namespace Undying
         private void OnDestroy()
         {
             playerSpawnedEvent?.Unregister(RefreshBagCount);
+            EventBusSystem.Instance.Unregister("CanLearnSkill", OnCanLearnAction);
             EventService.UnRegister(EventService.Bag_Change, RefreshBagCount);
             EventService.UnRegister("Change_Scene_Pre", OnReChangeScene);
             UnListenInput();
