@@ -75,7 +75,10 @@ namespace Undying
         }
         private void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
 
         /// <summary>
