@@ -567,8 +567,12 @@ namespace Undying
                     // fly in from the map.
                     if (missionTips[i - 1].Config is TrackTipConfig)
                     {
-                        // This branch does not check for null, so it needs a free pooled item.
+                        // Skipped when no free pooled item is left.
                         tipItem = GetTipItem();
+                        if (tipItem == null)
+                        {
+                            continue;
+                        }
                         _activeMissionUIs.Add(tipItem);
                         tipItem.SetMissionTip(missionTips[i - 1]);
                         if (skipAnimation)
