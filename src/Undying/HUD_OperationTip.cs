@@ -201,11 +201,11 @@ namespace Undying
                     // Fractional part as whole percent. For example, 2.37 gives 2 items and 37%.
                     int currProgressDotInt = (int)((currProgress - currProgressInt) * 100);
 
-                    // The text is rebuilt only when the percent changes. A change in the whole
-                    // count alone with the same percent keeps the old text.
-                    if (currProgressDotInt != robotCollectProgress)
+                    // The text is rebuilt only when the displayed content changes.
+                    var progressText = $"({currProgressDotInt}%) {currProgressInt}/{maxProgress}";
+                    if (progressText != text_CollectProgress.text)
                     {
-                        text_CollectProgress.text = $"({currProgressDotInt}%) {currProgressInt}/{maxProgress}";
+                        text_CollectProgress.text = progressText;
                         robotCollectProgress = currProgressDotInt;
                     }
                 }
