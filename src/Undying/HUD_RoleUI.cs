@@ -25,6 +25,9 @@ namespace Undying
         private RoleController _anlingRoleController;
         private RoleController _codyRoleController;
         private bool _initialized;
+        private IPlayerControlledMainCharacter _hookedMainPlayer;
+        private CodyPartnerController _hookedPartner;
+        private IWeaponWithMagazine _mainPlayerMagazineWeapon;
 
         /// <summary>
         /// These reactive properties are static, so their last values carry over to any later
@@ -530,6 +533,34 @@ namespace Undying
             EventService.UnRegister("Bag_Dirty", OnPartnerBulletCountChangedEvent);
             EventService.UnRegister("Bag_Dirty", OnMainPlayerWeaponBulletChangedEvent);
             EventService.UnRegister("LowEndurance", OnLowEnduranceEvent);
+            UnhookCharacterEvents();
+        }
+
+        private void UnhookCharacterEvents()
+        {
+            if (_hookedMainPlayer != null)
+            {
+                if (_hookedMainPlayer.Weapon != null)
+                {
+                    _hookedMainPlayer.Weapon.OnEnduranceChanged -= OnMainPlayerWeaponEnduranceChanged;
+                }
+
+                _hookedMainPlayer.OnWeaponChanged -= OnMainPlayerWeaponChanged;
+                _hookedMainPlayer = null;
+            }
+
+            if (_hookedPartner != null)
+            {
+                _hookedPartner.OnWeaponChanged -= OnPartnerWeaponBulletInfoChanged;
+                _hookedPartner.OnBulletCountChanged -= OnPartnerBulletCountChanged;
+                _hookedPartner = null;
+            }
+
+            if (_mainPlayerMagazineWeapon != null)
+            {
+                _mainPlayerMagazineWeapon.OnMagazineChanged -= OnMainPlayerWeaponBulletChanged;
+                _mainPlayerMagazineWeapon = null;
+            }
         }
 
         /// <summary>
@@ -631,6 +662,8 @@ namespace Undying
         /// </summary>
         private void Initialize()
         {
+            _localCancelTokenSource?.Cancel();
+            _localCancelTokenSource?.Dispose();
             _localCancelTokenSource = new CancellationTokenSource();
             var tokenSource =
                 CancellationTokenSource.CreateLinkedTokenSource(gameObject.GetCancellationTokenOnDestroy(),
@@ -683,13 +716,9 @@ namespace Undying
             BindAttribute(PartnerHp, PartnerHpUpperLimit, partnerRoleController.SetHp, tokenSource.Token);
             BindAttribute(PartnerHunger, _partnerHungerUpperLimit, partnerRoleController.SetHunger, tokenSource.Token);
             BindAttribute(PartnerThirsty, _partnerThirstyUpperLimit, partnerRoleController.SetThirsty, tokenSource.Token);
-            // Partner Health is bound only when Anling is the main player at initialization. That
-            // partner is Cody, and no partner limit is tracked, so the default limit of 100
-            // applies.
-            if (WorldService.GetMainPlayerType()== MemberType.Anling)
-            {
-                BindAttribute(PartnerHealth, null, partnerRoleController.SetHealth, tokenSource.Token);
-            }
+            // Partner Health is always bound; its bar is shown only while Cody is the partner. No
+            // partner limit is tracked, so the default limit of 100 applies.
+            BindAttribute(PartnerHealth, null, partnerRoleController.SetHealth, tokenSource.Token);
             #endregion
 
             //角色状态头像
@@ -796,15 +825,18 @@ namespace Undying
             }, tokenSource.Token);
             // Weapon events are hooked only for a player-controlled main character and a
             // CodyPartnerController partner. Other character types rely on the polled values.
+            UnhookCharacterEvents();
             if (CharacterService.GetMainPlayer() is IPlayerControlledMainCharacter player)
             {
                 player.OnWeaponChanged += OnMainPlayerWeaponChanged;
+                _hookedMainPlayer = player;
             }
 
             if (CharacterService.GetPartnerPlayer() is CodyPartnerController partnerController)
             {
                 partnerController.OnWeaponChanged += OnPartnerWeaponBulletInfoChanged;
                 partnerController.OnBulletCountChanged += OnPartnerBulletCountChanged;
+                _hookedPartner = partnerController;
             }
 
             // Pushes the current weapon and bullet state once, because the events above fire only
@@ -886,13 +918,21 @@ namespace Undying
                 return;
             }
 
+            if (_mainPlayerMagazineWeapon != null)
+            {
+                _mainPlayerMagazineWeapon.OnMagazineChanged -= OnMainPlayerWeaponBulletChanged;
+                _mainPlayerMagazineWeapon = null;
+            }
+
             if (player.Weapon != null)
             {
+                player.Weapon.OnEnduranceChanged -= OnMainPlayerWeaponEnduranceChanged;
                 player.Weapon.OnEnduranceChanged += OnMainPlayerWeaponEnduranceChanged;
                 OnMainPlayerWeaponEnduranceChanged();
                 if (player.Weapon is IWeaponWithMagazine weaponWithMagazine)
                 {
                     weaponWithMagazine.OnMagazineChanged += OnMainPlayerWeaponBulletChanged;
+                    _mainPlayerMagazineWeapon = weaponWithMagazine;
                 }
 
                 OnMainPlayerWeaponBulletChanged();
