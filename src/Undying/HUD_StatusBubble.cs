@@ -256,7 +256,7 @@ namespace Undying
             // 世界坐标转屏幕坐标（相机可能移动需要实时更新）
             if (player != null)
             {
-                Vector3 target = player.Position + offset;
+                Vector3 target = worldPosition + offset;
                 var viewportPos = UIService.CameraCache.WorldToViewportPoint(target);
                 // Behind the camera, the viewport coordinates are mirrored, so the off-screen test
                 // below still treats the point as outside.
