@@ -353,6 +353,7 @@ namespace Undying
                     SpawnCat(entrancePos);
                     SetCatAtLevel(save_targetMoveToLevel);
                     save_targetMoveToLevel = null;
+                    return true;
                 }
                 else
                 {
