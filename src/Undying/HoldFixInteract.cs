@@ -388,7 +388,11 @@ public class HoldFixInteract : InteractOptionProvider, IProgressSource, IInterac
                 break;
             }
 
-            Progress = GetAnimationProgress();
+            if (Progress != -3f)
+            {
+                Progress = GetAnimationProgress();
+            }
+
             await Task.Yield();
         }
 
