@@ -56,8 +56,8 @@ namespace Undying
                 var moveDelta = Vector3.MoveTowards(curPosition, holdHandsFollowPosition, moveSpeed * deltaTime) -
                                 curPosition;
 
-                // A zero deltaTime would divide by zero here.
-                Velocity = moveDelta / deltaTime;
+                // A zero deltaTime, as when paused, gives zero velocity.
+                Velocity = deltaTime > 0f ? moveDelta / deltaTime : Vector3.zero;
 
                 NativeAgent.Move(moveDelta);
                 RotateAlignMainPlayerIfNeed(deltaTime);
