@@ -35,9 +35,8 @@ namespace Undying
                 if (_agent.CurrentGoalInstance is HuntGoal huntGoal)
                 {
                     var animalTarget = huntGoal.AnimalTarget;
-                    // Assumes the current goal has a non-null target; the anchor isn't
-                    // null-checked here.
-                    if (animalTarget.TryGetComponent<IAnimal>(out var animal) && animal.CanBeHunt)
+                    // The target may be cleared or destroyed while moving, so it is null-checked here.
+                    if (animalTarget != null && animalTarget.TryGetComponent<IAnimal>(out var animal) && animal.CanBeHunt)
                     {
                         return (animalTarget.transform.position, animalTarget.transform.forward, 1);
                     }
@@ -87,6 +86,7 @@ namespace Undying
         {
             if (_agent.GetGoalInstance("Hunt") is HuntGoal goal)
             {
+                _huntFailFlag = false;
                 var partner = CharacterService.GetPartnerPlayer();
                 huntAnimationPlayer.Play(default, (IPlayer)partner);
                 return true;
@@ -146,8 +146,8 @@ namespace Undying
                 }
                 else
                 {
-                    // The fail flag is cleared only by a later kill, so after a miss the next
-                    // Perform fails even on a new hunt.
+                    // The fail flag is cleared by a later kill or when a new hunt starts in
+                    // PrePerform, so only this hunt's Perform fails.
                     _huntFailFlag = true;
                 }
             }
