@@ -86,11 +86,11 @@ namespace Undying
                 }
             }
 
-            // Ends after 3 s unless a special animation has finished but not yet been released
-            // this frame; a still-playing one does not hold it.
+            // Ends after 3 s unless a special animation is still playing;
+            // a finished one does not hold it.
             if (_exitTimer > 3)
             {
-                if (currentSpecialAnimationPlayer == null || currentSpecialAnimationPlayer.Playing)
+                if (currentSpecialAnimationPlayer == null || !currentSpecialAnimationPlayer.Playing)
                 {
                     return EActionStatus.Success;
                 }
