@@ -57,6 +57,55 @@ namespace Undying.Tests
             Assert.Equal(2, bet._npcSlot.childCount);
         }
 
+        // The card game's raise, opened by the game panel, with nothing raised yet: holding the
+        // decrease (left arrow, then shift to repeat) leaves the game running.
+        [Fact]
+        public void CardGameRaise_HoldingTheDecreaseAtZero_LeavesTheGameRunning()
+        {
+            var go = new GameObject("Raise");
+            go.SetActive(false);
+            var bet = go.AddComponent<Dialog_FDFUBet>();
+            foreach (var f in typeof(Dialog_FDFUBet).GetFields())
+            {
+                if (f.FieldType != typeof(Text) && f.FieldType != typeof(Button) && f.FieldType != typeof(Transform)) continue;
+                var part = new GameObject(f.Name);
+                part.transform.SetParent(go.transform);
+                f.SetValue(bet, f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
+            }
+            foreach (var button in new[] { bet._submitBtn, bet._cancelBtn })
+            {
+                SetField(button.gameObject.AddComponent<ButtonController>(), "text_btn", button.gameObject.AddComponent<Text>());
+            }
+            var panelObject = new GameObject("GamePanel");
+            panelObject.SetActive(false);
+            var panel = panelObject.AddComponent<GamePanel>();
+            panel._raisePanel = go.transform;
+            panel._gamePanel = new GameObject("Game").transform;
+            foreach (var f in new[] { "_confirmBtn", "_nextBtn", "_Discard", "_Trick", "_giveUp" })
+            {
+                var button = new GameObject(f).AddComponent<Button>();
+                button.image = button.gameObject.AddComponent<Image>();
+                Fill(button.gameObject.AddComponent<ButtonController>(), button.transform);
+                typeof(GamePanel).GetField(f).SetValue(panel, button);
+            }
+            bet._gamePanel = panel;
+            InputService.PlayerInput.FaceDownFaceUp.Enable();
+            panel.OnRaise();
+
+            var keys = Keyboard.current.allControls;
+            var left = System.Linq.Enumerable.First(keys, c => c.name == "leftArrow");
+            StandIn.InputDriver.Press(left);
+            var shift = System.Linq.Enumerable.First(keys, c => c.name == "leftShift");
+            var hold = System.Threading.Tasks.Task.Run(() => StandIn.InputDriver.Press(shift));
+
+            var running = hold.Wait(2000);
+            StandIn.InputDriver.Release(shift);
+            StandIn.InputDriver.Release(left);
+
+            Assert.True(running, "the raise panel loops without end");
+            Assert.Equal(0, bet.Counter);
+        }
+
         // A zombie put together as the enemy template helper does it, from a controller prefab
         // whose behaviour tree is given in its serialized field.
         ZombieEnemyController BuildZombie(ExternalBehaviorTree tree)
