@@ -126,6 +126,7 @@ namespace Undying.AI
         {
             // Stamps the care time, which starts the next 86400-second wait for both care actions.
             AnlingService.SetZombieAnlingCareCodyTime(TimeService.GetGameTotalSeconds());
+            desiredCareBehaviour.Value = -1;
             return true;
         }
     }
