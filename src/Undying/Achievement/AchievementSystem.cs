@@ -517,7 +517,7 @@ namespace Undying.Achievement
             {
                 int day = TimeService.GetCurrentDay();
                 AchievementConfig config = database.FindAchievementConfig("Ach_Alive_100Days");
-                _dataLayer.SetRecordCount(config.dataId, day);
+                _dataLayer.SetRecordCount(config.id, day);
             }
         }
 
