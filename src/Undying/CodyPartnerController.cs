@@ -922,7 +922,7 @@ namespace Undying
                 {
                     _rainActionTimer.Start();
                 }
-                else if (_rainActionTimer.Elapsed.Seconds > _rainActionDuration)
+                else if (_rainActionTimer.Elapsed.TotalSeconds > _rainActionDuration)
                 {
                     var rainActionValue = animator.GetInteger(RainAction);
                     if (rainActionValue == 0)
