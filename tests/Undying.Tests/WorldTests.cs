@@ -1,10 +1,20 @@
+using Undying.Actor;
+using Undying.Item;
+using Undying.Service;
+using Undying.World;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using Xunit;
 
 namespace Undying.Tests
 {
     public class WorldTests : EngineTest
     {
+        protected override void TearDown()
+        {
+            GameWorldBase.Instance = null;
+        }
+
         [Fact]
         public void BaseMapPutsHomeInTheMiddleAndThreeBuildingsTwoCellsAwayInDifferentDirections()
         {
@@ -66,6 +76,51 @@ namespace Undying.Tests
             tree.Grow(10, 200, true, 1f);
             Assert.Equal(5, tree.hp);
             Assert.Equal(1, regrown);
+        }
+
+        // An area with one path whose config rolls two planks a day: at noon one plank drifts in
+        // along the path, and the one left without a path is not spawned.
+        [Fact]
+        public void AtNoonEachDriftGetsAFreePathAndIsSpawnedOnce()
+        {
+            LoadItems(new ItemData { _Itemid = "Plank", _Stackable = 10, _Endurance = 100 });
+            var clock = Load<GameTimeSystem>();
+            var drive = Load<NormalTimeDriveSystem>();
+            SetField(drive, "gameTimeSystem", clock);
+            clock.Load();
+            drive.Load();
+            GameWorldBase.Instance = new StoryModeGameWorld();
+            TimeService.SetDayTime(11 * 3600);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var item = new GameObject("ItemInstance");
+            item.transform.SetParent(prefabs.transform);
+            Fill(item.AddComponent<ItemInstance>(), item.transform);
+            StandIn.Catalog.Register("ItemInstance", item);
+            var drift = new GameObject("DriftInstance");
+            drift.transform.SetParent(prefabs.transform);
+            var driftInstance = drift.AddComponent<DriftInstance>();
+            SetField(driftInstance, "itemInstancePrefab", new AssetReference("ItemInstance"));
+            Fill(driftInstance, drift.transform);
+            StandIn.Catalog.Register("DriftInstance", drift);
+            var area = new GameObject("Beach").AddComponent<DriftAreaBehaviour>();
+            var root = new GameObject("Drifts").transform;
+            SetField(area, "driftInstancePrefab", new AssetReference("DriftInstance"));
+            SetField(area, "driftPaths", new[] { new GameObject("Path_1").AddComponent<DriftPath>() });
+            SetField(area, "driftInstancesRoot", root);
+            var actor = (DriftArea)area.GetNewActor();
+            GameWorldBase.Instance.levels["Beach"] = new Level { actorMap = { [System.Guid.NewGuid()] = actor } };
+            area.TryBind(actor);
+            var drifts = Load<DriftSystem>();
+            SetField(drifts, "config", new DriftAreaConfig { maxCount = 2, probability = 1f, driftItem = new ItemInfo { itemId = "Plank", count = 1 } });
+            drifts.Load();
+            drifts.StartRunning();
+
+            TimeService.PassTime_Hour(1);
+            StandIn.Engine.Run(3);
+
+            Assert.Single(root.GetComponentsInChildren<DriftInstance>());
+            Assert.Equal("Path_1", actor.driftActors[0].pathId);
         }
     }
 }
