@@ -72,5 +72,24 @@ namespace Undying.Tests
             Assert.Equal(3u, nest.nestCount);
             Assert.Equal(3, Rabbits(nest).Count(r => !r.Dead));
         }
+
+        [Fact]
+        public void InPoisonFogAWanderingRabbitRunsBackToItsNestAndHides()
+        {
+            var level = new GameObject("Level");
+            level.SetActive(false);
+            level.AddComponent<OverrideLevelPoisonFogStateProvider>();
+            Fill(level.AddComponent<LevelBase>(), level.transform);
+            level.SetActive(true);
+            Random.InitState(3);
+            var nest = MakeNest(1);
+            nest.TryBind(nest.Get_NewActor());
+            var rabbit = Rabbits(nest).Single();
+            Assert.True(Vector3.Distance(rabbit.transform.position, nest.transform.position) > 0.5f);
+
+            StandIn.Engine.Run(120);
+
+            Assert.True(rabbit.InNest);
+        }
     }
 }
