@@ -110,5 +110,50 @@ namespace Undying.Tests
             Assert.Equal(6f, watered.QuantityOfWater, 3);
             Assert.Equal(0.0625f, dry.Progress, 4);
         }
+
+        [Fact]
+        public void AFieldShowsItsCropEveryTimeItIsReplanted()
+        {
+            var plants = ScriptableObject.CreateInstance<PlantDatabase>();
+            SetField(plants, "datas", new List<PlantData> { new PlantData { 作物Id = "Corn", 成熟时间天 = 2, modelPrefab = new UnityEngine.AddressableAssets.AssetReferenceGameObject("Corn.prefab") } });
+            SingletonData.PlantDatabase = plants;
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var model = new GameObject("Corn");
+            model.transform.SetParent(prefabs.transform);
+            model.AddComponent<Plant>();
+            StandIn.Catalog.Register("Corn.prefab", model);
+            var difficulty = ScriptableObject.CreateInstance<DifficultySystem>();
+            SetField(difficulty, "resourceRegrowthSpeedScale", new FloatValueConfigCollection { array = new[] { new FloatValueConfig { value = 1f } } });
+            var system = ScriptableObject.CreateInstance<PlantSystem>();
+            SetField(system, "difficultySystem", difficulty);
+            SetField(system, "plantDatabase", plants);
+            ScriptableObject.CreateInstance<GameTimeSystem>().Load();
+            difficulty.Load();
+            system.Load();
+            GameWorldBase.Instance = new GameWorldBase();
+            system.StartRunning();
+            var root = new GameObject("Field");
+            root.SetActive(false);
+            var plantRoot = new GameObject("PlantRoot").transform;
+            plantRoot.SetParent(root.transform);
+            var field = root.AddComponent<PlantPlatformBehaviour>();
+            SetField(field, "plantRoot", plantRoot);
+            SetField(field, "dirtClodModel", new GameObject("Clod"));
+            SetField(field, "dirtClodReadyModel", new GameObject("ClodReady"));
+            Fill(field, root.transform);
+            root.SetActive(true);
+            field.TryBind(field.Get_NewActor());
+
+            // A dozen plantings in a row: each one shows its crop.
+            for (var i = 0; i < 12; i++)
+            {
+                field.PlayerPlantFinish("Corn", 1);
+                StandIn.Engine.Step();
+                Assert.Single(plantRoot.GetComponentsInChildren<Plant>());
+                field.PlayerHarvestFinish();
+                StandIn.Engine.Step();
+            }
+        }
     }
 }
