@@ -129,14 +129,20 @@ namespace Undying
             OffMeshLinkMoving = false;
             _aroundTarget = false;
             
-            // Cleared first because CopyTo leaves stale entries from an earlier, longer queue in
+            // Cleared first because the copy leaves stale entries from an earlier, longer queue in
             // the unused slots.
             for (int i = 0; i < _actionArray.Length; i++)
             {
                 _actionArray[i] = null;
             }
 
-            Agent.StoredActionQueue.CopyTo(_actionArray, 0);
+            // Copies at most as many queued actions as the array holds.
+            var copyIndex = 0;
+            foreach (var queuedAction in Agent.StoredActionQueue)
+            {
+                if (copyIndex >= _actionArray.Length) break;
+                _actionArray[copyIndex++] = queuedAction;
+            }
 
             // Clamped to the array size, since the queue may hold more than ten actions.
             int queueLength = Mathf.Min(Agent.StoredActionQueue.Count, _actionArray.Length);
