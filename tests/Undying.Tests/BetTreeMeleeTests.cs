@@ -108,7 +108,7 @@ namespace Undying.Tests
 
         // A zombie put together as the enemy template helper does it, from a controller prefab
         // whose behaviour tree is given in its serialized field.
-        ZombieEnemyController BuildZombie(ExternalBehaviorTree tree)
+        ZombieEnemyController BuildZombie(ExternalBehaviorTree tree, bool restartWhenComplete = false)
         {
             Behavior.CreateBehaviorManager();
             SingletonData.PlayerConfig = ScriptableObject.CreateInstance<PlayerConfig>();
@@ -128,7 +128,9 @@ namespace Undying.Tests
             prefab.AddComponent<Animator>();
             prefab.AddComponent<CompHumanDetect>();
             prefab.AddComponent<ZombieEnemyController>();
-            SetField(prefab.AddComponent<BehaviorTree>(), "externalBehavior", tree);
+            var behavior = prefab.AddComponent<BehaviorTree>();
+            SetField(behavior, "externalBehavior", tree);
+            SetField(behavior, "restartWhenComplete", restartWhenComplete);
             var body = new GameObject("Zombie");
             body.AddComponent<UnityEngine.AI.NavMeshAgent>();
             var enemy = body.AddComponent<Enemy>();
@@ -157,6 +159,56 @@ namespace Undying.Tests
             StandIn.Engine.Run(3);
 
             Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
+        }
+
+        // A zombie whose path has a single waypoint takes that point again on every tick of its
+        // restarting tree, without an error.
+        [Fact]
+        public void ZombieOnAOneWaypointPath_TakesThatPointOnEveryTick()
+        {
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            tree.BehaviorSource.RootTask = new BHC_FindPathTarget { _outTargetPos = new SharedVector3 { Name = "PathTarget", IsShared = true } };
+            var zombie = BuildZombie(tree, true);
+            var path = new GameObject("Path").AddComponent<SF.SPath>();
+            var point = new GameObject("Point");
+            point.transform.position = new Vector3(3f, 0f, 0f);
+            path._points.Add(point.transform);
+            zombie.SetPath(path);
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception && text.Contains("BHC_FindPathTarget")) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+
+            StandIn.Engine.Run(5);
+            Application.logMessageReceived -= onLog;
+
+            Assert.Empty(errors);
+            Assert.Equal(new Vector3(3f, 0f, 0f), (Vector3)zombie.GetComponent<BehaviorTree>().GetVariable("PathTarget").GetValue());
+        }
+
+        // A zombie that sees no one drops its target once its memory time is over; the target it
+        // takes next is kept for a full memory time again.
+        [Fact]
+        public void ZombieThatLostItsTarget_KeepsTheNextOneForItsMemoryTime()
+        {
+            SpawnPlayers(null);
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            var root = new BehaviorDesigner.Runtime.Tasks.Sequence();
+            root.Children.Add(new BHCP_FindMainPlayer { _outTargetTrans = new SharedTransform { Name = "Target", IsShared = true } });
+            root.Children.Add(new BHC_TargetLost { _targetTrans = new SharedTransform { Name = "Target", IsShared = true }, _lostingTime = 1f });
+            tree.BehaviorSource.RootTask = root;
+            var zombie = BuildZombie(tree, true);
+            zombie.GetComponentInParent<Enemy>().transform.position = new Vector3(100f, 0f, 100f);
+            var behavior = zombie.GetComponent<BehaviorTree>();
+
+            var lost = false;
+            for (var i = 0; i < 90; i++)
+            {
+                StandIn.Engine.Step();
+                lost |= behavior.GetVariable("Target").GetValue() == null;
+            }
+
+            Assert.True(lost);
+            Assert.Same(CharacterService.GetMainPlayer().GetTransform(), behavior.GetVariable("Target").GetValue());
         }
 
         // Anling, spawned as the game spawns her, equips a knife from the bag; the attack button
