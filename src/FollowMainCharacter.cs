@@ -65,7 +65,8 @@ public class FollowMainCharacter : BHA_PlayAnima
         SetRotateDirect();
         SetRotateOffset();
 
-        enter_move_to();
+        if (_targetTrans.Value != null)
+            enter_move_to();
         // Subscribes each start; ExitState removes it so handlers do not pile up across runs.
         user._enemyCallbacks += EnemyEventsHandler;
         _interrupt = false;
