@@ -39,6 +39,7 @@ namespace Undying
 
             if (_timer.OverTime())
             {
+                _timer.Restart(-1);
                 // A negative speed index keeps the current locomotion settings; otherwise the
                 // speed values for index 0 are used, not those for the shared index.
                 if (_speedIndex.Value >= 0)
