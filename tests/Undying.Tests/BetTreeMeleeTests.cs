@@ -161,6 +161,22 @@ namespace Undying.Tests
             Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
         }
 
+        // A task guarded by the zombie's fourth cool timer runs, as that timer starts out ready.
+        [Fact]
+        public void ZombieTaskGuardedByItsFourthCoolTimer_Runs()
+        {
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            var root = new BehaviorDesigner.Runtime.Tasks.Sequence();
+            root.Children.Add(new BHC_CheckCoolTimer { _index = 3 });
+            root.Children.Add(new BHA_SendMessage { _message = new SharedString { Value = "SetSearchDetectForAggressive" } });
+            tree.BehaviorSource.RootTask = root;
+            var zombie = BuildZombie(tree);
+
+            StandIn.Engine.Run(3);
+
+            Assert.Same(zombie.detectFieldsForAggressive, zombie.GetSearchDetector._detectFields);
+        }
+
         // A zombie whose path has a single waypoint takes that point again on every tick of its
         // restarting tree, without an error.
         [Fact]
