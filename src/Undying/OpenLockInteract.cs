@@ -77,7 +77,7 @@ namespace Undying
         public override string GetButtonString(IInteractTarget interactTarget)
         {
             if (interactTarget is ILock lockBehaviour)
-                InteractService.GetMainPlayerInteractButton(lockBehaviour.InteractId);
+                return InteractService.GetMainPlayerInteractButton(lockBehaviour.InteractId);
             return InteractOptionButtonString.FirstAction.ToString();
         }
 
