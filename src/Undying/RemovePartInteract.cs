@@ -91,7 +91,7 @@ namespace Undying
         {
             if (interactTarget is IPartObject partObject)
             {
-                InteractService.GetMainPlayerInteractButton(partObject.InteractId);
+                return InteractService.GetMainPlayerInteractButton(partObject.InteractId);
             }
             
             return "FirstAction";
