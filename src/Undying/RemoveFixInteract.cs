@@ -40,7 +40,7 @@ namespace Undying
         {
             if (interactTarget is IFixableObjectBehaviour behaviour)
             {
-                InteractService.GetMainPlayerInteractButton(behaviour.RemoveFixInteractId);
+                return InteractService.GetMainPlayerInteractButton(behaviour.RemoveFixInteractId);
             }
 
             return "FirstAction";
