@@ -36,8 +36,7 @@ namespace Undying
         {
             if (interactTarget is IPartOwner partOwner)
             {
-                // The looked-up button is dropped; "FirstAction" is always returned.
-                InteractService.GetMainPlayerInteractButton(partOwner.ExpandInteractId);
+                return InteractService.GetMainPlayerInteractButton(partOwner.ExpandInteractId);
             }
 
             return "FirstAction";
