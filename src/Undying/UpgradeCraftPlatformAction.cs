@@ -182,7 +182,7 @@ namespace Undying
                 }
                 this._providedItems = null;
             }
-            this._craftPlatform.MainWorkerExit();
+            this._craftPlatform?.MainWorkerExit();
             base.Agent.SetGoalTarget("Work", null);
             this._requested = false;
         }
