@@ -122,5 +122,30 @@ namespace Undying.Tests
             Assert.Single(root.GetComponentsInChildren<DriftInstance>());
             Assert.Equal("Path_1", actor.driftActors[0].pathId);
         }
+
+        // A crate's stages as its prefab holds them: broken at 0 % of its hp, whole up to 100 %.
+        // Bound to its saved actor, broken in an earlier session, it shows the broken stage and
+        // no longer blocks the way.
+        [Fact]
+        public void ACrateSavedBrokenLoadsInItsBrokenStageWithItsObstacleOff()
+        {
+            var crate = new GameObject("Crate").AddComponent<DestroyableActorBehaviour>();
+            var broken = new GameObject("Broken").transform;
+            var whole = new GameObject("Whole").transform;
+            crate._obstacle = new GameObject("Obstacle").transform;
+            foreach (var part in new[] { broken, whole, crate._obstacle }) part.SetParent(crate.transform);
+            crate._maxHp = 3f;
+            crate._stateDefs = new[]
+            {
+                new DestroyableActorBehaviour.DestroyStateDef { _percent = 0, _model = broken },
+                new DestroyableActorBehaviour.DestroyStateDef { _percent = 100, _model = whole, _obstacleFlag = true },
+            };
+
+            crate.TryBind(new DestroyableActor { _currHp = 0f, _destroy = true });
+
+            Assert.True(broken.gameObject.activeSelf);
+            Assert.False(whole.gameObject.activeSelf);
+            Assert.False(crate._obstacle.gameObject.activeSelf);
+        }
     }
 }
