@@ -66,6 +66,7 @@ namespace Undying
 
         private RectTransform photoRect;
         private OpenPlotType openType;
+        private int registryInputVersion;
 
         void Awake()
         {
@@ -125,12 +126,17 @@ namespace Undying
         {
             
             var timer = 0f;
-            // If the dialog is closed and reopened within 0.2 s, OnDisable runs first and then the
-            // handlers attach. A second RegistryInput then attaches them a second time.
+            var version = ++registryInputVersion;
+            // If the dialog is disabled or input is registered again before the delay ends, this
+            // call does not add the handlers.
             while (timer < 0.2f)
             {
                 timer += Time.unscaledDeltaTime;
                 await Task.Yield();
+            }
+            if (version != registryInputVersion)
+            {
+                return;
             }
             UISystem.SubmitEvent += OnSubmit;
             navigateInput.action.performed += OnNavigatePressed;
@@ -144,6 +150,7 @@ namespace Undying
         /// </summary>
         private void OnDisable()
         {
+            registryInputVersion++;
             UISystem.SubmitEvent -= OnSubmit;
             navigateInput.action.performed -= OnNavigatePressed;
             navigateInput.action.canceled -= OnNavigateReleased;
