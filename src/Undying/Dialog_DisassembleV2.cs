@@ -41,6 +41,7 @@ namespace Undying
 
         private IDisposable slotSelectEventDisposable = null;
         private IDisposable slotRightClickObserver = null;
+        private int registryInputVersion;
 
 
         [Header("面板引用")]
@@ -209,16 +210,21 @@ namespace Undying
 
         /// <summary>
         /// Waits 0.2 s of unscaled time so it still counts down while the game is paused (timeScale
-        /// 0), then subscribes. If the dialog is disabled during the wait, the subscriptions still
-        /// happen afterwards.
+        /// 0), then subscribes. If the dialog is disabled or input is registered again during the
+        /// wait, this call does not subscribe.
         /// </summary>
         private async void RegistryInputAsync()
         {
             float timer = 0;
+            var version = ++registryInputVersion;
             while (timer < 0.2f)
             {
                 timer += Time.unscaledDeltaTime;
                 await Task.Yield();
+            }
+            if (version != registryInputVersion)
+            {
+                return;
             }
             
             UISystem.SubmitEvent     += OnSubmit;
@@ -260,6 +266,7 @@ namespace Undying
 
         private void OnDisable()
         {
+            registryInputVersion++;
             GetComponent<SF.BaseUI>().RemoveReciveDataHandler(OnReceiveData);
             UnRegisterNavigateEvent();
             slotSelectEventDisposable?.Dispose();
@@ -1368,7 +1375,12 @@ namespace Undying
             // that opened the dialog from also reaching the new handlers.
             if (platform.GetCurrentLevel() == 0)
             {
+                var version = ++registryInputVersion;
                 await Task.Delay(TimeSpan.FromSeconds(0.2f));
+                if (version != registryInputVersion)
+                {
+                    return;
+                }
                 RegistryInput();
                 OnUpdateBtn();
             }
