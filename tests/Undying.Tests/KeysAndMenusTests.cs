@@ -303,6 +303,62 @@ namespace Undying.Tests
             Assert.False(yarn.IsDialogueRunning);
         }
 
+        [Fact]
+        public void TheNotebookTakesADownPressOnItsOnlyRow()
+        {
+            LoadPlayerInput();
+            var uiSystem = Load<UISystem>();
+            SetField(uiSystem, "uiInputActionAsset", ScriptableObject.CreateInstance<InputActionAsset>());
+            SetField(uiSystem, "inScreenTranslation", new BoolReference());
+            uiSystem.Load();
+            uiSystem.StartRunning();
+            // Five plots: one full row of the notebook's grid, none collected yet.
+            var plots = ScriptableObject.CreateInstance<PlotDatabase>();
+            SetField(plots, "datas", Enumerable.Range(0, 5).Select(i => new PlotItem { Name = "Plot" + i }).ToList());
+            SingletonData.PlotDatabase = plots;
+            var miniGames = Load<MiniGameCtrlSystem>();
+            Fill(miniGames, null);
+            miniGames.Load();
+            GameWorldBase.Instance = new StoryModeGameWorld { noteBooks = new RTD_NoteBooks() };
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var cell = new GameObject("Note");
+            cell.SetActive(false);
+            cell.AddComponent<RectTransform>();
+            cell.AddComponent<Button>();
+            var note = cell.AddComponent<UINoteItem>();
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("lockMark", Child(cell)), ("highlight", Child(cell)), ("bgImg", Part<Image>(cell)),
+                ("timeText", Part<Text>(cell)), ("locationText", Part<Text>(cell)), ("titleText", Part<Text>(cell))
+            }) SetField(note, field, value);
+            cell.SetActive(true);
+            var window = new GameObject("Dialog_NoteBookV2");
+            window.SetActive(false);
+            window.AddComponent<BaseUI>();
+            var book = window.AddComponent<Dialog_NoteBookV2>();
+            var scroll = Part<ScrollRect>(window);
+            scroll.viewport = Part<RectTransform>(window);
+            scroll.content = Part<RectTransform>(window);
+            SetField(book, "scrollRect", scroll);
+            SetField(book, "contentRoot", scroll.content);
+            SetField(book, "UINoteItemPrefab", note);
+            var sort = Part<Button>(window);
+            Part<Text>(sort.gameObject);
+            SetField(book, "sortBtn", sort);
+            Fill(book);
+            LoadGameUI(book).Dialog.Show("Dialog_NoteBookV2").SendData((Action)(() => { }), (Action<bool>)(_ => { }));
+            Frames(3);
+            var errors = new List<string>();
+            Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += log;
+
+            Press("downArrow");
+            Frames(3);
+
+            Application.logMessageReceived -= log;
+            Assert.Empty(errors);
+        }
+
         // Gives a screen's unset serialized parts the way its prefab would: a child holding each part
         // (with its own parts, two levels down), a child object, three rows, a material or an input action.
         static void Fill(Component screen, int depth = 2)
