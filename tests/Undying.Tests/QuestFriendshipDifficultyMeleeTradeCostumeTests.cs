@@ -457,6 +457,32 @@ namespace Undying.Tests
         }
 
         [Fact]
+        public void ATradeCancelledAtOnceKeepsWhatTheBagGetsAfterwards()
+        {
+            // The player and UI input as the game loads them.
+            var input = Load<PlayerInputSystem>();
+            SetField(input, "bagButtonEvent", ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.VoidEvent>());
+            SetField(input, "paueButtonEvent", ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.VoidEvent>());
+            SetField(input, "switchActionButtonNames", new List<PlayerInputSystem.InputActionAndStringPair>());
+            input.Load();
+            var ui = Load<UI.UISystem>();
+            SetField(ui, "uiInputActionAsset", ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>());
+            SetField(ui, "inScreenTranslation", new UnityAtoms.BaseAtoms.BoolReference());
+            ui.Load();
+            ui.StartRunning();
+            var (trade, _, _) = OpenTrade("Gold");
+
+            // Cancelled with the button in the frame it opened; the bag then gets wood, and Escape
+            // later pauses the game.
+            ((Button)typeof(Dialog_Trade).GetField("btn_cancel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trade)).onClick.Invoke();
+            GameWorldBase.Instance.commonInventory.TryReceiveItem(new ItemInfo { itemId = "Wood", count = 1 }, out _);
+            for (var i = 0; i < 30; i++) StandIn.Engine.Step();
+            KeysAndMenusTests.Press("escape");
+
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Wood"));
+        }
+
+        [Fact]
         public void APlayersTradeEndsWithItsFriendshipChangeAndTradeEndEvent()
         {
             var (trade, npc, noah) = OpenTrade("Gold");
