@@ -22,16 +22,14 @@ namespace Undying
         /// </summary>
         public void PostImport()
         {
-            // A null list leaves an empty array, so callers never see a null TradeItems. An empty
-            // string still passes this check and splits into one entry, which then fails on
-            // detail[1].
+            // A null list leaves an empty array, so callers never see a null TradeItems. Empty
+            // entries, such as from an empty string or a trailing ';', are skipped.
             if (ItemList == null)
             {
                 TradeItems = Array.Empty<TradeGroupItem>();
                 return;
             }
-            // A trailing ';' produces an empty last entry, and parsing throws on it.
-            var groups = ItemList.Split(';');
+            var groups = ItemList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             TradeItems = new TradeGroupItem[groups.Length];
 
             for (int i = 0; i < groups.Length; i++)
@@ -81,8 +79,8 @@ namespace Undying
 
         /// <summary>
         /// Parses TradeGroupRandomList into TradeGroups as "id,weight;id,weight". Each entry needs
-        /// at least two fields. A null list gives an empty array, but an empty string or a trailing
-        /// ';' makes parsing throw.
+        /// at least two fields. A null list gives an empty array; empty entries, such as from an
+        /// empty string or a trailing ';', are skipped.
         /// </summary>
         public void PostImport()
         {
@@ -91,7 +89,7 @@ namespace Undying
                 TradeGroups = Array.Empty<TradeGroup>();
                 return;
             }
-            var groups = TradeGroupRandomList.Split(';');
+            var groups = TradeGroupRandomList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             TradeGroups = new TradeGroup[groups.Length];
 
             for (int i = 0; i < groups.Length; i++)
