@@ -44,7 +44,7 @@ namespace Undying
                 return;
             }
 
-            var split = TradeGroupRandomList.Split(';');
+            var split = TradeGroupRandomList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             TradeGroups = new TradeGroup[split.Length];
             for (int i = 0; i < split.Length; i++)
             {
