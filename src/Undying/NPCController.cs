@@ -650,7 +650,7 @@ namespace Undying
         private bool _catchStateFlag;
         private bool _catchStateExitFlag;
         private bool _tempIsDown;
-        private Renderer[] aimRelevantRenderers;
+        private Renderer[] aimRelevantRenderers = Array.Empty<Renderer>();
         private PickableItemSensor _pickableItemSensor;
         private DelegatedTaskCancelResult _cancelResult;
         #endregion Legacy NPC
