@@ -261,6 +261,8 @@ namespace Undying
                     speLeaderExists = false;
 
                     var spawnenemy = GenerateSpeLeader(posCell, true);
+                    if (spawnenemy == null)
+                        continue;
                     InitEnemy(spawnenemy, false);
 
                     if (spawnenemy.spawnState == EnemySpawnState.Boss
@@ -270,6 +272,8 @@ namespace Undying
                 else
                 {
                     var spawnenemy = GenerateEnemy(posCell, true);
+                    if (spawnenemy == null)
+                        continue;
                     InitEnemy(spawnenemy, false);
 
                     if (spawnenemy.spawnState == EnemySpawnState.Boss
@@ -287,6 +291,8 @@ namespace Undying
             ret = CreateEnemy(posCell._pos, _fixGenPos, true);
 
             SetEnemyToPosCell(posCell._index, ret);
+            if (ret == null)
+                return null;
 
             if (ret.spawnState == EnemySpawnState.Boss
                         || ret.spawnState == EnemySpawnState.Normal)
