@@ -146,7 +146,7 @@ namespace Undying.GameCharacter.Buff
             }
             else if (memberType == MemberType.Cody)
             {
-                return AnlingService.GetAttributeValue(attributeId);
+                return CodyService.GetAttributeValue(attributeId);
             }
 
             return 0;
