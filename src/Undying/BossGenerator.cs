@@ -111,6 +111,7 @@ namespace Undying
 
             // The fix flag is false so the boss appears at pos and not at a gen point.
             var enemy = await CreateEnemyByTemplate(bossTemplate, pos, false, true);
+            if (enemy == null) return;
             enemy.transform.gameObject.AddComponent<UnityAtomsCustom.AtomicTags>().AddTag(atoTag);
             enemy.transform.GetComponentInChildren<BossController>().SetBossData(_bossStages, this);
             this.boss = enemy;
