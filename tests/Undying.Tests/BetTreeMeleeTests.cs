@@ -26,18 +26,7 @@ namespace Undying.Tests
             ItemService.GetItemIconImpl = id => null;
             var go = new GameObject("Bet");
             go.SetActive(false);
-            var bet = go.AddComponent<Dialog_FDFUBet>();
-            foreach (var f in typeof(Dialog_FDFUBet).GetFields())
-            {
-                if (f.FieldType != typeof(Text) && f.FieldType != typeof(Button) && f.FieldType != typeof(Transform)) continue;
-                var part = new GameObject(f.Name);
-                part.transform.SetParent(go.transform);
-                f.SetValue(bet, f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
-            }
-            foreach (var button in new[] { bet._submitBtn, bet._cancelBtn })
-            {
-                SetField(button.gameObject.AddComponent<ButtonController>(), "text_btn", button.gameObject.AddComponent<Text>());
-            }
+            var bet = AddBet(go);
             bet._imagePrefab = new GameObject("Icon");
             bet._imagePrefab.AddComponent<Image>();
             bet._npcWealthValue = 10;
@@ -64,18 +53,7 @@ namespace Undying.Tests
         {
             var go = new GameObject("Raise");
             go.SetActive(false);
-            var bet = go.AddComponent<Dialog_FDFUBet>();
-            foreach (var f in typeof(Dialog_FDFUBet).GetFields())
-            {
-                if (f.FieldType != typeof(Text) && f.FieldType != typeof(Button) && f.FieldType != typeof(Transform)) continue;
-                var part = new GameObject(f.Name);
-                part.transform.SetParent(go.transform);
-                f.SetValue(bet, f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
-            }
-            foreach (var button in new[] { bet._submitBtn, bet._cancelBtn })
-            {
-                SetField(button.gameObject.AddComponent<ButtonController>(), "text_btn", button.gameObject.AddComponent<Text>());
-            }
+            var bet = AddBet(go);
             var panelObject = new GameObject("GamePanel");
             panelObject.SetActive(false);
             var panel = panelObject.AddComponent<GamePanel>();
@@ -106,6 +84,25 @@ namespace Undying.Tests
             Assert.Equal(0, bet.Counter);
         }
 
+        // The card game's bet dialog on an inactive object, with its texts, buttons and slots as
+        // parts of their own.
+        static Dialog_FDFUBet AddBet(GameObject go)
+        {
+            var bet = go.AddComponent<Dialog_FDFUBet>();
+            foreach (var f in typeof(Dialog_FDFUBet).GetFields())
+            {
+                if (f.FieldType != typeof(Text) && f.FieldType != typeof(Button) && f.FieldType != typeof(Transform)) continue;
+                var part = new GameObject(f.Name);
+                part.transform.SetParent(go.transform);
+                f.SetValue(bet, f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
+            }
+            foreach (var button in new[] { bet._submitBtn, bet._cancelBtn })
+            {
+                SetField(button.gameObject.AddComponent<ButtonController>(), "text_btn", button.gameObject.AddComponent<Text>());
+            }
+            return bet;
+        }
+
         // A zombie put together as the enemy template helper does it, from a controller prefab
         // whose behaviour tree is given in its serialized field.
         ZombieEnemyController BuildZombie(ExternalBehaviorTree tree, bool restartWhenComplete = false)
@@ -115,14 +112,7 @@ namespace Undying.Tests
             var buffs = ScriptableObject.CreateInstance<CharacterBuffSystem>();
             SetField(buffs, "buffHandles", new BuffHandlerBase[0]);
             buffs.Load();
-            var search = new GameObject("SearchTargetController").AddComponent<SearchTargetController>();
-            SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
-            SetField(search, "targetInfos", new SearchTargetInfo[0]);
-            StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
-            var hurtBox = new GameObject("AT");
-            hurtBox.AddComponent<BoxCollider>();
-            hurtBox.AddComponent<AttackDetector>();
-            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", hurtBox);
+            RegisterEnemyParts();
 
             var prefab = new GameObject("Controller_Enemy_Zombie");
             prefab.AddComponent<Animator>();

@@ -26,14 +26,7 @@ namespace Undying.Tests
             SingletonData.GameSetting = ScriptableObject.CreateInstance<GameSetting>();
             SingletonData.ZombieCombatDatabase = ScriptableObject.CreateInstance<ZombieCombatDatabase>();
             Load<CharacterBuffSystem>(b => SetField(b, "buffHandles", new BuffHandlerBase[0]));
-            var search = new GameObject("SearchTargetController").AddComponent<SearchTargetController>();
-            SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
-            SetField(search, "targetInfos", new SearchTargetInfo[0]);
-            StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
-            var hurtBox = new GameObject("AT");
-            hurtBox.AddComponent<BoxCollider>();
-            hurtBox.AddComponent<AttackDetector>();
-            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", hurtBox);
+            RegisterEnemyParts();
 
             var body = new GameObject("zombie_prefab");
             body.AddComponent<UnityEngine.AI.NavMeshAgent>();

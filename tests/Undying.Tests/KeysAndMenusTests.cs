@@ -48,6 +48,17 @@ namespace Undying.Tests
             for (var i = 0; i < count; i++) StandIn.Engine.Step();
         }
 
+        // The player's input and the UI system, loaded and running.
+        void StartUI()
+        {
+            LoadPlayerInput();
+            var uiSystem = Load<UISystem>();
+            SetField(uiSystem, "uiInputActionAsset", ScriptableObject.CreateInstance<InputActionAsset>());
+            SetField(uiSystem, "inScreenTranslation", new BoolReference());
+            uiSystem.Load();
+            uiSystem.StartRunning();
+        }
+
         // The player input system as the game loads it, with the bag key's event.
         VoidEvent LoadPlayerInput()
         {
@@ -92,12 +103,7 @@ namespace Undying.Tests
         [Fact]
         public void TheRabbitGamesFarmerSwingsWhenTheDirectionKeyIsLetGo()
         {
-            LoadPlayerInput();
-            var uiSystem = Load<UISystem>();
-            SetField(uiSystem, "uiInputActionAsset", ScriptableObject.CreateInstance<InputActionAsset>());
-            SetField(uiSystem, "inScreenTranslation", new BoolReference());
-            uiSystem.Load();
-            uiSystem.StartRunning();
+            StartUI();
             PublicSave.Instance = new PublicSave();
             var rabbit = new GameObject("Dialog_RabbitApocalypse").AddComponent<BaseUI>().gameObject.AddComponent<Dialog_RabbitApocalypse>();
             var farmer = new GameObject().AddComponent<Image>();
@@ -306,12 +312,7 @@ namespace Undying.Tests
         [Fact]
         public void TheNotebookTakesADownPressOnItsOnlyRow()
         {
-            LoadPlayerInput();
-            var uiSystem = Load<UISystem>();
-            SetField(uiSystem, "uiInputActionAsset", ScriptableObject.CreateInstance<InputActionAsset>());
-            SetField(uiSystem, "inScreenTranslation", new BoolReference());
-            uiSystem.Load();
-            uiSystem.StartRunning();
+            StartUI();
             // Five plots: one full row of the notebook's grid, none collected yet.
             var plots = ScriptableObject.CreateInstance<PlotDatabase>();
             SetField(plots, "datas", Enumerable.Range(0, 5).Select(i => new PlotItem { Name = "Plot" + i }).ToList());

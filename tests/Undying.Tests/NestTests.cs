@@ -47,11 +47,7 @@ namespace Undying.Tests
         [Fact]
         public void AHuntedNestRestocksOneRabbitADayAndCountsThem()
         {
-            var clock = Load<GameTimeSystem>();
-            var drive = Load<NormalTimeDriveSystem>();
-            SetField(drive, "gameTimeSystem", clock);
-            clock.Load();
-            drive.Load();
+            StartClock();
             LoadItems();
             GameWorldBase.Instance = new StoryModeGameWorld();
             var nest = MakeNest(3);

@@ -18,11 +18,7 @@ namespace Undying.Tests
         [Fact]
         public void SleepingBeforeTheBedsWakeHourLastsUntilThatHourTheSameDay()
         {
-            var clock = Load<GameTimeSystem>();
-            var drive = Load<NormalTimeDriveSystem>();
-            SetField(drive, "gameTimeSystem", clock);
-            clock.Load();
-            drive.Load();
+            StartClock();
             GameWorldBase.Instance = new StoryModeGameWorld();
             TimeService.SetDayTime(7 * 3600);
             var bed = new GameObject().AddComponent<BedBehaviour>();

@@ -69,11 +69,7 @@ namespace Undying.Tests
         [Fact]
         public void PassingTimeMovesTheClockAndWakesWhatWaitsOnGameTime()
         {
-            var clock = Load<GameTimeSystem>();
-            var drive = Load<NormalTimeDriveSystem>();
-            SetField(drive, "gameTimeSystem", clock);
-            clock.Load();
-            drive.Load();
+            StartClock();
             GameWorldBase.Instance = new StoryModeGameWorld();
             TimeService.SetCurrentDay(3);
             TimeService.SetDayTime(6 * 3600 + 30 * 60);

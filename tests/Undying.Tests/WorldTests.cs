@@ -84,11 +84,7 @@ namespace Undying.Tests
         public void AtNoonEachDriftGetsAFreePathAndIsSpawnedOnce()
         {
             LoadItems(new ItemData { _Itemid = "Plank", _Stackable = 10, _Endurance = 100 });
-            var clock = Load<GameTimeSystem>();
-            var drive = Load<NormalTimeDriveSystem>();
-            SetField(drive, "gameTimeSystem", clock);
-            clock.Load();
-            drive.Load();
+            StartClock();
             GameWorldBase.Instance = new StoryModeGameWorld();
             TimeService.SetDayTime(11 * 3600);
             var prefabs = new GameObject("Prefabs");

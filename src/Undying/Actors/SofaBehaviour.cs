@@ -335,18 +335,7 @@ namespace Undying.Actors
                 await Task.Yield();
             }
 
-            exitDarkCommand.Raise();
-            animationPlayer.Stop();
-
-            if (_gameType == SofaGameType.Story)
-            {
-                SoundService.PauseTheme(false);
-            }
-            
-            movieMode.Value = false;
-            GameUI.Instance.LockHud(false);
-            GameUI.Instance.ShowHUD();
-            LetPartnerExitSofa(partner);
+            EndPerformance(animationPlayer, partner);
         }
 
         public void OnPlayed(SofaGameBase game)
