@@ -48,12 +48,13 @@ namespace Undying
 		}
 
 		/// <summary>
-		/// OnEnd and OnConditionalAbort call into the attack without a null check, unlike OnStart
-		/// and OnUpdate.
+		/// OnConditionalAbort calls into the attack without a null check, unlike OnStart, OnUpdate
+		/// and OnEnd.
 		/// </summary>
 		public override void OnEnd()
 		{
-			_attack.AttackEnd();
+			if (_attack)
+				_attack.AttackEnd();
 		}
 
 		public override void OnConditionalAbort()
