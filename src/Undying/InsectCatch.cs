@@ -544,7 +544,7 @@ namespace Undying
             var y = this.transform.position.y;
             // Sinks 0.5 m over 2 s, then removes the object.
             var tweener = this.transform.DOMoveY(y - 0.5f, 2.0f);
-            yield return tweener;
+            yield return tweener.WaitForCompletion();
             Destroy(this.gameObject);
         }
 

@@ -64,5 +64,8 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static bool IsComplete(this Tween t) => t.complete;
+
+        // Waits in a coroutine until the tween completes or is killed.
+        public static UnityEngine.CustomYieldInstruction WaitForCompletion(this Tween t) => new UnityEngine.WaitWhile(() => t.active && !t.complete);
     }
 }
