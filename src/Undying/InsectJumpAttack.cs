@@ -92,9 +92,11 @@ namespace Undying
                     if (catcherTarget.CatchContext != null)
                     {
                         // Gives up when the target is held by something else or already carries 3
-                        // insects; the attack state is left unchanged in that case.
+                        // insects; the attack is then finished without a catch.
                         if (!(catcherTarget.CatchContext is InsectCatchContext insectCatchContext) || (insectCatchContext.Catcher as InsectCatchProxy).SubCatcherCount >= 3)
                         {
+                            playableDirector.Stop();
+                            currentState = State.Finished;
                             return;
                         }
                     }
