@@ -13,7 +13,7 @@ namespace Undying.Interaction
         private ForkLiftBoardBehaviour _forkliftBoardCache;
         
         /// <summary>
-        /// Reads the board cache, which nothing in this class assigns.
+        /// Reads the board cache, which is set when the button string is requested.
         /// </summary>
         public override string Description
         {
@@ -21,7 +21,7 @@ namespace Undying.Interaction
             {
                 var player = CharacterService.GetPartnerPlayer();
                 return LanguageService.GetTranslation(
-                    _forkliftBoardCache.CodyOnBoard
+                    _forkliftBoardCache?.CodyOnBoard == true
                         ? InteractService.GetInteractDescriptionTerm("InteractData_Common_Forklift_Cody_Leave")
                         : InteractService.GetInteractDescriptionTerm("InteractData_Common_Forklift_Cody_Stand"));
             }
@@ -31,6 +31,7 @@ namespace Undying.Interaction
         {
             if (interactTarget is ForkLiftBoardBehaviour forklift)
             {
+                _forkliftBoardCache = forklift;
                 return InteractService.GetMainPlayerInteractButton(
                     forklift.CodyOnBoard
                     ? "InteractData_Common_Forklift_Cody_Leave"
