@@ -63,17 +63,23 @@ namespace Undying.Interaction
         {
             // The cat is told first so it can react while the player is still walking over.
             cat.OnInteract();
-            var catPos = cat.transform.position;
-            await mainPlayer.MoveTo(catPos, 3, .5f, token);
-            await mainPlayer.RotateToAsync(catPos, token);
-            // Tracks 1 and 2 of this timeline must be the cat's animator and transform tracks; the
-            // bindings are replaced each time so the same timeline fits whichever cat is petted.
-            var timelineAsset = animationPlayer.Director.playableAsset as UnityEngine.Timeline.TimelineAsset;
-            animationPlayer.Director.SetGenericBinding(timelineAsset.GetOutputTrack(1), cat.GetAnimator);
-            animationPlayer.Director.SetGenericBinding(timelineAsset.GetOutputTrack(2), cat.transform);
-            await animationPlayer.Play(default, mainPlayer);
-            // This is reached only when the animation awaits finish without cancellation.
-            cat.TouchEnd();
+            try
+            {
+                var catPos = cat.transform.position;
+                await mainPlayer.MoveTo(catPos, 3, .5f, token);
+                await mainPlayer.RotateToAsync(catPos, token);
+                // Tracks 1 and 2 of this timeline must be the cat's animator and transform tracks; the
+                // bindings are replaced each time so the same timeline fits whichever cat is petted.
+                var timelineAsset = animationPlayer.Director.playableAsset as UnityEngine.Timeline.TimelineAsset;
+                animationPlayer.Director.SetGenericBinding(timelineAsset.GetOutputTrack(1), cat.GetAnimator);
+                animationPlayer.Director.SetGenericBinding(timelineAsset.GetOutputTrack(2), cat.transform);
+                await animationPlayer.Play(default, mainPlayer);
+            }
+            finally
+            {
+                // This runs whether the awaits finish or are cancelled.
+                cat.TouchEnd();
+            }
             DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.Pet, "PlayWithCat_" + mainPlayer.GetMemberType());
         }
     }
