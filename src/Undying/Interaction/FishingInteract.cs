@@ -124,10 +124,11 @@ namespace Undying.Interaction
                // The token is read here so the lambda keeps this token even if the source changes
                // later.
                CancellationToken token = tokenSource.Token; 
+               var spot = fishingSpotCache;
                InterruptableGeneralCommand c = new(mainPlayer, fishingSpotCache.gameObject)
                {
                     CommandType = "InteractData_Fishing_FishSpot",
-                    LazyTask = UniTask.Lazy(() => FishingAsync(token, mainPlayer, fishingSpotCache, toolItemRef)),
+                    LazyTask = UniTask.Lazy(() => FishingAsync(token, mainPlayer, spot, toolItemRef)),
                     CancelTokenSource = tokenSource
                };
                if (mainPlayer.CheckCanPushCommand(c))
@@ -191,12 +192,12 @@ namespace Undying.Interaction
                     // A chance roll doubles the catch count to 2.
                     if (Random.Range(0f, 1f) < CodyService.FishingTwoFishPossibility)
                     {
-                         fishingSpotCache.outputCache.count = 2;
+                         fishingSpot.outputCache.count = 2;
                     }
-                    if (!fishingSpotCache.outputCache.Equals(ItemInfo.Null))
+                    if (!fishingSpot.outputCache.Equals(ItemInfo.Null))
                     {
-                         ItemService.DropItem(fishingSpotCache.outputCache, mainPlayer.Position);
-                         fishingSpotCache.outputCache = ItemInfo.Null;
+                         ItemService.DropItem(fishingSpot.outputCache, mainPlayer.Position);
+                         fishingSpot.outputCache = ItemInfo.Null;
                     }
                     ClearBait();
                }
