@@ -74,13 +74,13 @@ namespace Undying.Interaction
         }
 
         /// <summary>
-        /// interactId and the translated term become the option; eventKey is not passed on, every
-        /// option fires the same event.
+        /// interactId and the translated term become the option; eventKey names the custom event
+        /// that the option fires.
         /// </summary>
         public void AddInteractOption(string interactId, string descTerm, string eventKey)
         {
             _interactOptions ??= new List<LegacyInteractOption>();
-            _interactOptions.Add(new LegacyInteractOption(interactId, LanguageService.GetTranslation(descTerm), OnInteractButton));
+            _interactOptions.Add(new LegacyInteractOption(interactId, LanguageService.GetTranslation(descTerm), () => CustomEvent.Trigger(gameObject, eventKey)));
         }
         
         private void OnInteractButton()
