@@ -308,8 +308,10 @@ public class GatherInteract : InteractOptionProvider , IProgressSource, Actor.II
         // and takes its immediate-exit path.
         await mainPlayer.RotateToAsync(gatherObject.GameObject.transform.position, token);
 
-        Progress = 0;
-        commonAnimationPlayer.Play(token, mainPlayer);
+        // RefillFuel plays no animation, so its progress starts complete.
+        Progress = gatherObject.AnimationType == AnimationType.RefillFuel ? 1 : 0;
+        if (gatherObject.AnimationType != AnimationType.RefillFuel)
+            commonAnimationPlayer.Play(token, mainPlayer);
 
         // Action speed scales playback, and Cody's is multiplied by CodyService.GatherSpeedScale,
         // e.g. 1.0 × 0.5 plays at half speed and takes twice as long.
