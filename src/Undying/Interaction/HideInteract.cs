@@ -114,7 +114,16 @@ namespace Undying.Interaction
 
             // Waits for the enter animation to get almost to the end before marking Cody as
             // hidden.
-            await UniTask.WaitUntil(() => animationPlayer.GetProgress() > 0.99f, PlayerLoopTiming.TimeUpdate, cancellationToken: token);
+            try
+            {
+                await UniTask.WaitUntil(() => animationPlayer.GetProgress() > 0.99f, PlayerLoopTiming.TimeUpdate, cancellationToken: token);
+            }
+            catch (System.OperationCanceledException)
+            {
+                animationPlayer.Stop();
+                cody.NavmeshAgentEnable = true;
+                throw;
+            }
             
             cody.SetInHidePoint(true);
             hidePoint.PlayerEnter(mainPlayer as IWorker);
