@@ -139,9 +139,9 @@ namespace Undying.Interaction
             // happens at all.
             if (player.TryProvideItem(fishingCage.BaitItemId, 1, out var baitItem))
             {
-                // The default token means the animation does not stop by itself on cancel. The
+                // The command's token lets the animation stop on cancel. The
                 // loop below is what watches the command's token.
-                placeBaitAnimationPlayer.Play(default, player);
+                placeBaitAnimationPlayer.Play(tokenSource.Token, player);
 
                 // The cage reads progress through IProgressReader while the loop runs. Setting
                 // progress to -1 afterwards marks the end for the reader.
