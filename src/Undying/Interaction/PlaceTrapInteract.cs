@@ -35,7 +35,7 @@ namespace Undying.Interaction
         private void Start()
         {
             var interactData = SingletonData.InteractDatabase.GetData("InteractData_Place_SimpleTrap");
-            _interactTerm = LanguageService.GetTranslation(interactData != null ? interactData.Loclizationkey : "UI/Craft/Operate");
+            _interactTerm = interactData != null ? interactData.Loclizationkey : "UI/Craft/Operate";
         }
 
         /// <summary>
