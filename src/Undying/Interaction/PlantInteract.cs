@@ -79,8 +79,8 @@ namespace Undying.Interaction
                     return false;
                 }
 
-                // The cached plot is the one PlantAsync later checks for water, so the last
-                // successful check decides which plot auto-watering targets.
+                // The cached plot supplies the interact tip term; PlantAsync checks and waters
+                // the plot it planted.
                 _plantPlatformCache = plantPlatform;
                 _tipGenerator.MemberType = CharacterService.GetMainPlayer().GetMemberType();
                 _tipGenerator.Term = InteractService.GetInteractDescriptionTerm(_plantPlatformCache.PlantInteractId);
@@ -255,7 +255,7 @@ namespace Undying.Interaction
             // Auto-watering is only tried after a finished plant, by Cody, when the plot is dry
             // and Cody's Thirsty value reaches the threshold.
             if (mainPlayer is ICody && 
-                _plantPlatformCache.LackWater && 
+                plantPlatform.LackWater && 
                 mainPlayer.GetAttributeValue("Thirsty") >= CodyService.AutoWateringNeedWaterValue &&
                 Random.Range(0f, 1f) < CodyService.AutoWateringPossibility)
             {
@@ -279,7 +279,7 @@ namespace Undying.Interaction
                 }
                 else
                 {
-                    _plantPlatformCache.AddWater(_plantPlatformCache.GetNeedWaterCount());
+                    plantPlatform.AddWater(plantPlatform.GetNeedWaterCount());
                     CodyService.AddAttributeValue("Thirsty", -3);
                 }
             }
