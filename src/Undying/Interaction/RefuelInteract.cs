@@ -55,8 +55,7 @@ namespace Undying.Interaction
                 if (!receiver.CanReceive) return false;
                 if (actionAnimationPlayer.Playing) return false;
                 var useHR = receiver.GameObject.GetComponent<UseHomeResources>();
-                if (useHR != null)
-                    storageLevels = useHR.GetStoragesLevel();
+                storageLevels = useHR != null ? useHR.GetStoragesLevel() : Array.Empty<string>();
                 SetHaveItemCount(storageLevels);
                 return true;
             }
@@ -87,6 +86,10 @@ namespace Undying.Interaction
                     if (mainPlayer.CheckCanPushCommand(addGasolineCommand))
                     {
                         mainPlayer.PushCommand(addGasolineCommand);
+                    }
+                    else
+                    {
+                        ItemService.ReturnItem(item, mainPlayer);
                     }
                 }
                 else
