@@ -27,10 +27,9 @@ namespace Undying.Interaction
 		public bool IsGroup => _lockCache.NeedItemIsGroup;
 
 		/// <summary>
-		/// For a group requirement this is the group id. Otherwise it is _groupFirstItem, which is
-		/// set only when the cached lock needs a group.
+		/// For a group requirement this is the group id. Otherwise it is the needed item id.
 		/// </summary>
-		public string NeedItemId => _lockCache.NeedItemIsGroup ? _lockCache.UnlockNeedItemIdOrGroupId : _groupFirstItem;
+		public string NeedItemId => _lockCache.UnlockNeedItemIdOrGroupId;
 
 		/// <summary>
 		/// When the lock costs no items, one item is still reported, so the prompt reads as "needs
