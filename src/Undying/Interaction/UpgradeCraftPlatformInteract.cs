@@ -184,12 +184,19 @@ namespace Undying.Interaction
 					EventService.Trigger(upgradeEvent.Value, mainPlayer.GetMemberType().ToString(), string.Empty);
 				}
 			}
+			else if (providedItems != null)
+			{
+				foreach (var itemInfo in providedItems)
+				{
+					ItemService.ReturnItem(itemInfo, mainPlayer);
+				}
+			}
 		}
 
 		/// <summary>
 		/// Takes each material with a count above zero from the current level's storage. If one
-		/// item fails, the method returns false, and items already taken in this call are not put
-		/// back.
+		/// item fails, the method returns false, and items already taken in this call are still
+		/// reported through providedItems so the caller can give them back.
 		/// </summary>
 		private bool ProvideMaterials(
 			ICraftPlatform craftPlatform, bool mainUpgrade, out ItemInfo[] providedItems)
@@ -211,6 +218,7 @@ namespace Undying.Interaction
 					if (!InventoryService.TryProvideInventoryItem(pair.itemId, pair.consumeCount, new string[] { storageLevel }, out var item))
 					{
 						Debug.LogError("升级消耗物品" + pair.itemId + "失败");
+						providedItems = result.ToArray();
 						return false;
 					}
 					result.Add(item);
