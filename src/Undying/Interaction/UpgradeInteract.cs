@@ -147,12 +147,6 @@ namespace Undying.Interaction
         /// command.
         /// </summary>
         public bool MainPlayerUpgrade(IMainPlayer mainPlayer, IUpgradable upgradable) {
-            if (upgradable is CommonInventory) {
-                // Flag set before the command is pushed and cleared only at the end of
-                // MainPlayerUpgradeAsync, so it stays set if the command never runs.
-                Service.InventoryService.CommonInventory.isUpgrading = true;
-            }
-            
             var commandName = InteractService.GetUpgradeInteractId(upgradable);
             
             var tokenSource = new CancellationTokenSource();
@@ -165,7 +159,14 @@ namespace Undying.Interaction
             command.LazyTask = UniTask.Lazy(() => MainPlayerUpgradeAsync(command, mainPlayer, upgradable, tokenSource.Token));
             command.CancelTokenSource = tokenSource;
             command.AssistAnchor = new ValueTuple<Vector3, Vector3>(upgradable.Anchor.position, upgradable.Anchor.forward);
-            if (mainPlayer.CheckCanPushCommand(command)) { mainPlayer.PushCommand(command); }
+            if (mainPlayer.CheckCanPushCommand(command)) {
+                if (upgradable is CommonInventory) {
+                    // Flag set just before the command is pushed and cleared only at the end of
+                    // MainPlayerUpgradeAsync, so it stays set if a pushed command never runs.
+                    Service.InventoryService.CommonInventory.isUpgrading = true;
+                }
+                mainPlayer.PushCommand(command);
+            }
             
             return true;
         }
