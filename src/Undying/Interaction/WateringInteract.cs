@@ -188,9 +188,8 @@ namespace Undying.Interaction
                     Service.ItemService.DropItemAtCircleRandom(bottle, mainPlayer.Position, 1, true);
                 }
                 plantPlatform.AddWater(plantPlatform.WateringValue);
-                // Uses the cached field for the event id, which CheckInteract may have changed
-                // while the animation ran.
-                Service.EventService.TriggerInteract(InteractService.GetWateringInteractId(_plantPlatformCache), mainPlayer.GetMemberType().ToString());
+                // Uses the field that was watered for the event id.
+                Service.EventService.TriggerInteract(InteractService.GetWateringInteractId(plantPlatform), mainPlayer.GetMemberType().ToString());
             }
         }
         #endregion
