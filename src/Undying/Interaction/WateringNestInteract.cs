@@ -103,14 +103,15 @@ namespace Undying.Interaction
                 }
 
                 var mainPlayer = CharacterService.GetMainPlayer();
-                var command = new LearnableGeneralCommand(mainPlayer, _nestCache.GameObject)
+                var nest = _nestCache;
+                var command = new LearnableGeneralCommand(mainPlayer, nest.GameObject)
                 {
                     CommandType = "InteractData_PourWater_RabbitHole",
                     LazyTask = UniTask.Lazy(() =>
                     {
-                        // Reads _nestCache when the lazy task starts, not when the command is
-                        // built.
-                        return WateringNestAsync(mainPlayer, _nestCache, tokenSource.Token);
+                        // Uses the nest captured when the command is built, not the cache when the
+                        // lazy task starts.
+                        return WateringNestAsync(mainPlayer, nest, tokenSource.Token);
                     })
                 };
 
