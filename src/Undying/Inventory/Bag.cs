@@ -182,6 +182,7 @@ namespace Undying.Inventory
             var endurance = item.endurance;
 
             var indexes = GetInsertIndexArray(itemId, count);
+            var backup = new List<ItemSlot>(slotList);
             // GetInsertIndexArray yields one index per unit that fits. Fewer indices than
             // item.count means the item does not fit, and the bag is left as it was.
             if (indexes.Length == item.count)
@@ -231,6 +232,11 @@ namespace Undying.Inventory
 
                     MarkDirty();
                     success = true;
+                }
+                else
+                {
+                    slotList.Clear();
+                    slotList.AddRange(backup);
                 }
             }
 
@@ -608,6 +614,7 @@ namespace Undying.Inventory
                     slotList[i] = temp;
 
                     MarkDirty();
+                    break;
                 }
             }
 
