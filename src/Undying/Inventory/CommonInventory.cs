@@ -365,7 +365,7 @@ namespace Undying.Inventory
                     }
                 }
 
-
+                result = itemReferences.ToArray();
                 return true;
             }
             
@@ -1796,12 +1796,11 @@ namespace Undying.Inventory
             //表示每种格子就放一个至多
             var subItem = item;
             subItem.count = 1;
-            // Every unit goes in with the same new guid, so several slots can end up sharing one
-            // guid.
-            subItem.serializableGuid = new SerializableGuid(Guid.NewGuid());
+            // Every unit goes in with its own new guid, so no two slots share one guid.
             var successCount = 0;
             for (int i = 0; i < item.count; i++)
             {
+                subItem.serializableGuid = new SerializableGuid(Guid.NewGuid());
                 if (!TryReceiveItem(subItem, out _))
                 {
                     break;
@@ -1830,14 +1829,15 @@ namespace Undying.Inventory
 
         /// <summary>
         /// Same one-unit-at-a-time approach, but it skips discovery, popups and the dirty flag. A
-        /// fresh ItemInfo is built so the caller's guid and properties are not reused.
+        /// fresh ItemInfo is built for each unit, so neither the caller's guid and properties nor
+        /// one guid for several slots is used.
         /// </summary>
         public void ReceiveItemAsMuchAsPossibleDirectly(ItemInfo item,out ItemInfo restItem)
         {
-            var receiveItemInfo = ItemService.CreateItemInfo(item.itemId, 1, item.endurance,0);
             var successCount = 0;
             for (int i = 0; i < item.count; i++)
             {
+                var receiveItemInfo = ItemService.CreateItemInfo(item.itemId, 1, item.endurance,0);
                 if (!TryReceiveItemDirectly(receiveItemInfo, out _))
                 {
                     break;
