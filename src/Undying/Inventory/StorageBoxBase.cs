@@ -143,13 +143,16 @@ namespace Undying.Inventory
 
         public void ChangeItemEndurance(ItemReference itemRef, float enduranceDelta)
         {
-            foreach (var slot in slots)
+            for (int i = 0; i < slots.Count; i++)
             {
+                T slot = slots[i];
                 if (slot.Item.serializableGuid == itemRef.Guid)
                 {
                     ItemInfo info = slot.Item;
                     info.endurance += enduranceDelta;
                     slot.SetItem(info);
+                    slots[i] = slot;
+                    MarkDirty();
                 }
             }
         }
@@ -223,7 +226,9 @@ namespace Undying.Inventory
             {
                 return;
             }
-            slots[slotReference.SlotIndex].SetItem(itemInfo);
+            T slot = slots[slotReference.SlotIndex];
+            slot.SetItem(itemInfo);
+            slots[slotReference.SlotIndex] = slot;
             MarkDirty();
         }
 
