@@ -259,7 +259,8 @@ namespace Undying.Inventory
 
         public void ChangeBegin(List<HomeStorageBoxSlot> data)
         {
-            data = new List<HomeStorageBoxSlot>(storageBox.slots);
+            data?.Clear();
+            data?.AddRange(storageBox.slots);
         }
 
         public void ChangeBegin()
