@@ -321,8 +321,9 @@ namespace Undying
             {
                 //当前物品库存数量
                 var curItemCount = InventoryService.GetInventoryItemCount(itemId, storageSearchLevels);
-                //当前物品满足直接扣除当前物品的数量
-                if ( curItemCount >= count )
+                // Every item of the group that is held gives what it has, up to the amount still
+                // needed.
+                if ( curItemCount > 0 )
                 {
                     var dropNum = Mathf.Min(curItemCount, provideNum);
                     InventoryService.TryProvideInventoryItem(itemId, dropNum, storageSearchLevels, out ItemInfo item);
@@ -1006,8 +1007,8 @@ namespace Undying
 
             // True when a member was excluded, so that member's equipment that is no longer
             // available gets unequipped.
-            GameWorldBase.Instance.anling.UnEquipItemNotAvailable(anling == null);
-            GameWorldBase.Instance.cody.UnEquipItemNotAvailable(cody == null);
+            GameWorldBase.Instance.anling?.UnEquipItemNotAvailable(anling == null);
+            GameWorldBase.Instance.cody?.UnEquipItemNotAvailable(cody == null);
 
             commonInventory.MarkDirty();
         }
