@@ -85,7 +85,7 @@ namespace Undying
             }
             
             
-            if (this._investigateTarget == null)
+            if (this._investigateTarget == null || (this._investigateTarget is UnityEngine.Object unityTarget && unityTarget == null))
             {
                 this._investigateTarget = this.SearchSurroundingPointOfInterest();
                 return;
@@ -119,7 +119,7 @@ namespace Undying
             {
                 return false;
             }
-            if (this._investigateTarget == null)
+            if (this._investigateTarget == null || (this._investigateTarget is UnityEngine.Object unityTarget && unityTarget == null))
             {
                 return false;
             }
