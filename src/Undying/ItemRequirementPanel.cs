@@ -117,8 +117,8 @@ namespace Undying
                 Sprite itemIcon;
                 if (itemProvider.IsGroup)
                 {
-                    // In group mode the icon comes from the first need id for every slot.
-                    string group = itemProvider.NeedItemId;
+                    // In group mode the icon comes from each slot's own need id.
+                    string group = itemId;
                     var groupItems = itemGroupDatabase.GetGroupItems(group);
                     itemIcon = ItemService.GetGroupIcon(group);
                 }
