@@ -648,30 +648,29 @@ namespace Undying
             }, true);
 
 
-            // Blind and its transitions are only registered when no blind state was assigned in
-            // the inspector; an assigned one is never added to the machine here.
+            // A blind state is only created when none was assigned in the inspector; either way
+            // it is bound to this character and it and its transitions are added to the machine.
             if (blindState == null)
             {
                 blindState = GetOrCreateState<ZombieAndNPCBlindState>();
-                blindState.Init(this);
-                _stateMachine.AddState("Blind", blindState.State);
-
-                // Blind is entered and left by polling _blindEffect, which UpdateBlindEffect
-                // clears when its time runs out.
-                _stateMachine.AddTransition("Normal", "Blind", (t) => { return _blindEffect != null; },false);
-                _stateMachine.AddTransition("Blind", "Normal", (t) => { return _blindEffect == null; }, false);
             }
-            // Same rule as Blind: the Stun state and its transitions exist only when none was
-            // serialized.
+            blindState.Init(this);
+            _stateMachine.AddState("Blind", blindState.State);
+
+            // Blind is entered and left by polling _blindEffect, which UpdateBlindEffect
+            // clears when its time runs out.
+            _stateMachine.AddTransition("Normal", "Blind", (t) => { return _blindEffect != null; },false);
+            _stateMachine.AddTransition("Blind", "Normal", (t) => { return _blindEffect == null; }, false);
+            // Same rule as Blind: the Stun state is created only when none was serialized.
             if (stunState == null)
             {
                 stunState = GetOrCreateState<ZombieAndNPCStunState>();
-                stunState.Init(this);
-                _stateMachine.AddState("Stun", stunState.State);
-
-                _stateMachine.AddTransition("Normal", "Stun", (t) => { return _stunEffect != null; } , false);
-                _stateMachine.AddTransition("Stun", "Normal", (t) => { return _stunEffect == null; }, false);
             }
+            stunState.Init(this);
+            _stateMachine.AddState("Stun", stunState.State);
+
+            _stateMachine.AddTransition("Normal", "Stun", (t) => { return _stunEffect != null; } , false);
+            _stateMachine.AddTransition("Stun", "Normal", (t) => { return _stunEffect == null; }, false);
 
             
             // Must follow all AddState calls, and the machine is initialised right after this
@@ -752,8 +751,8 @@ namespace Undying
             if (ShouldClearSlowMotion())
             {
                 _slowMotionTimer = 0;
-                // This path calls AnimatorProxy without the null check used in the other branch.
-                AnimatorProxy.SetSpeed(1);
+                // The animator proxy may be unassigned, so it is checked before use.
+                AnimatorProxy?.SetSpeed(1);
             }
             else
             {
