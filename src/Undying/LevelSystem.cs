@@ -875,9 +875,13 @@ namespace Undying
             if (memberType == CharacterService.MainPlayerMemberType) return true;
 
             if (DungeonService.InDungeon)
-                return GameWorldBase.Instance.cody.CurrentLevelId.Contains("(");
-
-            if (levelCheck)
+            {
+                PlayerCharacter dungeonMember = memberType == MemberType.Anling
+                    ? GameWorldBase.Instance.anling
+                    : GameWorldBase.Instance.cody;
+                if (!dungeonMember.CurrentLevelId.Contains("(")) return false;
+            }
+            else if (levelCheck)
             {
                 PlayerCharacter characterBase = memberType == MemberType.Anling
                     ? GameWorldBase.Instance.anling
