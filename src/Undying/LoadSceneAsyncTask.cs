@@ -93,10 +93,10 @@ namespace Undying
                         return;
                     }
 
-                    // Loads additively with activation, keeping existing scenes, such as the
-                    // singleton scene, loaded.
+                    // Loads additively, activating only when activeOnLoad is set, keeping existing
+                    // scenes, such as the singleton scene, loaded.
                     handle = Addressables.LoadSceneAsync(_sceneAddress,
-                        LoadSceneMode.Additive, true);
+                        LoadSceneMode.Additive, activeOnLoad);
                     break;
                 case LoadMode.AssetReference:
                     if (_sceneReference == null)
@@ -106,7 +106,7 @@ namespace Undying
                     }
 
                     handle = Addressables.LoadSceneAsync(_sceneReference,
-                        LoadSceneMode.Additive, true);
+                        LoadSceneMode.Additive, activeOnLoad);
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException();
