@@ -229,6 +229,7 @@ namespace Undying
         private float _temp_range;
         private int _currentIndex;
         private float currentAimHeadTime;
+        private bool _lastHitDirectKill;
 
         public void OnPushStart()
         {
@@ -443,7 +444,7 @@ namespace Undying
                 // Equipping the item that is already equipped toggles it off. A different item in
                 // the same slot replaces the current one.
                 bool equalItem = Character.GetEquipment(slotType.Value).Guid == itemRef.GetItemInfo().Guid;
-                UnEquipRightHand();
+                UnEquip(slotType.Value);
                 if (!equalItem)
                 {
                     Equip(itemRef, slotType.Value);
@@ -3966,6 +3967,7 @@ namespace Undying
             // fixed large value. Otherwise: flat then percentage attack adjustments, the attack
             // asset's modifier, a weather reduction, and finally one multiplier that sums all the
             // bonus factors.
+            _lastHitDirectKill = canDirectKill;
             var damage = attackDamageValue;
 
             if (canDirectKill)
@@ -4240,7 +4242,7 @@ namespace Undying
         {
             Debug.Log("OnSignalAttack");
 
-            var weaponInstance = attackModule.ActiveAttack.WeaponBehaviour;
+            var weaponInstance = attackModule.ActiveAttack?.WeaponBehaviour;
             if (weaponInstance == null)
             {
                 return;
@@ -4373,14 +4375,14 @@ namespace Undying
                 // pellets is damaged several times. The dictionary only keeps one result per
                 // target for the follow-up handling.
                 HandleWeaponAttackTarget(weaponInstance, attackTarget, rayHitInfo.Position, 0);
-                if (!attackTargetResults.TryGetValue(attackTarget, out var result))
+                if (!attackTargetResults.TryGetValue(attackTarget, out var result) || !result.DestroyTarget)
                 {
                     if (attackTarget is IDestructible destructible)
                     {
                         if (destructible.Destructed)
                         {
-                            // DestroyTarget is recorded from the target's state right after the
-                            // first pellet. Later pellets that kill it do not update this entry.
+                            // DestroyTarget is set from the target's state after any pellet that
+                            // finds it destroyed.
                             var temp = result;
                             {
                                 temp.DestroyTarget = true;
@@ -5206,7 +5208,7 @@ namespace Undying
             HandleHitLife(attackTarget);
             if (destroyTarget)
             {
-                HandleDestroyTarget(attackTarget, weaponId, false);
+                HandleDestroyTarget(attackTarget, weaponId, _lastHitDirectKill);
             }
 
             if (attackTarget is NPCController npcController)
