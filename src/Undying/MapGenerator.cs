@@ -103,10 +103,10 @@ namespace Undying
                 {
                     for (int offsetY = -farRange; offsetY <= farRange; offsetY++)
                     {
-                        // Keeps offsets whose larger axis is at least the near bound, so the
-                        // square ring drops the inner square of side 2 * near - 1, e.g. 5 by 5 for
-                        // near 3.
-                        bool outerFarRange = Mathf.Abs(offsetX) >= closeRange || Mathf.Abs(offsetY) >= closeRange;
+                        // Keeps offsets whose straight-line length lies within the near and far
+                        // bounds, the same measure Check uses.
+                        float offsetDistance = new Vector2Int(offsetX, offsetY).magnitude;
+                        bool outerFarRange = offsetDistance >= closeRange && offsetDistance <= farRange;
 
                         if (outerFarRange)
                         {
@@ -126,8 +126,8 @@ namespace Undying
             }
 
             /// <summary>
-            /// Measures straight-line distance, while GetPotentialCells picks cells by a square
-            /// ring, so a corner candidate can still fail this check.
+            /// Measures straight-line distance, the same measure GetPotentialCells uses to pick
+            /// cells.
             /// </summary>
             public override bool Check(MapGrid mapGrid)
             {
@@ -192,20 +192,20 @@ namespace Undying
                     return false;
                 }
 
-                // Walks the column through the other location, checking only that the cell itself
-                // is empty.
+                // Walks the column through the other location, checking that the surrounding
+                // block is empty.
                 for (int i = 0; i < mapState.Width; i++)
                 {
                     // The loop runs to Width but changes y; it holds because the grid is square.
                     Vector2Int newPosition =
                         new Vector2Int(anotherLocationPosition.x, i);
-                    if (string.IsNullOrEmpty(mapState.GetCell(newPosition.x, newPosition.y)))
+                    if (CheckCanAccommodate(mapState, newPosition, dungeonCircleSize))
                     {
                         result.Add(newPosition);
                     }
                 }
 
-                // Walks the row through the other location; unlike the column pass, this also
+                // Walks the row through the other location; like the column pass, this also
                 // needs the surrounding block to be empty.
                 for (int i = 0; i < mapState.Height; i++)
                 {
@@ -390,15 +390,15 @@ namespace Undying
                 SetDungeonCell(copy, availableCell, dungeonCircleSize);
                 totalSteps++;
                 bool survive =
-                    GenerateStep(beforeLocationIds, copy, out outputMapState);
-                // Once found is set it stays set, so with calculateAllResultCount every later try
-                // also adds to the count.
+                    GenerateStep(beforeLocationIds, copy, out MapGrid stepOutput);
+                if (survive) outputMapState = stepOutput;
+                // Only a try that succeeds adds to the count with calculateAllResultCount.
                 found |= survive;
-                // The copy goes back to the pool even on success, while outputMapState may still
-                // point to it or to a deeper copy, so the result can be reused by a later Get.
-                SGoap.Pool<MapGrid>.Return(copy);
+                // The copy goes back to the pool only on failure, since on success
+                // outputMapState may point to it or to a deeper copy.
+                if (!survive) SGoap.Pool<MapGrid>.Return(copy);
 
-                if (found)
+                if (survive)
                 {
                     if (!calculateAllResultCount)
                     {
@@ -467,11 +467,13 @@ namespace Undying
                 if (lastTestPass)
                 {
                     bool survive =
-                        GenerateStepNotOptimize(beforeLocationIds, copy, out outputMapState);
+                        GenerateStepNotOptimize(beforeLocationIds, copy, out MapGrid stepOutput);
+                    if (survive) outputMapState = stepOutput;
                     found |= survive;
-                    SGoap.Pool<MapGrid>.Return(copy);
+                    // As in GenerateStep, a successful copy stays out of the pool.
+                    if (!survive) SGoap.Pool<MapGrid>.Return(copy);
 
-                    if (found)
+                    if (survive)
                     {
                         if (!calculateAllResultCount)
                         {
@@ -552,6 +554,7 @@ namespace Undying
             result.Clear();
             HashSet<Vector2Int> cells = SGoap.Pool<HashSet<Vector2Int>>.Get();
             cells.Clear();
+            bool cellsStarted = false;
 
             int dungeonCircleSize = GetLocationDungeonCircleSize(locationId);
 
@@ -572,11 +575,11 @@ namespace Undying
                             {
                                 break;
                             }
-                            // An empty set is read as "not yet started", so if an earlier
-                            // intersection left nothing, the next condition starts the set again
-                            // instead of keeping it empty.
-                            if (cells.Count == 0)
+                            // The first applicable condition starts the set; later ones only
+                            // narrow it, so an empty intersection stays empty.
+                            if (!cellsStarted)
                             {
+                                cellsStarted = true;
                                 AddListToHashset(potentialCells, cells);
                             }
                             else
@@ -602,8 +605,9 @@ namespace Undying
                             {
                                 break;
                             }
-                            if (cells.Count == 0)
+                            if (!cellsStarted)
                             {
+                                cellsStarted = true;
                                 AddListToHashset(potentialCells, cells);
                             }
                             else
