@@ -573,10 +573,9 @@ namespace Undying
             var gasolineMeetPathLength = Mathf.Min(pathLength, remainByGasolinePathCount);
             var enduranceMeetPathLength = pathLength - gasolineMeetPathLength;
 
-            // Divides covered steps by the per-unit cost again, so with a cost above 1 this is not
-            // steps times cost.
-            gasolineCostCount = gasolineMeetPathLength / gasolineCostPerUnit;
-            enduranceCostCount = enduranceMeetPathLength / enduranceCostPerUnit + travelCostEndurance;
+            // Covered steps times the per-unit cost.
+            gasolineCostCount = gasolineMeetPathLength * gasolineCostPerUnit;
+            enduranceCostCount = enduranceMeetPathLength * enduranceCostPerUnit + travelCostEndurance;
 
             if (remainByGasolinePathCount + remainByEndurancePathCount < pathLength)
             {
