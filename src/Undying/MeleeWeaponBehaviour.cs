@@ -91,7 +91,7 @@ namespace Undying
                 // 以射线方式进行补偿碰撞
                 var ray = new Ray()
                 {
-                    origin = _currentFramePos,
+                    origin = _lastFramePos,
                     direction = deltaPos.normalized
                 };
                 var count = Physics.RaycastNonAlloc(ray, _result, distance, _hurtBoxLayerMask);
