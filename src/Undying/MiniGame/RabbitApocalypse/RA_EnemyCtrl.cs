@@ -122,9 +122,9 @@ namespace Undying.MiniGame.RabbitApocalypse
                     {
                         GameObject bomb = Instantiate(prefab_SuperBomb , transform.parent.parent);
                         bomb.transform.position = transform.position;
-                        // This return skips the kill count, the pooling and the spawn point
+                        // This break still runs the kill count, the pooling and the spawn point
                         // removal when a super bomb drops.
-                        return;
+                        break;
                     }else if (limitRate < 0.05f)
                     {
                         GameObject limit = Instantiate(prefab_IncreaseBombLimit , transform.parent.parent);
@@ -141,7 +141,7 @@ namespace Undying.MiniGame.RabbitApocalypse
                         // the two parents need matching local spaces.
                         GameObject bomb = Instantiate(prefab_SuperBomb , Dialog_RabbitApocalypse.Instance.root_ExplodeBomb);
                         bomb.transform.localPosition = transform.localPosition;
-                        return;
+                        break;
                     }else if (_limitRate < 0.05f)
                     {
                         GameObject limit = Instantiate(prefab_IncreaseBombLimit , Dialog_RabbitApocalypse.Instance.root_ExplodeBomb);
