@@ -110,12 +110,12 @@ namespace Undying
         {
             while (true)
             {
-                // The step uses fixedDeltaTime times MoveRate although the loop yields once per
-                // frame, so the speed follows the frame rate.
+                // The step uses fixedDeltaTime times MoveRate and the loop yields once per
+                // physics step, so the speed does not depend on the frame rate.
                 var pos = _info.GetDelta(Time.fixedDeltaTime * _missileData.MoveRate);
 
                 _body.MovePosition(_body.position + pos);
-                yield return new WaitForEndOfFrame();
+                yield return new WaitForFixedUpdate();
             }
         }
     }
