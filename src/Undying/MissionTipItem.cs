@@ -236,7 +236,7 @@ namespace Undying
             int num2 = 0;
             if (this.needEllipsis)
             {
-                originalText = textComponent.text.Substring(0, characterCountVisible - 1);
+                originalText = textComponent.text.Substring(0, Math.Max(0, characterCountVisible - 1));
             }
 
             int num3 = 0;
