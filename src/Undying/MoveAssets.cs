@@ -44,9 +44,9 @@ namespace Undying
                 var forward = Player.GetTransform().forward;
                 var deltaTime = 0f;
 
-                // The frame delta is multiplied by the global time scale, so pausing time (scale
+                // The frame delta already includes the global time scale, so pausing time (scale
                 // 0) stops the movement.
-                deltaTime = info.deltaTime * Time.timeScale;
+                deltaTime = info.deltaTime;
 
                 var value = forward * moveSpeed * rate * deltaTime;
 
