@@ -110,6 +110,11 @@ namespace Undying.NPC
             }
 
             AnimatorStateInfo info = _animator.GetCurrentAnimatorStateInfo(0);
+            if (!info.IsName(_curAnimName))
+            {
+                return false;
+            }
+
             if (info.loop)
             {
                 return false;
