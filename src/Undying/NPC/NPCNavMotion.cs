@@ -64,9 +64,9 @@ namespace Undying.NPC
             {
                 return false;
             }
-            // Strictly less than the stopping distance; with a stopping distance of 0 this can
-            // only hold once remaining distance drops below 0, which never happens.
-            return _navAgent.remainingDistance < _navAgent.stoppingDistance;
+            // Within the stopping distance, inclusive, so a stopping distance of 0 is reached
+            // once remaining distance drops to 0.
+            return _navAgent.remainingDistance <= _navAgent.stoppingDistance;
         }
 
         /// <summary>
