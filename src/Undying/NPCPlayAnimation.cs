@@ -9,9 +9,11 @@ namespace Undying
     {
         public SharedGameObject targetObject;
         private NPCController npcController;
+        private bool animationStarted;
         public string animationStateName;
         public override void OnStart()
         {
+            animationStarted = false;
             // An empty target is replaced with this game object, and the replacement is written
             // back into the shared variable.
             if(targetObject.Value == null)
@@ -37,10 +39,11 @@ namespace Undying
         {
             if (npcController != null)
             {
-                // If the state is not yet active, or has already left, the task counts as done at
-                // once.
+                // If the state is not yet active the task keeps running; once it has left, the task
+                // counts as done at once.
                 if(npcController.AnimatorProxy.IsName(animationStateName))
                 {
+                    animationStarted = true;
                     // A normalized time of 1 or more means at least one full pass of the state has
                     // played.
                     if (npcController.AnimatorProxy.GetAnimationNormalizedTime() >= 1f)
@@ -51,6 +54,10 @@ namespace Undying
                 }
                 else
                 {
+                    if (!animationStarted)
+                    {
+                        return TaskStatus.Running;
+                    }
                     return TaskStatus.Success;
                 }
             }
