@@ -204,13 +204,11 @@ namespace Undying
         public static void Assemble(NPCTemplate template, GameObject parent, GameObject controller, GameObject skin)
         {
             string npcId = template._npcId;
-            // Assemble returns silently, leaving the controller unbound and uninitialised, when
-            // the npc id is absent from the world's npc table.
-            NPCActor npcActor = GameWorldBase.Instance.npcTable.npsList.FirstOrDefault(x=>x.NpcId == template._npcId);
-            if(npcActor == null)
-            {
-                return;
-            }
+            // An npc id absent from the world's npc table gets a fresh save built from the
+            // template, so the controller is still bound before Initialize; a caller with an actor
+            // of its own binds that one afterwards.
+            NPCActor npcActor = GameWorldBase.Instance.npcTable.npsList.FirstOrDefault(x=>x.NpcId == template._npcId)
+                ?? template.GetNpcInitSave();
             // The tag field is tested by Unity object truthiness, so an unassigned or destroyed
             // tag is skipped.
             if(template._npcTag)
