@@ -367,6 +367,7 @@ public class NPCSystemCore
                 if (hp <= 0 && controller.EnemyParent.IsDead)
                 {
                     _core.HandleNPCEvents(NPCEvents.NPC_Death, NpcId, new NPCSystem.NPCEventParams());
+                    return;
                 }
                 else if (hp > 0 || controller.EnemyParent.IsDead)
                 {
@@ -717,7 +718,7 @@ public class NPCSystemCore
                             if (initSceneFlag)
                             {
                                 if (NPCService.CheckNpcIsEscaping(sysProxy.NpcId))
-                                    return;
+                                    continue;
                                 
                                 if (proxy._controller == null)
                                 {
