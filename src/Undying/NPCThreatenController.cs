@@ -27,8 +27,7 @@ namespace Undying
         public bool IsThreaten_LockedOn => threaten_isLockedOn;
 
         /// <summary>
-        /// True only when all three flags are cleared; the detector may still be shut down while
-        /// any one of them stays set.
+        /// True only when all three flags are cleared; the detector is shut down only then.
         /// </summary>
         private bool NotThreatening => !threaten_isInArea && !threaten_isLockedOn && !threaten_isStink;
 
@@ -154,7 +153,10 @@ namespace Undying
             switch (state)
             {
                 case SearchDetectState.Normal:
-                    ReleaseThreaten();
+                    if (NotThreatening)
+                    {
+                        ReleaseThreaten();
+                    }
                     break;
                 case SearchDetectState.Active_Found:
                     // Clearing first shuts the threat detector down, so the spot is reported only
