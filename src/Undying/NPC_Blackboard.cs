@@ -30,20 +30,20 @@ namespace Undying{
             Transform _target;
             public bool Update()
             {
-                // The last term is never shown: a list of N terms shows only indices 0..N-2, so a
-                // one-term list ends at once without a bubble.
-                if(_currentTermIndex >= _newTerms.Count - 1)
+                // The talk ends once every term, the last one included, has been shown.
+                if(_currentTermIndex >= _newTerms.Count)
                     return true;
 
                 
                 
-                // Each term stays up until the cell timer runs out; the timer is not restarted per
-                // term, so once over, each later Update advances one more term.
+                // The first term holds the cell until the cell timer runs out; the timer is then
+                // restarted for each later term so every bubble stays up for its display time.
                 if (_timerForEnd.overTime)
                 {
                     _currentTermIndex++;
-                    if (_currentTermIndex >= _newTerms.Count - 1)
+                    if (_currentTermIndex >= _newTerms.Count)
                         return true;
+                    _timerForEnd.Restart(_dialogSec);
                     func_show_dialog2();
                 }
                 return false;
@@ -196,7 +196,8 @@ namespace Undying{
             }
             
             /// <summary>
-            /// The cell runs for 15 seconds in all and each bubble shows for 3 seconds.
+            /// The first term holds the cell for 15 seconds, each later one for 3, and each bubble
+            /// shows for 3 seconds.
             /// </summary>
             void start_talk(Transform t,List<string> group)
             {
