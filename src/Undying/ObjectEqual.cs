@@ -35,6 +35,11 @@ namespace Undying
                 return true;
             }
 
+            if (a != null && a.Equals(b))
+            {
+                return true;
+            }
+
             // A destroyed Unity object is not a C# null but compares equal to null through Unity's
             // overloaded operator, so it matches a real null here.
             if (a is UnityEngine.Object aUnityObj && aUnityObj == null && b == null) return true;
