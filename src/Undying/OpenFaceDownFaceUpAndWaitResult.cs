@@ -44,11 +44,12 @@ namespace Undying
 
             yield return faceDownFaceUp.WaitResultCoroutine();
 
-            // A null result means the player backed out: cancel fires and then exit also follows,
+            // A null result means the player backed out: only cancel fires,
             // with result left unset.
             if (faceDownFaceUp.Result == null)
             {
                 yield return cancel;
+                yield break;
             }
             else
             {
