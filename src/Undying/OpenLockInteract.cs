@@ -252,7 +252,8 @@ namespace Undying
 
             string interactId = lockBehaviour.InteractId;
             // A hold interaction is cancelled by the caller's token, for example on release. Any
-            // other kind gets a fresh token that is never cancelled, so it runs to the end.
+            // other kind gets a fresh token that is never cancelled, so the release does not cancel
+            // it; only an abort of its command does.
             var token = IsHold
                 ? tokenSource.Token
                 : new CancellationTokenSource().Token;
@@ -370,8 +371,10 @@ namespace Undying
 
                 Progress = -1;
                 animationPlayer.Stop();
-                // A cancelled operation releases the reserved tool and spends no HP or items.
-                if (token.IsCancellationRequested)
+                // A cancelled operation, or an aborted command (the caller's token source is also
+                // cancelled on the button's release, so it alone does not tell), releases the
+                // reserved tool and spends no HP or items.
+                if (token.IsCancellationRequested || command.Aborted)
                 {
                     if (!freeHand && lockBehaviour.WillCostItemEndurance)
                     {
