@@ -60,8 +60,8 @@ namespace Undying
             }
 
 
-            // Reversing the anchor order and writing the tuples back at the same indices flips the
-            // direction of travel along the path.
+            // Reversing the anchor order and writing the tuples back with their control points
+            // swapped flips the direction of travel along the path.
             var reversed = anchorpoint.Reverse().ToArray();
             Debug.Log($"reversed Length:{reversed.Length}");
             Debug.Log($"bezierPath Points Length:{path.bezierPath.NumPoints}");
@@ -73,19 +73,19 @@ namespace Undying
                 {
                     // The false argument is passed to every write, so each point is set on its own
                     // without changing any other point.
-                    path.bezierPath.SetPoint(0, point.Item1, false);
-                    path.bezierPath.SetPoint(1, point.Item2, false);
+                    path.bezierPath.SetPoint(0, point.Item2, false);
+                    path.bezierPath.SetPoint(1, point.Item1, false);
                 }
                 else if (i == reversed.Length - 1)
                 {
-                    path.bezierPath.SetPoint((i - 1) * 3 + 2, point.Item1, false);
-                    path.bezierPath.SetPoint((i - 1) * 3 + 2 + 1, point.Item2, false);
+                    path.bezierPath.SetPoint((i - 1) * 3 + 2, point.Item2, false);
+                    path.bezierPath.SetPoint((i - 1) * 3 + 2 + 1, point.Item1, false);
                 }
                 else
                 {
-                    path.bezierPath.SetPoint((i - 1) * 3 + 2, point.Item1, false);
+                    path.bezierPath.SetPoint((i - 1) * 3 + 2, point.Item3, false);
                     path.bezierPath.SetPoint((i - 1) * 3 + 2 + 1, point.Item2, false);
-                    path.bezierPath.SetPoint((i - 1) * 3 + 2 + 2, point.Item3, false);
+                    path.bezierPath.SetPoint((i - 1) * 3 + 2 + 2, point.Item1, false);
                 }
             }
 
