@@ -112,6 +112,7 @@ namespace Undying
         {
             IPartner partner = CharacterService.GetPartnerPlayer();
             nestCache.PlaceTrap(providedItem, partner.Position);
+            providedItem = ItemInfo.Null;
             
             EventService.TriggerInteract($"InteractData_Place_SimpleTrap",partner.GetMemberType().ToString());
             nestCache = null;
@@ -127,6 +128,7 @@ namespace Undying
             if (!providedItem.Equals(ItemInfo.Null))
             {
                 ItemService.ReturnItem(providedItem, partner);
+                providedItem = ItemInfo.Null;
             }
             
             base.OnFailed();
