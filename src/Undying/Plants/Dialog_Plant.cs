@@ -186,9 +186,11 @@ namespace Undying.Plants
 
             CharacterService.GetByMemberType(MemberType.Cody);
 
-            // Both roles are always passed as able to plant, so this shows both buttons. That
-            // overrides the visibility set in OnReceiveData whenever the selection changes.
+            // Both roles are always passed as able to plant, so this shows both buttons. The
+            // visibility set in OnReceiveData is then applied again below.
             UpdateRoleCraft(plantData, true,true);
+            anlingCraftButton.gameObject.SetActive(mainPlayerMemberType == MemberType.MainPlayer);
+            codyCraftButton.gameObject.SetActive(mainPlayerMemberType != MemberType.MainPlayer ? true : isCodyAround);
 
             apCostText.text = plantData.种植AP消耗.ToString();
         }
