@@ -68,6 +68,7 @@ namespace Undying
             IPlayer cody = CharacterService.GetCody();
             var cards = InventoryService.CommonInventory.BeginQuery()
                 .AllExtTypeItem(ExtType.Card)
+                .Where(x => x.GetEndurance() >= 1f)
                 .EndQuery();
 
             if (cards is { Count: < 1 })
@@ -75,8 +76,8 @@ namespace Undying
                 return false;
             }
 
-            // PrePerform takes the first card with no endurance filter, so this may be a different
-            // card from the one IsUsable found.
+            // PrePerform takes the first card with at least 1 endurance, matching the filter in
+            // IsUsable.
             if (cards != null) card = cards[0];
         
             animationPlayer.Play(CancellationToken.None, cody);
