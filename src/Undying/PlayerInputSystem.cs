@@ -268,6 +268,8 @@ namespace Undying
                 PlayerInput.MainPlayer.Shoot.performed -= OnShootButton;
                 PlayerInput.MainPlayer.Bag.performed -= OnBagButton;
                 PlayerInput.MainPlayer.Map.performed -= OnMapButton;
+                PlayerInput.MainPlayer.CheckSkill.performed -= OnCheckSkillButton;
+                PlayerInput.MainPlayer.CheckNote.performed -= OnCheckNoteButton;
                 PlayerInput.MainPlayer.Pause.performed -= OnPauseButton;
                 PlayerInput.MainPlayer.Cancel.performed -= OnCancelButton;
                 PlayerInput.MainPlayer.Rescue.performed -= OnRescueButton;
@@ -1437,8 +1439,9 @@ namespace Undying
                 if (action == null) continue;
 
                 // FindBinding returns a default binding when the saved id no longer exists. The
-                // override is then applied to that default binding rather than skipped.
+                // record is then skipped.
                 var bind = FindBinding(action, item.bindingId);
+                if (bind.id == Guid.Empty) continue;
                 bind.overridePath = item.overridePath;
                 action.ApplyBindingOverride(bind);
             }
