@@ -25,6 +25,8 @@ namespace Undying.Projectile
             _end = end;
             _speed = speed;
             _magnitude = (_end - _origin).magnitude;
+            _progress = 0f;
+            _finish = false;
         }
 
         public void StartFly()
