@@ -16,6 +16,7 @@ namespace Undying
         private Vector3 _velocity;
 
         private Collider[] _overlapResults;
+        private bool _hasHit;
 
         void Awake()
         {
@@ -37,6 +38,7 @@ namespace Undying
             _direction = direction.normalized;
             _speed = speed;
             _velocity = _direction * _speed;
+            _hasHit = false;
         }
 
         /// <summary>
@@ -50,6 +52,11 @@ namespace Undying
 
         private void FixedUpdate()
         {
+            if (_hasHit)
+            {
+                return;
+            }
+
             var deltaTime = Time.fixedDeltaTime;
             var trans = transform;
 
@@ -74,11 +81,13 @@ namespace Undying
                     if (target != null)
                     {
                         var hitPos = transform.position;
+                        _hasHit = true;
                         OnHit(hitPos, target);
                     }
                     else if(!collider.isTrigger)
                     {
                         var hitPos = transform.position; 
+                        _hasHit = true;
                         OnHit(hitPos, null);
                     }
                 }
