@@ -27,7 +27,9 @@ namespace Undying
             this._npcController = this.GetComponent<NPCController>();
             // Yields null when the main player is not a rescue target; OnUpdate then fails.
             this._rescueTarget = CharacterService.GetMainPlayer() as IRescueTarget;
-            this._rescueContext = new RescueContext(_rescueTarget, _npcController);
+            this._rescueContext = (_rescueTarget != null && _rescueTarget.NeedBeRescued)
+                ? new RescueContext(_rescueTarget, _npcController)
+                : null;
             this._played = false;
             this._rescueSuccess = false;
             base.OnStart();
