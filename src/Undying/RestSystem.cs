@@ -353,9 +353,9 @@ namespace Undying
                         _zombieInfestationHappened = true;
                         var brokenFacility = LevelService.RandomBreakOneFacility("AnLing_House_L1");
                         sleepInfo.facilityNameTerm = brokenFacility;
-                        // The awake time is configured in minutes, for example 10 adds 600 to the
+                        // The awake time is configured in minutes, for example 10 adds 10 to the
                         // minutes passed.
-                        passTime += zombieInfestationAwakeTime * 60;
+                        passTime += zombieInfestationAwakeTime;
                     }
                 }
 
