@@ -159,14 +159,16 @@ namespace Undying
 
         /// <summary>
         /// Picking costs one durability point, clamped to 0..100, and saves the collected progress
-        /// onto the item. If the inventory refuses the whole item, the point is returned and a
-        /// bag-full bubble is shown. The robot is removed only when the item is fully taken.
+        /// onto the item. If the inventory refuses the whole item, the durability is set back to
+        /// what it was and a bag-full bubble is shown. The robot is removed only when the item is
+        /// fully taken.
         /// </summary>
         public bool OnPick(IWorker worker)
         {
             if (worker is IPlayer player)
             {
-                var currentDurability = _robotToyInfo.robotToy.endurance;
+                var originalDurability = _robotToyInfo.robotToy.endurance;
+                var currentDurability = originalDurability;
                 currentDurability--;
                 currentDurability = Mathf.Clamp(currentDurability, 0, 100);
                 _robotToyInfo.robotToy.endurance = currentDurability;
@@ -176,7 +178,7 @@ namespace Undying
                 // returned.
                 if (retItem.Equals(_robotToyInfo.robotToy))
                 {
-                    currentDurability++;
+                    currentDurability = originalDurability;
                     currentDurability = Mathf.Clamp(currentDurability, 0, 100);
                     _robotToyInfo.robotToy.endurance = currentDurability;
                     // 返还耐久度
