@@ -1094,7 +1094,7 @@ namespace Undying.Save
             var allFilePaths = PlatformFiles.GetAllFiles(path);
             var lst = new List<SavePackage>();
             var storyModeSavePackages = allFilePaths
-                .Where((x) => x.EndsWith(EndlessModeExtension))
+                .Where((x) => x.EndsWith(StoryModeExtension))
                 .Where(f => f.Contains("Slot"));
             foreach (var storyModeSavePackage in storyModeSavePackages)
             {
