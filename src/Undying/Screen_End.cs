@@ -88,8 +88,11 @@ namespace Undying
             scrollTip.gameObject.SetActive(false);
             // Dereferences scrollView, which is only assigned once OnReceiveData has created the
             // result page.
-            navigateInput.action.started -= scrollView.OnArrowButton;
-            navigateInput.action.canceled -= scrollView.OnArrowButtonRelease;
+            if (scrollView != null)
+            {
+                navigateInput.action.started -= scrollView.OnArrowButton;
+                navigateInput.action.canceled -= scrollView.OnArrowButtonRelease;
+            }
             navigateInput.action.Disable();
         }
 
