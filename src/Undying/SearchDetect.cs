@@ -512,6 +512,8 @@ namespace Undying
 		{
 			_hasNewTarget = false;
 
+			if (newTarget == null) return;
+
 			// Focus targets are keyed by the user's transform, so several SearchTarget sources on
 			// one user (for example sight and sound) merge into one FocusTarget. Each distinct
 			// source gets its own value entry, starting at its _initValue.
@@ -526,8 +528,6 @@ namespace Undying
 			}
 
 			//感知主体发生变化，感知主体改变
-
-			if (newTarget == null) return;
 
 			FocusTarget newTargetFocus = new();
 			newTargetFocus._searchTargetUser = newTarget.GetSearchTargetUser;
