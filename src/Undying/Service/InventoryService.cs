@@ -205,10 +205,9 @@ namespace Undying.Service
         }
 
         /// <summary>
-        /// Takes up to count items from storage boxes, level by level. Each level starts a fresh
-        /// total and remaining count, so items taken from a level that cannot finish the request
-        /// are removed but the method still returns ItemInfo.Null if no single level reaches the
-        /// full count.
+        /// Takes up to count items from storage boxes, level by level. The total and remaining
+        /// count carry across levels, so items taken from every level are returned together, even
+        /// if the full count is not reached.
         /// </summary>
         private static ItemInfo ProvideStorageBoxItem(string itemId, int count, string[] storageSearchLevels)
         {
@@ -249,6 +248,8 @@ namespace Undying.Service
             }
 
             var storageBoxes = new List<IStorageBox>();
+            ItemInfo totalItem = ItemInfo.Null;
+            int remainProvideCount = count;
             foreach (string levelId in storageSearchLevels)
             {
                 if (GameWorldBase.Instance.levels.TryGetValue(levelId, out var level))
@@ -256,8 +257,6 @@ namespace Undying.Service
                     storageBoxes.Clear();
                     storageBoxes.AddRange(RetrieveHomeStorageBoxes(level));
 
-                    ItemInfo totalItem = ItemInfo.Null;
-                    int remainProvideCount = count;
                     foreach (IStorageBox storageBox in storageBoxes)
                     {
                         IItemProvider itemProvider = storageBox;
@@ -275,7 +274,7 @@ namespace Undying.Service
                 }
             }
 
-            return ItemInfo.Null;
+            return totalItem;
         }
 
         /// <summary>
@@ -419,11 +418,11 @@ namespace Undying.Service
             var itemId = fromSlot.ItemId;
             int transferCount;
             var stackCount = toSlot.slotContainer.GetStackCount(itemId);
-            // For an empty target the transfer is one full stack regardless of fromSlot.Count; the
-            // provide call is expected to fail if fromSlot holds fewer. Example: stack size 10,
-            // target holds 7, source holds 5, so 3 are moved.
+            // For an empty target the transfer is at most one full stack, limited by
+            // fromSlot.Count. Example: stack size 10, target holds 7, source holds 5, so 3 are
+            // moved.
             if (toSlot.GetItemSlot().IsEmpty())
-                transferCount = stackCount;
+                transferCount = Mathf.Min(stackCount, fromSlot.Count);
             else
                 transferCount = Mathf.Min(stackCount - toSlot.Count, fromSlot.Count);
 
@@ -516,6 +515,11 @@ namespace Undying.Service
             // A shorter index array means not everything fits, so nothing is written.
             if (insertArray.Length == item.count)
             {
+                var newSlotCount = InventoryService.FindAllSlot(slots, itemId).Count() + insertArray.Distinct().Count(i => slots[i].IsEmpty());
+                var slotLimit = ItemService.GetItemPrototypeByItemId(itemId)._Slot_Limit;
+                if (slotLimit > 0 && newSlotCount > slotLimit)
+                    return false;
+
                 // Non-stacking items go into a single slot as a whole, so their count is expected
                 // to be 1.
                 if (ItemService.GetItemPrototypeByItemId(itemId).GetStackCount() <= 1)
@@ -558,8 +562,8 @@ namespace Undying.Service
 
                 var count = InventoryService.FindAllSlot(slots, item.itemId).Count();
                 var prototypeById = ItemService.GetItemPrototypeByItemId(item.itemId);
-                // The slot limit is checked after the slots were written; when it is exceeded the
-                // method returns false but the inserted items stay.
+                // The slot limit was already checked before the slots were written, so this
+                // check passes here.
                 if (prototypeById._Slot_Limit <= 0 || count <= prototypeById._Slot_Limit)
                 {
                     result = indexHashSet.ToArray();
