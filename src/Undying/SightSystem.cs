@@ -15,6 +15,7 @@ namespace Undying
         static BoundingSphere[] _boundingSpheres;
         static int _boundingSphereCount;
         static SightTarget[] _sightTargets;
+        static readonly HashSet<int> _takenOverSlots = new HashSet<int>();
 
         private CullingGroup _cullingGroup;
         [SerializeField] private float normalRadius = 3;
@@ -35,6 +36,8 @@ namespace Undying
             // Fixed capacity of 1000; registration beyond that is refused.
             _boundingSpheres = new BoundingSphere[1000];
             _sightTargets = new SightTarget[1000];
+            _boundingSphereCount = 0;
+            _takenOverSlots.Clear();
 
             _cullingGroup.onStateChanged = OnCullingStateChanged;
         }
@@ -58,18 +61,34 @@ namespace Undying
             _boundingDistances[2] = 12f;
             _cullingGroup.SetBoundingDistances(_boundingDistances);
 
+            int previousCount = _boundingSphereCount;
             _boundingSphereCount = 0;
-            // Null entries are skipped, so sphere indices can differ from list indices;
-            // _sightTargets keeps the mapping.
+            // Sphere indices match list indices; null entries keep their slot (and last sphere)
+            // so other targets never shift.
             for (int i = 0; i < _allSightTargets.Count; i++)
             {
                 if (_allSightTargets[i] != null)
                 {
-                    _boundingSpheres[_boundingSphereCount] = new BoundingSphere(_allSightTargets[i].transform.position,
+                    _boundingSpheres[i] = new BoundingSphere(_allSightTargets[i].transform.position,
                         1f);
-                    _sightTargets[_boundingSphereCount] = _allSightTargets[i];
-                    _boundingSphereCount++;
+                    // A target new to a slot the group tracks finds there the band of the one before
+                    // it. The group's first change of that band counts from out of range; with no
+                    // change by the next frame, the target is told the band as if it had come in.
+                    if (_takenOverSlots.Remove(i) && _sightTargets[i] == _allSightTargets[i])
+                    {
+                        int band = _cullingGroup.GetDistance(i);
+                        if (band < _boundingDistances.Length)
+                            _allSightTargets[i].OnDistanceChanged(band);
+                        if (band < 2)
+                            _allSightTargets[i].EnterSight();
+                    }
+                    else if (i < previousCount && _sightTargets[i] != _allSightTargets[i])
+                    {
+                        _takenOverSlots.Add(i);
+                    }
                 }
+                _sightTargets[i] = _allSightTargets[i];
+                _boundingSphereCount++;
             }
             _cullingGroup.SetBoundingSpheres(_boundingSpheres);
             _cullingGroup.SetBoundingSphereCount(_boundingSphereCount);
@@ -77,7 +96,7 @@ namespace Undying
             for (int i = 0; i < _boundingSphereCount; i++)
             {
                 // Bands 0 and 1 count as in sight and are updated each frame.
-                if (_cullingGroup.GetDistance(i) < 2)
+                if (_cullingGroup.GetDistance(i) < 2 && _sightTargets[i] != null)
                 {
                     _sightTargets[i].SightUpdate();
                 }
@@ -95,6 +114,12 @@ namespace Undying
 
         public static void RegisterSightTarget(SightTarget sightTarget)
         {
+            int freeIndex = _allSightTargets.FindIndex(t => t == null);
+            if (freeIndex >= 0)
+            {
+                _allSightTargets[freeIndex] = sightTarget;
+                return;
+            }
             // Requires OnLoad to have run first, since _boundingSpheres is null before that.
             if (_allSightTargets.Count >= _boundingSpheres.Length)
             {
@@ -106,22 +131,26 @@ namespace Undying
 
         public static void UnRegisterSightTarget(SightTarget sightTarget)
         {
-            _allSightTargets.Remove(sightTarget);
+            int index = _allSightTargets.IndexOf(sightTarget);
+            if (index >= 0)
+                _allSightTargets[index] = null;
         }
         
         /// <summary>
-        /// Enter and exit fire only when a target crosses the band-2 border.
+        /// Enter and exit fire only when a target crosses the band-2 border. A taken-over slot's
+        /// first change counts from out of range.
         /// </summary>
         private void OnCullingStateChanged(CullingGroupEvent evt)
         {
-            if (evt.currentDistance != evt.previousDistance)
+            int previousDistance = _takenOverSlots.Remove(evt.index) ? _boundingDistances.Length : evt.previousDistance;
+            if (evt.currentDistance != previousDistance && _sightTargets[evt.index] != null)
             {
                 _sightTargets[evt.index].OnDistanceChanged(evt.currentDistance);
-                if (evt.currentDistance < 2 && evt.previousDistance >= 2)
+                if (evt.currentDistance < 2 && previousDistance >= 2)
                 {
                     _sightTargets[evt.index].EnterSight();
                 }
-                else if (evt.currentDistance >= 2 && evt.previousDistance < 2)
+                else if (evt.currentDistance >= 2 && previousDistance < 2)
                 {
                     _sightTargets[evt.index].ExitSight();
                 }
