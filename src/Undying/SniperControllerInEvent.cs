@@ -330,6 +330,7 @@ namespace Undying
         private bool CheckCanSeeTarget()
         {
             var _hasDetected = false;
+            targets?.Clear();
 
             Vector3 diection;
             bool isMotherMode = WorldService.GetMainPlayerType() == MemberType.Mother;
@@ -365,8 +366,6 @@ namespace Undying
                         }
                         if (target != null)
                         {
-                            // An entry that already exists is kept and only its cover flag
-                            // refreshed, so the model reference stays the one recorded first.
                             target.isBehindDestroyable = CheckTargetBehindDestroyable(anling_Model_Trans, true);
                         }
                         else
