@@ -298,6 +298,7 @@ namespace Undying.Sound
             string ambeintEventPath = levelThemeConfig.GetAmbientEventPath(levelId);
             if (string.IsNullOrEmpty(ambeintEventPath))
             {
+                currentAmbientEventPath = null;
                 AmbientStop();
                 return;
             }
@@ -326,6 +327,7 @@ namespace Undying.Sound
             {
                 currentThemeEventPath = null;
                 ThemeStop();
+                return;
             }
 
             if (currentThemeEventPath == levelId)
