@@ -75,9 +75,18 @@ namespace Undying.Sound
             }
         }
 
+        private void OnDisable()
+        {
+            // No exit event comes when the box goes away with the player inside, for example on
+            // a level change, so the area is left here.
+            if (!enter) return;
+            ExitTrigger();
+            enter = false;
+        }
+
         private void EnterTrigger()
         {
-            if (enemyGroup) return;
+            if (!enemyGroup) return;
 
             switch (targetPara)
             {
