@@ -79,7 +79,7 @@ namespace Undying
         {
             _active = targetActive;
 
-            if (_spriteRenderer.enabled != _active)
+            if (_spriteRenderer.enabled != _active && (_active || (!_inProgress && Mathf.Approximately(_alpha, 0f))))
             {
                 // Enabled immediately when activating so the fade-in is visible; disabling waits
                 // until alpha reaches 0.
