@@ -111,6 +111,8 @@ namespace Undying
             switch (perfermanceState)
             {
                 case PerfermanceState.None:
+                    OnUpdateMovement();
+                    OnUpdateMovementAnimation();
                     break;
                 case PerfermanceState.Playing:
                     OnUpdatePerfermance();
