@@ -717,7 +717,7 @@ namespace Undying.Storyline
             foreach (var taskId in npcTasks)
             {
                 // 不停止Finished的任务
-                if (GetTaskState(string.Empty, taskId) != QuestState.Finished)
+                if (storylinePublicAPI.GetTaskState(taskId) != QuestState.Finished)
                 {
                     this.SetTaskState(string.Empty, taskId, QuestState.Stopped);
                 }
