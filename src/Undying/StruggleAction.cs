@@ -53,6 +53,7 @@ namespace Undying
                 _catcher = catcherTarget.CatchContext.Catcher;
             }
             _state = StruggleState.Struggle;
+            Pushed = false;
             struggleAnimationPlayer.Play(default, partner);
             // The struggle timeline loops until StruggleSuccess or OnBePushedByZombie stops it.
             struggleAnimationPlayer.GetComponent<TimelineLooper>().StartLoop();
@@ -134,6 +135,7 @@ namespace Undying
             struggleAnimationPlayer.GetComponent<TimelineLooper>().StopLoop().Forget();
             IPartner partner = CharacterService.GetPartnerPlayer();
             _state = StruggleState.StruggleSuccess;
+            Pushed = true;
             struggleFreeAnimationPlayer.Play(default, partner);
         }
 
