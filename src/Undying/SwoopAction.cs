@@ -48,10 +48,13 @@ namespace Undying
 
         public override bool PrePerform()
         {
-            // Can be null when Cody has no last attacker, so target.transform would throw here.
+            // Can be null when Cody has no last attacker; the partner then swoops without turning.
             var target = GetProtectAttackTarget();
             var partner = (IPlayer)CharacterService.GetPartnerPlayer();
-            partner.RotateTo(target.transform.position);
+            if (target != null)
+            {
+                partner.RotateTo(target.transform.position);
+            }
             swoopAnimationPlayer.Play(CancellationToken.None, partner);
             return base.PrePerform();
         }
