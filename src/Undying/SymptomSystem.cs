@@ -372,8 +372,8 @@ namespace Undying
         {
             var symptomId = symptom.id;
             var levelType = (SymptomLevelType)symptom.level;
-            // levelType only affects the notifications below. The symptom keeps the level it
-            // already had, and that level is what gets stored.
+            // levelType can be raised to Severe below, and the symptom stores that level before
+            // it is added.
             var anlingWill = GetSymptomCategory(symptomId) == SymptomCategoryType.Will;
             if (anlingWill && AnlingService.GetBuff("WillSymptomSevere")
                                            != null)
@@ -382,6 +382,7 @@ namespace Undying
             if (AnlingService.GetBuff("SymptomSevere")
                 != null)
                 levelType = SymptomLevelType.Severe;
+            symptom.level = (int)levelType;
             var anling = GameWorldBase.Instance.anling;
             // The symptom is added to the character even when no handler exists for its id. In
             // that case OnEffectAdd and the immunity bookkeeping are skipped.
@@ -807,7 +808,7 @@ namespace Undying
         {
             var gameWorld               = GameWorldBase.Instance;
             // This works like TurnAllSymptomSevere but sets the given level. AddSymptomDirectional
-            // can still raise the displayed level to Severe.
+            // can still raise the level to Severe.
             var symptoms = gameWorld.anling.Effects.Where(x => x is Symptom symptom && !symptom.buffRemoved)
                                          .Cast<Symptom>()
                                          .Where(x => !excludeSymptoms.Contains(x.id)).ToArray();
@@ -870,8 +871,8 @@ namespace Undying
                 if (!string.IsNullOrEmpty(symptomId))
                 {
                     AddExclusive(symptomId, exclusiveSet);
-                    // This can throw when no positive symptom is left, because the index range
-                    // would be empty.
+                    // This returns null when no positive symptom is left, and then no additional
+                    // effect is moved.
                     var additionalEffectId = GetRandomAdditionalEffect(exclusiveSet);
 
                     AddExclusive(additionalEffectId, exclusiveSet);
@@ -895,7 +896,7 @@ namespace Undying
                     var levelType       = (SymptomLevelType)removedSymptom.level;
                     var symptom         = AddAnlingSymptom(generateSymptom,
                                                            levelType);
-                    if (additionalEffect != null)
+                    if (additionalEffect != null && generateAdditionalEffect != null)
                         AddAnlingAdditionalEffect(generateAdditionalEffect, symptom.Guid);
                     var beforeTitle = GetSymptomTitle(removedSymptom.id, levelType);
                     var afterTitle  = GetSymptomTitle(generateSymptom, levelType);
@@ -1071,8 +1072,8 @@ namespace Undying
                 if (!AnlingService.CheckPreCondition(x)) return false;
                 return true;
             }).ToArray();
-            // Unlike GetRandomSymptom, nothing guards an empty list here, so an empty list makes
-            // the index invalid.
+            // Like GetRandomSymptom, an empty list returns null.
+            if (symptoms.Length == 0) return null;
             var index = Random.Range(0, symptoms.Length);
             return symptoms[index];
         }
@@ -1202,8 +1203,8 @@ namespace Undying
             for (var i = 0; i < count; i++)
             {
                 var option = new SymptomOption();
-                // Drawing requires a non-empty symptomPool. If count is larger than the distinct
-                // pairs, the index becomes invalid.
+                // Drawing stops early once symptomPool is empty, so fewer options can come back.
+                if (symptomPool.Count == 0) break;
                 var index          = Random.Range(0, symptomPool.Count);
                 var symptomConfig  = symptomPool[index];
                 // Every copy of the drawn pair is removed, so the same symptom at the same level
@@ -1219,10 +1220,18 @@ namespace Undying
                 AddExclusive(option.symptomId, exclusiveSet);
                 
                 AddRandomSymptomExclusive(option.symptomId,exclusiveSet);
+                effectPool.RemoveAll(x => exclusiveSet.Contains(x));
                 //然后随机抽取一个症状附加效果,同时附加效果不能与症状相冲突,
+                if (effectPool.Count == 0)
+                {
+                    result.Remove(option);
+                    break;
+                }
                 var positiveSymptom = effectPool[Random.Range(0, effectPool.Count)];
                 option.additionalEffectId = positiveSymptom;
                 AddExclusive(positiveSymptom, exclusiveSet);
+                // Symptoms already drawn stay in the pool at their other levels.
+                symptomPool.RemoveAll(x => exclusiveSet.Contains(x.Item1) && result.All(o => o.symptomId != x.Item1));
             }
 
             // After drawing, one random option is forced to the required level when none has it.
@@ -1230,13 +1239,13 @@ namespace Undying
             if (fillNormal)
             {
                 var normalCount = result.Count(x => x.level == SymptomLevelType.Normal);
-                if (normalCount == 0) result[Random.Range(0, result.Count)].level = SymptomLevelType.Normal;
+                if (normalCount == 0 && result.Count > 0) result[Random.Range(0, result.Count)].level = SymptomLevelType.Normal;
             }
 
             if (fillSevere)
             {
                 var severCount = result.Count(x => x.level == SymptomLevelType.Severe);
-                if (severCount == 0) result[Random.Range(0, result.Count)].level = SymptomLevelType.Severe;
+                if (severCount == 0 && result.Count > 0) result[Random.Range(0, result.Count)].level = SymptomLevelType.Severe;
             }
 
             return result.ToArray();
@@ -1513,10 +1522,14 @@ namespace Undying
                 var mandatoryChoicesCount = CalculateMandatoryChoicesCount();
                 // If either count is zero, no window opens at all.
                 if (optionCount == 0 || mandatoryChoicesCount == 0) return;
+                // A dry pool gives fewer options: none opens no window, and no more are to be
+                // picked than there are.
+                var options = AnlingService.GetRandomSymptomOptions(optionCount);
+                if (options.Length == 0) return;
                 info = new SymptomSelectInfo
                 {
-                    options = AnlingService.GetRandomSymptomOptions(optionCount),
-                    mandatoryChoicesCount = mandatoryChoicesCount
+                    options = options,
+                    mandatoryChoicesCount = Mathf.Min(mandatoryChoicesCount, options.Length)
                 };
             }
             
