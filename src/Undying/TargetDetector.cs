@@ -52,6 +52,7 @@ namespace Undying
             }
             else
             {
+                result[0] = null;
                 // Clear found target
                 if (cache != null)
                 {
