@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions; 
 using UnityEngine;
@@ -122,7 +123,7 @@ namespace Undying
                                 // Expects the form "speed=N" with the spaces already stripped, so
                                 // Substring(6) skips "speed=". For "<speed=0.05>" the new delay is
                                 // 0.05 s. A malformed value throws FormatException.
-                                speed = float.Parse(tag.Substring(6, tag.Length - 6));
+                                speed = float.Parse(tag.Substring(6, tag.Length - 6), CultureInfo.InvariantCulture);
                             }
                             else if (tag == "GameHighScore")
                             {
