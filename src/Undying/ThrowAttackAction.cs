@@ -106,7 +106,7 @@ namespace Undying
 
         private bool CheckHasThrowableItem()
         {
-            var itemRef = (CharacterService.GetPartnerPlayer() as Undying.GameCharacter.ICody).ThrowableItem;
+            var itemRef = (CharacterService.GetCody() as Undying.GameCharacter.ICody).ThrowableItem;
             // A null reference and a zero count both mean nothing to throw.
             if (itemRef == Undying.Inventory.ItemReference.Null || itemRef.Count == 0)
             {
