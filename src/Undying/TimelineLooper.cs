@@ -120,17 +120,18 @@ namespace Undying
         }
 
         /// <summary>
-        /// Searches only the first signal track; returns 0 when no loopEnd signal is found.
+        /// Searches the first signal track and then the timeline marker track, as GetLoopStartTime
+        /// does; returns 0 when no loopEnd signal is found.
         /// </summary>
         private float GetLoopEndTime()
         {
             var track = (director.playableAsset as TimelineAsset)?.GetOutputTracks().OfType<SignalTrack>()
                 .FirstOrDefault();
-            var arr = (track as TrackAsset)?.GetMarkers().ToArray();
+            var arr = ((track as TrackAsset)?.GetMarkers() ?? new IMarker[0])
+                .Concat((director.playableAsset as TimelineAsset)?.markerTrack?.GetMarkers() ?? new IMarker[0]);
             foreach (var item in arr)
             {
-                var signal = item as SignalEmitter;
-                if (signal.asset == loopEnd)
+                if (item is SignalEmitter signal && signal.asset == loopEnd)
                 {
                     return (float)signal.time;
                 }
