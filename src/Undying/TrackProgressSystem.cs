@@ -214,15 +214,14 @@ namespace Undying
         }
 
         /// <summary>
-        /// Reads the platform id from args[1]. The track is cleared only when the ids differ, and
-        /// this clears it without callbacks or a change event.
+        /// Reads the platform id from args[1]. The track is finished only when the ids match.
         /// </summary>
         private void FinishTrackICraftPlatform(object[] args)
         {
             var platformId = args[1] as string;
             if (CurrentTrack is UpgradeTracking upgradeTracking)
             {
-                if (upgradeTracking.PlatformId != platformId)
+                if (upgradeTracking.PlatformId == platformId)
                 {
                     FinishCurrentTrack();
                 }
@@ -290,12 +289,12 @@ namespace Undying
             
         }
         /// <summary>
-        /// Unlike UnTrack, this calls neither OnComplete nor OnCancel and raises no TrackingChanged
-        /// event.
+        /// Completes the current track through UnTrack, so OnComplete runs and TrackingChanged is
+        /// raised.
         /// </summary>
         private void FinishCurrentTrack()
         {
-            CurrentTrack = null;
+            UnTrack(true);
         }
     }
 }
