@@ -216,7 +216,7 @@ namespace Undying
         #region Update
         /// <summary>
         /// Drops the target when it no longer exists, is dead, or is a downed NPC. When that leaves
-        /// a closed trap with no target, it releases and reopens.
+        /// a closed trap with no target, it releases; the trap stays sprung until it is rearmed.
         /// </summary>
         void FixedUpdate()
         {
@@ -299,8 +299,9 @@ namespace Undying
                 }
                 else
                 {
-                    // Only reached while progress is below 1, and trappedIcon must then be set.
-                    trappedIcon.GetComponent<InteractTargetIcon>().Icon3d.Progress = _Progress;
+                    // Only reached while progress is below 1; trappedIcon is optional.
+                    if (trappedIcon != null)
+                        trappedIcon.GetComponent<InteractTargetIcon>().Icon3d.Progress = _Progress;
                 }
             }
         }
