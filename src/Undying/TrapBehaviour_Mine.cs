@@ -71,6 +71,9 @@ namespace Undying {
             else if(overflow.Equals(ItemInfo.Null)) {
                PutAway();
             }
+            else {
+               _trap.trapItem = overflow;
+            }
             return true;
          }
          return false;
