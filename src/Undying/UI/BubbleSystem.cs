@@ -176,12 +176,13 @@ namespace Undying.UI
             var partnerWorldPos = partner.Position + bubbleWorldOffset;
             partnerViewportPos = UIService.CameraCache.WorldToViewportPoint(partnerWorldPos);
 
-            // Points behind the camera come out of the projection mirrored; flipping x and y makes
-            // the icon point toward the right side.
+            // Points behind the camera come out of the projection mirrored through the viewport
+            // centre; flipping x and y back makes the icon point toward the right side, and such a
+            // point counts as off screen.
             if (partnerViewportPos.z < 0)
             {
-                partnerViewportPos.x = -partnerViewportPos.x;
-                partnerViewportPos.y = -partnerViewportPos.y;
+                partnerViewportPos.x = 1f - partnerViewportPos.x;
+                partnerViewportPos.y = 1f - partnerViewportPos.y;
             }
 
             if (partner is GameCharacter.ICody cody && GameCharacter.CodyService.HasLeave)
@@ -199,7 +200,7 @@ namespace Undying.UI
             }
             else
             {
-                var inOffScreenArea = partnerViewportPos.x <= 0f || partnerViewportPos.x >= 1f
+                var inOffScreenArea = partnerViewportPos.z < 0 || partnerViewportPos.x <= 0f || partnerViewportPos.x >= 1f
                                       || partnerViewportPos.y <= 0f || partnerViewportPos.y >= 1f;
                 // When Cody is hiding and on screen, the icon sits right at his position instead
                 // of at the edge.
@@ -268,17 +269,22 @@ namespace Undying.UI
                 }
                 var bubbleViewportPos = Vector3.zero;
                 var bubbleWorldPos = bubble.TrackTarget.position + bubbleWorldOffset;
-                // Assumes CameraCache is set; unlike the partner path, this has no null check.
+                // Like the partner path, the bubble is hidden while CameraCache is null.
+                if (UIService.CameraCache == null)
+                {
+                    SetBubbleEnable(bubble, false);
+                    continue;
+                }
                 bubbleViewportPos = UIService.CameraCache.WorldToViewportPoint(bubbleWorldPos);
 
 
                 if (bubbleViewportPos.z < 0)
                 {
-                    bubbleViewportPos.x = -bubbleViewportPos.x;
-                    bubbleViewportPos.y = -bubbleViewportPos.y;
+                    bubbleViewportPos.x = 1f - bubbleViewportPos.x;
+                    bubbleViewportPos.y = 1f - bubbleViewportPos.y;
                 }
                 
-                var offRange = bubbleViewportPos.x <= 0f || bubbleViewportPos.x >= 1f
+                var offRange = bubbleViewportPos.z < 0 || bubbleViewportPos.x <= 0f || bubbleViewportPos.x >= 1f
                                                      || bubbleViewportPos.y <= 0f || bubbleViewportPos.y >= 1f;
                 if (offRange)
                 {
