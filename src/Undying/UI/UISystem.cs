@@ -66,6 +66,9 @@ namespace Undying.UI
             CancelEvent = null;
             NavigateEvent = null;
             ArrowButtonEvent = null;
+            NavigateBtnEvent = null;
+            NavigatePressReleaseEvent = null;
+            SelectionChanged = null;
             PageLeftEvent = null;
             PageRightEvent = null;
             PageLeft2Event = null;
@@ -229,7 +232,7 @@ namespace Undying.UI
             if (SubmitEvent != null)
             {
                 // Yarn conversation advances on submit without the confirm sound.
-                if (GameUI.Instance.Dialog.IsShow("Dialog_YarnConversation"))
+                if (GameUI.Instance != null && GameUI.Instance.Dialog.IsShow("Dialog_YarnConversation"))
                 {
                     return;
                 }
