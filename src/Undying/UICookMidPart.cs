@@ -119,12 +119,12 @@ namespace Undying
                 bgImg.sprite = havePowerBgSprite;
                 
                 // Truncates to one decimal for the label, for example 37.86 gives 37.8; the fill
-                // uses the raw value.
+                // uses the value divided by 100.
                 var roundValue = (int) (power * 10 ) / 10f;
 
                 // Fill amount is clamped to 0..1, while the label prints the value as a
                 // percentage.
-                powerPanelFill.fillAmount = power;
+                powerPanelFill.fillAmount = power / 100f;
                 powerText.text = $"{roundValue}%";
             }
             else
