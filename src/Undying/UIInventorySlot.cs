@@ -33,9 +33,8 @@ namespace Undying
         {
             SlotItems = itemList;
 
-            bool isNull = itemList == null;
-            // An empty but non-null list keeps the icon active but doesn't update the sprite or
-            // count.
+            bool isNull = itemList == null || itemList.Count == 0;
+            // An empty or null list hides the icon and clears the count.
             icon.gameObject.SetActive(!isNull);
 
             if (!isNull && itemList.Count != 0)
@@ -47,6 +46,7 @@ namespace Undying
             }
 
             // Only empty or null lists clear the equip mark; filled slots keep their current mark.
+            count.text = string.Empty;
             SetEuipStatus(false);
         }
 
