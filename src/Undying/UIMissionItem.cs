@@ -58,9 +58,9 @@ namespace Undying
             titleText.text =
                 Data.Config is TrackTipConfig ? Data.TitleTerm : Language.GetTheTranslation(Data.TitleTerm);
             trackMark.SetActive(data.IsTracked);
-            // The main-mission mark is hidden here and only OnSelect or OnDeselect change it, and
-            // those two only act when the mission is a main mission.
-            mainMissionImg.gameObject.SetActive(false);
+            // The main-mission mark is shown here only for main missions; OnSelect and OnDeselect
+            // only act when the mission is a main mission.
+            mainMissionImg.gameObject.SetActive(data.IsMainMission);
         }
         
         /// <summary>
