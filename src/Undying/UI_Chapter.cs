@@ -23,6 +23,15 @@ namespace Undying
             Service.UIService.ShowChapterImpl = Show;
         }
 
+        void OnDestroy()
+        {
+            if (Service.UIService.ShowChapterImpl != null &&
+                ReferenceEquals(Service.UIService.ShowChapterImpl.Target, this))
+            {
+                Service.UIService.ShowChapterImpl = null;
+            }
+        }
+
         public void SetText(string text)
         {
             chapterText.text = text;

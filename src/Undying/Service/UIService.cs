@@ -486,7 +486,7 @@ namespace Undying.Service
 
         public static void ShowChapter(string text)
         {
-            ShowChapterImpl(text);
+            ShowChapterImpl?.Invoke(text);
         }
         
         public static void OpenTradeWindow(TradeType tradeType, Undying.NPCController npc)
