@@ -336,6 +336,10 @@ namespace Undying
                 {
                     enduranceType = EnduranceType.Freshness;
                 }
+                if (itemId == "item_flashlight" || itemId == "item_Intercom")
+                {
+                    enduranceType = EnduranceType.Power;
+                }
                 switch (enduranceType)
                 {
                     case EnduranceType.Freshness:
