@@ -63,6 +63,7 @@ namespace Undying
 
         private void OnInteractEventButton()
         {
+            interacting = true;
             OnInteractEvent.Invoke(new InteractAction(OnInteractFinish));
         }
 
