@@ -92,7 +92,7 @@ namespace Undying
 
             // Cached so PostPerform and OnFailed can tell whether the common inventory was the
             // target.
-            targetCache = workGoal;
+            targetCache = workPoint;
             if (targetCache is CommonInventory)
             {
                 InventoryService.CommonInventory.isUpgrading = true;
@@ -108,6 +108,13 @@ namespace Undying
             if (!_upgradeContext.ProvideMaterials())
             {
                 Debug.LogError("升级消耗材料失败");
+                if (targetCache is CommonInventory)
+                {
+                    InventoryService.CommonInventory.isUpgrading = false;
+                    interactTargetIcon.Enable = false;
+                }
+                targetCache = null;
+                _upgradeContext = null;
                 return false;
             }
             
@@ -200,6 +207,14 @@ namespace Undying
         public override void OnFailed()
         {
             var partner = CharacterService.GetPartnerPlayer();
+            // A PrePerform that returned false took nothing and undid its own setup; only the work
+            // is dropped.
+            if (_upgradeContext == null)
+            {
+                Agent.SetGoalTarget("Work", null);
+                partner.SetWorkInfo(null);
+                return;
+            }
             _upgradeContext.Upgradable.PlayUpgradeSound(false, partner.GetTransform().position, 0);
             _upgradeAnimator.Stop();
             if (_upgradeContext.Upgradable is IProgressReader progressReader)
