@@ -58,8 +58,11 @@ namespace Undying
                 {
                     Debug.LogError("升级消耗物品" + item.itemId + "失败");
 
-                    // Items taken before the failing one stay taken and are not recorded in
-                    // providedItems.
+                    // Items taken before the failing one are given back.
+                    foreach (var taken in itemInfos)
+                    {
+                        ItemService.ReturnItem(taken, _player);
+                    }
                     return false;
                 }
                 else
