@@ -233,8 +233,8 @@ namespace Undying
         }
 
         /// <summary>
-        /// Adds craftSpeed per game-time millisecond until cancelled; e.g. 5 minutes gives 1/300
-        /// per unit, and cancelling resets the reader to -1.
+        /// Adds craftSpeed per game-time second until cancelled; e.g. 5 minutes gives 1/300
+        /// per second, and cancelling resets the reader to -1.
         /// </summary>
         private async UniTask ProgressUpdateAsync(IProgressReader reader, CancellationToken token)
         {
