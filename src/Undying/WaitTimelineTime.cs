@@ -37,9 +37,9 @@ namespace Undying
                 return TaskStatus.Failure;
             }
 
-            // Succeeds within 0.1 seconds on either side of the target, so a frame that jumps past
-            // the target by more than that never matches and the task keeps running.
-            if (Mathf.Abs((float)(director.time - targetTime)) <= 0.1f)
+            // Succeeds once the timeline is within 0.1 seconds before the target or anywhere past
+            // it, so a frame that jumps past the target still matches.
+            if (director.time >= targetTime - 0.1f)
             {
                 return TaskStatus.Success;
             }
