@@ -82,8 +82,8 @@ namespace Undying
                             }
                             else if (catchContext.QteFinished)
                             {
-                                // Only the fail branch is handled below; success leaves the state
-                                // idle until the context or exit ends it.
+                                // Success is handled below: the catch finishes once the
+                                // player's push has ended it.
                                 this.ChangeCatchState(CatchState.PlayerEscapeSuccess);
                                 return;
                             }
@@ -110,6 +110,10 @@ namespace Undying
 
                         break;
                     }
+                case CatchState.PlayerEscapeSuccess:
+                    if (catchContext == null)
+                        _currentCatchState = CatchState.Finished;
+                    break;
                 case CatchState.PlayerEscapeFail:
                 {
                     character.Locomotion.SetObstacleEnable(false);
