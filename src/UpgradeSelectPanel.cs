@@ -188,6 +188,10 @@ public class UpgradeSelectPanel : MonoBehaviour
     /// </summary>
     public void OnSubmit()
     {
+        if (currentCount == 0 || _currentOption == null)
+        {
+            return;
+        }
         UnRegistryInput();
         _confirmEnhancePanel.ShowConfirmEnhance(_currentOption, _currentItem);
 
