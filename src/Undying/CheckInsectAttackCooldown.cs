@@ -10,16 +10,19 @@ namespace Undying
 		AttackCooldown _attackCooldown;
 
 		/// <summary>
-		/// Looked up on every start; throws if the attack id is not found or the attack has no
-		/// AttackCooldown.
+		/// Looked up on every start; with no attack of that id, or none with an AttackCooldown, the
+		/// check fails.
 		/// </summary>
 		public override void OnStart()
 		{
-			_attackCooldown = GetComponent<InsectBehaviour>().FindAttack(attackId).GetComponent<AttackCooldown>();
+			var attack = GetComponent<InsectBehaviour>().FindAttack(attackId);
+			_attackCooldown = attack ? attack.GetComponent<AttackCooldown>() : null;
 		}
 
 		public override TaskStatus OnUpdate()
 		{
+			if (_attackCooldown == null)
+				return TaskStatus.Failure;
 			if (_attackCooldown.IsOver)
 				return TaskStatus.Success;
 			return TaskStatus.Failure;
