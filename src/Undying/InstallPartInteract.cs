@@ -21,8 +21,10 @@ namespace Undying
         {
             get
             {
-                // Reads the cached owner; nothing here ever assigns it.
-                var interact = SingletonData.InteractDatabase.GetData(_partOwnerCache.ExpandInteractId);
+                // Reads the cached owner, set when the button string is requested.
+                var interact = _partOwnerCache != null
+                    ? SingletonData.InteractDatabase.GetData(_partOwnerCache.ExpandInteractId)
+                    : null;
                 if (interact != null)
                 {
                     return LanguageService.GetTranslation(interact.Loclizationkey);
@@ -36,6 +38,7 @@ namespace Undying
         {
             if (interactTarget is IPartOwner partOwner)
             {
+                _partOwnerCache = partOwner;
                 return InteractService.GetMainPlayerInteractButton(partOwner.ExpandInteractId);
             }
 
