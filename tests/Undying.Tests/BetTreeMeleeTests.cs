@@ -257,5 +257,52 @@ namespace Undying.Tests
 
             Assert.Equal(7f, enemy.Hp);
         }
+
+        // An insect as its prefab holds it: a behaviour tree that finds a player in reach and
+        // jumps at it, and the jump attack on a child with its timeline.
+        static InsectBehaviour BuildInsect(Vector3 position)
+        {
+            var target = new SharedGameObject { Name = "Target", IsShared = true };
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            var root = new BehaviorDesigner.Runtime.Tasks.Sequence();
+            root.Children.Add(new FindAttackTargetAction { target = target });
+            root.Children.Add(new InsectAttackAction { attackId = "Jump", target = target });
+            tree.BehaviorSource.RootTask = root;
+            var insectObject = new GameObject("Insect");
+            insectObject.SetActive(false);
+            insectObject.transform.position = position;
+            insectObject.AddComponent<Animator>();
+            insectObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            SetField(insectObject.AddComponent<BehaviorTree>(), "externalBehavior", tree);
+            var insect = insectObject.AddComponent<InsectBehaviour>();
+            var jumpObject = new GameObject("JumpAttack");
+            jumpObject.transform.SetParent(insectObject.transform);
+            var jump = jumpObject.AddComponent<InsectJumpAttack>();
+            SetField(jump, "id", "Jump");
+            SetField(jump, "heightCurve", new AnimationCurve());
+            SetField(jump, "playableDirector", jumpObject.AddComponent<PlayableDirector>());
+            SetField(insect, "attacks", new InsectAttackBase[] { jump });
+            Fill(insect, insectObject.transform);
+            insectObject.SetActive(true);
+            return insect;
+        }
+
+        // A killed insect lies for ten seconds, then sinks half a metre over two seconds before it
+        // is removed.
+        [Fact]
+        public void KilledInsect_SinksForTwoSecondsBeforeItIsRemoved()
+        {
+            Behavior.CreateBehaviorManager();
+            var insect = BuildInsect(new Vector3(0f, 1f, 0f));
+            StandIn.Engine.Run(5, 0.02f);
+
+            insect.OnDamage(new AttackDamage(null, insect.transform.position, 1000f));
+            StandIn.Engine.Run(550, 0.02f);
+            Assert.True(insect != null, "the insect is removed before it has sunk");
+            Assert.InRange(insect.transform.position.y, 0.5f, 0.9f);
+
+            StandIn.Engine.Run(60, 0.02f);
+            Assert.True(insect == null);
+        }
     }
 }
