@@ -304,5 +304,52 @@ namespace Undying.Tests
             StandIn.Engine.Run(60, 0.02f);
             Assert.True(insect == null);
         }
+
+        // Two insects already cling to Anling and two more jump at her together: the one that
+        // lands last finds three on her, gives up its attack and walks on the navmesh again.
+        [Fact]
+        public void InsectsJumpingAtAnlingTogether_TheOneFindingThreeOnHer_WalksAgain()
+        {
+            SpawnPlayers(a =>
+            {
+                a.gameObject.layer = LayerMask.NameToLayer("Character");
+                a.gameObject.AddComponent<CapsuleCollider>();
+                var points = new Transform[3];
+                for (var i = 0; i < points.Length; i++)
+                {
+                    points[i] = new GameObject("InsectMountPoint" + i).transform;
+                    points[i].SetParent(a.transform);
+                }
+                SetField(a, "insectMountPoints", points);
+            });
+            Behavior.CreateBehaviorManager();
+            Load<Sound.SoundSystem>();
+            // The catch proxy and the QTE that a catch loads, kept under an inactive holder.
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var proxy = new GameObject("InsectCatchProxy");
+            proxy.transform.SetParent(prefabs.transform);
+            proxy.AddComponent<InsectCatchProxy>();
+            StandIn.Catalog.Register("Assets/_GameAssets/Groups/Character_Zombie/Insect/InsectCatchProxy.prefab", proxy);
+            var qte = new GameObject("QTE");
+            qte.transform.SetParent(prefabs.transform);
+            Fill(qte.AddComponent<QTEBehaviour>(), qte.transform);
+            StandIn.Catalog.Register("Assets/_GameAssets/Groups/DefaultLocalGroup/QTE.prefab", qte);
+            var insects = new InsectBehaviour[4];
+            for (var i = 0; i < insects.Length; i++) insects[i] = BuildInsect(new Vector3(i - 1.5f, 0f, 2f));
+            StandIn.Engine.Run(5);
+
+            // Each jump starts on its timeline's attack signal.
+            insects[0].GetComponentInChildren<InsectJumpAttack>().OnSignalAttack();
+            insects[1].GetComponentInChildren<InsectJumpAttack>().OnSignalAttack();
+            StandIn.Engine.Run(40);
+            insects[2].GetComponentInChildren<InsectJumpAttack>().OnSignalAttack();
+            insects[3].GetComponentInChildren<InsectJumpAttack>().OnSignalAttack();
+            StandIn.Engine.Run(40);
+
+            Assert.Equal(3, System.Linq.Enumerable.Count(insects, i => i.CurrentState == "Mount"));
+            var left = System.Linq.Enumerable.Single(insects, i => i.CurrentState != "Mount");
+            Assert.True(left.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
+        }
     }
 }
