@@ -155,12 +155,8 @@ public class GatherInteract : InteractOptionProvider , IProgressSource, Actor.II
 
         //添加物品地点设置
         UseHomeResources useHomeResources = gatherBehaviour.GameObject.GetComponent<UseHomeResources>();
-        if (useHomeResources != null)
-        {
-            storageLevels = useHomeResources.GetStoragesLevel();
-        }
-        // Refreshes HaveCount each time the option is checked; storageLevels keeps the value from
-        // the last target that had UseHomeResources.
+        storageLevels = useHomeResources != null ? useHomeResources.GetStoragesLevel() : Array.Empty<string>();
+        // Refreshes HaveCount each time the option is checked, from this target's storage levels.
         SetHaveItemCount(storageLevels);
 
         return true;
