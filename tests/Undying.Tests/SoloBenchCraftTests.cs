@@ -61,5 +61,34 @@ namespace Undying.Tests
 
             Assert.Equal((2, 2), (InventoryService.CommonInventory.GetCanProvideCount("Plank"), InventoryService.CommonInventory.GetCanProvideCount("Wood")));
         }
+
+        [Fact]
+        public void ABenchUpgradeThatFindsALaterMaterialMissingGivesBackTheOnesItTookAndKeepsItsLevel()
+        {
+            // The bench's next stage costs two Wood and a Nail; the bag holds five Wood and no Nail.
+            var items = (ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
+            SetField(items, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Nail", _Stackable = 10 } });
+            items.InitDatabase();
+            GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            var stage = new CraftPlatformData { _Platformid = "Bench_1", _Upgradeplatformid = "Bench_2" };
+            SetField(stage, "upgradeMaterials", new[] { new ItemMaterial("Wood", 2), new ItemMaterial("Nail", 1) });
+            SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
+            SetField(SingletonData.CraftPlatformDatabase, "datas", new List<CraftPlatformData> { stage });
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
+            var bench = Spawn<CraftPlatformBehaviour>("Bench", b =>
+            {
+                SetField(b, "platformTypeStr", "Bench");
+                SetField(b, "_craftPlatformActor", new CraftPlatform { level = 1 });
+            });
+
+            // The upgrade dialog's call: Anling's upgrade command starts at once and takes the
+            // materials.
+            Assert.Equal(CraftResult.Starting, anling.UpgradeCraftPlatform(bench.gameObject, true));
+            StandIn.Engine.Run(10);
+
+            Assert.Equal(5, InventoryService.CommonInventory.GetCanProvideCount("Wood"));
+            Assert.Equal(1, bench.Level);
+        }
     }
 }
