@@ -111,5 +111,57 @@ namespace Undying.Tests
             Assert.Equal("Normal/Normal", anling.CurrentState);
             Assert.Equal("Normal/Normal", cody.CurrentState);
         }
+
+        [Fact]
+        public void ATappedLockOpensAndSpendsItsPickWhileAPickInterruptedMidwayLeavesItLockedAndThePickKept()
+        {
+            // A door that takes one pick and plays the lock pick timeline, a second long, on
+            // Anling's open lock option; the door's interaction is a tap, not a hold.
+            SetField(SingletonData.InteractDatabase, "datas", new List<InteractData>
+            {
+                new InteractData { Interactid = "InteractData_Unlock_LockedDoor", Pcmainbutton = "FirstAction", Loclizationkey = "UI/Unlock" }
+            });
+            SingletonData.InteractDatabase.InitDatabase();
+            var items = (Item.ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
+            SetField(items, "items", new List<Item.ItemData> { new Item.ItemData { _Itemid = "Pick", _Stackable = 10 } });
+            items.InitDatabase();
+            World.GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
+            World.GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Pick", 2), out _);
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>("LockpickUnlock").CreateClip<UnityEngine.Timeline.ControlPlayableAsset>().duration = 1;
+            var director = new GameObject("LockPick").AddComponent<UnityEngine.Playables.PlayableDirector>();
+            director.playableAsset = timeline;
+            var openLock = Spawn<OpenLockInteract>("OpenLock", o => SetField(o, "lockPickUnlockDirector", director));
+            SetField(Object.FindObjectOfType<MainPlayerInteractionHandle>(), "interactOptionProviders", new InteractOptionProvider[] { openLock });
+            var door = new GameObject("Door") { layer = InteractLayer };
+            door.SetActive(false);
+            door.transform.position = new Vector3(0, 0, 0.5f);
+            door.AddComponent<BoxCollider>();
+            var doorLock = door.AddComponent<Lock>();
+            SetField(doorLock, "interactId", "InteractData_Unlock_LockedDoor");
+            SetField(doorLock, "unlockNeedItemId", "Pick");
+            SetField(doorLock, "unlockAnimationType", UnlockAnimationType.LockPick);
+            Fill(doorLock, door.transform);
+            door.SetActive(true);
+            doorLock.Bind(doorLock.Get_NewActor());
+            StandIn.Engine.Run(5);
+            Assert.Same(doorLock, interact.CurrentFocus);
+
+            // Held down, then interrupted halfway through the pick: the command is aborted.
+            StandIn.InputDriver.Trigger(InputService.PlayerInput.MainPlayer.FirstAction);
+            StandIn.Engine.Run(30);
+            Assert.True(doorLock.Unlocking);
+            anling.CancelCurrentCommand();
+            StandIn.Engine.Run(5);
+            StandIn.InputDriver.Release(InputService.PlayerInput.MainPlayer.FirstAction);
+            StandIn.Engine.Run(120);
+            Assert.False(doorLock.Unlocked);
+            Assert.Equal(2, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
+
+            Press(InputService.PlayerInput.MainPlayer.FirstAction);
+            Assert.True(doorLock.Unlocked);
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
+        }
     }
 }
