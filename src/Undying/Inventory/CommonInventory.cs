@@ -990,7 +990,7 @@ namespace Undying.Inventory
         }
 
         /// <summary>
-        /// Empties every slot whose stack guid matches. Result is the last match found, taken whole
+        /// Empties the first slot whose stack guid matches. Result is that slot's item, taken whole
         /// with its original guid.
         /// </summary>
         public bool TryProvideItem(ItemReference itemRef, out ItemInfo result)
@@ -1010,6 +1010,7 @@ namespace Undying.Inventory
                     slotList[i] = slot;
                     MarkDirty();
                     EventService.Trigger(EventService.Bag_Change);
+                    break;
                 }
             }
 
