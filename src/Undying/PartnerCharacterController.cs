@@ -699,11 +699,11 @@ namespace Undying
         /// </summary>
         public void ReceiveItemAsMuchAsPossible(ItemInfo item, out ItemInfo restItem)
         {
-            ItemInfo restItemTotal = ItemService.CreateItemInfo(item.itemId, 1, item.endurance);
-
             int i;
             for (i = 0; i < item.count; i++)
             {
+                // Each unit is built anew, so it gets its own guid.
+                ItemInfo restItemTotal = ItemService.CreateItemInfo(item.itemId, 1, item.endurance);
                 if (!InventoryService.CommonInventory.TryReceiveItem(restItemTotal, out var lastRef))
                 {
                     break;
