@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Undying.Inventory;
 using Undying.Item;
@@ -95,6 +96,32 @@ namespace Undying.Tests
             Assert.True(bag.TryProvideItem("Apple", 6, out var taken));
             Assert.Equal(6, taken.count);
             Assert.Equal(1, bag.GetCanProvideCount("Apple"));
+        }
+
+        // Apples spread over the bag and a storage box on each home floor, none of which holds
+        // them all; the take searches both floors.
+        [Fact]
+        public void AnAmountSpreadOverTheBagAndBothHomeFloorsIsTakenFromAll()
+        {
+            var bag = Bag(1);
+            GameWorldBase.Instance.commonInventory = bag;
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Apple", 1, 100), out _);
+            var floors = new[] { "AnLing_House_L1", "AnLing_House_L2" };
+            var shelves = new List<HomeStorageBoxSlot>();
+            foreach (var floor in floors)
+            {
+                var shelf = new HomeStorageBoxSlot();
+                shelf.SetItem(ItemService.CreateItemInfo("Apple", 2, 100));
+                var box = new HomeStorageBox();
+                box.slots.Add(shelf);
+                shelves.Add(shelf);
+                GameWorldBase.Instance.levels[floor] = new Level { actorMap = { [Guid.NewGuid()] = box } };
+            }
+
+            Assert.True(InventoryService.TryProvideInventoryItem("Apple", 5, floors, out var taken));
+
+            Assert.Equal(5, taken.count);
+            Assert.Equal((0, 0, 0), (bag.GetCanProvideCount("Apple"), shelves[0].GetCount(), shelves[1].GetCount()));
         }
     }
 }
