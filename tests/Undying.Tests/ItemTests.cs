@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Undying.Inventory;
 using Undying.Item;
 using Undying.Service;
@@ -122,6 +123,25 @@ namespace Undying.Tests
 
             Assert.Equal(5, taken.count);
             Assert.Equal((0, 0, 0), (bag.GetCanProvideCount("Apple"), shelves[0].GetCount(), shelves[1].GetCount()));
+        }
+
+        // An amount of a group that the bag holds only in total, one unit of each of its items.
+        [Fact]
+        public void AGroupAmountIsTakenFromSeveralItemsOfTheGroup()
+        {
+            var bag = Bag(2);
+            GameWorldBase.Instance.commonInventory = bag;
+            var groups = ScriptableObject.CreateInstance<ItemGroupDatabase>();
+            groups.groups = new[] { new ItemGroupDatabase.ItemGroup { groupId = "Supplies", itemList = new[] { "Apple", "Knife" } } };
+            SetField(InventorySystem.Instance, "itemGroupDatabase", groups);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Apple", 1, 100), out _);
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Knife", 1, 100), out _);
+            Assert.Equal(2, InventoryService.GetInventoryItemCountWithGroupId("Supplies"));
+
+            var taken = InventoryService.ProvideInventoryGroupItem("Supplies", 2);
+
+            Assert.Equal(new[] { ("Apple", 1), ("Knife", 1) }, taken.Select(x => (x.itemId, x.count)).OrderBy(x => x.itemId));
+            Assert.Equal(new[] { 0, 0 }, Counts(bag));
         }
     }
 }
