@@ -143,5 +143,34 @@ namespace Undying.Tests
             Assert.Equal(10f + 12f, trade.CalculateWorth(items, BaseType.Food));
             Assert.Equal(5f + 24f, trade.CalculateWorth(items, BaseType.ItemBase));
         }
+
+        [Fact]
+        public void AnNpcThatTheSceneAssemblesWithAnActorOfItsOwnComesUpWithItsHp()
+        {
+            // The guard is the scene's own: its template is in no database, so its id is in no
+            // world NPC table; the scene holds its body, controller and skin (the parts the spawn
+            // helper builds NPCs from) and an assembler that builds a local actor once play starts.
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0]);
+            var guard = ScriptableObject.CreateInstance<NPCTemplate>();
+            guard._npcId = "Guard";
+            guard._npcMaxHp = 150;
+            Fill(guard, null);
+            const string parts = "Assets/_GameAssets/Groups/Character_NPC/";
+            GameObject Part(string address) => UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion());
+            var mark = new GameObject("GuardMark");
+            mark.SetActive(false);
+            var assembler = mark.AddComponent<NpcAutoAssembler>();
+            SetField(assembler, "template", guard);
+            SetField(assembler, "parent", Part(parts + "Common_NPCComp/npc_prefab.prefab"));
+            SetField(assembler, "controller", Part(parts + "npc_controller.prefab"));
+            SetField(assembler, "skin", Part(parts + "Skins/.prefab"));
+            SetField(assembler, "actorSourceType", NpcAutoAssembler.ActorSourceType.Local);
+            mark.SetActive(true);
+            StandIn.Engine.Run(3);
+
+            var controller = NPCSystem.instance.GetNPCController("Guard");
+            Assert.NotNull(controller);
+            Assert.Equal(150, controller.Hp);
+        }
     }
 }
