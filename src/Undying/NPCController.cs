@@ -1489,7 +1489,7 @@ namespace Undying
             }
 
             attackDamage.SetAttackDamage(this, transform.position,
-                enemyWeaponData.BaseAtk * ZombieService.GetDamageMultiplier(),
+                damage.DamageValue,
                 enemyWeaponData.Power);
 
             attackDamage.AddTarget(target.Entity.transform);
