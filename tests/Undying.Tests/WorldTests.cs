@@ -53,14 +53,11 @@ namespace Undying.Tests
             var second = generator.Generate(42);
 
             Assert.True(forest.HasValue && factory.HasValue);
-            Assert.InRange(Ring(forest.Value, new Vector2Int(12, 12)), 3, 7);
-            Assert.InRange(Ring(forest.Value, factory.Value), 3, 7);
+            Assert.InRange(Vector2Int.Distance(forest.Value, new Vector2Int(12, 12)), 3f, 7f);
+            Assert.InRange(Vector2Int.Distance(forest.Value, factory.Value), 3f, 7f);
             Assert.Equal(forest, second.FindCell("Location_Forest"));
             Assert.Equal(factory, second.FindCell("Location_Factory"));
         }
-
-        // Candidates are taken from a square ring around the other location.
-        static int Ring(Vector2Int a, Vector2Int b) => Mathf.Max(Mathf.Abs(a.x - b.x), Mathf.Abs(a.y - b.y));
 
         [Fact]
         public void AFelledTreeRegrowsOnlyInRainAfterItsRespawnTime()
