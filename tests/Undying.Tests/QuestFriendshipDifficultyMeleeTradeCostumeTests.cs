@@ -104,6 +104,41 @@ namespace Undying.Tests
             Assert.Equal(QuestState.Finished, StorylineService.GetQuestState("Q1"));
         }
 
+        // An NPC's tasks are stopped when the NPC dies: of a quest's two tasks, the first already
+        // done and the second under way, only the second stops; the first stays finished.
+        [Fact]
+        public void StoppingAnNpcsTasksLeavesTheFinishedOnesFinished()
+        {
+            Load<EventBusSystem>().Load();
+            var quest = ScriptableObject.CreateInstance<QuestGraph>();
+            quest.questId = "Q1";
+            var t1 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T1", triggerTag = Tag("Trig1") });
+            var t2 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T2", triggerTag = Tag("Trig2") });
+            quest.Connect(t2, "input", t1, "output");
+            var storylineGraph = ScriptableObject.CreateInstance<StorylineGraph>();
+            storylineGraph.AddNode(new QuestNode { questGraph = quest });
+            var storyline = Load<StorylineSystem>();
+            SetField(storyline, "storylineGraph", storylineGraph);
+            SetField(storyline, "updateGraphState", true);
+            GameWorldBase.Instance = new StoryModeGameWorld { storyline = new StorylineSaveData() };
+            SingletonSceneService.CheckSingletonSceneInitializedImpl = () => true;
+            GameStateService.GetPlayerSpawnedImpl = () => true;
+            GameStateService.ChangeGameState(GameState.Running);
+            storyline.Load();
+            storyline.StartRunning();
+            StorylineService.SetQuestState("Q1", QuestState.Running);
+            StorylineService.SetTaskState("Q1", "T1", QuestState.Running);
+            EventService.Trigger("Trig1");
+            StandIn.Engine.Run(70);
+            Assert.True(StorylineService.CheckTaskRunning("T2"));
+
+            StorylineSystem.Instance.StopNpcTasks(new[] { "T1", "T2" });
+            StandIn.Engine.Run(70);
+
+            Assert.Equal(QuestState.Finished, StorylineService.GetTaskState("Q1", "T1"));
+            Assert.Equal(QuestState.Stopped, StorylineService.GetTaskState("Q1", "T2"));
+        }
+
         [Fact]
         public void FriendshipSetToANamedLevelTakesThatLevel()
         {
