@@ -15,6 +15,7 @@ namespace Undying
         private float _speed;
         private GameObject _hitTarget;
         private float _disappearDistance;
+        private bool _hasHit;
         private Vector3 TargetPosition => _trackTarget.position + _offset;
 
         public void Init(WeaponBehaviour weaponBehaviour, Vector3 origin, GameObject hitTarget, Transform trackTarget, Vector3 offset, float speed, float maxDistance)
@@ -32,6 +33,11 @@ namespace Undying
         
         private void FixedUpdate()
         {
+            if (_hasHit)
+            {
+                return;
+            }
+
             // If the hit target has been destroyed, the projectile is destroyed without a hit.
             if (_hitTarget == null)
             {
@@ -52,6 +58,7 @@ namespace Undying
             // or when the distance before the step is under 0.2.
             if (Vector3.Dot(fromToTarget, curToTarget) < 0 || curDistance < 0.2f)
             {
+                _hasHit = true;
                 OnHit(position, _hitTarget.GetComponent<IAttackTarget>());
                 return;
             }
