@@ -123,8 +123,8 @@ namespace Undying
 
         /// <summary>
         /// Only players can pick it up. If the bag takes nothing, a bag-full bubble is shown; if it
-        /// takes everything, the trap is removed; a partial take leaves the trap in place. Players
-        /// always get true back.
+        /// takes everything, the trap is removed; a partial take leaves the trap in place with what
+        /// did not fit. Players always get true back.
         /// </summary>
         public bool OnPick(IWorker picker)
         {
@@ -139,6 +139,10 @@ namespace Undying
                 else if (notReceiveItem.Equals(ItemInfo.Null))
                 {
                     PutAway();
+                }
+                else
+                {
+                    this._trap.trapItem = notReceiveItem;
                 }
                 return true;
             }
