@@ -59,6 +59,10 @@ namespace Undying
                 {
                     PutAway();
                 }
+                else
+                {
+                    this._trap.trapItem = notReceiveItem;
+                }
                 return true;
             }
             return false;
