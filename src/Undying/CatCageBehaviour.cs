@@ -144,7 +144,7 @@ namespace Undying
       if (player != null)
       {
         // remain holds whatever did not fit. If all of it is left the bag is full; if none is left
-        // the cage is removed. On a partial fit the cage stays.
+        // the cage is removed. On a partial fit the cage stays, holding the rest.
         InventoryService.ReceiveInventoryItemAsMuchAsPossible(Item, out ItemInfo remain);
         if (remain.Equals(Item))
         {
@@ -153,6 +153,10 @@ namespace Undying
         else if (remain.Equals(ItemInfo.Null))
         {
           PutAway();
+        }
+        else
+        {
+          _catCageActor.trapItem = remain;
         }
 
         // true means a player handled the pick, even when the bag was full.
