@@ -351,5 +351,29 @@ namespace Undying.Tests
             var left = System.Linq.Enumerable.Single(insects, i => i.CurrentState != "Mount");
             Assert.True(left.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
         }
+
+        // A knife (a trigger box given the melee behaviour, as the weapon factory makes it) whose
+        // hit box the swing's animation event opens, swung so fast that between two frames it
+        // passes the zombie without its box ever touching the zombie's: the ray from where it was
+        // to where it is now finds the hurt box.
+        [Fact]
+        public void KnifeSwungPastTheZombieBetweenTwoFrames_HitsIt()
+        {
+            var zombie = BuildZombie(ScriptableObject.CreateInstance<ExternalBehaviorTree>());
+            zombie.GetComponentInParent<Enemy>().transform.position = new Vector3(5f, 0f, 3f);
+            var knife = new GameObject("Knife");
+            knife.transform.position = new Vector3(5f, 0f, 0f);
+            knife.AddComponent<BoxCollider>().isTrigger = true;
+            var weapon = knife.AddComponent<MeleeWeaponBehaviour>();
+            var hits = new List<IAttackTarget>();
+            weapon.OnHitTargetEvent += (target, point) => hits.Add(target);
+            StandIn.Engine.Step();
+
+            weapon.AttackStartAndEnableHitBox();
+            knife.transform.position = new Vector3(5f, 0f, 6f);
+            StandIn.Engine.Run(2);
+
+            Assert.Equal(new IAttackTarget[] { zombie }, hits);
+        }
     }
 }
