@@ -375,5 +375,37 @@ namespace Undying.Tests
 
             Assert.Equal(new IAttackTarget[] { zombie }, hits);
         }
+
+        // A bear trap made up without a trapped icon (its count down goes without one), bound to a
+        // new actor as the placement container binds it, snaps shut on the zombie (his data as the
+        // engine loads it, his body with a collider) that walks into it, and its animator shows
+        // it closed while it holds him.
+        [Fact]
+        public void BearTrapWithoutAnIcon_ShowsClosedWhileItHoldsAZombie()
+        {
+            StartClock();
+            LoadItems(new ItemData { _Itemid = "Item_Weapon_Trap_BearTrap_T01", _Stackable = 1, _Endurance = 10 });
+            var zombie = BuildZombie(ScriptableObject.CreateInstance<ExternalBehaviorTree>());
+            zombie.gameObject.AddComponent<CapsuleCollider>();
+            zombie.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+            var body = zombie.GetComponentInParent<Enemy>().transform;
+            Fill(body.GetComponent<Enemy>().enemyData, null);
+            body.position = new Vector3(5f, 0f, 5f);
+            var trapObject = new GameObject("BearTrap");
+            trapObject.transform.position = new Vector3(5f, 0f, 0f);
+            trapObject.AddComponent<BoxCollider>().isTrigger = true;
+            var animator = trapObject.AddComponent<Animator>();
+            var trap = trapObject.AddComponent<TrapBehaviour>();
+            SetField(trap, "animator", animator);
+            SetField(trap, "targetLayerMask", (LayerMask)~0);
+            trap.TryBind(trap.GetNewActor());
+            StandIn.Engine.Step();
+
+            body.position = new Vector3(5f, 0f, 0f);
+            StandIn.Engine.Run(3);
+
+            Assert.True(zombie.IsTrapped);
+            Assert.True(animator.GetBool("Closed"));
+        }
     }
 }
