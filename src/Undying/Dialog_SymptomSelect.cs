@@ -291,7 +291,8 @@ namespace Undying
                                 AnlingService.AddSymptomDirectional(sym);
 
                                 // 添加病毒附带的积极效果
-                                AnlingService.AddAdditionalEffect(additionalEffectId, sym.Guid);
+                                if (!string.IsNullOrEmpty(additionalEffectId))
+                                    AnlingService.AddAdditionalEffect(additionalEffectId, sym.Guid);
                             }
                         }
                     }
