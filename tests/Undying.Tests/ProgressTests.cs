@@ -68,6 +68,22 @@ namespace Undying.Tests
             Assert.True(track.IsFinished);
         }
 
+        // Another bench upgraded, by Cody (who names it) or by Anling (who names none): the
+        // track on P1 stays.
+        [Fact]
+        public void AnotherBenchsUpgradeLeavesTheBenchUpgradeTrack()
+        {
+            LoadTrack();
+            track.TrackBenchUpgrade("P1");
+
+            EventService.Trigger("UpgradePlateform", "Q2");
+            EventService.Trigger("CraftPlatformUpgraded", "Cody", "Q2");
+            EventService.Trigger("UpgradePlateform", "R2");
+            EventService.Trigger("CraftPlatformUpgraded", "Anling", string.Empty);
+
+            Assert.Equal("P1", Assert.IsType<UpgradeTracking>(TrackProgressSystem.CurrentTrack).PlatformId);
+        }
+
         [Fact]
         public void SkillTrackIsRecognisedAndAnEmptyIdCancelsItUnfinished()
         {
