@@ -153,6 +153,24 @@ namespace Undying.Tests
             Assert.Equal(20f, AnlingService.GetSymptomConfigFloat("Starving", "HpLoss"));
         }
 
+        // The day's symptom choice asks for three options while one negative symptom is left: the
+        // draw stops when the pool is dry, and the one option keeps its bonus.
+        [Fact]
+        public void TheSymptomChoiceOffersWhatIsLeftWhenFewerSymptomsThanOptionsRemain()
+        {
+            GameWorldBase.Instance = new StoryModeGameWorld { anling = new Anling(), cody = new Cody() };
+            var cough = new GameObject("Cough");
+            SetField(cough.AddComponent<SymptomHandler>(), "effectType", SymptomEffectType.Negative);
+            var vigour = new GameObject("Vigour");
+            vigour.AddComponent<SymptomHandler>();
+            LoadSymptoms(cough, vigour);
+            LoadDifficulty();
+
+            var options = AnlingService.GetRandomSymptomOptions(3);
+
+            Assert.Equal(("Cough", "Vigour"), (Assert.Single(options).symptomId, options[0].additionalEffectId));
+        }
+
         [Fact]
         public void ASkillBookGivesItsExpToCodysAbility()
         {
