@@ -155,5 +155,34 @@ namespace Undying.Tests
                 StandIn.Engine.Step();
             }
         }
+
+        // A work animation's timeline, three seconds long, looping between its own loop signals at
+        // 1 s and 2 s (on the timeline's markers, with no signal track); the work done, the loop
+        // stops and the animation jumps to the loop's end.
+        [Fact]
+        public void StoppingAWorkLoopJumpsToItsEndSignal()
+        {
+            var loopStart = ScriptableObject.CreateInstance<UnityEngine.Timeline.SignalAsset>();
+            var loopEnd = ScriptableObject.CreateInstance<UnityEngine.Timeline.SignalAsset>();
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.markerTrack.CreateMarker<UnityEngine.Timeline.SignalEmitter>(1).asset = loopStart;
+            timeline.markerTrack.CreateMarker<UnityEngine.Timeline.SignalEmitter>(2).asset = loopEnd;
+            timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>("Work").CreateClip<UnityEngine.Timeline.ControlPlayableAsset>().duration = 3;
+            var player = new GameObject("Work");
+            var director = player.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            director.playableAsset = timeline;
+            var looper = player.AddComponent<TimelineLooper>();
+            SetField(looper, "director", director);
+            SetField(looper, "loopStart", loopStart);
+            SetField(looper, "loopEnd", loopEnd);
+            director.Play();
+            looper.StartLoop();
+            StandIn.Engine.Run(30);
+
+            looper.StopLoop().Forget();
+
+            Assert.Equal(2d, director.time);
+            Assert.False(looper.Looping);
+        }
     }
 }
