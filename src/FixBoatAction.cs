@@ -110,6 +110,7 @@ public class FixBoatAction : AIBasicAction, IPerformingAction
     public override bool PostPerform()
     {
         _boat.MainPlayerPrepareBoatDone();
+        _providedItems = null;
         Agent.SetGoalTarget("Work", null);
         animationPlayer.Stop();
         animationPlayer.GetComponent<TimelineLooper>().StopLoop().Forget();
