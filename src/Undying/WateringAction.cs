@@ -135,6 +135,7 @@ namespace Undying
                 _reader._Progress = Progress;
             }
             _reader = null;
+            this.providedItems = null;
             // Water is added only after the animation completes; OnFailed never adds it.
             plantPlatformCache.AddWater(plantPlatformCache.WateringValue);
             Item.ItemInfo emptyBottle = ItemService.CreateItemInfo("Item_Material_EmptyBottle_T01", 1);
