@@ -124,6 +124,7 @@ namespace Undying
         {
             var cody = CharacterService.GetCody();
             Progress = -1f;
+            providedItem = ItemInfo.Null;
             var emptyBottle = ItemService.CreateItemInfo("Item_Material_EmptyBottle_T01", 1);
             // If the bag cannot take the empty bottle, it is dropped near the partner instead.
             if (!cody.TryReceiveItem(emptyBottle, out _))
