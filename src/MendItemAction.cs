@@ -117,6 +117,9 @@ public class MendItemAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
         _mendingItemId = platform.MendingItem.itemId;
         if (_isHelp == false)
         {
+            // Emptied first, so a run that fails the checks below gives back nothing of an
+            // earlier run.
+            providedItems = new List<ItemInfo>();
             var maxEndurance = ItemService.GetMaxEndurance(platform.MendingItem);
             var costs = platform.GetMendItemMaterialCost(_mendingItemId, platform.MendingItem.endurance, maxEndurance);
             // The material cost is reduced only on a random roll; the reduction works on the same
@@ -137,7 +140,6 @@ public class MendItemAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
             }
             platform.MainWorkerJoin(cody.Entity);
             // These items are remembered so OnFailed can give them back to the main player.
-            providedItems = new List<ItemInfo>();
             foreach (var cost in costs)
             {
                 if (InventoryService.TryProvideInventoryItem(cost, new[] { LevelService.GetCurrentLevelId() }, out var itemInfo))
