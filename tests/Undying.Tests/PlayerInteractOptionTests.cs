@@ -163,5 +163,45 @@ namespace Undying.Tests
             Assert.True(doorLock.Unlocked);
             Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
         }
+
+        // A target's sight part as its prefab holds it, ahead of Anling; its enter and exit events
+        // write to the log under its name.
+        static SightTarget SightTargetAhead(string name, float distance, List<string> log)
+        {
+            var target = new GameObject(name);
+            target.SetActive(false);
+            target.transform.position = new Vector3(0, 0, distance);
+            var sight = target.AddComponent<SightTarget>();
+            Fill(sight, null);
+            var enter = new UnityEngine.Events.UnityEvent();
+            enter.AddListener(() => log.Add(name + " enters"));
+            SetField(sight, "onEnterSight", enter);
+            var exit = new UnityEngine.Events.UnityEvent();
+            exit.AddListener(() => log.Add(name + " exits"));
+            SetField(sight, "onExitSight", exit);
+            target.SetActive(true);
+            return sight;
+        }
+
+        [Fact]
+        public void ATargetLeavingTheSightSystemGivesTheOthersNoEnterOrExitAndOneComingAfterItEntersSight()
+        {
+            Load<SightSystem>().StartRunning();
+            var log = new List<string>();
+            var near = SightTargetAhead("Near", 1f, log);
+            SightTargetAhead("Far", 30f, log);
+            SightTargetAhead("AlsoNear", 2f, log);
+            StandIn.Engine.Run(5);
+            Assert.Equal(new[] { "Near enters", "AlsoNear enters" }, log);
+            log.Clear();
+
+            near.gameObject.SetActive(false);
+            StandIn.Engine.Run(5);
+            Assert.Empty(log);
+            SightTargetAhead("Newcomer", 1.5f, log);
+            StandIn.Engine.Run(5);
+
+            Assert.Equal(new[] { "Newcomer enters" }, log);
+        }
     }
 }
