@@ -407,5 +407,30 @@ namespace Undying.Tests
             Assert.True(zombie.IsTrapped);
             Assert.True(animator.GetBool("Closed"));
         }
+
+        // An NPC's tree starts its rescue task while Anling needs none (as when she has just got up
+        // again): the task fails and the tree ends, without an error.
+        [Fact]
+        public void ARescueStartedForAnlingWhoNeedsNoneFailsWithoutAnError()
+        {
+            SpawnPlayers(null);
+            Behavior.CreateBehaviorManager();
+            var tree = ScriptableObject.CreateInstance<ExternalBehaviorTree>();
+            tree.BehaviorSource.RootTask = new Rescue();
+            var npc = new GameObject("Npc");
+            npc.SetActive(false);
+            var behavior = npc.AddComponent<BehaviorTree>();
+            SetField(behavior, "externalBehavior", tree);
+            npc.SetActive(true);
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception && text.Contains("Undying.Rescue.")) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+
+            StandIn.Engine.Run(3);
+            Application.logMessageReceived -= onLog;
+
+            Assert.Empty(errors);
+            Assert.Equal(BehaviorDesigner.Runtime.Tasks.TaskStatus.Failure, behavior.ExecutionStatus);
+        }
     }
 }
