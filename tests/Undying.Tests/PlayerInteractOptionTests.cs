@@ -122,12 +122,7 @@ namespace Undying.Tests
                 new InteractData { Interactid = "InteractData_Unlock_LockedDoor", Pcmainbutton = "FirstAction", Loclizationkey = "UI/Unlock" }
             });
             SingletonData.InteractDatabase.InitDatabase();
-            var items = (Item.ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
-            SetField(items, "items", new List<Item.ItemData> { new Item.ItemData { _Itemid = "Pick", _Stackable = 10 } });
-            items.InitDatabase();
-            World.GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
-            World.GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
-            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Pick", 2), out _);
+            StartTeamBag("Pick", 2, "Pick");
             var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
             timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>("LockpickUnlock").CreateClip<UnityEngine.Timeline.ControlPlayableAsset>().duration = 1;
             var director = new GameObject("LockPick").AddComponent<UnityEngine.Playables.PlayableDirector>();

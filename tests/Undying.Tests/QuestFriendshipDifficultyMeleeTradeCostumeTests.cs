@@ -65,17 +65,17 @@ namespace Undying.Tests
             return tag;
         }
 
-        [Fact]
-        public void AQuestsTasksAreAcceptedInOrderAndTheQuestEndsWithItsLastTask()
+        // A running storyline with one quest, Q1, under way: its task T1 (done on "Trig1") is
+        // running and leads to T2 (done on "Trig2"), which leads to the quest's end if it has one.
+        void StartQuestOfTwoTasks(bool withEnd)
         {
             Load<EventBusSystem>().Load();
             var quest = ScriptableObject.CreateInstance<QuestGraph>();
             quest.questId = "Q1";
             var t1 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T1", triggerTag = Tag("Trig1") });
             var t2 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T2", triggerTag = Tag("Trig2") });
-            var end = quest.AddNode(new EndTaskNode());
             quest.Connect(t2, "input", t1, "output");
-            quest.Connect(end, "input", t2, "output");
+            if (withEnd) quest.Connect(quest.AddNode(new EndTaskNode()), "input", t2, "output");
             var storylineGraph = ScriptableObject.CreateInstance<StorylineGraph>();
             storylineGraph.AddNode(new QuestNode { questGraph = quest });
             var storyline = Load<StorylineSystem>();
@@ -87,9 +87,14 @@ namespace Undying.Tests
             GameStateService.ChangeGameState(GameState.Running);
             storyline.Load();
             storyline.StartRunning();
-
             StorylineService.SetQuestState("Q1", QuestState.Running);
             StorylineService.SetTaskState("Q1", "T1", QuestState.Running);
+        }
+
+        [Fact]
+        public void AQuestsTasksAreAcceptedInOrderAndTheQuestEndsWithItsLastTask()
+        {
+            StartQuestOfTwoTasks(withEnd: true);
             EventService.Trigger("Trig2");
             StandIn.Engine.Run(70);
             Assert.Equal(QuestState.NotStart, StorylineService.GetTaskState("Q1", "T2"));
@@ -109,25 +114,7 @@ namespace Undying.Tests
         [Fact]
         public void StoppingAnNpcsTasksLeavesTheFinishedOnesFinished()
         {
-            Load<EventBusSystem>().Load();
-            var quest = ScriptableObject.CreateInstance<QuestGraph>();
-            quest.questId = "Q1";
-            var t1 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T1", triggerTag = Tag("Trig1") });
-            var t2 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T2", triggerTag = Tag("Trig2") });
-            quest.Connect(t2, "input", t1, "output");
-            var storylineGraph = ScriptableObject.CreateInstance<StorylineGraph>();
-            storylineGraph.AddNode(new QuestNode { questGraph = quest });
-            var storyline = Load<StorylineSystem>();
-            SetField(storyline, "storylineGraph", storylineGraph);
-            SetField(storyline, "updateGraphState", true);
-            GameWorldBase.Instance = new StoryModeGameWorld { storyline = new StorylineSaveData() };
-            SingletonSceneService.CheckSingletonSceneInitializedImpl = () => true;
-            GameStateService.GetPlayerSpawnedImpl = () => true;
-            GameStateService.ChangeGameState(GameState.Running);
-            storyline.Load();
-            storyline.StartRunning();
-            StorylineService.SetQuestState("Q1", QuestState.Running);
-            StorylineService.SetTaskState("Q1", "T1", QuestState.Running);
+            StartQuestOfTwoTasks(withEnd: false);
             EventService.Trigger("Trig1");
             StandIn.Engine.Run(70);
             Assert.True(StorylineService.CheckTaskRunning("T2"));

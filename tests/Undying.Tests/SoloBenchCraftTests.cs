@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Undying.Actor;
 using Undying.Craft;
@@ -18,16 +19,22 @@ namespace Undying.Tests
     /// </summary>
     public partial class PlayerInteractOptionTests
     {
-        [Fact]
-        public void ASoloCraftAtABenchTakesThreeWoodAndGivesTwoPlanks()
+        // The inventory system's items, ten to a stack; the world as a new game makes it, with the
+        // team's bag and the items seen so far; and in the bag, one stack of the given item.
+        static void StartTeamBag(string heldId, int heldCount, params string[] itemIds)
         {
-            // The inventory system's items; the world as a new game makes it, with the team's bag
-            // and the items seen so far.
             var items = (ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
-            SetField(items, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Plank", _Stackable = 10 } });
+            SetField(items, "items", itemIds.Select(id => new ItemData { _Itemid = id, _Stackable = 10 }).ToList());
             items.InitDatabase();
             GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
             GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo(heldId, heldCount), out _);
+        }
+
+        [Fact]
+        public void ASoloCraftAtABenchTakesThreeWoodAndGivesTwoPlanks()
+        {
+            StartTeamBag("Wood", 5, "Wood", "Plank");
             var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
             SetField(recipes, "datas", new List<CraftDataAsset>
             {
@@ -36,7 +43,6 @@ namespace Undying.Tests
             SingletonData.CraftDatabase = recipes;
             SharedEnumValueJobTests.LoadDifficulty();
             SharedEnumValueJobTests.LoadCodySkills();
-            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
             var bench = new GameObject().AddComponent<CraftPlatformBehaviour>();
             SetField(bench, "platformTypeStr", "Bench");
             SetField(bench, "_craftPlatformActor", new CraftPlatform { level = 1 });
@@ -66,16 +72,11 @@ namespace Undying.Tests
         public void ABenchUpgradeThatFindsALaterMaterialMissingGivesBackTheOnesItTookAndKeepsItsLevel()
         {
             // The bench's next stage costs two Wood and a Nail; the bag holds five Wood and no Nail.
-            var items = (ItemDatabase)typeof(InventorySystem).GetField("itemDatabase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InventorySystem.Instance);
-            SetField(items, "items", new List<ItemData> { new ItemData { _Itemid = "Wood", _Stackable = 10 }, new ItemData { _Itemid = "Nail", _Stackable = 10 } });
-            items.InitDatabase();
-            GameWorldBase.Instance.commonInventory = Inventory.CommonInventory.InventoryFactory.CreateInventory(4, 0);
-            GameWorldBase.Instance.dicoveredItem = new Dictionary<string, bool>();
+            StartTeamBag("Wood", 5, "Wood", "Nail");
             var stage = new CraftPlatformData { _Platformid = "Bench_1", _Upgradeplatformid = "Bench_2" };
             SetField(stage, "upgradeMaterials", new[] { new ItemMaterial("Wood", 2), new ItemMaterial("Nail", 1) });
             SingletonData.CraftPlatformDatabase = ScriptableObject.CreateInstance<CraftPlatformDatabase>();
             SetField(SingletonData.CraftPlatformDatabase, "datas", new List<CraftPlatformData> { stage });
-            InventoryService.CommonInventory.TryReceiveItemDirectly(ItemService.CreateItemInfo("Wood", 5), out _);
             var bench = Spawn<CraftPlatformBehaviour>("Bench", b =>
             {
                 SetField(b, "platformTypeStr", "Bench");
