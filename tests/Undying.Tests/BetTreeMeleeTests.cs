@@ -180,12 +180,7 @@ namespace Undying.Tests
             point.transform.position = new Vector3(3f, 0f, 0f);
             path._points.Add(point.transform);
             zombie.SetPath(path);
-            var errors = new List<string>();
-            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception && text.Contains("BHC_FindPathTarget")) errors.Add(text); };
-            Application.logMessageReceived += onLog;
-
-            StandIn.Engine.Run(5);
-            Application.logMessageReceived -= onLog;
+            var errors = ExceptionsLoggedDuring(() => StandIn.Engine.Run(5), "BHC_FindPathTarget");
 
             Assert.Empty(errors);
             Assert.Equal(new Vector3(3f, 0f, 0f), (Vector3)zombie.GetComponent<BehaviorTree>().GetVariable("PathTarget").GetValue());
@@ -422,12 +417,7 @@ namespace Undying.Tests
             var behavior = npc.AddComponent<BehaviorTree>();
             SetField(behavior, "externalBehavior", tree);
             npc.SetActive(true);
-            var errors = new List<string>();
-            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception && text.Contains("Undying.Rescue.")) errors.Add(text); };
-            Application.logMessageReceived += onLog;
-
-            StandIn.Engine.Run(3);
-            Application.logMessageReceived -= onLog;
+            var errors = ExceptionsLoggedDuring(() => StandIn.Engine.Run(3), "Undying.Rescue.");
 
             Assert.Empty(errors);
             Assert.Equal(BehaviorDesigner.Runtime.Tasks.TaskStatus.Failure, behavior.ExecutionStatus);

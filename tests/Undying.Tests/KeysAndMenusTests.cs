@@ -349,14 +349,12 @@ namespace Undying.Tests
             Fill(book);
             LoadGameUI(book).Dialog.Show("Dialog_NoteBookV2").SendData((Action)(() => { }), (Action<bool>)(_ => { }));
             Frames(3);
-            var errors = new List<string>();
-            Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
-            Application.logMessageReceived += log;
+            var errors = ExceptionsLoggedDuring(() =>
+            {
+                Press("downArrow");
+                Frames(3);
+            });
 
-            Press("downArrow");
-            Frames(3);
-
-            Application.logMessageReceived -= log;
             Assert.Empty(errors);
         }
 

@@ -183,14 +183,7 @@ namespace Undying.Tests
             attackBox.AddComponent<BoxCollider>().isTrigger = true;
             attackBox.AddComponent<Detector>();
             StandIn.Catalog.Register("EnemyAD.prefab", attackBox);
-            var hurtBox = new GameObject("AT");
-            hurtBox.AddComponent<BoxCollider>();
-            hurtBox.AddComponent<AttackDetector>();
-            StandIn.Catalog.Register("EnemyATV2_DefaultEnemy.prefab", hurtBox);
-            var search = new GameObject("SearchTargetController").AddComponent<SearchTargetController>();
-            SetField(search, "searchTargetPrefab", new GameObject("Target").AddComponent<SearchTarget>());
-            SetField(search, "targetInfos", new SearchTargetInfo[0]);
-            StandIn.Catalog.Register("SearchTargetController.prefab", search.gameObject);
+            RegisterEnemyParts();
             var prefab = new GameObject("Controller_Enemy_Zombie");
             prefab.AddComponent<Animator>();
             prefab.AddComponent<CompHumanDetect>();
