@@ -141,10 +141,10 @@ public class PickAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, IPer
         // The pick counts as done once the timeline stops playing; there is no separate timer.
         if (!animationPlayer.Playing)
         {
-            return EActionStatus.StatusSuccess;
+            return EActionStatus.Success;
         }
 
-        return EActionStatus.StatusInProgress;
+        return EActionStatus.Running;
     }
 
     public override bool PostPerform()

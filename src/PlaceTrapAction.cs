@@ -54,10 +54,10 @@ public class PlaceTrapAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>
     {
         if (!animationPlayer.Playing)
         {
-            return EActionStatus.StatusSuccess;
+            return EActionStatus.Success;
         }
 
-        return EActionStatus.StatusInProgress;
+        return EActionStatus.Running;
     }
 
     public override bool PostPerform()

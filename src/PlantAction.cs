@@ -189,10 +189,10 @@ public class PlantAction : AIBasicAction, IProgressSource, IPerformingAction
 
         if (!animationPlayer.Playing)
         {
-            return EActionStatus.StatusSuccess;
+            return EActionStatus.Success;
         }
 
-        return EActionStatus.StatusInProgress;
+        return EActionStatus.Running;
     }
 
     public override bool PostPerform()

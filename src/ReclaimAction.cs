@@ -109,10 +109,10 @@ public class ReclaimAction : AIBasicAction, IProgressSource, IPerformingAction
 
         if (!animationPlayer.Playing)
         {
-            return EActionStatus.StatusSuccess;
+            return EActionStatus.Success;
         }
 
-        return EActionStatus.StatusInProgress;
+        return EActionStatus.Running;
     }
 
     public override bool PostPerform()

@@ -72,20 +72,20 @@ public class RemovePartAction : AIBasicAction, IPerformingAction
             // or is gone.
             if (mainPlayer.CurrentCommand == null || !mainPlayer.CurrentCommand.Running)
             {
-                return EActionStatus.StatusSuccess;
+                return EActionStatus.Success;
             }
 
-            return EActionStatus.StatusInProgress;
+            return EActionStatus.Running;
         }
         else
         {
             if (!animationPlayer.Playing)
             {
-                return EActionStatus.StatusSuccess;
+                return EActionStatus.Success;
             }
             else
             {
-                return EActionStatus.StatusInProgress;
+                return EActionStatus.Running;
             }
         }
     }

@@ -54,9 +54,9 @@ public class ShoutAction : AIBasicAction
     {
         if (!animationPlayer.Playing)
         {
-            return EActionStatus.StatusSuccess;
+            return EActionStatus.Success;
         }
-        return EActionStatus.StatusInProgress;
+        return EActionStatus.Running;
     }
 
     public override bool PostPerform()

@@ -108,7 +108,7 @@ namespace Undying
 
             if (mainCommand.Completed)
             {
-                return EActionStatus.Finished;
+                return EActionStatus.Success;
             }
 
             if (mainCommand.Aborted)
@@ -118,7 +118,7 @@ namespace Undying
 
             if (mainCommand.Running)
             {
-                return EActionStatus.InProgress;
+                return EActionStatus.Running;
             }
 
             return EActionStatus.Failed;

@@ -101,10 +101,10 @@ namespace Undying
 
             if (!_animaPlayer.Playing)
             {
-                return EActionStatus.Finished;
+                return EActionStatus.Success;
             }
 
-            return EActionStatus.InProgress;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

@@ -132,15 +132,15 @@ namespace Undying
             if (_helpTarget.CatchContext == null)
             {
                 _helpTarget = null;
-                return EActionStatus.Finished;
+                return EActionStatus.Success;
             }
             
             if (!animationPlayer.Playing)
             {
-                return EActionStatus.Finished;
+                return EActionStatus.Success;
             }
 
-            return EActionStatus.InProgress;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

@@ -99,7 +99,7 @@ namespace Undying
             // A missed hit fails the action immediately instead of waiting for the animation.
             if (_huntFailFlag)
             {
-                return EActionStatus.Fail;
+                return EActionStatus.Failed;
             }
             return huntAnimationPlayer.Playing?EActionStatus.Running:EActionStatus.Success;
         }

@@ -163,17 +163,17 @@ namespace Undying
             {
                 if (!animationPlayer.Playing)
                 {
-                    return EActionStatus.Finished;
+                    return EActionStatus.Success;
                 }
             }
             else
             {
                 if (_investigateTarget.CheckInteractFinish())
                 {
-                    return EActionStatus.Finished;
+                    return EActionStatus.Success;
                 }
             }
-            return EActionStatus.InProgress;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

@@ -43,9 +43,9 @@ namespace Undying
         {
             if (jumpAnimationPlayer.Playing)
             {
-                return EActionStatus.InProgress;
+                return EActionStatus.Running;
             }
-            return EActionStatus.Finished;
+            return EActionStatus.Success;
         }
 
         public override bool PostPerform()

@@ -195,7 +195,7 @@ namespace Undying
             
             if (_nextAction == null)
             {
-                return EActionStatus.Completed;
+                return EActionStatus.Success;
             }
             
             // While an off-mesh link is crossed, the animation drives the partner and normal
@@ -215,7 +215,7 @@ namespace Undying
                     partner.RotateTo(offMeshLinkData.endPos);
 
                     offMeshLinkMoveAnimationPlayer.Play(CancellationToken.None, partner);
-                    return EActionStatus.Performing;
+                    return EActionStatus.Running;
                 }
             }
             else
@@ -228,7 +228,7 @@ namespace Undying
                     _obstacleAvoidAgent.NativeAgent.CompleteOffMeshLink();
                     Debug.Log("完成OffMeshLink");
                 }
-                return EActionStatus.Performing;
+                return EActionStatus.Running;
             }
             
             if (!_aroundTarget)
@@ -280,7 +280,7 @@ namespace Undying
                     var nextRotation = Quaternion.RotateTowards(_obstacleAvoidAgent.transform.rotation, targetRotation, 360f * (t));
                     _obstacleAvoidAgent.transform.rotation = nextRotation;
                 }
-                return EActionStatus.Performing;
+                return EActionStatus.Running;
             }
 
             _obstacleAvoidAgent.StopMove();
@@ -302,10 +302,10 @@ namespace Undying
             
             if (!inDirection)
             {
-                return EActionStatus.Performing;
+                return EActionStatus.Running;
             }
             
-            return EActionStatus.Completed;
+            return EActionStatus.Success;
         }
         
         public override bool PostPerform()

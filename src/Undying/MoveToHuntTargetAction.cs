@@ -47,7 +47,7 @@ namespace Undying
                 return EActionStatus.Success;
             }
 
-            return EActionStatus.Perform;
+            return EActionStatus.Running;
         }
 
         private void OnDrawGizmos()

@@ -88,10 +88,10 @@ namespace Undying
         {
             if (!animationPlayer.Playing)
             {
-                return EActionStatus.Completed;
+                return EActionStatus.Success;
             }
         
-            return EActionStatus.Performing;
+            return EActionStatus.Running;
         }
     
         public override bool PostPerform()

@@ -97,7 +97,7 @@ namespace Undying
 
             if (!animationPlayer.Playing)
             {
-                return SGoap.EActionStatus.Done;
+                return SGoap.EActionStatus.Success;
             }
             
             return SGoap.EActionStatus.Running;

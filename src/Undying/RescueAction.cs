@@ -92,10 +92,10 @@ namespace Undying
             
             if (!animationPlayer.Playing)
             {
-                return EActionStatus.Completed;
+                return EActionStatus.Success;
             }
             
-            return EActionStatus.Performing;
+            return EActionStatus.Running;
         }
 
         /// <summary>

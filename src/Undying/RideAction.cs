@@ -29,9 +29,9 @@ namespace Undying
         {
             if (!CheckPartnerRideOnCart())
             {
-                return EActionStatus.Completed;
+                return EActionStatus.Success;
             }
-            return EActionStatus.Performing;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

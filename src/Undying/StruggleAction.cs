@@ -68,7 +68,7 @@ namespace Undying
                 // The catch ended by other means, so the action succeeds without waiting for any
                 // animation.
                 if (partner.CatchContext == null)
-                    return SGoap.EActionStatus.Succeed;
+                    return SGoap.EActionStatus.Success;
                 if (_state == StruggleState.Struggle)
                 {
                     // A zombie leaving the catch while the partner still struggles counts as being
@@ -89,14 +89,14 @@ namespace Undying
                 case StruggleState.StruggleFail:
                     if (!failingToStruggleFreeAnimationPlayer.Playing)
                     {
-                        return SGoap.EActionStatus.Fail;
+                        return SGoap.EActionStatus.Failed;
                     }
                     return SGoap.EActionStatus.Running;
                 // Success is likewise held until the break-free animation finishes playing.
                 case StruggleState.StruggleSuccess:
                     if (!struggleFreeAnimationPlayer.Playing)
                     {
-                        return SGoap.EActionStatus.Succeed;
+                        return SGoap.EActionStatus.Success;
                     }
                     return SGoap.EActionStatus.Running;
             }

@@ -147,7 +147,7 @@ namespace Undying
             // completed, then whether it was aborted.
             if (_command.Aborted)
             {
-                return EActionStatus.Failure;
+                return EActionStatus.Failed;
             }
             
             if (Stopwatch.IsRunning)
@@ -165,10 +165,10 @@ namespace Undying
 
             if (_command.LearnableCommand is CharacterCommandBase caStChacterCommand && caStChacterCommand.Aborted)
             {
-                return EActionStatus.Failure;
+                return EActionStatus.Failed;
             }
             
-            return EActionStatus.Doing;
+            return EActionStatus.Running;
         }
         
         public override bool PostPerform()

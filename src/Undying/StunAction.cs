@@ -40,7 +40,7 @@ namespace Undying
             // stun clears.
             if (CharacterService.GetPartnerPlayer().IsStun)
             {
-                return EActionStatus.Doing;
+                return EActionStatus.Running;
             }
 
             return EActionStatus.Success;

@@ -66,7 +66,7 @@ namespace Undying
                 return EActionStatus.Success;
             }
 
-            return EActionStatus.Perform;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

@@ -99,7 +99,7 @@ namespace Undying
             this.RotateToTarget();
             if (!this.throwAnimationPlayer.Playing)
             {
-                return SGoap.EActionStatus.Succeed;
+                return SGoap.EActionStatus.Success;
             }
             return SGoap.EActionStatus.Running;
         }

@@ -61,7 +61,7 @@ namespace Undying
             // The action finishes when the timeline stops playing.
             if (animationPlayer.Playing)
             {
-                return EActionStatus.Doing;
+                return EActionStatus.Running;
             }
 
             return EActionStatus.Success;

@@ -157,7 +157,7 @@ namespace Undying
                 {
                     progressReader._Progress = progress;
                 }
-                return EActionStatus.Doing;
+                return EActionStatus.Running;
             }
             if (_icon != null)
             {

@@ -144,7 +144,7 @@ namespace Undying
                 return SGoap.EActionStatus.Running;
             }
             this.animationPlayer.GetComponent<TimelineLooper>().StopLoop(true).Forget();
-            return SGoap.EActionStatus.Succeed;
+            return SGoap.EActionStatus.Success;
         }
 
         public override bool PostPerform()

@@ -121,7 +121,7 @@ namespace Undying
             }
             if (!animationPlayer.Playing)
             {
-                return SGoap.EActionStatus.Succeed;
+                return SGoap.EActionStatus.Success;
             }
             return SGoap.EActionStatus.Running;
         }

@@ -107,7 +107,7 @@ namespace Undying
             if (Progress <= 0.5f && progress > 0.5f && CalculateFail())
             {
                 animationPlayer.Stop();
-                return EActionStatus.Failure;
+                return EActionStatus.Failed;
             }
             
             Progress = progress;
@@ -117,7 +117,7 @@ namespace Undying
                 return EActionStatus.Success;
             }
 
-            return EActionStatus.Doing;
+            return EActionStatus.Running;
         }
 
         public override bool PostPerform()

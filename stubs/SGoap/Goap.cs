@@ -6,24 +6,12 @@ using UnityEngine;
 
 namespace SGoap
 {
-    // What an action reports each frame while it runs; the other names are the same three outcomes.
+    // What an action reports each frame while it runs.
     public enum EActionStatus
     {
         Running,
         Success,
-        Failed,
-        InProgress = Running,
-        Doing = Running,
-        Perform = Running,
-        Performing = Running,
-        StatusInProgress = Running,
-        Succeed = Success,
-        Completed = Success,
-        Done = Success,
-        Finished = Success,
-        StatusSuccess = Success,
-        Fail = Failed,
-        Failure = Failed
+        Failed
     }
 
     [Serializable]
