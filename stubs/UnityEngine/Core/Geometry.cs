@@ -179,14 +179,14 @@ namespace UnityEngine
 
         public bool Raycast(Ray ray, out float enter)
         {
-            var a = Vector3.Dot(ray.direction, m_Normal);
-            var num = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-            if (Mathf.Approximately(a, 0f))
+            var directionAlongNormal = Vector3.Dot(ray.direction, m_Normal);
+            var originToPlane = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(directionAlongNormal, 0f))
             {
                 enter = 0f;
                 return false;
             }
-            enter = num / a;
+            enter = originToPlane / directionAlongNormal;
             return enter > 0f;
         }
     }
