@@ -142,8 +142,8 @@ public class LoadSaveChapterSelectPage : UIPage
     private SaveItem GetCharacterSelectedWorldSaveItem(StoryModeGameWorld world)
     {
         var day = world.timeTick / 86400 + 1;
-        var hour = (int)((world.timeTick % 86400) / (float)3600);
-        var min = (int)((world.timeTick % 86400 % 3600) / (float)60);
+        var hour = (int)((world.timeTick % 86400) / 3600f);
+        var min = (int)((world.timeTick % 86400 % 3600) / 60f);
         var itemCount = 0;
         // Counts items in the common inventory plus the storage boxes in two fixed home levels.
         itemCount += world.commonInventory.GetAllItem().Sum(x => x.count);
