@@ -141,9 +141,9 @@ public class LoadSaveChapterSelectPage : UIPage
     /// </summary>
     private SaveItem GetCharacterSelectedWorldSaveItem(StoryModeGameWorld world)
     {
-        var day = world.timeTick / 86400 + 1;
-        var hour = (int)((world.timeTick % 86400) / 3600f);
-        var min = (int)((world.timeTick % 86400 % 3600) / 60f);
+        var day = world.timeTick / TimeService.SecondsPerDay + 1;
+        var hour = (int)((world.timeTick % TimeService.SecondsPerDay) / 3600f);
+        var min = (int)((world.timeTick % TimeService.SecondsPerDay % 3600) / 60f);
         var itemCount = 0;
         // Counts items in the common inventory plus the storage boxes in two fixed home levels.
         itemCount += world.commonInventory.GetAllItem().Sum(x => x.count);
