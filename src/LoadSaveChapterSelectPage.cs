@@ -128,10 +128,9 @@ public class LoadSaveChapterSelectPage : UIPage
         _characterSelectedSaveItems.SetSelectChapterSaveItem(item, false);
         _saveItemAuto.SetSelectChapterSaveItem(autoSaveItem.GetSaveItem(), true);
 
-        var item2 = saveBtn;
         // Clears the hover callbacks on the chapter button.
-        item2.OnSelectedAction = null;
-        item2.OnUnSelectedAction = null;
+        saveBtn.OnSelectedAction = null;
+        saveBtn.OnUnSelectedAction = null;
        
     }
     
