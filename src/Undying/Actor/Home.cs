@@ -356,7 +356,7 @@ namespace Undying.Actor
 
             // With no fixables in the house, the ratio is 0 rather than a division by zero.
             float ratio = weight == 0 ? 0 : brokenWeight / weight;
-            float days = (float)leaveHomeTime / 86400;
+            float days = (float)leaveHomeTime / TimeService.SecondsPerDay;
             return stealRatioCurve.Evaluate(ratio) * stealRatioTimeMultipleCurve.Evaluate(days);
         }
 
