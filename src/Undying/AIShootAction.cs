@@ -491,8 +491,8 @@ namespace Undying
         /// </summary>
         private Transform GetBulletTrackTarget(GameObject hitTarget)
         {
-            Transform target = null;
-            Transform target1 = null;
+            Transform headTarget = null;
+            Transform footTarget = null;
             if (!hitTarget.TryGetComponent(out IAttackTarget attackTarget))
             {
                 if (hitTarget.TryGetComponent(out IZombie zombie))
@@ -507,18 +507,18 @@ namespace Undying
 
             if (attackTarget != null)
             {
-                target = attackTarget.HeadTransform;
-                target1 = attackTarget.FootTransform;
+                headTarget = attackTarget.HeadTransform;
+                footTarget = attackTarget.FootTransform;
             }
             else
             {
                 // Without an attack target component both aim points are the object's own
                 // transform.
-                target = target1 = hitTarget.transform;
+                headTarget = footTarget = hitTarget.transform;
             }
 
             var bulletStartPos = bulletAnchor.position;
-            var relative = target.transform.position - bulletStartPos;
+            var relative = headTarget.transform.position - bulletStartPos;
             var distance = relative.magnitude;
             var dir = relative.normalized;
             var ray = new Ray
@@ -527,9 +527,9 @@ namespace Undying
                 direction = dir
             };
             // Trigger colliders are ignored so only solid geometry switches aiming to the feet.
-            bool flag = Physics.Raycast(ray, out _, distance, _defaultLayerMask,
+            bool headBlocked = Physics.Raycast(ray, out _, distance, _defaultLayerMask,
                 QueryTriggerInteraction.Ignore);
-            return flag ? target1 : target;
+            return headBlocked ? footTarget : headTarget;
         }
 
         /// <summary>
