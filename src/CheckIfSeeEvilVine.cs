@@ -23,11 +23,11 @@ public class CheckIfSeeEvilVine : Conditional
     public override TaskStatus OnUpdate()
     {
         // Searches a fixed five-unit radius around this agent every update.
-        int num = Physics.OverlapSphereNonAlloc(transform.position, 5f, _overLapResults, (int)_evilVineLayerMask);
+        int hitCount = Physics.OverlapSphereNonAlloc(transform.position, 5f, _overLapResults, (int)_evilVineLayerMask);
 
-        if (num > 0)
+        if (hitCount > 0)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < hitCount; i++)
             {
                 if (_overLapResults[i].TryGetComponent<IHurtBox>(out IHurtBox outBox))
                 {

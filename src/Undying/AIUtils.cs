@@ -167,10 +167,10 @@ namespace Undying
             direction.y = 0;
             direction = direction.normalized;
             
-            var num = Physics.OverlapSphereNonAlloc(src + (direction * dis), radius, _tempCollider, GameConstants.ENEMY_LAYER_MASK);
+            var hitCount = Physics.OverlapSphereNonAlloc(src + (direction * dis), radius, _tempCollider, GameConstants.ENEMY_LAYER_MASK);
 
             Transform hitTrans = null;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < hitCount; i++)
             {
                 var enemyTrans = _tempCollider[i].transform;
                 if (enemyTrans == user) continue;
