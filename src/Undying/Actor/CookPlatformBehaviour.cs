@@ -778,13 +778,13 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         {
             count = CraftAreaMaxCount - CraftAreaCurrCount;
         }
-        var item1 = _materialArea[materialIndex];
-        item1.count -= count;
-        if (item1.count == 0)
+        var materialStack = _materialArea[materialIndex];
+        materialStack.count -= count;
+        if (materialStack.count == 0)
         {
-            item1 = ItemInfo.Null;
+            materialStack = ItemInfo.Null;
         }
-        _materialArea[materialIndex] = item1;
+        _materialArea[materialIndex] = materialStack;
 
         // When a matching stack was found earlier, index differs from emptyIndex, so the count is
         // merged into that stack instead of creating one.
@@ -794,9 +794,9 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         }
         else
         {
-            var item2 = _craftArea[index];
-            item2.count += count;
-            _craftArea[index] = item2;
+            var craftStack = _craftArea[index];
+            craftStack.count += count;
+            _craftArea[index] = craftStack;
         }
 
         CalculateCraftAreaTotalValue();
@@ -909,13 +909,13 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         }
 
         var count = sendAll ? _craftArea[craftAreaSlotIndex].count : 1;
-        var item1 = _craftArea[craftAreaSlotIndex];
-        item1.count -= count;
-        if (item1.count == 0)
+        var craftStack = _craftArea[craftAreaSlotIndex];
+        craftStack.count -= count;
+        if (craftStack.count == 0)
         {
-            item1 = ItemInfo.Null;
+            craftStack = ItemInfo.Null;
         }
-        _craftArea[craftAreaSlotIndex] = item1;
+        _craftArea[craftAreaSlotIndex] = craftStack;
 
         if (isNewSlot)
         {
@@ -923,9 +923,9 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         }
         else
         {
-            var item2 = _materialArea[index];
-            item2.count += count;
-            _materialArea[index] = item2;
+            var materialStack = _materialArea[index];
+            materialStack.count += count;
+            _materialArea[index] = materialStack;
         }
 
         CalculateCraftAreaTotalValue();
@@ -1415,11 +1415,11 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
                 {
                     if (copy[i].itemId == itemId)
                     {
-                        // num1 is how many batches this stack covers and num2 the leftover. A
+                        // batches is how many batches this stack covers and leftover the rest. A
                         // Mat1Num of 0 would divide by zero here.
-                        int num1 = copy[i].count / count;
-                        int num2 = copy[i].count % count;
-                        return (num1, num2);
+                        int batches = copy[i].count / count;
+                        int leftover = copy[i].count % count;
+                        return (batches, leftover);
                     }
                 }
 
