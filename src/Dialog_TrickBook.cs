@@ -429,7 +429,7 @@ public class Dialog_TrickBook : MonoBehaviour
             }
             else if ((i - cols) >= 0)
             {
-                Current_Navigation.selectOnUp = btns[i - ((int)cols)];
+                Current_Navigation.selectOnUp = btns[i - cols];
             }
             else
             {
@@ -457,9 +457,9 @@ public class Dialog_TrickBook : MonoBehaviour
             {
                 Current_Navigation.selectOnDown = null;
             }
-            else if (i + ((int)cols) < btns.Length)
+            else if (i + cols < btns.Length)
             {
-                Current_Navigation.selectOnDown = btns[i + ((int)cols)];
+                Current_Navigation.selectOnDown = btns[i + cols];
             }
             else
             {
