@@ -456,15 +456,15 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
     {
         // Time is in game minutes: the per-portion cost times the count times the difficulty
         // scale. The cap truncates maxTimeCostMin to a whole minute before it is halved.
-        float seconds = GetTimeCost() * craftCount * DifficultyService.GetCraftTimeScale();
-        if (seconds > maxTimeCostMin)
-            seconds = (int)maxTimeCostMin;
+        float minutes = GetTimeCost() * craftCount * DifficultyService.GetCraftTimeScale();
+        if (minutes > maxTimeCostMin)
+            minutes = (int)maxTimeCostMin;
         if(UsePower)
-            seconds *= 0.5f;
+            minutes *= 0.5f;
         // Any efficiency upgrade scales the time by the rate of its efficiency stage.
         if(cookPlatform.efficiencyLevel >= 1)
-            seconds *= GetEfficiencyCraftDurationRate();
-        return seconds * 60;
+            minutes *= GetEfficiencyCraftDurationRate();
+        return minutes * 60;
     }
 
     public ItemInfo[] GetGivePlayerNormalItem(string craftId, int craftCount)
