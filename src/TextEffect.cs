@@ -52,8 +52,7 @@ public class TextEffect : BaseMeshEffect
     /// </summary>
     public async override void ModifyMesh(VertexHelper vh)
     {
-        bool parse = ParseLineInfos(vh);
-        if (parse)
+        if (ParseLineInfos(vh))
         {
             // Skipped in edit mode, where background objects would otherwise be created in the
             // scene.

@@ -1345,8 +1345,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         var level = Mathf.Clamp(EfficiencyLevel, 0, this.efficiencyStages.Length - 1);
         if (this.efficiencyStages.Length > 0)
         {
-            var rate = this.efficiencyStages[level].craftTimePercent;
-            return rate;
+            return this.efficiencyStages[level].craftTimePercent;
         }
         else
         {

@@ -1181,8 +1181,7 @@ namespace Undying.Actor
         {
             if (!IsMaxSubLevel)
             {
-                var optInfo = optionUpgradeMat[GetSubLevel];
-                return optInfo;
+                return optionUpgradeMat[GetSubLevel];
             }
             return null;
         }
