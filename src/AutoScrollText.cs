@@ -17,7 +17,7 @@ public class AutoScrollText : MonoBehaviour
     
     private bool scrollDown = true;
 
-    private float _tempValue;
+    private float _scrollProgress;
 
     private float scrollCD;
     
@@ -38,16 +38,16 @@ public class AutoScrollText : MonoBehaviour
 
         // Progress runs from 0 to 1 at scrollSpeed per second. Lerp maps it from top to bottom or
         // back.
-        _tempValue = Mathf.Clamp01(_tempValue + (Time.unscaledDeltaTime*scrollSpeed));
+        _scrollProgress = Mathf.Clamp01(_scrollProgress + (Time.unscaledDeltaTime*scrollSpeed));
         
         if (scrollDown)
         {
-            scrollbar.value = Mathf.Lerp(1, 0, _tempValue);
+            scrollbar.value = Mathf.Lerp(1, 0, _scrollProgress);
         }
         
         else
         {
-            scrollbar.value = Mathf.Lerp(0, 1, _tempValue);
+            scrollbar.value = Mathf.Lerp(0, 1, _scrollProgress);
         }
 
         // Clamp01 makes the value reach exactly 0 or 1, so these equality checks fire at the ends
@@ -56,13 +56,13 @@ public class AutoScrollText : MonoBehaviour
         {
             scrollCD = stopTime;
             scrollDown = !scrollDown;
-            _tempValue = 0;
+            _scrollProgress = 0;
         }
         else if (scrollbar.value == 1)
         {
             scrollCD = stopTime;
             scrollDown = !scrollDown;
-            _tempValue = 0;
+            _scrollProgress = 0;
         }
     }
 
