@@ -19,9 +19,9 @@ public class Craft_Recycle_Skilled : MonoBehaviour, ISkillDescriptionProvider
     {
         float value = parameter * level;
         if (isPercent) value *= 100;
-        var temp1 = Mathf.RoundToInt(value);
-        var temp2 = temp1.ToString();
-        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), temp2);
+        var rounded = Mathf.RoundToInt(value);
+        var text = rounded.ToString();
+        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), text);
         return descriptionOutput;
     }
 }

@@ -15,10 +15,10 @@ public class Craft_Saving : MonoBehaviour, ISkillDescriptionProvider
     {
         float value = parameter * level;
         if (isPercent) value *= 100;
-        var temp1 = Mathf.RoundToInt(value);
-        var temp2 = temp1.ToString();
+        var rounded = Mathf.RoundToInt(value);
+        var text = rounded.ToString();
         // The term must contain a {0} placeholder.
-        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), temp2);
+        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), text);
         return descriptionOutput;
     }
 }

@@ -19,10 +19,10 @@ public class Survival_Discovery_Careful : MonoBehaviour, ISkillDescriptionProvid
     {
         float value = parameter * level;
         if (isPercent) value *= 100;
-        var temp1 = Mathf.RoundToInt(value);
-        var temp2 = temp1.ToString();
+        var rounded = Mathf.RoundToInt(value);
+        var text = rounded.ToString();
         // The term must include {0}.
-        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), temp2);
+        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), text);
         return descriptionOutput;
     }
 }

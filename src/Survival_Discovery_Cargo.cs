@@ -18,10 +18,10 @@ public class Survival_Discovery_Cargo : MonoBehaviour, ISkillDescriptionProvider
     {
         float value = parameter * level;
         if (isPercent) value *= 100;
-        var temp1 = Mathf.RoundToInt(value);
-        var temp2 = temp1.ToString();
+        var rounded = Mathf.RoundToInt(value);
+        var text = rounded.ToString();
         // Also stored in descriptionOutput.
-        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), temp2);
+        descriptionOutput = string.Format(LanguageService.GetTranslation(DescriptionTerm), text);
         return descriptionOutput;
     }
 }
