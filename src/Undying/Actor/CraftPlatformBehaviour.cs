@@ -238,12 +238,12 @@ namespace Undying.Actor
 
             // The option is read before subLevel is incremented. optionUpgradeMat[n] describes the
             // step from sub-level n to n+1.
-            var optoin = optionUpgradeMat[GetSubLevel]._option;
+            var option = optionUpgradeMat[GetSubLevel]._option;
             // subLevel goes up even when the efficiency or utilization stage is already full.
             // Those inner upgrades only log and return false, and the result is ignored here.
             _craftPlatformActor.subLevel++;
 
-            switch (optoin)
+            switch (option)
             {
                 case UpgradeOption.Efficiency:   //效率方案
                     UpgradeEfficiency();
