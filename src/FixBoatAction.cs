@@ -37,9 +37,9 @@ public class FixBoatAction : AIBasicAction, IPerformingAction
                 return (target.transform.position, target.transform.forward, 0.5f);
             }
 
-            var traget = target.GetComponent<BoatPrepareBehaviour>();
+            var boatPrepare = target.GetComponent<BoatPrepareBehaviour>();
             // The facing is the vector from this agent to the anchor. It is not normalized.
-            return (traget.CodyAnchor.position, traget.CodyAnchor.position-transform.position, 0.5f);
+            return (boatPrepare.CodyAnchor.position, boatPrepare.CodyAnchor.position-transform.position, 0.5f);
         }
     }
 
