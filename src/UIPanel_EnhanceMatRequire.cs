@@ -55,15 +55,15 @@ public class UIPanel_EnhanceMatRequire : MonoBehaviour
 
                 #endregion
 
-              string KEy = tempEnhanceOptionArray[i].Key;
+              string key = tempEnhanceOptionArray[i].Key;
 
 
                string type; 
 
                 type = "Sp_";
 
-                string g = $"{type}{KEy}";
-                  spIcon = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>($"Dialog_Disassemble/Dialog_Disassemble.spriteatlas[{g}]").WaitForCompletion();
+                string spriteName = $"{type}{key}";
+                  spIcon = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>($"Dialog_Disassemble/Dialog_Disassemble.spriteatlas[{spriteName}]").WaitForCompletion();
 
 
                 enhanceImtes[i].SetInfo(spIcon, content, level_TEXT);
