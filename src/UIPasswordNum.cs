@@ -18,13 +18,13 @@ public class UIPasswordNum : MonoBehaviour
         // becomes 9. So setting 15 gives 0, not 5. The label is refreshed on every set.
         set
         {
-            var value1 = value;
+            var wrappedValue = value;
             if (value > 9)
-                value1 = 0;
+                wrappedValue = 0;
             else if (value < 0)
-                value1 = 9;
+                wrappedValue = 9;
 
-            num = value1;
+            num = wrappedValue;
             numText.text = num.ToString();
         }
     }
