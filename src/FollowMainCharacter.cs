@@ -145,13 +145,13 @@ public class FollowMainCharacter : BHA_PlayAnima
     Vector3 GenTargetPos(float factor, float angle = 0)
     {
         Vector3 directXZNormalized = AIUtils.GetDirectXZNormalized(user.transform, _targetTrans.Value);
-        Vector3 vector3_1 = _targetTrans.Value.transform.position - directXZNormalized *
+        Vector3 pointNearTarget = _targetTrans.Value.transform.position - directXZNormalized *
             factor;
         if (angle == 0)
-            return vector3_1;
+            return pointNearTarget;
         // The angle is converted to radians and signed by direct; 2.0943951023931953 is 120
         // degrees in radians.
-        Vector3 targetPos = AIUtils.GetEmptyPosRaycastCircle(_targetTrans.Value, vector3_1, factor, direct * angle * Mathf.Deg2Rad, 2.0943951023931953f).Value;
+        Vector3 targetPos = AIUtils.GetEmptyPosRaycastCircle(_targetTrans.Value, pointNearTarget, factor, direct * angle * Mathf.Deg2Rad, 2.0943951023931953f).Value;
        
         UnityEngine.AI.NavMesh.SamplePosition(targetPos, out UnityEngine.AI.NavMeshHit hit, float.MaxValue, -1);
         targetPos.y = hit.position.y;
@@ -160,7 +160,7 @@ public class FollowMainCharacter : BHA_PlayAnima
         {
             SetRotateDirect();
             SetRotateOffset();
-            targetPos = AIUtils.GetEmptyPosRaycastCircle(_targetTrans.Value, vector3_1, factor, direct * angle * Mathf.Deg2Rad, 2.0943951023931953f).Value;
+            targetPos = AIUtils.GetEmptyPosRaycastCircle(_targetTrans.Value, pointNearTarget, factor, direct * angle * Mathf.Deg2Rad, 2.0943951023931953f).Value;
         }
        
         return targetPos;
