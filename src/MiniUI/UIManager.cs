@@ -250,10 +250,10 @@ namespace MiniUI
             }
             else
             {
-                var page2       = CurrentMasterPage;
+                var masterPage  = CurrentMasterPage;
                 var corvered    = page.CanCorverUnderneath;
                 if(corvered)
-                    page2?.OnCorvered();
+                    masterPage?.OnCorvered();
             }
 
 
@@ -269,11 +269,11 @@ namespace MiniUI
         {
             if(_dialgStack.Count > 0)
             {
-                foreach(var pge in _dialgStack)
+                foreach(var dialog in _dialgStack)
                 {
-                    if(pge.PageId == pageId)
+                    if(dialog.PageId == pageId)
                     {
-                        return pge;
+                        return dialog;
                     }
                 }
             }
@@ -317,18 +317,18 @@ namespace MiniUI
                 }
                 if(_dialgStack.Count > 0)
                 {
-                    var npge = _dialgStack.Peek();
+                    var newTop = _dialgStack.Peek();
                     if(corvered)
                     {
-                        npge.OnUnCorvered();
+                        newTop.OnUnCorvered();
                     }
                 }
                 else
                 {
                     if(corvered)
                     {
-                        var mpge = CurrentMasterPage;
-                        mpge?.OnUnCorvered();
+                        var masterPage = CurrentMasterPage;
+                        masterPage?.OnUnCorvered();
                     }
                 }
             }
@@ -367,10 +367,10 @@ namespace MiniUI
 
             while(_dialgStack.Count > 0)
             {
-                var pge  = _dialgStack.Pop();
-                pge.gameObject.SetActive(false);
-                pge.OnClose();     
-                RecyclePage(pge);
+                var dialog  = _dialgStack.Pop();
+                dialog.gameObject.SetActive(false);
+                dialog.OnClose();     
+                RecyclePage(dialog);
             }
             
             CurrentMasterPage.gameObject.SetActive(false);
