@@ -373,12 +373,12 @@ namespace Undying.Actor
             var materials = GetMaterials(recipeId, craftCount);
             for (int i = 0; i < materials.Length; i++)
             {
-                var temp = materials[i];
+                var material = materials[i];
                 // The refund truncates toward zero, so a small rate can give back nothing for a
                 // material. It also uses the current utilization rate and power state, not the
                 // values at the time the materials were taken.
-                temp.count = (int)(temp.count * rate);
-                materials[i] = temp;
+                material.count = (int)(material.count * rate);
+                materials[i] = material;
             }
 
             foreach (var itemInfo in materials)
@@ -392,8 +392,8 @@ namespace Undying.Actor
             var output = new List<ItemInfo>();
             for (int i = 0; i < craftCount; i++)
             {
-                var temp = data.TargetItem;
-                output.Add(ItemService.CreateItemInfo(temp.Item1, temp.Item2));
+                var targetItem = data.TargetItem;
+                output.Add(ItemService.CreateItemInfo(targetItem.Item1, targetItem.Item2));
             }
             return output.ToArray();
         }
@@ -725,9 +725,9 @@ namespace Undying.Actor
             var output = new List<ItemInfo>();
             for (int i = 0; i < craftCount; i++)
             {
-                (string, int) temp = data.TargetItem;
-                var prototype = ItemService.GetItemPrototypeByItemId(temp.Item1);
-                var itemInfo = ItemService.CreateItemInfo(temp.Item1, temp.Item2);
+                (string, int) targetItem = data.TargetItem;
+                var prototype = ItemService.GetItemPrototypeByItemId(targetItem.Item1);
+                var itemInfo = ItemService.CreateItemInfo(targetItem.Item1, targetItem.Item2);
                 //可堆叠物品直接添加
                 if (prototype.GetStackCount() > 1)
                 {
@@ -735,9 +735,9 @@ namespace Undying.Actor
                     continue;
                 }
 
-                for (int j = 0; j < temp.Item2; j++)
+                for (int j = 0; j < targetItem.Item2; j++)
                 {
-                   var temp2 = ItemService.CreateItemInfo(temp.Item1, 1);
+                   var temp2 = ItemService.CreateItemInfo(targetItem.Item1, 1);
                    output.Add(temp2);
                 }
             }
