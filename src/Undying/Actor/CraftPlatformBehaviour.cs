@@ -609,8 +609,7 @@ namespace Undying.Actor
             {
                 // A free-upgrade bench lists the upgrade materials with a required count of 0, so
                 // the current stock is still shown.
-                var temp = new ConsumeItemData(mat.itemId, GetHaveMaterialCount(mat.itemId), UpgradeDontNeedMaterials ? 0 : mat.count * 1 );
-                consumeItemData.Add(temp);
+                consumeItemData.Add(new ConsumeItemData(mat.itemId, GetHaveMaterialCount(mat.itemId), UpgradeDontNeedMaterials ? 0 : mat.count * 1 ));
             }
             return consumeItemData.ToArray();
         }
@@ -623,8 +622,7 @@ namespace Undying.Actor
             {
                 foreach (var mat in optionUpgradeMat[GetSubLevel]._upgradeData.GetUpgradeMaterials())
                 {
-                    var temp = new ConsumeItemData(mat.itemId, GetHaveMaterialCount(mat.itemId), UpgradeDontNeedMaterials ? 0 : mat.count * 1);
-                    consumeItemData.Add(temp);
+                    consumeItemData.Add(new ConsumeItemData(mat.itemId, GetHaveMaterialCount(mat.itemId), UpgradeDontNeedMaterials ? 0 : mat.count * 1));
                 }
             }
 
@@ -737,8 +735,7 @@ namespace Undying.Actor
 
                 for (int j = 0; j < targetItem.Item2; j++)
                 {
-                   var temp2 = ItemService.CreateItemInfo(targetItem.Item1, 1);
-                   output.Add(temp2);
+                   output.Add(ItemService.CreateItemInfo(targetItem.Item1, 1));
                 }
             }
             return output.ToArray();
