@@ -27,18 +27,18 @@ public class OpenAIClient
 
         // Only role and content are sent; any other fields on Message are dropped from the
         // request.
-        var _messages = messages.Select((x => new JObject() { { "role", x.role }, { "content", x.content } })).ToArray();
+        var requestMessages = messages.Select((x => new JObject() { { "role", x.role }, { "content", x.content } })).ToArray();
 
-        var str = await Send(_messages);
+        var responseJson = await Send(requestMessages);
         // Deserialization is not checked: an error reply still yields a Response, with choices
         // left null, so callers indexing choices[0] will throw.
-        var t = JsonConvert.DeserializeObject<Response>(str);
+        var response = JsonConvert.DeserializeObject<Response>(responseJson);
 
         _waiting = false;
 
-        Debug.Log(t);
+        Debug.Log(response);
 
-        return t;
+        return response;
     }
 
     private async UniTask<string> Send(JObject[] input)
@@ -54,9 +54,9 @@ public class OpenAIClient
             { "messages", new JArray(input) }
         };
 
-        var file_body = json.ToString();
+        var requestBody = json.ToString();
 
-        Debug.Log(file_body);
+        Debug.Log(requestBody);
 
         // Posted with an empty body first so the raw JSON upload handler can replace it below,
         // keeping the body as JSON rather than form-encoded.
@@ -65,7 +65,7 @@ public class OpenAIClient
             client.SetRequestHeader("Authorization", "Bearer " + openAIToken);
             client.SetRequestHeader("User-Agent", "hexthedev/openai_api_unity");
 
-            AddJsonToUnityWebRequest(client, file_body);
+            AddJsonToUnityWebRequest(client, requestBody);
 
             await client.SendWebRequest();
 
@@ -73,11 +73,11 @@ public class OpenAIClient
             // completed.
             client.uploadHandler.Dispose();
 
-            var ret = client.downloadHandler.text;
+            var responseText = client.downloadHandler.text;
 
-            Debug.Log(ret);
+            Debug.Log(responseText);
 
-            return ret;
+            return responseText;
         }
     }
 
