@@ -83,7 +83,7 @@ public class NpcEndingController : MonoBehaviour
     private System.Collections.IEnumerator ShowNpcEnding()
     {
         yield return new WaitForSecondsRealtime(delayTime);
-        var str = new StringBuilder();
+        var spriteName = new StringBuilder();
         
         PlayBgm();
         yield return new WaitForSecondsRealtime(0.5f);
@@ -101,13 +101,13 @@ public class NpcEndingController : MonoBehaviour
             // npcId length must not go past the number of head icon slots.
             for (int i = 0; i < data.npcId.Length; i++)
             {
-                str.Clear();
-                str.Append("Dialog_");
-                str.Append(data.npcId[i]);
-                str.Append("_Normal");
+                spriteName.Clear();
+                spriteName.Append("Dialog_");
+                spriteName.Append(data.npcId[i]);
+                spriteName.Append("_Normal");
                 // The sprite name is built as Dialog_<id>_Normal; the load blocks until it
                 // finishes.
-                var npcHeadIcon = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>($"Head.spriteatlas[{str}]")
+                var npcHeadIcon = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>($"Head.spriteatlas[{spriteName}]")
                     .WaitForCompletion();
                 npcHeadIcons[i].sprite = npcHeadIcon;
                 npcHeadIcons[i].gameObject.SetActive(true);

@@ -20,13 +20,13 @@ public class UIEnhancementSelectIcon : UISymptomSelectIcon, ISelectHandler, IDes
     {
         text_nameN.text = text_nameH.text =Language.GetTheTranslation(nameTerm);
         text_timeN.text= text_timeH.text = string.Format("Lv.{0} > {1}", level, level + 1);
-        string str = "Sp_" + key;
-        AsyncOperationHandle<Sprite> asy = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>("Dialog_Disassemble/Dialog_Disassemble.spriteatlas[" + str + "]");
-        if (asy.IsValid())
+        string spriteName = "Sp_" + key;
+        AsyncOperationHandle<Sprite> handle = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>("Dialog_Disassemble/Dialog_Disassemble.spriteatlas[" + spriteName + "]");
+        if (handle.IsValid())
         {
-            var sp = asy.WaitForCompletion();
-            image_IconN.sprite = sp;
-            image_IconH.sprite = sp;
+            var sprite = handle.WaitForCompletion();
+            image_IconN.sprite = sprite;
+            image_IconH.sprite = sprite;
         }
     }
 
