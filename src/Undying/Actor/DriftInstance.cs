@@ -28,15 +28,15 @@ namespace Undying.Actor
             transform.position = Vector3.Lerp(_startPos, _endPos, actor.progress);
             if (_driftActor.actor is ItemActor itemActor)
             {
-                var obj = itemInstancePrefab.InstantiateAsync(actorInstanceRoot, false).WaitForCompletion()
+                var itemInstance = itemInstancePrefab.InstantiateAsync(actorInstanceRoot, false).WaitForCompletion()
                     .GetComponent<ItemInstance>();
                 // Picking the item removes the drift entry from the area as well as this object.
-                obj.OnPickedEvent += () =>
+                itemInstance.OnPickedEvent += () =>
                 {
                     driftArea.DestroyDriftInstance(this);
                     EventService.TriggerPickDriftItemEvent();
                 };
-                obj.Bind(itemActor);
+                itemInstance.Bind(itemActor);
             }
         }
 
