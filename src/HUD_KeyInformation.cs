@@ -205,7 +205,7 @@ public class HUD_KeyInformation : MonoBehaviour
         while (t < moveTime)
         {
             t += Time.unscaledDeltaTime;
-            MissionTipFlyIn((float)t / moveTime);
+            MissionTipFlyIn(t / moveTime);
             yield return null;
         }
     }

@@ -204,7 +204,7 @@ public class OpenLockAction : AIBasicAction, IDataBind<ObstacleAvoidanceAgent>, 
         var unlockEndTime = _unlockStartTime + totalSeconds;
         if (current < unlockEndTime)
         {
-            var p = (current - _unlockStartTime) / (float)totalSeconds;
+            var p = (current - _unlockStartTime) / totalSeconds;
             Progress = p;
             if (_reader != null)
             {
