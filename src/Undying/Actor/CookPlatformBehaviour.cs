@@ -511,7 +511,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
     public float InteractDistance => 10;
     public int Priority => 0;
 
-    private string FacilityNameTerm => "craft_platform_food_" + (int)cookPlatform.Level;
+    private string FacilityNameTerm => "craft_platform_food_" + cookPlatform.Level;
 
     public string GetDialogTitle()
     {
