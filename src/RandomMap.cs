@@ -102,20 +102,20 @@ public class RandomMap : MonoBehaviour
                 Vector3 dis = distancePoint.transform.localPosition;
                 List<Vector3> AllPos = new List<Vector3>();
 
-                for (int i2 = 1; i2 < 10; i2++)
+                for (int step = 1; step < 10; step++)
                 {
-                    float tmp = i2 * _unitDistance;
-                    Vector3 right = new Vector3(info.x + tmp, info.y, info.z);
+                    float offset = step * _unitDistance;
+                    Vector3 right = new Vector3(info.x + offset, info.y, info.z);
                     AllPos.Add(right);
-                    Vector3 left = new Vector3(info.x - tmp, info.y, info.z);
+                    Vector3 left = new Vector3(info.x - offset, info.y, info.z);
                     AllPos.Add(left);
                 }
-                for (int i2 = 1; i2 < 10; i2++)
+                for (int step = 1; step < 10; step++)
                 {
-                    float tmp = i2 * _unitDistance;
-                    Vector3 north = new Vector3(info.x, info.y + tmp, info.z);
+                    float offset = step * _unitDistance;
+                    Vector3 north = new Vector3(info.x, info.y + offset, info.z);
                     AllPos.Add(north);
-                    Vector3 south = new Vector3(info.x, info.y - tmp, info.z);
+                    Vector3 south = new Vector3(info.x, info.y - offset, info.z);
                     AllPos.Add(south);
                 }
 
@@ -153,11 +153,11 @@ public class RandomMap : MonoBehaviour
     {
         for (int i = 0; i < _usedPos.Count; i++)
         {
-            for (int i2 = 0; i2 < list.Count; i2++)
+            for (int j = 0; j < list.Count; j++)
             {
-                if (_usedPos[i] == list[i2])
+                if (_usedPos[i] == list[j])
                 {
-                    Vector3 dirRemove = list[i2];
+                    Vector3 dirRemove = list[j];
                     list.Remove(dirRemove);
                 }
             }
