@@ -138,8 +138,8 @@ public class PlantAction : AIBasicAction, IProgressSource, IPerformingAction
         var p = Random.Range(0f, 1f);
         if (p < CodyService.PlantTwoSeedPossibility)
         {
-            var canCost2 = InventoryService.GetInventoryItemCount(plantData.种子, useHome == null ? null : useHome.GetStoragesLevel()) >= 2;
-            plantNum = canCost2 ? 2 : 1;
+            var canCostTwoSeeds = InventoryService.GetInventoryItemCount(plantData.种子, useHome == null ? null : useHome.GetStoragesLevel()) >= 2;
+            plantNum = canCostTwoSeeds ? 2 : 1;
         }
 
         // providedItem records what was actually taken so OnFailed can give it back and
