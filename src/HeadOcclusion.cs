@@ -30,10 +30,10 @@ public class HeadOcclusion : MonoBehaviour
         
         _occlusion = false;
         var cameraPos = camera.transform.position;
-        var dist = headAnchor.position - cameraPos;
-        var mag = dist.magnitude;
+        var toHead = headAnchor.position - cameraPos;
+        var mag = toHead.magnitude;
         // The ray stops at the head's distance, so walls behind the character do not count.
-        if (Physics.Raycast(cameraPos, dist, out var hit, mag, wallLayer))
+        if (Physics.Raycast(cameraPos, toHead, out var hit, mag, wallLayer))
         {
             _occlusion = true;
             _occlusionObject = hit.collider.gameObject;

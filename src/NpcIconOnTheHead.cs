@@ -64,15 +64,15 @@ public class NpcIconOnTheHead : MonoBehaviour
         if (_controller == null)
         {
             // Distance is measured horizontally only; height difference is ignored.
-            var dist = player.Position - transform.position;
-            dist.y = 0;
-            return dist.magnitude;
+            var offset = player.Position - transform.position;
+            offset.y = 0;
+            return offset.magnitude;
         }
         else
         {
-            var dist = player.Position - _controller.transform.position;
-            dist.y = 0;
-            return dist.magnitude;
+            var offset = player.Position - _controller.transform.position;
+            offset.y = 0;
+            return offset.magnitude;
         }
     }
     async UniTaskVoid CheckWhere(CancellationToken token)
