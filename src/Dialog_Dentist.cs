@@ -320,8 +320,8 @@ public class Dialog_Dentist : MonoBehaviour,IInputDeviceChangeListener
        // OnReciveData.
        if(BombDropedCount < DropedBombLimit)
         {
-          var bomb1= GameObject.Instantiate(prefab_ExplodeBomb,root_ExplodeBomb);
-          bomb1.transform.position = dentist.transform.position;
+          var bomb= GameObject.Instantiate(prefab_ExplodeBomb,root_ExplodeBomb);
+          bomb.transform.position = dentist.transform.position;
           BombDropedCount++;
 
           SoundPlayer.PlayOneShot2D("event:/SFXV2/Minigame/Place");
