@@ -73,14 +73,14 @@ public class ConvinceGame : ScriptableObject
         judgeChatHistory.Clear();
         
         
-        var message0 = new OpenAIClient.Message() { role = "system", content = setting };
-        chatHistory.Add(message0);
+        var systemMessage = new OpenAIClient.Message() { role = "system", content = setting };
+        chatHistory.Add(systemMessage);
         
         // The greeting is prefixed with the character name, so the model sees its own turns
         // written as "Name:text".
-        var message1 = new OpenAIClient.Message() { role = "assistant", content = $"{aiName}:{greeting}" };
-        chatHistory.Add(message1);
-        visibleChatHistory.Add(message1.content);
+        var greetingMessage = new OpenAIClient.Message() { role = "assistant", content = $"{aiName}:{greeting}" };
+        chatHistory.Add(greetingMessage);
+        visibleChatHistory.Add(greetingMessage.content);
     }
     
     /// <summary>
