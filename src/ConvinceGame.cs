@@ -115,7 +115,7 @@ public class ConvinceGame : ScriptableObject
         
         // 简单的调用，只给最近的5条非系统消息做判断
         
-        var list = new List<OpenAIClient.Message>();
+        var recentMessages = new List<OpenAIClient.Message>();
 
         // Walks back from the newest entry, taking up to 5 non-system messages; with fewer
         // available it takes them all. Reversed afterwards to restore chronological order.
@@ -129,20 +129,20 @@ public class ConvinceGame : ScriptableObject
             
             if (chatHistory[i].role != "system")
             {
-                list.Add(chatHistory[i]);
+                recentMessages.Add(chatHistory[i]);
                 count--;
             }
         }
 
-        list.Reverse();
+        recentMessages.Reverse();
 
         var combinedContent = string.Empty;
 
-        foreach (var message1 in list)
+        foreach (var recentMessage in recentMessages)
         {
             // Example: three messages "a", "b", "c" become "a\nb\nc\n" in one user message for the
             // judge.
-            combinedContent += message1.content + "\n";
+            combinedContent += recentMessage.content + "\n";
         }
 
         
