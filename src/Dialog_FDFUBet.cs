@@ -718,8 +718,8 @@ public class Dialog_FDFUBet : MonoBehaviour
     /// </summary>
     private Sprite GetTalkerSprite(string id)
     {
-        var attris = id.Split('_');
-        var path = $"Head.spriteatlas[Dialog_" + attris.Last() + "_Normal]";
+        var idParts = id.Split('_');
+        var path = $"Head.spriteatlas[Dialog_" + idParts.Last() + "_Normal]";
         return PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>(path).WaitForCompletion();
     }
 }

@@ -282,11 +282,11 @@ public class MiniMapBehaviour : MonoActorBehaviour<MiniMap>
         distanceVec.y = 0;
         var distance = distanceVec.magnitude;
 
-        var mShowMarker = marker.ShouldShow;
+        var shouldShow = marker.ShouldShow;
         var isImportant = marker.isImportant;
         var ignoreDistance = marker.IgnoreDistance;
         var markerNeedToShow = (!playerCantSee) && 
-                               mShowMarker && (ignoreDistance||distance <= GetMinimapSightDistance());
+                               shouldShow && (ignoreDistance||distance <= GetMinimapSightDistance());
         
         marker.SetMarkerActive(markerNeedToShow);
 
