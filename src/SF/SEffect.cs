@@ -18,10 +18,10 @@ namespace SF
 
         public void SetPosition(Vector2 pos)
         {
-            var tf = transform.position; 
-            tf.x = pos.x;
-            tf.y = pos.y;
-            transform.position = tf;
+            var position = transform.position; 
+            position.x = pos.x;
+            position.y = pos.y;
+            transform.position = position;
         }
 
         /// <summary>
