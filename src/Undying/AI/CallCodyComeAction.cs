@@ -73,9 +73,8 @@ namespace Undying.AI
             var lastCareCodyTotalSeconds = AnlingService.GetZombieAnlingCareCodyTime();
             if (desiredCareBehaviour.Value == -1)
             {
-                // At most one choice per game day: 24 * 60 * 60 = 86400 game seconds since the
-                // last care.
-                if (currentTotalSeconds - lastCareCodyTotalSeconds > 24 * 60 * 60)
+                // At most one choice per game day: 86400 game seconds since the last care.
+                if (currentTotalSeconds - lastCareCodyTotalSeconds > TimeService.SecondsPerDay)
                 {
                     _zombieAnlingDiscoveryPoint = FindRandomDiscoveryPoint();
                     if (_zombieAnlingDiscoveryPoint != null)

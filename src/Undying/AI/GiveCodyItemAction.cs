@@ -103,7 +103,7 @@ namespace Undying.AI
 
             var nowTotalSeconds = TimeService.GetGameTotalSeconds();
             var lastGiveItemTotalSeconds = AnlingService.GetZombieAnlingCareCodyTime();
-            if (nowTotalSeconds - lastGiveItemTotalSeconds < 24 * 60 * 60)
+            if (nowTotalSeconds - lastGiveItemTotalSeconds < TimeService.SecondsPerDay)
             {
                 return false;
             }
