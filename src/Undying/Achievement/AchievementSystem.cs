@@ -193,7 +193,7 @@ namespace Undying.Achievement
             }
 
             // 每存活10天获得一个技能点，最多6个
-            uint skillPoint = ((GameWorldBase.Instance.timeTick - 28800u) / 86400u + 1u) / 10u;
+            uint skillPoint = ((GameWorldBase.Instance.timeTick - 28800u) / TimeService.SecondsPerDay + 1u) / 10u;
             // Clamp uses the stored value as the lower bound, so skill points never go down and
             // stop at 6. Example: tick 28800 + 9*86400 is day index 9, (9+1)/10 = 1 point.
             PublicSave.Instance.skillPt = Mathf.Clamp((int)skillPoint, PublicSave.Instance.skillPt, 6);
@@ -217,7 +217,7 @@ namespace Undying.Achievement
                 uint after = GameWorldBase.Instance.cody.codyStayHomeTime;
                 // Fires only on the call that crosses 86400, so it triggers once even though the
                 // timer keeps growing.
-                if (before < 86400u && after >= 86400u)
+                if (before < TimeService.SecondsPerDay && after >= TimeService.SecondsPerDay)
                 {
                     TriggerAchievement("Ach_Cody_LeaveCody24Hour");
                 }
