@@ -346,10 +346,10 @@ namespace Undying.Actor
 
                 Vector3 anlingPos = CharacterService.GetAnling().GetTransform().position;
 
-                float dot1 = Vector3.Dot((anlingPos - positivePlayerAnchor.position).normalized, -positivePlayerAnchor.forward.normalized);
-                float dot2 = Vector3.Dot((anlingPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
+                float positiveDot = Vector3.Dot((anlingPos - positivePlayerAnchor.position).normalized, -positivePlayerAnchor.forward.normalized);
+                float negativeDot = Vector3.Dot((anlingPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
 
-                if (dot1 > dot2)
+                if (positiveDot > negativeDot)
                 {
                     return positivePlayerAnchor;
                 }else{
@@ -382,10 +382,10 @@ namespace Undying.Actor
 
                 Vector3 anlingPos = CharacterService.GetAnling().GetTransform().position;
 
-                float dot1 = Vector3.Dot((anlingPos - positivePlayerAnchor.position).normalized,-positivePlayerAnchor.forward.normalized);
-                float dot2 = Vector3.Dot((anlingPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
+                float positiveDot = Vector3.Dot((anlingPos - positivePlayerAnchor.position).normalized,-positivePlayerAnchor.forward.normalized);
+                float negativeDot = Vector3.Dot((anlingPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
 
-                if (dot1 > dot2)
+                if (positiveDot > negativeDot)
                 {
                     return positivePlayerAnchor;
                 }else{
