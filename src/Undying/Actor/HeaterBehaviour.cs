@@ -78,8 +78,8 @@ namespace Undying.Actor
             _heater.isOn = !_heater.isOn;
             if (_heater.isOn)
             {
-                var ap = CharacterService.GetMainPlayer();
-                DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.PlayerDeviceOn, DialogueService.GetCommonTerms("Heater", ap.GetMemberType()));
+                var mainPlayer = CharacterService.GetMainPlayer();
+                DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.PlayerDeviceOn, DialogueService.GetCommonTerms("Heater", mainPlayer.GetMemberType()));
             }
         }
 

@@ -93,11 +93,11 @@ namespace Undying.Actor
         private void Start()
         {
             // This requires a LocationItemAuthoring on the same GameObject; without one it throws.
-            var la = GetComponent<LocationItemAuthoring>();
-            locationId = la.LocationId;
+            var authoring = GetComponent<LocationItemAuthoring>();
+            locationId = authoring.LocationId;
 
-            var ld = Service.GameLocationService.GetLocationDefineByLocationId(locationId);
-            locationNameTerm = ld.nameTerm;
+            var locationDefine = Service.GameLocationService.GetLocationDefineByLocationId(locationId);
+            locationNameTerm = locationDefine.nameTerm;
         }
 
         private void Refresh()
