@@ -255,7 +255,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         return itemList.ToArray();
     }
 
-    public global::System.ValueTuple<string, string> GetUpgradeInfoText()
+    public (string, string) GetUpgradeInfoText()
     {
         var data = SingletonData.CraftPlatformDatabase.GetData(this.CraftPlatformId);
         string name = "";
@@ -305,7 +305,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
             SoundService.DropSFXInstance(BenchType.CookPlatform.ToString(), "");
     }
 
-    public global::System.ValueTuple<string, string> GetSubUpgradeInfoText()
+    public (string, string) GetSubUpgradeInfoText()
     {
         var upgradeInfo = GetSubUpgradeInfo();
         var data = upgradeInfo?._upgradeData;
