@@ -282,11 +282,11 @@ namespace Undying.Actor
         }
         private void RefreshNetAndIconModel()
         {
-            var net = _fishingCage.endurance > 0;
-            netModel.SetActive(net);
-            netBrokenModel.SetActive(!net);
+            var netIntact = _fishingCage.endurance > 0;
+            netModel.SetActive(netIntact);
+            netBrokenModel.SetActive(!netIntact);
             if(interactTargetIcon != null)
-                interactTargetIcon.SetIcon(net ? fishIconName : brokenIconName);
+                interactTargetIcon.SetIcon(netIntact ? fishIconName : brokenIconName);
         }
 
         /// <summary>
