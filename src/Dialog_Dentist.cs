@@ -449,8 +449,7 @@ public class Dialog_Dentist : MonoBehaviour,IInputDeviceChangeListener
     public void DestroyAllEnemy() {
 
         for (int i = list_enemy.Count - 1; i >= 0; i--) {
-            var v = list_enemy[i];
-            ReturnEnemy(v);
+            ReturnEnemy(list_enemy[i]);
         }
 
         list_enemy.Clear();
