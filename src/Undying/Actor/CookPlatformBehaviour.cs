@@ -1332,8 +1332,7 @@ public class CookPlatformBehaviour : MonoActorBehaviour<CookPlatform>, IInteract
         var level = Mathf.Clamp(UtilizationLevel, 0, this.utilizationStages.Length - 1);
         if (this.utilizationStages.Length > 0)
         {
-            var rate = this.utilizationStages[level].materialCountPercent;
-            return rate;
+            return this.utilizationStages[level].materialCountPercent;
         }
         else
         {
