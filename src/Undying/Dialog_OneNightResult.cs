@@ -143,26 +143,26 @@ namespace Undying
 				this.resultImage.sprite = this.zombieInfestationSprite;
 			}
 			// Pads hour and minutes to two digits, e.g. 7 and 5 become "07:05".
-			string text = TimeService.GetCurrentHour().ToString();
-			if (text.Length < 2)
+			string hourText = TimeService.GetCurrentHour().ToString();
+			if (hourText.Length < 2)
 			{
-				int num = 2 - text.Length;
-				for (int i = 0; i < num; i++)
+				int missingHourDigits = 2 - hourText.Length;
+				for (int i = 0; i < missingHourDigits; i++)
 				{
-					text = "0" + text;
+					hourText = "0" + hourText;
 				}
 			}
-			string text2 = TimeService.GetCurrentMinutes().ToString();
-			if (text2.Length < 2)
+			string minuteText = TimeService.GetCurrentMinutes().ToString();
+			if (minuteText.Length < 2)
 			{
-				int num2 = 2 - text2.Length;
-				for (int j = 0; j < num2; j++)
+				int missingMinuteDigits = 2 - minuteText.Length;
+				for (int j = 0; j < missingMinuteDigits; j++)
 				{
-					text2 = "0" + text2;
+					minuteText = "0" + minuteText;
 				}
 			}
 			this.dayText.text = string.Format("{0}", TimeService.GetCurrentDay());
-			this.dayTime.text = text + ":" + text2;
+			this.dayTime.text = hourText + ":" + minuteText;
 		}
 
 		public void Continue()
@@ -253,8 +253,8 @@ namespace Undying
 			{
 				// Countdown is fixed to day 60, e.g. day 45 shows 15. It goes negative after day
 				// 60.
-				int num = 60 - TimeService.GetCurrentDay();
-				this.leaveTimeText.text = string.Format(Language.GetTheTranslation("UI_RestEvent_CountDown_RescueDay"), num);
+				int daysUntilRescue = 60 - TimeService.GetCurrentDay();
+				this.leaveTimeText.text = string.Format(Language.GetTheTranslation("UI_RestEvent_CountDown_RescueDay"), daysUntilRescue);
 				this.leaveTimeText.gameObject.SetActive(true);
 			}
 			else
