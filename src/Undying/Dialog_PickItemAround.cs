@@ -107,13 +107,13 @@ namespace Undying
 			this.description.text = Language.GetTheTranslation("Item/" + this._pickItemAround.GetItem(index).ItemId + "_des");
 			// Totals currently cover only the common inventory, so both labels show the same
 			// numbers.
-			int num = 0;
-			int num2 = 0;
+			int totalUsableSlots = 0;
+			int totalUsedSlots = 0;
 			CommonInventory commonInventory = InventoryService.CommonInventory;
 			int bagNonEmptySlotCount = commonInventory.GetBagNonEmptySlotCount();
 			int bagNonLockedSlotCount = commonInventory.GetBagNonLockedSlotCount();
-			num += bagNonLockedSlotCount;
-			num2 += bagNonEmptySlotCount;
+			totalUsableSlots += bagNonLockedSlotCount;
+			totalUsedSlots += bagNonEmptySlotCount;
 			// Shows used/usable slots, e.g. 7/10, and the red full tip once every unlocked slot is
 			// filled.
 			if (bagNonLockedSlotCount > bagNonEmptySlotCount)
@@ -124,9 +124,9 @@ namespace Undying
 			{
 				this.mainPlayerBagText.text = "<color=#FF4343>" + LanguageService.GetTranslation("BagFull_ShortTip") + "</color>";
 			}
-			if (num > num2)
+			if (totalUsableSlots > totalUsedSlots)
 			{
-				this.totalBagtext.text = string.Format("{0}/{1}", num2, num);
+				this.totalBagtext.text = string.Format("{0}/{1}", totalUsedSlots, totalUsableSlots);
 				return;
 			}
 			this.totalBagtext.text = "<color=#FF4343>" + LanguageService.GetTranslation("BagFull_ShortTip") + "</color>";
