@@ -853,9 +853,7 @@ namespace Undying
 			var currentUISelection = GetSelectionStateType(_currentSelection);
 			// With no skill, or a group header selected, there is nothing to describe, so the
 			// panels and the learn-with-points button are hidden.
-			var flag1 = _currentState.SkillId == string.Empty || currentUISelection == SelectionStateType.BasicSkillGroup;
-
-			if (flag1)
+			if (_currentState.SkillId == string.Empty || currentUISelection == SelectionStateType.BasicSkillGroup)
 			{
 				skillConditionPanel.Hide();
 				basicSkillDescriptionPanel.gameObject.SetActive(false);
@@ -887,9 +885,7 @@ namespace Undying
 			var isFinalSkill = GameCharacter.CodyService.CheckIsFinalBasicSkill(skill.SkillId);
 			// Learning with points is hidden when the skill is already unlocked, when no points
 			// are left, or when the skill is the group's final basic skill.
-			var flag2 = skillUnlocked || !canLearn || isFinalSkill;
-		
-			if (flag2)
+			if (skillUnlocked || !canLearn || isFinalSkill)
 			{
 				PublicButtonController.Instance().HideButton(PublicButtonController.PublicButtonType.skillPtLearn);
 				return;
