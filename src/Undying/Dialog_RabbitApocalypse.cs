@@ -683,10 +683,10 @@ namespace Undying
         /// </summary>
         RA_EnemyCtrl GetEnemy(float rate)
         {
-            float num = Random.Range(0f, 1f);
+            float roll = Random.Range(0f, 1f);
             int index = 0;
 
-            if (num <= rate)
+            if (roll <= rate)
             {
                 index = 0;
             }
