@@ -118,18 +118,18 @@ namespace Undying
             if (item.count > limitCount)
             {
                 var splitItems = ItemService.SplitItem(item, limitCount);
-                IItemInstance item0 = null;
-                foreach (var dobeSplitItem in splitItems)
+                IItemInstance firstDroppedItem = null;
+                foreach (var splitPart in splitItems)
                 {
                     var pos = ItemService.RandomDropPosition(1, position);
-                    var item2 = DropItem(dobeSplitItem, pos, playDropAnim);
-                    if (item0 == null)
+                    var droppedItem = DropItem(splitPart, pos, playDropAnim);
+                    if (firstDroppedItem == null)
                     {
-                        item0 = item2;
+                        firstDroppedItem = droppedItem;
                     }
                 }
 
-                return item0;
+                return firstDroppedItem;
             }
             else
             {
