@@ -15,14 +15,14 @@ namespace Undying
         {
             this.ch = _ch;
             EnemyTimelineHolder[] components = transform.GetComponentsInChildren<EnemyTimelineHolder>();
-            foreach (EnemyTimelineHolder component in components)
+            foreach (EnemyTimelineHolder holder in components)
             {
                 // The first holder with a given title wins; later duplicates are skipped and never
                 // initialised.
-                if (!dic_timeLine.ContainsKey(component.GetTitle))
+                if (!dic_timeLine.ContainsKey(holder.GetTitle))
                 {
-                    dic_timeLine.Add(component.GetTitle,component);
-                    component.InitAsset(bodyType, animator);
+                    dic_timeLine.Add(holder.GetTitle,holder);
+                    holder.InitAsset(bodyType, animator);
                 }
             }
         }
