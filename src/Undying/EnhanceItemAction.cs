@@ -139,8 +139,8 @@ namespace Undying
             GameObject gameObject = Agent.GetGoalTarget("Work") as GameObject;
             IDisassemblePlatform platform = gameObject.GetComponent<IDisassemblePlatform>();
             string id = _disassembleCommand.WorkingItem.itemId;
-            float num = platform.GetEnhanceItemPowerCost(id);
-            (platform as IDevice)?.CostPower(num);
+            float powerCost = platform.GetEnhanceItemPowerCost(id);
+            (platform as IDevice)?.CostPower(powerCost);
             ItemInfo item = _disassembleCommand.WorkingItem;
             platform.DoEnhance(ref item, enhanceOptionKey);
             platform.EnhancingItem = ItemReference.Null;
