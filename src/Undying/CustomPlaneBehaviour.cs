@@ -21,9 +21,9 @@ namespace Undying
 
         private void OnCreated(Info info, MeshCreationData cData)
         {
-            foreach (var obj in cData.CreatedObjects)
+            foreach (var piece in cData.CreatedObjects)
             {
-                if (obj.TryGetComponent<Rigidbody>(out var rigidbody))
+                if (piece.TryGetComponent<Rigidbody>(out var rigidbody))
                 {
                     // Every created piece with a Rigidbody gets a fixed mass of 10.
                     rigidbody.mass = 10;
@@ -41,22 +41,22 @@ namespace Undying
 
         private void ShowSkins(GameObject[] createdObjects)
         {
-            foreach (var obj in createdObjects)
+            foreach (var piece in createdObjects)
             {
-                var meshRenderer = obj.GetComponentInChildren<Renderer>();
+                var meshRenderer = piece.GetComponentInChildren<Renderer>();
                 meshRenderer.enabled = true;
             }
         }   
         // 移除组件
         private void RemoveComponents(GameObject[] createdObjects)
         {
-            foreach (var obj in createdObjects)
+            foreach (var piece in createdObjects)
             {
-                if (obj.TryGetComponent<SliceableRagdoll>(out var slicerable))
+                if (piece.TryGetComponent<SliceableRagdoll>(out var sliceableRagdoll))
                 {
-                    Destroy(slicerable);
+                    Destroy(sliceableRagdoll);
                 }
-                if (obj.TryGetComponent<DynamicRagdoll>(out var dynamicRagdoll))
+                if (piece.TryGetComponent<DynamicRagdoll>(out var dynamicRagdoll))
                 {
                     Destroy(dynamicRagdoll);
                 }
