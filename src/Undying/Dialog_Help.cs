@@ -309,11 +309,11 @@ namespace Undying
 
                     for (int i = 0; i < needCount; i++)
                     {
-                        GameObject obj = slotPooler.GetPooledObject("Slot");
-                        obj.transform.SetParent(slotRoot);
-                        obj.SetActive(true);
+                        GameObject slotObject = slotPooler.GetPooledObject("Slot");
+                        slotObject.transform.SetParent(slotRoot);
+                        slotObject.SetActive(true);
 
-                        UIItemSlot tempSlot = obj.GetComponent<UIItemSlot>();
+                        UIItemSlot tempSlot = slotObject.GetComponent<UIItemSlot>();
                         slotList.Add(tempSlot);
                     }
                 }
@@ -996,11 +996,11 @@ namespace Undying
                 return slots_player[index];
             }
 
-            var obj = slotPooler.GetPooledObject("Slot");
-            obj.transform.SetParent(root_player);
-            obj.SetActive(true);
+            var slotObject = slotPooler.GetPooledObject("Slot");
+            slotObject.transform.SetParent(root_player);
+            slotObject.SetActive(true);
 
-            var tempSlot = obj.GetComponent<UIItemSlot>();
+            var tempSlot = slotObject.GetComponent<UIItemSlot>();
             slots_player.Add(tempSlot);
             
             return tempSlot;

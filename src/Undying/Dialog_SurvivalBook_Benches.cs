@@ -164,11 +164,11 @@ namespace Undying
 		
 		private UI_SurvivalBook_Col CreateTitleObject(string titleName)
 		{
-			var obj = slotPooler.GetPooledObject("title");
-			obj.gameObject.SetActive(true);
-			obj.transform.SetParent(_content.transform);
-			obj.transform.localScale = new Vector3(1, 1, 1);
-			var col = obj.GetComponent<UI_SurvivalBook_Col>();
+			var titleObject = slotPooler.GetPooledObject("title");
+			titleObject.gameObject.SetActive(true);
+			titleObject.transform.SetParent(_content.transform);
+			titleObject.transform.localScale = new Vector3(1, 1, 1);
+			var col = titleObject.GetComponent<UI_SurvivalBook_Col>();
 			col.SetTitle(Language.GetTheTranslation(titleName));
 			return col;
 		}
