@@ -86,11 +86,11 @@ namespace Undying
             // Set before instantiating, so a reentrant call cannot spawn a second slider.
             _inited = true;
             var path = "Assets/_GameAssets/Groups/UI/UI3D_DurableSlider/DurableSlider.prefab";
-            var obj = SAssetsManager.Instance.Instantiate(path, transform);
+            var sliderObject = SAssetsManager.Instance.Instantiate(path, transform);
             var controller = GetComponent<NPCController>();
 
-            obj.transform.position = transform.position + offset;
-            slider = obj.GetComponent<DurableSlider>();
+            sliderObject.transform.position = transform.position + offset;
+            slider = sliderObject.GetComponent<DurableSlider>();
             slider.Scale = scale;
             slider.ShowSpeed = showSpeed;
             slider.ShowDistance = showDistance;

@@ -544,8 +544,8 @@ namespace Undying
             {
                 legControl = animator.gameObject.AddComponent<LegAnimationController>();
             }
-            var obj = SAssetsManager.Instance.Instantiate("SearchTargetController.prefab");
-            var search = obj.GetComponent<SearchTargetController>();
+            var searchObject = SAssetsManager.Instance.Instantiate("SearchTargetController.prefab");
+            var search = searchObject.GetComponent<SearchTargetController>();
             search.transform.SetParent(transform);
             search.transform.localPosition = Vector3.zero;
             searchTargetCtrl = search;
