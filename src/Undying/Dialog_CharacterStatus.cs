@@ -908,7 +908,7 @@ namespace Undying
                 symptomDuration = Mathf.Max(duration, 0),
                 symptom_description = description,
                 symptom_image = image,
-                effectRemoved = iconType == UISmallSympIcon.SympIconType.Symptom && AnlingService.CheckSymptomEffectRemoved((SerializableGuid)_sympInstance.Guid),
+                effectRemoved = iconType == UISmallSympIcon.SympIconType.Symptom && AnlingService.CheckSymptomEffectRemoved(_sympInstance.Guid),
                 Effect = _sympInstance,
             };
         }

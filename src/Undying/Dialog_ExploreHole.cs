@@ -880,7 +880,7 @@ namespace Undying
                     {
                         haveTorch = true;
                         torch = itemRef;
-                        TorchEnduance = (int)itemRef.Endurance;
+                        TorchEnduance = itemRef.Endurance;
                         torchPanel.gameObject.SetActive(true);
                         return;
                     }

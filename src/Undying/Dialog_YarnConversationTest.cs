@@ -342,7 +342,7 @@ namespace Undying
                         go = player.Entity;
                 }
                 else if(_characterTable != null && _characterTable.Contains(characterTag))
-                    go = _characterTable[(object)characterTag] as GameObject;
+                    go = _characterTable[characterTag] as GameObject;
 
                 // roleSprite starts as null, so the null check always passes and the sprite is
                 // always loaded by characterTag with the "Normal" state.

@@ -806,7 +806,7 @@ namespace Undying
 
             // The data row is looked up by the trigger enum name, so row keys must match the enum
             // spelling exactly.
-            var bubbleTalkData = (BubbleTalkData)bubbleTalkDataBase.GetData(triggerType.ToString());
+            var bubbleTalkData = bubbleTalkDataBase.GetData(triggerType.ToString());
             if (CheckCanStartBubbleTalk(bubbleTalkData, out var priority) == false)
             {
                 return;
