@@ -385,7 +385,7 @@ namespace Undying
             // 5/10 = 0.5. A count of one or fewer is treated as 1 to avoid dividing by zero.
             float btnCount = _buttonGroup.BtnCount-1;
             btnCount = btnCount <= 0 ? 1 : btnCount;
-            float _value = 1 - (float)cb / (float)btnCount;
+            float _value = 1 - (float)cb / btnCount;
             _value = Mathf.Clamp(_value, 0, 1);           
             DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, _value, 0.5f).SetUpdate(true).Play();
         }

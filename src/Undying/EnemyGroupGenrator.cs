@@ -534,7 +534,7 @@ namespace Undying
 
             var WeaponDrop = SingletonData.DungeonResourceConfigDatabase.GetDungeonWeaponDropConfig("Wild", "default");
             e.thisCharacter.WeaponDropProbability = WeaponDrop.HumanWeaponDropRate;
-            e.thisCharacter.WeaponDropEnduranceRange = new Vector2Int((int)WeaponDrop.DurableMin, (int)WeaponDrop.DurableMax);
+            e.thisCharacter.WeaponDropEnduranceRange = new Vector2Int(WeaponDrop.DurableMin, WeaponDrop.DurableMax);
             
             SetEnemyToPosCell(posCell._index,e);
 

@@ -52,8 +52,7 @@ namespace Undying
                                         }
                                     }
 
-                                    // The cast to uint drops fractional seconds.
-                                    fishingCage.lastCalculateTimeStamp = (uint) curTimeStamp;
+                                    fishingCage.lastCalculateTimeStamp = curTimeStamp;
                                 }
                             }
                         }
