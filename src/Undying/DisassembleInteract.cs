@@ -254,7 +254,7 @@ namespace Undying
             {
                 if (token.IsCancellationRequested) break;
                 currentGameTotalSeconds = TimeService.GetGameTotalSeconds();
-                Progress = (float)(currentGameTotalSeconds - startTime) / duration;
+                Progress = (currentGameTotalSeconds - startTime) / duration;
                 worker.WorkProgress = Progress;
                 disassemblePlatform._Progress = Progress;
                 await UniTask.Yield();
@@ -386,7 +386,7 @@ namespace Undying
             {
                 if (token.IsCancellationRequested) break;
                 currentGameTotalSeconds = TimeService.GetGameTotalSeconds();
-                Progress = (float)(currentGameTotalSeconds - startTime) / duration;
+                Progress = (currentGameTotalSeconds - startTime) / duration;
                 worker.WorkProgress = Progress;
                 disassemblePlatform._Progress = Progress;
                 await Task.Yield();
@@ -484,7 +484,7 @@ namespace Undying
             {
                 if (token.IsCancellationRequested) break;
                 currentGameTotalSeconds = TimeService.GetGameTotalSeconds();
-                Progress = (float)(currentGameTotalSeconds - startTime) / duration;
+                Progress = (currentGameTotalSeconds - startTime) / duration;
                 worker.WorkProgress = Progress;
                 disassemblePlatform._Progress = Progress;
                 await Task.Yield();

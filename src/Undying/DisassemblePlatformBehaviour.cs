@@ -862,7 +862,7 @@ namespace Undying
             {
                 // 计算耐久百分比
                 var maxEndurance = itemReference.GetMaxEndurance();
-                var rate = (itemReference.endurance / (float)maxEndurance);
+                var rate = (itemReference.endurance / maxEndurance);
 
                 // The bands are 1 for 70% or more, 2 for 30% up to 70%, and 3 below that. For
                 // example, 45 out of 100 gives 2.

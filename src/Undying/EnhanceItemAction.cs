@@ -118,7 +118,7 @@ namespace Undying
 
         public override SGoap.EActionStatus Perform()
         {
-            float spendTime = (float)(TimeService.GetGameTotalSeconds() - _startTimeStamp);
+            float spendTime = TimeService.GetGameTotalSeconds() - _startTimeStamp;
             // Progress above 1 is what ends the action, so the reader may briefly see a value just
             // over 1.
             float progress = spendTime / _totalTime;
