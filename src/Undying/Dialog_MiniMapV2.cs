@@ -213,7 +213,7 @@ namespace Undying
             int fixedMapSize = 1024;
             rect_miniMap.sizeDelta = new Vector2(fixedMapSize, fixedMapSize);
             
-            float multiplyRateOfMapSize = (float)fixedMapSize / mapRawSize;
+            float multiplyRateOfMapSize = fixedMapSize / mapRawSize;
             float multiplyRateOfSceneSize = (float)mapRawSize / miniMapService.GetMapSize();
             for (int i = 0; i < rect_miniMap.childCount; i++)
             {

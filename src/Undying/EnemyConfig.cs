@@ -62,7 +62,7 @@ namespace Undying
                 // Values above 998 are clamped to 998 first, so 5000 gets the same level as 998.
                 foreach (var c in _cells)
                 {
-                    if (SUtils.CheckValueInRange(((float)hurtValue), c._hurtLevelRange))
+                    if (SUtils.CheckValueInRange(hurtValue, c._hurtLevelRange))
                     {
                         return c._level;
                     }

@@ -299,7 +299,7 @@ namespace Undying
         /// MaxHp is scaled at read time, so the HP bar ratio follows the current multiplier. For
         /// example, maxHp 100 with a multiplier of 1.5 gives 150.
         /// </summary>
-        public int MaxHp => (int) ((float) maxHp * ZombieService.GetHpMultiplier());
+        public int MaxHp => (int) (maxHp * ZombieService.GetHpMultiplier());
 
         /// <summary>
         /// This is the time into CatchAttack at which the vine takes over the target's position.
