@@ -274,8 +274,7 @@ namespace Undying
 				}
 				else
 				{
-					bool hitRet = HandleHit(user, ray, hitInfo);
-					if (hitRet)
+					if (HandleHit(user, ray, hitInfo))
 					{
 						ret = hitInfo;
 						if (--testCount <= 0)
@@ -326,8 +325,7 @@ namespace Undying
 				int raytestcount = testCount;
 				for (int j = 0; j < rayCount; j++)
 				{
-					bool rethit = HandleHit(user, ray, _tempRaycaseRet[j]);
-					if (rethit)
+					if (HandleHit(user, ray, _tempRaycaseRet[j]))
 					{
 						if (--raytestcount <= 0)
 						{

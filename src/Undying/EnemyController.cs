@@ -1493,8 +1493,7 @@ namespace Undying
         public override string GetAnimName(string animId)
         {
             // For example, "stop" becomes "zombie_normal_stop".
-            string str = "zombie_normal_" + animId;
-            return str;
+            return "zombie_normal_" + animId;
         }
 
         private void RefreshCullingMode()
