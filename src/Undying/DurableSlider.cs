@@ -285,8 +285,8 @@ namespace Undying
                 return false;
             }
 
-            var d = (player.GetTransform().position - transform.position).magnitude;
-            return d < ShowDistance;
+            var distance = (player.GetTransform().position - transform.position).magnitude;
+            return distance < ShowDistance;
         }
 
         private bool CheckManualShow()
