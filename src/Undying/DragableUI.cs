@@ -22,7 +22,7 @@ namespace Undying
         private Vector3 originPos;
         private Vector3 originLocalPos;
         private int originSiblingIndex;
-        private Transform originParant;
+        private Transform originParent;
         private ISlotParent _parent;
         private bool draggable = true;
 
@@ -53,7 +53,7 @@ namespace Undying
             // back exactly, even after reparenting.
             originPos = trackingObject.transform.position;
             originLocalPos = trackingObject.transform.localPosition;
-            originParant = trackingObject.transform.parent;
+            originParent = trackingObject.transform.parent;
             originSiblingIndex = trackingObject.transform.GetSiblingIndex();
 
             // Reparenting to the canvas lets the dragged object draw above sibling slots instead
@@ -129,7 +129,7 @@ namespace Undying
                 await Task.Yield();
             }
 
-            trackingObject.transform.SetParent(originParant);
+            trackingObject.transform.SetParent(originParent);
             trackingObject.transform.SetSiblingIndex(originSiblingIndex);
             trackingObject.transform.position = originPos;
             // The local position is applied last and overrides the world position set on the line
@@ -170,7 +170,7 @@ namespace Undying
                 await Task.Yield();
             }
 
-            trackingObject.transform.SetParent(originParant);
+            trackingObject.transform.SetParent(originParent);
             trackingObject.transform.SetSiblingIndex(originSiblingIndex);
             trackingObject.transform.position = originPos;
             trackingObject.transform.localPosition = originLocalPos;

@@ -16,7 +16,7 @@ namespace Undying
         private bool changeBeginDone;
         private float targetValue;
 
-        private static readonly int AplhaId = Shader.PropertyToID("_Alpha");
+        private static readonly int AlphaId = Shader.PropertyToID("_Alpha");
 
         private float Alpha
         {
@@ -29,7 +29,7 @@ namespace Undying
                     return 0;
                 }
 
-                return fillRenderer.material.GetFloat(AplhaId);
+                return fillRenderer.material.GetFloat(AlphaId);
             }
             set
             {
@@ -41,9 +41,9 @@ namespace Undying
                 // Alpha is kept within 0..1. Both renderers are written so the background and fill
                 // fade together.
                 var val = Mathf.Clamp(value, 0f, 1f);
-                fillRenderer.material.SetFloat(AplhaId, val);
-                bgRenderer.material.SetFloat(AplhaId, val);
-                fillRenderer.material.GetFloat(AplhaId);
+                fillRenderer.material.SetFloat(AlphaId, val);
+                bgRenderer.material.SetFloat(AlphaId, val);
+                fillRenderer.material.GetFloat(AlphaId);
             }
         }
 

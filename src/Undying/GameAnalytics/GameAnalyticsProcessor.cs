@@ -6,19 +6,19 @@ namespace Undying.GameAnalytics
 {
     public class GameAnalyticsProcessor : MonoBehaviour
     {
-        private static GameAnalyticsProcessor _instnace;
+        private static GameAnalyticsProcessor _instance;
 
         public static GameAnalyticsProcessor Instance
         {
             get
             {
-                return _instnace;
+                return _instance;
             }
         }
 
         private void Awake()
         {
-            _instnace = this;
+            _instance = this;
 
             GameAnalyticsSDK.GameAnalytics.Initialize();
 
