@@ -176,7 +176,7 @@ namespace Undying
             public int enemyCount;
         }
 
-        private Vector2 nacigationInput;
+        private Vector2 navigationInput;
 
         /// <summary>
         /// The static Instance lets bullets and enemies call back into this dialog. It is cleared
@@ -398,7 +398,7 @@ namespace Undying
                 _tempInputDirection = InputDirection.Top;
             }
 
-            nacigationInput = value;
+            navigationInput = value;
         }
 
         private void OnNavigate_PlayerStopMove(InputAction.CallbackContext callBackContext)
@@ -472,8 +472,8 @@ namespace Undying
                 // moveSpeed is applied per frame, not scaled by delta time, so the speed depends
                 // on the frame rate. The clamp keeps the bee inside the LeftTop and RightBottom
                 // bounds.
-                x = Mathf.Clamp(bee.position.x + nacigationInput.x * moveSpeed, LeftTop.position.x, RightBottom.position.x);
-                y = Mathf.Clamp(bee.position.y + nacigationInput.y * moveSpeed, RightBottom.position.y, LeftTop.position.y);
+                x = Mathf.Clamp(bee.position.x + navigationInput.x * moveSpeed, LeftTop.position.x, RightBottom.position.x);
+                y = Mathf.Clamp(bee.position.y + navigationInput.y * moveSpeed, RightBottom.position.y, LeftTop.position.y);
             }
 
             bee.position = new Vector2(x, y);

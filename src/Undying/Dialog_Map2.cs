@@ -157,8 +157,8 @@ namespace Undying
     private float t;
     private bool _skip;
     private bool isOpenStorage;
-    private bool isDraging;
-    private bool isSrolling;
+    private bool isDragging;
+    private bool isScrolling;
     private bool InputEnable;
     private Vector2 inputValue;
     private bool navigateInputing;
@@ -249,13 +249,13 @@ namespace Undying
 
     void Update()
     {
-      if (isDraging)
+      if (isDragging)
       {
         OnDragMap_Stick();
         OnDragMap();
       }
 
-      if (isSrolling)
+      if (isScrolling)
       {
         OnScroll();
       }
@@ -402,12 +402,12 @@ namespace Undying
 
     private void StartDragMap(InputAction.CallbackContext context)
     {
-      isDraging = true;
+      isDragging = true;
     }
 
     private void EndDragMap(InputAction.CallbackContext context)
     {
-      isDraging = false;
+      isDragging = false;
     }
 
     /// <summary>
@@ -579,12 +579,12 @@ namespace Undying
 
     private void StartScroll(InputAction.CallbackContext context)
     {
-      isSrolling = true;
+      isScrolling = true;
     }
 
     private void EndScroll(InputAction.CallbackContext context)
     {
-      isSrolling = false;
+      isScrolling = false;
     }
 
     private void OnScroll()

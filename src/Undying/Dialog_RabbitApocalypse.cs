@@ -644,7 +644,7 @@ namespace Undying
             pausePanel.SetActive(isPaused);
         }
         private bool isPaused;
-        private Vector2 nacigationInput;
+        private Vector2 navigationInput;
 
         void OnUpdateGenEnemy()
         {

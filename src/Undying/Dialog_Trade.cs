@@ -150,7 +150,7 @@ namespace Undying
         [SerializeField]
         private Scrollbar scrollBar_PlayerBag;
 
-        private Tween tween_scrowPlayerBag;
+        private Tween tween_scrollPlayerBag;
 
         [HeaderAttribute("显示")]
         /// <summary>
@@ -628,16 +628,16 @@ namespace Undying
                         int curIndex = slot.SlotReference.SlotIndex / playerSlotRoot.constraintCount;
                         var value = 1 - (float)curIndex / height;
 
-                        if (tween_scrowPlayerBag != null)
+                        if (tween_scrollPlayerBag != null)
                         {
                             // The running scroll tween is killed so that quick selection changes
                             // do not fight over the scrollbar.
-                            tween_scrowPlayerBag.Kill();
-                            tween_scrowPlayerBag = null;
+                            tween_scrollPlayerBag.Kill();
+                            tween_scrollPlayerBag = null;
                         }
 
                         // SetUpdate(true) lets the scroll animate while the game is paused.
-                        tween_scrowPlayerBag = DOTween.To(() => scrollBar_PlayerBag.value, x => scrollBar_PlayerBag.value = x, value, 0.1f).SetUpdate(true).Play();
+                        tween_scrollPlayerBag = DOTween.To(() => scrollBar_PlayerBag.value, x => scrollBar_PlayerBag.value = x, value, 0.1f).SetUpdate(true).Play();
                     }
                     else
                     {
