@@ -196,22 +196,22 @@ namespace Undying
             root_anling.gameObject.SetActive(anlingDelta != 0);
 
             var anling = (int)anlingDelta;
-            var a = 
+            var anlingText = 
                 anling > 0 ?
                 string.Format($"+{anling}")
                 : anling.ToString();
 
-            text_anlingDrop.text = a;
+            text_anlingDrop.text = anlingText;
 
             root_cody.gameObject.SetActive(codyDelta != 0);
 
             var cody = (int)codyDelta;
-            var c = 
+            var codyText = 
                 cody > 0 ?
                 string.Format($"+{cody}")
                 : cody.ToString();
 
-            text_codyDrop.text = c;
+            text_codyDrop.text = codyText;
         }
         private void CloseHpDropPanel()
         {

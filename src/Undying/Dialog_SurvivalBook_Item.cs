@@ -259,14 +259,14 @@ namespace Undying
 			{
 				var slot = GetItemSlot(count);
 				slot.RefreshWithItemInfo(ItemService.CreateItemInfo(itemData.GetItemId(), 1, 100), false);
-				var temp = InventoryService.GetItemDiscoverStatus(itemData.GetItemId());
+				var discoverStatus = InventoryService.GetItemDiscoverStatus(itemData.GetItemId());
 				// The debug flag only shows undiscovered items; their check mark still comes from
 				// the real discover status.
-				slot.SetDiscovered(_debug_ShowUnDiscovered || temp.Item1);
+				slot.SetDiscovered(_debug_ShowUnDiscovered || discoverStatus.Item1);
 				count++;
-				if (temp.Item1)
+				if (discoverStatus.Item1)
 				{
-					slot.SetChecked(temp.Item2);
+					slot.SetChecked(discoverStatus.Item2);
 				}
 				else
 				{
