@@ -230,11 +230,11 @@ namespace Undying {
             for (int i = 0; i < cells.Length; i++) {
                 sum += cells[i]._rate;
             }
-            var temp = 0.0f;
+            var cumulativeRate = 0.0f;
             // Example: rates 2, 2, 4 give 0.25, 0.5, 1.0.
             for (int i = 0; i < cells.Length; i++) {
-                temp += cells[i]._rate;
-                cells[i]._temp_rate = temp / sum;
+                cumulativeRate += cells[i]._rate;
+                cells[i]._temp_rate = cumulativeRate / sum;
             }
         }
 

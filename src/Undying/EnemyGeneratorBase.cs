@@ -169,10 +169,10 @@ namespace Undying {
             for (int i = 0; i < cells.Length; i++) {
                 sum += cells[i]._rate;
             }
-            var temp = 0.0f;
+            var cumulativeRate = 0.0f;
             for (int i = 0; i < cells.Length; i++) {
-                temp += cells[i]._rate;
-                cells[i]._temp_rate = temp / sum;
+                cumulativeRate += cells[i]._rate;
+                cells[i]._temp_rate = cumulativeRate / sum;
             }
         }
 
