@@ -522,7 +522,7 @@ namespace Undying
 
         private void RefreshSubPanelInfo()
         {
-            int[] _a = new int[2];
+            int[] declineCountByCategory = new int[2];
 
             //创建病态icon
             var declines = AnlingService.GetCurrentDeclines();
@@ -544,7 +544,7 @@ namespace Undying
                 // The decline category enum value is used directly as an index into a two-slot
                 // array. Index 0 and index 1 are later compared as a balance. A category value
                 // above 1 would throw.
-                _a[(int)decCat]++;
+                declineCountByCategory[(int)decCat]++;
             }
 
             // Paused declines are appended after the active ones in the same list and row.
@@ -560,7 +560,7 @@ namespace Undying
                 list_decline.Add(icon);
 
                 DeclineCategoryType decCat = AnlingService.GetDeclineCategoryType(pausedDeclines[i].effect.id);
-                _a[(int)decCat]++;
+                declineCountByCategory[(int)decCat]++;
             }
 
             //创建近因icon
@@ -618,7 +618,7 @@ namespace Undying
             // The balance is slot 1 minus slot 0. Zero picks the common background, a positive
             // value the will background, and a negative value the berserk one. For example, 3 in
             // slot 1 and 1 in slot 0 gives 2, which picks the will sprites.
-            CheckAnlingIsZombie(_a[1] - _a[0]);
+            CheckAnlingIsZombie(declineCountByCategory[1] - declineCountByCategory[0]);
             RefreshZombieInfo();
         }
 
