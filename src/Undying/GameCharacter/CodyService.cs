@@ -253,7 +253,7 @@ namespace Undying.GameCharacter
                     return true;
                 // Cooldown is one game day: 24 * 60 * 60 = 86400 game seconds since the last
                 // departure. The comparison is strict, so exactly 86400 is not yet over.
-                return TimeService.GetGameTotalSeconds() - lastLeaveHomeTimeStamp > 24 * 60 * 60;
+                return TimeService.GetGameTotalSeconds() - lastLeaveHomeTimeStamp > TimeService.SecondsPerDay;
             }
         }
 
