@@ -717,8 +717,7 @@ namespace Undying
         public void OnReceiveLineGradually(string text)
         {
             Regex regex = new Regex(@"<GameHighScore>");
-            var s = text;
-            if (regex.IsMatch(s))
+            if (regex.IsMatch(text))
             {
                 int karDarDowFarmerScore = PublicSave.Instance.highScore_GunRabbit;
                 int rabitApocalyseScore = PublicSave.Instance.highScore_RabbitApocalyse;
@@ -1222,8 +1221,7 @@ namespace Undying
             text_firstSpeaker.text = null;
             text_secSpeaker.text = null;
             Regex regex = new Regex(@"<GameHighScore>");
-            var s = content;
-            if (regex.IsMatch(s))
+            if (regex.IsMatch(content))
             {
                 int karDarDowFarmerScore = PublicSave.Instance.highScore_GunRabbit;
                 int rabitApocalyseScore = PublicSave.Instance.highScore_RabbitApocalyse;
