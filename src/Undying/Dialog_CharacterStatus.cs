@@ -765,18 +765,18 @@ namespace Undying
             _currentIcon.OnSelect(true);
             _highLight.gameObject.SetActive(true);
 
-            var scrollBar2 = null as Scrollbar;
-            var scrollRect2 = null as ScrollRect;
+            var iconScrollBar = null as Scrollbar;
+            var iconScrollRect = null as ScrollRect;
             switch (_currentIcon.GetIconType)
             {
                 case UISmallSympIcon.SympIconType.Decline:
-                    scrollBar2 = scrollbar_decline;
-                    scrollRect2 = scrollRect_decline;
+                    iconScrollBar = scrollbar_decline;
+                    iconScrollRect = scrollRect_decline;
                     break;
                 case UISmallSympIcon.SympIconType.Symptom:
                 case UISmallSympIcon.SympIconType.Buff:
-                    scrollBar2 = scrollbar_symptoms;
-                    scrollRect2 = scrollRect_symptoms;
+                    iconScrollBar = scrollbar_symptoms;
+                    iconScrollRect = scrollRect_symptoms;
                     break;
             }
             // Declines scroll by their own rect. Symptoms and buffs scroll by the parent group, so
@@ -784,7 +784,7 @@ namespace Undying
             RectTransform target = _currentIcon.GetIconType == UISmallSympIcon.SympIconType.Decline ? _currentIcon.GetComponent<RectTransform>() : _currentIcon.transform.parent.GetComponent<RectTransform>();
             // A negative value here means no scroll is needed. Otherwise any running scroll tween
             // is killed before a new one starts, so two tweens never fight over the scrollbar.
-            float val = UIService.GetScrollBarValue_Horizontal(scrollRect2, target, 1.3f);
+            float val = UIService.GetScrollBarValue_Horizontal(iconScrollRect, target, 1.3f);
             if (val >= 0)
             {
                 if (_tween != null)
@@ -793,7 +793,7 @@ namespace Undying
                     _tween = null;
                 }
 
-                _tween = DOTween.To(() => scrollBar2.value, (x) => scrollBar2.value = x, val, 0.2f)
+                _tween = DOTween.To(() => iconScrollBar.value, (x) => iconScrollBar.value = x, val, 0.2f)
                     .SetUpdate(true).Play();
             }
 
