@@ -660,16 +660,14 @@ namespace Undying
             UIItemSlot targetSlot = dropTarget.GetComponent<UIItemSlot>();
             UIItemSlot draggingSlot = draggingObject.Value.GetComponent<UIItemSlot>();
 
-            // Despite the names, anotherBag is true when the dragged and target slots share a
-            // container, and inSameBag tests whether the dragged slot belongs to the storage box.
-            var inSameBag = draggingSlot.SlotReference.slotContainer.Equals(storageBox);
-            var anotherBag = draggingSlot.SlotReference.slotContainer.Equals(targetSlot.SlotReference.slotContainer);
+            var fromStorageBox = draggingSlot.SlotReference.slotContainer.Equals(storageBox);
+            var sameContainer = draggingSlot.SlotReference.slotContainer.Equals(targetSlot.SlotReference.slotContainer);
 
             #endregion
 
             // Equipment is removed only when the item crosses between containers. Moves inside one
             // bag keep it equipped.
-            if (!anotherBag)
+            if (!sameContainer)
             {
                 if (CheckSlotEquipped(targetSlot, out _))
                 {
