@@ -1090,12 +1090,12 @@ namespace Undying
                 if (int.TryParse(data._dying, out var value))
                 {
                     var needHaveCharacterLowHp = value == 1;
-                    // Only Anling's dying flag is read, despite the variable name.
-                    var anyCharacterLowHp = GameWorldBase.Instance.anling.isDying;
+                    // Only Anling's dying flag is read.
+                    var anlingLowHp = GameWorldBase.Instance.anling.isDying;
 
-                    if (needHaveCharacterLowHp != anyCharacterLowHp)
+                    if (needHaveCharacterLowHp != anlingLowHp)
                     {
-                        Debug.LogFormat("[DialogueSys] : {0},TriggerWhileLowHp {1}, AnyCharacterLowHp {2}", data._triggerType, needHaveCharacterLowHp, anyCharacterLowHp);
+                        Debug.LogFormat("[DialogueSys] : {0},TriggerWhileLowHp {1}, AnyCharacterLowHp {2}", data._triggerType, needHaveCharacterLowHp, anlingLowHp);
                         return false;
                     }
                 }
