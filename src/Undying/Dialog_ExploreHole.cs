@@ -124,9 +124,9 @@ namespace Undying
             {
                 for (var j = 0; j < map.Size; j++)
                 {
-                    var g = Instantiate(cellPrefab, cellRoot);
-                    g.name = $"({i},{j})";
-                    var c = g.GetComponent<PlayerAreaCell>();
+                    var cellObject = Instantiate(cellPrefab, cellRoot);
+                    cellObject.name = $"({i},{j})";
+                    var areaCell = cellObject.GetComponent<PlayerAreaCell>();
                     // A null map cell becomes an empty tile. A non-null cell of another type gets
                     // neither setup call.
                     if (map.GetCell(i, j) != null)
@@ -135,14 +135,14 @@ namespace Undying
                         if (cell != null)
                         {
                             ItemInfo itemInfo = cell.item;
-                            c.SetItemCell(itemInfo, new Vector2Int(i, j), cell.dropRate, cell.minPressure, cell.maxPressure, cell.type);
+                            areaCell.SetItemCell(itemInfo, new Vector2Int(i, j), cell.dropRate, cell.minPressure, cell.maxPressure, cell.type);
                         }
                     }
                     else
                     {
-                        c.SetEmptyCell(new Vector2Int(i, j));
+                        areaCell.SetEmptyCell(new Vector2Int(i, j));
                     }
-                    cells[i, j] = c;
+                    cells[i, j] = areaCell;
                 }
             }
             Initialized();
