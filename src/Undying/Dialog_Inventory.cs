@@ -1113,8 +1113,8 @@ namespace Undying
                     StringBuilder sb = new StringBuilder();
                     if(product != null)
                     {
-                        string str = product.GetInventoryDescription();
-                        sb.AppendLine(string.Format("{0} \n{1}", Language.GetTheTranslation("Item/" + itemId + "_des"), str));
+                        string robotDescription = product.GetInventoryDescription();
+                        sb.AppendLine(string.Format("{0} \n{1}", Language.GetTheTranslation("Item/" + itemId + "_des"), robotDescription));
                     }
 
                     sb.Append("<color=red>" + Language.GetTheTranslation("UI/Inventory/CollectorProgress") + ":" + 

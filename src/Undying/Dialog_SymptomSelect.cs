@@ -402,8 +402,8 @@ namespace Undying
             int icon_Count = list_icons.Count - 1;
             // Maps the index onto the scrollbar range 0..1. For example, index 2 of 5 icons gives
             // 2/4 = 0.5. A single icon gives 0 instead of a division by zero.
-            float v = icon_Count > 0 ? currentIndex / (float)icon_Count : 0f;
-            scrollbar_icon.value = v;
+            float scrollValue = icon_Count > 0 ? currentIndex / (float)icon_Count : 0f;
+            scrollbar_icon.value = scrollValue;
             // The previous tween is killed first so that two tweens never drive the scrollbar at
             // once.
             if (tempTween != null)
@@ -412,7 +412,7 @@ namespace Undying
                 tempTween = null;
             }
             // SetUpdate(true) lets the scroll move even while timeScale is 0.
-            tempTween = DOTween.To(() => scrollbar_icon.value, x => scrollbar_icon.value = x, v, 0.5f).SetUpdate(true).Play();
+            tempTween = DOTween.To(() => scrollbar_icon.value, x => scrollbar_icon.value = x, scrollValue, 0.5f).SetUpdate(true).Play();
         }
 
         private Tween tempTween;
