@@ -204,7 +204,7 @@ namespace Undying
             } 
         }
 
-        void PlayedAction(PlayableDirector obj)
+        void PlayedAction(PlayableDirector director)
         {
             // Unsubscribed first so a later Stop cannot run the teardown twice.
             timeline.stopped -= PlayedAction;
@@ -233,20 +233,20 @@ namespace Undying
             // File name is the current time as a file time, so repeated shots do not overwrite
             // each other.
             string path = Environment.ExpandEnvironmentVariables("%USERPROFILE%/Pictures/" + DateTime.Now.ToFileTime() + ".png");
-            int whith = renderTexture.width;
+            int width = renderTexture.width;
             int height = renderTexture.height;
-            var texture2D = new Texture2D(whith, height, TextureFormat.RGBAFloat, false);
+            var texture2D = new Texture2D(width, height, TextureFormat.RGBAFloat, false);
             // ReadPixels reads from whichever render texture is active, so this assignment must
             // come before it.
             RenderTexture.active = renderTexture;
-            texture2D.ReadPixels(new Rect(0, 0, whith, height), 0, 0);
-            var xx = texture2D.GetPixels();
-            for(int i = 0; i < xx.Length; i++)
+            texture2D.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+            var pixels = texture2D.GetPixels();
+            for(int i = 0; i < pixels.Length; i++)
             {
                 // Converts each pixel from linear to gamma space before PNG encoding.
-                xx[i] = xx[i].gamma;
+                pixels[i] = pixels[i].gamma;
             }
-            texture2D.SetPixels(xx);
+            texture2D.SetPixels(pixels);
             texture2D.Apply();
             byte[] pngByte = texture2D.EncodeToPNG();
             System.IO.File.WriteAllBytes(path, pngByte);
@@ -257,17 +257,17 @@ namespace Undying
         void TakePicture()
         {
             string path = Environment.ExpandEnvironmentVariables("%USERPROFILE%/Pictures/" + DateTime.Now.ToFileTime() + ".png");
-            int whith = renderTexture.width;
+            int width = renderTexture.width;
             int height = renderTexture.height;
-            var texture2D = new Texture2D(whith, height, TextureFormat.RGBAFloat, false);
+            var texture2D = new Texture2D(width, height, TextureFormat.RGBAFloat, false);
             RenderTexture.active = renderTexture;
-            texture2D.ReadPixels(new Rect(0, 0, whith, height), 0, 0);
-            var xx = texture2D.GetPixels();
-            for (int i = 0; i < xx.Length; i++)
+            texture2D.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+            var pixels = texture2D.GetPixels();
+            for (int i = 0; i < pixels.Length; i++)
             {
-                xx[i] = xx[i].gamma;
+                pixels[i] = pixels[i].gamma;
             }
-            texture2D.SetPixels(xx);
+            texture2D.SetPixels(pixels);
             texture2D.Apply();
             byte[] pngByte = texture2D.EncodeToPNG();
             System.IO.File.WriteAllBytes(path, pngByte);
