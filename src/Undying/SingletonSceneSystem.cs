@@ -63,8 +63,8 @@ namespace Undying
 
         private void LoadSingletonScene()
         {
-            var tk = GlobalRuntime.Instance.gameObject.GetCancellationTokenOnDestroy();
-            LoadSingletonSceneAsync(tk).Forget();
+            var cancellationToken = GlobalRuntime.Instance.gameObject.GetCancellationTokenOnDestroy();
+            LoadSingletonSceneAsync(cancellationToken).Forget();
         }
 
         private async UniTaskVoid LoadSingletonSceneAsync(CancellationToken token)

@@ -24,22 +24,22 @@ namespace Undying
 
         private void FixedUpdate()
         {
-            var tmp = _weakPointOwner.WithWeakPoint;
-            if(tmp)
+            var showWeakPoint = _weakPointOwner.WithWeakPoint;
+            if(showWeakPoint)
             {
                 var life = _weakPointOwner as ILife;
                 // Owners that do not implement ILife are treated as never dead.
                 if(life is not null && life.Dead)
                 {
-                    tmp = false;
+                    showWeakPoint = false;
                 }
             }
 
-            if(tmp && !weakPointVFX.isPlaying)
+            if(showWeakPoint && !weakPointVFX.isPlaying)
             {
                 weakPointVFX.Play();
             }
-            else if(!tmp && weakPointVFX.isPlaying)
+            else if(!showWeakPoint && weakPointVFX.isPlaying)
             {
                 weakPointVFX.Stop();
             }
