@@ -332,7 +332,7 @@ namespace Undying
             var _hasDetected = false;
             targets?.Clear();
 
-            Vector3 diection;
+            Vector3 direction;
             bool isMotherMode = WorldService.GetMainPlayerType() == MemberType.Mother;
 
             //Anling
@@ -345,9 +345,9 @@ namespace Undying
                     "Bip001/Bip001 Pelvis/Bip001 Spine/Bip001 Spine1/Bip001 Spine2/Bip001 Neck";
                 var anling_Model_Trans = anling.GetTransform().Find(anling_ModelPath);
 
-                diection = (anling_Model_Trans.transform.position + anling_Offset_World - startTrans.transform.position).normalized;
+                direction = (anling_Model_Trans.transform.position + anling_Offset_World - startTrans.transform.position).normalized;
 
-                if (Physics.Raycast(new Ray(startTrans.position, diection), out RaycastHit hit, maxDistance, checkLayers))
+                if (Physics.Raycast(new Ray(startTrans.position, direction), out RaycastHit hit, maxDistance, checkLayers))
                 {
                     if (hit.collider.gameObject.layer == characterLayer)
                     {
@@ -391,9 +391,9 @@ namespace Undying
                     "Bip001/Bip001 Pelvis/Bip001 Spine/Bip001 Spine1/Bip001 Spine2/Bip001 Neck";
                 var cody_Model_Trans = cody.GetTransform().Find(cody_ModelPath);
 
-                diection = (cody_Model_Trans.transform.position + cody_Offset_World - startTrans.transform.position).normalized;
+                direction = (cody_Model_Trans.transform.position + cody_Offset_World - startTrans.transform.position).normalized;
 
-                if (Physics.Raycast(new Ray(startTrans.position, diection), out RaycastHit hit, maxDistance, checkLayers))
+                if (Physics.Raycast(new Ray(startTrans.position, direction), out RaycastHit hit, maxDistance, checkLayers))
                 {
                     if (hit.collider.gameObject.layer == characterLayer)
                     {
@@ -440,9 +440,9 @@ namespace Undying
         {
             bool isDestroyable = false;
             var offset = isAnling? anling_Offset_World : cody_Offset_World;
-            var diection = (modelTrans.position + offset - startTrans.transform.position).normalized;
+            var direction = (modelTrans.position + offset - startTrans.transform.position).normalized;
 
-            if (Physics.Raycast(new Ray(startTrans.position, diection), out RaycastHit hit, maxDistance, actorLayer))
+            if (Physics.Raycast(new Ray(startTrans.position, direction), out RaycastHit hit, maxDistance, actorLayer))
             {
                 Debug.DrawLine(startTrans.position, hit.point, Color.red, 10000f);
                 if(hit.collider.gameObject.GetComponent<AttackDetector>() != null)
@@ -466,9 +466,9 @@ namespace Undying
             // If the ray hits nothing, this default stays in place and hit is left at its default
             // value.
             var didHitObject = endTrans_Ideal.gameObject;
-            var diection = (endTrans_Ideal.transform.position - startTrans.transform.position).normalized;
+            var direction = (endTrans_Ideal.transform.position - startTrans.transform.position).normalized;
 
-            if (Physics.Raycast(new Ray(startTrans.position, diection), out RaycastHit hit, maxDistance, hitLayers))
+            if (Physics.Raycast(new Ray(startTrans.position, direction), out RaycastHit hit, maxDistance, hitLayers))
             {
                 didHitObject = hit.collider.gameObject;
 
@@ -520,22 +520,22 @@ namespace Undying
         /// </summary>
         private bool GetTarget()
         {
-            var dis = float.MaxValue;
-            float temp;
-            string tempType= string.Empty;
+            var nearestDistance = float.MaxValue;
+            float distance;
+            string targetType= string.Empty;
             curTarget = null;
 
             foreach (var target in targets)
             {
-                temp = Vector3.Distance(target.model.transform.position, startTrans.position);
+                distance = Vector3.Distance(target.model.transform.position, startTrans.position);
                 if(target.isBehindDestroyable)
                 {
-                    temp += 5f;
+                    distance += 5f;
                 }
-                if (temp < dis)
+                if (distance < nearestDistance)
                 {
-                    dis = temp;
-                    tempType = target.type;
+                    nearestDistance = distance;
+                    targetType = target.type;
                     curTarget = target;
                 }
             }
@@ -549,7 +549,7 @@ namespace Undying
             // per-character local offset.
             endTrans_Ideal.SetParentAndReset(curTarget.model.transform);
 
-            switch (tempType)
+            switch (targetType)
             {
                 case "Anling":
                     endTrans_Ideal.transform.localPosition += anling_Offset_Local;
@@ -652,9 +652,9 @@ namespace Undying
             }
 
             //否则，起点与endPos_Real沿此方向做射线检测
-            var diection = (endPos_Real - startTrans.position).normalized;
+            var direction = (endPos_Real - startTrans.position).normalized;
 
-            if (Physics.Raycast(new Ray(startTrans.position, diection), out RaycastHit hit, maxDistance, hitLayers))
+            if (Physics.Raycast(new Ray(startTrans.position, direction), out RaycastHit hit, maxDistance, hitLayers))
             {
                 var hitPoint = hit.point;
 
@@ -662,9 +662,9 @@ namespace Undying
             }
             else
             {
-                var disancePoint = startTrans.transform.position + (diection * maxDistance);
+                var rayEndPoint = startTrans.transform.position + (direction * maxDistance);
 
-                lineRender.SetPosition(1, disancePoint);
+                lineRender.SetPosition(1, rayEndPoint);
             }
         }
 
