@@ -317,8 +317,8 @@ namespace Undying
                 var target = list_searchTargets[i];
                 // Scales from the configured info radius, not the current one, so repeated calls
                 // do not compound; it relies on the targets matching targetInfos by index.
-                var raduis = targetInfos[i]._radius * multi;
-                target.ChangeRadius(raduis);
+                var radius = targetInfos[i]._radius * multi;
+                target.ChangeRadius(radius);
             }
         }
 

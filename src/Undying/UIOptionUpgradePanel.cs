@@ -66,10 +66,10 @@ namespace Undying
         /// </summary>
         public void SelectFirstOption()
         {
-            bool op1 = _upgradeItems[0].GetOptionAvailable;
-            bool op2 = _upgradeItems[1].GetOptionAvailable;
-            if(op1 || op2)
-            SelectOption(op1 ? 0 : 1);
+            bool firstAvailable = _upgradeItems[0].GetOptionAvailable;
+            bool secondAvailable = _upgradeItems[1].GetOptionAvailable;
+            if(firstAvailable || secondAvailable)
+            SelectOption(firstAvailable ? 0 : 1);
         }
 
         public void SelectOption(int index)
@@ -137,8 +137,8 @@ namespace Undying
                 case MemberType.Anling:
                     btn_mainPlayer.gameObject.SetActive(true);
                     btnText_mainPlayer.text = Language.GetTheTranslation("Anling");
-                    var parter = CharacterService.GetPartnerPlayer();
-                    btn_partner.gameObject.SetActive(parter != null);
+                    var partner = CharacterService.GetPartnerPlayer();
+                    btn_partner.gameObject.SetActive(partner != null);
                     btnText_partner.text = Language.GetTheTranslation("Cody");
                     break;
                 case MemberType.Cody:

@@ -234,7 +234,7 @@ namespace Undying.UI
         {
             // Letters are numbered from 1 in list order, so numbers shift when an earlier letter
             // is removed.
-            var mailBomxData = PublicSave.Instance.twitchDropRewards;
+            var mails = PublicSave.Instance.twitchDropRewards;
             
             List<ScrollItemData> scrollItemDatas = new List<ScrollItemData>();
 
@@ -242,7 +242,7 @@ namespace Undying.UI
             // Blocks until the shared letter icon is loaded. All letters use the same sprite.
             var sprite = PureSingleton<SAssetsManager>.Instance.LoadAsset<Sprite>(texturePath).WaitForCompletion();
             int count = 1;
-            foreach (var mailData in mailBomxData)
+            foreach (var mailData in mails)
             {
                 var mailItem = new ScrollItemData();
                 mailItem.name = $"{string.Format(Language.GetTheTranslation("UI/Reward/LetterName"), count)}";
@@ -259,9 +259,9 @@ namespace Undying.UI
             {
                 // Each pass overwrites the start position, so only the last value, 0.1 × (count −
                 // 1), takes effect.
-                for (int i = 0; i < mailBomxData.Count; i++)
+                for (int i = 0; i < mails.Count; i++)
                 {
-                    scrollView.SetAllCellInitPosition(Mathf.Clamp(0.1f * i, 0, mailBomxData.Count));
+                    scrollView.SetAllCellInitPosition(Mathf.Clamp(0.1f * i, 0, mails.Count));
                 }
             }
 
@@ -342,8 +342,8 @@ namespace Undying.UI
                     
                     description.text = ItemService.GetItemDescription(_currentSelectTwitchDropData.items[index].itemId);
                     
-                    string titel = string.Format(Language.GetTheTranslation("UI/Reward/LetterName"), CurrentSelectedMailIndex + 1);
-                    subDescription.text = string.Format(LanguageService.GetTranslation("UI/Reward/RewardSubDes"), titel);
+                    string letterName = string.Format(Language.GetTheTranslation("UI/Reward/LetterName"), CurrentSelectedMailIndex + 1);
+                    subDescription.text = string.Format(LanguageService.GetTranslation("UI/Reward/RewardSubDes"), letterName);
                     break;
             }
             
