@@ -90,9 +90,9 @@ namespace Undying
             return CheckLocationHasHerdImpl != null && CheckLocationHasHerdImpl(levelId);
         }
         
-        public static void RegistHerdGenerator(GameObject herGen)
+        public static void RegistHerdGenerator(GameObject herdGenerator)
         {
-            herdGens.Add(herGen);
+            herdGens.Add(herdGenerator);
         }
         
         public static bool CheckCurrentLevelHaveHerd()
@@ -247,10 +247,10 @@ namespace Undying
         private static bool TryGetZombieCombatDataFromConfig(int day, out ZombieCombatData zombieCombatData)
         {
             // A null row for the day counts as missing config, and the out value is set to null.
-            var zombieCombatData2 = SingletonData.ZombieCombatDatabase.GetData(day);
-            if (zombieCombatData2 != null)
+            var dayData = SingletonData.ZombieCombatDatabase.GetData(day);
+            if (dayData != null)
             {
-                zombieCombatData = zombieCombatData2;
+                zombieCombatData = dayData;
                 return true;
             }
             zombieCombatData = null;

@@ -298,20 +298,20 @@ namespace Undying
             }
         }
 
-        void TryRegistPhoneTower(GameObject towerOb, bool regist)
+        void TryRegistPhoneTower(GameObject tower, bool regist)
         {
             if (regist)
             {
-                if (!hash_towers.Contains(towerOb))
+                if (!hash_towers.Contains(tower))
                 {
-                    hash_towers.Add(towerOb);
+                    hash_towers.Add(tower);
                 }
             }
             else
             {
-                if (hash_towers.Contains(towerOb))
+                if (hash_towers.Contains(tower))
                 {
-                    hash_towers.Remove(towerOb);
+                    hash_towers.Remove(tower);
                 }
             }
         }
