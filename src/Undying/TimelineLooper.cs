@@ -94,15 +94,15 @@ namespace Undying
                 .FirstOrDefault();
             if (track != null)
             {
-                var arr = track.GetMarkers().ToArray();
-                list.AddRange(arr);
+                var markers = track.GetMarkers().ToArray();
+                list.AddRange(markers);
             }
 
-            var track2 = (director.playableAsset as TimelineAsset)?.markerTrack;
-            if (track2 != null)
+            var markerTrack = (director.playableAsset as TimelineAsset)?.markerTrack;
+            if (markerTrack != null)
             {
-                var arr = track2.GetMarkers().ToArray();
-                list.AddRange(arr);
+                var markers = markerTrack.GetMarkers().ToArray();
+                list.AddRange(markers);
             }
 
             foreach (var item in list)

@@ -188,9 +188,9 @@ namespace Undying.Service
         /// </summary>
         public static int GetLocationDistanceInformation(string locationA, string locationB)
         {
-            var postA = GetPositionByLocationId(locationA).Value;
-            var postB = GetPositionByLocationId(locationB).Value;
-            int distance = Mathf.Abs(postA.x - postB.x) + Mathf.Abs(postA.y - postB.y);
+            var positionA = GetPositionByLocationId(locationA).Value;
+            var positionB = GetPositionByLocationId(locationB).Value;
+            int distance = Mathf.Abs(positionA.x - positionB.x) + Mathf.Abs(positionA.y - positionB.y);
             return distance;
         }
 
@@ -199,24 +199,24 @@ namespace Undying.Service
         /// </summary>
         public static Direction GetLocationDirectionInformation(string locationA, string locationB)
         {
-            var postA = GetPositionByLocationId(locationA).Value;
-            var postB = GetPositionByLocationId(locationB).Value;
-            if (postA.x < postB.x)
+            var positionA = GetPositionByLocationId(locationA).Value;
+            var positionB = GetPositionByLocationId(locationB).Value;
+            if (positionA.x < positionB.x)
             {
                 return Direction.Right;
             }
 
-            if (postA.x > postB.x)
+            if (positionA.x > positionB.x)
             {
                 return Direction.Left;
             }
 
-            if (postA.y < postB.y)
+            if (positionA.y < positionB.y)
             {
                 return Direction.Up;
             }
 
-            if (postA.y > postB.y)
+            if (positionA.y > positionB.y)
             {
                 return Direction.Down;
             }

@@ -857,13 +857,13 @@ namespace Undying.Service
                     break;
             }
 
-            var data1 =
+            var pressureData =
                 SingletonData.CodyPressureItemDatabase.GetData(itemId);
-            if (data1 != null)
+            if (pressureData != null)
             {
                 // Formats the text a second time. Any braces still left after the switch above
                 // must fit this single argument, or string.Format throws.
-                translation = string.Format(translation, $"{data1.percent * 100}%");
+                translation = string.Format(translation, $"{pressureData.percent * 100}%");
             }
 
             return translation;
