@@ -268,14 +268,14 @@ namespace Undying
 						for (int j = 0; j < searchTargetValueCount; j++)
 						{
 							var saveData = target._searchTargetInfos[j];
-							var johnData = saveData._searchTarget.GetSearchTargetInfo;
+							var targetInfo = saveData._searchTarget.GetSearchTargetInfo;
 							if (target.InRange)
 							{
 								// Each tick adds growValue / ValueUpdateStep * (deltaTime * 50).
 								// At deltaTime 0.02 the scale factor is 1, so growValue 10 adds 2
 								// per tick, or 100 per second at that rate. Each SaveTargetInfo
 								// grows on its own, and FocusValue reads only the largest of them.
-								saveData._focusValue += johnData._growValue / ValueUpdateStep * (deltaTime * 50f);
+								saveData._focusValue += targetInfo._growValue / ValueUpdateStep * (deltaTime * 50f);
 							}
 							else
 							{
@@ -970,8 +970,8 @@ namespace Undying
 			// safely. The Clear call afterwards then empties any leftovers.
 			for (int i = list_focusTarget.Count - 1; i >= 0; i--)
 			{
-				var johnUnit = list_focusTarget[i];
-				RemoveFocusTarget(johnUnit);
+				var focusTarget = list_focusTarget[i];
+				RemoveFocusTarget(focusTarget);
 			}
 
 			list_focusTarget.Clear();

@@ -90,10 +90,10 @@ namespace Undying
             // Power off dims the indicator to 0.3 alpha without changing its color.
             float pwr_maxAlpha = pwrOn ? 1 : 0.3f;
 
-            string cString = pwrEnough ? colorString_green : colorString_red;
+            string pwrColor = pwrEnough ? colorString_green : colorString_red;
             // Truncates to one decimal, so 12.38 shows as 12.3; the need is shown unrounded.
             float have_actual = (int)(have * 10) / 10.0f;
-            text_pwrCost.text = string.Format("<color={0}>{1}</color>/{2}", cString, have_actual, need);
+            text_pwrCost.text = string.Format("<color={0}>{1}</color>/{2}", pwrColor, have_actual, need);
 
             img_pwrEnough.sprite = pwrEnough ? sp_success : sp_fail;
             // A shortfall is red only when power is forced; otherwise it stays white as a soft
