@@ -87,8 +87,8 @@ namespace Undying
                 var item = slot.Item;
                 if (!item.Equals(ItemInfo.Null))
                 {
-                    var idesPrice = Mathf.Max(ItemService.GetItemPrototypeByItemId(item.itemId)._Itemvalue, 0);
-                    totalValue += item.count * idesPrice;
+                    var unitValue = Mathf.Max(ItemService.GetItemPrototypeByItemId(item.itemId)._Itemvalue, 0);
+                    totalValue += item.count * unitValue;
                 }
             }
             return totalValue;

@@ -148,8 +148,8 @@ namespace Undying
         {
             while (_messageQueue.Count > 0)
             {
-                var tup = _messageQueue.Dequeue();
-                OnHitTargetEvent?.Invoke(tup.Item1, tup.Item2);
+                var hit = _messageQueue.Dequeue();
+                OnHitTargetEvent?.Invoke(hit.Item1, hit.Item2);
             }
         }
 

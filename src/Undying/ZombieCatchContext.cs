@@ -71,9 +71,9 @@ namespace Undying
 
       if (Catcher != null)
       {
-        Vector3 lookat = Catcher.Position - CatcherTarget.Position;
-        lookat.y = 0;
-        CatcherTarget.SetRotation(Quaternion.LookRotation(lookat));
+        Vector3 lookDirection = Catcher.Position - CatcherTarget.Position;
+        lookDirection.y = 0;
+        CatcherTarget.SetRotation(Quaternion.LookRotation(lookDirection));
       }
     }
 

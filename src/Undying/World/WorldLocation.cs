@@ -100,8 +100,8 @@ namespace Undying.World
         public void AddActor(IActor actor)
         {
             var actorId = actor.GetActorId();
-            var execelId = actor.GetSerializedId();
-            var serializeId = new Guid(execelId);
+            var serializedId = actor.GetSerializedId();
+            var serializeId = new Guid(serializedId);
             // Actors with an empty id are refused, because every such actor would share the same
             // key.
             if (serializeId == Guid.Empty)
@@ -111,7 +111,7 @@ namespace Undying.World
             }
             if (Actors.ContainsKey(serializeId))
             {
-                Debug.Log($"Level:{levelId} 已经存在 Actor:{actorId},SerializeId:{execelId}");
+                Debug.Log($"Level:{levelId} 已经存在 Actor:{actorId},SerializeId:{serializedId}");
                 return;
             }
             Actors.Add(serializeId,actor);
