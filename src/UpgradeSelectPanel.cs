@@ -97,20 +97,20 @@ public class UpgradeSelectPanel : MonoBehaviour
         for (int i = 0; i < optionList.Count; i++)
         {
             var option = optionList[i];
-            int lev = ItemService.GetItemEnhanceLevel(_currentItem.SlotReference.GetItemReference().GetItemInfo(), option.Key) + 1;
-                if(option.MaxLevel >= lev)
+            int nextLevel = ItemService.GetItemEnhanceLevel(_currentItem.SlotReference.GetItemReference().GetItemInfo(), option.Key) + 1;
+                if(option.MaxLevel >= nextLevel)
                 {
-                    _selectIcons[i].SetSelectionInfo(option.nameTerm, lev, option.Key);
+                    _selectIcons[i].SetSelectionInfo(option.nameTerm, nextLevel, option.Key);
                     _selectIcons[i].gameObject.SetActive(true);
-                    // The lambda captures option and lev for each icon, because both are declared
-                    // inside the loop.
+                    // The lambda captures option and nextLevel for each icon, because both are
+                    // declared inside the loop.
                     _selectIcons[i].RegistryOnSelectData(() =>
                     {
-                        // Displayed levels are offset by one. Stored level 0 gives lev 1 and shows
-                        // "Lv.2", and MaxLevel 3 shows "Max: Lv.4".
-                        _enhancementName.text = Language.GetTheTranslation(option.nameTerm)+string.Format("   Lv.{0}",lev+1);
+                        // Displayed levels are offset by one. Stored level 0 gives nextLevel 1 and
+                        // shows "Lv.2", and MaxLevel 3 shows "Max: Lv.4".
+                        _enhancementName.text = Language.GetTheTranslation(option.nameTerm)+string.Format("   Lv.{0}",nextLevel+1);
                         _enhancementMaxLevel.text = string.Format("(Max: Lv.{0})", option.MaxLevel + 1);
-                        var desTemp = option.GetDescription(lev);
+                        var desTemp = option.GetDescription(nextLevel);
                         _enhancementDescription.text = desTemp;
                         _currentOption = option;
 
