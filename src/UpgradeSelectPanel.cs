@@ -110,8 +110,7 @@ public class UpgradeSelectPanel : MonoBehaviour
                         // shows "Lv.2", and MaxLevel 3 shows "Max: Lv.4".
                         _enhancementName.text = Language.GetTheTranslation(option.nameTerm)+string.Format("   Lv.{0}",nextLevel+1);
                         _enhancementMaxLevel.text = string.Format("(Max: Lv.{0})", option.MaxLevel + 1);
-                        var desTemp = option.GetDescription(nextLevel);
-                        _enhancementDescription.text = desTemp;
+                        _enhancementDescription.text = option.GetDescription(nextLevel);
                         _currentOption = option;
 
                     },GetDir(i,optionList.Count));
