@@ -120,8 +120,8 @@ namespace Undying
         /// </summary>
         private void RefreshTargets(SearchDetect detector)
         {
-            var deTrans = detector.transform;
-            var dePos = deTrans.position;
+            var detectorTransform = detector.transform;
+            var detectorPosition = detectorTransform.position;
             SearchDetect.SearchDetectorInfo[] detectInfos = detector.GetDetectorInfos;
             SearchDetectState curDetectState = detector.GetCurrentDetectState;
             if (detectInfos == null)
@@ -151,8 +151,8 @@ namespace Undying
             List<SearchTarget> outPutList, bool isFoundState)
         {
             var ignoreList = detector.GetIgnoreList;
-            var deTrans = detector.transform;
-            var dePos = deTrans.position;
+            var detectorTransform = detector.transform;
+            var detectorPosition = detectorTransform.position;
 
             var detectorType = detector.GetSearcherType();
             var searchType = detectInfo._type;
@@ -221,7 +221,7 @@ namespace Undying
 
                 // Skips the detector's own target by comparing the user transform with the
                 // detector transform.
-                if (user.GetTransform() == deTrans)
+                if (user.GetTransform() == detectorTransform)
                 {
                     continue;
                 }
@@ -229,7 +229,7 @@ namespace Undying
                 var targetTrans = target.transform;
                 var targetPos = targetTrans.position;
                 var targetRadius = target.GetRadius;
-                var distance = Vector3.Distance(targetPos, dePos);
+                var distance = Vector3.Distance(targetPos, detectorPosition);
                 // Reach is the sum of both radii; e.g. target radius 2 and search radius 10 accept
                 // up to 12 units.
                 var maxDistance = targetRadius + radius;
@@ -240,7 +240,7 @@ namespace Undying
 
                 if (raycast)
                 {
-                    bool result = AIUtils.CheckRaycastObstacle(deTrans, targetPos, target);
+                    bool result = AIUtils.CheckRaycastObstacle(detectorTransform, targetPos, target);
                     if (result)
                     {
                         continue;
@@ -251,7 +251,7 @@ namespace Undying
                 {
                     var angle = isFoundState ? detectInfo.foundVisionView : detectInfo._visionView;
                     // An angle of 360 or more means all-round vision and skips the cone test.
-                    if (angle < 360f && !AIUtils.InFanRange(targetPos, deTrans, radius, angle))
+                    if (angle < 360f && !AIUtils.InFanRange(targetPos, detectorTransform, radius, angle))
                     {
                         continue;
                     }
