@@ -33,19 +33,19 @@ namespace Undying
             if (_hide == false)
             {
                 // Max is green above 100, red below, gray at exactly 100.
-                string maxNumber = maxValue > 100 ? color_green : maxValue < 100 ? color_red : color_gray;
-                string Number1 = string.Format("<color={0}>{1}</color>", maxNumber, maxValue); //上色碼, 最大值
-                string currentNumber = color_gray; //色碼淺灰色
+                string maxColor = maxValue > 100 ? color_green : maxValue < 100 ? color_red : color_gray;
+                string maxText = string.Format("<color={0}>{1}</color>", maxColor, maxValue); //上色碼, 最大值
+                string currentColor = color_gray; //色碼淺灰色
                 // Current value is rounded up, so 12.1 shows 13.
-                string Number2 = string.Format("<color={0}>{1}</color>", currentNumber, Mathf.Ceil(value)); //上色碼, 當前值 (rounded up)
-                text_statusValue.text = Number2 + " / " + Number1;
+                string currentText = string.Format("<color={0}>{1}</color>", currentColor, Mathf.Ceil(value)); //上色碼, 當前值 (rounded up)
+                text_statusValue.text = currentText + " / " + maxText;
 
                 // Slider
                 _slider.value = value / maxValue;
 
                 // Bar
                 Color newCol;
-                if (ColorUtility.TryParseHtmlString(currentNumber, out newCol))
+                if (ColorUtility.TryParseHtmlString(currentColor, out newCol))
                 {
                     image_bar.color = newCol;
                 }

@@ -53,11 +53,11 @@ namespace Undying
         /// </summary>
         public void InitNodeOperators(Transform root)
         {
-            int N = root.childCount;
+            int childCount = root.childCount;
             _buttonsRoot = root;
-            _opButtons = new Button[N];
-            _opText = new Text[N];
-            _nodeButtons = new Transform[N];
+            _opButtons = new Button[childCount];
+            _opText = new Text[childCount];
+            _nodeButtons = new Transform[childCount];
 
             int count = _nodeButtons.Length;
             _opButtons = new Button[count];
