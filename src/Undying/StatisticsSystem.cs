@@ -139,31 +139,31 @@ namespace Undying
         private void OnAnlingOrCodyGather(object[] args)
         {
             string itemId = args[0] as string;
-            int num = (int) args[1];
+            int count = (int) args[1];
             switch (itemId)
             {
                 case "Item_Material_Gasoline_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectGasNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectGasNum, count);
                     break;
                 // Potable and dirty water both add to the same water counter.
                 case "Item_Food_Water_Potable_T01":
                 case "Item_Material_Water_Dirty_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectWaterNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectWaterNum, count);
                     break;
                 case "Item_Material_Mushroom_Raw_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectMushroomNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectMushroomNum, count);
                     break;
                 case "Item_Material_WildGreens_Raw_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectWildGreensNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectWildGreensNum, count);
                     break;
                 case "Item_Material_Herb_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectHerbNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectHerbNum, count);
                     break;
                 // Scrap, iron plate and gear all add to one scraps counter.
                 case "Item_Material_Scrap_T01":
                 case "Item_Material_IronPlate_T01":
                 case "Item_Material_Gear_T01":
-                    StatisticsService.AddRecord(StatisticalDataType.CollectScrapsNum, num);
+                    StatisticsService.AddRecord(StatisticalDataType.CollectScrapsNum, count);
                     break;
             }
         }

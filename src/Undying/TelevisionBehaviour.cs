@@ -84,10 +84,10 @@ namespace Undying
 
             string title = list_title[currentIndex];
             DialogueService.CheckAndStartYarnBubbleTalk(BubbleTalkTriggerType.TelevisionNews, title);
-            int num = currentIndex + 1;
+            int nextIndex = currentIndex + 1;
             // With 3 titles the index goes 0, 1, 2, 0; an index that wraps this way is never out
             // of range for the same list.
-            currentIndex = ((num < (list_title.Count)) ? num : 0);
+            currentIndex = ((nextIndex < (list_title.Count)) ? nextIndex : 0);
         }
 
         /// <summary>

@@ -209,8 +209,8 @@ namespace Undying
             string value = descriptionText.text;
             if (regex.IsMatch(value))
             {
-                int num = 60 - TimeService.GetCurrentDay();
-                value = regex.Replace(value, num.ToString());
+                int daysLeft = 60 - TimeService.GetCurrentDay();
+                value = regex.Replace(value, daysLeft.ToString());
             }
             descriptionText.text = value;
         }
@@ -277,13 +277,13 @@ namespace Undying
         private void MissionTipFlyIn(float progress)
         {
             Vector3 position = root.position;
-            Vector3 position2 = HUD_MenuV2.Instance.GetMapIconTransform().position;
-            Vector2 vector = new Vector2(position2.x, position.y);
+            Vector3 iconPosition = HUD_MenuV2.Instance.GetMapIconTransform().position;
+            Vector2 controlPoint = new Vector2(iconPosition.x, position.y);
             progress = Mathf.Clamp(progress, 0f, 1f);
-            Vector2 bezierCurvePoint = HUD_MenuV2.GetBezierCurvePoint(position, vector, position2, progress);
+            Vector2 bezierCurvePoint = HUD_MenuV2.GetBezierCurvePoint(position, controlPoint, iconPosition, progress);
             root.position = bezierCurvePoint;
-            float num = Mathf.Pow(1f - progress, 2f);
-            root.localScale = new Vector3(num, num, 1f);
+            float scale = Mathf.Pow(1f - progress, 2f);
+            root.localScale = new Vector3(scale, scale, 1f);
             // This needs an exact 1, which the clamp guarantees once t reaches moveTime. The flag
             // check stops FlyDone from starting twice.
             if (progress == 1f && !ShowFlyDoneCoroutine)
