@@ -94,19 +94,19 @@ namespace Undying
             foreach (var item in trackItems)
             {
                 var level = LevelService.GetCurrentLevelId();
-                int num = 0;
+                int heldCount = 0;
                 // In either house level only the L1 inventory is counted, so L2 uses L1's storage.
                 // Everywhere else the default inventory lookup is used.
                 if (level == "AnLing_House_L1" || level == "AnLing_House_L2")
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
                 }
                 else
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId);
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId);
                 }
                 StrBuilder.Append(ItemService.GetItemName(item.itemId));
-                StrBuilder.Append(num >= item.count ? $"   <color=#70AD47><b>{num}/{item.count}</b></color>" : $"   <b>{num}/{item.count}</b>");
+                StrBuilder.Append(heldCount >= item.count ? $"   <color=#70AD47><b>{heldCount}/{item.count}</b></color>" : $"   <b>{heldCount}/{item.count}</b>");
                 StrBuilder.Append("\n");
             }
             return StrBuilder.ToString();
@@ -205,17 +205,17 @@ namespace Undying
             foreach (var item in materials)
             {
                 var level = LevelService.GetCurrentLevelId();
-                int num = 0;
+                int heldCount = 0;
                 if (level == "AnLing_House_L1" || level == "AnLing_House_L2")
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
                 }
                 else
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId);
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId);
                 }
                 StrBuilder.Append(ItemService.GetItemName(item.itemId));
-                StrBuilder.Append(num >= item.count ? $"   <color=#70AD47><b>{num}/{item.count}</b></color>" : $"   <b>{num}/{item.count}</b>");
+                StrBuilder.Append(heldCount >= item.count ? $"   <color=#70AD47><b>{heldCount}/{item.count}</b></color>" : $"   <b>{heldCount}/{item.count}</b>");
                 StrBuilder.Append("\n");
             }
             return StrBuilder.ToString();
@@ -299,17 +299,17 @@ namespace Undying
             foreach (var item in materials)
             {
                 var level = LevelService.GetCurrentLevelId();
-                int num = 0;
+                int heldCount = 0;
                 if (level == "AnLing_House_L1" || level == "AnLing_House_L2")
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
                 }
                 else
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId);
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId);
                 }
                 StrBuilder.Append(ItemService.GetItemName(item.itemId));
-                StrBuilder.Append(num >= item.count ? $"   <color=#70AD47><b>{num}/{item.count}</b></color>" : $"   <b>{num}/{item.count}</b>");
+                StrBuilder.Append(heldCount >= item.count ? $"   <color=#70AD47><b>{heldCount}/{item.count}</b></color>" : $"   <b>{heldCount}/{item.count}</b>");
                 StrBuilder.Append("\n");
             }
             return StrBuilder.ToString();
@@ -383,17 +383,17 @@ namespace Undying
             foreach (var item in materials)
             {
                 var level = LevelService.GetCurrentLevelId();
-                int num = 0;
+                int heldCount = 0;
                 if (level == "AnLing_House_L1" || level == "AnLing_House_L2")
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
                 }
                 else
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId);
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId);
                 }
                 StrBuilder.Append(ItemService.GetItemName(item.itemId));
-                StrBuilder.Append(num >= item.count ? $"   <color=#70AD47><b>{num}/{item.count}</b></color>" : $"   <b>{num}/{item.count}</b>");
+                StrBuilder.Append(heldCount >= item.count ? $"   <color=#70AD47><b>{heldCount}/{item.count}</b></color>" : $"   <b>{heldCount}/{item.count}</b>");
                 StrBuilder.Append("\n");
             }
             return StrBuilder.ToString();
@@ -482,17 +482,17 @@ namespace Undying
             foreach (var item in materials)
             {
                 var level = LevelService.GetCurrentLevelId();
-                int num = 0;
+                int heldCount = 0;
                 if (level == "AnLing_House_L1" || level == "AnLing_House_L2")
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId, new string[]{ "AnLing_House_L1"});
                 }
                 else
                 {
-                    num = InventoryService.GetInventoryItemCount(item.itemId);
+                    heldCount = InventoryService.GetInventoryItemCount(item.itemId);
                 }
                 StrBuilder.Append(ItemService.GetItemName(item.itemId));
-                StrBuilder.Append(num >= item.count ? $"   <color=#70AD47><b>{num}/{item.count}</b></color>" : $"   <b>{num}/{item.count}</b>");
+                StrBuilder.Append(heldCount >= item.count ? $"   <color=#70AD47><b>{heldCount}/{item.count}</b></color>" : $"   <b>{heldCount}/{item.count}</b>");
                 StrBuilder.Append("\n");
             }
             return StrBuilder.ToString();
