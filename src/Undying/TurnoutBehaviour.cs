@@ -111,16 +111,16 @@ namespace Undying
         {
             get
             {
-                bool flag = false;
+                bool inCrossArea = false;
                 if(railCart.CurrentPath.name == "Path1" && railCart.CurrentDistance > crossAreaRange.x && railCart.CurrentDistance < crossAreaRange.y)
                 {
-                    flag = true;
+                    inCrossArea = true;
                 }
                 else if (railCart.CurrentPath.name == "Path2" && railCart.CurrentDistance > crossAreaRange.x && railCart.CurrentDistance < crossAreaRange.y)
                 {
-                    flag = true;
+                    inCrossArea = true;
                 }
-                return flag;
+                return inCrossArea;
             }
         }
 

@@ -79,13 +79,13 @@ namespace Undying
                 // progress.
                 progress = 1f;
             }
-            bool flag = false;
+            bool isPreview = false;
             // When nothing is produced yet but the platform can work, the recipe target is shown
-            // as a preview; flag marks this preview state.
+            // as a preview; isPreview marks this preview state.
             if (platformBehaviour.CanWork && craftOutput.Equals(ItemInfo.Null) && platformBehaviour.CraftAreaValue > 0f)
             {
                 craftOutput = platformBehaviour.Recipe.TargetOutput;
-                flag = true;
+                isPreview = true;
             }
             RefreshBg(platformBehaviour);
             if (!craftOutput.Equals(ItemInfo.Null))
@@ -93,9 +93,9 @@ namespace Undying
                 Sprite itemIcon = ItemService.GetItemIcon(craftOutput.itemId);
                 // A preview shows a count of zero, e.g. "X0 name", since nothing has been made
                 // yet.
-                int num = (flag ? 0 : craftOutput.count);
+                int outputCount = (isPreview ? 0 : craftOutput.count);
                 outputImg.sprite = itemIcon;
-                outputText.text = "X" + num + " " + ItemService.GetItemName(craftOutput.itemId);
+                outputText.text = "X" + outputCount + " " + ItemService.GetItemName(craftOutput.itemId);
                 outputImgFill.sprite = itemIcon;
                 outputImgFill.material.SetFloat("_FillValue", progress);
                 frequencyDelta = frequencyDeltaStart;
@@ -112,23 +112,23 @@ namespace Undying
                 // every platform level.
                 outputImgGlow.sprite = outputGlowSprites[platformBehaviour.Level];
                 attributeList.Clear();
-                if (num > 0)
+                if (outputCount > 0)
                 {
                     List<ItemAttribute> attributes = attributeHandleCenter.GetAttributes(craftOutput.itemId);
                     attributeList.ShowAttributes(attributes);
                 }
                 outputSmallImg.sprite = itemIcon;
-                outputSmallCountText.text = "X" + num;
+                outputSmallCountText.text = "X" + outputCount;
                 // The small icon stays hidden in preview or while no output was cached; the glow
                 // animation's callback is what turns it back on.
-                if (flag || outputCache.count <= 0)
+                if (isPreview || outputCache.count <= 0)
                 {
                     outputSmallImg.gameObject.SetActive(false);
                     outputSmallCountText.gameObject.SetActive(false);
                 }
                 // The glow plays only when the real output count rose since the last refresh, e.g.
                 // cached 2 and now 3.
-                if (!flag && outputCache.count < craftOutput.count)
+                if (!isPreview && outputCache.count < craftOutput.count)
                 {
                     PlayGlowAnimation();
                 }

@@ -126,9 +126,9 @@ namespace Undying
             MatEnough = matEnough;
             PwrEnough = pwrEnough;
             // Success needs both materials and power.
-            bool flag = matEnough && pwrEnough;
-            img_result.sprite = flag ? sp_success : sp_fail;
-            img_result.color = flag ? UIService.color_green : UIService.color_red;
+            bool success = matEnough && pwrEnough;
+            img_result.sprite = success ? sp_success : sp_fail;
+            img_result.color = success ? UIService.color_green : UIService.color_red;
         }
     }
 

@@ -371,14 +371,14 @@ namespace Undying.Service
         /// </summary>
         public static bool RoleUIActive()
         {
-            bool flag = HUD_RoleUI.Instance.UIView.isVisible;
+            bool active = HUD_RoleUI.Instance.UIView.isVisible;
 
             if (SingletonUIs.Instance.RootCanvas.enabled == false)
             {
-                flag = false;
+                active = false;
             }
 
-            return flag;
+            return active;
         }
 
         #region New UI API
