@@ -31,9 +31,9 @@ namespace Undying
             // The source animator keeps animating off-screen because the cut pieces copy its
             // bones.
             animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
-            foreach (var obj in newSliceable.MeshCreationData.CreatedObjects)
+            foreach (var piece in newSliceable.MeshCreationData.CreatedObjects)
             {
-                if (obj.TryGetComponent<Animator>(out var animator))
+                if (piece.TryGetComponent<Animator>(out var animator))
                 {
                     var bonesDic = new Dictionary<string, Transform>();
                     foreach (var t in bones)
@@ -41,16 +41,16 @@ namespace Undying
                         // Duplicate bone names in bones would make Add throw.
                         bonesDic.Add(t.name, t);
                     }
-                    obj.AddComponent<BonesSyncer>().Init(bonesDic);
+                    piece.AddComponent<BonesSyncer>().Init(bonesDic);
                 }
                 //给每个对象都按照作用力的方向加一个力
-                foreach (var rigidbody in obj.GetComponentsInChildren<Rigidbody>())
+                foreach (var rigidbody in piece.GetComponentsInChildren<Rigidbody>())
                 {
                     var force = direction.normalized * SingletonData.SliceConfig.sliceForcePower;
                     rigidbody.AddForceAtPosition(force, CutterPlane.transform.position, ForceMode.Impulse);
                     break;
                 }
-                obj.AddComponent<BodyPart>();
+                piece.AddComponent<BodyPart>();
             }
             // The uncut clone stays hidden; only its cut pieces are seen.
             clone.GetComponentInChildren<SkinnedMeshRenderer>().enabled = false;

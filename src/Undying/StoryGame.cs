@@ -59,10 +59,10 @@ namespace Undying
         {
             int level = 1;
             string effectId = string.Format("{0}_{1}", EffectType, level);
-            string flag = "HasGot"+ effectId;
+            string flagName = "HasGot"+ effectId;
             var buff = _effect.GetBuff();
             CodyService.AddEffectBuff(_effect, buff);
-            BlackboardService.SetBool(flag,true);
+            BlackboardService.SetBool(flagName,true);
         }
     }
 }

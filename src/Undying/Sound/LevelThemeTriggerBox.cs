@@ -48,11 +48,11 @@ namespace Undying.Sound
             // player's own entity counts, not the partner.
             if (other.tag == "player")
             {
-                var obj = other.gameObject;
+                var otherObject = other.gameObject;
 
                 var mainPlayer = CharacterService.GetMainPlayer();
 
-                if (mainPlayer != null && mainPlayer.Entity == obj)
+                if (mainPlayer != null && mainPlayer.Entity == otherObject)
                 {
                     EnterTrigger();
                     enter = true;
@@ -66,8 +66,8 @@ namespace Undying.Sound
 
             if (other.tag == "player")
             {
-                var obj = other.gameObject;
-                if (CharacterService.GetMainPlayer().Entity == obj)
+                var otherObject = other.gameObject;
+                if (CharacterService.GetMainPlayer().Entity == otherObject)
                 {
                     ExitTrigger();
                     enter = false;

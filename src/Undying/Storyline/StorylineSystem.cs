@@ -845,13 +845,13 @@ namespace Undying.Storyline
                 {
                     return null;
                 }
-                var obj = AtomicTags.FindByTag(sceneBehaviorTreeTaskNode.behaviorTreeTag.Value);
-                if (obj == null)
+                var taggedObject = AtomicTags.FindByTag(sceneBehaviorTreeTaskNode.behaviorTreeTag.Value);
+                if (taggedObject == null)
                 {
                     return null;
                 }
 
-                behaviorTree = obj.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+                behaviorTree = taggedObject.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>();
             }
             if (behaviorTree == null)
             {

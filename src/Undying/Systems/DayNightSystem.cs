@@ -97,9 +97,9 @@ namespace  Undying.Systems
             return _blend;
         }
 
-        void RegisterLightScriptGameObject(GameObject obj)
+        void RegisterLightScriptGameObject(GameObject lightObject)
         {
-            _lightingScript = obj.GetComponent<lightingScript>();
+            _lightingScript = lightObject.GetComponent<lightingScript>();
         }
 
         GameObject GetLightingScriptObjGameObject()
