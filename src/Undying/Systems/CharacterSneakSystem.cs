@@ -78,7 +78,7 @@ namespace Undying.Systems
                 {
                     uint originTime = anling.daySneakTime;
                     // This runs once per game minute, so each call adds 60 seconds of sneaking.
-                    anling.daySneakTime += (uint)(60); // 一分钟tick一次
+                    anling.daySneakTime += 60; // 一分钟tick一次
                     // 6 hour
                     int totalSixHour = 21600;// >= 6 * 60 * 60
                     if (originTime < totalSixHour && anling.daySneakTime >= totalSixHour)
