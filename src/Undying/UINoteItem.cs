@@ -50,7 +50,7 @@ namespace Undying
                 locationText.text = Language.GetTheTranslation("SceneName_"+diaryNote._sceneName);
                 // _sec is game time in seconds. The day count starts at 1; e.g. 90061 s gives Day
                 // 2, 1:1. Minutes are not zero-padded.
-                uint day = (uint)(diaryNote._sec / 86400) + 1;
+                uint day = diaryNote._sec / Service.TimeService.SecondsPerDay + 1;
                 uint hour = (diaryNote._sec / 3600) % 24;
                 uint minute =  (diaryNote._sec / 60) % 60; 
                 timeText.text = $"Day {day}  {hour}:{minute}";

@@ -436,7 +436,7 @@ namespace Undying
         /// </summary>
         private float GetRefillRate()
         {
-            return 1f / ((float)refillTimePerWater * 86400f);
+            return 1f / (refillTimePerWater * TimeService.SecondsPerDay);
         }
 
         private void RefreshFacilityNameTerm()
