@@ -240,8 +240,7 @@ namespace Undying
 
                 if (raycast)
                 {
-                    bool result = AIUtils.CheckRaycastObstacle(detectorTransform, targetPos, target);
-                    if (result)
+                    if (AIUtils.CheckRaycastObstacle(detectorTransform, targetPos, target))
                     {
                         continue;
                     }

@@ -212,8 +212,7 @@ namespace Undying
                     }
                 }
                 else {
-                    bool b = ItemService.CheckItemIsEnhanced(item);
-                    if (b) {
+                    if (ItemService.CheckItemIsEnhanced(item)) {
                         ShowEnhancedStars(item);
                     }
                     else {
