@@ -126,13 +126,13 @@ namespace Undying
 
         void AutoScrollToCurrent()
         {
-            int v = _buttonGroup.CurrentBtnIndex;
+            int currentIndex = _buttonGroup.CurrentBtnIndex;
             // Divide by count minus one so the last button maps to 0, and clamp to 1 so a
             // one-button list does not divide by zero.
             int all = _buttonGroup.BtnCount - 1;
             all = all <= 0 ? 1 : all;
             // Example: 5 buttons, index 2 gives 1 - 2/4 = 0.5. A scrollbar value of 1 is the top.
-            float t = 1f - (float)v / all;
+            float t = 1f - (float)currentIndex / all;
             t = Mathf.Clamp(t, 0, 1f);
             DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, t, 0.5f).SetUpdate(true).Play();
         }

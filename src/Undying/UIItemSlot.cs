@@ -229,13 +229,13 @@ namespace Undying
             if (imgPoisonIcon != null) {
                 // Poison shows only when the PoisonDamage property exists and reads true. A
                 // missing property leaves the mark hidden.
-                bool b = !isEmpty && item.TryGetMutablePropertyValue("PoisonDamage", out var d) && d.AsBool();
-                imgPoisonIcon.gameObject.SetActive(b);
+                bool isPoisoned = !isEmpty && item.TryGetMutablePropertyValue("PoisonDamage", out var poisonValue) && poisonValue.AsBool();
+                imgPoisonIcon.gameObject.SetActive(isPoisoned);
             }
             //是否麻痹
             if (imgParalyzedIcon != null) {
-                bool b = !isEmpty && item.TryGetMutablePropertyValue("Paralyzed", out var d) && d.AsBool();
-                imgParalyzedIcon.gameObject.SetActive(b);
+                bool isParalyzed = !isEmpty && item.TryGetMutablePropertyValue("Paralyzed", out var paralyzedValue) && paralyzedValue.AsBool();
+                imgParalyzedIcon.gameObject.SetActive(isParalyzed);
             }
         }
 

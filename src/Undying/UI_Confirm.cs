@@ -12,9 +12,9 @@ namespace Undying
         /// </summary>
         public static void Show()
         {
-            var index = UIView.GetViews("Screen", "Confirm").First();
-            index.Show();
-            var c = index.GetComponent<UI_Confirm>();
+            var view = UIView.GetViews("Screen", "Confirm").First();
+            view.Show();
+            var confirm = view.GetComponent<UI_Confirm>();
         }
     }
 }

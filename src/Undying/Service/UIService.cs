@@ -519,10 +519,10 @@ namespace Undying.Service
         {
             GameUI.Instance.Dialog.Show("Dialog_Tutorial").SendData("Tutorial_FUFD");
             var dialog = GameUI.GetDialog("Dialog_Tutorial")?.GetComponent<Dialog_Tutorial>();
-            var tran = dialog?.GetTutorial("Tutorial_FUFD");
-            if (tran != null)
+            var tutorial = dialog?.GetTutorial("Tutorial_FUFD");
+            if (tutorial != null)
             {
-                tran.GetComponent<Dialog_FDFUTutorial>().onPlayFirstly += () =>
+                tutorial.GetComponent<Dialog_FDFUTutorial>().onPlayFirstly += () =>
                 {
                     BlackboardService.SetBool("Tutorial_FUFD", true);
                     GameUI.Instance.Dialog.Show("Dialog_FaceDownFaceUp").SendData(npc);
