@@ -11,9 +11,7 @@ namespace Undying
         const string _assetPPath_CashedProgressBar_Base = "Assets/_GameAssets/ui/ui3d/TimeProgressBar.prefab";
         public static ProgressBar360 CreateTimeProgressBar()
         {
-            var go = SUtils.InstantiatePrefabAsset(_assetPPath_CashedProgressBar_Base).GetComponent<ProgressBar360>();
-
-            return go;
+            return SUtils.InstantiatePrefabAsset(_assetPPath_CashedProgressBar_Base).GetComponent<ProgressBar360>();
         }
     }
 }
