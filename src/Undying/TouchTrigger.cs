@@ -31,8 +31,8 @@ namespace Undying
             // exists.
             if (!this.TryGetComponent<Rigidbody>(out rb))
             {
-                var r = this.gameObject.AddComponent<Rigidbody>();
-                r.isKinematic = true;
+                var addedRigidbody = this.gameObject.AddComponent<Rigidbody>();
+                addedRigidbody.isKinematic = true;
             }
         }
 

@@ -97,16 +97,16 @@ namespace Undying
             int valueInt = (int) Mathf.Ceil(value);
             int diffValue = valueInt - _valueCache;
 
-            var r = 0f;
+            var fillRatio = 0f;
             if (upperLimit > 0)
             {
-                r = Mathf.Clamp(value / upperLimit, 0, 1);
+                fillRatio = Mathf.Clamp(value / upperLimit, 0, 1);
             }
 
             if (direct)
             {
                 KillTween(type);
-                fillImage.fillAmount = r;
+                fillImage.fillAmount = fillRatio;
             }
             else
             {
@@ -165,19 +165,19 @@ namespace Undying
                     if (valueInt < _valueCache)
                     {
                         var doTween = DOTween.To(() => { return fillImage.fillAmount; },
-                            (x) => { fillImage.fillAmount = x; }, r, 0.4f);
+                            (x) => { fillImage.fillAmount = x; }, fillRatio, 0.4f);
 
                         RegisterTween(type, doTween);
                     }
                     else
                     {
                         KillTween(type);
-                        fillImage.fillAmount = r;
+                        fillImage.fillAmount = fillRatio;
                     }
                 }
                 else
                 {
-                    fillImage.fillAmount = r;
+                    fillImage.fillAmount = fillRatio;
                 }
 
                 _valueCache = valueInt;

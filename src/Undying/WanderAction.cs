@@ -159,15 +159,15 @@ namespace Undying
         /// </summary>
         private Vector3 CalculateDestination(Undying.GameCharacter.Player.IPlayer player)
         {
-            Vector3 c = player.Position;
+            Vector3 center = player.Position;
             bool success = false;
             int safety = 0;
-            Vector3 points = transform.position;
+            Vector3 point = transform.position;
             while (!success && safety < 100)
             {
                 Vector2 randomPoint = UnityEngine.Random.insideUnitCircle * wanderRadius;
-                points = c + new Vector3(randomPoint.x, 0, randomPoint.y);
-                if (player.CalculatePath(points, _path) && _path.status == UnityEngine.AI.NavMeshPathStatus.PathComplete)
+                point = center + new Vector3(randomPoint.x, 0, randomPoint.y);
+                if (player.CalculatePath(point, _path) && _path.status == UnityEngine.AI.NavMeshPathStatus.PathComplete)
                 {
                     success = true;
                 }
@@ -179,7 +179,7 @@ namespace Undying
             {
                 Debug.Log("无法找到合适的Wander位置");
             }
-            return points;
+            return point;
         }
 
         private void ChangeStateToMove()

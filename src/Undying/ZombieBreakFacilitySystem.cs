@@ -117,7 +117,7 @@ namespace Undying
         /// </summary>
         private bool CheckBackyardHasZombie()
         {
-            bool r = false;
+            bool hasZombie = false;
             if (GameWorldBase.Instance.levels.TryGetValue("Town", out var backyard))
             {
                 foreach (var act in backyard.Actors)
@@ -129,7 +129,7 @@ namespace Undying
                         {
                             if (gen._existsCount > 0)
                             {
-                                r = true;
+                                hasZombie = true;
                                 break;
                             }
                         }
@@ -137,7 +137,7 @@ namespace Undying
                 }
             }
 
-            return r;
+            return hasZombie;
         }
 
         private void ReachTimeImmediately()

@@ -80,10 +80,10 @@ namespace  Undying.Systems{
         void TriggerEndGame(EndGameType type = EndGameType.Bad)
         {
             // Runs as a queued performance so it plays after earlier performances.
-            var p = new CustomPerformance(() => EndGame(type), () => false, null, null);
+            var performance = new CustomPerformance(() => EndGame(type), () => false, null, null);
             if (PerformanceSystem.Instance != null)
             {
-                PerformanceSystem.Instance.AddPerformanceToQueue(p);
+                PerformanceSystem.Instance.AddPerformanceToQueue(performance);
             }
         }
 
