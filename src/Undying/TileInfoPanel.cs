@@ -325,8 +325,8 @@ namespace Undying
             {
                 // A level that is not listed leaves the text and colour from the previous refresh
                 // in place.
-                var lv = GameLocationService.CalculateLocationDangerLevel(locationId);
-                switch (lv)
+                var dangerLevel = GameLocationService.CalculateLocationDangerLevel(locationId);
+                switch (dangerLevel)
                 {
                     case LocationDangerLevel.Normal:
                         dangerStateText.text = LanguageService.GetTranslation("UI/WorldMap/Danger/Lv2");

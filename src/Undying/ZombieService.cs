@@ -165,10 +165,10 @@ namespace Undying
                 
         public static bool CheckBoxAreaHasZombie(BoxCollider collider)
         {
-            var tran = collider.transform;
+            var colliderTransform = collider.transform;
             // OverlapBox takes half extents, so the collider's full size is halved; a size of (4,
             // 2, 6) becomes (2, 1, 3). The collider's center offset and scale are not applied.
-            return CheckBoxAreaHasZombie(tran.position, collider.size / 2, tran.rotation);
+            return CheckBoxAreaHasZombie(colliderTransform.position, collider.size / 2, colliderTransform.rotation);
         }
         
         /// <summary>

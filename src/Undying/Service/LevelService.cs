@@ -106,9 +106,9 @@ namespace Undying.Service
             int numScenes = SceneManager.sceneCount;
             for (int i = 0; i < numScenes; i++)
             {
-                var s = SceneManager.GetSceneAt(i);
-                if (s.name.StartsWith("Level_") || s.name.StartsWith("level_"))
-                    return s;
+                var scene = SceneManager.GetSceneAt(i);
+                if (scene.name.StartsWith("Level_") || scene.name.StartsWith("level_"))
+                    return scene;
             }
 
             return null;
@@ -209,9 +209,9 @@ namespace Undying.Service
             int numScenes = SceneManager.sceneCount;
             for (int i = 0; i < numScenes; i++)
             {
-                var s = SceneManager.GetSceneAt(i);
-                if (s.name.StartsWith("Level_") || s.name.StartsWith("level_"))
-                    return s;
+                var scene = SceneManager.GetSceneAt(i);
+                if (scene.name.StartsWith("Level_") || scene.name.StartsWith("level_"))
+                    return scene;
             }
 
             return null;

@@ -30,7 +30,7 @@ namespace Undying.UI
                 showingAttributes.Add(item);
                 item.transform.SetParent(transform);
                 item.SetActive(true);
-                var comp = item.GetComponent<AttributeItem>();
+                var attributeItem = item.GetComponent<AttributeItem>();
 
                 var iconSprite = SingletonData.AttributeIconConfig.GetAttributeIconSprite(attributes[i].attributeId);
 
@@ -44,7 +44,7 @@ namespace Undying.UI
                     valueStr = valueStr.Insert(0, "+");
                 }
 
-                comp.Show(iconSprite, valueStr, false, attributes[i].isBonus);
+                attributeItem.Show(iconSprite, valueStr, false, attributes[i].isBonus);
             }
         }
 
