@@ -27,8 +27,7 @@ namespace Undying
         /// </summary>
         public void ShowConfirm(SkillHandler skill , UnityAction callback)
         {
-            string s = string.Format(LanguageService.GetTranslation("UI/Skill/LearnWithPt_Confirm"), skill.SkillName);
-            confirmText.text = s;
+            confirmText.text = string.Format(LanguageService.GetTranslation("UI/Skill/LearnWithPt_Confirm"), skill.SkillName);
             skillId = skill.SkillId;
             gameObject.SetActive(true);
 
