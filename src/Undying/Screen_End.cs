@@ -298,14 +298,14 @@ namespace Undying
             var datas = StatisticsService.GetALlStatisticalDataString();
             // Rows alternate colours, starting with the ending row as false.
             bool isRepeat = false;
-            var res = Instantiate(prefab_result, root_resultContent);
-            res.SetText(Language.GetTheTranslation("UI/ResultDisplay/Ending"), endingTypeText);
-            res.SetColor(isRepeat);
+            var endingRow = Instantiate(prefab_result, root_resultContent);
+            endingRow.SetText(Language.GetTheTranslation("UI/ResultDisplay/Ending"), endingTypeText);
+            endingRow.SetColor(isRepeat);
             isRepeat = !isRepeat;
-            foreach (var v in datas)
+            foreach (var data in datas)
             {
                 var instantiateResult = Instantiate(prefab_result, root_resultContent);
-                instantiateResult.SetText(v.Item1, v.Item2);
+                instantiateResult.SetText(data.Item1, data.Item2);
                 instantiateResult.SetColor(isRepeat);
                 isRepeat = !isRepeat;
             }

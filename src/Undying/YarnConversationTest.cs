@@ -96,9 +96,9 @@ namespace Undying
 
         private void ChangeLanguage(int index)
         {
-            string str = language.options[index].text;
+            string optionText = language.options[index].text;
             // Option text that matches none of these names leaves the language unchanged.
-            switch (str)
+            switch (optionText)
             {
                 case "Chinese":
                     SingletonData.GameSetting._language = GameLanguage.Chinese;

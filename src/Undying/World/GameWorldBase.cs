@@ -275,8 +275,8 @@ namespace Undying.World
             if (Blackboard.GetBool("DisableDungeon"))
                 return false;
             
-            var p = new Vector2Int(i, j);
-            return dungeons.Any(x => x.mapPos == p);
+            var mapPos = new Vector2Int(i, j);
+            return dungeons.Any(x => x.mapPos == mapPos);
         }
 
         public IWorldCharacter Anling => anling;
