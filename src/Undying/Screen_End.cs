@@ -332,10 +332,10 @@ namespace Undying
             var datas = StatisticsService.GetALlStatisticalDataString();
             var endingShow = Instantiate(prefab_ScreenShotResult, rewardPage);
             endingShow.SetText(Language.GetTheTranslation("UI/ResultDisplay/Ending"), endingTypeText);
-            foreach (var v in datas)
+            foreach (var data in datas)
             {
                 var instantiateResult = Instantiate(prefab_ScreenShotResult, rewardPage);
-                instantiateResult.SetText(v.Item1, v.Item2);
+                instantiateResult.SetText(data.Item1, data.Item2);
             }
             var endingShowInfo = StatisticsService.GetEndingShowKeyInfoDataString().Item2;
             if (endingShowInfo != null)
