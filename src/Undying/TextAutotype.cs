@@ -50,7 +50,7 @@ namespace Undying
                 float speed = textSpeed;
 
                 string tag  = "";
-                string tag2 = "";
+                string tagWithoutParam = "";
 
                 // A closing speed tag sets this, and the default speed comes back only after the
                 // next character is shown.
@@ -74,8 +74,8 @@ namespace Undying
                         tempbuilder.Clear();
                         for (int c = 0; c <= i; c++)
                         {
-                            string str = DialogueService.GetZombieLanguageSingle();
-                            tempbuilder.Append(str);
+                            string token = DialogueService.GetZombieLanguageSingle();
+                            tempbuilder.Append(token);
                         }
                         onLineUpdate?.Invoke(tempbuilder.ToString());
 
@@ -116,7 +116,7 @@ namespace Undying
                             // Jumps past the '>'. The loop's i++ then resumes after the tag.
                             i = gt;
                         }
-                        else if (CheckIsPrefixTag(i, ref wholeText, out gt, out tag, out tag2))
+                        else if (CheckIsPrefixTag(i, ref wholeText, out gt, out tag, out tagWithoutParam))
                         {
                             if (tag.Contains("speed"))
                             {
@@ -133,9 +133,9 @@ namespace Undying
                             {
                                 prefixes.Add("<" + tag + ">");
 
-                                // tag2 is the bare tag name, so "<color=#fff>" is closed with
-                                // "</color>".
-                                postfixes.Add("</" + tag2 + ">");
+                                // tagWithoutParam is the bare tag name, so "<color=#fff>" is closed
+                                // with "</color>".
+                                postfixes.Add("</" + tagWithoutParam + ">");
                             }
 
                             i = gt;
@@ -186,12 +186,12 @@ namespace Undying
                             // The estimate subtracts postfixLength from the characters left in
                             // wholeText, so near the end it can reach zero or below, and then no
                             // tokens are added.
-                            var rCount        = Mathf.Min(count, wholeText.Length - 1 - postfixLength - i);
+                            var noiseCount    = Mathf.Min(count, wholeText.Length - 1 - postfixLength - i);
                             unseenBuilder.Clear();
-                            for (var k = 0; k < rCount; k++)
+                            for (var k = 0; k < noiseCount; k++)
                             {
-                                var str = DialogueService.GetZombieLanguageSingle();
-                                unseenBuilder.Append(str);
+                                var token = DialogueService.GetZombieLanguageSingle();
+                                unseenBuilder.Append(token);
                             }
                             content += unseenBuilder.ToString();
                         }
@@ -242,10 +242,10 @@ namespace Undying
                     }
                     else
                     {
-                        var tag2 = "";
-                        if (CheckIsPrefixTag(i, ref _currWholeText, out gt, out tag, out tag2))
+                        var tagWithoutParam = "";
+                        if (CheckIsPrefixTag(i, ref _currWholeText, out gt, out tag, out tagWithoutParam))
                         {
-                            if (tag2 == "speed")
+                            if (tagWithoutParam == "speed")
                             {
                                 i = gt;
                                 continue;
