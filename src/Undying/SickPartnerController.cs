@@ -57,7 +57,7 @@ namespace Undying
 
         public Transform Anchor => careAnchor;
 
-        private List<IInteractOptionProvider> normlaStateInteractOptions;
+        private List<IInteractOptionProvider> normalStateInteractOptions;
         private List<IInteractOptionProvider> takeCareStateInteractOptions;
 
         private bool _isIdle;

@@ -19,12 +19,12 @@ namespace Undying
         [Header("Debug")] [SerializeField] private bool triggered;
         [SerializeField] private bool debug;
 
-        private BehaviorTree bh;
+        private BehaviorTree behaviorTree;
 
 
         void Start()
         {
-            bh = this.GetComponent<BehaviorTree>();
+            behaviorTree = this.GetComponent<BehaviorTree>();
 
             Rigidbody rb;
             // Trigger callbacks need a rigidbody on one side, so a kinematic one is added if none
@@ -61,9 +61,9 @@ namespace Undying
 
                 EventBusSystem.Instance.Trigger(triggerTag.Value);
 
-                if (bh != null)
+                if (behaviorTree != null)
                 {
-                    bh.SendEvent(triggerTag.Value);
+                    behaviorTree.SendEvent(triggerTag.Value);
                 }
 
                 if (debug)

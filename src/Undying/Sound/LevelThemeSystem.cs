@@ -55,7 +55,7 @@ namespace Undying.Sound
         /// is counted once.
         /// </summary>
         private HashSet<SearchDetect> tempList = new HashSet<SearchDetect>();
-        private EnemyGroupGenrator currenteEnemyGroup;
+        private EnemyGroupGenrator currentEnemyGroup;
 
         [Header("Ambient")]
         public EventInstance mainAmbientEvent;
@@ -225,7 +225,7 @@ namespace Undying.Sound
             currentThemeEventPath = null;
             currentAmbientEventPath = null;
             inDanger = inDangerArea = false;
-            currenteEnemyGroup = null;
+            currentEnemyGroup = null;
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace Undying.Sound
         /// </summary>
         public void EnterThreatArea(EnemyGroupGenrator groupGen)
         {
-            currenteEnemyGroup = groupGen;
+            currentEnemyGroup = groupGen;
 
             inDanger = true;
             inDangerArea = true;
@@ -443,7 +443,7 @@ namespace Undying.Sound
         private void ExitThreatState()
         {
             inDanger = false;
-            currenteEnemyGroup = null;
+            currentEnemyGroup = null;
 
             mainThemeEvent.setParameterByName(paras[1], 0);
         }
@@ -456,9 +456,9 @@ namespace Undying.Sound
         {
             if (count >= 3) return;
 
-            if (currenteEnemyGroup != null)
+            if (currentEnemyGroup != null)
             {
-                if (currenteEnemyGroup.isSafeArea())
+                if (currentEnemyGroup.isSafeArea())
                 {
                     ExitThreatState();
                 }
