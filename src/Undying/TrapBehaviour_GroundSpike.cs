@@ -230,16 +230,16 @@ namespace Undying
             var extraBaseDamage = 1 + ItemService.CalculateSharpWeaponIncreasedDamageFactor(this.Item);
             var extraBasePow = 1 + ItemService.CalculateOscillationIncreasedRadiusFactor(this.Item);
             var extraBaseDur = 1 + ItemService.CalculateSlowDownDurationIncreasedFactor(this.Item);
-            if (trigger is TriggerAtk_Single t1)
+            if (trigger is TriggerAtk_Single singleTrigger)
             {
-                t1.SetDamageMultiplier(extraBaseDamage);
-                t1.SetSlowDownDurationMultiplier(extraBaseDur);
+                singleTrigger.SetDamageMultiplier(extraBaseDamage);
+                singleTrigger.SetSlowDownDurationMultiplier(extraBaseDur);
             }
 
-            if (trigger is TriggerAtk_Explosion t2)
+            if (trigger is TriggerAtk_Explosion explosionTrigger)
             {
-                t2.SetDamageMultiplier(extraBaseDamage);
-                t2.SetRadiusMultiplier(extraBasePow);
+                explosionTrigger.SetDamageMultiplier(extraBaseDamage);
+                explosionTrigger.SetRadiusMultiplier(extraBasePow);
             }
 
             trigger.TriggerAttack(damage);
