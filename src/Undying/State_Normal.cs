@@ -74,9 +74,9 @@ namespace Undying
             // Toggles the run variant between 0 and 1, using the matching duration for each.
             if (timer_runIndex.OverTime())
             {
-                var temp = targetRunIndex == 0;
-                targetRunIndex = temp ? 1 : 0;
-                var time = temp
+                var wasRunIndexZero = targetRunIndex == 0;
+                targetRunIndex = wasRunIndexZero ? 1 : 0;
+                var time = wasRunIndexZero
                     ? motherPerformStateConfig.timer_Run2ToRun1
                     : motherPerformStateConfig.timer_Run1ToRun2;
                 timer_runIndex.Restart(time);

@@ -48,11 +48,11 @@ namespace Undying
             TradeGroups = new TradeGroup[split.Length];
             for (int i = 0; i < split.Length; i++)
             {
-                // An entry without a comma throws at temp[1].
-                var temp = split[i].Split(',');
+                // An entry without a comma throws at fields[1].
+                var fields = split[i].Split(',');
                 TradeGroups[i] = new TradeGroup();
-                TradeGroups[i].id = temp[0];
-                TradeGroups[i].weight = int.Parse(temp[1]);
+                TradeGroups[i].id = fields[0];
+                TradeGroups[i].weight = int.Parse(fields[1]);
             }
         }
     }

@@ -135,12 +135,12 @@ namespace Undying.UI
             var projectedRatio = Mathf.Cos(Mathf.Deg2Rad * radAngle);
             var projectedLength = Mathf.Abs(0.5f / projectedRatio);
             relativeVector = relativeVector.normalized * projectedLength;
-            var temp = center + relativeVector;
+            var anchor = center + relativeVector;
             // Setting the anchors and pivot to the same point, with a zero offset, pins the bubble
             // to that spot inside its parent.
-            bubble.RectTransform.anchorMin = temp;
-            bubble.RectTransform.anchorMax = temp;
-            bubble.RectTransform.pivot = temp;
+            bubble.RectTransform.anchorMin = anchor;
+            bubble.RectTransform.anchorMax = anchor;
+            bubble.RectTransform.pivot = anchor;
             bubble.RectTransform.anchoredPosition = Vector2.zero;
         }
 
@@ -148,10 +148,10 @@ namespace Undying.UI
         {
             if (bubble.RectTransform == null)
                 return;
-            var temp = new Vector2(viewportPos.x, viewportPos.y);
-            bubble.RectTransform.anchorMin = temp;
-            bubble.RectTransform.anchorMax = temp;
-            bubble.RectTransform.pivot = temp;
+            var anchor = new Vector2(viewportPos.x, viewportPos.y);
+            bubble.RectTransform.anchorMin = anchor;
+            bubble.RectTransform.anchorMax = anchor;
+            bubble.RectTransform.pivot = anchor;
             bubble.RectTransform.anchoredPosition = Vector2.zero;
         }
 

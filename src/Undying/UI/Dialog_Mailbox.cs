@@ -210,11 +210,11 @@ namespace Undying.UI
 
                     // The item is wrapped in a throwaway one-slot container so the take goes
                     // through the same ItemReference path as a real container.
-                    TempSlotContainer temp = new TempSlotContainer();
+                    TempSlotContainer container = new TempSlotContainer();
                     ItemSlot slot = new ItemSlot();
                     slot.SetItem(item);
-                    temp.AddSlot(slot);
-                    var currentRef = Inventory.ItemReference.CreateItemReference(temp, item.serializableGuid);
+                    container.AddSlot(slot);
+                    var currentRef = Inventory.ItemReference.CreateItemReference(container, item.serializableGuid);
                   
                     player.TakeItemFromMailbox(_currentSelectTwitchDropData, currentRef);
 
