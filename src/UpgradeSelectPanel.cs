@@ -149,20 +149,20 @@ public class UpgradeSelectPanel : MonoBehaviour
     /// </summary>
     public AvailableSelectDirection GetDir(int index , int count)
     {
-        var tempDir = AvailableSelectDirection.Both;
+        var direction = AvailableSelectDirection.Both;
         if(index == 0 && index == count-1)
         {
-            tempDir = AvailableSelectDirection.None;
+            direction = AvailableSelectDirection.None;
         }
         else if(index == count-1)
         {
-            tempDir = AvailableSelectDirection.Left;
+            direction = AvailableSelectDirection.Left;
         }
         else if(index == 0)
         {
-            tempDir = AvailableSelectDirection.Right;
+            direction = AvailableSelectDirection.Right;
         }
-        return tempDir;
+        return direction;
     }
 
     /// <summary>

@@ -34,8 +34,8 @@ namespace Undying
             // With fixedDuration, the per-character delay is spread so the whole text takes about
             // duration seconds. For example, 2 s over 40 characters gives 0.05 s. An empty text
             // gives infinity here.
-            var tempSpeed = fixedDuration ? duration / text.text.Length : speed;
-            Play(text.text, tempSpeed);
+            var charSpeed = fixedDuration ? duration / text.text.Length : speed;
+            Play(text.text, charSpeed);
         }
 
         public void Play(string content, float charSpeed)
