@@ -47,14 +47,14 @@ namespace Undying
         private Sprite icon;
 
         /// <summary>
-        /// Stored as uint by CodyService and cast to int here, so levels beyond int.MaxValue would
+        /// Stored as uint by CodyService and read back as int, so levels beyond int.MaxValue would
         /// wrap negative.
         /// </summary>
         private int CurrentLevel
         {
             get
             {
-                return (int)CodyService.GetSkillLevel(SkillId);
+                return CodyService.GetSkillLevel(SkillId);
             }
 
             set
