@@ -327,10 +327,10 @@ namespace Undying
                 await Task.Yield();
             }
             int currentDay = TimeService.GetCurrentDay();
-            float result = difficultySystem.GetEnemyUpgradeIntervalDay();
+            float intervalDay = difficultySystem.GetEnemyUpgradeIntervalDay();
             // Number of whole upgrade steps so far, e.g. day 7 with an interval of 3 gives 2. It
             // is computed only once, at load.
-            dayDelta = (int)(currentDay / result);
+            dayDelta = (int)(currentDay / intervalDay);
         }
         
         private float GetEnemyDamageMultiplier()
