@@ -133,8 +133,8 @@ namespace  Undying.Systems{
                 EndGame();
             };
 
-            var data = GameUI.Instance.Dialog.Show("Dialog_Tutorial");
-            data.SendData(EA_EndGamePage, action);
+            var dialog = GameUI.Instance.Dialog.Show("Dialog_Tutorial");
+            dialog.SendData(EA_EndGamePage, action);
         }
     }
 }
