@@ -57,10 +57,10 @@ namespace Undying
             }
 
             string itemId = slot.SlotReference.ItemId;
-            float endurance_you_define = slot.SlotReference.GetItemReference().Endurance;
+            float endurance = slot.SlotReference.GetItemReference().Endurance;
             // Only an exact zero counts as broken; a value like 0.4 still shows the endurance row
             // with a truncated value of 0.
-            bool isBraking = endurance_you_define == 0;
+            bool isBraking = endurance == 0;
 
             text_itemName.text = Language.GetTheTranslation("Item/" + itemId);
             text_des.text = ItemService.GetItemDescription(itemId);
@@ -85,15 +85,15 @@ namespace Undying
                     case EnduranceType.Freshness:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Fresh");
                         // The cast truncates toward zero, so 99.9 freshness shows as "99%".
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString() + "%";
+                        text_itemEndurenceValue.text = ((int)endurance).ToString() + "%";
                         break;
                     case EnduranceType.Endurance:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Endurance");
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString();
+                        text_itemEndurenceValue.text = ((int)endurance).ToString();
                         break;
                     case EnduranceType.Power:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Power");
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString() + "%";
+                        text_itemEndurenceValue.text = ((int)endurance).ToString() + "%";
                         break;
                 }
 
@@ -322,8 +322,8 @@ namespace Undying
             }
 
             string itemId = slot.itemInfo.itemId;
-            float endurance_you_define = slot.itemInfo.endurance;
-            bool isBraking = endurance_you_define == 0;
+            float endurance = slot.itemInfo.endurance;
+            bool isBraking = endurance == 0;
 
             text_itemName.text = Language.GetTheTranslation("Item/" + itemId);
             text_des.text = ItemService.GetItemDescription(itemId);
@@ -344,15 +344,15 @@ namespace Undying
                 {
                     case EnduranceType.Freshness:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Fresh");
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString() + "%";
+                        text_itemEndurenceValue.text = ((int)endurance).ToString() + "%";
                         break;
                     case EnduranceType.Endurance:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Endurance");
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString();
+                        text_itemEndurenceValue.text = ((int)endurance).ToString();
                         break;
                     case EnduranceType.Power:
                         text_itemEndurence.text = Language.GetTheTranslation("UI/Inventory/Power");
-                        text_itemEndurenceValue.text = ((int)endurance_you_define).ToString() + "%";
+                        text_itemEndurenceValue.text = ((int)endurance).ToString() + "%";
                         break;
                 }
 
