@@ -24,13 +24,13 @@ namespace Undying
         [SerializeField] private RectTransform textStartPos;
 
         private BoatItemRequirement boatItemRequirement;
-        private float sliderHight;
+        private float sliderHeight;
 
         private void Awake()
         {
             // Cached once so text labels can follow the slider fill; a later layout change to the
             // slider is not picked up.
-            sliderHight = progressSlider.GetComponent<RectTransform>().rect.height;
+            sliderHeight = progressSlider.GetComponent<RectTransform>().rect.height;
         }
 
         public string RequirementItemId
@@ -50,7 +50,7 @@ namespace Undying
             // Fraction paid so far; for example 3 of 10 gives 0.3, and the label sits 0.3 of the
             // slider height above the start point.
             progressSlider.value = (float)boatItemRequirement.currCount / boatItemRequirement.item.count;
-            currValueText.rectTransform.anchoredPosition = new Vector2(0,sliderHight * progressSlider.value) + textStartPos.anchoredPosition;
+            currValueText.rectTransform.anchoredPosition = new Vector2(0,sliderHeight * progressSlider.value) + textStartPos.anchoredPosition;
             currValueText.text = boatItemRequirement.currCount == 0 ? "" : boatItemRequirement.currCount.ToString();
         }
 
@@ -62,7 +62,7 @@ namespace Undying
             // Preview is the paid fraction plus the offer; for example 0.3 + 4/10 gives 0.7.
             preGrowSlider.value = progressSlider.value + addPercent;
 
-            addValueText.rectTransform.anchoredPosition = new Vector2(0, sliderHight * preGrowSlider.value) + textStartPos.anchoredPosition;
+            addValueText.rectTransform.anchoredPosition = new Vector2(0, sliderHeight * preGrowSlider.value) + textStartPos.anchoredPosition;
             addValueText.text = item.count == 0 ? "" : item.count.ToString();
 
             var restCount = boatItemRequirement.NeedCount - item.count; 

@@ -599,12 +599,12 @@ namespace Undying.Service
             var objRectTransform = objectRect;
             var objRect = objRectTransform.rect;
             float objAnchorPosition_Y = Mathf.Abs(objRectTransform.anchoredPosition.y);
-            float viewPortHight = viewPortRect.height;
+            float viewPortHeight = viewPortRect.height;
             // The scrollable range. Every result below is a fraction of it, and it is then clamped
             // to 0..1.
             float maxAddValue = contentRect.height - viewPortRect.height;
             float contentAnchorPosition_Y = sRect.content.anchoredPosition.y;
-            var topSideValue = contentAnchorPosition_Y + viewPortHight;
+            var topSideValue = contentAnchorPosition_Y + viewPortHeight;
             var bottomSideValue = 0f;
 
             // The item sits below the visible area. Scroll so its bottom edge shows plus
@@ -613,7 +613,7 @@ namespace Undying.Service
             // 400 + 65 = 165 and the result is (600 - 165) / 600 = 0.725.
             if (objAnchorPosition_Y > topSideValue - objRect.height / 2)
             {
-                bottomSideValue = objAnchorPosition_Y - viewPortHight + extraDistance * (objRect.height / 2);
+                bottomSideValue = objAnchorPosition_Y - viewPortHeight + extraDistance * (objRect.height / 2);
                 return Mathf.Clamp01((maxAddValue - bottomSideValue) / maxAddValue);
             }
             // The item sits above the visible area. Scroll so its top shows with the same margin.
