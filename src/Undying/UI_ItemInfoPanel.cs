@@ -60,7 +60,7 @@ namespace Undying
             float endurance = slot.SlotReference.GetItemReference().Endurance;
             // Only an exact zero counts as broken; a value like 0.4 still shows the endurance row
             // with a truncated value of 0.
-            bool isBraking = endurance == 0;
+            bool isBroken = endurance == 0;
 
             text_itemName.text = Language.GetTheTranslation("Item/" + itemId);
             text_des.text = ItemService.GetItemDescription(itemId);
@@ -99,8 +99,8 @@ namespace Undying
 
                 // At zero the value label is hidden and the broken or no-power tip shows in its
                 // place; the two are never visible together.
-                text_itemEndurence.gameObject.SetActive(!isBraking);
-                text_brokenTip.gameObject.SetActive(isBraking);
+                text_itemEndurence.gameObject.SetActive(!isBroken);
+                text_brokenTip.gameObject.SetActive(isBroken);
                 if(itemId == "item_flashlight" || itemId == "item_Intercom")
                 {
                     text_brokenTip.text = Language.GetTheTranslation("NoPowerTip");
@@ -323,7 +323,7 @@ namespace Undying
 
             string itemId = slot.itemInfo.itemId;
             float endurance = slot.itemInfo.endurance;
-            bool isBraking = endurance == 0;
+            bool isBroken = endurance == 0;
 
             text_itemName.text = Language.GetTheTranslation("Item/" + itemId);
             text_des.text = ItemService.GetItemDescription(itemId);
@@ -356,8 +356,8 @@ namespace Undying
                         break;
                 }
 
-                text_itemEndurence.gameObject.SetActive(!isBraking);
-                text_brokenTip.gameObject.SetActive(isBraking);
+                text_itemEndurence.gameObject.SetActive(!isBroken);
+                text_brokenTip.gameObject.SetActive(isBroken);
                 if (itemId == "item_flashlight" || itemId == "item_Intercom")
                 {
                     text_brokenTip.text = Language.GetTheTranslation("NoPowerTip");
