@@ -190,8 +190,8 @@ namespace Undying.Sound
                 currentProgress = progress;
             }
 
-            string ambeintEventPath = levelThemeConfig.GetAmbientEventPath(levelId);
-            if (string.IsNullOrEmpty(ambeintEventPath))
+            string ambientEventPath = levelThemeConfig.GetAmbientEventPath(levelId);
+            if (string.IsNullOrEmpty(ambientEventPath))
             {
                 Debug.LogWarning(levelId + " Has not assign a Ambient");
                 currentAmbientEventPath = null;
@@ -200,8 +200,8 @@ namespace Undying.Sound
             else
             {
                 // An ambient event that is already playing continues without a restart.
-                if (currentAmbientEventPath == ambeintEventPath) return;
-                currentAmbientEventPath = ambeintEventPath;
+                if (currentAmbientEventPath == ambientEventPath) return;
+                currentAmbientEventPath = ambientEventPath;
                 AmbientStop();
                 mainAmbientEvent = RuntimeManager.CreateInstance(currentAmbientEventPath);
                 mainAmbientEvent.setVolume(SoundConfig.SoundEffectVolume);
@@ -295,17 +295,17 @@ namespace Undying.Sound
             }
 
             //回切环境音
-            string ambeintEventPath = levelThemeConfig.GetAmbientEventPath(levelId);
-            if (string.IsNullOrEmpty(ambeintEventPath))
+            string ambientEventPath = levelThemeConfig.GetAmbientEventPath(levelId);
+            if (string.IsNullOrEmpty(ambientEventPath))
             {
                 currentAmbientEventPath = null;
                 AmbientStop();
                 return;
             }
 
-            if (currentAmbientEventPath != ambeintEventPath)
+            if (currentAmbientEventPath != ambientEventPath)
             {
-                currentAmbientEventPath = ambeintEventPath;
+                currentAmbientEventPath = ambientEventPath;
                 AmbientStop();
                 mainAmbientEvent = RuntimeManager.CreateInstance(currentAmbientEventPath);
                 mainAmbientEvent.setVolume(SoundConfig.SoundEffectVolume);
