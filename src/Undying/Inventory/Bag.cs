@@ -254,24 +254,24 @@ namespace Undying.Inventory
 
         public int GetBagNonLockedSlotCount()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.slotList.Count; i++)
             {
                 if (this.slotList[i].IsLocked == false)
-                    num++;
+                    count++;
             }
-            return num;
+            return count;
         }
 
         public int GetBagNonEmptySlotCount()
         {
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.slotList.Count; i++)
             {
                 if (this.slotList[i].IsEmpty == false)
-                    num++;
+                    count++;
             }
-            return num;
+            return count;
         }
 
 
@@ -441,16 +441,16 @@ namespace Undying.Inventory
         /// <returns><c>true</c> if this instance is available; otherwise, <c>false</c>.</returns>
         public bool CheckItemReferenceAvailable(ItemReference itemRef)
         {
-            bool flag = false;
+            bool found = false;
             for (int i = 0; i < this.slotList.Count; i++)
             {
                 if (this.slotList[i].Item.serializableGuid == itemRef.Guid)
                 {
-                    flag = true;
+                    found = true;
                     break;
                 }
             }
-            return flag;
+            return found;
         }
 
         #endregion
@@ -602,12 +602,12 @@ namespace Undying.Inventory
         public bool TryProvideItem(ItemReference itemRef, out ItemInfo result)
         {
             result = ItemInfo.Null;
-            bool flag = false;
+            bool provided = false;
             for (int i = 0; i < this.slotList.Count; i++)
             {
                 if (this.slotList[i].Item.serializableGuid == itemRef.Guid)
                 {
-                    flag = true;
+                    provided = true;
                     result = slotList[i].Item;
                     var temp = slotList[i];
                     temp.SetItem(ItemInfo.Null);
@@ -618,7 +618,7 @@ namespace Undying.Inventory
                 }
             }
 
-            return flag;
+            return provided;
         }
 
 

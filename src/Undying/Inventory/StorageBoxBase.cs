@@ -35,20 +35,20 @@ namespace Undying.Inventory
                 {
                     // Takes no more than the slot holds; a zero count request returns true at once
                     // without touching a slot with a match.
-                    int num = Mathf.Min(remain, slot.GetCount());
+                    int taken = Mathf.Min(remain, slot.GetCount());
                     ItemInfo info = slot.Item;
-                    info.count -= num;
+                    info.count -= taken;
                     if (result.Equals(ItemInfo.Null))
                     {
-                        result = ItemService.CreateItemInfo(itemId, num, info.endurance);
+                        result = ItemService.CreateItemInfo(itemId, taken, info.endurance);
                     }
                     else
                     {
                         // Endurance of the result is the count-weighted mean, e.g. 2 at 80 plus 3
                         // at 30 gives 5 at (160+90)/5 = 50.
-                        result = ItemService.CreateItemInfo(itemId, result.count + num, (result.count*result.endurance + info.endurance*num) / (result.count + num));
+                        result = ItemService.CreateItemInfo(itemId, result.count + taken, (result.count*result.endurance + info.endurance*taken) / (result.count + taken));
                     }
-                    remain -= num;
+                    remain -= taken;
                     // A slot emptied by the take is reset to the null item so IsEmpty reports it
                     // as empty.
                     if (info.count == 0)
@@ -78,16 +78,16 @@ namespace Undying.Inventory
 
         public int GetCanProvideCount(string itemId)
         {
-            int num = 0;
+            int count = 0;
             foreach (T current in slots)
             {
                 if (current.GetItemId() == itemId)
                 {
-                    num += current.GetCount();
+                    count += current.GetCount();
                 }
             }
 
-            return num;
+            return count;
         }
 
         public IEnumerable<ItemReference> GetAllItemReference()
@@ -184,17 +184,17 @@ namespace Undying.Inventory
         public bool TryReceiveItem(ItemInfo itemInfo, out ItemReference[] result)
         {
             result = null;
-            int[] array;
+            int[] slotIndices;
             // On success the returned indices point at the slots that took the item, and each
             // becomes a reference to that slot's item.
-            bool flag =
-                InventoryService.TryReceiveItem(slots, itemInfo, out array);
-            if (flag)
+            bool received =
+                InventoryService.TryReceiveItem(slots, itemInfo, out slotIndices);
+            if (received)
             {
-                result = array.Select(i => ItemReference.CreateItemReference(this, slots[i].GetItem().serializableGuid)).ToArray();
+                result = slotIndices.Select(i => ItemReference.CreateItemReference(this, slots[i].GetItem().serializableGuid)).ToArray();
                 MarkDirty();
             }
-            return flag;
+            return received;
         }
 
         public bool IsEmpty()
@@ -265,12 +265,12 @@ namespace Undying.Inventory
 
         public bool TryProvideItemAtSlot(ItemSlotReference slotRef, int count, out ItemInfo item)
         {
-            var flag = InventoryService.TryProvideItemAtSlot(this.slots, slotRef.SlotIndex, count, out item);
-            if (flag)
+            var provided = InventoryService.TryProvideItemAtSlot(this.slots, slotRef.SlotIndex, count, out item);
+            if (provided)
             {
                 MarkDirty();
             }
-            return flag;
+            return provided;
         }
 
         public bool TryReceiveItemAt(ItemInfo item, int slotIndex, out ItemReference itemRef)
