@@ -19,7 +19,7 @@ namespace Undying
         /// </summary>
         public static bool CheckAttributeChange(float oldValue, float newValue,CheckAttribute check)
         {
-            bool flag = false;
+            bool crossed = false;
 
             switch (check)
             {
@@ -28,19 +28,19 @@ namespace Undying
                     {
                         if(oldValue <= 50)
                         {
-                            flag = true;
+                            crossed = true;
                         }
                     }
                     else if(newValue > 20)
                     {
                         if(oldValue <= 20)
                         {
-                            flag = true;
+                            crossed = true;
                         }
                     }
                     else
                     {
-                        flag = true;
+                        crossed = true;
                     }
 
                     break;
@@ -49,27 +49,27 @@ namespace Undying
                     {
                         if(oldValue > 5)
                         {
-                            flag = true;
+                            crossed = true;
                         }
                     }
                     else if(newValue <= 20)
                     {
                         if(oldValue > 20)
                         {
-                            flag = true;
+                            crossed = true;
                         }
                     }
                     else if(newValue <= 50)
                     {
                         if(oldValue > 50)
                         {
-                            flag = true;
+                            crossed = true;
                         }
                     }
                     break;
             }
 
-            return flag;
+            return crossed;
         }
 
 

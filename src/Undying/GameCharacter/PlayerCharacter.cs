@@ -530,9 +530,9 @@ namespace Undying.GameCharacter
         
         bool CalculateIsAntiPoisonFog(out ItemReference item)
         {
-            var item2 = InventorySystem.GetCharacterEquipmentItemReference(this, EquipmentSlotType.Mask);
-            item = item2;
-            return item2 != ItemReference.Null;
+            var mask = InventorySystem.GetCharacterEquipmentItemReference(this, EquipmentSlotType.Mask);
+            item = mask;
+            return mask != ItemReference.Null;
         }
 
         public ItemReference GetEquipmentItemReference(EquipmentSlotType slotType)
