@@ -694,8 +694,8 @@ namespace Undying
         {
             foreach (var item in _npcHandlers)
             {
-                var obj = Instantiate(GetInstance()._smallPassiveTrickIcon, GetInstance()._smallPassiveTrickIcon_npc);
-                obj.GetComponent<Image>().sprite = item.SmallIcon;
+                var icon = Instantiate(GetInstance()._smallPassiveTrickIcon, GetInstance()._smallPassiveTrickIcon_npc);
+                icon.GetComponent<Image>().sprite = item.SmallIcon;
             }
         }
 
@@ -820,11 +820,11 @@ namespace Undying
         {
             for (int i = 0; i < _tricksPlayer.Count; i++)
             {
-                var obj = Instantiate(_trickIcon, _activeTrickSlot);
-                _activeTrickSlotsItem.Add(_tricksPlayer[i], obj);
+                var icon = Instantiate(_trickIcon, _activeTrickSlot);
+                _activeTrickSlotsItem.Add(_tricksPlayer[i], icon);
                 var trickHandler = FDFUSkillHandlerCenter.GetActiveHandler(_tricksPlayer[i]);
                 tempHandler = trickHandler;
-                var trickSelected = obj.GetComponent<TrickSelected>();
+                var trickSelected = icon.GetComponent<TrickSelected>();
                 trickSelected._icon.sprite = trickHandler.SmallIcon;
                 trickSelected._trickId = trickHandler.SkillId;
                 trickSelected.onSelect += () =>
@@ -836,11 +836,11 @@ namespace Undying
 
             for (int i = 0; i < _passiveTricksPlayer.Count; i++)
             {
-                var obj = Instantiate(_trickIcon, _passiveTrickSlot);
-                _passiveTrickSlotsItem.Add(_passiveTricksPlayer[i], obj);
+                var icon = Instantiate(_trickIcon, _passiveTrickSlot);
+                _passiveTrickSlotsItem.Add(_passiveTricksPlayer[i], icon);
                 var trickHandler = FDFUSkillHandlerCenter.GetPassiveHandler(_passiveTricksPlayer[i]);
                 tempHandler = trickHandler;
-                var trickSelected = obj.GetComponent<TrickSelected>();
+                var trickSelected = icon.GetComponent<TrickSelected>();
                 trickSelected._icon.sprite = trickHandler.SmallIcon;
                 trickSelected._trickId = trickHandler.SkillId;
                 trickSelected.onSelect += () =>
@@ -985,9 +985,9 @@ namespace Undying
 
             return card;
         }
-        public async void PlayerDraw(int num)
+        public async void PlayerDraw(int count)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 _playerCards.Add(GetRandomCard());
                 _player_drawCard.GetComponent<Animator>().Play("Draw", 0, 0f);
@@ -997,11 +997,11 @@ namespace Undying
             }
         }
 
-        public async void NPCDraw(int num)
+        public async void NPCDraw(int count)
         {
             // The NPC draws 250 ms after the player's draw has started.
             await Task.Delay(250);  //不应期否则出现summary统计错误
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 _npcCards.Add(GetRandomCard());
                 _npc_drawCard.GetComponent<Animator>().Play("NPCDraw", 0, 0f);
@@ -1166,10 +1166,10 @@ namespace Undying
             _firstInstanceCard.GetComponent<Button>().interactable = false;
         }
 
-        public void IntilizedInstanceCard(GameObject obj, FaceDownFaceUpCard._cardType type)
+        public void IntilizedInstanceCard(GameObject card, FaceDownFaceUpCard._cardType type)
         {
             GameObject handCardObj = null;
-            CardButtonEvents temp = obj.GetComponent<CardButtonEvents>();
+            CardButtonEvents temp = card.GetComponent<CardButtonEvents>();
 
             switch (type)
             {
@@ -1193,7 +1193,7 @@ namespace Undying
             }
 
             Vector3 startPos = handCardObj.transform.localPosition;
-            obj.transform.localPosition = startPos;
+            card.transform.localPosition = startPos;
             BlockHandCardsClick();
             CancelIntilizedHandCard();
             DisableDiscardButton();
@@ -1213,7 +1213,7 @@ namespace Undying
             }
 
             //临时牌DOMOVE到以下点
-            obj.transform.DOMove(_tempCardPos.position, 0.5f).OnComplete(() =>
+            card.transform.DOMove(_tempCardPos.position, 0.5f).OnComplete(() =>
             {
                 RefreshTable();
             }).SetUpdate(true);
@@ -2588,10 +2588,10 @@ namespace Undying
             ExtraDrawNumber_player += 1;
         }
 
-        public void DisCard(Transform obj)
+        public void DisCard(Transform card)
         {
             bool isCurTypeCardCountEqualZero;
-            var type = obj.GetComponent<HandCardClickEvents>().Type;
+            var type = card.GetComponent<HandCardClickEvents>().Type;
             DisablePassButton();
             DisAbleSubmitButton();
             DisableDiscardButton();
@@ -2609,7 +2609,7 @@ namespace Undying
             }
             else
             {
-                var select = obj.gameObject;
+                var select = card.gameObject;
                 EventSystem.current.SetSelectedGameObject(select);
                 isCurTypeCardCountEqualZero = false;
             }
