@@ -109,19 +109,19 @@ namespace Undying
 		/// </summary>
 		private void CreateTrigger(Transform trans, Vector3 _size,Vector3 _center, string _tag = null)
         {
-			var obj = new GameObject("HitBox");
-			obj.transform.SetParent(trans);
-			obj.transform.localPosition = Vector3.zero;
-			obj.transform.localEulerAngles = Vector3.zero;
+			var hitBoxObject = new GameObject("HitBox");
+			hitBoxObject.transform.SetParent(trans);
+			hitBoxObject.transform.localPosition = Vector3.zero;
+			hitBoxObject.transform.localEulerAngles = Vector3.zero;
 
-			var box = obj.AddComponent<BoxCollider>();
+			var box = hitBoxObject.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.tag = EnemyDetector;
 			// Layer 20 and the enemy_detector tag are what detection code filters on.
 			box.gameObject.layer = 20;
 			box.size = _size;
 			box.center = _center; ;
-			var comp = obj.AddComponent<HurtBoxTarget>();
+			var comp = hitBoxObject.AddComponent<HurtBoxTarget>();
 			comp.targetDetector = targetDetector;
 		}
 

@@ -216,8 +216,8 @@ namespace Undying.GameSystem
                     ad.SetAttackDamage(null, Vector3.zero, 1000, 99);
                     ec.OnDamage(ad);
                 }
-                InsectBehaviour[] list2 = GameObject.FindObjectsOfType<InsectBehaviour>();
-                foreach (InsectBehaviour ec in list2)
+                InsectBehaviour[] insects = GameObject.FindObjectsOfType<InsectBehaviour>();
+                foreach (InsectBehaviour ec in insects)
                 {
                     AttackDamage ad = new AttackDamage(null, Vector3.zero, 1000);
                     ad.DistanceLimit = false;
@@ -285,14 +285,14 @@ namespace Undying.GameSystem
             });
             DebugCommandService.AddCommand("disassemble", "升级回收台", () =>
             {
-                var obj=GameObject.Find("disassemble_platform");
-                if(obj!=null)
+                var platformObject=GameObject.Find("disassemble_platform");
+                if(platformObject!=null)
                 {
-                    var com=obj.GetComponent<DisassemblePlatformBehaviour>();
-                    var maxLevel=com.GetMaxLevel();
-                    for(int i= com.GetCurrentLevel(); i< maxLevel; i++)
+                    var platform=platformObject.GetComponent<DisassemblePlatformBehaviour>();
+                    var maxLevel=platform.GetMaxLevel();
+                    for(int i= platform.GetCurrentLevel(); i< maxLevel; i++)
                     {
-                        com.Upgrade();
+                        platform.Upgrade();
                     }
                 }
             });
