@@ -85,7 +85,7 @@ namespace Undying
             EventService.Register(GameEvents.FirstEnterLevelNormal, OnFirstEnterLevelNormalState);
         }
 
-        private void OnFirstEnterLevelNormalState(object[] obj)
+        private void OnFirstEnterLevelNormalState(object[] args)
         {
             FirstRefreshMissionTip();
         }

@@ -174,7 +174,7 @@ namespace Undying
       }
     }
 
-    private void OnDirectorStopped(PlayableDirector obj)
+    private void OnDirectorStopped(PlayableDirector director)
     {
       // The handler unsubscribes itself so that a later stop of the same director does not fire it
       // again.

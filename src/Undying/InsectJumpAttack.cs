@@ -39,7 +39,7 @@ namespace Undying
             playableDirector.stopped += OnPlayableDirectorStopped;
         }
 
-        private void OnPlayableDirectorStopped(PlayableDirector obj)
+        private void OnPlayableDirectorStopped(PlayableDirector director)
         {
 
         }
