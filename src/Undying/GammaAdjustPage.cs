@@ -43,7 +43,7 @@ namespace Undying
 
             // Reopening restores the saved value and drops any unconfirmed preview change; the
             // default is 50.
-            SliderPercent.value = (float)PlayerPrefs.GetInt("gamma_percent", 50);
+            SliderPercent.value = PlayerPrefs.GetInt("gamma_percent", 50);
         }
 
         private void OnDestroy()
@@ -108,7 +108,7 @@ namespace Undying
             PlayerPrefs.SetInt("gamma_percent", (int)SliderPercent.value);
             // The setting is stored as an int percentage and applied as a 0 to 1 fraction: 50
             // becomes 0.5.
-            GlobalGammaVolume.Instance.SetGamma((float)SliderPercent.value / 100f);
+            GlobalGammaVolume.Instance.SetGamma(SliderPercent.value / 100f);
         }
 
         public void OnSliderMove(float value)

@@ -279,7 +279,7 @@ namespace Undying
             var _countdown = CountdownService.GetCountdownRemainTime("AnlingChoiceHumanCountdown");
             // 432000 seconds is 120 hours, which matches the initial countDownCache of 120.
             var _maxRange = 432000f;
-            var _Percent = _countdown / (float)_maxRange;
+            var _Percent = _countdown / _maxRange;
             countDownProgressBar.fillAmount = _Percent;
         }
         

@@ -97,8 +97,8 @@ namespace Undying
                 if (!value.Equals(ItemInfo.Null))
                 {
                     cat.catFoodItemId = value.itemId;
-                    // Count and endurance are narrowed to int for storage.
-                    cat.catFoodCount = (int)value.count;
+                    // Endurance is narrowed to int for storage.
+                    cat.catFoodCount = value.count;
                     cat.catFoodFresh = (int)value.endurance;
                 }
                 else

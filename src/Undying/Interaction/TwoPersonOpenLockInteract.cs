@@ -430,7 +430,7 @@ namespace Undying.Interaction
 					animationPlayer.SetSpeed(mainPlayer.GetActionSpeedRate());
 					while (animationPlayer.Playing)
 					{
-						Progress = (float)animationPlayer.GetProgress();
+						Progress = animationPlayer.GetProgress();
 						await Task.Yield();
 					}
 					// Health and durability are deducted only on success, after the animation
