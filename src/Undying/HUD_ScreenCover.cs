@@ -46,8 +46,7 @@ namespace Undying
             // before it is forced to 1.
             for (float t = 0; t <= _fadeTime; t += Time.deltaTime)
             {
-                var _a = t / _fadeTime;
-                tempColor.a = _a;
+                tempColor.a = t / _fadeTime;
                 image.color = tempColor;
                 await Task.Yield();
             }
@@ -70,8 +69,7 @@ namespace Undying
             image.color = tempColor;
             for (float t = 0; t <= _fadeTime; t += Time.deltaTime)
             {
-                var _a = 1 - t / _fadeTime;
-                tempColor.a = _a;
+                tempColor.a = 1 - t / _fadeTime;
                 image.color = tempColor;
                 await Task.Yield();
             }
