@@ -384,9 +384,9 @@ namespace Undying
         /// </summary>
         private static bool CheckEvent(string _eventName,EventParaPack paraPack, out string[] _priInfo)
         {
-            string[] t = _eventName.Split(char_1);
-            string[] condition = t[0].Split(char_2);
-            string[] priInfo = t[1].Split(char_2);//优先级等信息
+            string[] segments = _eventName.Split(char_1);
+            string[] condition = segments[0].Split(char_2);
+            string[] priInfo = segments[1].Split(char_2);//优先级等信息
             for (int i = 0; i < condition.Length; i++)
             {
                 string[] splitCondition = condition[i].Split(char_3);
@@ -749,9 +749,9 @@ namespace Undying
 
             for (int i = 0; i < list_priority.Count; i++)
             {
-                string[] v = list_priority[i];
+                string[] priorityInfo = list_priority[i];
                 // Priority is the value after ':' in the first priInfo field.
-                string pri = v[0].Split(char_3)[1];
+                string pri = priorityInfo[0].Split(char_3)[1];
 
                 if (ToFloat(pri) > maxPriValue)
                 {

@@ -98,9 +98,9 @@ namespace Undying
                 return;
             }
 
-            var c = GameStateService.CurrentGameMode;
+            var gameMode = GameStateService.CurrentGameMode;
             // With the default limit of 10, reaching ten declines in endless mode ends the game.
-            if (c == GameModeType.Endless && AnlingService.GetCurrentDeclineCount() >= gameOverDeclineCount)
+            if (gameMode == GameModeType.Endless && AnlingService.GetCurrentDeclineCount() >= gameOverDeclineCount)
             {
                 RequestGameOver(new GameOverInfo()
                 {
@@ -189,8 +189,8 @@ namespace Undying
                              && world.anling.Effects.Count(x => x is Talent) >= gameOverDeclineCount;
                              i++)
                         {
-                            var t = world.anling.Effects.Last(x => x is Talent);
-                            AnlingService.RemoveEffectFromWorld(world, t.Guid);    
+                            var talent = world.anling.Effects.Last(x => x is Talent);
+                            AnlingService.RemoveEffectFromWorld(world, talent.Guid);    
                         }
 
                         // If the cap is hit, the method returns early: no game-over state, dialog

@@ -96,11 +96,11 @@ namespace Undying {
             }
 
             _delta = 0;
-            var t = time;
-            if (t < 0) {
-                t = UIService.GetCodyTipBubbleDefaultTime;
+            var showTime = time;
+            if (showTime < 0) {
+                showTime = UIService.GetCodyTipBubbleDefaultTime;
             }
-            maxTime = t;
+            maxTime = showTime;
             _show = true;
             // Position is set before the images are enabled so the bubble does not appear for a
             // frame at its old spot.
