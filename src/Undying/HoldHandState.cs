@@ -112,8 +112,7 @@ namespace Undying
         private float CalculateMoveSpeed(float distance)
         {
             var multiply = multiplyCurve.Evaluate(distance);
-            var result = chaseMoveSpeed * multiply;
-            return result;
+            return chaseMoveSpeed * multiply;
         }
 
         private void RotateAlignMainPlayerIfNeed(float deltaTime)

@@ -843,9 +843,7 @@ namespace Undying
         private bool CheckIsWeapon(string itemId)
         {
             var itemData = ItemService.GetItemPrototypeByItemId(itemId);
-            var isWeapon = itemData.CheckExtType(ExtType.ExtTypes_Weapon);
-
-            return isWeapon;
+            return itemData.CheckExtType(ExtType.ExtTypes_Weapon);
         }
 
         private bool CheckIsFood(string itemId)
@@ -858,9 +856,7 @@ namespace Undying
             }
 
             var itemData = ItemService.GetItemPrototypeByItemId(itemId);
-            var isFood = itemData.CheckExtType(ExtType.ExtTypes_Food);
-
-            return isFood;
+            return itemData.CheckExtType(ExtType.ExtTypes_Food);
         }
 
         private bool CheckIsWater(string itemId)
@@ -1319,8 +1315,7 @@ namespace Undying
                 return false;
             }
 
-            bool result = GameWorldBase.Instance.preferredGroupItemDic.TryGetValue(groupId, out string _);
-            return result;
+            return GameWorldBase.Instance.preferredGroupItemDic.TryGetValue(groupId, out string _);
         }
         private Sprite GetGroupIcon(string groupId)
         {

@@ -540,8 +540,7 @@ namespace Undying.GameCharacter
             var info = this.GetEquipment(slotType);
             if (info == null) return ItemReference.Null;
             var guid = info.Guid;
-            var itemRef = InventoryService.CommonInventory.GetItemReference(guid);
-            return itemRef;
+            return InventoryService.CommonInventory.GetItemReference(guid);
         }
         
         public float GetActionSpeedScale()
