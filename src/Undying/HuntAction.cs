@@ -125,9 +125,8 @@ namespace Undying
             if (_agent.GetGoalInstance("Hunt") is HuntGoal huntGoal)
             {
                 var animalTarget = huntGoal.AnimalTarget;
-                // The flag is true when the animal component was found, despite its name.
-                var noAnimal = animalTarget.TryGetComponent(out _huntingAnimal);
-                if (!noAnimal || !_huntingAnimal.CanBeHunt)
+                var foundAnimal = animalTarget.TryGetComponent(out _huntingAnimal);
+                if (!foundAnimal || !_huntingAnimal.CanBeHunt)
                 {
                     huntGoal.AnimalTarget = null;
                     return;
