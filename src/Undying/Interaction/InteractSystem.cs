@@ -824,9 +824,8 @@ namespace Undying.Interaction
         private IInteractTarget GetNearestInteractionPoint(Vector3 searchCenter, IInteractTarget[] interactionPoints, int count)
         {
             // The starting value is never used as a bound, because the index == -1 check accepts
-            // the first candidate. Despite the name, the value compared is a plain distance, not a
-            // squared one.
-            float minSqrDistance = 100;
+            // the first candidate.
+            float minDistance = 100;
             int index = -1;
                 
             for (int i = 0; i < count; i++)
@@ -841,9 +840,9 @@ namespace Undying.Interaction
                     
                 // Strict less-than keeps the earlier slot on a tie, so equal distances resolve in
                 // collider order.
-                if (index == -1 || distance < minSqrDistance)
+                if (index == -1 || distance < minDistance)
                 {
-                    minSqrDistance = distance;
+                    minDistance = distance;
                     index = i;
                 }
             }
