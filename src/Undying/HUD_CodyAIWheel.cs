@@ -32,7 +32,7 @@ namespace Undying
         [SerializeField] 
         private Text descriptionText;
 
-        private Vector2 _vector;
+        private Vector2 _wheelDirection;
         private InputDeviceModel _openDevice;
 
         private readonly List<UICodyAIWheelOption> _allOptions = new();
@@ -173,11 +173,11 @@ namespace Undying
                 var mousePosition = Mouse.current.position.ReadValue();
                 // Mouse direction is relative to the wheel's screen position, so it assumes root
                 // sits in screen-space coordinates.
-                _vector = mousePosition - (Vector2)root.transform.position;
+                _wheelDirection = mousePosition - (Vector2)root.transform.position;
             }
             else
             {
-                _vector = InputService.PlayerInput.UI.AIWheelDirection.ReadValue<Vector2>();
+                _wheelDirection = InputService.PlayerInput.UI.AIWheelDirection.ReadValue<Vector2>();
             }
 
             UICodyAIWheelOption highLightedOption = null;
@@ -185,19 +185,19 @@ namespace Undying
             // Quadrants: up-left stay+attack, up-right follow+attack, down-left stay+no attack,
             // down-right follow+no attack. A vector exactly on an axis (x or y equal to 0) selects
             // nothing.
-            if (_vector.x < 0 && _vector.y > 0)
+            if (_wheelDirection.x < 0 && _wheelDirection.y > 0)
             {
                 highLightedOption = stayAttack;
             }
-            else if (_vector.x > 0 && _vector.y > 0)
+            else if (_wheelDirection.x > 0 && _wheelDirection.y > 0)
             {
                 highLightedOption = followAttack;
             }
-            else if (_vector.x < 0 && _vector.y < 0)
+            else if (_wheelDirection.x < 0 && _wheelDirection.y < 0)
             {
                 highLightedOption = stayNotAttack;
             }
-            else if (_vector.x > 0 && _vector.y < 0)
+            else if (_wheelDirection.x > 0 && _wheelDirection.y < 0)
             {
                 highLightedOption = followNotAttack;
             }

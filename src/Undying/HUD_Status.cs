@@ -64,7 +64,7 @@ namespace Undying
         private int hourCache;
         private int minutesCache;
         private bool _initialized;
-        private Coroutine hb;
+        private Coroutine heartBeatCoroutine;
         private bool beating;
         private static Action strongBeatEvent;
         private StringBuilder stringBuilder = new StringBuilder();
@@ -128,7 +128,7 @@ namespace Undying
                     if (!beating)
                     {
                         beating = true;
-                        hb = StartCoroutine("HeartBeat");
+                        heartBeatCoroutine = StartCoroutine("HeartBeat");
                     }
 
                     OnUpdate_CountDownTimeProgress();
@@ -145,7 +145,7 @@ namespace Undying
                     if (seconds <= 0)
                     {
                         beating = false;
-                        StopCoroutine(hb);
+                        StopCoroutine(heartBeatCoroutine);
                         beatOutline.Play(("HUDanim_status_stopbeat"), 0, 0);
                         OnCountDownComplete();
                         return;

@@ -39,7 +39,7 @@ namespace Undying.Inventory
         [SerializeField] private StorageBoxUpgradeData upgradeData;
 
         private HomeStorageBox storageBox;
-        private List<HomeStorageBoxSlot> tempCahce;
+        private List<HomeStorageBoxSlot> savedSlots;
 
         #region Actor
 
@@ -265,7 +265,7 @@ namespace Undying.Inventory
 
         public void ChangeBegin()
         {
-            tempCahce = new List<HomeStorageBoxSlot>(storageBox.slots);
+            savedSlots = new List<HomeStorageBoxSlot>(storageBox.slots);
         }
 
         public void Recover(List<HomeStorageBoxSlot> data)
@@ -275,7 +275,7 @@ namespace Undying.Inventory
 
         public void Recover()
         {
-            storageBox.slots = new List<HomeStorageBoxSlot>(tempCahce);
+            storageBox.slots = new List<HomeStorageBoxSlot>(savedSlots);
         }
 
         #endregion
