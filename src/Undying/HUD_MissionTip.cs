@@ -270,7 +270,7 @@ namespace Undying
             // sibling, so the earlier tips end up on top.
             for (int i = countTotal; i > 0; i--)
             {
-                MissionTipItem tipItem = _activeMissionUIs.Find(x => (ConfigBasedMissionTip)x.MissionTip == missionTips[i - 1]);
+                MissionTipItem tipItem = _activeMissionUIs.Find(x => x.MissionTip == missionTips[i - 1]);
                 if (tipItem == null)
                 {
                     tipItem = GetTipItem();
@@ -319,7 +319,7 @@ namespace Undying
             // order.
             for (int i = 0; i < countTotal; i++)
             {
-                MissionTipItem tipItem = _activeMissionUIs.Find(x => (ConfigBasedMissionTip)x.MissionTip == missionTips[i]);
+                MissionTipItem tipItem = _activeMissionUIs.Find(x => x.MissionTip == missionTips[i]);
                 if (tipItem == null)
                 {
                     tipItem = GetTipItemLastSibling();
@@ -410,7 +410,7 @@ namespace Undying
             int countTotal = Mathf.Clamp(missionTips.Count, 0, 3);
             for (int i = countTotal; i > 0; i--)
             {
-                MissionTipItem tipItem = _activeMissionUIs.Find(x => (ConfigBasedMissionTip)x.MissionTip == missionTips[i - 1]);
+                MissionTipItem tipItem = _activeMissionUIs.Find(x => x.MissionTip == missionTips[i - 1]);
                 if (tipItem == null)
                 {
                     tipItem = GetTipItem();
@@ -560,7 +560,7 @@ namespace Undying
             int countTotal = Mathf.Clamp(missionTips.Count, 0, 3);
             for (int i = countTotal; i > 0; i--)
             {
-                MissionTipItem tipItem = _activeMissionUIs.Find(x => (ConfigBasedMissionTip)x.MissionTip == missionTips[i - 1]);
+                MissionTipItem tipItem = _activeMissionUIs.Find(x => x.MissionTip == missionTips[i - 1]);
                 if (tipItem == null)
                 {
                     // Track tips enter through the centre animation. Other tips are appended and

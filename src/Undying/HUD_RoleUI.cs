@@ -851,7 +851,7 @@ namespace Undying
         /// </summary>
         private ItemReference GetMainPlayerWeaponItemRef()
         {
-            switch ((MemberType) MainPlayerMemberType.Value)
+            switch (MainPlayerMemberType.Value)
             {
                 case MemberType.Anling:
                     // 无论之前在手上哪一个装备武器，只要加入主控就用本体的装备武器
@@ -870,7 +870,7 @@ namespace Undying
         /// </summary>
         private ItemReference GetPartnerWeaponItemRef()
         {
-            switch ((MemberType) MainPlayerMemberType.Value)
+            switch (MainPlayerMemberType.Value)
             {
                 case MemberType.Anling:
                     return CodyService.GetEquipmentItemReference(EquipmentSlotType.Weapon);
@@ -883,7 +883,7 @@ namespace Undying
 
         private ItemReference GetMainPlayerEquipmentItem(EquipmentSlotType type)
         {
-            switch ((MemberType) MainPlayerMemberType.Value)
+            switch (MainPlayerMemberType.Value)
             {
                 case MemberType.Anling:
                     return AnlingService.GetEquipmentItemReference(type);
@@ -896,7 +896,7 @@ namespace Undying
 
         private ItemReference GetPartnerEquipmentItem(EquipmentSlotType type)
         {
-            switch ((MemberType) MainPlayerMemberType.Value)
+            switch (MainPlayerMemberType.Value)
             {
                 case MemberType.Anling:
                     return CodyService.GetEquipmentItemReference(type);
