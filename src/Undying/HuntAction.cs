@@ -88,7 +88,7 @@ namespace Undying
             {
                 _huntFailFlag = false;
                 var partner = CharacterService.GetPartnerPlayer();
-                huntAnimationPlayer.Play(default, (IPlayer)partner);
+                huntAnimationPlayer.Play(default, partner);
                 return true;
             }
             return false;

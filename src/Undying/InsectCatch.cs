@@ -494,7 +494,7 @@ namespace Undying
 
         public void CauseDamage(IAttackTarget attackTarget, Vector3 position, float damage)
         {
-            var attackDamage = new AttackDamage((IAttacker)this, position, damage);
+            var attackDamage = new AttackDamage(this, position, damage);
 
             attackTarget.OnDamage(attackDamage);
         }

@@ -31,7 +31,7 @@ namespace Undying
             // Insects that were already destroyed are skipped so no call reaches a dead object.
             foreach (var subCatcher in _subCatchers)
             {
-                if (((IExistable)subCatcher).IsExist())
+                if (subCatcher.IsExist())
                 {
                     subCatcher.OnCatchEnd();
                 }

@@ -472,7 +472,7 @@ namespace Undying.Interaction
 
             IMainPlayer player = CharacterService.GetMainPlayer();
 
-            ICharacterInteractOptionProvider mainPlayerInteractOptionsProvider = player as ICharacterInteractOptionProvider;
+            ICharacterInteractOptionProvider mainPlayerInteractOptionsProvider = player;
 
             if (_lastFocus != null && CheckPlayerCanInteract(player))
             {

@@ -85,7 +85,7 @@ namespace Undying.Interaction
 			// The navmesh agent stays off during the animation, so it does not pull the character
 			// back onto the mesh.
 			cody.NavmeshAgentEnable = false;
-			await animationPlayer.Play(default(CancellationToken), (IPlayer)mainPlayer);
+			await animationPlayer.Play(default(CancellationToken), mainPlayer);
 			cody.NavmeshAgentEnable = true;
 			// Cody leaves the hiding state only once the animation ends. A non-completing
 			// animation leaves him marked hidden with the agent off.

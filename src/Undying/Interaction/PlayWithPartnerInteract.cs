@@ -165,7 +165,7 @@ namespace Undying.Interaction
             // The partner must be within 5 units; the line names whoever is missing from the
             // controlled character's view.
             if (partner == null || 
-                Vector3.Distance(((IMainPlayer)mainPlayer).Position, partner.Position) > 5f)
+                Vector3.Distance(mainPlayer.Position, partner.Position) > 5f)
             {
                 string tooFarTerm = memType == MemberType.Anling
                     ? sonTooFarTerm

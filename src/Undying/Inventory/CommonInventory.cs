@@ -1552,7 +1552,7 @@ namespace Undying.Inventory
         {
             var slot = slotList[(int)slotIndex];
             var itemInfo = slot.Item;
-            itemInfo.timeStamp = (uint)System.Math.Max(0, timeStamp);
+            itemInfo.timeStamp = System.Math.Max(0, timeStamp);
             slot.SetItem(itemInfo);
             slotList[(int)slotIndex] = slot;
         }

@@ -222,7 +222,7 @@ namespace Undying.Inventory
         public void SetSlotItem(ItemSlotReference slotReference, ItemInfo itemInfo)
         {
             // A reference to a slot of another container is ignored without error.
-            if (slotReference.slotContainer != (ISlotContainer) this)
+            if (slotReference.slotContainer != this)
             {
                 return;
             }
