@@ -655,26 +655,22 @@ namespace Undying
             // returns true.
             for (int i = 0; i < _tricksNpc.Length; i++)
             {
-                int temp = i;
-                _npcHandlers.Add(FDFUSkillHandlerCenter.GetActiveHandler(_tricksNpc[temp]));//注册主动技
+                _npcHandlers.Add(FDFUSkillHandlerCenter.GetActiveHandler(_tricksNpc[i]));//注册主动技
             }
 
             for (int i = 0; i < _tricksPlayer.Count; i++)
             {
-                int temp = i;
-                _playerHandlers.Add(FDFUSkillHandlerCenter.GetActiveHandler(_tricksPlayer[temp]));//注册主动技
+                _playerHandlers.Add(FDFUSkillHandlerCenter.GetActiveHandler(_tricksPlayer[i]));//注册主动技
             }
 
             for (int i = 0; i < _passiveTricksNpc.Length; i++)
             {
-                int temp = i;
-                _npcHandlers.Add(FDFUSkillHandlerCenter.GetPassiveHandler(_passiveTricksNpc[temp]));//注册被动技
+                _npcHandlers.Add(FDFUSkillHandlerCenter.GetPassiveHandler(_passiveTricksNpc[i]));//注册被动技
             }
 
             for (int i = 0; i < _passiveTricksPlayer.Count; i++)
             {
-                int temp = i;
-                _playerHandlers.Add(FDFUSkillHandlerCenter.GetPassiveHandler(_passiveTricksPlayer[temp]));//注册被动技
+                _playerHandlers.Add(FDFUSkillHandlerCenter.GetPassiveHandler(_passiveTricksPlayer[i]));//注册被动技
             }
         }
 
