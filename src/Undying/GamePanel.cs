@@ -697,21 +697,21 @@ namespace Undying
 
         public void RemoveNpcTrickSmallIcons(FDFUSkillHandler handler)
         {
-            var temp = _smallPassiveTrickIcon_npc.GetComponentsInChildren<Transform>();
-            for (int i = 0; i < temp.Length; i++)
+            var children = _smallPassiveTrickIcon_npc.GetComponentsInChildren<Transform>();
+            for (int i = 0; i < children.Length; i++)
             {
-                if (_smallPassiveTrickIcon_npc.gameObject != temp[i].gameObject && temp[i].GetComponent<Image>().sprite == handler.SmallIcon)
-                    Destroy(temp[i].gameObject);
+                if (_smallPassiveTrickIcon_npc.gameObject != children[i].gameObject && children[i].GetComponent<Image>().sprite == handler.SmallIcon)
+                    Destroy(children[i].gameObject);
             }
         }
 
         public void ClearNpcTrickSmallIcons()
         {
-            var temp = _smallPassiveTrickIcon_npc.GetComponentsInChildren<Transform>();
-            for (int i = 0; i < temp.Length; i++)
+            var children = _smallPassiveTrickIcon_npc.GetComponentsInChildren<Transform>();
+            for (int i = 0; i < children.Length; i++)
             {
-                if (_smallPassiveTrickIcon_npc.gameObject != temp[i].gameObject)
-                    Destroy(temp[i].gameObject);
+                if (_smallPassiveTrickIcon_npc.gameObject != children[i].gameObject)
+                    Destroy(children[i].gameObject);
             }
         }
 
@@ -1122,9 +1122,9 @@ namespace Undying
             DisablePassButton();
             DisableGiveUpButton();
             _tipsPanel.SetActive(false);
-            HandCardClickEvents temp = card.GetComponent<HandCardClickEvents>();
+            HandCardClickEvents clickEvents = card.GetComponent<HandCardClickEvents>();
             EventSystem.current.SetSelectedGameObject(null);
-            FaceDownFaceUpCard._cardType type = temp.Type;
+            FaceDownFaceUpCard._cardType type = clickEvents.Type;
             // The card is taken out of the hand now. Passing later puts it back through
             // NextRoundButtonEvent.
             _tempPlayerCard = GetCard(type);
@@ -1287,34 +1287,34 @@ namespace Undying
 
         public FaceDownFaceUpCard GetCard(FaceDownFaceUpCard._cardType type)
         {
-            FaceDownFaceUpCard temp = null;
+            FaceDownFaceUpCard card = null;
 
             for (int i = 0; i < _playerCards.Count; i++)
             {
                 if (_playerCards[i].Type == type)
                 {
-                    temp = _playerCards[i];
+                    card = _playerCards[i];
                     break;
                 }
             }
 
-            return temp;
+            return card;
         }
 
         public FaceDownFaceUpCard GetNpcCard(FaceDownFaceUpCard._cardType type)
         {
-            FaceDownFaceUpCard temp = null;
+            FaceDownFaceUpCard card = null;
 
             for (int i = 0; i < _npcCards.Count; i++)
             {
                 if (_npcCards[i].Type == type)
                 {
-                    temp = _npcCards[i];
+                    card = _npcCards[i];
                     break;
                 }
             }
 
-            return temp;
+            return card;
         }
 
         public int GetPlayerCardCounts(FaceDownFaceUpCard._cardType type)
@@ -1369,30 +1369,30 @@ namespace Undying
 
         public FaceDownFaceUpCard._cardType GetRandomType()
         {
-            FaceDownFaceUpCard._cardType temp = FaceDownFaceUpCard._cardType.Rock;
+            FaceDownFaceUpCard._cardType type = FaceDownFaceUpCard._cardType.Rock;
 
             switch (UnityEngine.Random.Range(0, 3)) //随机翻出牌面
             {
                 case 0:
                     {
-                        temp = FaceDownFaceUpCard._cardType.Rock;
+                        type = FaceDownFaceUpCard._cardType.Rock;
                         break;
                     }
 
                 case 1:
                     {
-                        temp = FaceDownFaceUpCard._cardType.Paper;
+                        type = FaceDownFaceUpCard._cardType.Paper;
                         break;
                     }
 
                 case 2:
                     {
-                        temp = FaceDownFaceUpCard._cardType.Scissors;
+                        type = FaceDownFaceUpCard._cardType.Scissors;
                         break;
                     }
             }
 
-            return temp;
+            return type;
         }
 
         public async void Battle()
@@ -1524,14 +1524,14 @@ namespace Undying
                         {
                             int i = UnityEngine.Random.Range(0, _npcUsedTrick.Count);
                             var trick = _npcUsedTrick[i];
-                            var temp = FDFUSkillHandlerCenter.GetHandler(trick);
-                            if (temp == null)
+                            var trickHandler = FDFUSkillHandlerCenter.GetHandler(trick);
+                            if (trickHandler == null)
                             {
                                 Debug.LogError(trick);
                             }
 
-                            _winTrickIcon.sprite = temp.SmallIcon;
-                            _winTrickName.text = Language.GetTheTranslation(temp.SkillName);
+                            _winTrickIcon.sprite = trickHandler.SmallIcon;
+                            _winTrickName.text = Language.GetTheTranslation(trickHandler.SkillName);
                             Debug.Log(trick);
                             Debug.Log(World.GameWorldBase.Instance.anling.trickRunTimeDatabase.lockedTrick[trick]);
                             int counter = World.GameWorldBase.Instance.anling.trickRunTimeDatabase.lockedTrick[trick].trickCounter;
@@ -2051,39 +2051,39 @@ namespace Undying
 
         private Sprite GetTypeSprite(FaceDownFaceUpCard._cardType type)
         {
-            Sprite temp = null;
+            Sprite sprite = null;
 
             switch (type)
             {
                 case FaceDownFaceUpCard._cardType.Paper:
                     {
                         // Each call creates a new Sprite copy of the icon.
-                        temp = Instantiate(_paperIcon);
+                        sprite = Instantiate(_paperIcon);
                         break;
                     }
 
                 case FaceDownFaceUpCard._cardType.Rock:
                     {
-                        temp = Instantiate(_rockIcon);
+                        sprite = Instantiate(_rockIcon);
                         break;
                     }
 
                 case FaceDownFaceUpCard._cardType.Scissors:
                     {
-                        temp = Instantiate(_scissorsIcon);
+                        sprite = Instantiate(_scissorsIcon);
                         break;
                     }
             }
 
-            return temp;
+            return sprite;
         }
 
         private Sprite GetTalkerSprite(string id)
         {
-            string[] temp = id.Split('_');
+            string[] idParts = id.Split('_');
             // Only the text after the last underscore of the player type picks the sprite. Loading
             // blocks the caller until the asset is ready.
-            string address = "Head.spriteatlas[" + "Dialog_" + temp.Last() + "_Normal" + "]";
+            string address = "Head.spriteatlas[" + "Dialog_" + idParts.Last() + "_Normal" + "]";
             var asset = SAssetsManager.Instance.LoadAsset<Sprite>(address);
             return asset.WaitForCompletion();
         }
@@ -2292,14 +2292,14 @@ namespace Undying
         public void NpcWinEvents()
         {
             // The roll is taken even when the NPC has no cards and is then unused.
-            float temp = UnityEngine.Random.Range(0f, 1f);
+            float roll = UnityEngine.Random.Range(0f, 1f);
 
             if (GetNpcAllCardsCount() > 0)   //时间问题
             {
                 // The chance that the NPC plays again after winning grows with its hand size and
                 // is clamped to [0, 1]. For example, a rate of 0.3 with weight 0.05 and 4 cards
                 // gives 0.5. With no cards the round always ends.
-                if (temp < Mathf.Clamp(_npcAfterWinDrawRate + _npcRateWeight * GetNpcAllCardsCount(), 0f, 1f))
+                if (roll < Mathf.Clamp(_npcAfterWinDrawRate + _npcRateWeight * GetNpcAllCardsCount(), 0f, 1f))
                 {
                     NpcPlay();                  // NPC胜利后继续出牌的 不出的概率 与其手牌有关 (牌越少出牌概率越小)
                     _block.gameObject.SetActive(false); //时间问题
