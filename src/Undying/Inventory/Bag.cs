@@ -609,9 +609,9 @@ namespace Undying.Inventory
                 {
                     provided = true;
                     result = slotList[i].Item;
-                    var temp = slotList[i];
-                    temp.SetItem(ItemInfo.Null);
-                    slotList[i] = temp;
+                    var slot = slotList[i];
+                    slot.SetItem(ItemInfo.Null);
+                    slotList[i] = slot;
 
                     MarkDirty();
                     break;
@@ -841,9 +841,9 @@ namespace Undying.Inventory
         {
             for (int i = 0; i < slotList.Count; i++)
             {
-                var temp = slotList[i];
-                temp.SetItem(ItemInfo.Null);
-                slotList[i] = temp;
+                var slot = slotList[i];
+                slot.SetItem(ItemInfo.Null);
+                slotList[i] = slot;
             }
 
             MarkDirty();
@@ -856,9 +856,9 @@ namespace Undying.Inventory
         {
             if (CheckSlotReferenceAvailable(slotReference))
             {
-                var temp = slotList[slotReference.SlotIndex];
-                temp.SetItem(ItemInfo.Null);
-                slotList[slotReference.SlotIndex] = temp;
+                var slot = slotList[slotReference.SlotIndex];
+                slot.SetItem(ItemInfo.Null);
+                slotList[slotReference.SlotIndex] = slot;
             }
 
             MarkDirty();
@@ -883,9 +883,9 @@ namespace Undying.Inventory
                 return;
             }
 
-            var temp = slotList[slotReference.SlotIndex];
-            temp.SetItem(itemInfo);
-            slotList[slotReference.SlotIndex] = temp;
+            var slot = slotList[slotReference.SlotIndex];
+            slot.SetItem(itemInfo);
+            slotList[slotReference.SlotIndex] = slot;
             MarkDirty();
         }
 

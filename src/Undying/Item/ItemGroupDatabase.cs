@@ -51,9 +51,9 @@ namespace Undying.Item
             groupId = null;
             foreach (var group in groups)
             {
-                foreach (var temp in group.itemList)
+                foreach (var groupItemId in group.itemList)
                 {
-                    if (temp == itemId)
+                    if (groupItemId == itemId)
                     {
                         groupId = group.groupId;
                         return true;
