@@ -246,12 +246,12 @@ namespace Undying.GameSystem
             });
             DebugCommandService.AddCommand<string>("mapitem", "生成地图线索点", locationId =>
             {
-                GameObject temp = UnityEngine.GameObject.Instantiate(SF.PureSingleton<SF.SAssetsManager>.Instance.Instantiate("Assets/_GameAssets/prefabs/map/LocationItem.prefab"));
+                GameObject locationItem = UnityEngine.GameObject.Instantiate(SF.PureSingleton<SF.SAssetsManager>.Instance.Instantiate("Assets/_GameAssets/prefabs/map/LocationItem.prefab"));
                 Transform tf=CharacterService.GetMainPlayer().GetTransform();
 
-                temp.transform.position = tf.position + tf.forward;
-                temp.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>().SetVariableValue("LocationId", locationId);
-                temp.GetComponent<LocationItemBehaviour>().Bind(
+                locationItem.transform.position = tf.position + tf.forward;
+                locationItem.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>().SetVariableValue("LocationId", locationId);
+                locationItem.GetComponent<LocationItemBehaviour>().Bind(
                     new LocationItem()
                     {
                         picked = false,
