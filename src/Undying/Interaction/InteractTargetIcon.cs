@@ -210,8 +210,7 @@ namespace Undying.Interaction
         async UniTaskVoid SpawnIcon(CancellationToken token)
         {
             //生成GameObject
-            Icon3D res = await Icon3D.CreateIcon3D(token, useNewIcon);
-            Icon3d = res;
+            Icon3d = await Icon3D.CreateIcon3D(token, useNewIcon);
             // With no parent set, the icon is attached to this object.
             Icon3d.transform.SetParentAndReset(parent != null ? parent : transform);
             Icon3d.gameObject.SetActive(_enable);
