@@ -217,8 +217,8 @@ namespace Undying
         void OnOptionResolutionSwitched(int idx, Text textOptionValue, bool isInit)
         {
             _curResolutionIndex = idx;
-            var res = _resolutions[_curResolutionIndex];
-            textOptionValue.text = $"{res.width}*{res.height}";
+            var resolution = _resolutions[_curResolutionIndex];
+            textOptionValue.text = $"{resolution.width}*{resolution.height}";
         }
 
         void OnOptionQualitySwitched(int idx, Text textOptionValue, bool isInit)
@@ -278,9 +278,9 @@ namespace Undying
                 _oldResolutionIndex = _curResolutionIndex;
                 PlayerPrefs.SetInt("resolution_index", _curResolutionIndex);
                 anyChangeApplied = true;
-                var res = _resolutions[_curResolutionIndex];
-                Screen.SetResolution(res.width, res.height, _fullScreenModeIndex == 1);
-                Debug.Log(string.Format("Set resolutoin {0} x {1} FullScreen:{2}", res.width, res.height, _fullScreenModeIndex));
+                var resolution = _resolutions[_curResolutionIndex];
+                Screen.SetResolution(resolution.width, resolution.height, _fullScreenModeIndex == 1);
+                Debug.Log(string.Format("Set resolutoin {0} x {1} FullScreen:{2}", resolution.width, resolution.height, _fullScreenModeIndex));
             }
 
             if (_oldFullScreenModeIndex != _fullScreenModeIndex)
