@@ -208,8 +208,8 @@ namespace Undying.GameSystem
 
             DebugCommandService.AddCommand("killallzombie", "杀死所有僵尸", () =>
             {
-                EnemyController[] list = GameObject.FindObjectsOfType<EnemyController>();
-                foreach (EnemyController ec in list)
+                EnemyController[] enemies = GameObject.FindObjectsOfType<EnemyController>();
+                foreach (EnemyController ec in enemies)
                 {
                     AttackDamage ad = new AttackDamage(null, Vector3.zero, 1000);
                     ad.DistanceLimit = false;
