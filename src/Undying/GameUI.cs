@@ -151,15 +151,15 @@ namespace Undying
 
         public void SetUIVisible(bool visible)
         {
-            var c = GetComponent<Canvas>();
+            var canvas = GetComponent<Canvas>();
             if (visible)
             {
                 // Display 1 is used to hide the whole canvas without disabling it.
-                c.targetDisplay = 0;
+                canvas.targetDisplay = 0;
             }
             else
             {
-                c.targetDisplay = 1;
+                canvas.targetDisplay = 1;
             }
         }
 

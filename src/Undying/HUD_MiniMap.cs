@@ -184,10 +184,10 @@ namespace Undying
                 GameObject go = new GameObject(this.gameObject.name);
                 go.AddComponent<Image>();
                 go.transform.SetParent(this.mapTransform);
-                Image i = go.GetComponent<Image>();
-                i.sprite = this.markerSprite;
-                i.rectTransform.localPosition = Vector3.zero;
-                i.rectTransform.localScale = Vector3.one * 0.6f;
+                Image image = go.GetComponent<Image>();
+                image.sprite = this.markerSprite;
+                image.rectTransform.localPosition = Vector3.zero;
+                image.rectTransform.localScale = Vector3.one * 0.6f;
                 return go.transform;
             }
             return this.iconsOutOfSight.Dequeue();

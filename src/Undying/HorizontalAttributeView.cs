@@ -41,14 +41,14 @@ namespace Undying
             // Example: 50.7 then 50.2 draws once, both truncated to 50.
             if (valueInt != valueCache || valueInt == 0)
             {
-                float r = 0f;
+                float fillRatio = 0f;
                 // A limit of 0 or less gives an empty bar instead of a division by zero.
                 if (_upperLimit > 0)
                 {
-                    r = value / _upperLimit;
+                    fillRatio = value / _upperLimit;
                 }
                 
-                mask.sizeDelta = new Vector2(maxWidth * (r), mask.sizeDelta.y);
+                mask.sizeDelta = new Vector2(maxWidth * (fillRatio), mask.sizeDelta.y);
 
                 valueStringBuilder.Clear();
                 valueStringBuilder.Append(valueInt);

@@ -164,9 +164,9 @@ namespace Undying
         public void OnLoad(string arg)
         {
             // Restores only the two flags; a null result from bad JSON would throw.
-            var p = JsonUtility.FromJson(arg,typeof(InteractableMissionSave)) as InteractableMissionSave;
-            _missionActive = p._mainMissionIsActive;
-            _subMissionActive = p._subMissionIsActive;
+            var save = JsonUtility.FromJson(arg,typeof(InteractableMissionSave)) as InteractableMissionSave;
+            _missionActive = save._mainMissionIsActive;
+            _subMissionActive = save._subMissionIsActive;
         }
 
         /// <summary>
@@ -245,12 +245,12 @@ namespace Undying
             var traRoot = missionRoot.transform;
             for (int i = 0; i < traRoot.childCount; i++)
             {
-                InteractableMission p = traRoot.GetChild(i).GetComponent<InteractableMission>();
-                if (p == null)
+                InteractableMission mission = traRoot.GetChild(i).GetComponent<InteractableMission>();
+                if (mission == null)
                     continue;
 
                 //dicIM
-                string iMissionId = p._missionData._missionId;
+                string iMissionId = mission._missionData._missionId;
                 // A duplicate mission id keeps the first mission and leaves the duplicate out of
                 // the NPC index as well.
                 if (_dicIM.ContainsKey(iMissionId))
@@ -259,10 +259,10 @@ namespace Undying
                 }
                 else
                 {
-                    _dicIM.Add(iMissionId, p);
+                    _dicIM.Add(iMissionId, mission);
 
                     //dicIM_NPC
-                    string npcId = p._missionData._npcId;
+                    string npcId = mission._missionData._npcId;
                     if (!_dicIM_NPC.ContainsKey(npcId))
                     {
                         _dicIM_NPC.Add(npcId, new List<string>());
