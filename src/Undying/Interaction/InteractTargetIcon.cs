@@ -332,10 +332,10 @@ namespace Undying.Interaction
             else if (distance < far)
             {
                 //距离/大世界室内室外情况下，分别有一个最终消失的距离，每个物品可以配置这个距离
-                var k = far - mid;
+                var fadeRange = far - mid;
                 // DefaultSpriteAlpha falls linearly from 1 at mid to 0 at far. With mid 3 and far
                 // 4, a distance of 3.5 gives 0.5.
-                Icon3d.DefaultSpriteAlpha = Mathf.Lerp(1f, 0, (distance - mid) / k);
+                Icon3d.DefaultSpriteAlpha = Mathf.Lerp(1f, 0, (distance - mid) / fadeRange);
                 Icon3d.Alpha = Mathf.Lerp(Icon3d.Alpha, 0f, Time.deltaTime * _alphaSpeedClose);
             }
             else

@@ -53,16 +53,16 @@ namespace Undying.Interaction
             if (progressBar != null)
             {
                 // Cleared before destroying so the next valid progress builds a new bar.
-                var p = progressBar;
+                var bar = progressBar;
                 progressBar = null;
 
                 if (failed)
                 {
-                    p.PlayFailedAnimationThenDestroy();
+                    bar.PlayFailedAnimationThenDestroy();
                 }
                 else
                 {
-                    Destroy(p.gameObject);
+                    Destroy(bar.gameObject);
                 }
             }
         }
