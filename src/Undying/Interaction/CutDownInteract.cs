@@ -123,11 +123,11 @@ namespace Undying.Interaction
                     var enduranceCost = treeRoot.CalculateEnduranceCost();
                     var bulletCost = treeRoot.CalculateChainsawBulletCost();
 
-                    var findToolRes1 =
+                    var hasAxe =
                         mainPlayer.FindToolWithItemId("Item_Weapon_Melee_Axe_T01", 
                             enduranceCost, out var axeExhaustedItem);
                 
-                    bool findToolRes2 = false;
+                    bool hasChainsaw = false;
                     ItemReference chainsawExhaustedItem = ItemReference.Null;
                     // Only this player type may use a chainsaw; it must have enough ammo and
                     // endurance for this tree.
@@ -143,14 +143,14 @@ namespace Undying.Interaction
 
                         if (queryList.Count > 0)
                         {
-                            findToolRes2 = true;
+                            hasChainsaw = true;
                             chainsawExhaustedItem = queryList[0];
                         }
                     }
 
                     // When no tool is found the prompt names only the axe, even where a chainsaw
                     // would also serve.
-                    if (!findToolRes1 && !findToolRes2)
+                    if (!hasAxe && !hasChainsaw)
                     {
                         var toolName = Service.ItemService.GetItemName("Item_Weapon_Melee_Axe_T01");
                         DialogueService.ShowNeedItemBubble(mainPlayer.GetMemberType(), 
@@ -163,17 +163,17 @@ namespace Undying.Interaction
                     
                     // The group's preferred tool wins when it is available; otherwise the axe is
                     // chosen before the chainsaw.
-                    if (findToolRes1 && togetther == axeExhaustedItem.ItemId)
+                    if (hasAxe && togetther == axeExhaustedItem.ItemId)
                     {
                         toolItem = axeExhaustedItem;
                     }
-                    else if (findToolRes2 && togetther == chainsawExhaustedItem.ItemId)
+                    else if (hasChainsaw && togetther == chainsawExhaustedItem.ItemId)
                     {
                         toolItem = chainsawExhaustedItem;
                     }
                     else
                     {
-                        toolItem = findToolRes1 ? axeExhaustedItem : chainsawExhaustedItem;
+                        toolItem = hasAxe ? axeExhaustedItem : chainsawExhaustedItem;
                     }
                 }
 

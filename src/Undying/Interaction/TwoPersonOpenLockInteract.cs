@@ -203,10 +203,10 @@ namespace Undying.Interaction
 				//检查安灵状态
 				if (mainPlayer is IMainPlayerAnling)
 				{
-					var buff1 = mainPlayer.GetBuff("CantOpenLock");
-					if (buff1 != null && InteractService.OpenLockInteractIds.Contains(lockBehaviour.InteractId))
+					var cantOpenLockBuff = mainPlayer.GetBuff("CantOpenLock");
+					if (cantOpenLockBuff != null && InteractService.OpenLockInteractIds.Contains(lockBehaviour.InteractId))
 					{
-						UIService.ShowBanBehaviorInform(buff1.BuffSource, AnlingService.GetBuffSourceLevel(buff1));
+						UIService.ShowBanBehaviorInform(cantOpenLockBuff.BuffSource, AnlingService.GetBuffSourceLevel(cantOpenLockBuff));
 						return;
 					}
 				}
