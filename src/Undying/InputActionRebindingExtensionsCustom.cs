@@ -46,18 +46,18 @@ namespace Undying
 
                 if (readOnlyArray[bindingIndex].isPartOfComposite)
                 {
-                    var bindingIndex1 = bindingIndex - 1;
+                    var compositeIndex = bindingIndex - 1;
                     // Walks back to the composite head that owns this part. The loop stops at
                     // index 1, and the check below still accepts index 0 only if it is a
                     // composite.
-                    while (bindingIndex1 > 0 && !readOnlyArray[bindingIndex1].isComposite)
-                        --bindingIndex1;
-                    if (bindingIndex1 >= 0)
+                    while (compositeIndex > 0 && !readOnlyArray[compositeIndex].isComposite)
+                        --compositeIndex;
+                    if (compositeIndex >= 0)
                     {
-                        if (readOnlyArray[bindingIndex1].isComposite)
+                        if (readOnlyArray[compositeIndex].isComposite)
                         {
                             var layoutNameOfComposite =
-                                UnityEngine.InputSystem.InputBindingComposite.GetExpectedControlLayoutName(readOnlyArray[bindingIndex1].GetNameOfComposite(),
+                                UnityEngine.InputSystem.InputBindingComposite.GetExpectedControlLayoutName(readOnlyArray[compositeIndex].GetNameOfComposite(),
                                     readOnlyArray[bindingIndex].name);
                             // The part's expected layout, for example a button for a part named
                             // "up", restricts which controls may be picked.

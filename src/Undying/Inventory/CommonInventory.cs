@@ -1338,12 +1338,12 @@ namespace Undying.Inventory
                 if (i < otherList.Count + startIndex)
                 {
                     //否则回写原索引
-                    var slot1 = otherList[i - startIndex];
+                    var sortedSlot = otherList[i - startIndex];
                     // Only the item and the temp-lock flag move with a sorted entry. Each slot
                     // position keeps its own lock state.
-                    SetSlotItem(new ItemSlotReference(this, i), slot1.Item);
+                    SetSlotItem(new ItemSlotReference(this, i), sortedSlot.Item);
                     var slot = slotList[i];
-                    slot.SetTempLock(slot1.IsTempLocked);
+                    slot.SetTempLock(sortedSlot.IsTempLocked);
                     slotList[i] = slot;
 
                 }
@@ -1426,9 +1426,9 @@ namespace Undying.Inventory
                                 SetSlotItem(new ItemSlotReference(this, i), itemInfo);
 
                                 //j处扣除
-                                var iteminfo2 = otherSlot.GetItem();
-                                iteminfo2.count -= newCount;
-                                SetSlotItem(new ItemSlotReference(this, j), iteminfo2);
+                                var otherItemInfo = otherSlot.GetItem();
+                                otherItemInfo.count -= newCount;
+                                SetSlotItem(new ItemSlotReference(this, j), otherItemInfo);
                                 break;//处理完毕(i处满了)
                             }
                         }
