@@ -64,10 +64,9 @@ namespace Undying
             {
                 UIService.ShowConsumeItems(providedItems, ((IUpgradable)CookPlatform).Entity.transform.position);
             }
-            float num;
             // Output is fixed at accept time, so recipe changes made after this point do not
             // affect this command.
-            output = CookPlatform.GetOutput(out num);
+            output = CookPlatform.GetOutput(out _);
         }
         /// <summary>
         /// Every item taken in BeforeAccept is returned to the owner before the platform is
@@ -76,8 +75,7 @@ namespace Undying
         protected override void OnAbort()
         {
             base.OnAbort();
-            ItemInfo[] array = providedItems;
-            foreach (ItemInfo item in array)
+            foreach (ItemInfo item in providedItems)
             {
                 ItemService.ReturnItem(item, Owner);
             }
@@ -98,10 +96,9 @@ namespace Undying
             {
                 HandleWaterBottle(providedItems);
             }
-            ItemReference[] array;
             // A null output gives nothing; if the owner cannot hold the output it is dropped
             // around the platform.
-            if (!output.Equals(ItemInfo.Null) && !Owner.TryReceiveItem(output, out array))
+            if (!output.Equals(ItemInfo.Null) && !Owner.TryReceiveItem(output, out _))
             {
                 ItemService.DropItemAtCircleRandom(output, CookPlatform.DropCenter);
             }
@@ -127,8 +124,7 @@ namespace Undying
             ItemMaterial[] materialsCost = cookPlatform.GetMaterialsCost(costFuel);
             bool flag = true;
             List<ItemInfo> list = new List<ItemInfo>();
-            ItemMaterial[] array = materialsCost;
-            foreach (ItemMaterial mat in array)
+            foreach (ItemMaterial mat in materialsCost)
             {
                 ItemInfo result;
                 if (!InventoryService.TryProvideInventoryItem(mat, new string[] { LevelService.GetCurrentLevelId() }, out result))
@@ -150,14 +146,12 @@ namespace Undying
         private static void HandleWaterBottle(ItemInfo[] providedItems)
         {
             IMainPlayer mainPlayer = CharacterService.GetMainPlayer();
-            ItemInfo[] array = providedItems;
-            foreach (ItemInfo itemInfo in array)
+            foreach (ItemInfo itemInfo in providedItems)
             {
                 if (itemInfo.itemId == "Item_Food_Water_Potable_T01")
                 {
                     ItemInfo item = ItemService.CreateItemInfo("Item_Material_EmptyBottle_T01", itemInfo.count);
-                    ItemReference[] array2;
-                    if (!mainPlayer.TryReceiveItem(item, out array2))
+                    if (!mainPlayer.TryReceiveItem(item, out _))
                     {
                         ItemService.DropItemAtCircleRandom(item, mainPlayer.Position);
                     }
