@@ -122,14 +122,14 @@ namespace Undying
         private static bool ProvideMaterials(ICookPlatform cookPlatform, out ItemInfo[] providedItems, bool costFuel)
         {
             ItemMaterial[] materialsCost = cookPlatform.GetMaterialsCost(costFuel);
-            bool flag = true;
+            bool allProvided = true;
             List<ItemInfo> list = new List<ItemInfo>();
             foreach (ItemMaterial mat in materialsCost)
             {
                 ItemInfo result;
                 if (!InventoryService.TryProvideInventoryItem(mat, new string[] { LevelService.GetCurrentLevelId() }, out result))
                 {
-                    flag = false;
+                    allProvided = false;
                     break;
                 }
                 list.Add(result);
@@ -137,7 +137,7 @@ namespace Undying
             // The array holds only the items taken before any stop, which is exactly what OnAbort
             // refunds.
             providedItems = list.ToArray();
-            return flag;
+            return allProvided;
         }
         /// <summary>
         /// Each potable water used as an ingredient gives back the same count of empty bottles to
