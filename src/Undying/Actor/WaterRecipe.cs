@@ -34,7 +34,7 @@ namespace Undying.Actor
             }
         }
 
-        public override bool CheckCanCraft(ItemInfo[] craftArea, float a)
+        public override bool CheckCanCraft(ItemInfo[] craftArea, float materialCountRate)
         {
             return craftArea.Any((x) => x.itemId == "Item_Material_Water_Dirty_T01");
         }
@@ -43,7 +43,7 @@ namespace Undying.Actor
         /// Output count is the sum of all dirty water stacks, e.g. stacks of 2 and 3 give 5 potable
         /// water; the third argument is passed as 100.
         /// </summary>
-        public override ItemInfo GetOutput(ItemInfo[] craftArea, float a)
+        public override ItemInfo GetOutput(ItemInfo[] craftArea, float materialCountRate)
         {
             int count = craftArea.Where((c) => c.itemId == "Item_Material_Water_Dirty_T01").Sum(c => c.count);
             return Service.ItemService.CreateItemInfo("Item_Food_Water_Potable_T01",count,100);
