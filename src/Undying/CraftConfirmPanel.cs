@@ -136,21 +136,21 @@ namespace Undying
             BenchType getBenchType = craftPlatform.GetBenchType;
             img_benchType_icon.sprite = benchIconConfig.GetBenchTypeIcon(getBenchType);
             img_benchType_panel.sprite = benchIconConfig.GetBenchTypeImage(getBenchType);
-            string str;
+            string titleKey;
             switch (getBenchType)
             {
                 case BenchType.natureCraftTable:
                     {
-                        str = "UI_CraftUI_Plant_Confirm";
+                        titleKey = "UI_CraftUI_Plant_Confirm";
                         break;
                     }
                 case BenchType.fishingNet:
                     {
-                        str = "UI/FishingNet/Confirm/Title";
+                        titleKey = "UI/FishingNet/Confirm/Title";
                         break;
                     }
                 default:
-                    str = "UI_Cook_Confirm_Headline";
+                    titleKey = "UI_Cook_Confirm_Headline";
                     break;
             }
             // Materials for a single craft are read first; TryChangeCount replaces them with the
@@ -159,7 +159,7 @@ namespace Undying
             var targetItem = craftOption.TargetItem;
             outputMatCell.UpdateContent(new MaterialCellData
             {
-                name = string.Format(LanguageService.GetTranslation(str), craftOption.GetTitle()),
+                name = string.Format(LanguageService.GetTranslation(titleKey), craftOption.GetTitle()),
                 icon = ItemService.GetItemIcon(targetItem.Item1)
             }, false, true);
             // With unlimited power the switch is hidden and always on; with limited power it is
@@ -332,18 +332,18 @@ namespace Undying
             }
             float remainingPower = platformCache.RemainingPower;
             float craftPowerCost = platformCache.GetCraftPowerCost(optionCache.RecipeId, nextCraftCount);
-            bool flag = remainingPower >= craftPowerCost;
+            bool hasEnoughPower = remainingPower >= craftPowerCost;
             if (!optionCache.ForceNeedPower)
             {
                 // With optional power the switch is disabled when power cannot cover this amount,
                 // and is turned off if it was on.
-                btn_power.interactable = flag;
-                if (pwrOn && !flag)
+                btn_power.interactable = hasEnoughPower;
+                if (pwrOn && !hasEnoughPower)
                 {
                     pwrOn = false;
                 }
             }
-            else if (!flag)
+            else if (!hasEnoughPower)
             {
                 UIService.ShowHudTip(LanguageService.GetTranslation("UI_Craft_NoPower"));
                 return;
