@@ -133,11 +133,11 @@ namespace Undying
             PublicButtonController.Instance().ClearPublicButtons();
             optionCache = craftOption;
             platformCache = craftPlatform;
-            BenchType getBenchType = craftPlatform.GetBenchType;
-            img_benchType_icon.sprite = benchIconConfig.GetBenchTypeIcon(getBenchType);
-            img_benchType_panel.sprite = benchIconConfig.GetBenchTypeImage(getBenchType);
+            BenchType benchType = craftPlatform.GetBenchType;
+            img_benchType_icon.sprite = benchIconConfig.GetBenchTypeIcon(benchType);
+            img_benchType_panel.sprite = benchIconConfig.GetBenchTypeImage(benchType);
             string titleKey;
-            switch (getBenchType)
+            switch (benchType)
             {
                 case BenchType.natureCraftTable:
                     {
