@@ -1153,9 +1153,9 @@ namespace Undying
             {
                 var codyAttackTargets = new List<IAttackTarget>();
                 GameObject lastCodyAttacker = CharacterService.GetCody().LastAttacker;
-                if (lastCodyAttacker != null && lastCodyAttacker.TryGetComponent<IAttackTarget>(out var i1))
+                if (lastCodyAttacker != null && lastCodyAttacker.TryGetComponent<IAttackTarget>(out var attackTarget))
                 {
-                    codyAttackTargets.Add(i1);
+                    codyAttackTargets.Add(attackTarget);
                 }
 
                 foreach (var target in codyAttackTargets)

@@ -124,7 +124,7 @@ namespace Undying
             _bt.SetVariableValue("ForceTeleportCount", 1);
         }
 
-        private void OnTimelineStopped(PlayableDirector obj)
+        private void OnTimelineStopped(PlayableDirector director)
         {
         }
     }

@@ -40,8 +40,8 @@ namespace Undying
             // when none exists, no bomb is spawned.
             if (NavMesh.SamplePosition(pos, out var _navMeshHit, float.MaxValue, NavMesh.AllAreas))
             {
-                var obj = PureSingleton<SAssetsManager>.Instance.Instantiate("Assets/_GameAssets/Groups/Item/ItemPrefabs/Prefab_Item_Weapon_Range_VenomBomb.prefab");
-                if (obj.TryGetComponent<IProjectile>(out var _projectile))
+                var venomBomb = PureSingleton<SAssetsManager>.Instance.Instantiate("Assets/_GameAssets/Groups/Item/ItemPrefabs/Prefab_Item_Weapon_Range_VenomBomb.prefab");
+                if (venomBomb.TryGetComponent<IProjectile>(out var _projectile))
                 {
                     // The pool goes at the raw offset point 'pos', not at the NavMesh-snapped
                     // point that the bomb flies to, so the two can differ in height or position.

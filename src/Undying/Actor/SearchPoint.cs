@@ -155,8 +155,8 @@ namespace Undying.Actor
         {
             get
             {
-                if (TryGetComponent<BehaviorTreeAuthoring>(out var component))
-                    return component.GetGameObjectVariable("LockedGameObject");
+                if (TryGetComponent<BehaviorTreeAuthoring>(out var authoring))
+                    return authoring.GetGameObjectVariable("LockedGameObject");
                 if (transform.childCount > 0)
                     return transform.GetChild(0).gameObject;
                 return null;

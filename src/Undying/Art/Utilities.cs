@@ -73,11 +73,11 @@ namespace Undying.Art
 
         public static Map_LightManager GetLightManager()
         {
-            var obj = ArtService.GetLightManager();
-            if (obj != null)
+            var lightManagerObject = ArtService.GetLightManager();
+            if (lightManagerObject != null)
             {
                 // Null if the object from ArtService has no Map_LightManager component.
-                if (!obj.TryGetComponent<Map_LightManager>(out var result)) return null;
+                if (!lightManagerObject.TryGetComponent<Map_LightManager>(out var result)) return null;
                 return result;
             }
 
