@@ -35,9 +35,7 @@ namespace Undying
 
             // The cast throws if the stored value is not a boolean, so only map boolean variables
             // here.
-            var val = flag == (bool)data ? true : false;
-
-            if (!val)
+            if (flag != (bool)data)
             {
                 return TaskStatus.Failure;
             }
