@@ -320,9 +320,9 @@ namespace Undying
                     break;
                 case CatAI.ExitLevel:
                     string targetLvId = CatService.CheckTryExitLevel();
-                    if (CatService.GetCatSceneInfo.GetEntrancePoint(targetLvId, out var vector3))
+                    if (CatService.GetCatSceneInfo.GetEntrancePoint(targetLvId, out var entrancePoint))
                     {
-                        MoveTo(vector3);
+                        MoveTo(entrancePoint);
                     }
                     break;
                 case CatAI.Hide:

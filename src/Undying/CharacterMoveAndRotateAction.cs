@@ -120,8 +120,8 @@ namespace Undying
             }
             // The anchor is snapped to navmesh within 5 units; if that fails the action keeps
             // running and never arrives.
-            var isOnNavMesh = NavMesh.SamplePosition(_nextAction.ActionAnchor.position, out var val, 5, -1);
-            _aroundTarget = isOnNavMesh && _player.MoveToward(val.position, _nextAction.MoveSpeed, Time.deltaTime, _nextAction.ActionAnchor.offsetRange);
+            var isOnNavMesh = NavMesh.SamplePosition(_nextAction.ActionAnchor.position, out var navMeshHit, 5, -1);
+            _aroundTarget = isOnNavMesh && _player.MoveToward(navMeshHit.position, _nextAction.MoveSpeed, Time.deltaTime, _nextAction.ActionAnchor.offsetRange);
             if (_aroundTarget)
             {
                 var playerTransform = CharacterService.GetPartnerPlayer().GetTransform();

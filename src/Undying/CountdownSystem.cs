@@ -37,11 +37,11 @@ namespace Undying
             }
             // Removal runs backwards in a second pass so the list is not changed while it is
             // enumerated.
-            for (int num = GameWorldBase.Instance.Countdowns.Count - 1; num >= 0; num--)
+            for (int i = GameWorldBase.Instance.Countdowns.Count - 1; i >= 0; i--)
             {
-                if (GameWorldBase.Instance.Countdowns[num].ended)
+                if (GameWorldBase.Instance.Countdowns[i].ended)
                 {
-                    GameWorldBase.Instance.Countdowns.RemoveAt(num);
+                    GameWorldBase.Instance.Countdowns.RemoveAt(i);
                 }
             }
         }

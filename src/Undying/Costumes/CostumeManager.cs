@@ -187,16 +187,16 @@ namespace Undying.Costumes
             var prefab = GetCostumePrefab(charType, costumeId);
             if (prefab == null)
                 return null;
-            var obj = Object.Instantiate(prefab);
+            var costumeObj = Object.Instantiate(prefab);
             // The layer is set on every child transform so the whole costume renders with the
             // wearer's camera layer.
-            var trans = obj.GetComponentsInChildren<Transform>();
+            var trans = costumeObj.GetComponentsInChildren<Transform>();
             for (int i = 0; i < trans.Length; i++)
             {
                 trans[i].gameObject.layer = layer;
             }
 
-            return new CostumeInstance(info, obj);
+            return new CostumeInstance(info, costumeObj);
         }
         
         public void LoadCharacterCostumes()
