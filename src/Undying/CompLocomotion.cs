@@ -34,14 +34,14 @@ namespace Undying
             base.Awake();
             // All four actions are created up front so the Remove and Check calls below find an
             // existing action for each slot.
-            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>((LocomotionType)0);
+            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             actionPathFind.SetRotationConf(true, this._lerpRate);
-            ActionMoveTo actionMoveTo = this.GetOrCreateLocomotionAction<ActionMoveTo>((LocomotionType)1);
+            ActionMoveTo actionMoveTo = this.GetOrCreateLocomotionAction<ActionMoveTo>(LocomotionType.Action_Move);
             actionMoveTo.SetRotate(true, this._lerpRate);
-            ActionPlaneXZRotTo actionRotTo = this.GetOrCreateLocomotionAction<ActionPlaneXZRotTo>((LocomotionType)2);
+            ActionPlaneXZRotTo actionRotTo = this.GetOrCreateLocomotionAction<ActionPlaneXZRotTo>(LocomotionType.Action_Rotate);
             // Copied once here; later edits to _rotateSpeed do not reach the rotate action.
             actionRotTo._rotateSpeed = this._rotateSpeed;
-            this.GetOrCreateLocomotionAction<ActionMoveDirect>((LocomotionType)3);
+            this.GetOrCreateLocomotionAction<ActionMoveDirect>(LocomotionType.Action_MoveDirect);
             // Reused buffers for GetPathLengthNonAlloc, so Awake must run before that method is
             // called.
             _path = new NavMeshPath();
@@ -52,17 +52,17 @@ namespace Undying
 
         public bool IsPathFindRunning()
         {
-            return this.CheckLocomotionActionRunning((LocomotionType)0);
+            return this.CheckLocomotionActionRunning(LocomotionType.Action_PathFind);
         }
 
         public bool IsRotateYRunning()
         {
-            return this.CheckLocomotionActionRunning((LocomotionType)2);
+            return this.CheckLocomotionActionRunning(LocomotionType.Action_Rotate);
         }
 
         public bool IsMoveToRunning()
         {
-            return this.CheckLocomotionActionRunning((LocomotionType)1);
+            return this.CheckLocomotionActionRunning(LocomotionType.Action_Move);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Undying
         /// </summary>
         public bool StartPathFind(Vector3 pos, bool enableAutoRot = true, Vector3? targetV3 = null, float timeout = -1f, Action<bool> arrivedCallback = null)
         {
-            ActionPathFindNative actionPathFind = this.RunLocomotionAction<ActionPathFindNative>((LocomotionType)0);
+            ActionPathFindNative actionPathFind = this.RunLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             actionPathFind.SetRotationConf(enableAutoRot);
             bool res = actionPathFind.SetTargetPos(pos, targetV3, timeout);
             actionPathFind._actionEndCallback = arrivedCallback;
@@ -84,7 +84,7 @@ namespace Undying
         /// </summary>
         public void RemoveArrivedCallback(Action<bool> target)
         {
-            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>((LocomotionType)0);
+            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             if (actionPathFind._actionEndCallback == target)
             {
                 actionPathFind._actionEndCallback = null;
@@ -93,7 +93,7 @@ namespace Undying
 
         public void RemoveArrivedCallback()
         {
-            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>((LocomotionType)0);
+            ActionPathFindNative actionPathFind = this.GetOrCreateLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             actionPathFind._actionEndCallback = null;
         }
 
@@ -120,14 +120,14 @@ namespace Undying
             {
                 return;
             }
-            ActionPlaneXZRotTo actionRotTo = this.RunLocomotionAction<ActionPlaneXZRotTo>((LocomotionType)2, force);
+            ActionPlaneXZRotTo actionRotTo = this.RunLocomotionAction<ActionPlaneXZRotTo>(LocomotionType.Action_Rotate, force);
             actionRotTo.SetTargetDeg(targetDeg);
             actionRotTo._actionEndCallback = callback;
         }
 
         public void StopRotYTo()
         {
-            this.RemoveLocomotionAction<ActionPlaneXZRotTo>((LocomotionType)2);
+            this.RemoveLocomotionAction<ActionPlaneXZRotTo>(LocomotionType.Action_Rotate);
         }
 
         /// <summary>
@@ -149,8 +149,8 @@ namespace Undying
         public void MoveDirectXZ(UnityEngine.Vector3 velo, float time = -1f, bool force = false)
         {
             this.SetObstacleEnable(false);
-            this.RemoveLocomotionAction<ActionPathFindNative>((LocomotionType)0);
-            ActionMoveDirect actionMoveDirect = this.RunLocomotionAction<ActionMoveDirect>((LocomotionType)3, force);
+            this.RemoveLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
+            ActionMoveDirect actionMoveDirect = this.RunLocomotionAction<ActionMoveDirect>(LocomotionType.Action_MoveDirect, force);
             actionMoveDirect.SetVeloXZ(velo, false, time);
         }
 
@@ -159,7 +159,7 @@ namespace Undying
         /// </summary>
         public void MoveDirectXZParallel(UnityEngine.Vector3 velo, float time = -1f)
         {
-            this.RemoveLocomotionAction<ActionPathFindNative>((LocomotionType)0);
+            this.RemoveLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             // A separate instance rather than the slot 3 action, so it runs alongside other
             // actions; StopDirectXZ does not remove it.
             ActionMoveDirect actionMoveDirect = new ActionMoveDirect();
@@ -172,18 +172,18 @@ namespace Undying
 
         public void StopDirectXZ()
         {
-            this.RemoveLocomotionAction<ActionMoveDirect>((LocomotionType)3);
+            this.RemoveLocomotionAction<ActionMoveDirect>(LocomotionType.Action_MoveDirect);
         }
 
         public void MoveTo(UnityEngine.Vector3 target, float velo)
         {
-            ActionMoveTo actionMoveTo = this.RunLocomotionAction<ActionMoveTo>((LocomotionType)1, false);
+            ActionMoveTo actionMoveTo = this.RunLocomotionAction<ActionMoveTo>(LocomotionType.Action_Move, false);
             actionMoveTo.SetTargetAndVelo(target, velo, false, null);
         }
 
         public void StopMoveTo()
         {
-            this.RemoveLocomotionAction<ActionMoveTo>((LocomotionType)1);
+            this.RemoveLocomotionAction<ActionMoveTo>(LocomotionType.Action_Move);
         }
 
         private NavMeshPath oriPath;
