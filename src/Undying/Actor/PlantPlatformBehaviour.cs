@@ -290,8 +290,7 @@ namespace Undying.Actor
 
         public void AddWater(float wateringValue)
         {
-            float temp = data.quantityOfWater + wateringValue;
-            data.quantityOfWater = temp;
+            data.quantityOfWater += wateringValue;
             // Watering forces the growing state right away so the watering icon gives way before
             // the next refresh.
             SwitchIconState(IconState.PlantedAndNotFinished);
@@ -793,8 +792,7 @@ namespace Undying.Actor
             var level = useHomeResources == null ? null : useHomeResources.GetStoragesLevel();
             if (level != null)
             {
-                var temp = InventoryService.GetInventoryItemCount(itemId, level );
-                return temp;
+                return InventoryService.GetInventoryItemCount(itemId, level );
             }
             return InventoryService.CommonInventory.GetCanProvideCount(itemId);
         }
