@@ -649,10 +649,10 @@ namespace Undying.Actor
             // With a UseHomeResources component, counts come from home storages at its level;
             // otherwise the level is null.
             var level = useHomeResources == null ? null : useHomeResources.GetStoragesLevel();
-            foreach (var VARIABLE in ingredients)
+            foreach (var ingredient in ingredients)
             {
-                var temp = InventoryService.GetInventoryItemCount(VARIABLE.itemId, level);
-                if (temp < VARIABLE.count) return false;
+                var ownedCount = InventoryService.GetInventoryItemCount(ingredient.itemId, level);
+                if (ownedCount < ingredient.count) return false;
             }
 
             return true;

@@ -280,17 +280,17 @@ namespace Undying.Actor
 
         public bool TryProvideItem(string itemId, int count, out ItemInfo item)
         {
-            var ret = _storageSpot.TryProvideItem(itemId, count, out item);
+            var provided = _storageSpot.TryProvideItem(itemId, count, out item);
            // onTakeEvent fires on every attempt, including ones that provide nothing.
            onTakeEvent?.Invoke();
-            return ret;
+            return provided;
         }
 
         public bool TryProvideItem(ItemReference itemRef, out ItemInfo item)
         {
-            var ret =  _storageSpot.TryProvideItem(itemRef, out item);
+            var provided =  _storageSpot.TryProvideItem(itemRef, out item);
            onTakeEvent?.Invoke();
-           return ret;
+           return provided;
         }
 
         public int GetCanProvideCount(string itemId)
