@@ -4034,9 +4034,9 @@ namespace Undying
                 }
             }
             var infoTerm = $"CodyCommand_CurrentStat";
-            var temp = LanguageService.GetTranslation("UI/Inform/"+infoTerm);
+            var informFormat = LanguageService.GetTranslation("UI/Inform/"+infoTerm);
             var stats = LanguageService.GetAIStateString(CurrentAIState);
-            UIService.ShowInformCustom(infoTerm, string.Format(temp,stats));
+            UIService.ShowInformCustom(infoTerm, string.Format(informFormat,stats));
         }
 
         public bool AllowAttack => CurrentAIState is AIStateType.Free or AIStateType.CombatNoMove;
