@@ -306,8 +306,8 @@ namespace Undying
         {
             if (_costumePreview.CurrentAgent != null && _costumePreview.HasPreviewChanged())
             {
-                var str = Language.GetTheTranslation("UI/Costume_Confirm");
-                UIManager.Instance.ShowConfirmBox(str, () => { _buttonGroupCharType.DoChangeButton(newIdx); }, null);
+                var confirmText = Language.GetTheTranslation("UI/Costume_Confirm");
+                UIManager.Instance.ShowConfirmBox(confirmText, () => { _buttonGroupCharType.DoChangeButton(newIdx); }, null);
                 return false;
             }
             return true;
@@ -385,8 +385,8 @@ namespace Undying
         {
             if (_costumePreview.CurrentAgent != null && _costumePreview.HasPreviewChanged())
             {
-                var str = Language.GetTheTranslation("UI/Costume_Confirm");
-                UIManager.Instance.ShowConfirmBox(str, () => { this.Close(); }, null);
+                var confirmText = Language.GetTheTranslation("UI/Costume_Confirm");
+                UIManager.Instance.ShowConfirmBox(confirmText, () => { this.Close(); }, null);
             }
             else
             {
