@@ -135,7 +135,7 @@ namespace Undying
                 uint deltaMilliSeconds = await GameTask.GameTimeTicks();
                 // Progress grows by elapsed ticks over the duration, so 1 means done. It can pass
                 // 1 before the next Perform.
-                Progress += deltaMilliSeconds / (float)_duration;
+                Progress += deltaMilliSeconds / _duration;
                 if (reader != null)
                 {
                     reader._Progress = Progress;

@@ -358,7 +358,7 @@ namespace Undying
                     return;
                 }
                 var increased = await GameTask.GameTimeTicks();
-                Progress += increased / (float)_duration;
+                Progress += increased / _duration;
                 if (_reader is not null)
                 {
                     _reader._Progress = Progress;
