@@ -168,7 +168,7 @@ namespace Undying.Animal
 
             _nest.checkTimeStamp = currentTime;
 
-            float fTime = (float)_nest.deltaTime / 86400f;
+            float fTime = (float)_nest.deltaTime / TimeService.SecondsPerDay;
             float resourceRegrowthSpeedScale = DifficultyService.GetResourceRegrowthSpeedScale();
             // With generateRate 0.5, 1.2 saved days and scale 1, 2.4 floors to 2 animals.
             int n = Mathf.FloorToInt(fTime / NestConfig.generateRate * resourceRegrowthSpeedScale); //需要补给的动物数量
