@@ -9,11 +9,11 @@ namespace Undying {
         [SerializeField] private TaskStatus _return;
         [SerializeField] private TaskStatus _returnElse;
         private SearchDetect _searchDetector;
-        private IEnemyController ie;
+        private IEnemyController enemyController;
 
         public override void OnAwake()
         {
-            ie = user as IEnemyController;
+            enemyController = user as IEnemyController;
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace Undying {
         /// </summary>
         public override TaskStatus OnUpdate()
         {
-            if (ie is ISearchDetectorProvider provider)
+            if (enemyController is ISearchDetectorProvider provider)
             {
                 _searchDetector = provider.GetSearchDetector;
                 if (_searchDetector == null)

@@ -10,7 +10,7 @@ namespace Undying
     public class BHC_CheckEnemyState : BHC_Base
     {
         [SerializeField] private EnemyState targetState;
-        private global::IEnemyEffectStateController iec;
+        private global::IEnemyEffectStateController effectStateController;
         
         /// <summary>
         /// The controller is cached once per start; a user that is not an IEnemyController throws
@@ -18,13 +18,13 @@ namespace Undying
         /// </summary>
         public override void OnStart()
         {
-            var ie = user as IEnemyController;
-            iec = ie.GetEffectStateController;
+            var enemyController = user as IEnemyController;
+            effectStateController = enemyController.GetEffectStateController;
         }
 
         public override TaskStatus OnUpdate()
         {
-            if (iec.GetCurrentState == targetState)
+            if (effectStateController.GetCurrentState == targetState)
                 return TaskStatus.Success;
             
             return TaskStatus.Failure;
