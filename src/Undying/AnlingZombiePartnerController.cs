@@ -1228,7 +1228,7 @@ namespace Undying
             _stateMachine.RequestStateChange(StateNames.BeInject);
         }
 
-        public void OnBeInjectedEnd(InjectContext a)
+        public void OnBeInjectedEnd(InjectContext context)
         {
             _injectContext = null;
         }

@@ -38,7 +38,7 @@ namespace Undying
             return false;
         }
 
-        public override void OnInteract(IInteractTarget interactTarget, CancellationTokenSource a)
+        public override void OnInteract(IInteractTarget interactTarget, CancellationTokenSource tokenSource)
         {
             // Only acts when the target is a partner that is currently mad. Otherwise nothing
             // happens.

@@ -9,10 +9,10 @@ namespace Undying
     {
         public string key;
         public int value;
-        public Counter(string k, int v)
+        public Counter(string counterKey, int initialValue)
         {
-            key = k;
-            value = v;
+            key = counterKey;
+            value = initialValue;
         }
     }
     /// <summary>
@@ -25,11 +25,11 @@ namespace Undying
         public int startTime;
         public int duration;
         public bool ended;
-        public Countdown(string k, int st, int d)
+        public Countdown(string countdownKey, int startSeconds, int durationSeconds)
         {
-            key = k;
-            startTime = st;
-            duration = d;
+            key = countdownKey;
+            startTime = startSeconds;
+            duration = durationSeconds;
         }
     }
 }
