@@ -379,18 +379,18 @@ namespace Undying
             }
         }
 
-        public void OnNavigate(Vector2 v)
+        public void OnNavigate(Vector2 direction)
         {
             // Arrow visibility gates navigation, so amounts are not stepped once materials run out
             // or for single-only recipes.
-            if (v.x > 0f)
+            if (direction.x > 0f)
             {
                 if (countUpArrow.activeSelf)
                 {
                     OnCountArrow(1);
                 }
             }
-            else if (v.x < 0f && countDownArrow.activeSelf)
+            else if (direction.x < 0f && countDownArrow.activeSelf)
             {
                 OnCountArrow(-1);
             }
