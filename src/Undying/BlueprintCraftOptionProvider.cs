@@ -22,15 +22,15 @@ namespace Undying
         private BlueprintCraftOptionConfig[] configs;
         public override CraftOption[] GetOptions(Undying.Actor.ICraftPlatform craftPlatform)
         {
-            List<CraftOption> list = new List<CraftOption>();
+            List<CraftOption> options = new List<CraftOption>();
             // Configs with no craft data are skipped rather than failing.
-            list.AddRange(from x in configs
-                          where x.CraftData != null && GameWorldBase.Instance.Blueprints.Contains(x.CraftData.CraftId)
-                          select new CraftOption
-                          {
-                              craftData = x.CraftData
-                          });
-            return list.ToArray();
+            options.AddRange(from x in configs
+                             where x.CraftData != null && GameWorldBase.Instance.Blueprints.Contains(x.CraftData.CraftId)
+                             select new CraftOption
+                             {
+                                 craftData = x.CraftData
+                             });
+            return options.ToArray();
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Undying
         {
             ItemMaterial[] materialsCost = cookPlatform.GetMaterialsCost(costFuel);
             bool allProvided = true;
-            List<ItemInfo> list = new List<ItemInfo>();
+            List<ItemInfo> provided = new List<ItemInfo>();
             foreach (ItemMaterial mat in materialsCost)
             {
                 ItemInfo result;
@@ -132,11 +132,11 @@ namespace Undying
                     allProvided = false;
                     break;
                 }
-                list.Add(result);
+                provided.Add(result);
             }
             // The array holds only the items taken before any stop, which is exactly what OnAbort
             // refunds.
-            providedItems = list.ToArray();
+            providedItems = provided.ToArray();
             return allProvided;
         }
         /// <summary>

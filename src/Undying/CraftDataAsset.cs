@@ -103,10 +103,10 @@ namespace Undying
         /// </summary>
         public ItemMaterial[] GetMaterials()
         {
-            List<ItemMaterial> list = new List<ItemMaterial>();
+            List<ItemMaterial> materials = new List<ItemMaterial>();
             if (!string.IsNullOrEmpty(Mat1) && Mat1Num != 0)
             {
-                list.Add(new ItemMaterial
+                materials.Add(new ItemMaterial
                 {
                     itemId = Mat1,
                     count = Mat1Num
@@ -114,7 +114,7 @@ namespace Undying
             }
             if (!string.IsNullOrEmpty(Mat2) && Mat2Num != 0)
             {
-                list.Add(new ItemMaterial
+                materials.Add(new ItemMaterial
                 {
                     itemId = Mat2,
                     count = Mat2Num
@@ -122,7 +122,7 @@ namespace Undying
             }
             if (!string.IsNullOrEmpty(Mat3) && Mat3Num != 0)
             {
-                list.Add(new ItemMaterial
+                materials.Add(new ItemMaterial
                 {
                     itemId = Mat3,
                     count = Mat3Num
@@ -130,13 +130,13 @@ namespace Undying
             }
             if (!string.IsNullOrEmpty(Mat4) && Mat4Num != 0)
             {
-                list.Add(new ItemMaterial
+                materials.Add(new ItemMaterial
                 {
                     itemId = Mat4,
                     count = Mat4Num
                 });
             }
-            return list.ToArray();
+            return materials.ToArray();
         }
     }
 }
