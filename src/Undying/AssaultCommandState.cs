@@ -33,8 +33,8 @@ namespace Undying
         protected override void OnStateEnter(StateBase<string> state)
         {
             base.OnStateEnter(state);
-            var e = _mainCharacter.CreateTempWeapon("Item_Weapon_Melee_Knife_T01");
-            _tempWeapon = e.GetComponent<WeaponBehaviour>();
+            var knifeObject = _mainCharacter.CreateTempWeapon("Item_Weapon_Melee_Knife_T01");
+            _tempWeapon = knifeObject.GetComponent<WeaponBehaviour>();
             // A very large push power guarantees the assault knock-back.
             _tempWeapon.SetPushPower(99999);
             AnlingService.BindWeaponToAttackTimeline(_tempWeapon, knifeAttackTimeline);

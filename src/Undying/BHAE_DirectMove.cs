@@ -60,12 +60,12 @@ namespace Undying
             var enemyCtrl = user as EnemyController;
             effectStateCtrl = enemyCtrl.GetEffectStateController as EnemyEffectStateController;
 
-            var d = user.GetEnemyData();
+            var enemyData = user.GetEnemyData();
             // The inspector value is overwritten from enemy data on every start, so the serialized
             // field only matters until OnStart runs.
-            _MaxPathLength = d.MaxPathLength;
+            _MaxPathLength = enemyData.MaxPathLength;
             targetAtPos = _targetTrans.Value.position;
-            _animaName = d.FoundWalkAnimId;
+            _animaName = enemyData.FoundWalkAnimId;
 
             // The agent has to be enabled before GetPathLengthNonAlloc and the later GetAgent.Move
             // calls can use it.

@@ -18,12 +18,12 @@ namespace Undying
         /// </summary>
         public override TaskStatus OnUpdate()
         {
-            SearchDetectorUserType ua = (SearchDetectorUserType)_enemyType.Value;
+            SearchDetectorUserType enemyType = (SearchDetectorUserType)_enemyType.Value;
 
             for (int i = 0; i < _targetTypes.Length; i++)
             {
-                var ub = _targetTypes[i];
-                if (ua == ub)
+                var targetType = _targetTypes[i];
+                if (enemyType == targetType)
                 {
                     return TaskStatus.Success;
                 }

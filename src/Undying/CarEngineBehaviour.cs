@@ -131,8 +131,8 @@ namespace Undying
         /// </summary>
         public ItemMaterial[] GetUpgradeMaterials()
         {
-            var l = GetCurrentLevel();
-            return upgradeMaterials[l].materials;
+            var level = GetCurrentLevel();
+            return upgradeMaterials[level].materials;
         }
 
         /// <summary>
