@@ -58,9 +58,9 @@ namespace Undying
         }
 
         public bool TryBind(IActor actor) {
-            var a = actor as BossGeneratorActor;
-            if (a != null) {
-                this.Bind(a);
+            var bossActor = actor as BossGeneratorActor;
+            if (bossActor != null) {
+                this.Bind(bossActor);
                 return true;
             }
             return false;
@@ -70,12 +70,12 @@ namespace Undying
         /// Without a GuidComponent every such actor shares the empty Guid and their saves collide.
         /// </summary>
         public byte[] GetSerializedId() {
-            var ins = this.GetComponent<GuidComponent>();
-            if(ins == null) {
+            var guidComponent = this.GetComponent<GuidComponent>();
+            if(guidComponent == null) {
                 Debug.LogError($"Actor {this.name} 上没有GuidComponent 组件,无法存档", this.gameObject);
                 return System.Guid.Empty.ToByteArray();
             }
-            return ins.GetGuid().ToByteArray();
+            return guidComponent.GetGuid().ToByteArray();
         }
 
         BossGeneratorActor _actor;

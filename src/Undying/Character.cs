@@ -247,14 +247,14 @@ namespace Undying
             }
 
             Transform parentNode = GetWeaponParentNode();
-            var ins = EquipmentInstanceFactory.Create(gameObject, itemRef, parentNode);
-            if (ins == null)
+            var equipment = EquipmentInstanceFactory.Create(gameObject, itemRef, parentNode);
+            if (equipment == null)
             {
                 Debug.LogError("Null Weapon");
                 return;
             }
 
-            rightHandEquipment = ins;
+            rightHandEquipment = equipment;
         }
 
         public virtual void UnEquipRightHand()

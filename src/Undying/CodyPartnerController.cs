@@ -1127,14 +1127,14 @@ namespace Undying
             // Planar speed takes the sign of the avoidance velocity against the facing, so moving
             // backwards gives a negative value. The normalising divides by a run speed of 3. For
             // example, 1.5 m/s forward gives 0.5, and 4 m/s is clamped to 1.
-            float n = new Vector2(velocity.x, velocity.z).magnitude *
-                      Mathf.Sign(Vector3.Dot(obstacleAvoidanceAgent.Velocity, transform.forward));
+            float planarSpeed = new Vector2(velocity.x, velocity.z).magnitude *
+                                Mathf.Sign(Vector3.Dot(obstacleAvoidanceAgent.Velocity, transform.forward));
             // 最大速度
             float runSpeed = 3;
 
             // Clamp01 clips negative speeds to 0, so for backward motion only the turn
             // contribution can still show.
-            float absSpeed = Mathf.Clamp01(n / runSpeed);
+            float absSpeed = Mathf.Clamp01(planarSpeed / runSpeed);
 
             cur = Mathf.Max(next, absSpeed);
             _lastFramePos = transform.position;
