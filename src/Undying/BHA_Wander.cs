@@ -68,7 +68,7 @@ namespace Undying
 
         private bool _moveFlag;
 
-        private string _wonderStandAnimation;
+        private string _wanderStandAnimation;
 
         private bool _interrupt;
 
@@ -79,7 +79,7 @@ namespace Undying
 
         public override void OnStart()
         {
-            _wonderStandAnimation = null;
+            _wanderStandAnimation = null;
             ecInterface = user as IEnemyController;
 
             // Trapped enemies only show the stuck idle and skip event wiring and patrol setup.
@@ -272,10 +272,10 @@ namespace Undying
 
         private string getStopAnim()
         {
-            // _wonderStandAnimation is reset to null in OnStart, and nothing shown sets it to
+            // _wanderStandAnimation is reset to null in OnStart, and nothing shown sets it to
             // anything else.
-            if (_wonderStandAnimation != null)
-                return _wonderStandAnimation;
+            if (_wanderStandAnimation != null)
+                return _wanderStandAnimation;
             if (user.CharacterType == CharacterType.Zombie)
             {
 #pragma warning disable CS0618
