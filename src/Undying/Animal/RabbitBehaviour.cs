@@ -41,7 +41,7 @@ namespace Undying.Animal
         private          Vector3[]       _corners;
         [FormerlySerializedAs("_targetUser")] [SerializeField] private SearchTargetController targetUser;
 
-        private bool                    _lasEnemyAround;
+        private bool                    _lastEnemyAround;
         private Undying.HFSM.StateMachine _stateMachine;
         private Undying.HFSM.StateMachine _normalStateMachine;
         private Undying.HFSM.StateMachine _wanderStateMachine;
