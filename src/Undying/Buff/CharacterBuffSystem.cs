@@ -423,15 +423,15 @@ namespace Undying.Buff
                 // 此处理，为了保证此buff优先
                 if (isMad && buff.GetBuffId() == "ReduceHungerThirstyUpperLimitWhenMad")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(((CharacterBuffBase)buff).BuffSource, "饥饿和口渴上限");
+                    var upperLimitCap = AnlingService.GetSymptomConfigFloat(((CharacterBuffBase)buff).BuffSource, "饥饿和口渴上限");
 
                     // Only the hunger limit is compared, but both limits are set, so thirst takes
                     // the mad value even when it was already lower. For example, with hunger 80,
                     // thirst 40 and a config value of 50, both become 50.
-                    if (hungerUpperLimit > val)
+                    if (hungerUpperLimit > upperLimitCap)
                     {
-                        hungerUpperLimit  = (int)val;
-                        thirstyUpperLimit = (int)val;
+                        hungerUpperLimit  = (int)upperLimitCap;
+                        thirstyUpperLimit = (int)upperLimitCap;
                     }
                 }
             }
@@ -535,9 +535,9 @@ namespace Undying.Buff
                 if (buff is ReduceDamageTakenWhenRemoveSymptomBuff b)
                 {
                     // 每次移除症状降低受到的伤害值
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每次移除症状降低受到的伤害值");
+                    var reducePerRemovedSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每次移除症状降低受到的伤害值");
                     // 减伤总值不能超过40
-                    damageReduceValue += b.removeCount * val;
+                    damageReduceValue += b.removeCount * reducePerRemovedSymptom;
                 }
             }
 
@@ -592,8 +592,8 @@ namespace Undying.Buff
 
                 if (buff.GetBuffId() == "IncreaseDamageTakenPerSymptom")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状增加的受到伤害百分比");
-                    result += val * symptomCount;
+                    var percentPerSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状增加的受到伤害百分比");
+                    result += percentPerSymptom * symptomCount;
                 }
 
                 // Sneaking and weak are read again for each buff, but the state does not change
@@ -619,8 +619,8 @@ namespace Undying.Buff
                 if(buff.GetBuffId() == "ReduceDamageTakenPercentPerWillSymptom")
                 {
                     var count = AnlingService.GetCurrenAvailableSymptomCountByCategory(SymptomCategoryType.意志);
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个意志症状降低受到伤害百分比");
-                    damageReducePercent += count * val;
+                    var percentPerWillSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每个意志症状降低受到伤害百分比");
+                    damageReducePercent += count * percentPerWillSymptom;
                 }
             }
             // 每天降低的受到伤害百分比
@@ -630,8 +630,8 @@ namespace Undying.Buff
                 var buffSource = ((CharacterBuffBase)buff).BuffSource;
                 if (buff is IncreaseDamageDefensePerDay b1)
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每天降低的受到伤害百分比");
-                    passDayPercent += b1.passedDay * val;
+                    var percentPerDay = AnlingService.GetSymptomConfigFloat(buffSource, "每天降低的受到伤害百分比");
+                    passDayPercent += b1.passedDay * percentPerDay;
                 }
             }
 
@@ -705,9 +705,9 @@ namespace Undying.Buff
                 // 查找id是否为IncreaseAttackPowerValuePerSymptom的buff
                 if (baseBuff.GetBuffId() == "IncreaseAttackPowerValuePerSymptom")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状提升的攻击力");
+                    var powerPerSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状提升的攻击力");
                     var symptomCount = AnlingService.GetCurrentAvailableSymptomCount();
-                    result += symptomCount * val;
+                    result += symptomCount * powerPerSymptom;
                 }
 
                 if (buff is IncreaseAttackPowerValueBuff b2)
@@ -779,31 +779,31 @@ namespace Undying.Buff
                     {
                         // This value is read from a fixed symptom id rather than from the buff's
                         // own source.
-                        var val = (float)AnlingService.GetSymptomConfigValue("RemnantsOfHumanity", "发狂提高的攻击力百分比");
-                        causeDamagePercent += val;
+                        var madPercent = (float)AnlingService.GetSymptomConfigValue("RemnantsOfHumanity", "发狂提高的攻击力百分比");
+                        causeDamagePercent += madPercent;
                     }
 
                     if (id == "ReduceAttackPowerPercentWhenMad")
                     {
-                        var val = AnlingService.GetSymptomConfigFloat(buffSource, "攻击力降低百分比");
+                        var reducePercent = AnlingService.GetSymptomConfigFloat(buffSource, "攻击力降低百分比");
 
-                        causeDamagePercent -= val;
+                        causeDamagePercent -= reducePercent;
                     }
                 }
 
                 if (id == "ReduceAttackPowerPerOccupiedBagSlot")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个被占用的格子攻击力下降百分比");
+                    var percentPerUsedSlot = AnlingService.GetSymptomConfigFloat(buffSource, "每个被占用的格子攻击力下降百分比");
                     var maxStack = AnlingService.GetSymptomConfigInt(buffSource, "最大叠加层数");
                     // The slot count is clamped to the configured maximum stack. For example, 12
                     // occupied slots with a maximum of 8 at 0.02 each gives -0.16.
-                    causeDamagePercent -= Mathf.Clamp(bagUseCount, 0, maxStack) * val;
+                    causeDamagePercent -= Mathf.Clamp(bagUseCount, 0, maxStack) * percentPerUsedSlot;
                 }
 
                 if (id == "IncreaseAttackPowerPercentPerSymptom")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状提高攻击力百分比");
-                    causeDamagePercent += symptomCount * val;
+                    var percentPerSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每个症状提高攻击力百分比");
+                    causeDamagePercent += symptomCount * percentPerSymptom;
                 }
 
                 if (buff is IncreaseAttackPowerWhenBeHitBuff b1)
@@ -816,8 +816,8 @@ namespace Undying.Buff
 
                 if (id == "IncreaseAttackPowerPercentPerBerserkSymptom")
                 {
-                    var val = AnlingService.GetSymptomConfigFloat(buffSource, "每个狂化症状提升的攻击力百分比");
-                    causeDamagePercent += berserkSymptomCount * val;
+                    var percentPerBerserkSymptom = AnlingService.GetSymptomConfigFloat(buffSource, "每个狂化症状提升的攻击力百分比");
+                    causeDamagePercent += berserkSymptomCount * percentPerBerserkSymptom;
                 }
             }
 
@@ -842,10 +842,10 @@ namespace Undying.Buff
                     {
                         var buffSource = characterBuff.BuffSource;
                         var level = AnlingService.GetBuffSourceLevel(characterBuff);
-                        var val = AnlingService.GetSymptomLevelConfigFloat(buffSource, "减少回答选项数量", level);
+                        var reducedOptionCount = AnlingService.GetSymptomLevelConfigFloat(buffSource, "减少回答选项数量", level);
                         // Each buff is rounded on its own before summing. For example, two buffs
                         // at 0.6 give 2, not 1.
-                        result += Mathf.RoundToInt(val);
+                        result += Mathf.RoundToInt(reducedOptionCount);
                     }
                 }
             }
