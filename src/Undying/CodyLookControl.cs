@@ -63,9 +63,7 @@ namespace Undying
             // Sofa sitting allows looking on its own; otherwise a sick mother plus idle, follow or
             // crafting is required.
             var isInActing = isMotherSick && isNormalOperation;
-            var result = isInActing || isSitOnSofaAndIdle;
-
-            return result;
+            return isInActing || isSitOnSofaAndIdle;
         }
     }
 }

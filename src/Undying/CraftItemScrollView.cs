@@ -75,8 +75,7 @@ namespace Undying
 
         public int GetCurrentSelectionIndex()
         {
-            var index = Context.SelectedIndex;
-            return index;
+            return Context.SelectedIndex;
         }
 
         public void RemoveCurrentSelectCell()

@@ -714,8 +714,7 @@ namespace Undying.Actor
         
         public ICraftOption[] GetPlantOptions()
         {
-            ICraftOption[] options = plantOptions;
-            return options;
+            return plantOptions;
         }
 
         public CraftResult HandlePlayerCraft(MemberType role, ICraftOption craftOption, int craftCount, bool usePwr, out string failReason)

@@ -78,8 +78,7 @@ namespace Undying.Actors
 
         public string GetDialogTitle()
         {
-            string title = string.Empty;
-            return title;
+            return string.Empty;
         }
 
         #endregion
