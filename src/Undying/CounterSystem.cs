@@ -85,11 +85,11 @@ namespace Undying
                 throw new Exception("无法获取计数器配置,key:" + key);
             }
             Counter counter = null;
-            foreach (Counter counter2 in GameWorldBase.Instance.Counters)
+            foreach (Counter existing in GameWorldBase.Instance.Counters)
             {
-                if (counter2.key == key)
+                if (existing.key == key)
                 {
-                    counter = counter2;
+                    counter = existing;
                     break;
                 }
             }
@@ -99,12 +99,12 @@ namespace Undying
                 counter = new Counter(key, 0);
                 GameWorldBase.Instance.Counters.Add(counter);
             }
-            int value = counter.value;
+            int oldValue = counter.value;
             counter.value = Mathf.Clamp(counter.value + delta, 0, counterConfig.Max);
-            int value2 = counter.value;
+            int newValue = counter.value;
             // The event carries the new value first and then the old value; both are after
             // clamping.
-            EventService.Trigger("CounterValueChanged", key, value2, value);
+            EventService.Trigger("CounterValueChanged", key, newValue, oldValue);
         }
         /// <summary>
         /// Reached means the stored value is at least Max.
