@@ -144,10 +144,10 @@ namespace Undying
             // path.
             if (index >= 0) // read useless
             {
-                Vector3 v = user.GetMoveData(index);
+                Vector3 moveData = user.GetMoveData(index);
                 // The x, y and z of the move data are passed through as three path-find
                 // parameters, and only x is scaled by _veloRate.
-                user.Locomotion.SetPathFind(v[0] * _veloRate, v[1], v[2], 0f);
+                user.Locomotion.SetPathFind(moveData[0] * _veloRate, moveData[1], moveData[2], 0f);
             }
 
             if (replayAnim)

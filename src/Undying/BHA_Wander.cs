@@ -236,10 +236,10 @@ namespace Undying
             // _speedIndex only acts as an on/off switch.
             if (_speedIndex.Value >= 0) // read useless
             {
-                Vector3 v = user.GetMoveData(0);
+                Vector3 moveData = user.GetMoveData(0);
                 float speedScale = user.GetComponent<IEnemyController>().MoveSpeedScale;
-                float walkSpeed = v[0] * speedScale;
-                user.Locomotion.SetPathFind(walkSpeed, v[1], v[2], 0.1f);
+                float walkSpeed = moveData[0] * speedScale;
+                user.Locomotion.SetPathFind(walkSpeed, moveData[1], moveData[2], 0.1f);
             }
 
             _wanderTargetPos = _enemyAiController.GetWanderPos();
