@@ -29,10 +29,10 @@ namespace Undying
             }
 
             // The index is read before it advances, so the first call targets point 0.
-            var p = path._points[_currentPathIndex];
+            var pathPoint = path._points[_currentPathIndex];
             // With an offset of 2, each target lands anywhere within plus or minus 2 units on X
             // and Z; height is unchanged.
-            _outTargetPos.Value = p.position + new Vector3(Random.Range(-_randomOffset, _randomOffset), 0, Random.Range(-_randomOffset, _randomOffset));
+            _outTargetPos.Value = pathPoint.position + new Vector3(Random.Range(-_randomOffset, _randomOffset), 0, Random.Range(-_randomOffset, _randomOffset));
 
             if (_front)
             {

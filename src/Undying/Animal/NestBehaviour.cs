@@ -171,19 +171,19 @@ namespace Undying.Animal
             float fTime = (float)_nest.deltaTime / TimeService.SecondsPerDay;
             float resourceRegrowthSpeedScale = DifficultyService.GetResourceRegrowthSpeedScale();
             // With generateRate 0.5, 1.2 saved days and scale 1, 2.4 floors to 2 animals.
-            int n = Mathf.FloorToInt(fTime / NestConfig.generateRate * resourceRegrowthSpeedScale); //需要补给的动物数量
+            int supplyCount = Mathf.FloorToInt(fTime / NestConfig.generateRate * resourceRegrowthSpeedScale); //需要补给的动物数量
             // maxCount is at least count here, so this is never negative.
             int maxSupplyCount = Mathf.Max(0, (int)(NestConfig.maxCount - _nest.count)); //最大补给数量
-            n = Mathf.Min(n, maxSupplyCount);
-            if (n <= 0)
+            supplyCount = Mathf.Min(supplyCount, maxSupplyCount);
+            if (supplyCount <= 0)
             {
                 return;
             }
 
             // GenerateAnimal adds instances but never raises _nest.count, so it is raised here
             // before the full-nest check below.
-            GenerateAnimal((uint)n);
-            _nest.count += (uint)n;
+            GenerateAnimal((uint)supplyCount);
+            _nest.count += (uint)supplyCount;
 
             // 动物已经补满了
             if (_nest.count == NestConfig.maxCount)
@@ -193,7 +193,7 @@ namespace Undying.Animal
             }
 
             //没补满，但是位置补完了，进入等待期
-            uint usedTime = (uint)(n * NestConfig.generateRate * 24 * 3600 / resourceRegrowthSpeedScale);
+            uint usedTime = (uint)(supplyCount * NestConfig.generateRate * 24 * 3600 / resourceRegrowthSpeedScale);
             _nest.deltaTime = _nest.deltaTime > usedTime ? _nest.deltaTime - usedTime : 0;
         }
 
