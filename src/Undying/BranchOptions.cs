@@ -56,10 +56,10 @@ namespace Undying
             {
                 // Waits 0.2 unscaled seconds, so it still counts when the game is paused, before
                 // listening for navigation.
-                float t = 0.2f;
-                while (t > 0)
+                float delay = 0.2f;
+                while (delay > 0)
                 {
-                    t -= Time.unscaledDeltaTime;
+                    delay -= Time.unscaledDeltaTime;
                     await Task.Yield();
                 }
                 // Handlers are removed first, so repeated enabling keeps a single subscription.

@@ -457,14 +457,14 @@ namespace Undying
             if (!hasFoodWander)
             {
                 var r = wander_radius;
-                Vector3 targetVector3 = CatService.GetCatWanderCenter;
+                Vector3 wanderTarget = CatService.GetCatWanderCenter;
                 // The offset is a square, not a circle. For example, a radius of 5 gives a 10 by
                 // 10 area around the wander center.
-                targetVector3.x += Random.Range(-r, r);
-                targetVector3.z += Random.Range(-r, r);
+                wanderTarget.x += Random.Range(-r, r);
+                wanderTarget.z += Random.Range(-r, r);
                 // An unlimited search radius snaps the random point to the nearest NavMesh
                 // position.
-                if (NavMesh.SamplePosition(targetVector3, out NavMeshHit hit, Mathf.Infinity, NavMesh.AllAreas))
+                if (NavMesh.SamplePosition(wanderTarget, out NavMeshHit hit, Mathf.Infinity, NavMesh.AllAreas))
                 {
                     return hit.position;
                 }

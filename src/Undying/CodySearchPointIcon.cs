@@ -137,10 +137,10 @@ namespace Undying
             var scaleVec = new Vector3(scale, scale, scale);
             _icon3d.Show().SetScale(scaleVec); 
             this._icon3d.Alpha = 0f;
-            var t = this._icon3d.transform;
+            var iconTransform = this._icon3d.transform;
             var ownerT = this.transform;
-            t.parent = ownerT;
-            t.position = ownerT.position + offset;
+            iconTransform.parent = ownerT;
+            iconTransform.position = ownerT.position + offset;
             var sprite = LoadArtSpriteUI("tips_Icon_Collection_Other");
             this._icon3d.SetSprite(sprite);
         }
