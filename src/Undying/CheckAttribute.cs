@@ -63,11 +63,11 @@ namespace Undying
             float realValue = 0;
             if (targetMember == MemberType.Anling)
             {
-                realValue = (float)AnlingService.GetAttributeValue(attributeStr);
+                realValue = AnlingService.GetAttributeValue(attributeStr);
             }
             else if (targetMember == MemberType.Cody)
             {
-                realValue = (float)CodyService.GetAttributeValue(attributeStr);
+                realValue = CodyService.GetAttributeValue(attributeStr);
             }
 
 
