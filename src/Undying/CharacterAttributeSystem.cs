@@ -1828,7 +1828,7 @@ namespace Undying
         {
             if (WorldService.IsNight && !LevelService.CurrentLevelIsInDoorLevel)
             {
-                GameWorldBase.Instance.nightOutsideTime += 60;
+                GameWorldBase.Instance.nightOutsideTime += TimePerTick;
             }
         }
 
@@ -1839,7 +1839,7 @@ namespace Undying
             // team.
             if (CharacterService.GetCody() == null || CodyService.HasLeave)
             {
-                GameWorldBase.Instance.separationTime += 60;
+                GameWorldBase.Instance.separationTime += TimePerTick;
             }
         }
 
