@@ -1604,16 +1604,16 @@ namespace Undying
         {
             // Layer 1 is the shoot layer. While its current state is not "None" the layer fades
             // up. A running command snaps it back to None first.
-            bool shouldPlayShootLayer = !animator.GetCurrentAnimatorStateInfo(1).IsName("None");
+            bool shouldPlayShootLayer = !animator.GetCurrentAnimatorStateInfo(UpperLayerIndex).IsName("None");
             if (shouldInterruptUpperAnim && shouldPlayShootLayer)
             {
-                animator.Play("None", 1);
+                animator.Play("None", UpperLayerIndex);
             }
             float shootLayerWeightPercent = shouldPlayShootLayer ? 1 : 0;
-            float shootLayerWeight = animator.GetLayerWeight(1);
+            float shootLayerWeight = animator.GetLayerWeight(UpperLayerIndex);
             // This uses frame-rate-dependent lerp smoothing: each frame covers deltaTime×2 of the
             // remaining gap, which is about 3.3% per frame at 60 fps.
-            animator.SetLayerWeight(1, Mathf.Lerp(shootLayerWeight, shootLayerWeightPercent, deltaTime * 2));
+            animator.SetLayerWeight(UpperLayerIndex, Mathf.Lerp(shootLayerWeight, shootLayerWeightPercent, deltaTime * 2));
             float curSpeed = animator.GetFloat(SpeedHash);
             float realVelocityMagnitude = velocity.magnitude;
             float lerpSpeed =

@@ -885,7 +885,7 @@ namespace Undying
             animator.SetFloat(SpeedMagnitudeHash, Mathf.Abs(currentSpeed));
 
             // 局部动画
-            var currentNone = !animator.GetCurrentAnimatorStateInfo(1).IsName("None");
+            var currentNone = !animator.GetCurrentAnimatorStateInfo(UpperLayerIndex).IsName("None");
             var hasOtherTask = aiAgent.CurrentAction != null &&
                                (aiAgent.CurrentAction is not IdleAction &&
                                 aiAgent.CurrentAction is not FollowAction &&
@@ -896,7 +896,7 @@ namespace Undying
             // eating or healing does not overlap the work animation.
             if (currentNone && hasOtherTask)
             {
-                animator.Play("None", 1);
+                animator.Play("None", UpperLayerIndex);
             }
 
             var shouldShelterRain = !LevelService.CurrentLevelIsInDoorLevel &&
@@ -908,8 +908,8 @@ namespace Undying
             // closing about 2 × deltaTime of the gap each frame.
             bool upperLayerNone = currentNone ? true : false;
             var layerTarget = upperLayerNone ? 1 : 0;
-            var layerValue = animator.GetLayerWeight(1);
-            animator.SetLayerWeight(1,
+            var layerValue = animator.GetLayerWeight(UpperLayerIndex);
+            animator.SetLayerWeight(UpperLayerIndex,
                 Mathf.Lerp(layerValue, layerTarget, deltaTime * 2f));
             animator.SetBool(ShouldShelterRainHash, shouldShelterRain);
 
