@@ -885,7 +885,7 @@ namespace Undying
             animator.SetFloat(SpeedMagnitudeHash, Mathf.Abs(currentSpeed));
 
             // 局部动画
-            var currentNone = !animator.GetCurrentAnimatorStateInfo(UpperLayerIndex).IsName("None");
+            var upperClipPlaying = !animator.GetCurrentAnimatorStateInfo(UpperLayerIndex).IsName("None");
             var hasOtherTask = aiAgent.CurrentAction != null &&
                                (aiAgent.CurrentAction is not IdleAction &&
                                 aiAgent.CurrentAction is not FollowAction &&
@@ -894,7 +894,7 @@ namespace Undying
 
             // If a real task starts while an upper-body clip plays, the clip is cut to None, so
             // eating or healing does not overlap the work animation.
-            if (currentNone && hasOtherTask)
+            if (upperClipPlaying && hasOtherTask)
             {
                 animator.Play("None", UpperLayerIndex);
             }
@@ -904,10 +904,10 @@ namespace Undying
                                     (aiAgent.CurrentAction is IdleAction ||
                                      aiAgent.CurrentAction is MoveAndRotateToNextActionAnchorAction);
 
-            // While the upper layer is in None its weight eases toward 1, and otherwise toward 0,
-            // closing about 2 × deltaTime of the gap each frame.
-            bool upperLayerNone = currentNone ? true : false;
-            var layerTarget = upperLayerNone ? 1 : 0;
+            // While an upper-body clip was playing (the layer was not in None) its weight eases
+            // toward 1, and otherwise toward 0, closing about 2 × deltaTime of the gap each frame.
+            bool upperLayerPlaying = upperClipPlaying ? true : false;
+            var layerTarget = upperLayerPlaying ? 1 : 0;
             var layerValue = animator.GetLayerWeight(UpperLayerIndex);
             animator.SetLayerWeight(UpperLayerIndex,
                 Mathf.Lerp(layerValue, layerTarget, deltaTime * 2f));
