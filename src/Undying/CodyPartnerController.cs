@@ -906,8 +906,7 @@ namespace Undying
 
             // While an upper-body clip was playing (the layer was not in None) its weight eases
             // toward 1, and otherwise toward 0, closing about 2 × deltaTime of the gap each frame.
-            bool upperLayerPlaying = upperClipPlaying ? true : false;
-            var layerTarget = upperLayerPlaying ? 1 : 0;
+            var layerTarget = upperClipPlaying ? 1 : 0;
             var layerValue = animator.GetLayerWeight(UpperLayerIndex);
             animator.SetLayerWeight(UpperLayerIndex,
                 Mathf.Lerp(layerValue, layerTarget, deltaTime * 2f));
