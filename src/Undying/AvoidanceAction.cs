@@ -32,9 +32,9 @@ namespace Undying
                 }
                 else
                 {
-                    if (NavMesh.SamplePosition(player.Position + -player.GetTransform().right, out var hit1, 0.1f, NavMesh.AllAreas))
+                    if (NavMesh.SamplePosition(player.Position + -player.GetTransform().right, out var leftHit, 0.1f, NavMesh.AllAreas))
                     {
-                        safePos = hit1.position;
+                        safePos = leftHit.position;
                     }
                 }
                 

@@ -201,11 +201,11 @@ namespace Undying.Animal
         {
             for (int i = 0; i < count; ++i)
             {
-                Vector3 vec = new Vector3(
+                Vector3 offset = new Vector3(
                     Random.Range(-NestConfig.radius, NestConfig.radius), 0, Random.Range(-1, 1));
                 var pos = gameObject.transform.position;
-                var pos1 = pos + vec;
-                var animal = Instantiate(NestConfig.animalPrefab, pos1, Quaternion.identity).GetComponent<IAnimal>();
+                var spawnPos = pos + offset;
+                var animal = Instantiate(NestConfig.animalPrefab, spawnPos, Quaternion.identity).GetComponent<IAnimal>();
                 animal.SetName(name + "_" + NestConfig.animalPrefab.name + i);
                 animal.SetSpawnPosition(pos);
                 animal.SetWanderPosition(wanderPosition.position);
