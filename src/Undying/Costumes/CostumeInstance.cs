@@ -11,10 +11,10 @@ namespace Undying.Costumes
         public CostumeInfo costumeInfo;
         public GameObject costumeObj;
 
-        public CostumeInstance(CostumeInfo info, GameObject obj)
+        public CostumeInstance(CostumeInfo info, GameObject costumeObject)
         {
             costumeInfo = info;
-            costumeObj = obj;
+            costumeObj = costumeObject;
         }
 
         public void Destroy()
