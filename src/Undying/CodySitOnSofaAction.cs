@@ -213,11 +213,11 @@ namespace Undying
         private bool FindSofa()
         {
             var searchDistance = searchRadius;
-            var rs = Physics.OverlapSphereNonAlloc(transform.position, searchDistance, _overlapResults, GameConstants.ACTOR_LAYER_MASK);
+            var hitCount = Physics.OverlapSphereNonAlloc(transform.position, searchDistance, _overlapResults, GameConstants.ACTOR_LAYER_MASK);
             // The target is cleared first, so a scan with no sofa leaves it null and IsUsable
             // stays false.
             _sofaTarget = null;
-            for (int i = 0; i < rs; i++)
+            for (int i = 0; i < hitCount; i++)
             {
                 if (_overlapResults[i].TryGetComponent(out _sofaTarget))//如果找到沙发了，设为目标
                 {

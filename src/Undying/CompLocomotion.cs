@@ -73,9 +73,9 @@ namespace Undying
         {
             ActionPathFindNative actionPathFind = this.RunLocomotionAction<ActionPathFindNative>(LocomotionType.Action_PathFind);
             actionPathFind.SetRotationConf(enableAutoRot);
-            bool res = actionPathFind.SetTargetPos(pos, targetV3, timeout);
+            bool accepted = actionPathFind.SetTargetPos(pos, targetV3, timeout);
             actionPathFind._actionEndCallback = arrivedCallback;
-            return res;
+            return accepted;
         }
 
         /// <summary>
