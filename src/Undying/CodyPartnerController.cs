@@ -1231,19 +1231,19 @@ namespace Undying
                     var codyShoutTarget = GetEnemyTarget();
                     if (anlingShootTarget != null)
                     {
-                        var iec = anlingShootTarget.GetComponentInChildren<IEnemyController>();
-                        if (iec != null)
+                        var enemyController = anlingShootTarget.GetComponentInChildren<IEnemyController>();
+                        if (enemyController != null)
                         {
-                            target = iec.Entity;
+                            target = enemyController.Entity;
                         }
                     }
 
                     if (codyShoutTarget != null)
                     {
-                        var iec = codyShoutTarget.GetComponentInChildren<IEnemyController>();
-                        if (iec != null)
+                        var enemyController = codyShoutTarget.GetComponentInChildren<IEnemyController>();
+                        if (enemyController != null)
                         {
-                            target = iec.Entity;
+                            target = enemyController.Entity;
                         }
                     }
                 }
