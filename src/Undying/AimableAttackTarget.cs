@@ -67,7 +67,7 @@ namespace Undying
             DamageService.CommonOnDamage(attackDamage);
 
             float damageValue = attackDamage.DamageValue;
-            var att = attackDamage.Attacker;
+            var attacker = attackDamage.Attacker;
 
             // Hp is clamped at zero, so Destructed (hp == 0) becomes true exactly once the damage
             // reaches the remaining hp. For example, 30 hp taking 45 damage ends at 0, not -15.
@@ -79,7 +79,7 @@ namespace Undying
 
                 // The destructible interact event fires only when the finishing blow comes from a
                 // player.
-                if (att is IPlayer player) {
+                if (attacker is IPlayer player) {
                     EventService.TriggerInteract("InteractData_Battle_Destructible", player.GetMemberType().ToString());
                 }
             } else {

@@ -55,10 +55,10 @@ namespace Undying.Actor
         /// </summary>
         public override ItemInfo GetBonusOutput(ItemInfo[] craftArea)
         {
-            var nf = GetOutput(craftArea, 1);
-            nf.itemId = bonusItem.ItemId;
+            var bonusOutput = GetOutput(craftArea, 1);
+            bonusOutput.itemId = bonusItem.ItemId;
 
-            return nf;
+            return bonusOutput;
         }
     }
 }

@@ -94,9 +94,9 @@ namespace Undying.Art
 
         public static GameObject[] GetAdditonalLight()
         {
-            var arr = Light.GetLights(LightType.Spot, 0).OrderBy(l => l.type).ToArray();
+            var spotLights = Light.GetLights(LightType.Spot, 0).OrderBy(l => l.type).ToArray();
 
-            var result = arr.Select(light => light.gameObject).ToList();
+            var result = spotLights.Select(light => light.gameObject).ToList();
 
             return result.ToArray();
         }
