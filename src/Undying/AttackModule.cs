@@ -142,8 +142,8 @@ namespace Undying
 
         private AttackUnit CreateAttackUnit(string id, float attackSpeed, WeaponBehaviour weapon, IAttackTarget target, bool isCritical, bool isDown)
         {
-            var ar = GetAttackReference(id);
-            var attack = new AttackUnit(this, id, animancer, ar)
+            var attackReference = GetAttackReference(id);
+            var attack = new AttackUnit(this, id, animancer, attackReference)
             {
                 AttackSpeedScale = attackSpeed, WeaponBehaviour = weapon, IsCritical = isCritical, IsDown = isDown,
                 LockOnTarget = target

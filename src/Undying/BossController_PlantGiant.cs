@@ -186,17 +186,17 @@ namespace Undying
         {
             if (hurtBox is IHurtBoxOld h)
             {
-                var tg = h.GetDetector.Owner as IAttackTarget;
+                var hitTarget = h.GetDetector.Owner as IAttackTarget;
                 // Only a slap deals contact damage; a detector hit during any other skill is
                 // ignored.
                 if (_currentSkillCaster._skillSetting is Boss_PlantGiant_SkillSetting_Slap slap)
                 {
                     var damage = new AttackDamage(this, transform.position, slap._damage * ZombieService.GetDamageMultiplier());
                     damage.SetAttackDamage(this, transform.position, slap._damage * ZombieService.GetDamageMultiplier(), slap._power);
-                    var hitPosition = tg.Position + new Vector3(0, 1, 0);
-                    var hitDir = tg.Position - transform.position;
-                    damage.SetSubInfo(slap._atkEffectType, hitPosition, hitDir, tg.Entity.transform);
-                    tg.OnDamage(damage);
+                    var hitPosition = hitTarget.Position + new Vector3(0, 1, 0);
+                    var hitDir = hitTarget.Position - transform.position;
+                    damage.SetSubInfo(slap._atkEffectType, hitPosition, hitDir, hitTarget.Entity.transform);
+                    hitTarget.OnDamage(damage);
                 }
             }
         }

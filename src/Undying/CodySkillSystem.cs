@@ -58,8 +58,8 @@ namespace Undying
             // WaitForCompletion blocks until the prefab exists, so _skillHandlerCenter is ready
             // before any registered service call can reach it. The instance is parented to the
             // level so it goes away with the level.
-            var des = Addressables.InstantiateAsync(skillHandlerCenterPrefab, level.transform).WaitForCompletion();
-            _skillHandlerCenter = des.GetComponent<SkillHandlerCenter>();
+            var skillHandlerObject = Addressables.InstantiateAsync(skillHandlerCenterPrefab, level.transform).WaitForCompletion();
+            _skillHandlerCenter = skillHandlerObject.GetComponent<SkillHandlerCenter>();
 
             // Starting the timer at load time means no reminder can appear until one full cooldown
             // has passed after loading.
