@@ -99,7 +99,7 @@ namespace Undying
                 Progress = -1;
             }
 
-            var output = CookPlatform.GetOutput(out var pm);
+            var output = CookPlatform.GetOutput(out _);
             
             
             _duration = CookPlatform.GetCraftDuration( string.Empty, output.count, CostPower);
