@@ -87,7 +87,7 @@ namespace Undying
             _desStringBuilder.Clear();
             if (descriptionText != null)
             {
-                float num = 120f;
+                float descriptionHeight = 120f;
                 if (MissionTip.AppendCounter)
                 {
                     CounterText.text = $"{MissionTip.CounterValue}/{MissionTip.CounterMaxValue}";
@@ -96,7 +96,7 @@ namespace Undying
                 else
                 {
                     CounterText.gameObject.SetActive(value: false);
-                    num += CounterText.rectTransform.sizeDelta.y;
+                    descriptionHeight += CounterText.rectTransform.sizeDelta.y;
                 }
 
                 if (MissionTip.AppendCountdown)
@@ -107,15 +107,15 @@ namespace Undying
                 else
                 {
                     CountDownText.gameObject.SetActive(value: false);
-                    num += CountDownText.rectTransform.sizeDelta.y;
+                    descriptionHeight += CountDownText.rectTransform.sizeDelta.y;
                 }
 
                 // Setting sizeDelta triggers a layout rebuild, so it is only written when the
                 // value changes.
-                if (descriptionText.rectTransform.sizeDelta.y != num)
+                if (descriptionText.rectTransform.sizeDelta.y != descriptionHeight)
                 {
                     descriptionText.rectTransform.sizeDelta =
-                        new Vector2(descriptionText.rectTransform.sizeDelta.x, num);
+                        new Vector2(descriptionText.rectTransform.sizeDelta.x, descriptionHeight);
                 }
 
                 descriptionText.text = ((MissionTip.Config is TrackTipConfig) ? MissionTip.DescriptionTerm : Language.GetTheTranslation(MissionTip.DescriptionTerm));
@@ -138,20 +138,20 @@ namespace Undying
 
         private void RefreshCountdown()
         {
-            int num = CountdownService.GetCountdownRemainTime(MissionTip.CountdownKey);
-            if (num < 0)
+            int remainSeconds = CountdownService.GetCountdownRemainTime(MissionTip.CountdownKey);
+            if (remainSeconds < 0)
             {
-                num = 0;
+                remainSeconds = 0;
             }
 
             // For example, 3725 seconds gives 1 hour and 2 minutes. Seconds are not shown, so the
             // text redraws at most once a minute.
-            int num2 = num / 3600;
-            int num3 = (num % 3600) / 60;
-            if (num2 != _hoursCache || num3 != _minutesCache)
+            int hours = remainSeconds / 3600;
+            int minutes = (remainSeconds % 3600) / 60;
+            if (hours != _hoursCache || minutes != _minutesCache)
             {
-                _hoursCache = num2;
-                _minutesCache = num3;
+                _hoursCache = hours;
+                _minutesCache = minutes;
                 RefreshDescriptionText();
             }
         }
@@ -173,21 +173,21 @@ namespace Undying
         /// </summary>
         private string GetTimeString(int hour, int minute)
         {
-            string text = string.Empty;
+            string color = string.Empty;
             if (hour >= 1)
             {
-                text = "#00FF00";
+                color = "#00FF00";
             }
             else if (minute % 2 == 0)
             {
-                text = "#FF0000";
+                color = "#FF0000";
             }
             else
             {
-                text = "#000000";
+                color = "#000000";
             }
 
-            return $"<color={text}>({hour:D2}:{minute:D2})</color>";
+            return $"<color={color}>({hour:D2}:{minute:D2})</color>";
         }
 
         public void RefreshTrack()
@@ -225,59 +225,60 @@ namespace Undying
             });
             textComponent.text = originalText;
             TextGenerator textGenerator = new TextGenerator();
-            RectTransform component = textComponent.GetComponent<RectTransform>();
-            TextGenerationSettings generationSettings = textComponent.GetGenerationSettings(component.rect.size);
+            RectTransform rectTransform = textComponent.GetComponent<RectTransform>();
+            TextGenerationSettings generationSettings = textComponent.GetGenerationSettings(rectTransform.rect.size);
             textGenerator.Populate(textComponent.text, generationSettings);
             int characterCountVisible = textGenerator.characterCountVisible;
             int length = originalText.Length;
             // Cutting to visible-1 characters leaves room for the trailing ellipsis.
             this.needEllipsis = (length > characterCountVisible);
-            int num = 0;
-            int num2 = 0;
+            int insertedStartTagLength = 0;
+            int insertedEndTagLength = 0;
             if (this.needEllipsis)
             {
                 originalText = textComponent.text.Substring(0, Math.Max(0, characterCountVisible - 1));
             }
 
-            int num3 = 0;
-            int num4 = 0;
+            int restoredStartTagCount = 0;
+            int restoredEndTagCount = 0;
             if (startRichMatchGroup.Count > 0)
             {
                 foreach (KeyValuePair<int, string> startRichMatch in startRichMatchGroup)
                 {
-                    int key2 = startRichMatch.Key;
-                    string value2 = startRichMatch.Value;
-                    // An opening tag is only put back if it falls inside the visible part. num3
-                    // counts how many were restored, so only that many closing tags are added.
-                    if (key2 < characterCountVisible + num && key2 != originalText.Length)
+                    int startTagIndex = startRichMatch.Key;
+                    string startTag = startRichMatch.Value;
+                    // An opening tag is only put back if it falls inside the visible part.
+                    // restoredStartTagCount counts how many were restored, so only that many
+                    // closing tags are added.
+                    if (startTagIndex < characterCountVisible + insertedStartTagLength && startTagIndex != originalText.Length)
                     {
-                        originalText = originalText.Insert(key2, value2);
-                        num += value2.Length;
-                        num3++;
+                        originalText = originalText.Insert(startTagIndex, startTag);
+                        insertedStartTagLength += startTag.Length;
+                        restoredStartTagCount++;
                     }
                 }
 
                 foreach (KeyValuePair<int, string> endRichMatch in endRichMatchGroup)
                 {
-                    if (num4 >= num3)
+                    if (restoredEndTagCount >= restoredStartTagCount)
                     {
                         break;
                     }
 
-                    int num5 = 0;
+                    int precedingStartTagLength = 0;
                     int index = endRichMatch.Key;
-                    string value3 = endRichMatch.Value;
+                    string endTag = endRichMatch.Value;
                     // A closing tag's index is shifted by the length of the opening tags before
                     // it. Closing tags past the cut are appended at the end, after dropping one
                     // more character to keep the length.
                     foreach (KeyValuePair<int, string> item in System.Linq.Enumerable.Where(startRichMatchGroup, (KeyValuePair<int, string> m) => m.Key < index))
                     {
-                        num5 += item.Value.Length;
+                        precedingStartTagLength += item.Value.Length;
                     }
-                    if (index < characterCountVisible + num2 + num5)
+                    if (index < characterCountVisible + insertedEndTagLength + precedingStartTagLength)
                     {
-                        originalText = originalText.Insert(index, value3);
-                        num2 += value3.Length;
+                        originalText = originalText.Insert(index, endTag);
+                        insertedEndTagLength += endTag.Length;
                     }
                     else
                     {
@@ -285,10 +286,10 @@ namespace Undying
                         {
                             originalText = originalText.Remove(originalText.Length - 1);
                         }
-                        originalText = originalText.Insert(originalText.Length, value3);
+                        originalText = originalText.Insert(originalText.Length, endTag);
                     }
 
-                    num4++;
+                    restoredEndTagCount++;
                 }
             }
 
