@@ -286,30 +286,28 @@ namespace Undying.Save
             }
 
             gameWorld.saveId = saveId;
-            List<ICharacterBuff> list = gameWorld.anling.Buffs;
-            int i = list.Count - 1;
+            List<ICharacterBuff> anlingBuffs = gameWorld.anling.Buffs;
+            int i = anlingBuffs.Count - 1;
             while (i >= 0)
             {
-                if (list[i] is null)
+                if (anlingBuffs[i] is null)
                 {
-                    list.RemoveAt(i);
+                    anlingBuffs.RemoveAt(i);
                 }
 
-                int j = i - 1;
-                i = j;
+                i--;
             }
 
-            List<ICharacterBuff> list2 = gameWorld.cody.Buffs;
-            int j2 = list2.Count - 1;
-            while (j2 >= 0)
+            List<ICharacterBuff> codyBuffs = gameWorld.cody.Buffs;
+            int j = codyBuffs.Count - 1;
+            while (j >= 0)
             {
-                if (list2[j2] is null)
+                if (codyBuffs[j] is null)
                 {
-                    list2.RemoveAt(j2);
+                    codyBuffs.RemoveAt(j);
                 }
 
-                int num = j2 - 1;
-                j2 = num;
+                j--;
             }
 
             GameWorldBase.Instance = gameWorld;
@@ -369,30 +367,28 @@ namespace Undying.Save
 
             gameWorld.commonInventory.World = gameWorld;
 
-            List<ICharacterBuff> list = gameWorld.anling.Buffs;
-            int i = list.Count - 1;
+            List<ICharacterBuff> anlingBuffs = gameWorld.anling.Buffs;
+            int i = anlingBuffs.Count - 1;
             while (i >= 0)
             {
-                if (list[i] is null)
+                if (anlingBuffs[i] is null)
                 {
-                    list.RemoveAt(i);
+                    anlingBuffs.RemoveAt(i);
                 }
 
-                int j = i - 1;
-                i = j;
+                i--;
             }
 
-            List<ICharacterBuff> list2 = gameWorld.cody.Buffs;
-            int j2 = list2.Count - 1;
-            while (j2 >= 0)
+            List<ICharacterBuff> codyBuffs = gameWorld.cody.Buffs;
+            int j = codyBuffs.Count - 1;
+            while (j >= 0)
             {
-                if (list2[j2] is null)
+                if (codyBuffs[j] is null)
                 {
-                    list2.RemoveAt(j2);
+                    codyBuffs.RemoveAt(j);
                 }
 
-                int num = j2 - 1;
-                j2 = num;
+                j--;
             }
 
             GameWorldBase.Instance = gameWorld;
