@@ -541,10 +541,10 @@ namespace Undying.Save
             for (int i = 0; i < valueTuples.Length; i++)
             {
                 ValueTuple<string[], Guid[], string> tuple = valueTuples[i];
-                string[] item = tuple.Item1;
-                Guid[] item2 = tuple.Item2;
-                string item3 = tuple.Item3;
-                FixKeyMissing(gameWorld, item3, item, item2);
+                string[] keyList = tuple.Item1;
+                Guid[] lockGuidList = tuple.Item2;
+                string taskId = tuple.Item3;
+                FixKeyMissing(gameWorld, taskId, keyList, lockGuidList);
             }
 
             if (gameWorld.cody.CurrentLevelId == "AnLing_House_L1" && gameWorld.Blackboard.GetBool("CodyLeaveFlag"))
@@ -553,13 +553,13 @@ namespace Undying.Save
             }
             gameWorld.anling.Buffs.RemoveAll(x => x == null);
             gameWorld.cody.Buffs.RemoveAll(x => x == null);
-            foreach (var item2 in gameWorld.anling.Buffs.Where(x => x is PoisoningBuff).Skip(1).ToArray())
+            foreach (var poisoningBuff in gameWorld.anling.Buffs.Where(x => x is PoisoningBuff).Skip(1).ToArray())
             {
-                gameWorld.anling.Buffs.Remove(item2);
+                gameWorld.anling.Buffs.Remove(poisoningBuff);
             }
-            foreach (var item2 in gameWorld.cody.Buffs.Where(x => x is PoisoningBuff).Skip(1).ToArray())
+            foreach (var poisoningBuff in gameWorld.cody.Buffs.Where(x => x is PoisoningBuff).Skip(1).ToArray())
             {
-                gameWorld.cody.Buffs.Remove(item2);
+                gameWorld.cody.Buffs.Remove(poisoningBuff);
             }
             foreach (var buff in gameWorld.anling.Buffs.Cast<CharacterBuffBase>().Where(x => x.BuffSourceType == BuffSourceType.Item && gameWorld.anling.Effects.All(e=>e.Guid != x.BuffSourceUniqueId)).ToArray())
             {
@@ -817,7 +817,7 @@ namespace Undying.Save
 					}
 				}
 				gameWorld.cody.abilityLearnStateDic.Clear();
-				foreach (string text2 in new string[]
+				foreach (string skillId in new string[]
 				{
 					"Survival_Discovery_Open",
 					"Survival_Discovery_Unlock",
@@ -829,7 +829,7 @@ namespace Undying.Save
 					"Combat_Tactics_Sneak"
 				})
 				{
-					gameWorld.cody.skillDatabase.SetSkillLevel(text2, 1);
+					gameWorld.cody.skillDatabase.SetSkillLevel(skillId, 1);
 				}
 				// 重置科斯携带物品的锁定状态
 				for (int i= 0; i < gameWorld.cody.storedSlots.Length;++i)
