@@ -101,58 +101,57 @@ namespace Undying
             }
             if (craftData != null)
             {
-                int num = 0;
+                int slotIndex = 0;
                 // Filled sub-materials are packed to the front, so with Mat2 empty Mat3 takes slot
                 // two; the slot count must be at least four.
                 if (!string.IsNullOrEmpty(craftData.Mat1))
                 {
-                    subMatImgs[num].sprite = ItemService.GetItemIcon(craftData.Mat1);
-                    subMatCountTexts[num].text = craftData.Mat1Num.ToString();
-                    subMatImgs[num].gameObject.SetActive(true);
-                    num++;
+                    subMatImgs[slotIndex].sprite = ItemService.GetItemIcon(craftData.Mat1);
+                    subMatCountTexts[slotIndex].text = craftData.Mat1Num.ToString();
+                    subMatImgs[slotIndex].gameObject.SetActive(true);
+                    slotIndex++;
                 }
                 if (!string.IsNullOrEmpty(craftData.Mat2))
                 {
-                    subMatImgs[num].sprite = ItemService.GetItemIcon(craftData.Mat2);
-                    subMatCountTexts[num].text = craftData.Mat2Num.ToString();
-                    subMatImgs[num].gameObject.SetActive(true);
-                    num++;
+                    subMatImgs[slotIndex].sprite = ItemService.GetItemIcon(craftData.Mat2);
+                    subMatCountTexts[slotIndex].text = craftData.Mat2Num.ToString();
+                    subMatImgs[slotIndex].gameObject.SetActive(true);
+                    slotIndex++;
                 }
                 if (!string.IsNullOrEmpty(craftData.Mat3))
                 {
-                    subMatImgs[num].sprite = ItemService.GetItemIcon(craftData.Mat3);
-                    subMatCountTexts[num].text = craftData.Mat3Num.ToString();
-                    subMatImgs[num].gameObject.SetActive(true);
-                    num++;
+                    subMatImgs[slotIndex].sprite = ItemService.GetItemIcon(craftData.Mat3);
+                    subMatCountTexts[slotIndex].text = craftData.Mat3Num.ToString();
+                    subMatImgs[slotIndex].gameObject.SetActive(true);
+                    slotIndex++;
                 }
                 if (!string.IsNullOrEmpty(craftData.Mat4))
                 {
-                    subMatImgs[num].sprite = ItemService.GetItemIcon(craftData.Mat4);
-                    subMatCountTexts[num].text = craftData.Mat4Num.ToString();
-                    subMatImgs[num].gameObject.SetActive(true);
-                    num++;
+                    subMatImgs[slotIndex].sprite = ItemService.GetItemIcon(craftData.Mat4);
+                    subMatCountTexts[slotIndex].text = craftData.Mat4Num.ToString();
+                    subMatImgs[slotIndex].gameObject.SetActive(true);
+                    slotIndex++;
                 }
                 // Leftover slots are hidden so icons from a previously shown item do not remain.
-                for (; num < subMatImgs.Length; num++)
+                for (; slotIndex < subMatImgs.Length; slotIndex++)
                 {
-                    subMatImgs[num].gameObject.SetActive(false);
+                    subMatImgs[slotIndex].gameObject.SetActive(false);
                 }
                 // Only the last listed platform is used for the source text; names containing
                 // neither "tool" nor "med" leave desText as it was.
-                string text = craftData.Platforms[craftData.Platforms.Length - 1];
-                if (text.Contains("tool"))
+                string platform = craftData.Platforms[craftData.Platforms.Length - 1];
+                if (platform.Contains("tool"))
                 {
-                    desText.text = string.Format(LanguageService.GetTranslation("Source_Craft_Tool"), LanguageService.GetTranslation(text));
+                    desText.text = string.Format(LanguageService.GetTranslation("Source_Craft_Tool"), LanguageService.GetTranslation(platform));
                 }
-                else if (text.Contains("med"))
+                else if (platform.Contains("med"))
                 {
-                    desText.text = string.Format(LanguageService.GetTranslation("Source_Craft_Medicine"), LanguageService.GetTranslation(text));
+                    desText.text = string.Format(LanguageService.GetTranslation("Source_Craft_Medicine"), LanguageService.GetTranslation(platform));
                 }
             }
             else
             {
-                Image[] array = subMatImgs;
-                foreach (Image image in array)
+                foreach (Image image in subMatImgs)
                 {
                     image.gameObject.SetActive(false);
                 }
