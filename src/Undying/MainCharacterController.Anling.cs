@@ -2323,9 +2323,9 @@ namespace Undying
             attackStateMachine.AddTransition("Aim", "Attack", t => attackModule.HasAttack);
             attackStateMachine.AddTransition("Attack", "Aim", t =>
             {
-                bool b = CheckCanAim();
-                var p = PlayerInputSystem.Instance.Aim;
-                return b && p;
+                bool canAim = CheckCanAim();
+                var aimPressed = PlayerInputSystem.Instance.Aim;
+                return canAim && aimPressed;
             });
             // An attack can be cancelled by movement input above 0.1 only when the attack state
             // allows an exit.
@@ -2346,9 +2346,9 @@ namespace Undying
             // module already has a queued attack.
             _stateMachine.AddTransition("Normal", "Attack", t =>
             {
-                var b = CheckCanEnterAttack();
-                var p = PlayerInputSystem.Instance.Aim;
-                if (b && p)
+                var canEnterAttack = CheckCanEnterAttack();
+                var aimPressed = PlayerInputSystem.Instance.Aim;
+                if (canEnterAttack && aimPressed)
                 {
                     return true;
                 }
@@ -3835,12 +3835,12 @@ namespace Undying
 
         protected override bool CheckShouldIgnoreNegative(string itemId)
         {
-            var b = CheckIsStaleFood(itemId);
-            var a = HasBuff("ConsumeDecayFoodBuff");
+            var isStaleFood = CheckIsStaleFood(itemId);
+            var hasDecayFoodBuff = HasBuff("ConsumeDecayFoodBuff");
 
             // Negative food effects are skipped only for stale food while the decay-food buff is
             // active.
-            return a && b;
+            return hasDecayFoodBuff && isStaleFood;
         }
 
         private bool CheckIsStaleFood(string itemId)
@@ -4495,10 +4495,10 @@ namespace Undying
 
         void SortRaycastRet(RaycastHit[] rets)
         {
-            var num = rets.Length;
-            for (int i = 0; i < num - 1; i++)
+            var count = rets.Length;
+            for (int i = 0; i < count - 1; i++)
             {
-                for (int j = 0; j < num - i - 1; j++)
+                for (int j = 0; j < count - i - 1; j++)
                 {
                     if (rets[j].distance > rets[j + 1].distance)
                     {
