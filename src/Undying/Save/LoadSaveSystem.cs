@@ -1406,9 +1406,9 @@ namespace Undying.Save
             }
 
             GameWorldBase gameWorld = gameWorldBase;
-            uint day = gameWorldBase.timeTick / 86400U + 1U;
-            int hour = (int)((gameWorldBase.timeTick % 86400U) / 3600f);
-            int minute = (int)((gameWorldBase.timeTick % 86400 % 3600f) / 60f);
+            uint day = gameWorldBase.timeTick / TimeService.SecondsPerDay + 1U;
+            int hour = (int)((gameWorldBase.timeTick % TimeService.SecondsPerDay) / 3600f);
+            int minute = (int)((gameWorldBase.timeTick % TimeService.SecondsPerDay % 3600f) / 60f);
             int itemCount = 0;
             itemCount += gameWorldBase.commonInventory.GetAllItem().Sum((ItemInfo x) => x.count);
             if (gameWorldBase.levels.TryGetValue("AnLing_House_L1", out var level))
