@@ -247,7 +247,7 @@ namespace Undying.RGB
         {
             // Clears the saved on/off state for the first three brand values, keyed by the brand
             // enum name.
-            for (int i=0, length = (int)3; i < length; i++)
+            for (int i=0, length = 3; i < length; i++)
             {
                 PlayerPrefs.DeleteKey(((RGBBrandType)i).ToString());
             }
