@@ -62,13 +62,13 @@ namespace Undying
             // Duration is divided by the speed rate, e.g. 30 s at rate 1.5 with Cody scale 2 gives
             // 30 / 3 = 10 s.
             float duration = cookPlatform.GetCraftDuration(string.Empty, output.count);
-            float num = 1f;
-            num = mainPlayer.GetActionSpeedRate();
+            float speedRate = 1f;
+            speedRate = mainPlayer.GetActionSpeedRate();
             if (mainPlayer is ICody)
             {
-                num *= CodyService.CookSpeedScale;
+                speedRate *= CodyService.CookSpeedScale;
             }
-            duration /= num;
+            duration /= speedRate;
             Progress = 0f;
             // Each game tick adds elapsed time over duration, so progress can go past 1 on the
             // last tick.

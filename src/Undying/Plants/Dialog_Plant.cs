@@ -139,12 +139,12 @@ namespace Undying.Plants
             var list = new List<PlantData>();
             // The main player's and the partner's plantable lists are concatenated without
             // removing duplicates. A seed both can plant appears twice.
-            var list1 = PlantService.GetPlayerCanPlantList(_plantPlatform, player1);
-            list.AddRange(list1);
+            var mainPlayerPlantList = PlantService.GetPlayerCanPlantList(_plantPlatform, player1);
+            list.AddRange(mainPlayerPlantList);
             if (player2 != null)
             {
-                var list2 = PlantService.GetPlayerCanPlantList(_plantPlatform, player2);
-                list.AddRange(list2);
+                var partnerPlantList = PlantService.GetPlayerCanPlantList(_plantPlatform, player2);
+                list.AddRange(partnerPlantList);
             }
 
             var craftScrollItemDatas = list.Select(v =>
