@@ -1950,8 +1950,7 @@ namespace Undying.Save
         
         public static byte[] SerializeWorld(GameWorldBase world)
         {
-            var value = SerializationUtility.SerializeValue(world, DataFormat.Binary);
-            return value;
+            return SerializationUtility.SerializeValue(world, DataFormat.Binary);
         }
 
         private bool CheckLevelShouldDoHerdRefresh(string levelId)
