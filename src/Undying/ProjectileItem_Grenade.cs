@@ -132,7 +132,7 @@ namespace Undying
 
         IEnumerator DoFly()
         {
-            Vector3 test;
+            Vector3 rotationStep;
 
             //做旗標物件
             FlyStruct[] flyParts = new FlyStruct[flySets.Length];
@@ -156,7 +156,7 @@ namespace Undying
 
             Vector3 setSt = startP;
             bool stop = false;
-            Collider[] test2 = new Collider[32];
+            Collider[] overlapResults = new Collider[32];
 
             for (int i = 0; i < flyParts.Length; i++)
             {
@@ -173,21 +173,21 @@ namespace Undying
                 {
                     // Any collider in the mask within 0.1 of the grenade makes it explode in the
                     // air; the buffer holds at most 32 results.
-                    int filter = Physics.OverlapSphereNonAlloc(
+                    int hitCount = Physics.OverlapSphereNonAlloc(
                         transform.position,
                         0.1f,
-                        test2,
+                        overlapResults,
                         134221824
                     );
 
-                    test = new Vector3(
+                    rotationStep = new Vector3(
                         transform.rotation.x + rotateSpeed,
                         transform.rotation.y,
                         0
                     );
-                    model.Rotate(test);
+                    model.Rotate(rotationStep);
 
-                    if (filter >= 1)
+                    if (hitCount >= 1)
                     {
                         stop = true;
                         Explosion(transform.position);
