@@ -50,9 +50,9 @@ namespace Undying
                     return (false, string.Empty);
                 }
 
-                string string1 = LanguageService.GetTranslation(mainPlayer.GetMemberType().ToString());
-                string string2 = LanguageService.GetTranslation("UI/Inventory/Use");
-                return (true, $"{string1} {string2}");
+                string memberName = LanguageService.GetTranslation(mainPlayer.GetMemberType().ToString());
+                string useText = LanguageService.GetTranslation("UI/Inventory/Use");
+                return (true, $"{memberName} {useText}");
             }
 
             return (false, string.Empty);
