@@ -735,20 +735,17 @@ namespace Undying.Save
             int serializedVersion = gameWorldBase.serializedVersion;
             if (gameWorldBase.commonInventory == null)
             {
-                GameWorldBase gameWorldBase2 = gameWorldBase;
-                gameWorldBase2.commonInventory = CreateInitInventory();
+                gameWorldBase.commonInventory = CreateInitInventory();
             }
 
             if (gameWorldBase.achievementRecordLibrary == null)
             {
-                GameWorldBase gameWorldBase3 = gameWorldBase;
-                gameWorldBase3.achievementRecordLibrary = new AchievementRecordLibrary();
+                gameWorldBase.achievementRecordLibrary = new AchievementRecordLibrary();
             }
 
             if (gameWorldBase.statisticsLibrary == null)
             {
-                GameWorldBase gameWorldBase4 = gameWorldBase;
-                gameWorldBase4.statisticsLibrary = new StatisticsLibrary();
+                gameWorldBase.statisticsLibrary = new StatisticsLibrary();
             }
 
             if (serializedVersion != 0 && serializedVersion < 6)
