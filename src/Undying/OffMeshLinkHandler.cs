@@ -63,8 +63,7 @@ namespace Undying
             while (t < 1f)
             {
                 t += Time.deltaTime * perSecond;
-                var vector3 = Vector3.Lerp(startPos, linkData.startPos, t);
-                agentCache.transform.position = vector3;
+                agentCache.transform.position = Vector3.Lerp(startPos, linkData.startPos, t);
 
                 await Task.Yield();
             }
