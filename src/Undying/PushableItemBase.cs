@@ -199,9 +199,9 @@ namespace Undying
             if (Mathf.Abs(angle) > 5)
             {
                 //旋转
-                int flag = angle > 0 ? 1 : -1;
+                int turnSign = angle > 0 ? 1 : -1;
 
-                Vector3 targetAngVec = new Vector3(0, 1, 0) * flag * 3;
+                Vector3 targetAngVec = new Vector3(0, 1, 0) * turnSign * 3;
                 _rigid.angularVelocity = targetAngVec;
             }
             else
