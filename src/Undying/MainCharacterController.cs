@@ -781,13 +781,13 @@ namespace Undying
         {
             itemRef = ItemReference.Null;
             // Copied into a list so the sort does not change the group data.
-            List<string> s = SingletonData.ItemGroupDatabase.GetGroupItems(groupId).ToList();
+            List<string> groupItems = SingletonData.ItemGroupDatabase.GetGroupItems(groupId).ToList();
             var preferredItem = ItemService.GetGroupPreferredItem(groupId);
             // Moves the preferred item toward the front so it is tried first; the comparer does
             // not keep any order among the other items.
-            s.Sort( (a,b)=>  a == preferredItem ? - 1 : 1);
+            groupItems.Sort( (a,b)=>  a == preferredItem ? - 1 : 1);
             
-            foreach (string id in s)
+            foreach (string id in groupItems)
             {
                 if (FindToolWithItemId(id, endurance, out itemRef))
                 {

@@ -512,9 +512,9 @@ namespace Undying
 
             // This comparer moves preferredItem to the front. It is not a consistent ordering, so
             // the order of the other items is not defined.
-            groupItems.Sort(ctc);
+            groupItems.Sort(ComparePreferredFirst);
 
-            int ctc(string a, string b)
+            int ComparePreferredFirst(string a, string b)
             {
                 return a == preferredItem ? -1 : 1;
             }
