@@ -582,9 +582,9 @@ namespace Undying
         {
             for (int k = 0, count = SceneManager.sceneCount; k < count; k++)
             {
-                var temp = SceneManager.GetSceneAt(k);
-                if (temp.name.StartsWith("Level_"))
-                    return temp.name.Replace("Level_", string.Empty)
+                var scene = SceneManager.GetSceneAt(k);
+                if (scene.name.StartsWith("Level_"))
+                    return scene.name.Replace("Level_", string.Empty)
                         .Replace("_FreeDemo", string.Empty);
             }
 

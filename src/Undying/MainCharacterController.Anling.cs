@@ -1258,7 +1258,7 @@ namespace Undying
             // Avoidance priority is lower for more important agents. The default is 50. It rises
             // to 98 when standing still while a command runs, so others can push the character
             // aside. It falls to 0 while helping the partner, so the character is never pushed.
-            var val = 50;
+            var avoidancePriority = 50;
             switch (_stateMachine.ActiveState.name)
             {
                 case "Normal":
@@ -1266,18 +1266,18 @@ namespace Undying
                     {
                         if (CurrentCommand is not null and { Running: true })
                         {
-                            val = 98;
+                            avoidancePriority = 98;
                         }
                     }
 
                     break;
                 case "HelpPartner":
 
-                    val = 0;
+                    avoidancePriority = 0;
                     break;
             }
 
-            _navAgent.avoidancePriority = val;
+            _navAgent.avoidancePriority = avoidancePriority;
 
             if (CheckIsPlayerControlled())
             {

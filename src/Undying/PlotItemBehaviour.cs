@@ -96,7 +96,7 @@ namespace Undying
 
         public override PlotInfo GetPlotInfo()
         {
-            PlotItem temp = null;
+            PlotItem plotItem = null;
             if (loneNameGroup.Length > 0)
             {
                 // Read and ConfirmInRandom entries are dropped; once none are left the fixed
@@ -105,24 +105,24 @@ namespace Undying
                 if (randomGroup.Count > 0)
                 {
                     int index = UnityEngine.Random.Range(0, randomGroup.Count);
-                    temp = GetPlotConfig(randomGroup[index]);
+                    plotItem = GetPlotConfig(randomGroup[index]);
                 }
                 else
                 {
-                    temp = GetPlotConfig(lastPlot);
+                    plotItem = GetPlotConfig(lastPlot);
                 }
             }
             else
             {
-                temp = GetPlotConfig(loneName);
+                plotItem = GetPlotConfig(loneName);
             }
 
             // The chosen id is cached for OnTaken and also replaces loneName, so later reads and
             // the notebook entry use that pick.
-            _plotIdCache = temp.GetId();
-            loneName =  temp.GetId();
+            _plotIdCache = plotItem.GetId();
+            loneName =  plotItem.GetId();
 
-            return ConvertPlotConfigToPlotInfo(temp);
+            return ConvertPlotConfigToPlotInfo(plotItem);
         }
 
         public override void OnTaken()
