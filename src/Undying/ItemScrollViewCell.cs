@@ -46,13 +46,13 @@ namespace Undying
             // Animate position with the animator playback method
             animator.Play(Scroll, -1, position);
             // Limit the center distance of loop scroll
-            var v = 0.05f;
-            // The frame is fully visible at position 0.5 and fades to 0 by 0.05 away: at 0.525, r
-            // is 0.025 and alpha is 0.5.
-            var r = Mathf.Abs(0.5f - position);
-            r = Mathf.Clamp(r, 0, v);
+            var fadeRange = 0.05f;
+            // The frame is fully visible at position 0.5 and fades to 0 by 0.05 away: at 0.525,
+            // centerDistance is 0.025 and alpha is 0.5.
+            var centerDistance = Mathf.Abs(0.5f - position);
+            centerDistance = Mathf.Clamp(centerDistance, 0, fadeRange);
             // Controls the transparency of the frame completely transparent at the top and bottom positions
-            selectFrame.alpha = (v - r) / v;
+            selectFrame.alpha = (fadeRange - centerDistance) / fadeRange;
             // Obtain the current position
             currentPosition = position;
         }
