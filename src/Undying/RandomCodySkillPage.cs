@@ -201,17 +201,17 @@ namespace Undying
 				var item = Instantiate(_skillItem);
 				item.transform.SetParent(_parents);
 				item.transform.localScale = Vector3.one;
-				RandomCodySkillItem itembl = item.GetComponent<RandomCodySkillItem>();
-				itembl._skillHandler = _codySkills[i];
-				itembl._skillType = _skillType;
-				itembl._skillName = _skillName;
-				itembl._skillDescription = _skillDescription;
-				itembl._skillInformation = _skillInformation;
+				RandomCodySkillItem skillItem = item.GetComponent<RandomCodySkillItem>();
+				skillItem._skillHandler = _codySkills[i];
+				skillItem._skillType = _skillType;
+				skillItem._skillName = _skillName;
+				skillItem._skillDescription = _skillDescription;
+				skillItem._skillInformation = _skillInformation;
 				
 				// Find the first selected transform
 				if (i == 0)
 				{
-					_firstSelectIcon = itembl.transform;
+					_firstSelectIcon = skillItem.transform;
 				}
 
 				await Task.Delay(200);
