@@ -139,9 +139,9 @@ namespace Undying {
             this.targetPos = targetPos;
             this.callback = callback;
             this.eachcallback = eachCallback;
-            // Only the most recent coroutine is stored in ie. Calling this again starts a second
-            // run that shares the same callback fields.
-            ie = StartCoroutine("OpenTheBox");
+            // Only the most recent coroutine is stored in openBoxCoroutine. Calling this again starts a
+            // second run that shares the same callback fields.
+            openBoxCoroutine = StartCoroutine("OpenTheBox");
         }
 
         public static Vector2 Parabola(Vector2 start, Vector2 end, float height, float t) {
@@ -156,7 +156,7 @@ namespace Undying {
             return new Vector2(startPos.x, Func(t) + FuncLiner(t));
         }
 
-        private Coroutine ie; 
+        private Coroutine openBoxCoroutine; 
         private IEnumerator OpenTheBox() {
             boxNormal.gameObject.SetActive(true);
             // Cleared at the start, so OffLight no longer hides this box once opening has begun.
