@@ -795,10 +795,10 @@ namespace Undying.Save
 			{
 				foreach (var keyValuePair in gameWorld.cody.abilityLearnStateDic)
 				{
-					string text = keyValuePair.Key;
+					string abilityId = keyValuePair.Key;
 					if (keyValuePair.Value)
 					{
-						AbilityEdgeData data = abilityEdgeDatabase.GetData(text);
+						AbilityEdgeData data = abilityEdgeDatabase.GetData(abilityId);
 						switch (data.basicType)
 						{
 							case BasicAbilityType.Craft:
