@@ -347,8 +347,8 @@ namespace Undying
         public virtual void OnPlayersEnter(IEnumerable<ICarrierUser> players)
         {
             // Materialised once because the users are enumerated twice.
-            var array = players as ICarrierUser[] ?? players.ToArray();
-            _carrierUsers.AddRange(array);
+            var users = players as ICarrierUser[] ?? players.ToArray();
+            _carrierUsers.AddRange(users);
 
             var tutorialType = requireInputLeft
                 ? HUD_Tutorial.TutorialType.RailCartLeft
@@ -359,7 +359,7 @@ namespace Undying
             }
 
             SetActive(true);
-            foreach (var user in array)
+            foreach (var user in users)
             {
                 // Users are assumed to be players. The Timeline must contain tracks named by role
                 // and member, such as "MainAnling"; First throws if one is missing.
