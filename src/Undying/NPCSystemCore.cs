@@ -89,17 +89,17 @@ public class NPCSystemCore
         List<NPCTemplate> allNpc = new List<NPCTemplate>(SingletonData.NpcTemplateDatabase.GetAllData());
         foreach (var npcTemplate in allNpc)
         {
-            bool allreadyhave = false;
+            bool alreadyInTable = false;
             foreach (var npcActor in table.npsList)
             {
                 if (npcTemplate._npcId == npcActor.NpcId)
                 {
-                    allreadyhave = true;
+                    alreadyInTable = true;
                     break;
                 }
             }
 
-            if (!allreadyhave)
+            if (!alreadyInTable)
             {
                 npcActorsToAdd.Add(npcTemplate.GetNpcInitSave());
             }
@@ -929,8 +929,8 @@ public class NPCSystemCore
                         RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotation;
                     if (controller.transform.parent.TryGetComponent(out NavMeshAgent agent))
                         agent.avoidancePriority = 0;
-                    if (controller.transform.parent.TryGetComponent(out PushableItem itme))
-                        itme.DisableInteraction();
+                    if (controller.transform.parent.TryGetComponent(out PushableItem pushableItem))
+                        pushableItem.DisableInteraction();
                 }   
             }
 
