@@ -95,10 +95,10 @@ namespace Undying
             _debugSpeed = deltaPos.magnitude;
             // Clamps a near-zero frame time so the speed division cannot blow up.
             var speed = Time.deltaTime < 0.0001f ? 0.0001f : deltaTime;
-            var sped = 1f / speed;
+            var framesPerSecond = 1f / speed;
             // Distance per second divided by animaBindDis, clamped to 0..1; moving 0.9 units per
             // second with the default 1.8 gives 0.5.
-            _debugSpeed = _debugSpeed * sped / animaBindDis;
+            _debugSpeed = _debugSpeed * framesPerSecond / animaBindDis;
             _debugSpeed = Mathf.Clamp(_debugSpeed, 0, 1f);
             var output = new Vector3(mapAngel, 0, mapAngel1).normalized;//计算输出值的结果
             _vertical = Mathf.Lerp(_vertical, output.x * _debugSpeed, deltaTime * _acc);

@@ -216,12 +216,12 @@ namespace Undying
             IsTrapped = true;
             var _enemyRuntimeData = GetEnemyData();
             var mds = _enemyRuntimeData.SpeedDataArray;
-            var arrs = new Vector3[_enemyRuntimeData.SpeedDataArray.Length];
+            var stoppedMoveData = new Vector3[_enemyRuntimeData.SpeedDataArray.Length];
             for(var i = 0; i < _enemyRuntimeData.SpeedDataArray.Length; i++)
             {
-                arrs[i] = Vector3.zero;
+                stoppedMoveData[i] = Vector3.zero;
             }
-            SetMoveData(arrs);
+            SetMoveData(stoppedMoveData);
             callEnemy("hurt");
             var parent = this.transform.parent;
             _locomotion.StopDirectXZ();

@@ -98,8 +98,8 @@ namespace Undying
                 openingPerformance.PlayOpeningAnimation();
             }
 
-            bool doMast = false;
-            animationPlayer.SetDirector(doMast ? shortDirector : normalDirector);
+            bool useShortDirector = false;
+            animationPlayer.SetDirector(useShortDirector ? shortDirector : normalDirector);
             animationPlayer.Play(CancellationToken.None, partner);
             // The unlock speed scale multiplies the partner's action speed rate, so 1.2 and 1.5
             // give 1.8 times normal speed.

@@ -48,8 +48,8 @@ namespace Undying {
         /// </summary>
         private void Start() {
             var randomNum = Random.Range(0, 4);
-            var randomCea = randomNum * 90;
-            var quat = Quaternion.Euler(new Vector3(0, 0, randomCea));
+            var randomAngle = randomNum * 90;
+            var quat = Quaternion.Euler(new Vector3(0, 0, randomAngle));
             baseBg.transform.localRotation = quat;
             lighted.transform.localRotation = quat;
             Pass.transform.localRotation = quat;
