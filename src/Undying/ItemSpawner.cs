@@ -29,7 +29,7 @@ namespace Undying
             _data = actor;
             // Respawns only when more than spawnDurationInHour game hours have passed since the
             // pick. Example: 24 hours is 86400 seconds.
-            if (!_data.hasItem && ((float)TimeService.GetGameTotalSeconds() - _data.pickTimeStamp) > spawnDurationInHour * 3600)
+            if (!_data.hasItem && (TimeService.GetGameTotalSeconds() - _data.pickTimeStamp) > spawnDurationInHour * 3600)
             {
                 _data.hasItem = true;
             }
@@ -62,7 +62,7 @@ namespace Undying
             behaviour.OnPickedEvent += () =>
             {
                 _data.hasItem = false;
-                _data.pickTimeStamp = (float)TimeService.GetGameTotalSeconds();
+                _data.pickTimeStamp = TimeService.GetGameTotalSeconds();
             };
         }
     }

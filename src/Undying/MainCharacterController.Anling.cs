@@ -4297,7 +4297,7 @@ namespace Undying
                 // edges. For example, a 60° range with 5 rays gives a 10° step and rays at -20,
                 // -10, 0, 10 and 20 degrees. The fan is built around +Z and then rotated onto the
                 // shot direction.
-                var totalAngle = (int)shotGunConfig.AngleRange;
+                var totalAngle = shotGunConfig.AngleRange;
                 var raySum = shotGunConfig.RayCount;
                 var divPart = raySum + 1;
                 var step = (float)totalAngle / divPart;
@@ -4563,7 +4563,7 @@ namespace Undying
 
                 if (collider.TryGetComponent<IHurtBox>(out var c))
                 {
-                    attackTarget = c.Owner as IAttackTarget;
+                    attackTarget = c.Owner;
                     var goodguy = attackTarget as NPCController;
                     // Friendly NPCs are passed through rather than blocking, so the bullet can
                     // continue to a target behind them.

@@ -310,7 +310,7 @@ namespace Undying
                 {
                     // Borrows the deficit from the lower level's threshold. Only one level is lost
                     // per call.
-                    var outExp = (int)_friendshipSettings[(int)targetLv]._expToNextLv - (0 - expTrans);
+                    var outExp = _friendshipSettings[(int)targetLv]._expToNextLv - (0 - expTrans);
                     npcSave._friendshipExp = outExp;
                 }
             }

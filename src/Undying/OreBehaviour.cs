@@ -91,7 +91,7 @@ namespace Undying
                 // One in-game day is 86400 seconds; with respawnDays 5 and a regrowth scale of 2
                 // the wait is 86400 * 5 / 2 = 216000 seconds.
                 var time = 86400f * respawnDays * 1 / DifficultyService.GetResourceRegrowthSpeedScale();
-                if ((long)TimeService.GetGameTotalSeconds() - _ore.respawnStartTime > time)
+                if (TimeService.GetGameTotalSeconds() - _ore.respawnStartTime > time)
                 {
                     _ore.hp = initHp;
                 }

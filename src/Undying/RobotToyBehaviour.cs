@@ -54,7 +54,7 @@ namespace Undying
                 SerializeIdBytes = GetSerializedId(),
                 robotToy = ItemInfo.Null,
                 collectionProgress = 0,
-                placedTimeStamp = (float)TimeService.GetGameTotalSeconds(),
+                placedTimeStamp = TimeService.GetGameTotalSeconds(),
             };
         }
 
@@ -247,7 +247,7 @@ namespace Undying
             
             // A robot placed more than 10 game-seconds ago, as after loading, is lifted out of
             // view and then dropped at a random point near where it was.
-            if ((float)TimeService.GetGameTotalSeconds() - _robotToyInfo.placedTimeStamp > 10)
+            if (TimeService.GetGameTotalSeconds() - _robotToyInfo.placedTimeStamp > 10)
             {
                 // 从一个远方降落
                 Vector3 oldPos = transform.position;
@@ -316,7 +316,7 @@ namespace Undying
             // clamped to the capacity.
             var persecond = _robotToySceneInfo.collectionFactorPerHour / 3600;
 
-            var deltaTimeStamp = (float)TimeService.GetGameTotalSeconds() - _robotToyInfo.placedTimeStamp;
+            var deltaTimeStamp = TimeService.GetGameTotalSeconds() - _robotToyInfo.placedTimeStamp;
 
             var collectionProgress = deltaTimeStamp * persecond;
             
