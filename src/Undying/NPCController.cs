@@ -303,7 +303,7 @@ namespace Undying
         #region 攻击
         public override void OnAttack(IHurtBox hurtBox)
         {
-            IAttackTarget target = hurtBox.Owner as IAttackTarget;
+            IAttackTarget target = hurtBox.Owner;
 
             float damage = enemyWeaponData.BaseAtk * ZombieService.GetDamageMultiplier();
             if (CharacterService.CheckIsNonePlayerCharacter(target))
@@ -326,7 +326,7 @@ namespace Undying
                 return;
             }
 
-            IAttackTarget target = hurtBox.Owner as IAttackTarget;
+            IAttackTarget target = hurtBox.Owner;
 
             AttackDamage attackDamage = new AttackDamage(this, transform.position,
                 enemyWeaponData.BaseAtk * ZombieService.GetDamageMultiplier());

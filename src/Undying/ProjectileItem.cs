@@ -81,11 +81,11 @@ namespace Undying
                     {
                         return;
                     }
-                    target = owner as IAttackTarget;
+                    target = owner;
                 }
                 else
                 {
-                    target = hurtBox.Owner as IAttackTarget;
+                    target = hurtBox.Owner;
                 }
 
                 if (target != null)

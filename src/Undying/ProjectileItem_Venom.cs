@@ -117,7 +117,7 @@ namespace Undying
                 {
                     return;
                 }
-                target = owner as IAttackTarget;
+                target = owner;
 
             }
             else if(targetHitBox.Owner is IAttackTarget attackTarget)
