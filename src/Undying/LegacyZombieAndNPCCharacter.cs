@@ -580,9 +580,9 @@ namespace Undying
 
                 // Swaps in the elbow strike tree and disables restart so the tree finishes once;
                 // the previous tree is kept so exit can restore it.
-                _btBeforeElbowStrike = ((Behavior)_bt).ExternalBehavior;
-                ((Behavior)_bt).ExternalBehavior = elbowStrikeBehaviorTree;
-                ((Behavior)_bt).RestartWhenComplete = false;
+                _btBeforeElbowStrike = _bt.ExternalBehavior;
+                _bt.ExternalBehavior = elbowStrikeBehaviorTree;
+                _bt.RestartWhenComplete = false;
             }, (state) => 
             {
                 
@@ -591,7 +591,7 @@ namespace Undying
                 // it has started any task.
                 if (state.timer > 0.5f)
                 {
-                    var tasks = ((Behavior)_bt).GetActiveTasks();
+                    var tasks = _bt.GetActiveTasks();
 
                     // No active tasks means the elbow strike tree has completed; only then is the
                     // Counterattack state allowed to leave.
@@ -604,8 +604,8 @@ namespace Undying
             }, (state) => 
             {
                 Debug.Log("退出 Counterattack");
-                ((Behavior)_bt).ExternalBehavior = _btBeforeElbowStrike;
-                ((Behavior)_bt).RestartWhenComplete = true;
+                _bt.ExternalBehavior = _btBeforeElbowStrike;
+                _bt.RestartWhenComplete = true;
             }, null, true
             );
 

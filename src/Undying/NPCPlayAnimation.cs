@@ -27,7 +27,7 @@ namespace Undying
                 {
                     //StopNavigation
                     npcController.Locomotion.StopRotYTo();
-                    ((SF.LocomotionBase)npcController.Locomotion).StopPathFind();
+                    npcController.Locomotion.StopPathFind();
                     npcController.Locomotion.StopDirectXZ();
                     npcController.Locomotion.StopDirectXZ();
                     npcController.Locomotion.StopMoveTo();

@@ -160,7 +160,7 @@ namespace Undying
                 if (attackTarget.AttackTargetType == AttackTargetType.Enemy)
                 {
                     _beHitTargetCache.Add(attackTarget);
-                    DamageService.CauseDamage(attackTarget, (ICharacter)player, damage, hitPos, false);
+                    DamageService.CauseDamage(attackTarget, player, damage, hitPos, false);
                     Debug.Log("Anling攻击僵尸造成伤害");
                 }
                 else if(attackTarget.AttackTargetType == AttackTargetType.Human)
@@ -170,7 +170,7 @@ namespace Undying
                     if (player is IAnling { IsMad: true })
                     {
                         _beHitTargetCache.Add(attackTarget);
-                        DamageService.CauseDamage(attackTarget, (ICharacter)player, damage, hitPos, false);
+                        DamageService.CauseDamage(attackTarget, player, damage, hitPos, false);
                         Debug.Log("Anling攻击人类造成伤害");
                     }
                 }

@@ -153,7 +153,7 @@ namespace Undying.Plants
                 float deltaTime = currentTimeStamp - plantPlatform.LastUpdateProgressTime;
                 float speed = CalculateGrowSpeed(plantPlatform) * growSpeedScale;
 
-                var plantData = ((GameDatabase<PlantData>)plantDatabase).GetData(plantPlatform.PlantId);
+                var plantData = plantDatabase.GetData(plantPlatform.PlantId);
 
                 // Progress is the share of the maturity time elapsed, e.g. 2 days to mature, speed
                 // 1, 86400 s elapsed gives 0.5.
@@ -195,7 +195,7 @@ namespace Undying.Plants
         int GetHarvestRemainingDays(string plantId, uint startTime, float progress)
         {
             float growSpeedScale = difficultySystem.GetResourceRegrowthSpeedScale();
-            var plantData = ((GameDatabase<PlantData>)plantDatabase).GetData(plantId);
+            var plantData = plantDatabase.GetData(plantId);
             // Remaining seconds use the difficulty scale but assume full water, e.g. 4 days, scale
             // 2, progress 0.5 gives one day.
             float totalNeedSeconds = (plantData.成熟时间天 / growSpeedScale) * (1 - progress) * 24 * 60 * 60;
@@ -210,7 +210,7 @@ namespace Undying.Plants
 
         PlantData GetPlantData(string plantId)
         {
-            return ((GameDatabase<PlantData>)plantDatabase).GetData(plantId);
+            return plantDatabase.GetData(plantId);
         }
 
         float GetWaterDropRatePerHour()

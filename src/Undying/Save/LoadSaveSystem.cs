@@ -563,7 +563,7 @@ namespace Undying.Save
             }
             foreach (var buff in gameWorld.anling.Buffs.Cast<CharacterBuffBase>().Where(x => x.BuffSourceType == BuffSourceType.Item && gameWorld.anling.Effects.All(e=>e.Guid != x.BuffSourceUniqueId)).ToArray())
             {
-                gameWorld.anling.Buffs.Remove((ICharacterBuff)buff);
+                gameWorld.anling.Buffs.Remove(buff);
             }
 
             var list = gameWorld.noteBooks._diaryNotes;
@@ -1416,7 +1416,7 @@ namespace Undying.Save
                     {
                         try
                         {
-                            itemCount += homeStorageBox.slots.Where((HomeStorageBoxSlot x) => x != null).Sum((Func<HomeStorageBoxSlot, int>)((HomeStorageBoxSlot boxSlot) => boxSlot.GetCount()));
+                            itemCount += homeStorageBox.slots.Where((HomeStorageBoxSlot x) => x != null).Sum((HomeStorageBoxSlot boxSlot) => boxSlot.GetCount());
                         }
                         catch (Exception e)
                         {
