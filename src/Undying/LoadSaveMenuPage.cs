@@ -336,8 +336,7 @@ public class LoadSaveMenuPage : UIPage {
         }
     }
     public void OpenLoadSaveChapterSelectPage(LoadSaveItem autoSaveId, StoryModeGameWorld characterSelectSaveWorld) {
-        object[] obj = new object[] {autoSaveId, characterSelectSaveWorld };
-        UIManager.Instance.OpenDialogPage("LoadSaveChapterSelect", obj);
+        UIManager.Instance.OpenDialogPage("LoadSaveChapterSelect", new object[] {autoSaveId, characterSelectSaveWorld });
     }
 
     public override void OnCancelButton() {
