@@ -134,7 +134,7 @@ namespace Undying
             }
         }
 
-        private void UpdateAutoTalk(NPC_Blackboard b) {
+        private void UpdateAutoTalk(NPC_Blackboard blackboard) {
             if(NpcTalkDef == null) {
                 return;
             }
@@ -169,7 +169,7 @@ namespace Undying
                     {
                         if(GetDetector.CurrTargetTrans == null) {
                             // 沒有目標
-                            b._autoTalk.StartTalk_Group(this.transform, targetTalkGroup, priority);
+                            blackboard._autoTalk.StartTalk_Group(this.transform, targetTalkGroup, priority);
                         }
                     }
                     break;
@@ -177,7 +177,7 @@ namespace Undying
                     // 匡迪
                     {
                         if(GetDetector.CurrTargetTrans == null) {
-                            b._autoTalk.StartTalk_Group(this.transform, targetTalkGroup, priority);
+                            blackboard._autoTalk.StartTalk_Group(this.transform, targetTalkGroup, priority);
                         }
                     }
                     break;
@@ -187,7 +187,7 @@ namespace Undying
                         // Mobsters speak only when they have a target, unlike the other cases,
                         // which speak only without one.
                         if(GetDetector.CurrTargetTrans != null) {
-                            b._autoTalk.StartTalk_Group(this.transform,
+                            blackboard._autoTalk.StartTalk_Group(this.transform,
                                 NpcTalkDef.GetTalkGroup((int)nPCRelationship, NPCTalkGroup.SeeEnemy), priority);
                         }
                     }
