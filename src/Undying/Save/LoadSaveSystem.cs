@@ -1738,62 +1738,62 @@ namespace Undying.Save
                     anling.virus.CurrentValue = attributeCell._attributeValue;
                 }
             }
-            foreach (RTD_UserAttributes.AttributeCell attributeCell2 in characterInitConfig._members[1]._UserAttributes._attribute)
+            foreach (RTD_UserAttributes.AttributeCell attributeCell in characterInitConfig._members[1]._UserAttributes._attribute)
             {
-                AttributeData data2 = attributeDatabase.GetData(attributeCell2._attributeId);
-                string attributeId = attributeCell2._attributeId;
+                AttributeData data = attributeDatabase.GetData(attributeCell._attributeId);
+                string attributeId = attributeCell._attributeId;
                 if (attributeId != null)
                 {
                     switch (attributeId)
                     {
                         case "Hp":
-                            cody.HpAttribute = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.HpAttribute.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.HpAttribute.CurrentValue = attributeCell2._attributeValue;
+                            cody.HpAttribute = new GameUserAttribute(attributeCell._attributeId);
+                            cody.HpAttribute.SetRangeValue(data._minValue, data._maxValue);
+                            cody.HpAttribute.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Hunger":
-                            cody.HungerAttribute = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.HungerAttribute.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.HungerAttribute.CurrentValue = attributeCell2._attributeValue;
+                            cody.HungerAttribute = new GameUserAttribute(attributeCell._attributeId);
+                            cody.HungerAttribute.SetRangeValue(data._minValue, data._maxValue);
+                            cody.HungerAttribute.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Thirsty":
-                            cody.ThirstyAttribute = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.ThirstyAttribute.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.ThirstyAttribute.CurrentValue = attributeCell2._attributeValue;
+                            cody.ThirstyAttribute = new GameUserAttribute(attributeCell._attributeId);
+                            cody.ThirstyAttribute.SetRangeValue(data._minValue, data._maxValue);
+                            cody.ThirstyAttribute.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "SleepFlag":
-                            cody.SleepFlagAttribute = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.SleepFlagAttribute.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.SleepFlagAttribute.CurrentValue = attributeCell2._attributeValue;
+                            cody.SleepFlagAttribute = new GameUserAttribute(attributeCell._attributeId);
+                            cody.SleepFlagAttribute.SetRangeValue(data._minValue, data._maxValue);
+                            cody.SleepFlagAttribute.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Temperature":
-                            cody.TemperatureAttribute = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.TemperatureAttribute.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.TemperatureAttribute.CurrentValue = attributeCell2._attributeValue;
+                            cody.TemperatureAttribute = new GameUserAttribute(attributeCell._attributeId);
+                            cody.TemperatureAttribute.SetRangeValue(data._minValue, data._maxValue);
+                            cody.TemperatureAttribute.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Affection":
-                            cody.affection = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.affection.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.affection.CurrentValue = attributeCell2._attributeValue;
+                            cody.affection = new GameUserAttribute(attributeCell._attributeId);
+                            cody.affection.SetRangeValue(data._minValue, data._maxValue);
+                            cody.affection.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Health":
-                            cody.health = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.health.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.health.CurrentValue = attributeCell2._attributeValue;
+                            cody.health = new GameUserAttribute(attributeCell._attributeId);
+                            cody.health.SetRangeValue(data._minValue, data._maxValue);
+                            cody.health.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "Pressure":
-                            cody.pressure = new GameUserAttribute(attributeCell2._attributeId);
-                            cody.pressure.SetRangeValue(data2._minValue, data2._maxValue);
-                            cody.pressure.CurrentValue = attributeCell2._attributeValue;
+                            cody.pressure = new GameUserAttribute(attributeCell._attributeId);
+                            cody.pressure.SetRangeValue(data._minValue, data._maxValue);
+                            cody.pressure.CurrentValue = attributeCell._attributeValue;
                             continue;
                         case "PressureDirection":
                             break;
                         default:
                             continue;
                     }
-                    cody.pressureDirection = new GameUserAttribute(attributeCell2._attributeId);
-                    cody.pressureDirection.SetRangeValue(data2._minValue, data2._maxValue);
-                    cody.pressureDirection.CurrentValue = attributeCell2._attributeValue;
+                    cody.pressureDirection = new GameUserAttribute(attributeCell._attributeId);
+                    cody.pressureDirection.SetRangeValue(data._minValue, data._maxValue);
+                    cody.pressureDirection.CurrentValue = attributeCell._attributeValue;
                 }
             }
             newWorld.anling = anling;
