@@ -26,10 +26,10 @@ namespace Undying.NPC
         /// </summary>
         public void Init(INPCData data)
         {
-            if (data is NPCBaseData data2)
+            if (data is NPCBaseData baseData)
             {
-                _data = data2;
-                CurrentLevelId = data2.CreateLevelId;
+                _data = baseData;
+                CurrentLevelId = baseData.CreateLevelId;
             }
         }
     }

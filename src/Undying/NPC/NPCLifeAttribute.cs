@@ -41,9 +41,9 @@ namespace Undying.NPC
         /// </summary>
         public void Init(INPCData data)
         {
-            if (data is NPCLifeData data2)
+            if (data is NPCLifeData lifeData)
             {
-                _data = data2;
+                _data = lifeData;
                 _hp = _data.Hp;
                 _hpMax = _data.Hp;
             }
