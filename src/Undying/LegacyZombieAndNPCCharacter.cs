@@ -902,10 +902,10 @@ namespace Undying
                     break;
                 case GameStateEventType.ParticleEffectBind:
                     {
-                        string eff = e._argString;
-                        var eff2 = GameSpawn.Instance.GetFX(eff);
-                        eff2.transform.position = transform.position + new Vector3(0, e._argFloat, 0);
-                        eff2.Play();
+                        string fxName = e._argString;
+                        var fx = GameSpawn.Instance.GetFX(fxName);
+                        fx.transform.position = transform.position + new Vector3(0, e._argFloat, 0);
+                        fx.Play();
                         break;
                     }
             }
