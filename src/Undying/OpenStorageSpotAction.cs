@@ -199,7 +199,7 @@ namespace Undying
         private float GetAnimationProgress()
         {
             //直接0.9是TimelintAnimationPlayer会让Timeline在前90%才播放
-            return (float) (animationPlayer.Director.time / (animationPlayer.Director.duration * 0.8999999761581421));
+            return (float) (animationPlayer.Director.time / (animationPlayer.Director.duration * 0.9f));
         }
 
         private void SetTargetProgress(float progress)
