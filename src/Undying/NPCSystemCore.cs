@@ -909,10 +909,10 @@ public class NPCSystemCore
             
 
             //NPC的交易判断只有在NPC实例好了才可以做交易
-            var on = controller as NPCControllerNormalAINormalLevel;
-            if (on != null)
+            var normalLevelAI = controller as NPCControllerNormalAINormalLevel;
+            if (normalLevelAI != null)
             {
-                on.TradeCheck();
+                normalLevelAI.TradeCheck();
             }
 
             //NPC任务检查
