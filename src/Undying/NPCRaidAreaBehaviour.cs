@@ -82,12 +82,12 @@ namespace Undying
         }
 
         private void TryRaid(bool goRaid) {
-            var _npc = NPCSystem.instance.GetNPCController(_npcMark._npcId);
-            var _n = _npc as NPCControllerNormalAI;
-            if(_n != null) {
+            var npc = NPCSystem.instance.GetNPCController(_npcMark._npcId);
+            var normalAI = npc as NPCControllerNormalAI;
+            if(normalAI != null) {
                 // Once the NPC has raided, entering or leaving the area has no further effect.
-                if (_n.NpcBlackboard._raidFlag == false) {
-                    _n.TryRaid(goRaid);
+                if (normalAI.NpcBlackboard._raidFlag == false) {
+                    normalAI.TryRaid(goRaid);
                 }
             }
         }
