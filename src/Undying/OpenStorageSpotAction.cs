@@ -111,8 +111,7 @@ namespace Undying
 
         public override EActionStatus Perform()
         {
-            float x = GetAnimationProgress();
-            SetTargetProgress(x);
+            SetTargetProgress(GetAnimationProgress());
             
             if (!animationPlayer.Playing)
             {
