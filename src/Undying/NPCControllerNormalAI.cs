@@ -321,9 +321,9 @@ namespace Undying
         }
 
         private IEnumerator IE_Raid() {
-            SceneNPCMark _s = NPCSystem.instance.GetNPCSystemSceneContext().GetNPCSceneProxy(NpcId).Generator;
-            if(_s != null) {
-                RaidData _raidData = _s.GetRaidData;
+            SceneNPCMark npcMark = NPCSystem.instance.GetNPCSystemSceneContext().GetNPCSceneProxy(NpcId).Generator;
+            if(npcMark != null) {
+                RaidData _raidData = npcMark.GetRaidData;
                 if(_raidData != null) {
                     if(string.IsNullOrEmpty(_raidData._passTaskWhenTrigger) == false) {
                         _raidData._questGraph.CompleteTask(_raidData._passTaskWhenTrigger);
