@@ -61,25 +61,25 @@ namespace Undying
 		{
 			if (diry != 0)
 			{
-				var v = _scrollBar.value;
+				var scrollValue = _scrollBar.value;
 				// Positive diry lowers the value. The wheel handler sends -1 for scroll up, which
 				// raises it.
-				v = v - diry * _updownKeyScrollSpeed;
-				v = Mathf.Clamp(v, -0, 1);
+				scrollValue = scrollValue - diry * _updownKeyScrollSpeed;
+				scrollValue = Mathf.Clamp(scrollValue, -0, 1);
 				// SetUpdate(true) runs the tween on unscaled time, so it still moves when time
 				// scale is 0.
-				DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, v, 0.5f).SetUpdate(true).Play();
+				DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, scrollValue, 0.5f).SetUpdate(true).Play();
 			}
 		}
 
 		private void AutoScrollToNode(Transform node)
 		{
-			var p = _content.InverseTransformPoint(node.position);
-			// Converts the node's depth into a scrollbar value. For example, p.y = -300 in content
-			// 1200 high gives 1 - 300/1200 = 0.75.
-			var nY = 1 - Mathf.Abs(p.y) / _content.rect.height;
-			nY = Mathf.Clamp(nY, 0, 1);
-			DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, nY, 0.5f).SetUpdate(true).Play();
+			var nodePosition = _content.InverseTransformPoint(node.position);
+			// Converts the node's depth into a scrollbar value. For example, nodePosition.y = -300
+			// in content 1200 high gives 1 - 300/1200 = 0.75.
+			var scrollValue = 1 - Mathf.Abs(nodePosition.y) / _content.rect.height;
+			scrollValue = Mathf.Clamp(scrollValue, 0, 1);
+			DOTween.To(() => _scrollBar.value, x => _scrollBar.value = x, scrollValue, 0.5f).SetUpdate(true).Play();
 		}
 
 		public override void OnCancelButton()
