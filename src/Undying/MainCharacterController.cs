@@ -752,14 +752,14 @@ namespace Undying
         public bool FindToolWithItemId(string itemId, float endurance, out ItemReference itemRef)
         {
             itemRef = ItemReference.Null;
-            var l = InventoryService.CommonInventory?.BeginQuery()
+            var matchingTools = InventoryService.CommonInventory?.BeginQuery()
                 .Where(x => x.GetItemId() == itemId && x.Item.endurance >= endurance).EndQuery();
-            if (l != null && l.Any())
+            if (matchingTools != null && matchingTools.Any())
             {
                 ItemReference currentEquipment = GetEquipment(EquipmentSlotType.RightHand);
                 // The equipped right hand item sorts first; the others sort by ascending endurance
                 // so the most worn tool is chosen.
-                l.Sort((x, y) =>
+                matchingTools.Sort((x, y) =>
                 {
                     // This comparer is not symmetric when the equipped item is y, so its place
                     // depends on the sort order.
@@ -769,7 +769,7 @@ namespace Undying
                     }
                     return x.Endurance.CompareTo(y.Endurance);
                 });
-                itemRef = l[0];
+                itemRef = matchingTools[0];
                 SEventManager.Instance.TriggerEvent("Refresh_Status");
                 return true;
             }
@@ -814,12 +814,12 @@ namespace Undying
             }
             
             // 以耐久最低的消耗
-            var l = InventoryService.CommonInventory?.BeginQuery().Where(x =>
+            var matchingItems = InventoryService.CommonInventory?.BeginQuery().Where(x =>
                 x.GetItemId() == itemId && x.Item.endurance >= endurance).EndQuery();
-            if (l != null && l.Any())
+            if (matchingItems != null && matchingItems.Any())
             {
-                l.Sort((x, y) => x.Endurance.CompareTo(y.Endurance));
-                l[0].ChangeEndurance(-endurance);
+                matchingItems.Sort((x, y) => x.Endurance.CompareTo(y.Endurance));
+                matchingItems[0].ChangeEndurance(-endurance);
                 EventService.Trigger("Refresh_Status");
                 return true;
             }
@@ -1702,10 +1702,10 @@ namespace Undying
         {
             // Uses one endurance point and ends sneak before looking for a target, so both happen
             // even when no target is found.
-            var l = InventoryService.CommonInventory?.BeginQuery().Where(ItemService.KnifeFilter).EndQuery();
-            if (l != null && l.Count > 0)
+            var knives = InventoryService.CommonInventory?.BeginQuery().Where(ItemService.KnifeFilter).EndQuery();
+            if (knives != null && knives.Count > 0)
             {
-                l[0].ChangeEndurance(-1);
+                knives[0].ChangeEndurance(-1);
                 CancelSneak();
                 GameObject target = GetSneakingAssaultTarget();
                 if (target == null)
