@@ -201,10 +201,10 @@ namespace Undying
                 controllerTemp.SetPosition(transform.position);
                 _npc.transform.localRotation = Quaternion.identity;
 
-                var s = AtomTags.FindByTag("EscapePoint");
-                if (s != null)
+                var escapePoint = AtomTags.FindByTag("EscapePoint");
+                if (escapePoint != null)
                 {
-                    controllerTemp.EscapePoint = s.transform;
+                    controllerTemp.EscapePoint = escapePoint.transform;
                 }
                 
                 controllerTemp.SetNormalWanderPoint(transform.position);

@@ -39,18 +39,18 @@ namespace Undying
         /// </summary>
         public static List<ConsumeItemData> GetConsumeList(RaidData raidData)
         {
-            var o = new List<ConsumeItemData>();
+            var consumeList = new List<ConsumeItemData>();
             for (int i = 0; i < raidData._targetItems.Length; i++)
             {
                 var count = raidData._targetItems[i].Count;
                 var itemId = raidData._targetItems[i].ItemId;
                 var playerItemCount = InventoryService.GetInventoryItemCount(itemId, null);
                 {
-                    o.Add(new ConsumeItemData(itemId, playerItemCount, count));
+                    consumeList.Add(new ConsumeItemData(itemId, playerItemCount, count));
                 }
             }
 
-            return o;
+            return consumeList;
         }
     }
 }
