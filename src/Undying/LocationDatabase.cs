@@ -240,23 +240,23 @@ namespace Undying
         public static string GetKeyByLocation_Divination()
         {
             // Evaluates entries in list order; a null predicate counts as unavailable.
-            var c = whereLocationList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
-            return c == null ? string.Empty : c.yarnKey;
+            var entry = whereLocationList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
+            return entry == null ? string.Empty : entry.yarnKey;
         }
 
         public static string GetKeyByClue_Divination()
         {
-            var c = whereClueList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
-            return c == null ? string.Empty : c.yarnKey;
+            var entry = whereClueList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
+            return entry == null ? string.Empty : entry.yarnKey;
         }
 
         public static bool CheckClue_Divination(string curLocId, string tarLocId, string clueType)
         {
             // All four fields must match and the entry must be available; clueType is one of
             // "Dis", "Dir" or "All".
-            var c = whereClueList_Divination.Where(x =>
+            var entry = whereClueList_Divination.Where(x =>
                 x.curLocationId == curLocId && x.targetLocationId == tarLocId && x.clueType == clueType && (x.available?.Invoke() ?? false)).FirstOrDefault();
-            return c != null;
+            return entry != null;
         }
 
         /// <summary>
@@ -264,8 +264,8 @@ namespace Undying
         /// </summary>
         public static bool CheckAllClues_Divination()
         {
-            var c = whereClueList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
-            return c != null;
+            var entry = whereClueList_Divination.FirstOrDefault(a => a.available?.Invoke() ?? false);
+            return entry != null;
         }
 
     }
