@@ -4062,7 +4062,7 @@ namespace Undying
             }
 
 
-            var p = SingletonData.PlayerConfig;
+            var playerConfig = SingletonData.PlayerConfig;
 
             // Push force and hit pause go through the active attack asset's modifiers only when an
             // attack is active. Hits from ray-cast guns outside an attack use the raw values.
@@ -4080,7 +4080,7 @@ namespace Undying
 
             // A critical hit swaps the weapon pause for the global critical pause before the asset
             // modifier is applied.
-            var attackPause = isCritical ? p.critAtkPauseTime : pauseTime;
+            var attackPause = isCritical ? playerConfig.critAtkPauseTime : pauseTime;
             var hitPause = attackModule.ActiveAttack != null
                 ? attackModule.ActiveAttack.AttackReference.attackAsset.HitPauseTimeModifier.WrapValue(attackPause)
                 : attackPause;

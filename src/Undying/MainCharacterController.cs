@@ -213,10 +213,10 @@ namespace Undying
 
                     if (sharedRate > 0)
                     {
-                        IPartner p = CharacterService.GetPartnerPlayer();
-                        if (p != null)
+                        IPartner partner = CharacterService.GetPartnerPlayer();
+                        if (partner != null)
                         {
-                            CharacterService.ShareHpRecoverToPlayer(p, hpRecoverValue + percentHpRecoverValue,
+                            CharacterService.ShareHpRecoverToPlayer(partner, hpRecoverValue + percentHpRecoverValue,
                                 sharedRate);
                         }
                     }

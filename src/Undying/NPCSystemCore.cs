@@ -817,15 +817,15 @@ public class NPCSystemCore
             var go = EnemyTemplateHelper.SpawnEnemy(_npcZombieTemplate, genPoint, parent.rotation);
             go.transform.SetParent(parent, true);
 
-            EnemyController c = go.GetComponentInChildren<EnemyController>();
-            c._overrideInitPos = genPoint;
-            c.AnimNameSleep = "Sleep";
-            if (c is ZombieEnemyController zc)
+            EnemyController enemyController = go.GetComponentInChildren<EnemyController>();
+            enemyController._overrideInitPos = genPoint;
+            enemyController.AnimNameSleep = "Sleep";
+            if (enemyController is ZombieEnemyController zc)
             {
                 zc._wasNpcId = p.npcId;
             }
-            c.Setup(true,false);
-            c.WakeUp();
+            enemyController.Setup(true,false);
+            enemyController.WakeUp();
         }
 
         private void CreateNpc(bool init,NPCSceneProxy sceneProxy,NPCSystemProxy systemProxy)
