@@ -983,8 +983,7 @@ public class NPCSystemCore
             // Without a generating mark, no controller is created and null is returned.
             if (Generator != null)
             {
-                var c = Generator.CreateNPC();
-                _controller = c;
+                _controller = Generator.CreateNPC();
                 var exitPoint = Generator.exitEnterPoint;
                 if (exitPoint != null)
                 {

@@ -739,8 +739,7 @@ namespace Undying
 
             var offset = targetPos - this.transform.position;
             offset.y = 0;
-            var q = Quaternion.LookRotation(offset, Vector3.up);
-            this.transform.rotation = q;
+            this.transform.rotation = Quaternion.LookRotation(offset, Vector3.up);
 
             ip.ForgetPreviousTransforms();
         }
