@@ -62,8 +62,7 @@ namespace Undying
             // Duration is divided by the speed rate, e.g. 30 s at rate 1.5 with Cody scale 2 gives
             // 30 / 3 = 10 s.
             float duration = cookPlatform.GetCraftDuration(string.Empty, output.count);
-            float speedRate = 1f;
-            speedRate = mainPlayer.GetActionSpeedRate();
+            float speedRate = mainPlayer.GetActionSpeedRate();
             if (mainPlayer is ICody)
             {
                 speedRate *= CodyService.CookSpeedScale;
