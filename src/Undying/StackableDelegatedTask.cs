@@ -86,21 +86,20 @@ namespace Undying
                     current.state = CraftDelegatedTaskSubTaskState.Running;
                 }
 
-                // A sub-task queued with zero or negative time never finishes and stalls the queue
-                // for good.
+                // A sub-task queued with zero or negative time spends nothing and finishes at once.
                 if (current.remainTime > 0)
                 {
                     current.remainTime -= deltaTime;
-                    // Extra time beyond the current sub-task is dropped rather than carried into
-                    // the next one. For example, 3 left with a delta of 10 finishes this one and
-                    // the next gets nothing.
-                    if (current.remainTime <= 0)
-                    {
-                        current.remainTime = 0;
-                        current.Finish();
-                        TaskQueue.Dequeue();
-                        FinishedTasks.Add(current);
-                    }
+                }
+                // Extra time beyond the current sub-task is dropped rather than carried into
+                // the next one. For example, 3 left with a delta of 10 finishes this one and
+                // the next gets nothing.
+                if (current.remainTime <= 0)
+                {
+                    current.remainTime = 0;
+                    current.Finish();
+                    TaskQueue.Dequeue();
+                    FinishedTasks.Add(current);
                 }
             }
             else

@@ -120,6 +120,28 @@ namespace Undying.Tests
             Assert.NotNull(NPCSystem.instance.GetNPCController("Jack"));
         }
 
+        // Jack is given a mend job of two knives, the first taking no time, as the job's option
+        // asset stages them; the hour that passes mends both.
+        [Fact]
+        public void AMendJobWhoseFirstItemTakesNoTimeFinishesWithBothItemsMended()
+        {
+            LoadItems(new ItemData { _Itemid = "Knife", _Stackable = 1, _Endurance = 100 });
+            var jack = ScriptableObject.CreateInstance<NPCTemplate>();
+            jack._npcId = "Jack";
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0], jack);
+            var mend = ScriptableObject.CreateInstance<MendItemDelegatedTaskOption>();
+            SetField(mend, "friendShipRequired", NpcRelationshipV2.Hatred);
+            mend.AddSubTask(new ItemInfo { itemId = "Knife", count = 1, endurance = 10 }, 0, 0);
+            mend.AddSubTask(new ItemInfo { itemId = "Knife", count = 1, endurance = 20 }, 60, 0);
+            var npc = GameWorldBase.Instance.npcTable.npsList[0];
+            NPCUpdateSystem.AssignDelegatedTask(npc, mend);
+
+            TimeService.PassTime_Hour(1);
+
+            Assert.Equal(DelegatedTaskState.Finished, npc.delegatedTask.State);
+            Assert.Equal(new[] { 100f, 100f }, Array.ConvertAll(npc.delegatedTask.Outputs, i => i.endurance));
+        }
+
         [Fact]
         public void TradeWorthScalesByWearAndDemandAndTimesTheCount()
         {
