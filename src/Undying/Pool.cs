@@ -24,10 +24,8 @@ namespace Undying
             if (!go.TryGetComponent<PoolElement>(out var element))
             {
                 element = go.gameObject.AddComponent<PoolElement>();
-                // The link is set only when the component is added. An object already carrying a
-                // PoolElement keeps its existing link.
-                element.Pool = this[prefab];
             }
+            element.Pool = this[prefab];
 
             return go;
         }
