@@ -3,9 +3,8 @@ using UnityEngine;
 namespace Undying
 {
 	/// <summary>
-	/// The Animator is looked up only in Awake when a clip is to be played there, so with
-	/// _playOnAwake off or an empty _playAnimName, Animator stays null and PlayAnim and
-	/// SetAllClipCallBack fail until it is set.
+	/// The Animator is looked up in Awake, which also plays _playAnimName there when _playOnAwake
+	/// is on and the name is not empty.
 	/// </summary>
 	public class AnimatorPlayer : MonoBehaviour
 	{
@@ -21,9 +20,9 @@ namespace Undying
 
 		private void Awake()
 		{
+			animator = GetComponentInChildren<Animator>();
 			if (_playOnAwake && !string.IsNullOrEmpty(_playAnimName))
 			{
-				animator = GetComponentInChildren<Animator>();
 				if (animator != null)
 				{
 					animator.Play(_playAnimName);
