@@ -17,9 +17,8 @@ namespace Undying
         public override void OnGraphStop(Playable playable) { }
 
         public override void OnBehaviourPlay(Playable playable, FrameData info) {
-            opened = true;
-
             if (AttackUnit != null) {
+                opened = true;
                 AttackUnit.SetCancelWindow(true);
             }
         }
