@@ -20,9 +20,10 @@ namespace Undying
                 return;
             }
 
-            opened = true;
-            // Unlike the other callbacks, this one does not check AttackUnit for null.
-            AttackUnit.SetComboWindowOpen(this.nextAttackId);
+            if (AttackUnit != null) {
+                opened = true;
+                AttackUnit.SetComboWindowOpen(this.nextAttackId);
+            }
         }
 
         public override void OnBehaviourPause(Playable playable, FrameData info) {
@@ -48,14 +49,12 @@ namespace Undying
                 return;
             }
 
-            // The flag is set before the null check, so a missing unit here stops later frames
-            // from retrying.
-            opened = true;
-
+            // A unit assigned after OnBehaviourPlay opens the window on the first frame it exists.
             if (AttackUnit == null) {
                 return;
             }
 
+            opened = true;
             AttackUnit.SetComboWindowOpen(this.nextAttackId);
         }
     }
