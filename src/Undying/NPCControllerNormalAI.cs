@@ -358,10 +358,10 @@ namespace Undying
         }
 
         private void initNPCAIBehaviour() {
-            // Applies any AI state requested before initialisation, then records the spawn
-            // position as the fallback target point.
-            this.ChangeAI(this._delayChangeAIId);
+            // Records the spawn position as the fallback target point, then applies any AI state
+            // requested before initialisation.
             this._2BT_NPCMarkPoint = this.transform.position;
+            this.ChangeAI(this._delayChangeAIId);
         }
 
         public NPCAIStateType GetCurrentAI () {

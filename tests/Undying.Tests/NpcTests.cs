@@ -194,5 +194,38 @@ namespace Undying.Tests
             Assert.NotNull(controller);
             Assert.Equal(150, controller.Hp);
         }
+
+        [Fact]
+        public void AnNpcAssembledWithoutAMarkAimsItsFirstTreeAtWhereItStands()
+        {
+            // As above, the scene's guard stands at (5, 0, 3), no mark of the scene its own; its
+            // controller runs a waiting tree that heads for the shared target position.
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0]);
+            var guard = ScriptableObject.CreateInstance<NPCTemplate>();
+            guard._npcId = "Guard";
+            Fill(guard, null);
+            const string parts = "Assets/_GameAssets/Groups/Character_NPC/";
+            GameObject Part(string address) => UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion());
+            var mark = new GameObject("GuardMark");
+            mark.SetActive(false);
+            var assembler = mark.AddComponent<NpcAutoAssembler>();
+            var body = Part(parts + "Common_NPCComp/npc_prefab.prefab");
+            body.transform.position = new Vector3(5, 0, 3);
+            var controllerPart = Part(parts + "npc_controller.prefab");
+            var wait = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehaviorTree>();
+            wait.BehaviorSource.SetVariable("targetPos", new BehaviorDesigner.Runtime.SharedVector3 { IsShared = true });
+            SetField(controllerPart.GetComponent<NPCControllerNormalAI>(), "meleeWeaponAI", wait);
+            controllerPart.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+            SetField(assembler, "template", guard);
+            SetField(assembler, "parent", body);
+            SetField(assembler, "controller", controllerPart);
+            SetField(assembler, "skin", Part(parts + "Skins/.prefab"));
+            SetField(assembler, "actorSourceType", NpcAutoAssembler.ActorSourceType.Local);
+            mark.SetActive(true);
+            StandIn.Engine.Run(3);
+
+            var tree = controllerPart.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+            Assert.Equal(new Vector3(5, 0, 3), (Vector3)tree.GetVariable("targetPos").GetValue());
+        }
     }
 }
