@@ -17,11 +17,16 @@ namespace Undying
             var rtd = NPCSystem.instance.GetNPC_RTDData(npcId);
             rtd._lockChair = _lockChair;
             var controller = NPCSystem.instance.GetNPCController(npcId);
-            // Freezes all position and rotation so the seated NPC cannot be moved; avoidance
-            // priority 0 is the highest, so other agents go around it.
-            controller.transform.parent.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ;
-            controller.transform.parent.GetComponent<NavMeshAgent>().avoidancePriority = 0;
-            controller.transform.parent.GetComponent<PushableItem>().DisableInteraction();
+            // Locking freezes all position and rotation so the seated NPC cannot be moved; avoidance
+            // priority 0 is the highest, so other agents go around it. Unlocking frees the body,
+            // gives back the default priority 50 and lets it be pushed again.
+            controller.transform.parent.GetComponent<Rigidbody>().constraints = _lockChair ? RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ : RigidbodyConstraints.None;
+            controller.transform.parent.GetComponent<NavMeshAgent>().avoidancePriority = _lockChair ? 0 : 50;
+            var pushableItem = controller.transform.parent.GetComponent<PushableItem>();
+            if (_lockChair)
+                pushableItem.DisableInteraction();
+            else
+                pushableItem.EnableInteraction();
         }
     }
 }

@@ -170,6 +170,12 @@ namespace Undying
             enabled = false;
         }
 
+        public void EnableInteraction()
+        {
+            _lockInteraction = false;
+            enabled = true;
+        }
+
         public void NpcTakeControl()
         {
             interactionPoint.GetComponent<BoxCollider>().enabled = false;

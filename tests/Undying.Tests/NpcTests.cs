@@ -196,6 +196,37 @@ namespace Undying.Tests
         }
 
         [Fact]
+        public void AMissionThatLocksAnNpcToItsChairAndThenUnlocksItLetsItMoveAgain()
+        {
+            // Jack, about from midnight, sits on a chair: his body is a rigidbody that can be
+            // pushed. A mission's tree locks him to it, then lets him go.
+            var jack = ScriptableObject.CreateInstance<NPCTemplate>();
+            jack._npcId = "Jack";
+            jack._npcBehavior = new NPCData_Behavior { _activeTimes = new[] { new NPCData_Behavior.ActiveTimeData { _endDay = -1, _endHour = 18 } } };
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0], jack);
+            var body = NPCSystem.instance.GetNPCController("Jack").transform.parent;
+            var rigidbody = body.gameObject.AddComponent<Rigidbody>();
+            var pushable = body.gameObject.AddComponent<PushableItem>();
+            BHMA_NPCSetting_LockChair Lock(bool locked)
+            {
+                var task = new BHMA_NPCSetting_LockChair();
+                SetField(task, "npcId", "Jack");
+                SetField(task, "_lockChair", locked);
+                return task;
+            }
+            var tree = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehaviorTree>();
+            tree.BehaviorSource.RootTask = new BehaviorDesigner.Runtime.Tasks.Sequence { Children = { Lock(true), Lock(false) } };
+            var mission = new GameObject("Mission");
+            mission.SetActive(false);
+            SetField(mission.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>(), "externalBehavior", tree);
+            mission.AddComponent<BehaviourTreeDriver>();
+            mission.SetActive(true);
+            StandIn.Engine.Run(3);
+
+            Assert.Equal((RigidbodyConstraints.None, 50, true), (rigidbody.constraints, body.GetComponent<UnityEngine.AI.NavMeshAgent>().avoidancePriority, pushable.Available));
+        }
+
+        [Fact]
         public void AnNpcAssembledWithoutAMarkAimsItsFirstTreeAtWhereItStands()
         {
             // As above, the scene's guard stands at (5, 0, 3), no mark of the scene its own; its
