@@ -68,6 +68,51 @@ namespace Undying.Tests
             Assert.Equal((2, 2), (InventoryService.CommonInventory.GetCanProvideCount("Plank"), InventoryService.CommonInventory.GetCanProvideCount("Wood")));
         }
 
+        // A cooperative recipe, Anling crafting with Cody's help, cancelled halfway: the wood comes
+        // back and no planks are made.
+        [Fact]
+        public void AJointCraftCancelledMidwayGivesBackItsMaterialsAndMakesNothing()
+        {
+            StartTeamBag("Wood", 5, "Wood", "Plank");
+            var recipes = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(recipes, "datas", new List<CraftDataAsset>
+            {
+                new CraftDataAsset { _craftId = "Plank", _targetItemId = "Plank", _targetItemNum = 2, _platforms = new[] { "Bench_1" }, _mat1 = "Wood", _mat1Num = 3, _timeConsumeMin = 1, _cooperate = true },
+            });
+            SingletonData.CraftDatabase = recipes;
+            SharedEnumValueJobTests.LoadDifficulty();
+            SharedEnumValueJobTests.LoadCodySkills();
+            foreach (var skill in new[] { "Craft_Tool", "Craft_Together", GameCharacter.CodyService.IndependentlyCraftToolSkillLimit })
+                GameWorldBase.Instance.cody.skillDatabase.SetSkillLevel(skill, 1);
+            var bench = Spawn<CraftPlatformBehaviour>("Bench", b =>
+            {
+                SetField(b, "platformTypeStr", "Bench");
+                SetField(b, "_craftPlatformActor", new CraftPlatform { level = 1 });
+            });
+            SingletonData.GameSetting = ScriptableObject.CreateInstance<GameSetting>();
+            Load<NormalTimeDriveSystem>().StartRunning();
+            Load<PlayerInputSystem>();
+            GameStateService.ChangeGameState(GameState.GAMING);
+            // Cody idles, as his prefab's idle action and goal have him do, and so answers a call.
+            var idle = new GameObject("Idle");
+            idle.SetActive(false);
+            idle.transform.SetParent(cody.transform);
+            var idleAction = idle.AddComponent<IdleAction>();
+            Fill(idleAction, idle.transform);
+            idleAction.AfterEffects.Add(new SGoap.State("Idle", 1));
+            idle.SetActive(true);
+            cody.GetComponent<SGoap.Agent>().Goals.Add(new SGoap.Goal { Key = "Idle", DesiredStates = { new SGoap.State("Idle", 1) } });
+            StandIn.Engine.Run(5);
+
+            Assert.Equal(CraftResult.Success, bench.HandlePlayerCraft(MemberType.Anling, bench.GetCraftOptionList()[0], 1, false, out _));
+            StandIn.Engine.Run(10);
+            Assert.Equal(2, InventoryService.CommonInventory.GetCanProvideCount("Wood"));
+            anling.CancelCurrentCommand();
+            StandIn.Engine.Run(120);
+
+            Assert.Equal((0, 5), (InventoryService.CommonInventory.GetCanProvideCount("Plank"), InventoryService.CommonInventory.GetCanProvideCount("Wood")));
+        }
+
         [Fact]
         public void ABenchUpgradeThatFindsALaterMaterialMissingGivesBackTheOnesItTookAndKeepsItsLevel()
         {

@@ -26,6 +26,8 @@ namespace Undying.Interaction
         
         private readonly TimelineAnimationPlayerV2 _animationPlayer;
 
+        private CancellationTokenSource _tokenSource;
+
         public CraftTogetherCommand(GameCharacter.Player.IPlayer owner, GameObject targetGameObject,
             IMainPlayer mainPlayer, IPartner partner, ICraftPlatform craftPlatform, string recipeId, bool costPower,
             int craftCount, TimelineAnimationPlayerV2 animationPlayer) : base(owner, targetGameObject, craftPlatform,
@@ -42,11 +44,17 @@ namespace Undying.Interaction
 
         protected override void BeforeAccept()
         {
-            // The source is created here and never exposed, so this token is never cancelled from
-            // outside; the refund branch below depends on cancellation reaching the token.
-            var tokenSource = new CancellationTokenSource();
-            var token = tokenSource.Token;
+            // The source is cancelled when the command is aborted; the refund branch below depends
+            // on cancellation reaching the token.
+            _tokenSource = new CancellationTokenSource();
+            var token = _tokenSource.Token;
             Task = CraftTogetherAsync(_mainPlayer, _partner, _craftPlatform, _recipeId, _costPower, _craftCount, token);
+        }
+
+        protected override void OnAbort()
+        {
+            base.OnAbort();
+            _tokenSource?.Cancel();
         }
 
         private async UniTask CraftTogetherAsync(IMainPlayer mainPlayer, IPartner partner, ICraftPlatform craftPlatform, string recipeId, bool costPower, int craftCount, CancellationToken token)
