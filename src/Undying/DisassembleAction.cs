@@ -241,6 +241,10 @@ namespace Undying
                 disassemblePlatform.MainWorkerExit();
                 disassemblePlatform.DisassemblingItem = ItemInfo.Null;
             }
+            else
+            {
+                disassemblePlatform.HelpWorkerExit();
+            }
             Progress = -1;
             if (_reader is not null)
             {
