@@ -1300,9 +1300,6 @@ namespace Undying
 
             helpCodyMoveToCodyState.Setup(partner.Entity.transform.position, HaveKnife);
             helpCodyPushState.Setup(HaveKnife);
-            // The help state is requested before the HP cost is checked, so a failed cost check
-            // returns after the state has changed and without starting the cooldown.
-            _stateMachine.RequestStateChange("HelpPartner", true);
 
             float hpCost = 0f;
             string buffSource = string.Empty;
@@ -1333,6 +1330,9 @@ namespace Undying
                 AnlingService.ShowReduceHpInform(buffSource, symptomLevel, hpCost);
             }
 
+            // The help state is requested only after the HP cost is paid, so a failed cost check
+            // returns without starting the help or the cooldown.
+            _stateMachine.RequestStateChange("HelpPartner", true);
             _helpCodyCooldown.EnterCooldown();
         }
 
