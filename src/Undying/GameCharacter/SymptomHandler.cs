@@ -138,18 +138,14 @@ namespace Undying.GameCharacter
         }
 
 
-        /// <summary>
-        /// GetTitle reads plainTitleTerm and GetPlainTitle reads titleTerm, so the two terms are
-        /// crossed.
-        /// </summary>
         string GetTitle()
         {
-            return LanguageService.GetTranslation(plainTitleTerm);
+            return LanguageService.GetTranslation(titleTerm);
         }
 
         string GetPlainTitle()
         {
-            return LanguageService.GetTranslation(titleTerm);
+            return LanguageService.GetTranslation(plainTitleTerm);
         }
 
         public string GetTitle(SymptomLevelType levelType)
