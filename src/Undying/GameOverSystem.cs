@@ -236,13 +236,11 @@ namespace Undying
                 UISavePackageCache.Clear();
             }
 
-             _currentGameOverInfo = info;
 
-
- 	        // Set on the local copy after it was stored; GameOverInfo is a struct (it is used as
- 	        // Nullable), so the stored info keeps its original secondReason and the dialog shows
- 	        // that.
+ 	        // Set before the info is stored: GameOverInfo is a struct (it is used as Nullable), so
+ 	        // the stored copy would not see a later change.
  	        info.secondReason = GetSecondReason(info.memberType, info.reason);
+             _currentGameOverInfo = info;
 
             // Runs fire-and-forget; it is cancelled if the runtime object is destroyed.
             GameOverProgressAsync(remainRetryCount, GameRuntime.Instance.gameObject.GetCancellationTokenOnDestroy()).Forget();

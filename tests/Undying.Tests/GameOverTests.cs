@@ -7,6 +7,7 @@ using Undying.World;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Undying.Tests
@@ -23,6 +24,36 @@ namespace Undying.Tests
         // it brings her back to life and sends her home.
         [Fact]
         public void AfterADeathInADungeonEnterOnTheGameOverScreenSendsAnlingHomeAlive()
+        {
+            StartInDungeon();
+
+            AnlingService.ReduceHp(1000f, ReduceHpReasonType.Monster);
+            StandIn.Engine.Run(240);
+            var enter = Keyboard.current.allControls.First(c => c.name == "enter");
+            StandIn.InputDriver.Press(enter);
+            StandIn.InputDriver.Release(enter);
+
+            Assert.False(GameWorldBase.Instance.anling.dead);
+            Assert.Equal("AnLing_House_L1", GameWorldBase.Instance.anling.CurrentLevelId);
+        }
+
+        // A starving Anling falls in a fight: the game over screen adds her hunger as the second
+        // cause.
+        [Fact]
+        public void TheGameOverScreenNamesTheHungerOfAStarvingAnlingWhoFallsInAFight()
+        {
+            var secondCause = StartInDungeon();
+            AnlingService.SetAttributeValue("Hunger", 0);
+
+            AnlingService.ReduceHp(1000f, ReduceHpReasonType.Monster);
+            StandIn.Engine.Run(240);
+
+            Assert.Equal("UI/GameOver/CauseSecondary", secondCause.text);
+        }
+
+        // The team in a dungeon with the systems and the game UI that a game over runs through;
+        // gives the game over dialog's line for a second cause.
+        Text StartInDungeon()
         {
             Load<LoadSaveSystem>();
             PublicSave.Instance = new PublicSave();
@@ -58,20 +89,15 @@ namespace Undying.Tests
                 icon.transform.SetParent(dialog.transform);
                 SetField(gameOver, cause, icon);
             }
+            var secondCause = new GameObject("secondDesText").AddComponent<Text>();
+            secondCause.transform.SetParent(root.transform);
+            SetField(gameOver, "secondDesText", secondCause);
             Fill(gameOver, dialog.transform);
             SetField(root.AddComponent<SGameUI>(), "dialogUI", stack);
             SetField(root.AddComponent<GameUI>(), "anyDialogShowed", ScriptableObject.CreateInstance<BoolVariable>());
             root.SetActive(true);
             GameStateService.ChangeGameState(GameState.InGame);
-
-            AnlingService.ReduceHp(1000f, ReduceHpReasonType.Monster);
-            StandIn.Engine.Run(240);
-            var enter = Keyboard.current.allControls.First(c => c.name == "enter");
-            StandIn.InputDriver.Press(enter);
-            StandIn.InputDriver.Release(enter);
-
-            Assert.False(GameWorldBase.Instance.anling.dead);
-            Assert.Equal("AnLing_House_L1", GameWorldBase.Instance.anling.CurrentLevelId);
+            return secondCause;
         }
     }
 }
