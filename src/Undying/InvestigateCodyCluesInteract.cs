@@ -73,14 +73,15 @@ namespace Undying
             else
             {
                 string currentLocationId = GameLocationService.GetLocationIdByLevelId(currentLevelId);
-                Direction direction = GameLocationService.GetLocationDirection(GameLocationService.GetLocationIdByLevelId(CodyService.SceneId), currentLocationId);
+                Direction direction = GameLocationService.GetLocationDirection(currentLocationId, GameLocationService.GetLocationIdByLevelId(CodyService.SceneId));
                 // Assumes every level maps to a location with a position; a missing one throws on
                 // Value.
                 Vector2Int currentPosition = GameLocationService.GetPositionByLocationId(currentLocationId).Value;
                 Vector2Int nextPosition = Vector2Int.zero;
                 Debug.LogError(direction);
                 // nextPosition is one grid step from the current location toward the partner's
-                // scene, e.g. (3,2) heading East gives (4,2).
+                // scene, e.g. (3,2) heading East gives (4,2). The direction counts a larger y as
+                // North, while the map draws a larger y lower down, so North is south on the map.
                 switch (direction)
                 {
                     case Direction.West:
