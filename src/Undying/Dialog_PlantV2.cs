@@ -86,6 +86,7 @@ namespace Undying
                     // 手动补充注册
                     PublicButtonController.Instance().AddSubmit1Listener(OnSubmit);
                     PublicButtonController.Instance().AddCancelListener(OnCancel);
+                    PublicButtonController.Instance().AddTrackListener(OnTrackButton);
                     PublicButtonController.Instance().ShowFullNavigation();
                 }
             );
@@ -116,6 +117,7 @@ namespace Undying
             // 注册界面功能（放在这里是为了兼容碎片界面）
             PublicButtonController.Instance().AddSubmit1Listener(OnSubmit);
             PublicButtonController.Instance().AddCancelListener(OnCancel);
+            PublicButtonController.Instance().AddTrackListener(OnTrackButton);
             PublicButtonController.Instance().ShowFullNavigation();
 
             RefreshTitle();
@@ -136,6 +138,7 @@ namespace Undying
         {
             UISystem.SubmitEvent  += OnSubmit;
             UISystem.CancelEvent  += OnCancel;
+            UISystem.TrackEvent   += OnTrackButton;
             UISystem.NavigateEvent += OnNavigate;
             InputService.PlayerInput.UI.ScrollWheel.performed += OnScrowWheel;
         }
@@ -144,6 +147,7 @@ namespace Undying
         {
             UISystem.SubmitEvent  -= OnSubmit;
             UISystem.CancelEvent  -= OnCancel;
+            UISystem.TrackEvent   -= OnTrackButton;
             UISystem.NavigateEvent -= OnNavigate;
 
             if (InputService.PlayerInput != null)
@@ -197,6 +201,7 @@ namespace Undying
             RefreshOutput();
             RefreshItemInfo();
             RefreshConfirmButton();
+            UpdateTrackButton();
         }
 
         public void OnSubmit()
@@ -560,15 +565,15 @@ namespace Undying
 
         /// <summary>
         /// Syncs isTracking and the button label with the global track. It counts as tracking only
-        /// if the current track is a craft track for this cell's target item.
+        /// if the current track is the item track OnTrackButton starts for this cell's target item.
         /// </summary>
         private void UpdateTrackButton()
         {
             TrackingBase currTrack = TrackProgressSystem.CurrentTrack;
 
             string targetItem = currCraftItemCell.Data.TargetItem.Item1;
-            if (currTrack is CraftTracking craftTrack &&
-               craftTrack.ItemId == targetItem)
+            if (currTrack is GeneralTracking generalTrack &&
+               generalTrack.reason == targetItem)
             {
                 //正在追踪
                 isTracking = true;
