@@ -159,6 +159,26 @@ namespace Undying.Tests
             Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
         }
 
+        [Fact]
+        public void TheDoorsLetsGoIsOfferedWhileTheTwoAreApartAndNoLongerOnceTheyComeTogether()
+        {
+            var distance = ScriptableObject.CreateInstance<UnityAtoms.BaseAtoms.FloatVariable>();
+            distance.Value = 10f;
+            var go = Spawn<GoInteract>("Go", g => SetField(g, "anlingCodyDistance", distance));
+            SetField(Object.FindObjectOfType<MainPlayerInteractionHandle>(), "interactOptionProviders", new InteractOptionProvider[] { go });
+            var door = new GameObject("Door") { layer = InteractLayer };
+            door.transform.position = new Vector3(0, 0, 0.5f);
+            door.AddComponent<BoxCollider>();
+            door.AddComponent<TouchDoorBehaviour>();
+            StandIn.Engine.Run(5);
+            Assert.Equal("FirstAction", Assert.Single(interact.CurrentInteractOptions).ButtonString);
+
+            distance.Value = 1f;
+            StandIn.Engine.Run(5);
+
+            Assert.Empty(interact.CurrentInteractOptions);
+        }
+
         // A target's sight part as its prefab holds it, ahead of Anling; its enter and exit events
         // write to the log under its name.
         static SightTarget SightTargetAhead(string name, float distance, List<string> log)

@@ -40,11 +40,11 @@ namespace Undying.Interaction
             // A distance up to partnerDistance (5 by default) is too close; the door is offered
             // only when the companions are farther apart than that.
             bool isValidDistance = anlingCodyDistance.Value > partnerDistance;
-            // While focus is unchanged and the distance is too small, the cached result is
-            // returned without rechecking partner or sickness.
+            // While focus is unchanged and the distance is too small, the door is not offered,
+            // without rechecking partner or sickness.
             if (InteractSystem.Instance.CurrentFocus == lastFocus && !isValidDistance)
             {
-                return lastRes;
+                return false;
             }
 
             if (interactTarget is TouchDoorBehaviour)
