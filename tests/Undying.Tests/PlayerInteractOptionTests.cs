@@ -179,6 +179,38 @@ namespace Undying.Tests
             Assert.Empty(interact.CurrentInteractOptions);
         }
 
+        [Fact]
+        public void ASaveInterruptedDuringItsAnimationGivesTheBagAndPauseBack()
+        {
+            // Anling's save option, playing the save timeline, a second long, at a save point.
+            SetField(SingletonData.InteractDatabase, "datas", new List<InteractData>
+            {
+                new InteractData { Interactid = "InteractData_Common_Save", Pcmainbutton = "FirstAction", Loclizationkey = "UI/Save" }
+            });
+            SingletonData.InteractDatabase.InitDatabase();
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>("Save").CreateClip<UnityEngine.Timeline.ControlPlayableAsset>().duration = 1;
+            var player = Spawn<TimelineAnimationPlayerV2>("SaveAnimation");
+            player.Director.playableAsset = timeline;
+            var save = Spawn<SaveInteract>("Save", s => SetField(s, "animationPlayer", player));
+            SetField(Object.FindObjectOfType<MainPlayerInteractionHandle>(), "interactOptionProviders", new InteractOptionProvider[] { save });
+            var savePoint = new GameObject("SavePoint") { layer = InteractLayer };
+            savePoint.transform.position = new Vector3(0, 0, 0.5f);
+            savePoint.AddComponent<BoxCollider>();
+            savePoint.AddComponent<SavePointBehaviour>();
+            StandIn.Engine.Run(5);
+            Assert.Same(savePoint.GetComponent<SavePointBehaviour>(), interact.CurrentFocus);
+
+            StandIn.InputDriver.Trigger(InputService.PlayerInput.MainPlayer.FirstAction);
+            StandIn.Engine.Run(10);
+            Assert.False(InputService.PlayerInput.MainPlayer.Bag.enabled);
+            anling.CancelCurrentCommand();
+            StandIn.InputDriver.Release(InputService.PlayerInput.MainPlayer.FirstAction);
+            StandIn.Engine.Run(120);
+
+            Assert.True(InputService.PlayerInput.MainPlayer.Bag.enabled && InputService.PlayerInput.MainPlayer.Pause.enabled);
+        }
+
         // A target's sight part as its prefab holds it, ahead of Anling; its enter and exit events
         // write to the log under its name.
         static SightTarget SightTargetAhead(string name, float distance, List<string> log)

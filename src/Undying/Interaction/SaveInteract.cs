@@ -72,7 +72,7 @@ namespace Undying.Interaction
             animationPlayer.SetAnchor(savePoint.Anchor);
             animationPlayer.Play(token, mainPlayer);
 
-            // These menu actions stay disabled until the wait below ends without cancellation.
+            // These menu actions stay disabled until the wait below ends.
             InputService.PlayerInput.MainPlayer.Bag.Disable();
             InputService.PlayerInput.MainPlayer.Map.Disable();
             InputService.PlayerInput.MainPlayer.CheckSkill.Disable();
@@ -91,22 +91,22 @@ namespace Undying.Interaction
                 await Task.Yield();
             }
 
-            // The dialog is shown and the inputs are re-enabled only when the save was not
-            // cancelled; on cancellation this method leaves them disabled.
+            // The dialog is shown only when the save was not cancelled; the inputs are re-enabled
+            // either way.
             if (!token.IsCancellationRequested)
             {
                 GameUI.Instance.Dialog.Show("Dialog_Save").SendData();
-
-                InputService.PlayerInput.MainPlayer.Bag.Enable();
-                InputService.PlayerInput.MainPlayer.Map.Enable();
-                InputService.PlayerInput.MainPlayer.CheckSkill.Enable();
-                InputService.PlayerInput.MainPlayer.CheckNote.Enable();
-                InputService.PlayerInput.MainPlayer.Pause.Enable();
-                InputService.PlayerInput.MainPlayer.Rescue.Enable();
-                InputService.PlayerInput.MainPlayer.CallPartnerHelp.Enable();
-                InputService.PlayerInput.MainPlayer.CheckMission.Enable();
-                InputService.PlayerInput.MainPlayer.CheckMiniMap.Enable();
             }
+
+            InputService.PlayerInput.MainPlayer.Bag.Enable();
+            InputService.PlayerInput.MainPlayer.Map.Enable();
+            InputService.PlayerInput.MainPlayer.CheckSkill.Enable();
+            InputService.PlayerInput.MainPlayer.CheckNote.Enable();
+            InputService.PlayerInput.MainPlayer.Pause.Enable();
+            InputService.PlayerInput.MainPlayer.Rescue.Enable();
+            InputService.PlayerInput.MainPlayer.CallPartnerHelp.Enable();
+            InputService.PlayerInput.MainPlayer.CheckMission.Enable();
+            InputService.PlayerInput.MainPlayer.CheckMiniMap.Enable();
         }
 
         /// <summary>
