@@ -85,15 +85,15 @@ namespace Undying
         }
         
         /// <summary>
-        /// Level is used before the null check, so a null level throws at Reached.
+        /// A null level is stored and the rest of the binding is skipped.
         /// </summary>
         public void Bind(World.Level level)
         {
             Level = level;
-            Level.Reached = true;
-            IsInDoor = Service.LevelService.CheckIsInDoorLevel(Level.levelId);
             if (level != null)
             {
+                Level.Reached = true;
+                IsInDoor = Service.LevelService.CheckIsInDoorLevel(Level.levelId);
                 if (_weatherStateProvider != null)
                 {
                     // Stores the starting weather without sending an event, so FixedUpdate reports
