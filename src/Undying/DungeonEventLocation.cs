@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Undying.World;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -140,9 +141,8 @@ namespace Undying
         Vector2 ConvertToVector2(string value)
         {
             var strings = value.Split(',');
-            // float.Parse follows the current culture, so in a locale that uses a comma as the
-            // decimal separator a value such as "1.5" can fail to parse.
-            return new Vector2(float.Parse(strings[0]), float.Parse(strings[1]));
+            // Parsed with the invariant culture, so '.' is the decimal separator on any machine.
+            return new Vector2(float.Parse(strings[0], CultureInfo.InvariantCulture), float.Parse(strings[1], CultureInfo.InvariantCulture));
         }
         
         public UnityEngine.Vector2 GetEventRangeByType(EventRangeType eventRangeType)
