@@ -68,9 +68,12 @@ namespace Undying
             var dungeonId = DungeonService.GetCurrentDungeonBelongTo();
             var currentLevelId = LevelService.GetCurrentLevelId();
 
-            // A null config here (no row for the location) throws when the first human is
-            // processed.
+            // With no row for the location the humans keep their own drop settings.
             var config = SingletonData.DungeonResourceConfigDatabase.GetDungeonWeaponDropConfig(dungeonId, currentLevelId);
+            if (config == null)
+            {
+                return;
+            }
 
             foreach(var human in humans)
             {

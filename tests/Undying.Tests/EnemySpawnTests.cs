@@ -1,8 +1,10 @@
 using BehaviorDesigner.Runtime;
 using Undying.Buff;
 using Undying.GameCharacter.Buff;
+using Undying.Service;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Undying.Tests
@@ -14,6 +16,7 @@ namespace Undying.Tests
             base.TearDown();
             SingletonData.GameSetting = null;
             SingletonData.ZombieCombatDatabase = null;
+            SingletonData.DungeonResourceConfigDatabase = null;
         }
 
         // An enemy mark in the level spawns its template's enemy as it wakes; the template names
@@ -58,6 +61,33 @@ namespace Undying.Tests
             var mark = Spawn<EnemyMark>("Mark", m => { m._template = template; m._save = false; });
 
             Assert.NotNull(mark.GetComponentInChildren<ZombieEnemyController>());
+        }
+    
+
+        // A dungeon level whose resource config has no weapon drop row for it, with a human among
+        // its content: its resource generator finishes its spawn once the level fades in.
+        [Fact]
+        public void ADungeonWithNoWeaponDropRowStillFinishesSpawningItsResources()
+        {
+            SceneManager.LoadScene("Level_Dungeon_1");
+            Load<LevelSystem>();
+            new GameObject("Level").AddComponent<LevelBase>();
+            SingletonData.DungeonResourceConfigDatabase = ScriptableObject.CreateInstance<DungeonResourceConfigDatabase>();
+            Fill(SingletonData.DungeonResourceConfigDatabase, null);
+            var content = new GameObject("Content").transform;
+            var human = new GameObject("Human");
+            human.SetActive(false);
+            human.AddComponent<NPCControllerNormalAINormalLevel>();
+            human.transform.SetParent(content);
+            var generator = new GameObject("Generator").AddComponent<DungeonResourceGeneratorBehaviour>();
+            generator.transform.SetParent(content);
+            var resources = generator.Get_NewActor();
+            generator.TryBind(resources);
+
+            GameStateService.ChangeGameState(GameState.LEVEL_FADE_IN);
+            StandIn.Engine.Run(3);
+
+            Assert.True(resources.spawned);
         }
     }
 }
