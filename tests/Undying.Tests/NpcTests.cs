@@ -223,7 +223,7 @@ namespace Undying.Tests
             mission.SetActive(true);
             StandIn.Engine.Run(3);
 
-            Assert.Equal((RigidbodyConstraints.None, 50, true), (rigidbody.constraints, body.GetComponent<UnityEngine.AI.NavMeshAgent>().avoidancePriority, pushable.Available));
+            Assert.Equal((RigidbodyConstraints.FreezeRotation, 50, true), (rigidbody.constraints, body.GetComponent<UnityEngine.AI.NavMeshAgent>().avoidancePriority, pushable.Available));
         }
 
         [Fact]
