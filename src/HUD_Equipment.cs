@@ -421,7 +421,7 @@ public class HUD_Equipment : HUDBase, IInputDeviceChangeListener, IPointerEnterH
     /// </summary>
     private int InteractCompare(ItemInteractBase interactA, ItemInteractBase interactB)
     {
-        if (WorldService.GetMainPlayerType() == MemberType.Cody)
+        if (WorldService.GetMainPlayerType() == MemberType.Anling)
         {
             if (interactA is CodyEatFoodInteract && interactB is AnlingEatFoodInteract)
             {
