@@ -294,7 +294,16 @@ public class LoadSaveChapterSelectPage : UIPage
                 saveFile = $"Slot{item.GetSaveItem().id}";
             }
             Close();
-            (UIManager.Instance.CurrentMasterPage as MainMenuPage).ContinueGameStoryMode(saveFile);
+            if (fromMainMenu)
+            {
+                (UIManager.Instance.CurrentMasterPage as MainMenuPage).ContinueGameStoryMode(saveFile);
+            }
+            else
+            {
+                // In game the current master page is the pause page.
+                (UIManager.Instance.CurrentMasterPage as PausePage).OnBack();
+                GameBoot.GameContinueBoot(GameModeType.StoryMode, saveFile);
+            }
         }
     }
 
