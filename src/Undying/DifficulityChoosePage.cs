@@ -140,8 +140,7 @@ namespace Undying
             }
 
             int lastIndex = currentOptionindex;
-            // A zero dirx (vertical input) falls through to the else branch and moves the
-            // selection right.
+            // A zero dirx (vertical input) leaves the selection where it is.
             if (dirx < 0)
             {
                 currentOptionindex--;
@@ -150,7 +149,7 @@ namespace Undying
                     currentOptionindex = minDifficulty;
                 }
             }
-            else
+            else if (dirx > 0)
             {
                 currentOptionindex++;
                 if (currentOptionindex > kDifficulityLevelCount - 1)
