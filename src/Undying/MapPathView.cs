@@ -55,11 +55,11 @@ namespace Undying
 
                     bool isMax = false;
 
-                    if(selection.cellType != Dialog_Map2.CellType.Empty)
+                    if(selection.cellType == Dialog_Map2.CellType.Empty)
                     {
                         segment.GetComponent<LineSegement>().ToEmpty ();
                     }
-                    else if (selection.cellType == Dialog_Map2.CellType.Empty)
+                    else if (selection.cellType != Dialog_Map2.CellType.Empty)
                         segment.GetComponent<LineSegement>().ToDungeonOrCity ();
 
                     // 判断连接点。I型连接点无需判断
