@@ -331,8 +331,17 @@ public class LoadSaveChapterSelectPage : UIPage
                 saveFile = $"Slot{item.GetSaveItem().id}";
             }
             Close();
-            (UIManager.Instance.CurrentMasterPage as MainMenuPage).ContinueChapterSelectGameWorld(saveFile,
-                characterSelectGameWorld);
+            if (UIManager.Instance.CurrentMasterPage.PageId.Equals("MainMenu"))
+            {
+                (UIManager.Instance.CurrentMasterPage as MainMenuPage).ContinueChapterSelectGameWorld(saveFile,
+                    characterSelectGameWorld);
+            }
+            else
+            {
+                // In game the current master page is the pause page.
+                (UIManager.Instance.CurrentMasterPage as PausePage).OnBack();
+                GameBoot.ChapterSelectGameContinueBoot(saveFile, characterSelectGameWorld);
+            }
         }
     }
 
