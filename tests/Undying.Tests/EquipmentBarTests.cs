@@ -34,7 +34,8 @@ namespace Undying.Tests
             var hud = bar.AddComponent<HUD_Equipment>();
             SetField(hud, "equipmentSlots", slots);
             SetField(hud, "equipmentSlotScripts", scripts);
-            SetField(hud, "itemInteracts", new ItemInteractBase[] { bar.AddComponent<EquipInteract>(), bar.AddComponent<AnlingEatFoodInteract>() });
+            SetField(hud, "itemInteracts", new ItemInteractBase[]
+                { bar.AddComponent<EquipInteract>(), bar.AddComponent<CodyEatFoodInteract>(), bar.AddComponent<AnlingEatFoodInteract>() });
             SetField(hud, "canvasGroup", bar.AddComponent<CanvasGroup>());
             bar.SetActive(true);
         }
@@ -44,6 +45,27 @@ namespace Undying.Tests
         // her eat an apple.
         [Fact]
         public void KeysOneAndTwoUseTheItemsOfTheirOwnSlots()
+        {
+            var anling = BarWithAKnifeAndTwoApples();
+
+            KeysAndMenusTests.Press("1");
+            Assert.NotNull(anling.RightHandEquipment);
+            KeysAndMenusTests.Press("2");
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Apple"));
+        }
+
+        // Both of them can eat the apple: key 2 feeds Anling, the main player, not Cody.
+        [Fact]
+        public void TheBarFeedsTheMainPlayerFirst()
+        {
+            BarWithAKnifeAndTwoApples();
+
+            KeysAndMenusTests.Press("2");
+
+            Assert.Equal(60, AnlingService.GetAttributeValue("Hunger"));
+        }
+
+        AnlingMainCharacterController BarWithAKnifeAndTwoApples()
         {
             Load<EventBusSystem>();
             Load<PauseSystem>();
@@ -83,11 +105,7 @@ namespace Undying.Tests
             anling.TryReceiveItem(ItemService.CreateItemInfo("Item_Weapon_Knife", 1, 100), out _);
             anling.TryReceiveItem(ItemService.CreateItemInfo("Apple", 2), out _);
             AnlingService.SetAttributeValue("Hunger", 50);
-
-            KeysAndMenusTests.Press("1");
-            Assert.NotNull(anling.RightHandEquipment);
-            KeysAndMenusTests.Press("2");
-            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Apple"));
+            return anling;
         }
     }
 }
