@@ -137,8 +137,8 @@ namespace Undying.Tests
             Assert.Equal((0, NpcRelationshipV2.Hatred), (npc._friendshipLv, NPCService.GetNpcRelationship("Noah")));
         }
 
-        [Fact]
-        public void TheFirstDifficultyOnTheChoosePageCreatesTheEasyPreset()
+        // The story menu's difficulty page, over the difficulty system with its three presets.
+        DifficulityChoosePage StoryDifficultyPage()
         {
             var difficulty = Load<DifficultySystem>();
             for (var i = 0; i < 3; i++)
@@ -158,7 +158,13 @@ namespace Undying.Tests
             SetField(menu, "_bg", storyMenu.transform);
             SetField(page, "_mainMenu", menu);
             GameBoot.DifficultySelectGameModeType = GameModeType.StoryMode;
+            return page;
+        }
 
+        [Fact]
+        public void TheFirstDifficultyOnTheChoosePageCreatesTheEasyPreset()
+        {
+            var page = StoryDifficultyPage();
             page.SetSelection(0);
             page.OnSubmitButton();
             StandIn.Engine.Step();
@@ -167,6 +173,19 @@ namespace Undying.Tests
 
             Assert.Equal(DifficultyType.Easy, DifficultyService.GetCurrentDifficulty());
             Assert.Equal(0, GameWorldBase.Instance.WorldSetting.dayTimeLevel);
+        }
+
+        // Up or down on the page leaves the chosen difficulty as it is.
+        [Fact]
+        public void VerticalInputOnTheChoosePageKeepsTheDifficulty()
+        {
+            var page = StoryDifficultyPage();
+            page.SetSelection(0);
+
+            page.OnNavigateButton(0, -1);
+            page.OnSubmitButton();
+
+            Assert.Equal(0, GameBoot.DifficultyWorldSetting.dayTimeLevel);
         }
 
         // A zombie put together as the enemy template helper builds it from its controller prefab;
