@@ -184,6 +184,7 @@ namespace Undying.Tests
 
             page.OnNavigateButton(0, -1);
             page.OnSubmitButton();
+            StandIn.Engine.Step();
 
             Assert.Equal(0, GameBoot.DifficultyWorldSetting.dayTimeLevel);
         }
