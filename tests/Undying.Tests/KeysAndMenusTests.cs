@@ -27,6 +27,7 @@ namespace Undying.Tests
         protected override void TearDown()
         {
             InputService.ClearAllRebinding();
+            GameStateService.ChangeGameState(GameState.Boot);
             PublicSave.Instance = null;
             GameWorldBase.Instance = null;
             SingletonData.GameSetting = null;
@@ -169,7 +170,7 @@ namespace Undying.Tests
             var row = Child(parent);
             row.AddComponent<Button>();
             var item = row.AddComponent<LoadSaveItem>();
-            foreach (var text in new[] { "_txtIdx", "_txtDay", "_txtItems", "_txtDifficulty", "_txtMaps", "_txtSaveDate" })
+            foreach (var text in new[] { "_txtIdx", "_txtDay", "_txtItems", "_txtDifficulty", "_txtMaps", "_txtSaveDate", "_txtChapter" })
                 SetField(item, text, Part<RectTransform>(row).gameObject.AddComponent<Text>());
             SetField(item, "locationDatabase", MapSystem.Instance.LocationDatabase);
             return row.AddComponent<HorverButton>();
@@ -186,8 +187,14 @@ namespace Undying.Tests
             return confirm;
         }
 
-        [Fact]
-        public void ThePauseMenusLoadSaveListsTheSlots()
+        // A story world as the game saves it, on its third day.
+        static StoryModeGameWorld StoryWorld() => new StoryModeGameWorld { timeTick = 2 * 86400, cody = new Cody(), anling = new Anling(),
+            noteBooks = new RTD_NoteBooks(), npcTable = new RTD_NPCTable(), MapData = new RTD_MapSaveData(), serializedVersion = 10,
+            difficultyLevel = (int)DifficultyType.Story };
+
+        // The save system as the game loads it, the world saved under saveId, and the UI manager with
+        // the load save page and the given pages (whose prefabs the test puts in the catalogue).
+        void LoadSavesAndPages(StoryModeGameWorld world, string saveId, params string[] pages)
         {
             var saves = Load<LoadSaveSystem>();
             var levels = ScriptableObject.CreateInstance<LevelDataAsset>();
@@ -195,13 +202,11 @@ namespace Undying.Tests
             SetField(saves, "levelData", levels);
             SetField(saves, "passWorldData", ScriptableObject.CreateInstance<DevSaveData_Password>());
             SetField(saves, "locationDatabase", LoadMapSystem().LocationDatabase);
+            SetField(saves, "codyService", ScriptableObject.CreateInstance<CodyService>());
             saves.Load();
             PublicSave.Instance = new PublicSave();
-            // A story world as the game saves it, on its third day.
-            var world = new StoryModeGameWorld { timeTick = 2 * 86400, cody = new Cody(), anling = new Anling(), noteBooks = new RTD_NoteBooks(),
-                npcTable = new RTD_NPCTable(), MapData = new RTD_MapSaveData(), serializedVersion = 10, difficultyLevel = (int)DifficultyType.Story };
             world.SetWorldSetting(new WorldSetting());
-            SaveService.SaveWorld(world, "Slot2");
+            SaveService.SaveWorld(world, saveId);
             UISavePackageCache.Clear();
 
             var prefab = new GameObject("LoadSave");
@@ -220,7 +225,8 @@ namespace Undying.Tests
             }) SetField(page, field, value);
             StandIn.Catalog.Register("LoadSavePage", prefab);
             var config = ScriptableObject.CreateInstance<UIPageConfig>();
-            config.PageInfos = new[] { new UIPageInfo { PageId = "LoadSave", PrefabAsset = new AssetReference("LoadSavePage") } };
+            config.PageInfos = pages.Append("LoadSave")
+                .Select(id => new UIPageInfo { PageId = id, PrefabAsset = new AssetReference(id + "Page") }).ToArray();
             config.OnAfterDeserialize();
             var root = new GameObject("UIManager");
             root.SetActive(false);
@@ -228,11 +234,59 @@ namespace Undying.Tests
             foreach (var field in new[] { "_rootUI", "_rootDialog", "_pagePool" }) SetField(manager, field, root.transform);
             SetField(manager, "_pageConfig", config);
             root.SetActive(true);
+        }
+
+        [Fact]
+        public void ThePauseMenusLoadSaveListsTheSlots()
+        {
+            LoadSavesAndPages(StoryWorld(), "Slot2");
 
             new GameObject("Pause").AddComponent<PausePage>().OnLoadSave();
 
             var listed = UIManager.Instance.FindPage("LoadSave").GetComponentsInChildren<LoadSaveItem>().Select(item => item.GetSaveItem());
             Assert.Equal(3, listed.Single(save => save.id == 2 && !save.isEmpty()).day);
+        }
+
+        // An autosave with a chapter save in it, loaded from the pause menu: the load button, the
+        // autosave, the warning, the autosave on the chapter page and its warning, each submitted.
+        [Fact]
+        public void ThePauseMenuLoadsTheAutosaveFromTheChapterPage()
+        {
+            SingletonData.GameSetting = ScriptableObject.CreateInstance<GameSetting>();
+            LoadGameUI(new GameObject("Dialog_Pause").AddComponent<BaseUI>());
+            var world = StoryWorld();
+            world.anling.CurrentLevelId = "AnLing_House_L1";
+            world.commonInventory = CommonInventory.InventoryFactory.CreateInventory(12, 12);
+            world.SetWorldSetting(new WorldSetting());
+            world.RecordChapterSave();
+            LoadSavesAndPages(world, "auto", "PausePage", "LoadSaveChapterSelect", "CommonConfirm");
+            var pause = new GameObject("Pause");
+            pause.SetActive(false);
+            foreach (var name in new[] { "btnLoadSave", "btnDifficulty" })
+            {
+                var button = Part<Button>(pause).gameObject;
+                button.name = name;
+                SetField(button.AddComponent<HorverButton>(), "_namedObj", button);
+            }
+            Fill(pause.AddComponent<PausePage>());
+            StandIn.Catalog.Register("PausePagePage", pause);
+            var chapters = new GameObject("LoadSaveChapterSelect");
+            chapters.SetActive(false);
+            var chapterPage = chapters.AddComponent<LoadSaveChapterSelectPage>();
+            SetField(chapterPage, "_autoSaveBtn", SaveSlot(chapters));
+            SetField(chapterPage, "_slotsBtn", SaveSlot(chapters));
+            SetField(chapterPage, "_btnConfirm", ConfirmButton(chapters));
+            Fill(chapterPage);
+            StandIn.Catalog.Register("LoadSaveChapterSelectPage", chapters);
+            var confirmBox = new GameObject("CommonConfirm");
+            confirmBox.SetActive(false);
+            SetField(confirmBox.AddComponent<CommonConfirmPage>(), "_txtTitle", Part<Text>(confirmBox));
+            StandIn.Catalog.Register("CommonConfirmPage", confirmBox);
+            UIManager.Instance.OpenMasterPage("PausePage");
+
+            for (var i = 0; i < 5; i++) UIManager.Instance.OnSubmitButton();
+
+            Assert.Equal(("auto", 2u * 86400), (GameWorldBase.Instance.saveId, GameWorldBase.Instance.timeTick));
         }
 
         // A branch option panel of the conversation window with two options.
