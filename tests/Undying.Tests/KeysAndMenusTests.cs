@@ -439,8 +439,9 @@ namespace Undying.Tests
             }
         }
 
-        [Fact]
-        public void TheMapScreenOpensFromTheWorldMapCall()
+        // The map screen in the home's level, as its prefab gives it (setUp gives some parts first),
+        // started with its map system; returns its view.
+        UIView StartMapScreen(Action<Dialog_Map2> setUp = null)
         {
             var map = LoadMapSystem();
             LoadGameUI();
@@ -451,8 +452,7 @@ namespace Undying.Tests
             GameWorldBase.Instance.InitializeCar(0);
             map.InitializeLocationModule();
             LevelService.GetCurrentLevelIdImpl = () => "AnLing_House_L1";
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
+            new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
             var screen = new GameObject("Map");
             screen.SetActive(false);
             screen.AddComponent<Canvas>();
@@ -469,14 +469,51 @@ namespace Undying.Tests
             tile.SetActive(false);
             Fill(tile.AddComponent<MapTileView>(), 1);
             SetField(dialog, "tilePrefab", tile);
+            setUp?.Invoke(dialog);
             Fill(dialog);
             screen.SetActive(true);
             Frames(1);
+            return view;
+        }
+
+        [Fact]
+        public void TheMapScreenOpensFromTheWorldMapCall()
+        {
+            var view = StartMapScreen();
+            var camera = Camera.main;
 
             UIService.OpenWorldMap(null);
 
             // The map screen shows with its own camera in place of the world's.
             Assert.Equal((true, false), (view.isVisible, camera.gameObject.activeSelf));
+        }
+
+        // One step right of the home is an empty tile, not a place to travel to: the route's last
+        // segment ends in the cross.
+        [Fact]
+        public void ARouteToAnEmptyTileEndsInTheCross()
+        {
+            var segment = new GameObject("LineSegement");
+            segment.SetActive(false);
+            var line = segment.AddComponent<LineSegement>();
+            foreach (var part in new[] { "cross", "line", "start", "to", "left", "right" }) SetField(line, part, Part<SpriteRenderer>(segment));
+            var map = StartMapScreen(dialog =>
+            {
+                var path = Child(dialog.gameObject).AddComponent<MapPathView>();
+                SetField(path, "lineSegmentPrefab", segment);
+                SetField(dialog, "mapPathView", path);
+            });
+            UIService.OpenWorldMap(null);
+            Frames(1);
+            var navigate = ((InputActionProperty)typeof(Dialog_Map2).GetField("NavigationAction", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(map.GetComponent<Dialog_Map2>())).action;
+
+            StandIn.InputDriver.Trigger(navigate, Vector2.right);
+            Frames(1);
+            StandIn.InputDriver.Release(navigate);
+
+            var last = UnityEngine.Object.FindObjectsOfType<LineSegement>().Single(l => l != line && l.gameObject.activeSelf);
+            Assert.Equal((true, false), (last.cross.gameObject.activeSelf, last.to.gameObject.activeSelf));
         }
 
         [Fact]
