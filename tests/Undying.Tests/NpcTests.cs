@@ -177,18 +177,7 @@ namespace Undying.Tests
             guard._npcId = "Guard";
             guard._npcMaxHp = 150;
             Fill(guard, null);
-            const string parts = "Assets/_GameAssets/Groups/Character_NPC/";
-            GameObject Part(string address) => UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion());
-            var mark = new GameObject("GuardMark");
-            mark.SetActive(false);
-            var assembler = mark.AddComponent<NpcAutoAssembler>();
-            SetField(assembler, "template", guard);
-            SetField(assembler, "parent", Part(parts + "Common_NPCComp/npc_prefab.prefab"));
-            SetField(assembler, "controller", Part(parts + "npc_controller.prefab"));
-            SetField(assembler, "skin", Part(parts + "Skins/.prefab"));
-            SetField(assembler, "actorSourceType", NpcAutoAssembler.ActorSourceType.Local);
-            mark.SetActive(true);
-            StandIn.Engine.Run(3);
+            AssembleGuard(guard, Part("Common_NPCComp/npc_prefab.prefab"), Part("npc_controller.prefab"));
 
             var controller = NPCSystem.instance.GetNPCController("Guard");
             Assert.NotNull(controller);
@@ -235,28 +224,36 @@ namespace Undying.Tests
             var guard = ScriptableObject.CreateInstance<NPCTemplate>();
             guard._npcId = "Guard";
             Fill(guard, null);
-            const string parts = "Assets/_GameAssets/Groups/Character_NPC/";
-            GameObject Part(string address) => UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(address).WaitForCompletion());
-            var mark = new GameObject("GuardMark");
-            mark.SetActive(false);
-            var assembler = mark.AddComponent<NpcAutoAssembler>();
-            var body = Part(parts + "Common_NPCComp/npc_prefab.prefab");
+            var body = Part("Common_NPCComp/npc_prefab.prefab");
             body.transform.position = new Vector3(5, 0, 3);
-            var controllerPart = Part(parts + "npc_controller.prefab");
+            var controllerPart = Part("npc_controller.prefab");
             var wait = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehaviorTree>();
             wait.BehaviorSource.SetVariable("targetPos", new BehaviorDesigner.Runtime.SharedVector3 { IsShared = true });
             SetField(controllerPart.GetComponent<NPCControllerNormalAI>(), "meleeWeaponAI", wait);
             controllerPart.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
-            SetField(assembler, "template", guard);
-            SetField(assembler, "parent", body);
-            SetField(assembler, "controller", controllerPart);
-            SetField(assembler, "skin", Part(parts + "Skins/.prefab"));
-            SetField(assembler, "actorSourceType", NpcAutoAssembler.ActorSourceType.Local);
-            mark.SetActive(true);
-            StandIn.Engine.Run(3);
+            AssembleGuard(guard, body, controllerPart);
 
             var tree = controllerPart.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>();
             Assert.Equal(new Vector3(5, 0, 3), (Vector3)tree.GetVariable("targetPos").GetValue());
+        }
+
+        // A part of an NPC as the scene holds it, instantiated from its prefab.
+        static GameObject Part(string address) => UnityEngine.Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("Assets/_GameAssets/Groups/Character_NPC/" + address).WaitForCompletion());
+
+        // The scene's mark for its guard: an assembler that builds a local actor from the template
+        // and the scene's body, controller and skin once play starts.
+        void AssembleGuard(NPCTemplate guard, GameObject body, GameObject controller)
+        {
+            var mark = new GameObject("GuardMark");
+            mark.SetActive(false);
+            var assembler = mark.AddComponent<NpcAutoAssembler>();
+            SetField(assembler, "template", guard);
+            SetField(assembler, "parent", body);
+            SetField(assembler, "controller", controller);
+            SetField(assembler, "skin", Part("Skins/.prefab"));
+            SetField(assembler, "actorSourceType", NpcAutoAssembler.ActorSourceType.Local);
+            mark.SetActive(true);
+            StandIn.Engine.Run(3);
         }
     }
 }

@@ -159,6 +159,15 @@ namespace Undying.Tests
             Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
         }
 
+        // An interactable half a metre ahead of Anling, on the interact layer.
+        static T TargetAhead<T>(string name) where T : Component
+        {
+            var target = new GameObject(name) { layer = InteractLayer };
+            target.transform.position = new Vector3(0, 0, 0.5f);
+            target.AddComponent<BoxCollider>();
+            return target.AddComponent<T>();
+        }
+
         [Fact]
         public void TheDoorsLetsGoIsOfferedWhileTheTwoAreApartAndNoLongerOnceTheyComeTogether()
         {
@@ -166,10 +175,7 @@ namespace Undying.Tests
             distance.Value = 10f;
             var go = Spawn<GoInteract>("Go", g => SetField(g, "anlingCodyDistance", distance));
             SetField(Object.FindObjectOfType<MainPlayerInteractionHandle>(), "interactOptionProviders", new InteractOptionProvider[] { go });
-            var door = new GameObject("Door") { layer = InteractLayer };
-            door.transform.position = new Vector3(0, 0, 0.5f);
-            door.AddComponent<BoxCollider>();
-            door.AddComponent<TouchDoorBehaviour>();
+            TargetAhead<TouchDoorBehaviour>("Door");
             StandIn.Engine.Run(5);
             Assert.Equal("FirstAction", Assert.Single(interact.CurrentInteractOptions).ButtonString);
 
@@ -194,12 +200,9 @@ namespace Undying.Tests
             player.Director.playableAsset = timeline;
             var save = Spawn<SaveInteract>("Save", s => SetField(s, "animationPlayer", player));
             SetField(Object.FindObjectOfType<MainPlayerInteractionHandle>(), "interactOptionProviders", new InteractOptionProvider[] { save });
-            var savePoint = new GameObject("SavePoint") { layer = InteractLayer };
-            savePoint.transform.position = new Vector3(0, 0, 0.5f);
-            savePoint.AddComponent<BoxCollider>();
-            savePoint.AddComponent<SavePointBehaviour>();
+            var savePoint = TargetAhead<SavePointBehaviour>("SavePoint");
             StandIn.Engine.Run(5);
-            Assert.Same(savePoint.GetComponent<SavePointBehaviour>(), interact.CurrentFocus);
+            Assert.Same(savePoint, interact.CurrentFocus);
 
             StandIn.InputDriver.Trigger(InputService.PlayerInput.MainPlayer.FirstAction);
             StandIn.Engine.Run(10);
