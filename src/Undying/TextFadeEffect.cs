@@ -17,19 +17,19 @@ namespace Undying
 
         public void PlayFadeIn()
         {
-            text.color = new Color(1, 1, 1, 1);
+            text.color = new Color(1, 1, 1, 0);
             DOTween.To(() => text.color,
                        (x) => text.color = x,
-                       new Color(1, 1, 1, 0),
+                       new Color(1, 1, 1, 1),
                        1f);
         }
 
         public void PlayFadeOut()
         {
-            text.color = new Color(1, 1, 1, 0);
+            text.color = new Color(1, 1, 1, 1);
             DOTween.To(() => text.color,
                        (x) => text.color = x,
-                       new Color(1, 1, 1, 1),
+                       new Color(1, 1, 1, 0),
                        1f);
         }
 
