@@ -267,6 +267,7 @@ namespace Undying
                 yield return null;
             }
             _animator.Play("HUDanim_MissionTip_StartMission", 0, 0f);
+            _centerStartCoroutine = null;
         }
 
         /// <summary>
@@ -316,6 +317,7 @@ namespace Undying
             // Marks the menu dirty only after the tip has settled back, so the menu refresh sees
             // the final layout.
             HUD_MenuV2.Instance.SetDirty(isDirty: true);
+            _showFlyDoneCoroutine = null;
         }
 
         public void StartFromMapCoroution()
@@ -339,6 +341,7 @@ namespace Undying
                 root.localPosition = Vector3.Lerp(root.localPosition, Vector3.zero, t / moveTime);
                 yield return null;
             }
+            _startFromMapCoroutine = null;
         }
 
         public void ShowImmediately()
