@@ -32,8 +32,8 @@ namespace Undying
         public void OnStopPlaying()
         {
             timelineFmod.stop(_stopMode);
-            timelineFmod.clearHandle();
             timelineFmod.release();
+            timelineFmod.clearHandle();
         }
 
 
@@ -67,8 +67,8 @@ namespace Undying
             if (timelineFmod.isValid())
             {
                 timelineFmod.stop(_stopMode);
-                timelineFmod.clearHandle();
                 timelineFmod.release();
+                timelineFmod.clearHandle();
             }
         }
     }
