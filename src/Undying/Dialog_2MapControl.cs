@@ -71,6 +71,10 @@ namespace Undying {
             UnRegistInput();
         }
 
+        private void OnDestroy() {
+            Service.InputService.UnregisterInputDeviceChangeListener(this);
+        }
+
         public void ReciveData(params object[] args) {
             int showType = (int)args[0];
             object tempArg = null;
