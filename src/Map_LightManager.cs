@@ -128,10 +128,8 @@ public class Map_LightManager : MonoBehaviour
         Lighting.SetFog(true, lightColor, day, night);
         UShader.SetShaderProgress("_Progress");
         
-        // These two globals blend by the serialized progress field, not by Utilities.GetProgress
-        // like the rest.
-        Shader.SetGlobalFloat("_Overall", Mathf.Lerp(day.overall, night.overall, progress));
-        Shader.SetGlobalVector("_LightProbe", Vector4.Lerp(day.lightProbe, night.lightProbe, progress));
+        Shader.SetGlobalFloat("_Overall", Mathf.Lerp(day.overall, night.overall, Utilities.GetProgress));
+        Shader.SetGlobalVector("_LightProbe", Vector4.Lerp(day.lightProbe, night.lightProbe, Utilities.GetProgress));
         
         //Sync Skybox Color
         if (currentCam && ControlSkyBox)

@@ -140,5 +140,34 @@ namespace Undying.Tests
             Assert.False(whole.gameObject.activeSelf);
             Assert.False(crate._obstacle.gameObject.activeSelf);
         }
+
+        // A map's lights in the evening: the day/night system, on a curve that reaches night at
+        // midnight, drives the overall brightness as it drives the rest of the lighting.
+        [Fact]
+        public void TheOverallBrightnessFollowsTheDayNightCycle()
+        {
+            StartClock();
+            GameWorldBase.Instance = new StoryModeGameWorld();
+            TimeService.SetDayTime(22 * 3600);
+            var dayNight = Load<Systems.DayNightSystem>();
+            SetField(dayNight, "nightCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(24, 1)));
+            dayNight.Load();
+            dayNight.StartRunning();
+            var lights = new GameObject("LightManager");
+            lights.SetActive(false);
+            var manager = lights.AddComponent<Map_LightManager>();
+            Fill(manager, null);
+            manager.night.overall = 0.5f;
+            lights.SetActive(true);
+
+            StandIn.Engine.Run(60);
+
+            var progress = (float)ShaderGlobal("_Progress");
+            Assert.True(progress > 0f);
+            Assert.Equal(Mathf.Lerp(1f, 0.5f, progress), (float)ShaderGlobal("_Overall"));
+        }
+
+        static object ShaderGlobal(string name) => ((System.Collections.Generic.Dictionary<int, object>)typeof(Shader)
+            .GetField("globals", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null))[Shader.PropertyToID(name)];
     }
 }
