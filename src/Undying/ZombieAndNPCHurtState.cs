@@ -184,11 +184,9 @@ namespace Undying
             public override void Update(float deltaTime)
             {
                 _timer += deltaTime;
-                if (!Finished)
-                {
-                    // Once set, Finished stays true, so later clips cannot clear it.
-                    Finished = _animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.99f;
-                }
+                // Judged afresh each update, so a time read from the previous clip before the hurt
+                // clip has started is cleared once it plays.
+                Finished = _animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.99f;
             }
 
             public override bool CanTranslationToDie()
