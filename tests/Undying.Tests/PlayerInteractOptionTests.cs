@@ -159,6 +159,30 @@ namespace Undying.Tests
             Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Pick"));
         }
 
+        [Fact]
+        public void CodySentToOpenADoorLockFromTheOtherSideThanAnlingGoesToTheAnchorOnHisSide()
+        {
+            // A door with an anchor on each side, each facing the door; Anling on the near side,
+            // Cody on the far one, his open lock action working on the door.
+            var door = new GameObject("Door");
+            door.transform.position = new Vector3(0, 0, 2);
+            var doorLock = door.AddComponent<Lock>();
+            var near = new GameObject("Near").transform;
+            near.SetPositionAndRotation(new Vector3(0, 0, 1), Quaternion.LookRotation(Vector3.forward));
+            var far = new GameObject("Far").transform;
+            far.SetPositionAndRotation(new Vector3(0, 0, 3), Quaternion.LookRotation(Vector3.back));
+            SetField(doorLock, "positivePlayerAnchor", near);
+            SetField(doorLock, "NegativePlayerAnchor", far);
+            anling.transform.position = Vector3.zero;
+            cody.transform.position = new Vector3(0, 0, 4);
+            var openLock = new GameObject("OpenLock").AddComponent<OpenLockAction>();
+            openLock.transform.SetParent(cody.transform);
+            openLock.Agent.SetGoalTarget("Work", door);
+
+            Assert.Equal(far.position, openLock.ActionAnchor.position);
+            Assert.Same(near, doorLock.AnlingAnchor);
+        }
+
         // An interactable half a metre ahead of Anling, on the interact layer.
         static T TargetAhead<T>(string name) where T : Component
         {

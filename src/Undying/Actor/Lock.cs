@@ -364,7 +364,7 @@ namespace Undying.Actor
             return playerAnchor;
         }
         /// <summary>
-        /// Same selection as AnlingAnchor, also measured from Anling's position rather than Cody's.
+        /// Same selection as AnlingAnchor, measured from Cody's position.
         /// </summary>
         public Transform CodyAnchor
         {
@@ -380,10 +380,10 @@ namespace Undying.Actor
                     return playerAnchor;
                 }
 
-                Vector3 anlingPos = CharacterService.GetAnling().GetTransform().position;
+                Vector3 codyPos = CharacterService.GetCody().GetTransform().position;
 
-                float positiveDot = Vector3.Dot((anlingPos - positivePlayerAnchor.position).normalized,-positivePlayerAnchor.forward.normalized);
-                float negativeDot = Vector3.Dot((anlingPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
+                float positiveDot = Vector3.Dot((codyPos - positivePlayerAnchor.position).normalized,-positivePlayerAnchor.forward.normalized);
+                float negativeDot = Vector3.Dot((codyPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
 
                 if (positiveDot > negativeDot)
                 {
