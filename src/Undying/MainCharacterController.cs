@@ -1597,10 +1597,9 @@ namespace Undying
                 targetPlacementItem.SetMutablePropertyValue("CurrentValue",itemInfo.GetMutablePropertyValue("CurrentValue"));
             }
 
-            // One item is used before the animation, so cancelling the animation does not give it
-            // back.
-            itemRef.ChangeCount(-1);
+            // One item is used only once the animation has played, so cancelling it keeps the item.
             await placementAnimationPlayer.Play(token, this);
+            itemRef.ChangeCount(-1);
             
             // The item is placed where the character stands after the animation.
             var dropPosition = GetTransform().transform.position;

@@ -183,6 +183,33 @@ namespace Undying.Tests
             Assert.Same(near, doorLock.AnlingAnchor);
         }
 
+        [Fact]
+        public void APlacementInterruptedDuringItsAnimationKeepsTheItemWhileOnePlayedThroughPlacesIt()
+        {
+            // Anling's placement animation, a second long; the trap is used from the bag's option.
+            StartTeamBag("Trap", 2, "Trap");
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>("Place").CreateClip<UnityEngine.Timeline.ControlPlayableAsset>().duration = 1;
+            var player = Spawn<TimelineAnimationPlayerV2>("PlaceAnimation");
+            player.Director.playableAsset = timeline;
+            SetField(anling, "placementAnimationPlayer", player);
+            var placed = new List<string>();
+            ItemService.PlaceItemImpl = (item, position) => { placed.Add(item.itemId); return null; };
+            var option = new GameObject("Place").AddComponent<AnlingPlaceInteract>();
+
+            option.OnInteract(InventoryService.CommonInventory.GetOneItemByItemId("Trap"));
+            StandIn.Engine.Run(10);
+            anling.CancelCurrentCommand();
+            StandIn.Engine.Run(120);
+            Assert.Equal(2, InventoryService.CommonInventory.GetCanProvideCount("Trap"));
+            Assert.Empty(placed);
+
+            option.OnInteract(InventoryService.CommonInventory.GetOneItemByItemId("Trap"));
+            StandIn.Engine.Run(120);
+            Assert.Equal(1, InventoryService.CommonInventory.GetCanProvideCount("Trap"));
+            Assert.Equal(new[] { "Trap" }, placed);
+        }
+
         // An interactable half a metre ahead of Anling, on the interact layer.
         static T TargetAhead<T>(string name) where T : Component
         {
