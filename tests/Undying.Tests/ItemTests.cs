@@ -99,6 +99,16 @@ namespace Undying.Tests
             Assert.Equal(1, bag.GetCanProvideCount("Apple"));
         }
 
+        [Fact]
+        public void WornApplesStackAtTheirOwnEndurance()
+        {
+            var bag = Bag(1);
+
+            bag.TryReceiveItemDirectly(ItemService.CreateItemInfo("Apple", 2, 40), out _);
+
+            Assert.Equal(40f, bag.GetSlot(0).GetEndurance());
+        }
+
         // Apples spread over the bag and a storage box on each home floor, none of which holds
         // them all; the take searches both floors.
         [Fact]

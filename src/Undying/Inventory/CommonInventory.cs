@@ -372,9 +372,8 @@ namespace Undying.Inventory
             // 将重量肢解出来，然后调用具体方法即可
             var itemId = item.itemId;
             var count = item.count;
-            // This value is at least 100, and only the merge into an existing stack uses it. A new
-            // slot takes item.endurance as given.
-            var endurance = Mathf.Max(item.endurance, 100);//糖果没有采集耐久
+            // Only the merge into an existing stack uses this; a new slot takes item.endurance too.
+            var endurance = item.endurance;
             // The array holds one slot index per unit to place, so a slot with room for 3 appears
             // 3 times in a row.
             var insertIndexArray = GetInsertIndexArray(itemId, count);
