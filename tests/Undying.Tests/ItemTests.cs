@@ -109,6 +109,23 @@ namespace Undying.Tests
             Assert.Equal(40f, bag.GetSlot(0).GetEndurance());
         }
 
+        // The item panel's food handler as its asset comes, with its default list of shown attributes.
+        [Fact]
+        public void AnAppleShowsTheHpHungerThirstAndVirusItGives()
+        {
+            Bag(1);
+            var foods = ScriptableObject.CreateInstance<FoodDatabase>();
+            SetField(foods, "foods", new List<FoodData> { new FoodData { FoodId = "Apple", HP = 1, Satiety = 2, WaterContent = 3, ContructVirus = 4 } });
+            var handler = ScriptableObject.CreateInstance<FoodAttributeHandler>();
+            SetField(handler, "foodDatabase", foods);
+            var center = ScriptableObject.CreateInstance<ItemAttributeHandleCenter>();
+            SetField(center, "handlers", new List<ItemPropertyHandlerBase> { handler });
+
+            var shown = center.GetAttributes("Apple");
+
+            Assert.Equal(new[] { ("Hp", 1f), ("Hunger", 2f), ("Thirsty", 3f), ("Virus", 4f) }, shown.Select(x => (x.attributeId, x.value)));
+        }
+
         // Apples spread over the bag and a storage box on each home floor, none of which holds
         // them all; the take searches both floors.
         [Fact]

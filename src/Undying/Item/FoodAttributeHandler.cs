@@ -14,11 +14,11 @@ namespace Undying.Item
             new List<AttributeConfig>()
             {
                 // 核心属性配置
-                new AttributeConfig() { attributeId = "HP", threshold = 0.0f },
+                new AttributeConfig() { attributeId = "Hp", threshold = 0.0f },
                 new AttributeConfig() { attributeId = "Health", threshold = 0.0f },
-                new AttributeConfig() { attributeId = "Satiety", threshold = 0.0f },
-                new AttributeConfig() { attributeId = "WaterContent", threshold = 0.0f },
-                new AttributeConfig() { attributeId = "ContructVirus", threshold = 0.0f },
+                new AttributeConfig() { attributeId = "Hunger", threshold = 0.0f },
+                new AttributeConfig() { attributeId = "Thirsty", threshold = 0.0f },
+                new AttributeConfig() { attributeId = "Virus", threshold = 0.0f },
                 new AttributeConfig() { attributeId = "ActionValue", threshold = 0.0f },
             };
 
@@ -41,9 +41,8 @@ namespace Undying.Item
                 return;
             }
 
-            // The display ids here ("Hp", "Hunger", "Thirsty", "Virus") must match attributeId
-            // entries in configs. With the default list only "Health" matches, so the other lines
-            // add nothing until configs has those ids.
+            // The display ids here ("Hp", "Health", "Hunger", "Thirsty", "Virus") must match
+            // attributeId entries in configs; an id with no entry adds nothing.
             HandleAttribute(ItemService.GetHpRecoverValue(itemId, foodData).Item1, "Hp", attributes);
             HandleAttribute(ItemService.GetHealthRecoverValue(itemId, foodData).Item1, "Health", attributes);
             HandleAttribute(ItemService.GetHungryRecoverValue(itemId, foodData).Item1, "Hunger", attributes);
