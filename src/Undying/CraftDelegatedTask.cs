@@ -44,9 +44,9 @@ public class CraftDelegatedTask : StackableDelegatedTask<CraftDelegatedTask.SubT
     protected override void OnFinish() {
       var itemInfos = new List<ItemInfo>();
       foreach (var outputInfo in targetOutputs) {
-        // Endurance is carried over from the target output, unlike item collection, which passes
-        // only id and count.
-        var itemInfo = ItemService.CreateItemInfo(outputInfo.itemId, outputInfo.count, outputInfo.endurance);
+        // Endurance and the mutable properties (the relationship's endurance bonus among them) are
+        // carried over from the target output, unlike item collection, which passes only id and count.
+        var itemInfo = ItemService.CreateItemInfo(outputInfo, outputInfo.count);
         itemInfos.Add(itemInfo);
       }
       outputs = itemInfos.ToArray();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Undying.GameData;
 using Undying.Item;
 using Undying.Service;
@@ -45,6 +46,7 @@ namespace Undying.Tests
             SingletonData.NpcDailyFriendshipDatabase = null;
             SingletonData.NpcFriendshipLinkDatabase = null;
             SingletonData.ZombieCombatDatabase = null;
+            SingletonData.CraftDatabase = null;
             SingletonData.PlayerConfig = null;
             GameWorldBase.Instance = null;
             GameStateService.ChangeGameState(GameState.Boot);
@@ -140,6 +142,31 @@ namespace Undying.Tests
 
             Assert.Equal(DelegatedTaskState.Finished, npc.delegatedTask.State);
             Assert.Equal(new[] { 100f, 100f }, Array.ConvertAll(npc.delegatedTask.Outputs, i => i.endurance));
+        }
+
+        // Jack, indifferent to the player, is given a knife to craft, staged from its recipe as the
+        // craft job's option asset does; the knife he delivers has his tenth more endurance.
+        [Fact]
+        public void ACraftJobDeliversItsItemWithTheRelationshipsEnduranceBonus()
+        {
+            LoadItems(new ItemData { _Itemid = "Knife", _Stackable = 1, _Endurance = 100 });
+            SingletonData.CraftDatabase = ScriptableObject.CreateInstance<CraftDatabase>();
+            SetField(SingletonData.CraftDatabase, "datas", new List<CraftDataAsset> { new CraftDataAsset { _craftId = "Knife", _targetItemId = "Knife", _targetItemNum = 1 } });
+            var jack = ScriptableObject.CreateInstance<NPCTemplate>();
+            jack._npcId = "Jack";
+            StartLevelNpcs(new NPCUpdateSystem.FriendShipSetting[0], jack);
+            var craft = ScriptableObject.CreateInstance<CraftDelegatedTaskOption>();
+            SetField(craft, "craftId", "Knife");
+            SetField(craft, "friendShipRequired", NpcRelationshipV2.Hatred);
+            SetField(craft, "timeCostInHour", 0u);
+            SetField(craft, "energyCostPerSubTask", 0u);
+            typeof(CraftDelegatedTaskOption).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(craft, null);
+            var npc = GameWorldBase.Instance.npcTable.npsList[0];
+            NPCUpdateSystem.AssignDelegatedTask(npc, craft);
+
+            TimeService.PassTime_Hour(1);
+
+            Assert.Equal(110, ItemService.GetMaxEndurance(npc.delegatedTask.Outputs[0]));
         }
 
         [Fact]
