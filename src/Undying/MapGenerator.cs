@@ -359,8 +359,8 @@ namespace Undying
             }
 
             HashSet<Vector2Int> availableCells = SGoap.Pool<HashSet<Vector2Int>>.Get();
-            // Gets candidates only from conditions involving this location; with no such condition
-            // placed yet, this set is empty and the branch fails at once.
+            // Gets candidates from conditions involving this location; with no such condition
+            // placed yet, every cell that can hold the location is a candidate.
             GetAvailableCells(inputMapSate, locationId, availableCells);
 
             bool found = false;
@@ -547,7 +547,7 @@ namespace Undying
 
         /// <summary>
         /// Intersects the candidate cells of every relevant condition whose partner is already
-        /// placed.
+        /// placed; with none, takes every cell that can hold the location.
         /// </summary>
         void GetAvailableCells(MapGrid mapState, string locationId, ICollection<Vector2Int> result)
         {
@@ -623,6 +623,12 @@ namespace Undying
                         }
                     default: break;
                 }
+            }
+
+            if (!cellsStarted)
+            {
+                GetAllEmptyCells(mapState, cells);
+                cells.RemoveWhere(cell => !CheckCanAccommodate(mapState, cell, dungeonCircleSize));
             }
 
             foreach (Vector2Int cell in cells)

@@ -60,6 +60,26 @@ namespace Undying.Tests
         }
 
         [Fact]
+        public void MapGenerationPlacesALocationWhosePartnerComesLaterInTheList()
+        {
+            var generator = ScriptableObject.CreateInstance<MapGenerator>();
+            SetField(generator, "locationList", new[] { "Location_Factory", "Location_Forest" });
+            SetField(generator, "conditions", new MapGenerator.ConditionBase[]
+            {
+                new MapGenerator.DistanceCondition { locationA = "Location_Home", locationB = "Location_Forest" },
+                new MapGenerator.DistanceCondition { locationA = "Location_Forest", locationB = "Location_Factory" }
+            });
+            SetField(generator, "dungeonCircleSizeConfigs", new System.Collections.Generic.List<MapGenerator.LocationDungeonCircleSizeConfig>());
+
+            var map = generator.Generate(42);
+            var forest = map.FindCell("Location_Forest");
+            var factory = map.FindCell("Location_Factory");
+
+            Assert.True(forest.HasValue && factory.HasValue);
+            Assert.InRange(Vector2Int.Distance(forest.Value, factory.Value), 3f, 7f);
+        }
+
+        [Fact]
         public void AFelledTreeRegrowsOnlyInRainAfterItsRespawnTime()
         {
             var tree = new Tree { hp = 0, maxHp = 5, growWhenRaining = true, dontRespawnUntil = 100 };
