@@ -197,7 +197,10 @@ public class RandomMap : MonoBehaviour
         for (int i = 0; i < SinglePoint.Count; i++)
         {
             SinglePoint[i].gameObject.SetActive(false);
+            SinglePoint[i]._northSence = SinglePoint[i]._southSence = SinglePoint[i]._westSence = SinglePoint[i]._eastSence = 0;
         }
+        PointInfo home = _home.GetComponent<PointInfo>();
+        home._northSence = home._southSence = home._westSence = home._eastSence = 0;
         for (int i = 0; i < DoublePoint.Count; i++)
         {
             DoublePoint[i].gameObject.SetActive(false);

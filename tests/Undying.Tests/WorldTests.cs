@@ -79,6 +79,31 @@ namespace Undying.Tests
             Assert.InRange(Vector2Int.Distance(forest.Value, factory.Value), 3f, 7f);
         }
 
+        // The prototype map with one point beside home, regenerated twice with space: home and the
+        // point each sense the one step between them once.
+        [Fact]
+        public void RegeneratingTheRandomMapSensesOnlyTheNewMap()
+        {
+            var randomMap = new GameObject("RandomMap").AddComponent<RandomMap>();
+            randomMap._home = new GameObject("Home").AddComponent<PointInfo>().transform;
+            var point = new GameObject("Point").AddComponent<PointInfo>();
+            randomMap.SinglePoint.Add(point);
+            randomMap._unitDistance = 1;
+            System.Action press = () => StandIn.OldInput.Press(KeyCode.Space);
+            StandIn.Engine.OnFixedFrame += press;
+
+            for (var i = 0; i < 2; i++)
+            {
+                StandIn.Engine.Step();
+                StandIn.OldInput.Release(KeyCode.Space);
+            }
+            StandIn.Engine.OnFixedFrame -= press;
+
+            var home = randomMap._home.GetComponent<PointInfo>();
+            Assert.Equal(1, home._northSence + home._southSence + home._westSence + home._eastSence);
+            Assert.Equal(1, point._northSence + point._southSence + point._westSence + point._eastSence);
+        }
+
         [Fact]
         public void AFelledTreeRegrowsOnlyInRainAfterItsRespawnTime()
         {
