@@ -94,7 +94,7 @@ public class RandomMap : MonoBehaviour
             List<Vector3> usePos = new List<Vector3>();
             ResetDirection();
 
-            if (DoublePoint[i]._postDirectionInfo.gameObject.activeSelf && DoublePoint[i]._postDistanceInfo.gameObject.activeSelf)
+            if (!DoublePoint[i].gameObject.activeSelf && DoublePoint[i]._postDirectionInfo.gameObject.activeSelf && DoublePoint[i]._postDistanceInfo.gameObject.activeSelf)
             {
                 PointInfo inforPoint = DoublePoint[i]._postDirectionInfo;
                 PointInfo distancePoint = DoublePoint[i]._postDistanceInfo;
@@ -133,7 +133,6 @@ public class RandomMap : MonoBehaviour
                     DoublePoint[i].transform.localPosition = usePos[UnityEngine.Random.Range(0, usePos.Count)];
                     DoublePoint[i].gameObject.SetActive(true);
                     _usedPos.Add(DoublePoint[i].transform.localPosition);
-                    DoublePoint.RemoveAt(i);                  
                     placed = true;
                     break;
                 }

@@ -79,29 +79,50 @@ namespace Undying.Tests
             Assert.InRange(Vector2Int.Distance(forest.Value, factory.Value), 3f, 7f);
         }
 
-        // The prototype map with one point beside home, regenerated twice with space: home and the
-        // point each sense the one step between them once.
-        [Fact]
-        public void RegeneratingTheRandomMapSensesOnlyTheNewMap()
+        // The prototype map, regenerated twice with space: home, one point a step beside it, and
+        // one point in line with home and near the first.
+        static RandomMap RegenerateRandomMapTwice()
         {
             var randomMap = new GameObject("RandomMap").AddComponent<RandomMap>();
             randomMap._home = new GameObject("Home").AddComponent<PointInfo>().transform;
             var point = new GameObject("Point").AddComponent<PointInfo>();
+            point._distanceRange = 3;
+            var doublePoint = new GameObject("DoublePoint").AddComponent<PointInfo>();
+            doublePoint._postDirectionInfo = randomMap._home.GetComponent<PointInfo>();
+            doublePoint._postDistanceInfo = point;
             randomMap.SinglePoint.Add(point);
+            randomMap.DoublePoint.Add(doublePoint);
             randomMap._unitDistance = 1;
             System.Action press = () => StandIn.OldInput.Press(KeyCode.Space);
             StandIn.Engine.OnFixedFrame += press;
-
             for (var i = 0; i < 2; i++)
             {
                 StandIn.Engine.Step();
                 StandIn.OldInput.Release(KeyCode.Space);
             }
             StandIn.Engine.OnFixedFrame -= press;
+            return randomMap;
+        }
+
+        [Fact]
+        public void RegeneratingTheRandomMapSensesOnlyTheNewMap()
+        {
+            var randomMap = RegenerateRandomMapTwice();
 
             var home = randomMap._home.GetComponent<PointInfo>();
+            var point = randomMap.SinglePoint[0];
             Assert.Equal(1, home._northSence + home._southSence + home._westSence + home._eastSence);
             Assert.Equal(1, point._northSence + point._southSence + point._westSence + point._eastSence);
+        }
+
+        [Fact]
+        public void RegeneratingTheRandomMapPlacesItsDoublePointsAgain()
+        {
+            var randomMap = RegenerateRandomMapTwice();
+
+            var doublePoint = GameObject.Find("DoublePoint").transform;
+            Assert.Equal(3, randomMap._usedPos.Count);
+            Assert.Contains(doublePoint.localPosition, randomMap._usedPos);
         }
 
         [Fact]
