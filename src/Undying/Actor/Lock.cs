@@ -364,7 +364,8 @@ namespace Undying.Actor
             return playerAnchor;
         }
         /// <summary>
-        /// Same selection as AnlingAnchor, measured from Cody's position.
+        /// Same selection as AnlingAnchor, measured from Cody's position (Anling's when Cody is not in
+        /// the level).
         /// </summary>
         public Transform CodyAnchor
         {
@@ -380,7 +381,7 @@ namespace Undying.Actor
                     return playerAnchor;
                 }
 
-                Vector3 codyPos = CharacterService.GetCody().GetTransform().position;
+                Vector3 codyPos = (CharacterService.GetCody() ?? CharacterService.GetAnling()).GetTransform().position;
 
                 float positiveDot = Vector3.Dot((codyPos - positivePlayerAnchor.position).normalized,-positivePlayerAnchor.forward.normalized);
                 float negativeDot = Vector3.Dot((codyPos - NegativePlayerAnchor.position).normalized, -NegativePlayerAnchor.forward.normalized);
