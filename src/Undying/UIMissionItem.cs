@@ -91,8 +91,7 @@ namespace Undying
 
         public void SetTrack(bool isTracked)
         {
-            // The isTracked argument is not passed on; the storyline call always receives null.
-            StorylineSystem.Instance.TrackMission(null);
+            StorylineSystem.Instance.TrackMission(isTracked ? Data : null);
             trackMark.SetActive(isTracked);
         }
     }

@@ -66,12 +66,14 @@ namespace Undying.Tests
         }
 
         // A running storyline with one quest, Q1, under way: its task T1 (done on "Trig1") is
-        // running and leads to T2 (done on "Trig2"), which leads to the quest's end if it has one.
-        void StartQuestOfTwoTasks(bool withEnd)
+        // running and leads to T2 (done on "Trig2"), which leads to the quest's end if it has one;
+        // the quest shows the given mission tip, if any.
+        void StartQuestOfTwoTasks(bool withEnd, MissionTipConfig tip = null)
         {
             Load<EventBusSystem>().Load();
             var quest = ScriptableObject.CreateInstance<QuestGraph>();
             quest.questId = "Q1";
+            if (tip != null) SetField(quest, "missionTipConfigs", new[] { tip });
             var t1 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T1", triggerTag = Tag("Trig1") });
             var t2 = quest.AddNode(new WaitTriggerTaskNode { taskId = "T2", triggerTag = Tag("Trig2") });
             quest.Connect(t2, "input", t1, "output");
@@ -124,6 +126,23 @@ namespace Undying.Tests
 
             Assert.Equal(QuestState.Finished, StorylineService.GetTaskState("Q1", "T1"));
             Assert.Equal(QuestState.Stopped, StorylineService.GetTaskState("Q1", "T2"));
+        }
+
+        // A mission list row showing the quest's tip, set to track it: the tip is then the tracked one.
+        [Fact]
+        public void TrackingAMissionRowTracksItsMission()
+        {
+            StartQuestOfTwoTasks(withEnd: false, new MissionTipConfig { tasks = new[] { "T1" }, title = "Q1" });
+            LevelService.GetCurrentLevelIdImpl = () => "AnLing_House_L1";
+            // The storyline finishes starting over the next frames.
+            StandIn.Engine.Run(2);
+            var row = new GameObject("Mission").AddComponent<UIMissionItem>();
+            Fill(row, row.transform);
+            row.SetupData(StorylineSystem.Instance.ActiveMissionTips[0], 0);
+
+            row.SetTrack(true);
+
+            Assert.True(row.IsTracking);
         }
 
         [Fact]
