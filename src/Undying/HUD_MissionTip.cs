@@ -33,10 +33,6 @@ namespace Undying
         [SerializeField]
         private RectTransform activeTipItemRoot;
 
-        /// <summary>
-        /// This attribute names the same former field as the one on activeTipItemRoot.
-        /// </summary>
-        [FormerlySerializedAs("activeMissionItemRoot")]
         [SerializeField]
         private RectTransform finishedTipItemRoot;
 
