@@ -100,6 +100,7 @@ namespace Undying
             optionItem[index].gameObject.SetActive(true);
             optionItem[index].SetText(Language.GetTheTranslation(_title));
             optionItem[index].SetCallBack(_title, _callBack);
+            optionItem[index].SetIcon();
         }
 
         void OnNavigationButtonUp(InputAction.CallbackContext Context)

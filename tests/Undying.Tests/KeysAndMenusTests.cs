@@ -309,6 +309,21 @@ namespace Undying.Tests
             return branches;
         }
 
+        // An option slot that showed an icon, given an option without one: the icon goes.
+        [Fact]
+        public void AnOptionWithoutAnIconHidesTheIconOfTheSlotsLastOption()
+        {
+            StandIn.Catalog.Register("Dialog_YarnConversation/Dialog_YarnConversation.spriteatlas[sprite_YarnConversation_BranchOption_Knife]",
+                Sprite.Create(null, default, default));
+            var options = OptionPanel(new GameObject("Branches"));
+            options.SetOptions(0, "Fight", "Knife", () => { });
+            var icon = options.GetComponentInChildren<BranchSingleOption>().GetComponentInChildren<Image>();
+
+            options.SetOptions(0, "Leave", () => { });
+
+            Assert.False(icon.gameObject.activeSelf);
+        }
+
         [Fact]
         public void AConversationWithAnOptionRunsToItsEnd()
         {
