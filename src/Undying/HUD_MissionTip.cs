@@ -33,6 +33,7 @@ namespace Undying
         [SerializeField]
         private RectTransform activeTipItemRoot;
 
+        [FormerlySerializedAs("finishedMissionItemRoot")]
         [SerializeField]
         private RectTransform finishedTipItemRoot;
 
