@@ -35,17 +35,25 @@ namespace Undying.Tests
             Assert.NotEqual(cells[0], cells[2]);
         }
 
-        [Fact]
-        public void MapGenerationPlacesEachLocationInItsRingAndTheSameSeedGivesTheSameMap()
+        // A map generator for the forest, a ring away from home, and the factory, a ring away from
+        // the forest, placed in the given order.
+        static MapGenerator ForestAndFactoryGenerator(params string[] locations)
         {
             var generator = ScriptableObject.CreateInstance<MapGenerator>();
-            SetField(generator, "locationList", new[] { "Location_Forest", "Location_Factory" });
+            SetField(generator, "locationList", locations);
             SetField(generator, "conditions", new MapGenerator.ConditionBase[]
             {
                 new MapGenerator.DistanceCondition { locationA = "Location_Home", locationB = "Location_Forest" },
                 new MapGenerator.DistanceCondition { locationA = "Location_Forest", locationB = "Location_Factory" }
             });
             SetField(generator, "dungeonCircleSizeConfigs", new System.Collections.Generic.List<MapGenerator.LocationDungeonCircleSizeConfig>());
+            return generator;
+        }
+
+        [Fact]
+        public void MapGenerationPlacesEachLocationInItsRingAndTheSameSeedGivesTheSameMap()
+        {
+            var generator = ForestAndFactoryGenerator("Location_Forest", "Location_Factory");
 
             var first = generator.Generate(42);
             var forest = first.FindCell("Location_Forest");
@@ -62,14 +70,7 @@ namespace Undying.Tests
         [Fact]
         public void MapGenerationPlacesALocationWhosePartnerComesLaterInTheList()
         {
-            var generator = ScriptableObject.CreateInstance<MapGenerator>();
-            SetField(generator, "locationList", new[] { "Location_Factory", "Location_Forest" });
-            SetField(generator, "conditions", new MapGenerator.ConditionBase[]
-            {
-                new MapGenerator.DistanceCondition { locationA = "Location_Home", locationB = "Location_Forest" },
-                new MapGenerator.DistanceCondition { locationA = "Location_Forest", locationB = "Location_Factory" }
-            });
-            SetField(generator, "dungeonCircleSizeConfigs", new System.Collections.Generic.List<MapGenerator.LocationDungeonCircleSizeConfig>());
+            var generator = ForestAndFactoryGenerator("Location_Factory", "Location_Forest");
 
             var map = generator.Generate(42);
             var forest = map.FindCell("Location_Forest");
